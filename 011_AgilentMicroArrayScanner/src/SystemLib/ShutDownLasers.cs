@@ -1,0 +1,48 @@
+using System;
+using Agilent.MicroArrayScanner.SubSysLib;
+using Agilent.MicroArrayScanner.LogLib;
+using Agilent.MicroArrayScanner.UtilLib;
+using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
+using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
+/* AU = Action Uid; WFU = Workflow Uid */
+using AU=Agilent.MicroArrayScanner.UtilLib.Lexicon.Action.Uid;
+using WFU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
+
+
+namespace Agilent.MicroArrayScanner.SystemLib
+{
+    /// <summary>
+    /// Puts both lasers into standby directly, without going through an instrument activity, so
+    /// WfResult stays Success unless an exception is thrown.
+    /// </summary>
+    public class ShutDownLasers:ScannerWorkflow
+    {
+        public ShutDownLasers(ScannerMgrClass scannerMgr)
+            : base(WFU.ShutDownLasers, scannerMgr)
+        {
+        }
+
+        protected override void WfRun()
+        {
+            try
+            {
+                BeginWorkflow(null, 0);
+                // Lasers cast below fail with InvalidCastException if the instrument returns
+                // another type; that exception is caught and logged as unexpected.
+                ActivityName = ScannerMgr.Instrument.GetFullName(AU.Laser.TurnOffLasers);
+                ((Lasers)ScannerMgr.Instrument.RedLaser).Standby();
+                ((Lasers)ScannerMgr.Instrument.GreenLaser).Standby();
+
+            }
+            catch (Exception e)
+            {
+                WfResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.UnexpectedError;
+                ScannerException.Log((int)UtilLib.LogMsg.MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, ActivityName);
+            }
+            finally
+            {
+                EndWorkflow(null);
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult //PC
+{
+    public enum PC
+    { 
+        /// <summary>
+        /// Result groups follow one another from 0x00080100.
+        /// </summary>
+        PCResults = 0x00080100,
+        PCResultCodes = 0x00080101,
+    };
+}

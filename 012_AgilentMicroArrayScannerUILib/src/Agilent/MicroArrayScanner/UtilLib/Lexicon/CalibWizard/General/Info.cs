@@ -1,0 +1,17 @@
+namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.CalibWizard.General
+{
+    public enum Info
+    {
+        /// <summary>
+        /// BeginWizard is 167837953 and EndWizard 167837955; append new members after these.
+        /// </summary>
+        InfoBase = 167837952,
+
+        [Lexicon(Info = true)]
+        BeginWizard,
+        [Lexicon(Info = true)]
+        WizardCanceled,
+        [Lexicon(Info = true)]
+        EndWizard
+    }
+}
