@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+
+namespace ScannerStandIn
+{
+    /// <summary>An atom the stand-in sends besides status: type 802 raw data, 803 line data, 805 byte data.</summary>
+    internal class DataAtom
+    {
+        public int Type;
+        public int SubSequence;
+        public byte[] Payload;
+    }
+
+    /// <summary>
+    /// The simulated machine state behind the stand-in's status table: axes, door, slides in the
+    /// cassette slots and on the stage, lasers, DAQ modes and the scan line counters. It outlives
+    /// connections. Every command parameter is echoed into the table first (mode words, limits and
+    /// other Cmd+Status entries share one code), then the rules below act on it.
+    /// </summary>
+    internal class Machine
+    {
+        public const int RawDataAtom = 802, LineDataAtom = 803, ByteDataAtom = 805;
+        private const int LinesPerTick = 16;
+
+        private readonly object m_Lock = new object();
+        private readonly Dictionary<int, uint> m_Status = new Dictionary<int, uint>();
+        private readonly bool[] m_Slots = new bool[24];
+        private int m_SlotHint = -1;
+        private readonly float? m_DoorClosedPosition;
+        private bool m_Scanning;
+
+        public Machine(IEnumerable<int> occupiedSlots, float? doorClosedPosition)
+        {
+            foreach (int slot in occupiedSlots)
+                m_Slots[slot - 1] = true;
+            m_DoorClosedPosition = doorClosedPosition;
+
+            Set(Codes.LastCmdID, 0);
+            Set(Codes.LastCmdResult, 0);
+            Set(Codes.DspInitialized, 1);
+            for (int i = 0; i < Codes.Boards.GetLength(0); i++)
+                Set(Codes.Boards[i, 0], (uint)Codes.Boards[i, 1]);
+            Set(Codes.DriverHardwareRevision, 0x00100000);
+            Set(Codes.LaserCurrentDraw, 0x800);
+            foreach (Axis axis in Codes.Axes)
+            {
+                Set(axis.Mode, (uint)axis.Uninit);
+                SetFloat(axis.CurPos, 0f);
+            }
+            Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
+            Set(Codes.DaqMode, (uint)Codes.DaqIdle);
+            Set(Codes.DaqLastError, (uint)Codes.DaqNoError);
+            for (int i = 0; i < Codes.Lasers.GetLength(0); i++)
+            {
+                Set(Codes.Lasers[i, 4], Codes.TecTemperatureOk);
+                Set(Codes.Lasers[i, 5], (uint)Codes.Lasers[i, 6]);
+            }
+            UpdateSensors();
+        }
+
+        /// <summary>Copies the whole status table as (code, value) pairs.</summary>
+        public List<KeyValuePair<int, uint>> Snapshot()
+        {
+            lock (m_Lock)
+                return new List<KeyValuePair<int, uint>>(m_Status);
+        }
+
+        public void Acknowledge(int sequence)
+        {
+            lock (m_Lock)
+            {
+                Set(Codes.LastCmdID, (uint)sequence);
+                Set(Codes.LastCmdResult, 0);
+            }
+        }
+
+        /// <summary>Called once per status period: a scanning DAQ makes more lines available.</summary>
+        public void Tick()
+        {
+            lock (m_Lock)
+            {
+                if (m_Scanning)
+                    Set(Codes.LastLineNumber, Math.Min(Get(Codes.NumScanLines), Get(Codes.LastLineNumber) + LinesPerTick));
+            }
+        }
+
+        /// <summary>Applies one command; returns the data atoms it produces (sent after its acknowledgement).</summary>
+        public List<DataAtom> Apply(int paramClass, List<KeyValuePair<int, uint>> parameters)
+        {
+            List<DataAtom> atoms = new List<DataAtom>();
+            lock (m_Lock)
+            {
+                foreach (KeyValuePair<int, uint> p in parameters)
+                    Set(p.Key, p.Value);
+
+                bool barcodeCommand = (paramClass == Codes.BarcodeCmdsClass);
+                foreach (KeyValuePair<int, uint> p in parameters)
+                {
+                    int id = p.Key;
+                    uint value = p.Value;
+                    foreach (Axis axis in Codes.Axes)
+                        if (id == axis.Mode)
+                            SetAxisMode(axis, (int)value);
+
+                    if (id == Codes.SimSlotNumberOn || id == Codes.SimSlotNumberOff)
+                        m_SlotHint = (int)value;
+                    else if (id == Codes.AuxiliaryMode)
+                    {
+                        // auxiliary operations (LED init, barcode reading) complete at once
+                        Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
+                        Set(Codes.ScannedBarcodes, 0);
+                    }
+                    else if ((id & ~0xFF) == (Codes.BarcodeCmdsClass << 8))
+                        barcodeCommand = true;
+                    else if (id == Codes.ISCControl)
+                        Set(Codes.ISCStatus, value);
+                    else if (id == Codes.RLCControl)
+                        Set(Codes.RLCStatus, value);
+                    else if (id == Codes.PMTSwitchControl)
+                        Set(Codes.PMTSwitchStatus, value);
+                    else if (id == Codes.DaqMode)
+                        SetDaqMode((int)value, atoms);
+                    else if (id == Codes.SendLines)
+                        atoms.Add(SendLines((int)value));
+
+                    for (int i = 0; i < Codes.Lasers.GetLength(0); i++)
+                        if (id == Codes.Lasers[i, 1])
+                        {
+                            // the laser settles at once on its target power
+                            Set(Codes.Lasers[i, 2], value);
+                            Set(Codes.Lasers[i, 3], value);
+                        }
+                }
+
+                if (barcodeCommand)
+                    atoms.Add(BarcodeEndRecord());
+                UpdateSensors();
+            }
+            return atoms;
+        }
+
+        private void SetAxisMode(Axis axis, int mode)
+        {
+            if (mode == axis.Home)
+            {
+                // homing completes at once: open loop at the home position
+                Set(axis.Mode, (uint)axis.OpenLoop);
+                SetPosition(axis, 0f);
+                if (axis == Codes.FastStage)
+                {
+                    float travel = GetFloat(Codes.FSTravelRange);
+                    if (GetFloat(Codes.FSHighMotionLimit) - GetFloat(Codes.FSLowMotionLimit) < travel)
+                    {
+                        SetFloat(Codes.FSLowMotionLimit, 0f);
+                        SetFloat(Codes.FSHighMotionLimit, travel);
+                    }
+                }
+            }
+            else if (mode == axis.Move)
+            {
+                // moves complete at once: holding at the target
+                SetPosition(axis, GetFloat(axis.TargetPos));
+                Set(axis.Mode, (uint)axis.Hold);
+                if (axis == Codes.Loader && m_SlotHint >= 0 && m_SlotHint < m_Slots.Length)
+                {
+                    // the loader carries the slide between the hinted slot and the stage
+                    m_Slots[m_SlotHint] = !m_Slots[m_SlotHint];
+                    m_SlotHint = -1;
+                }
+            }
+        }
+
+        private void SetPosition(Axis axis, float position)
+        {
+            SetFloat(axis.CurPos, position);
+            if (axis.EncPos != 0)
+                SetFloat(axis.EncPos, position);
+        }
+
+        private void UpdateSensors()
+        {
+            uint slots = 0;
+            for (int i = 0; i < m_Slots.Length; i++)
+                if (m_Slots[i])
+                    slots |= 1u << (23 - i);
+            Set(Codes.SlotSensors, Codes.SlotPattern | slots);
+
+            float closed = m_DoorClosedPosition ?? GetFloat(Codes.DoorLowMotionLimit);
+            bool doorClosed = Math.Abs(GetFloat(Codes.Door.CurPos) - closed) < 1e-4;
+            Set(Codes.DoorSensors, doorClosed ? Codes.DoorClosedBit : 0);
+        }
+
+        private void SetDaqMode(int mode, List<DataAtom> atoms)
+        {
+            m_Scanning = (mode == Codes.DaqScan);
+            Set(Codes.FirstLineNumber, 0);
+            Set(Codes.LastLineNumber, 0);
+            if (mode == Codes.DaqCalibration)
+            {
+                atoms.AddRange(CalibrationData((int)Get(Codes.NumCalibSamples)));
+                Set(Codes.DaqMode, (uint)Codes.DaqIdle);
+            }
+        }
+
+        /// <summary>
+        /// Calibration samples (4 x 14-bit: red high/low gain, green high/low gain), levels set by
+        /// the input switch position and the reference light, with one count of noise.
+        /// </summary>
+        private IEnumerable<DataAtom> CalibrationData(int samples)
+        {
+            int position = (int)(Get(Codes.ISCStatus) & 0xFF);
+            int level = position == 1 ? 12000 : position == 2 ? 400 : 2000;
+            if ((Get(Codes.RLCStatus) & 0xFF) == 1)
+                level += 3000;
+            const int perAtom = 4096;
+            int atomsLeft = (samples + perAtom - 1) / perAtom;
+            for (int start = 0; start < samples; start += perAtom)
+            {
+                int n = Math.Min(perAtom, samples - start);
+                byte[] payload = new byte[n * 8];
+                for (int s = 0; s < n; s++)
+                {
+                    int noise = (start + s) % 3 - 1;
+                    ushort[] sample = { (ushort)(level + noise), (ushort)(level / 8 + noise),
+                                        (ushort)(level * 9 / 10 + noise), (ushort)(level * 9 / 80 + noise) };
+                    for (int k = 0; k < 4; k++)
+                        BitConverter.GetBytes(sample[k]).CopyTo(payload, s * 8 + k * 2);
+                }
+                yield return new DataAtom { Type = RawDataAtom, SubSequence = --atomsLeft, Payload = payload };
+            }
+        }
+
+        /// <summary>
+        /// The next n scan lines in one atom: per line magic, line number, direction, pixel count,
+        /// then per pixel two laser power words and the red and green words (bit 31 clear = high
+        /// gain, bits 30..24 sample count, bits 23..0 counts). The counts draw a grid of spots.
+        /// </summary>
+        private DataAtom SendLines(int n)
+        {
+            int first = (int)Get(Codes.FirstLineNumber);
+            int pixels = (int)Get(Codes.NumPixelsPerLine);
+            int lineBytes = 16 + 12 * pixels;
+            byte[] payload = new byte[n * lineBytes];
+            for (int l = 0; l < n; l++)
+            {
+                int line = first + l;
+                int o = l * lineBytes;
+                BitConverter.GetBytes(0xFF331102u).CopyTo(payload, o);
+                BitConverter.GetBytes((uint)line).CopyTo(payload, o + 4);
+                BitConverter.GetBytes(line % 2 == 0 ? 1 : -1).CopyTo(payload, o + 8);
+                BitConverter.GetBytes((uint)pixels).CopyTo(payload, o + 12);
+                for (int p = 0; p < pixels; p++)
+                {
+                    int q = o + 16 + 12 * p;
+                    BitConverter.GetBytes(Pixel(line, p, 0)).CopyTo(payload, q + 4);
+                    BitConverter.GetBytes(Pixel(line, p, 7)).CopyTo(payload, q + 8);
+                }
+            }
+            Set(Codes.FirstLineNumber, (uint)(first + n));
+            return new DataAtom { Type = LineDataAtom, SubSequence = 0, Payload = payload };
+        }
+
+        private static uint Pixel(int line, int pixel, int shift)
+        {
+            int dx = (pixel + shift) % 20 - 10, dy = (line + shift) % 20 - 10;
+            uint counts = (uint)(200 + 50 * ((line / 20 + pixel / 20) % 8));
+            if (dx * dx + dy * dy < 36)
+                counts += 40000;
+            return (1u << 24) | counts;
+        }
+
+        /// <summary>The record that ends a barcode read: no barcode, position 0, count 0 in word 0.</summary>
+        private static DataAtom BarcodeEndRecord()
+        {
+            // long enough for any configured barcode length (MaxBarcode words, then the position)
+            return new DataAtom { Type = ByteDataAtom, SubSequence = 0, Payload = new byte[8 + 256 * 4] };
+        }
+
+        private void Set(int code, uint value) { m_Status[code] = value; }
+        private uint Get(int code) { uint v; return m_Status.TryGetValue(code, out v) ? v : 0; }
+        private void SetFloat(int code, float value) { Set(code, BitConverter.ToUInt32(BitConverter.GetBytes(value), 0)); }
+        private float GetFloat(int code) { return BitConverter.ToSingle(BitConverter.GetBytes(Get(code)), 0); }
+    }
+}
