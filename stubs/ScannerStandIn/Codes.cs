@@ -64,7 +64,7 @@ namespace ScannerStandIn
         public const int SlotSensors = 0x03011F85;
         public const uint SlotPattern = 0xAA000000;
         public const int AuxiliaryMode = 0x03010501;
-        public const int AuxiliaryModeIdle = 0x03010601;
+        public const int AuxiliaryModeIdle = 0x03010601, AuxiliaryModeCalibration = 0x03010603;
         public const int ScannedBarcodes = 0x03010502;
         public const int BarcodeCmdsClass = 0x030111;
 

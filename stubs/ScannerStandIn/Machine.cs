@@ -106,9 +106,14 @@ namespace ScannerStandIn
                         m_SlotHint = (int)value;
                     else if (id == Codes.AuxiliaryMode)
                     {
-                        // auxiliary operations (LED init, barcode reading) complete at once
+                        // auxiliary operations (LED init, cassette calibration, barcode reading)
+                        // complete at once: slot positions for a calibration, else an empty read
                         Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
                         Set(Codes.ScannedBarcodes, 0);
+                        if (value == Codes.AuxiliaryModeCalibration)
+                            atoms.Add(SlotPositions());
+                        else
+                            barcodeCommand = true;
                     }
                     else if ((id & ~0xFF) == (Codes.BarcodeCmdsClass << 8))
                         barcodeCommand = true;
@@ -267,6 +272,15 @@ namespace ScannerStandIn
             if (dx * dx + dy * dy < 36)
                 counts += 40000;
             return (1u << 24) | counts;
+        }
+
+        /// <summary>The cassette calibration result: one increasing float position per slot.</summary>
+        private DataAtom SlotPositions()
+        {
+            byte[] payload = new byte[8 * m_Slots.Length];
+            for (int i = 0; i < m_Slots.Length; i++)
+                BitConverter.GetBytes(i + 1f).CopyTo(payload, 4 * i);
+            return new DataAtom { Type = ByteDataAtom, SubSequence = 0, Payload = payload };
         }
 
         /// <summary>The record that ends a barcode read: no barcode, position 0, count 0 in word 0.</summary>
