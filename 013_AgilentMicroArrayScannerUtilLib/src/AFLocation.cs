@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 
 namespace Agilent.MicroArrayScanner.UtilLib
 {
@@ -13,7 +12,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
     public class AFLocation
     {
         [XmlElementAttribute("Reference")]
-        public Lexicon.AFRefPtType ReferencePt
+        public Lexicon.Host.ScanConfig.AFRefPtType ReferencePt
         {
             get
             {
@@ -43,7 +42,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
         [XmlIgnore]
         public Double Y { get { return m_Position.Y; } set { m_Position.Y = value; } }
 
-        private Lexicon.AFRefPtType m_ReferencePt;
+        private Lexicon.Host.ScanConfig.AFRefPtType m_ReferencePt;
         private PointClass m_Position = new PointClass();
 
         public override Int32 GetHashCode()

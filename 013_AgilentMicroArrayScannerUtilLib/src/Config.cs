@@ -17,7 +17,7 @@ using Agilent.MicroArrayScanner.LogLib;
 
 namespace Agilent.MicroArrayScanner.UtilLib
 {
-    public class Config
+    public partial class Config
     {					
         #region Public interface
 

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using System.ComponentModel;
 
-using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 
 namespace Agilent.MicroArrayScanner.UtilLib
 {
@@ -20,7 +19,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
         [TypeConverter(typeof(EnumDescriptionConverter))]
         [NotifyParentPropertyAttribute(true)]
         [Browsable(false)]
-        public Lexicon.NamingPrefixType PrefixType
+        public Lexicon.Host.ScanConfig.NamingPrefixType PrefixType
         {
             get
             {
@@ -56,7 +55,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
         {
             get
             {
-                return m_PrefixType == Lexicon.NamingPrefixType.Customize;
+                return m_PrefixType == Lexicon.Host.ScanConfig.NamingPrefixType.Customize;
             }
         }
 
@@ -66,11 +65,11 @@ namespace Agilent.MicroArrayScanner.UtilLib
         public FileNamingPrefixClass() 
         {
             // New instances default to Customize with an empty string.
-            this.PrefixType = Lexicon.NamingPrefixType.Customize;
+            this.PrefixType = Lexicon.Host.ScanConfig.NamingPrefixType.Customize;
             this.Customized = "";
         }
 
-        public FileNamingPrefixClass(Lexicon.NamingPrefixType prefix, String custom)
+        public FileNamingPrefixClass(Lexicon.Host.ScanConfig.NamingPrefixType prefix, String custom)
         {
             this.PrefixType = prefix;
             this.Customized = custom;
@@ -115,7 +114,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
             {
                 return false;
             }
-            if (m_PrefixType != Lexicon.NamingPrefixType.Customize)
+            if (m_PrefixType != Lexicon.Host.ScanConfig.NamingPrefixType.Customize)
             {
                 return true;
             }
@@ -158,7 +157,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
                 base.OnPropertyChanged("IsCustomized");
             }
         }
-        private Lexicon.NamingPrefixType m_PrefixType;
+        private Lexicon.Host.ScanConfig.NamingPrefixType m_PrefixType;
         private String m_Customized = "";
     }
 }

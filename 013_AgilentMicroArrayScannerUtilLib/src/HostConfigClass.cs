@@ -8,7 +8,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
     /// Host settings. When loaded, any entries that are new in the factory default read-write file
     /// are merged into the matching local file.
     /// </summary>
-    public class HostConfigClass : Config
+    public partial class HostConfigClass : Config
     {
         // Most possibly default read-write file of the instrument
         private ConfigFile m_DefaultReadWriteConfigFile;

@@ -8,7 +8,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
     /// The string should have some parameters to present actual data values for event origin, data, & sequence
     /// These message ID parameters can be LUT in the messaging log (Lexicon)
     /// </summary>
-    public class LogMsg
+    public partial class LogMsg
     {
         /// <summary>
         /// Defines the levels for each log message 
@@ -26,6 +26,9 @@ namespace Agilent.MicroArrayScanner.UtilLib
             Debug,      ///Used for developers to debug code
             All,        ///Show All messages
             Hidden,     ///Must not be Displayed. Only use for writing to hidden log file
+            Log = Info,         ///General log entry, shown with the information messages
+            Trace = Debug,      ///Tracing of internal steps, shown with the debug messages
+            Detailed = All,     ///Detailed tracing, shown only when all messages are logged
         }
 
         /// <summary>
@@ -46,6 +49,10 @@ namespace Agilent.MicroArrayScanner.UtilLib
             Script,     /// Messages from the Red Interpreter
             State,      /// Messages about moving to and from states
             UI,         /// Messages from the UI when the user selects something
+            MethodScope,/// Messages about the steps inside one method (e.g. an instrument activity)
+            Library,    /// Messages from a library class (e.g. a subsystem library)
+            PC,         /// Messages about the host PC side of the communication
+            Local,      /// Messages local to one class (e.g. command and atom handling)
         } 
 
         /// <summary>
@@ -56,6 +63,9 @@ namespace Agilent.MicroArrayScanner.UtilLib
         {
             SysLog,     /// Logging for Syslog
             UserLog,    /// Logging for User Log
+            UserView = UserLog,     /// Shown to the user (user log pane)
+            StatusBar,  /// Shown to the user and in the status bar
+            CondensedMultilineText, /// Shown to the user as a condensed line of a multi-line text
             ScanLog     /// Logging for Scan Log
         }
 

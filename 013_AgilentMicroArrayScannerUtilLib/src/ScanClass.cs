@@ -5,6 +5,7 @@ using System.ComponentModel;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Host;
+using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 using System.IO;
 
 namespace Agilent.MicroArrayScanner.UtilLib

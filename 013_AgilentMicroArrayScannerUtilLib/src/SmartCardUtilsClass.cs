@@ -7,8 +7,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-using Agilent.MicroArrayScanner.FileLib;
-using Agilent.MicroArrayScanner.XMLLib;
 using Agilent.MicroArrayScanner.LogLib;
 
 using System.ComponentModel;

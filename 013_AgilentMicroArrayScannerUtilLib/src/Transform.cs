@@ -14,8 +14,8 @@ namespace Agilent.MicroArrayScanner.UtilLib
         }
         public void Configure(Config cfg)
         {
-            ScannerDatumX = cfg.GetDouble((uint) Config.ConfigParameter.ScannerDatumX);
-            ScannerDatumY = cfg.GetDouble((uint) Config.ConfigParameter.ScannerDatumY);
+            ScannerDatumX = cfg.GetDouble((int)Config.ConfigParameter.ScannerDatumX);
+            ScannerDatumY = cfg.GetDouble((int)Config.ConfigParameter.ScannerDatumY);
         }
         public void SetDatum(double x, double y)
         {
@@ -25,8 +25,8 @@ namespace Agilent.MicroArrayScanner.UtilLib
 
 		public void UpdateConfigParams(Config cfg)
 		{
-			cfg.SetDouble((uint)Config.ConfigParameter.ScannerDatumX, ScannerDatumX);
-			cfg.SetDouble((uint)Config.ConfigParameter.ScannerDatumY, ScannerDatumY);
+			cfg.SetDouble((int)Config.ConfigParameter.ScannerDatumX, ScannerDatumX);
+			cfg.SetDouble((int)Config.ConfigParameter.ScannerDatumY, ScannerDatumY);
 		}
 
 		

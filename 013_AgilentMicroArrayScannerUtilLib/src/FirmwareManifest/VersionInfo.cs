@@ -1,10 +1,8 @@
 using System;
 using System.Windows;
 using System.IO;
-using Agilent.MicroArrayScanner.FlashProgramLib;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Assember;
 
 
 namespace Agilent.MicroArrayScanner.UtilLib.FirmwareManifest

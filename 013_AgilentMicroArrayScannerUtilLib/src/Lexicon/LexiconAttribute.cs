@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Agilent.TRA.Instrumentation.Core;
 
 namespace Agilent.MicroArrayScanner.UtilLib.Lexicon
 {
@@ -9,10 +8,15 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon
         public enum FlashLevel
         {
             NoFlash = 0,
+            None = NoFlash,
             User = 1,
             Service = 2,
             Mfg = 3,
             Devel = 4,
+            VeryHigh = 5,
+            IndividualCheckOutResults = 6,
+            Custom = 7,
+            Operational = 8,
         }
 
         public enum PackingType

@@ -1,5 +1,4 @@
 using System;
-using Agilent.TRA.Instrumentation.Core;
 
 namespace Agilent.MicroArrayScanner.UtilLib.Lexicon
 {

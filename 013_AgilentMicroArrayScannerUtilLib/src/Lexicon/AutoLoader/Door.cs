@@ -3,7 +3,7 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader
 	using Packing = LexiconAttribute.PackingType;
 	using FlashLevel = LexiconAttribute.FlashLevel;
 
-	public class Door
+	namespace Door
 	{
 		/// <summary>
 		/// The sub-tables follow the rule block base = PC code × 0x100, with float blocks at +

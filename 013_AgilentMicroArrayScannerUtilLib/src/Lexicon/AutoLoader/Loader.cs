@@ -3,7 +3,7 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader
 	using Packing = LexiconAttribute.PackingType;
 	using FlashLevel = LexiconAttribute.FlashLevel;
 
-	public class Loader
+	namespace Loader
 	{
 		/// <summary>
 		/// The same layout rule applies as for Door: block base = PC code × 0x100, plus 0x40 for

@@ -3,7 +3,7 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP
 	using Packing = LexiconAttribute.PackingType;
 	using FlashLevel = LexiconAttribute.FlashLevel;
 
-	public class Display
+	namespace Display
 	{
 		/// <summary>
 		/// The PC codes are 0x7E0400 through 0x7E0403. Each sub-table base is the PC code × 0x100:

@@ -73,6 +73,10 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.AppConfig
         FTPUserName = HEC.Addresses.PathsBase + 3,
         FTPPassword = HEC.Addresses.PathsBase + 4,
         DIAGPassword = HEC.Addresses.PathsBase + 5,
+        /// <summary>
+        /// Address (host[:port]) of the instrument's FTP storage; FTP URIs are built from it.
+        /// </summary>
+        FTPAddress = HEC.Addresses.PathsBase + 6,
     }
 
     public enum ApplicationSettings
