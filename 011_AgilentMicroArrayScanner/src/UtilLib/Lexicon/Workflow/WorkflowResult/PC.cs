@@ -1,5 +1,7 @@
-namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult //PC
+namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow //PC
 {
+    public static partial class WorkflowResult
+    {
     public enum PC
     { 
         /// <summary>
@@ -8,4 +10,5 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult //PC
         PCResults = 0x00080100,
         PCResultCodes = 0x00080101,
     };
+    }
 }

@@ -1,7 +1,9 @@
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 
-namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult //ResultCodes
+namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow //ResultCodes
 {
+    public static partial class WorkflowResult
+    {
     public enum ResultCodes
     {
         /// <summary>
@@ -20,4 +22,5 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult //Re
         /// </summary>
         SubSystemError = ResultCodesBase + 0x08,
     };
+    }
 }
