@@ -2,15 +2,13 @@ using System;
 using System.Collections.Generic;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
+using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
 using Agilent.MicroArrayScanner.LogLib;
-using Agilent.MicroArrayScanner.UtilLib.Enums;
 
-using AU=Agilent.MicroArrayScanner.UtilLib.Lexicon.Action.Uid;
-using WFU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
 
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -29,7 +27,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         private System.Threading.ManualResetEvent m_CancelScanEvent = new System.Threading.ManualResetEvent(false);
 
         public CalibrateScanWf(SlotClass slot, ScannerMgrClass scannerMgr)
-            : base(WFU.CalibrateScan, scannerMgr)
+            : base(SS.SSCalibScanWf, scannerMgr)
         {
             Slot = slot;
         }
@@ -48,7 +46,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 //ADC and PMT Calibration
 
-                BeginActivity(AU.ADC.Calibrate);
+                BeginActivity(SS.SSCalibADC);
                 //Calibrate ADC
                 List<int> detailMsgs = new List<int>();
                 // The first attempt reports into a private list; only the retry after the DCM
@@ -87,7 +85,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     {/* For the first scan just scale the PMT to the value aquired in the protocol */
                         PMTCalValue = Slot.ScanProtocol.PMTScaleRed / 100;
                     }
-                    BeginActivity(WFU.PMTCalibrate);
+                    BeginActivity(SS.SSCalibPMT);
                     if (!CheckActivity(Instr.CalibratePMT(this.WfMessages, Instr.RedChannel, PMTCalValue, ScannerMgr.ConfigMgr)))
                     {
                         return;
@@ -107,7 +105,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     {/* For the first scan just scale the PMT to the value aquired in the protocol */
                         PMTCalValue = Slot.ScanProtocol.PMTScaleGreen / 100;
                     }
-                    BeginActivity(WFU.PMTCalibrate);
+                    BeginActivity(SS.SSCalibPMT);
                     CheckActivity(Instr.CalibratePMT(this.WfMessages,Instr.GreenChannel, PMTCalValue,ScannerMgr.ConfigMgr));
                 }
 
@@ -115,7 +113,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             catch (Exception e)
             {
                 WfResult = WorkflowResult.ResultCodes.UnexpectedError;
-                ScannerException.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name);
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name);
             }
             finally
             {

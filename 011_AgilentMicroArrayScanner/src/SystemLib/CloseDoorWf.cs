@@ -2,7 +2,6 @@ using System;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-using Agilent.MicroArrayScanner.Instruments;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -12,7 +11,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
     /// </summary>
     public class CloseDoorWf : ScannerWorkflow
     {
-        public CloseDoorWf(ScannerMgrClass scannerMgr) : base(SS.CloseDoor, scannerMgr)
+        public CloseDoorWf(ScannerMgrClass scannerMgr) : base(SS.SSCloseDoorWf, scannerMgr)
         {
         }
 
@@ -20,14 +19,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
         {
             try
             {
-                BeginWorkflow();
+                BeginWorkflow(null, 0);
 
-                ActivityName = Instr.GetFullName(SS.HostCloseDoor);
+                ActivityName = Instr.GetFullName(SS.SSCloseDoor);
                 // Returning from inside try still runs EndWorkflow in finally.
                 if (!CheckActivity(ScannerMgr.Instrument.CloseDoor(WfMessages, false)))
                     return;
 
-                ActivityName = Instr.GetFullName(SS.HostReadBarcodes);
+                ActivityName = Instr.GetFullName(SS.SSReadBarcodes);
                 if (!CheckActivity(ScannerMgr.Instrument.ReadBarcodes(WfMessages)))
                     return;
 
@@ -41,7 +40,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             finally
             {
-                EndWorkflow();
+                EndWorkflow(null);
             }
 
         }

@@ -1,15 +1,12 @@
 using System;
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.UtilLib.Enums;
-using Agilent.MicroArrayScanner.UtilLib.Config;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.SubSysLib;
-using WFU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
 
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -25,7 +22,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         }
 
         public CollateScanWf(ScanClass scan, ScannerMgrClass scannerMgr)
-            : base(WFU.CollateScan, scannerMgr)
+            : base(SS.SSCollateSlotWf, scannerMgr)
         {
             m_Scan = scan;
         }
@@ -50,7 +47,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             catch (Exception e)
             {
                 WfResult = WorkflowResult.ResultCodes.UnexpectedError;
-                ScannerException.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, ActivityName);
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, ActivityName);
             }
             finally
             {

@@ -1,15 +1,11 @@
 using System;
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.UtilLib.Enums;
-using Agilent.MicroArrayScanner.UtilLib.Config;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
 using Agilent.MicroArrayScanner.LogLib;
-using ACU   = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.Uid;
-using WFU   = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
 
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -18,7 +14,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
     public class ConnectWf : ScannerWorkflow
     {
         public ConnectWf(ScannerMgrClass scannerMgr)
-            : base(WFU.Connect, scannerMgr)
+            : base(SS.SSConnectWf, scannerMgr)
         {
         }
 
@@ -31,7 +27,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 // Set the activity name before the call so a failure or exception is logged
                 // against the connect step.
-                ActivityName = Instr.GetFullName(ACU.Device.Connect);
+                ActivityName = Instr.GetFullName(SS.SSConnect);
                 // The result is recorded in WfResult by CheckActivity; the workflow has no further
                 // step to skip.
                 CheckActivity(ScannerMgr.Instrument.ConnectToInstrument(this.WfMessages, ScannerMgr.AppConfig));
@@ -40,7 +36,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             catch (Exception e)
             {
                 WfResult = WorkflowResult.ResultCodes.UnexpectedError;
-                ScannerException.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, ActivityName);
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, ActivityName);
             }
             finally
             {

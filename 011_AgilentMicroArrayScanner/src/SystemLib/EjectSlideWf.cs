@@ -28,7 +28,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		/// </summary>
 		/// <param name="scannerMgr">Reference to the ScannerMgr object.</param>
         public EjectSlideWf(SlotClass slot, ScannerMgrClass scannerMgr, Lex.Workflow.WorkflowResult.ResultCodes previousWFResult)
-            : base(Lex.SS.EjectSlide, scannerMgr)
+            : base(Lex.SS.SSEjectSlide, scannerMgr)
         {
             // previousWFResult decides the final slot state and which scan log lines are written
             // when the eject succeeds.
@@ -72,7 +72,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
 				#region Eject slide and set result
 				// Do the activity
-				BeginActivity(Lex.SS.EjectSlide);
+				BeginActivity(Lex.SS.SSEjectSlide);
 				Lex.Activity.ActivityResult.ResultCodes result = Instr.EjectSlide(WfMessages, Slot, timeoutEjectSlide);
 				CheckActivity(result);
 				#endregion
@@ -83,7 +83,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			{
 				WfResult = Lex.Workflow.WorkflowResult.ResultCodes.UnexpectedError;
 
-				ScannerException.Log(LogMsgIndex.Error_WorkflowFailed, ex, Name, ActivityName);
+				ScannerException.Log((int)Lex.Workflow.General.Errs.UnexpectedException, ex, Name, ActivityName);
 			}
             #endregion
             #region Finally

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.UtilLib.Enums;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
-using Agilent.MicroArrayScanner.UtilLib.Config;
 using Agilent.MicroArrayScanner.LogLib;
-using WFU     = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -20,7 +17,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
     public class InitializeWf : ScannerWorkflow
 	{
         public InitializeWf(ScannerMgrClass scannerMgr)
-			: base(WFU.InitializeSystem, scannerMgr)
+			: base(SS.SSInitInstrWf, scannerMgr)
 		{
         }
 		protected override void WfRun()
@@ -49,14 +46,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 catch (ScannerException e)
                 {
                     WfResult = WorkflowResult.ResultCodes.ActivityFailed;
-                    Logger.Instance.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_BY_ACTIVITY, Name, "InitSubSystems", String.Format(" [Error ByteCode = {0}]", e.ByteCode));
+                    Logger.Instance.Log((int)WfGeneral.Info.ActivityFailed, Name, "InitSubSystems", String.Format(" [Error ByteCode = {0}]", e.ByteCode));
                     return;
                 }
                 // Set only after subsystem init has succeeded, so a failed init leaves the flag
                 // unchanged.
                 ScannerMgr.DSPInitDone = true;
                 //Initialize ADC
-                BeginActivity(WFU.ADCInit);
+                BeginActivity(SS.SSCalibADC);
 
                 
                 // First try writes detail messages to a throwaway list, so a failed first attempt
@@ -84,14 +81,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 }
 
                 //Initialize PMT
-                BeginActivity(WFU.PMTInit);
+                BeginActivity(SS.SSCalibPMT);
                 // Both PMTs are calibrated with a scale of 1.0 and no config manager. Red is done
                 // first, and a red failure skips green.
                 if (!CheckActivity(ScannerMgr.Instrument.CalibratePMT(this.WfMessages, ScannerMgr.Instrument.RedChannel, 1.0, null)))
                 {
                     return;
                 }
-                BeginActivity(WFU.PMTInit);                
+                BeginActivity(SS.SSCalibPMT);                
                 if (!CheckActivity(ScannerMgr.Instrument.CalibratePMT(this.WfMessages, ScannerMgr.Instrument.GreenChannel, 1.0, null)))
                 {
                     return;
@@ -111,7 +108,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 }
 
                 //Initialize the loader.
-                BeginActivity(WFU.SlotPlateInit);
+                BeginActivity(SS.SSInitLoader);
                 if (!CheckActivity(ScannerMgr.Instrument.InitLoader(this.WfMessages, ScannerMgr.IsInDiagMode)))
                 {
                     // When the loader fails with no slot free for eject, the door is opened. Note
@@ -136,14 +133,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 ScannerMgr.UpdateSlotSlideStatus();
 
                 //Initialize the stages.
-                BeginActivity(WFU.SlowStageInit);
+                BeginActivity(SS.SSHomeStages);
                 if (!CheckActivity(Instr.InitStages(this.WfMessages)))
                 {
                     return;
                 }
 
                 //Read Info from 2D BarCode Reader.
-                BeginActivity(WFU.ReadBarCode);
+                BeginActivity(SS.SSReadBarcodes);
                 if (!CheckActivity(ScannerMgr.Instrument.ReadBarcodes(this.WfMessages)))
                 {
                     return;
@@ -155,7 +152,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             catch (Exception e)
             {
                 WfResult = WorkflowResult.ResultCodes.UnexpectedError;
-                ScannerException.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, ActivityName);
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, ActivityName);
             }
             finally
             {

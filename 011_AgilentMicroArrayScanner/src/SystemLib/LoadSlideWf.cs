@@ -52,7 +52,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <param name="slot">Slot being processed during this workflow.</param>
         /// <param name="scannerMgr">Reference to the ScannerMgr object.</param>
         public LoadSlideWf(SlotClass slot, ScannerMgrClass scannerMgr)
-            : base(Lex.SS.LoadSlide, scannerMgr)
+            : base(Lex.SS.SSLoadSlide, scannerMgr)
         {
             Slot = slot;
         }
@@ -120,10 +120,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				CalWf = new CalibrateScanWf(Slot, ScannerMgr);
 				// Calibration runs on its own workflow in parallel with the physical load, so both
 				// must be joined before the result is judged.
-				CalWf.Start();
+				CalWf.Start(null);
 
 				// Do the activity
-				BeginActivity(Lex.SS.LoadSlide);
+				BeginActivity(Lex.SS.SSLoadSlide);
 		     	Lex.Activity.ActivityResult.ResultCodes result = Instr.LoadSlide(WfMessages,
 																		  Slot, 
 																		  ScannerMgr.IsInDiagMode, 
@@ -168,7 +168,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				// ends up as UnexpectedError after being logged.
 				WfResult = Lex.Workflow.WorkflowResult.ResultCodes.UnexpectedError;
 
-				ScannerException.Log(LogMsgIndex.Error_WorkflowFailed, ex, Name, ActivityName);
+				ScannerException.Log((int)Lex.Workflow.General.Errs.UnexpectedException, ex, Name, ActivityName);
 			}
             #endregion
             #region Finally

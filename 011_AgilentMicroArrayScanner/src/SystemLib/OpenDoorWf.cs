@@ -1,5 +1,4 @@
 using System;
-using Agilent.MicroArrayScanner.Instruments;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
@@ -14,13 +13,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
     {
         public ResyncDSPSlotLEDsWf ResyncLedWf { get; private set; }
 
-        public OpenDoorWf(ScannerMgrClass scannerMgr) : base(SS.OpenDoor, scannerMgr)
+        public OpenDoorWf(ScannerMgrClass scannerMgr) : base(SS.SSOpenDoorWf, scannerMgr)
         {
         }
 
         protected override void WfRun()
         {
-		    BeginWorkflow();
+		    BeginWorkflow(null, 0);
         
 		    // Limit passed to the instrument for the door motion.
 		    const uint MOTION_TIMEOUT_MS = 10000;
@@ -30,9 +29,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // Started before the door command so the resync runs during the motion instead of
                 // after it.
                 ResyncLedWf = new ResyncDSPSlotLEDsWf(ScannerMgr);
-                ResyncLedWf.Start();
+                ResyncLedWf.Start(null);
 
-                ActivityName = Instr.GetFullName(SS.HostOpenDoor);
+                ActivityName = Instr.GetFullName(SS.SSOpenDoor);
                 CheckActivity(ScannerMgr.Instrument.OpenDoor(WfMessages, MOTION_TIMEOUT_MS));
 
                 // A resync still running after 3000 ms is only logged; the workflow goes on and
@@ -57,7 +56,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             finally
             {
-                EndWorkflow();
+                EndWorkflow(null);
             }
 
         }

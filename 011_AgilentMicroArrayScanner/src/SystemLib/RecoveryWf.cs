@@ -1,8 +1,9 @@
 using System;
 using Agilent.MicroArrayScanner.UtilLib;
+using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-using WFU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -19,7 +20,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         }
 
         public RecoveryWf(SlotClass scan, ScannerMgrClass scannerMgr)
-            : base(WFU.CollateScan, scannerMgr)
+            : base(SS.SSCollateSlotWf, scannerMgr)
         {
             m_Slot = scan;
         }
@@ -37,7 +38,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             catch (Exception e)
             {
                 WfResult = WorkflowResult.ResultCodes.UnexpectedError;
-                ScannerException.Log((int)UtilLib.LogMsg.MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, ActivityName);
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, ActivityName);
             }
             finally
             {

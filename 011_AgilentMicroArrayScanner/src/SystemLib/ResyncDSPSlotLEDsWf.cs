@@ -1,5 +1,4 @@
 using System;
-using Agilent.MicroArrayScanner.Instruments;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
@@ -14,22 +13,22 @@ namespace Agilent.MicroArrayScanner.SystemLib
     {
 
         public ResyncDSPSlotLEDsWf(ScannerMgrClass scannerMgr) :
-            base(SS.RefreshDspSlotLightAndNvMemory, scannerMgr)
+            base(SS.ResyncDSPSlotLEDsWf, scannerMgr)
         {
         }
 
         protected override void WfRun()
         {
-            BeginWorkflow();
+            BeginWorkflow(null, 0);
 
             try
             {
-                ActivityName = Instr.GetFullName(SS.HostInitCassetteLeds);
+                ActivityName = Instr.GetFullName(SS.SSInitCassetteLeds);
                 // The resync still runs after this step whatever its result, because the check's
                 // return value is not tested.
                 CheckActivity(ScannerMgr.Instrument.InitializeCassetteLeds());
 
-                ActivityName = Instr.GetFullName(SS.HostUpdateDspSlotLightsNvMemory);
+                ActivityName = Instr.GetFullName(SS.SSResyncDSPSlotLEDs);
 
                 CheckActivity(ScannerMgr.Instrument.ResyncDSPSlotLeds(ScannerMgr.SlotMgr.Slots));
             }
@@ -42,7 +41,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             finally
             {
-                EndWorkflow();
+                EndWorkflow(null);
             }
         }
     }

@@ -73,7 +73,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		/// <param name="slot">Slot being processed during this workflow.</param>
         /// <param name="scannerMgr">Reference to the ScannerMgr object.</param>
         public ScanSlideWf(SlotClass slot, ScannerMgrClass scannerMgr)
-            : base(Lex.SS.ScanSlide, scannerMgr)
+            : base(Lex.SS.SSScanSlide, scannerMgr)
         {
             Slot = slot;
 
@@ -148,7 +148,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				if (Slot.IsSecondScan || Slot.SecondAttempt)
 				{
 					CalWf = new CalibrateScanWf(Slot, ScannerMgr);
-					CalWf.Start();
+					CalWf.Start(null);
 					// This calibration runs in series, unlike in LoadSlideWf; a failure returns
 					// with WfResult left as it was after BeginWorkflow.
 					CalWf.WaitForCompletion(60000);
@@ -186,14 +186,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				{
 					// Have to Focus first before running FF since FF required a good
 					// RefLight signal for PinDiode scaling.
-					BeginActivity(Lex.SS.FindFocus);
+					BeginActivity(Lex.SS.SSFindFocus);
 					// Focus must succeed before FeedForward, which needs a good RefLight signal
 					// for PinDiode scaling.
 					if (!CheckActivity(Instr.FindFocus(WfMessages, Slot)))
 						return;
 				
 					// Do any intensitty activities before the slide is scanned.
-					BeginActivity(Lex.SS.FeedForward);
+					BeginActivity(Lex.SS.SSFeedForward);
 					// The FeedForward result is checked but does not stop the workflow; the scan
 					// proceeds either way.
 					CheckActivity(Instr.FeedForward(WfMessages, Slot));
@@ -214,7 +214,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				}
 					
 				// Do the activity
-				BeginActivity(Lex.SS.ScanSlide);
+				BeginActivity(Lex.SS.SSScanSlide);
                 // The scan can be stopped early through AbortWFEvent, which the constructor
                 // creates unsignalled.
                 result = Instr.ScanSlide(WfMessages, Slot, AbortWFEvent);
@@ -227,7 +227,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			{
 				WfResult = Lex.Workflow.WorkflowResult.ResultCodes.UnexpectedError;
 
-				ScannerException.Log(LogMsgIndex.Error_WorkflowFailed, ex, Name, ActivityName);
+				ScannerException.Log((int)Lex.Workflow.General.Errs.UnexpectedException, ex, Name, ActivityName);
 			}
             #endregion
             #region Finally

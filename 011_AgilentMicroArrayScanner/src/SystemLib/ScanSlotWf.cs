@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.UtilLib.Enums;
-using Agilent.MicroArrayScanner.UtilLib.Config;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
 using Agilent.MicroArrayScanner.LogLib;
-using AU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Action.Uid;
-using WFRCU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes;
-using WFU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
 using Agilent.MicroArrayScanner.SubSysLib;
 
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
+using ScanSlotLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.ScanSlotWf;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -27,7 +23,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         public ScannerWorkflow CalWf { get; private set; }
         
         public ScanSlotWf(SlotClass slot, ScannerMgrClass scannerMgr)
-            : base(WFU.ScanSlot, scannerMgr)
+            : base(SS.SSScanSlotWf, scannerMgr)
         {
             Slot = slot;
         }
@@ -63,7 +59,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // before using its result.
                 CalWf.Start(null);
 
-                BeginActivity(AU.Slot.Load);
+                BeginActivity(SS.SSLoadSlide);
                 ActivityResult.ResultCodes CaptureActyResult = Instr.LoadSlide(WfMessages, Slot, ScannerMgr.IsInDiagMode, dioBankLockTimeOut_ms);
 
                 // Waits at most 60 seconds and ignores the timeout. If calibration is still
@@ -87,12 +83,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 }
                 // A failed calibration returns without ejecting the loaded slide, and it leaves
                 // WfResult from the load check, which may be Success.
-                if (CalWf.WfResult != WFRCU.Success)
+                if (CalWf.WfResult != WorkflowResult.ResultCodes.Success)
                 {
                     return;
                 }
                 //Focus scan.
-                BeginActivity(AU.Slot.Focus);
+                BeginActivity(SS.SSFindFocus);
                 if (!CheckActivity(Instr.FindFocus(WfMessages, Slot)))
                 {
                     EjectSlideActivity(Slot, dioBankLockTimeOut_ms);
@@ -111,7 +107,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 }
 
                 //Scan
-                BeginActivity(AU.Slot.Scan);
+                BeginActivity(SS.SSScanSlide);
                 // A fresh unsignalled event is passed, so nothing here can cancel the scan.
                 if (!CheckActivity(Instr.ScanSlide(WfMessages, Slot, new System.Threading.ManualResetEvent(false))))
                 {
@@ -120,29 +116,29 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 }
 
                 //Eject
-                BeginActivity(AU.Slot.Eject);
+                BeginActivity(SS.SSEjectSlide);
                 CheckActivity(Instr.EjectSlide(WfMessages,Slot, dioBankLockTimeOut_ms));
 
             }
             catch (Exception e)
             {
                 WfResult = WorkflowResult.ResultCodes.UnexpectedError;
-                ScannerException.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, ActivityName);
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, ActivityName);
             }
             finally
             {
                 // Adds one summary message for any non-success outcome, cancelled or failed,
                 // before the stage lock is released.
-                if (WfResult != WFRCU.Success)
+                if (WfResult != WorkflowResult.ResultCodes.Success)
                 {
-                    if (WfResult == WFRCU.ScanSlotCancelled)
+                    if (WfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
                     {
                         //ScanSlide workflow was cancelled by the user
-                        WfMessages.Add((int)MessageOps.MsgId.SCAN_WF_CANCELLED_TS);
+                        WfMessages.Add((int)ScanSlotLex.Info.ScanCanceled);
                     }
                     else
                     { 
-                        WfMessages.Add((int)MessageOps.MsgId.SCAN_WF_FAILED_TS);
+                        WfMessages.Add((int)ScanSlotLex.Errs.ScanFailed);
                     }
                 }
 
@@ -164,7 +160,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // Used after a focus or scan failure to get the slide out. The eject result overwrites
             // WfResult, so a successful eject reports the workflow as Success. Always returns
             // Success.
-            BeginActivity(AU.Slot.Eject);
+            BeginActivity(SS.SSEjectSlide);
             CheckActivity(Instr.EjectSlide(WfMessages, Slot, lockTimeOut));
             return ActivityResult.ResultCodes.Success;
         }

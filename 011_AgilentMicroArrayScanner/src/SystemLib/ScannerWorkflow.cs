@@ -4,13 +4,12 @@ using System.Reflection;
 using System.Collections.Generic;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.UtilLib.Enums;
-using Agilent.MicroArrayScanner.UtilLib.Config;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
+using static Agilent.MicroArrayScanner.UtilLib.LogMsg;
 using Agilent.MicroArrayScanner.LogLib;
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -102,6 +101,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// Indicates the result of the workflow
         /// </summary>
         public WorkflowResult.ResultCodes WfResult { get; protected set; }
+        /// <summary>
+        /// When set, the load, scan, eject and submit workflows take zero time-outs (one try) for
+        /// their locks and activities instead of 10 s.
+        /// </summary>
+        public static bool AlwaysZeroTimeouts { get; set; }
 
 
         /// <summary>
@@ -200,7 +204,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             catch (Exception e)
             {
-                ScannerException.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, "EndWorkflow-RunExitCallback");
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, "EndWorkflow-RunExitCallback");
             }
             try
             {
@@ -213,10 +217,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             catch (Exception e)
             {
-                ScannerException.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, "EndWorkflow-SetExitEvent");
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, "EndWorkflow-SetExitEvent");
             }
             IsBusy = false;
-            Logger.Instance.Log((int)MessageOps.MsgId.END_WORKFLOW, Name);
+            Logger.Instance.Log((int)WfGeneral.Info.EndWf, Name);
             //RemoveTaskThread from task thread list.
             ScannerMgr.RemoveWorkflow(this.Name);
         }
@@ -253,28 +257,28 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // Thread.Abort raises ThreadAbortException inside WfRun; the catch there sets
                 // UnexpectedError and finally runs EndWorkflow.
                 m_WfThread.Abort();
-                Logger.Instance.Log(Name, LogScope.WORKFLOW, LogLevel.WARNING, "Workflow has been forced to stop the task thread.");
+                Logger.Instance.Log(Name, LogScope.Workflow, LogLevel.Warning, "Workflow has been forced to stop the task thread.");
             }
             catch(Exception e)
             {
-                Logger.Instance.Log(Name, LogScope.WORKFLOW, LogLevel.ERROR, string.Format("Exception while forcing to stop the task thread: {0}", e.Message));
+                Logger.Instance.Log(Name, LogScope.Workflow, LogLevel.Error, string.Format("Exception while forcing to stop the task thread: {0}", e.Message));
             }
         }
 
         [ScannerMethod(LogMsgBuilder = true)]
         public static void BaseBuildLogMsgs()
         {
-            LogScope scope = LogScope.WORKFLOW;
+            LogScope scope = LogScope.Workflow;
 
-            LogLevel logLvl = LogLevel.ERROR;
+            LogLevel logLvl = LogLevel.Error;
             // Registers message templates by id; the numbered placeholders must match the argument
             // order used by each Log call.
-            LogMsgs.Add(new LogMsg(logLvl, scope, (int)MessageOps.MsgId.WORKFLOW_CANCELLED_FOR_TIMEOUT_RES, "Workflow '{0}' failed: Required resources '{1}' could not be locked."));
-            LogMsgs.Add(new LogMsg(logLvl, scope, (int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, "Workflow '{0}' failed while performing activity '{1}': Unexpected exception."));
-            logLvl = LogLevel.INFO;
-            LogMsgs.Add(new LogMsg(logLvl, scope, (int)MessageOps.MsgId.BEGIN_WORKFLOW, "Begin workflow '{0}'."));
-            LogMsgs.Add(new LogMsg(logLvl, scope, (int)MessageOps.MsgId.END_WORKFLOW, "End workflow '{0}'."));
-            LogMsgs.Add(new LogMsg(logLvl, scope, (int)MessageOps.MsgId.WORKFLOW_FAILED_BY_ACTIVITY, "Workflow '{0}' failed: Activity '{1}' was unsuccessful.{2}"));
+            LogMsgs.Add(new LogMsg(logLvl, scope, (int)WorkflowResult.ResultCodes.WorkflowFailedToLockResources, "Workflow '{0}' failed: Required resources '{1}' could not be locked."));
+            LogMsgs.Add(new LogMsg(logLvl, scope, (int)WfGeneral.Errs.UnexpectedException, "Workflow '{0}' failed while performing activity '{1}': Unexpected exception."));
+            logLvl = LogLevel.Info;
+            LogMsgs.Add(new LogMsg(logLvl, scope, (int)WfGeneral.Info.BeginWf, "Begin workflow '{0}'."));
+            LogMsgs.Add(new LogMsg(logLvl, scope, (int)WfGeneral.Info.EndWf, "End workflow '{0}'."));
+            LogMsgs.Add(new LogMsg(logLvl, scope, (int)WfGeneral.Info.ActivityFailed, "Workflow '{0}' failed: Activity '{1}' was unsuccessful.{2}"));
         }
 
         //<Section> USED By Workflows Only  -- Start
@@ -287,7 +291,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             WorkflowResult.ResultCodes wfResult=WorkflowResult.ResultCodes.Success;
 
             //Begin Workflow
-            Logger.Instance.Log((int)MessageOps.MsgId.BEGIN_WORKFLOW, Name);
+            Logger.Instance.Log((int)WfGeneral.Info.BeginWf, Name);
 
             //Lock the sub-systems. 
             if (SSList!=null && !Instr.LockSubsys(SSList, this.Name, lockTimeOut))
@@ -302,7 +306,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 }
                 strResource = strResource.Trim(new char[] { ',' });
-                Logger.Instance.Log((int)MessageOps.MsgId.WORKFLOW_CANCELLED_FOR_TIMEOUT_RES, Name, strResource);
+                Logger.Instance.Log((int)WorkflowResult.ResultCodes.WorkflowFailedToLockResources, Name, strResource);
                 wfResult = WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
 
                 //End Workflow
@@ -340,7 +344,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     string strSubsysStatus = ScannerMgr.StatusInfoMgr.GetSubsysStatusItemInfoString(strFailedCompName, false);
                     strStatusInfo = string.Format(" [The LastErrorByteCode '{0}' indicated a fileure on '{1}'. Available status info: {2}]", Instr.LastErrorByteCode, strFailedCompName, strSubsysStatus);
                 }
-                Logger.Instance.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_BY_ACTIVITY, this.Name, this.ActivityName, strStatusInfo);
+                Logger.Instance.Log((int)WfGeneral.Info.ActivityFailed, this.Name, this.ActivityName, strStatusInfo);
                 return false;
             }
         }

@@ -2,13 +2,12 @@ using System;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.UtilLib;
+using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-/* AU = Action Uid; WFU = Workflow Uid */
-using AU=Agilent.MicroArrayScanner.UtilLib.Lexicon.Action.Uid;
-using WFU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
 
 
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -18,7 +17,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
     public class ShutDownLasers:ScannerWorkflow
     {
         public ShutDownLasers(ScannerMgrClass scannerMgr)
-            : base(WFU.ShutDownLasers, scannerMgr)
+            : base(SS.SSShutDownLasersWf, scannerMgr)
         {
         }
 
@@ -29,15 +28,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 BeginWorkflow(null, 0);
                 // Lasers cast below fail with InvalidCastException if the instrument returns
                 // another type; that exception is caught and logged as unexpected.
-                ActivityName = ScannerMgr.Instrument.GetFullName(AU.Laser.TurnOffLasers);
+                ActivityName = ScannerMgr.Instrument.GetFullName(SS.SSShutDownLasers);
                 ((Lasers)ScannerMgr.Instrument.RedLaser).Standby();
                 ((Lasers)ScannerMgr.Instrument.GreenLaser).Standby();
 
             }
             catch (Exception e)
             {
-                WfResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.UnexpectedError;
-                ScannerException.Log((int)UtilLib.LogMsg.MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, ActivityName);
+                WfResult = WorkflowResult.ResultCodes.UnexpectedError;
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, ActivityName);
             }
             finally
             {

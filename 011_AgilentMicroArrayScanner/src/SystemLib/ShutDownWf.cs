@@ -1,15 +1,11 @@
 using System;
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.UtilLib.Enums;
-using Agilent.MicroArrayScanner.UtilLib.Config;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
 using Agilent.MicroArrayScanner.LogLib;
-using ACU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.Uid;
-using WFU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
 
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -19,7 +15,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
     public class ShutdownWf: ScannerWorkflow
     {
         public ShutdownWf(ScannerMgrClass scannerMgr)
-            : base(WFU.Shutdown, scannerMgr)
+            : base(SS.SSShutdownWf, scannerMgr)
         {
         }
         
@@ -32,7 +28,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 // The activity is named after turning off the lasers, so a failure anywhere in the
                 // system shutdown is logged under that step.
-                ActivityName = Instr.GetFullName(ACU.Laser.TurnOffLasers);
+                ActivityName = Instr.GetFullName(SS.SSShutDownLasers);
                 // Only the result code is recorded here; the workflow itself does no cleanup after
                 // shutdown.
                 CheckActivity(ScannerMgr.Instrument.ShutdownSystem(this.WfMessages,ScannerMgr));
@@ -40,7 +36,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             catch (Exception e)
             {
                 WfResult = WorkflowResult.ResultCodes.UnexpectedError;
-                ScannerException.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, ActivityName);
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, ActivityName);
             }
             finally
             {

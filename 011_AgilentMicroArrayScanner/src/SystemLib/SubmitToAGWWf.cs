@@ -27,7 +27,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <param name="scan">Scan with image files and XML. Objects contain file names.  Objects cannot be null.</param>
         /// <param name="scannerMgr">Reference to the ScannerMgr object.</param>
         public SubmitToAGWWf(ScanClass scan, ScannerMgrClass scannerMgr)
-            : base(Lex.SS.SubmitToAGW, scannerMgr)
+            : base(Lex.SS.SSSubmitSlotWf, scannerMgr)
         {
             m_Scan = scan;
         }
@@ -59,7 +59,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // checked or kept.
                 WfResult = Lex.Workflow.WorkflowResult.ResultCodes.UnexpectedError;
 
-                ScannerException.Log(LogMsgIndex.Error_WorkflowFailed, ex, Name, ActivityName);
+                ScannerException.Log((int)Lex.Workflow.General.Errs.UnexpectedException, ex, Name, ActivityName);
             }
             #endregion
             #region Finally

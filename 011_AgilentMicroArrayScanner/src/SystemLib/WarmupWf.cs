@@ -1,15 +1,11 @@
 using System;
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.UtilLib.Enums;
-using Agilent.MicroArrayScanner.UtilLib.Config;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
 using Agilent.MicroArrayScanner.LogLib;
-using ACU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.Uid;
-using WFU = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.Uid;
 
+using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -18,7 +14,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
     public class WarmupWf : ScannerWorkflow
     {
         public WarmupWf(ScannerMgrClass scannerMgr)
-            : base(WFU.Warmup, scannerMgr)
+            : base(SS.SSWarmupWf, scannerMgr)
         {
         }
 
@@ -31,7 +27,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 // The activity is named after turning on the available lasers, so logs for this
                 // step show that name rather than a warmup name.
-                ActivityName = Instr.GetFullName(ACU.Laser.TurnOnAvailableLasers);
+                ActivityName = Instr.GetFullName(SS.SSStartLasers);
                 // CheckActivity maps a warning to success and a user abort to ScanSlotCancelled.
                 CheckActivity(ScannerMgr.Instrument.WarmupLasers(this.WfMessages));
                
@@ -39,7 +35,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             catch (Exception e)
             {
                 WfResult = WorkflowResult.ResultCodes.UnexpectedError;
-                ScannerException.Log((int)MessageOps.MsgId.WORKFLOW_FAILED_UNEXPECTEDLY, e, Name, ActivityName);
+                ScannerException.Log((int)WfGeneral.Errs.UnexpectedException, e, Name, ActivityName);
             }
             finally
             {
