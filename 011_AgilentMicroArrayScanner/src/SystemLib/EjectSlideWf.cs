@@ -68,7 +68,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				
 				if (WfResult != Lex.Workflow.WorkflowResult.ResultCodes.Success)
 					return; // Resources not available.
-			    Slot.CurState = SlotStateType.EjectingSlide;
+			    Slot.CurState = SlotStateType.SLOT_EJECTING;
 
 				#region Eject slide and set result
 				// Do the activity
@@ -96,7 +96,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     // line is written here.
                     if (m_PreviousWFResult == Lex.Workflow.WorkflowResult.ResultCodes.Success)
                     {
-                        Slot.CurState = SlotStateType.Done;
+                        Slot.CurState = SlotStateType.SLOT_COMPLETE;
                     }
                     else
                     {
@@ -115,11 +115,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
                                                 Slot.SlotNum, DateTime.Now.ToString(Logger.ScanLogPaneDateTimeFormat));
                         if (m_PreviousWFResult == Lex.Workflow.WorkflowResult.ResultCodes.ScanSlotCancelled)
                         {
-                            Slot.CurState = SlotStateType.Cancelled;
+                            Slot.CurState = SlotStateType.SLOT_CANCELLED;
                         }
                         else if (m_PreviousWFResult != Lex.Workflow.WorkflowResult.ResultCodes.Success)
                         {
-                            Slot.CurState = SlotStateType.Failed;
+                            Slot.CurState = SlotStateType.SLOT_ERROR;
                         }
                         // Log messages are output here only for slots that were not scanned.
                         if (!Slot.IsScanned)
@@ -128,7 +128,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 }
                 else
                 {
-                    Slot.CurState = SlotStateType.Failed;
+                    Slot.CurState = SlotStateType.SLOT_ERROR;
                 }
 
                 // Runs last, after the slot state is set, on every path including a failed lock.

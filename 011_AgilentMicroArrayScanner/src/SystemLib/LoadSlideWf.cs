@@ -113,7 +113,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				
 				if (WfResult != Lex.Workflow.WorkflowResult.ResultCodes.Success)
 					return; // Resources not available.
-				Slot.CurState = SlotStateType.LoadingSlot;
+				Slot.CurState = SlotStateType.SLOT_LOADING;
 
 		     	#region Load slide and set workflow result
 				// Start scanner calibration while the slide is being loaded.

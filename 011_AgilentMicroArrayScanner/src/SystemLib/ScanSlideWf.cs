@@ -118,7 +118,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					return; // Resources not available.
 			    // Set only after the lock is held, so a lock failure leaves the slot's previous
 			    // state unchanged.
-			    Slot.CurState = SlotStateType.ScanningSlide;
+			    Slot.CurState = SlotStateType.SLOT_SCANNING;
                 
 				Lex.Activity.ActivityResult.ResultCodes result = Lex.Activity.ActivityResult.ResultCodes.Success;
 

@@ -11,10 +11,11 @@ using System.Threading;
 using System.Reflection;
 using System.Diagnostics;
 using Agilent.MicroArrayScanner.LogLib;
-using Agilent.MicroArrayScanner.UILib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.CommLib;
+using ScriptLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.Script;
+using StateInfo = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.StateInfo;
 using LexNS = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using FastStageNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
 using SlowStageNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage;
@@ -292,11 +293,11 @@ namespace Agilent.MicroArrayScanner.Script
             // differently, such as "public void Run ()", fails them even though it would compile.
             if (!script.Contains("public void Run()"))
             {
-                throw new ScannerException((int)LMI.LMI_SCRIPT_COMPILE_NO_RUN_METHOD);
+                throw new ScannerException((int)ScriptLex.Errs.RunFunctionMissing);
             }
             if (!script.Contains("public void Setup("))
             {
-                throw new ScannerException((int)LMI.LMI_SCRIPT_COMPILE_NO_SETUP_METHOD);
+                throw new ScannerException((int)ScriptLex.Errs.SetupFunctionMissing);
             }
             sLibFolder = AppDomain.CurrentDomain.BaseDirectory;
             parms.IncludeDebugInformation = true;
@@ -333,7 +334,7 @@ namespace Agilent.MicroArrayScanner.Script
             Type[] objs = CompileResults.CompiledAssembly.GetTypes();
             if (objs.Count<Type>() == 0)
             {
-                throw new ScannerException((int)LMI.LMI_SCRIPT_COMPILE_NO_CLASS_DECL);
+                throw new ScannerException((int)ScriptLex.Errs.NoTypesInScript);
             }
             m_CompiledAssembly = CompileResults.CompiledAssembly;
         }
@@ -428,7 +429,7 @@ namespace Agilent.MicroArrayScanner.Script
                 startTime = DateTime.Now;
                 make = Type.GetMethod("Run");
                 funcName = make.DeclaringType.Name;
-                Logger.Instance.Log((uint)LMI.LMI_BEGIN_SCRIPT, funcName);
+                Logger.Instance.Log((int)ScriptLex.Info.StartScript, funcName);
                 //--------------------------------------------------
                 // Call the Run Method here
                 //--------------------------------------------------
@@ -436,7 +437,7 @@ namespace Agilent.MicroArrayScanner.Script
             }
             catch (ThreadAbortException)
             {
-                Logger.Instance.Log((uint)LMI.LMI_SCRIPT_STOPPED_BY_USER, funcName);
+                Logger.Instance.Log((int)ScriptLex.Info.StopScript, funcName);
                 Thread.ResetAbort();
             }
             catch (Exception exc)
@@ -455,7 +456,7 @@ namespace Agilent.MicroArrayScanner.Script
                 // logged again here.
                 if (excToReport.GetType() != typeof(ScannerException))
                 {
-                    Logger.Instance.Log((uint)LMI.LMI_SCRIPT_UNHANDLED_EXCEPTION, excToReport.Message);
+                    Logger.Instance.Log((int)ScriptLex.Errs.ScriptException, excToReport.Message);
                 }
             }
             finally
@@ -488,7 +489,7 @@ namespace Agilent.MicroArrayScanner.Script
                     m_EndOfRunCallbackEvt.Set();
                 }
 
-                Logger.Instance.Log((uint)LMI.LMI_END_SCRIPT, funcName);
+                Logger.Instance.Log((int)ScriptLex.Info.EndScript, funcName);
             }
         }
 
@@ -525,18 +526,20 @@ namespace Agilent.MicroArrayScanner.Script
         [ScannerMethod(LogMsgBuilder=true)]
         public static void BuildLogMsgs()
         {
-            LogMsg.LogScope scope = (LogMsg.LogScope)((uint)LM.L_SCRIPT_ENGINE);
-            LogMsg.LogLevel information = LogMsg.LogLevel.LOGLEVEL_INFORMATION;
+            LogMsg.LogScope scope = LogMsg.LogScope.Script;
+            LogMsg.LogLevel information = LogMsg.LogLevel.Info;
 
-            LogMsgs.Add(new LogMsg(information, scope, (uint)LMI.LMI_BEGIN_SCRIPT, "Beginning script execution [script object name = '{0}']."));
-            LogMsgs.Add(new LogMsg(information, scope, (uint)LMI.LMI_END_SCRIPT, "Script execution complete [script object name = '{0}']."));
-            LogMsgs.Add(new LogMsg(information, scope, (uint)LMI.LMI_SCRIPT_STOPPED_BY_USER, "Script stopped by user [script object name = '{0}']."));
+            LogMsgs.Add(new LogMsg(information, scope, (int)ScriptLex.Info.StartScript, "Beginning script execution [script object name = '{0}']."));
+            LogMsgs.Add(new LogMsg(information, scope, (int)ScriptLex.Info.EndScript, "Script execution complete [script object name = '{0}']."));
+            LogMsgs.Add(new LogMsg(information, scope, (int)ScriptLex.Info.StopScript, "Script stopped by user [script object name = '{0}']."));
 
-            LogMsg.LogLevel exception = LogMsg.LogLevel.LOGLEVEL_EXCEPTION;
-            LogMsgs.Add(new LogMsg(exception, scope, (uint)LMI.LMI_SCRIPT_COMPILE_NO_RUN_METHOD, "Compile error: The script does not contain a Run method."));
-            LogMsgs.Add(new LogMsg(exception, scope, (uint)LMI.LMI_SCRIPT_COMPILE_NO_SETUP_METHOD, "Compile error: The script does not contain a Setup method."));
-            LogMsgs.Add(new LogMsg(exception, scope, (uint)LMI.LMI_SCRIPT_COMPILE_NO_CLASS_DECL, "Compile error: The script does not contain a Class declaration."));
-            LogMsgs.Add(new LogMsg(exception, scope, (uint)LMI.LMI_SCRIPT_UNHANDLED_EXCEPTION, "Exception during script execution.\r\n\r\n{0}"));
+            LogMsg.LogLevel exception = LogMsg.LogLevel.Error;
+            LogMsgs.Add(new LogMsg(exception, scope, (int)ScriptLex.Errs.RunFunctionMissing, "Compile error: The script does not contain a Run method."));
+            LogMsgs.Add(new LogMsg(exception, scope, (int)ScriptLex.Errs.SetupFunctionMissing, "Compile error: The script does not contain a Setup method."));
+            LogMsgs.Add(new LogMsg(exception, scope, (int)ScriptLex.Errs.NoTypesInScript, "Compile error: The script does not contain a Class declaration."));
+            LogMsgs.Add(new LogMsg(exception, scope, (int)ScriptLex.Errs.ScriptException, "Exception during script execution.\r\n\r\n{0}"));
+            LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, scope, (int)StateInfo.Info.LaserTempBadReading, "Laser temperature reading {0:F2} discarded (average {1:F2})."));
+            LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, scope, (int)StateInfo.Errs.LaserTempTooManyBadReadings, "Too many bad laser temperature readings: the reading history was restarted."));
         }
         #endregion
 
@@ -859,7 +862,7 @@ namespace Agilent.MicroArrayScanner.Script
                 // but are no longer logged.
                 if (NeedLogBadReading)
                 {
-                    Logger.Instance.Log((uint)LMI.LMI_LASER_READING_BAD, newTempStatus, AverageTemp);
+                    Logger.Instance.Log((int)StateInfo.Info.LaserTempBadReading, newTempStatus, AverageTemp);
                 }
                 DiscardCount++;
                 TotalDiscards++;
@@ -887,7 +890,7 @@ namespace Agilent.MicroArrayScanner.Script
                 if (DiscardCount > m_MaxStatusDiscarded)
                 {
                     TotalMaxDiscards++;
-                    Logger.Instance.Log((uint)LMI.LMI_LASER_RANGE_INVALID);
+                    Logger.Instance.Log((int)StateInfo.Errs.LaserTempTooManyBadReadings);
 
                     NeedLogBadReading = false;
                     // After clearing, AverageCount is 0. The method returns the -100 sentinel
