@@ -85,7 +85,7 @@ namespace Agilent.MicroArrayScanner.CommLib
                 m_Status = HWStatus.Instance;
 
                 // Subscribe to DSP_READY
-                m_StatusEvent = m_Status.Subscribe(SS.DSPReady, null);
+                m_StatusEvent = m_Status.Subscribe(SS.SSHostInterop, null);
 
                 // Initialize a local container for the status
                 m_LocalStatus = new Status();

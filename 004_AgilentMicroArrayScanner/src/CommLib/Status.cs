@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.LogLib;
+using Errs = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.Status.Errs;
 
 namespace Agilent.MicroArrayScanner.CommLib
 {
@@ -32,12 +33,12 @@ namespace Agilent.MicroArrayScanner.CommLib
             if (!m_Lex.ContainsByteCode(byteCode))
             {
                 throw new ScannerException(
-                        (int)Errors.UnknownByteCode, byteCode);
+                        (int)Errs.NotLexiconEntry, byteCode);
             }
             if (!BufferMap.ContainsKey(byteCode))
             {
                 throw new ScannerException(
-                        (int)Errors.ByteCodeNotStatusValue,
+                        (int)Errs.NotStatusItem,
                         m_Lex[byteCode].FQName);
             }
             // The top two bits of the code's low byte give the value type: 00 is int, 01 (0x40) is
@@ -45,7 +46,7 @@ namespace Agilent.MicroArrayScanner.CommLib
             if ((BitConverter.GetBytes(byteCode)[0] & 0xC0) != 0x00)
             {
                 throw new ScannerException(
-                        (int)Errors.EnumNotIntType,
+                        (int)Errs.NotInt,
                         m_Lex[byteCode].FQName);
             }
             int statusBufferLoc = BufferMap[byteCode];
@@ -57,18 +58,18 @@ namespace Agilent.MicroArrayScanner.CommLib
             if (!m_Lex.ContainsByteCode(byteCode))
             {
                 throw new ScannerException(
-                        (int)Errors.UnknownByteCode, byteCode);
+                        (int)Errs.NotLexiconEntry, byteCode);
             }
             if (!BufferMap.ContainsKey(byteCode))
             {
                 throw new ScannerException(
-                        (int)Errors.ByteCodeNotStatusValue,
+                        (int)Errs.NotStatusItem,
                         m_Lex[byteCode].FQName);
             }
             if ((BitConverter.GetBytes(byteCode)[0] & 0xC0) != 0x40)
             {
                 throw new ScannerException(
-                        (int)Errors.EnumNotFloatType,
+                        (int)Errs.NotFloat,
                         m_Lex[byteCode].FQName);
             }
             int statusBufferLoc = BufferMap[byteCode];
@@ -80,18 +81,18 @@ namespace Agilent.MicroArrayScanner.CommLib
             if (!m_Lex.ContainsByteCode(byteCode))
             {
                 throw new ScannerException(
-                        (int)Errors.UnknownByteCode, byteCode);
+                        (int)Errs.NotLexiconEntry, byteCode);
             }
             if (!BufferMap.ContainsKey(byteCode))
             {
                 throw new ScannerException(
-                        (int)Errors.ByteCodeNotStatusValue,
+                        (int)Errs.NotStatusItem,
                         m_Lex[byteCode].FQName);
             }
             if ((BitConverter.GetBytes(byteCode)[0] & 0xC0) != 0x80)
             {
                 throw new ScannerException(
-                        (int)Errors.EnumNotUIntType,
+                        (int)Errs.NotBitField,
                         m_Lex[byteCode].FQName);
             }
             int statusBufferLoc = BufferMap[byteCode];
@@ -136,15 +137,15 @@ namespace Agilent.MicroArrayScanner.CommLib
             const LogMsg.LogScope pc = LogMsg.LogScope.PC;
             const LogMsg.LogLevel logLevel = LogMsg.LogLevel.Log;
 
-            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errors.UnknownByteCode,
+            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errs.NotLexiconEntry,
                 "Read status value failed: Requested bytecode '{0}' is not a lexicon entry."));
-            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errors.ByteCodeNotStatusValue,
+            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errs.NotStatusItem,
                 "Read status value failed: Requested lexicon entry '{0}' is not a status value."));
-            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errors.EnumNotIntType,
+            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errs.NotInt,
                 "Read integer status value failed: Requested lexicon entry '{0}' is not an integer value."));
-            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errors.EnumNotFloatType,
+            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errs.NotFloat,
                 "Read float status value failed: Requested lexicon entry '{0}' is not a floating point value."));
-            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errors.EnumNotUIntType,
+            LogMsgs.Add(new LogMsg(logLevel, pc, (int)Errs.NotBitField,
                 "Read bitfield status value failed: Requested lexicon entry '{0}' is not a bitfield value."));
         }
     }
