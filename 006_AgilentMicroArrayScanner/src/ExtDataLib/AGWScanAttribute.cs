@@ -1,5 +1,4 @@
 using System;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
 
 namespace Agilent.MicroArrayScanner.ExtDataLib
 {

@@ -1,4 +1,4 @@
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
+using static Agilent.MicroArrayScanner.UtilLib.LogMsg;
 
 namespace Agilent.MicroArrayScanner.ExtDataLib
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Agilent.MicroArrayScanner.ExtDataLib;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
 
 namespace Agilent.MicroArrayScanner.ExtDataLib
 {
