@@ -367,5 +367,45 @@ namespace Agilent.MicroArrayScanner.ExtDataLib
         }
 
         #endregion
+
+        /// <summary>
+        /// Constructs the log messages of the external data links (FileDataLink and
+        /// SimpleDataLink log the same codes).</summary>
+        [ScannerMethod(LogMsgBuilder = true)]
+        public static void BuildLogMsgs()
+        {
+            const LogMsg.LogScope scope = LogMsg.LogScope.Library;
+
+            LogMsg.LogLevel level = LogMsg.LogLevel.Info;
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.Authenticate, "Authenticating user '{1}' at data server '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.GetAllScanProtocols, "Getting all scan protocols into '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.GetAllScanRegions, "Getting all scan regions into '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.GetAllChipPackages, "Getting all chip packages into '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.CreateScanProtocol, "Creating scan protocol '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.UpdateScanProtocol, "Updating scan protocol '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.LockScanProtocol, "Locking scan protocol '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.LockScanRegion, "Locking scan region '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.CreateScanRegion, "Creating scan region '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.UpdateScanRegion, "Updating scan region '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.RemoveScanProtocol, "Removing scan protocol '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.RemoveScanRegion, "Removing scan region '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.AnnotateSamples, "Annotating samples '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.GetByBarcode, "Getting barcode information for '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.SendResults, "Sending scan results of barcode '{0}'."));
+
+            level = LogMsg.LogLevel.Error;
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.GetAllScanProtocolsFailed, "Get all scan protocols failed."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.GetAllScanRegionsFailed, "Get all scan regions failed."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.GetAllChipPackagesFailed, "Get all chip packages failed."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanProtocolNotFound, "{0} scan protocol '{1}' failed: Protocol not found."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanProtocolAlreadyExists, "Create scan protocol '{0}' failed: A protocol with the same name already exists."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.AgilentScanProtocol, "{0} scan protocol '{1}' failed: Agilent protocols cannot be changed."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanProtocolLocked, "{0} scan protocol '{1}' failed: Protocol is locked."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanRegionNotFound, "{0} scan region '{1}' failed: Region not found."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanRegionAlreadyExists, "Create scan region '{0}' failed: A region with the same name already exists."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.AgilentScanRegion, "{0} scan region '{1}' failed: Agilent regions cannot be changed."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanRegionLocked, "{0} scan region '{1}' failed: Region is locked."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanRegionUsedByProtocol, "Change scan region '{0}' failed: Region is used by protocol '{1}'."));
+        }
     }
 }
