@@ -119,9 +119,10 @@ namespace Agilent.MicroArrayScanner.CommLib
 
                     int bCode = 0;
                     int bLoc = 0;
-                    // The incoming status is a run of 8-byte code/value pairs. Codes that are not
-                    // in the map are skipped, and only the 4 value bytes are copied into the slot.
-                    for (int bytePos = 0; bytePos < latestStatus.Length; bytePos += 2 * sizeof(int))
+                    // The incoming status is a run of 8-byte code/value pairs, as many as the atom
+                    // carries (the reader's buffer is reused and longer). Codes that are not in
+                    // the map are skipped, and only the 4 value bytes are copied into the slot.
+                    for (int bytePos = 0; bytePos < m_lastScanAtom.Length * 4 - ScanAtom.HeaderLen; bytePos += 2 * sizeof(int))
                     {
                         bCode = BitConverter.ToInt32(latestStatus, bytePos);
                         if (m_BufferMap.ContainsKey(bCode))
