@@ -1,98 +1,122 @@
-// Byte codes the scanner stand-in reads and reports (layout: subsystem << 16 | package << 8 | index;
-// floats at index 0x40+, bit words at 0x80+). Each names its entry in the host's lexicon (UtilLib).
+// Byte codes the scanner stand-in reads and reports, taken from the host's lexicon (UtilLib).
+using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using Cas = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette;
+using Daq = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
+using Mon = Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor;
+
 namespace ScannerStandIn
 {
     /// <summary>One motor axis: its mode word, the mode values the host sets and the position words.</summary>
     internal class Axis
     {
-        public string Name;
         public int Mode, Uninit, Home, Move, Hold, OpenLoop;
         public int CurPos, EncPos, TargetPos;
     }
 
     internal static class Codes
     {
-        // DSP.Status.CommandSync: the acknowledgement of the last command.
-        public const int LastCmdID = 0x7E010001;
-        public const int LastCmdResult = 0x7E010002;
-        // DSP.Status.InitStatus.isDSPInitialized
-        public const int DspInitialized = 0x7E010601;
+        public const int LastCmdID = (int)Lex.DSP.Status.CommandSync.LastCmdID;
+        public const int LastCmdResult = (int)Lex.DSP.Status.CommandSync.LastCmdResult;
+        public const int DspInitialized = (int)Lex.DSP.Status.InitStatus.isDSPInitialized;
 
-        // Monitor board presence words and the values the host compares them with.
+        // Board presence words and the values the host compares them with.
         public static readonly int[,] Boards =
         {
-            { 0x7F830002, 0x7F870101 },     // driver board present
-            { 0x7F840002, 0x7F870103 },     // autofocus board
-            { 0x7F850002, 0x7F870104 },     // aux board
-            { 0x7F860002, 0x7F870102 },     // Monitor.DriverBoardStatus.DriverBoardDetect
+            { (int)Mon.PSDBoardStatus.PSD2BoardStatusMonitors.PSDBoardDetect, (int)Mon.BoardInfo.BoardStatusResult.PSDBoard },
+            { (int)Mon.ALBoardsStatus.AL2BoardsStatusMonitors.AutoLoaderBoardDetect, (int)Mon.BoardInfo.BoardStatusResult.ALBoard },
+            { (int)Mon.LaserBoardStatus.Laser2BoardStatusMonitors.LaserBoardDetect, (int)Mon.BoardInfo.BoardStatusResult.LaserBoard },
+            { (int)Mon.DriverBoardStatus.Driver2BoardStatusMonitors.DriverBoardDetect, (int)Mon.BoardInfo.BoardStatusResult.DriverBoard },
         };
-        public const int DriverHardwareRevision = 0x7F860283;   // bits 22:20 = revision
-        public const int LaserCurrentDraw = 0x7F850282;
+        public const int DriverHardwareRevision = (int)Mon.DriverBoardStatus.DriverBoardStatusMonitors.Driver_HardwareRevision;
+        public const int LaserCurrentDraw = (int)Mon.LaserBoardStatus.LaserBoardStatusMonitors.Laser_DiodeCurrentGreen;
 
-        public static readonly Axis FastStage = new Axis { Name = "FastStage", Mode = 0x02010201,
-            Uninit = 0x02010301, Home = 0x02010302, Move = 0x02010303, Hold = 0x02010306, OpenLoop = 0x02010307,
-            CurPos = 0x02010B41, TargetPos = 0x02010B42 };
-        public static readonly Axis SlowStage = new Axis { Name = "SlowStage", Mode = 0x02020301,
-            Uninit = 0x02020401, Home = 0x02020402, Move = 0x02020403, Hold = 0x02020405, OpenLoop = 0x02020406,
-            CurPos = 0x02020B41, EncPos = 0x02020B42, TargetPos = 0x02020B43 };
-        public static readonly Axis AutoFocus = new Axis { Name = "AutoFocus", Mode = 0x02030401,
-            Uninit = 0x02030501, Home = 0x02030502, Move = 0x02030503, Hold = 0x02030506, OpenLoop = 0x02030507,
-            CurPos = 0x02030D41, TargetPos = 0x02030D42 };
-        public static readonly Axis Cassette = new Axis { Name = "Cassette", Mode = 0x03010101,
-            Uninit = 0x03010201, Home = 0x03010202, Move = 0x03010203, Hold = 0x03010204, OpenLoop = 0x03010205,
-            CurPos = 0x03010F41, EncPos = 0x03010F42, TargetPos = 0x03010F43 };
-        public static readonly Axis Loader = new Axis { Name = "Loader", Mode = 0x03020101,
-            Uninit = 0x03020201, Home = 0x03020202, Move = 0x03020203, Hold = 0x03020204, OpenLoop = 0x03020205,
-            CurPos = 0x03020A41, EncPos = 0x03020A42, TargetPos = 0x03020A43 };
-        public static readonly Axis Door = new Axis { Name = "Door", Mode = 0x03030101,
-            Uninit = 0x03030201, Home = 0x03030202, Move = 0x03030203, Hold = 0x03030204, OpenLoop = 0x03030205,
-            CurPos = 0x03030A41, EncPos = 0x03030A42, TargetPos = 0x03030A43 };
+        public static readonly Axis FastStage = new Axis { Mode = (int)Lex.Motor.FastStage.Mode.Mode,
+            Uninit = (int)Lex.Motor.FastStage.Modes.ModeUninitialized, Home = (int)Lex.Motor.FastStage.Modes.ModeHome,
+            Move = (int)Lex.Motor.FastStage.Modes.ModeMove, Hold = (int)Lex.Motor.FastStage.Modes.ModeHold,
+            OpenLoop = (int)Lex.Motor.FastStage.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.Motor.FastStage.MoveParams.CurrentPosition, TargetPos = (int)Lex.Motor.FastStage.MoveParams.TargetPosition };
+        public static readonly Axis SlowStage = new Axis { Mode = (int)Lex.Motor.SlowStage.Mode.Mode,
+            Uninit = (int)Lex.Motor.SlowStage.Modes.ModeUninitialized, Home = (int)Lex.Motor.SlowStage.Modes.ModeHome,
+            Move = (int)Lex.Motor.SlowStage.Modes.ModeMove, Hold = (int)Lex.Motor.SlowStage.Modes.ModeHold,
+            OpenLoop = (int)Lex.Motor.SlowStage.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.Motor.SlowStage.MoveParams.MotorCurrentPosition, EncPos = (int)Lex.Motor.SlowStage.MoveParams.EncoderPosition,
+            TargetPos = (int)Lex.Motor.SlowStage.MoveParams.TargetPosition };
+        public static readonly Axis AutoFocus = new Axis { Mode = (int)Lex.Motor.AutoFocus.Mode.Mode,
+            Uninit = (int)Lex.Motor.AutoFocus.Modes.ModeUninitialized, Home = (int)Lex.Motor.AutoFocus.Modes.ModeHome,
+            Move = (int)Lex.Motor.AutoFocus.Modes.ModeMove, Hold = (int)Lex.Motor.AutoFocus.Modes.ModeHold,
+            OpenLoop = (int)Lex.Motor.AutoFocus.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.Motor.AutoFocus.MoveParams.CurrentPosition, TargetPos = (int)Lex.Motor.AutoFocus.MoveParams.TargetPosition };
+        public static readonly Axis Cassette = new Axis { Mode = (int)Cas.Mode.Mode,
+            Uninit = (int)Cas.Modes.ModeUninitialized, Home = (int)Cas.Modes.ModeHome, Move = (int)Cas.Modes.ModeMove,
+            Hold = (int)Cas.Modes.ModeHold, OpenLoop = (int)Cas.Modes.ModeOpenLoop,
+            CurPos = (int)Cas.MoveParams.CurrentPosition, EncPos = (int)Cas.MoveParams.EncoderPosition, TargetPos = (int)Cas.MoveParams.TargetPosition };
+        public static readonly Axis Loader = new Axis { Mode = (int)Lex.AutoLoader.Loader.Mode.Mode,
+            Uninit = (int)Lex.AutoLoader.Loader.Modes.ModeUninitialized, Home = (int)Lex.AutoLoader.Loader.Modes.ModeHome,
+            Move = (int)Lex.AutoLoader.Loader.Modes.ModeMove, Hold = (int)Lex.AutoLoader.Loader.Modes.ModeHold,
+            OpenLoop = (int)Lex.AutoLoader.Loader.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.AutoLoader.Loader.MoveParams.CurrentPosition, EncPos = (int)Lex.AutoLoader.Loader.MoveParams.EncoderPosition,
+            TargetPos = (int)Lex.AutoLoader.Loader.MoveParams.TargetPosition };
+        public static readonly Axis Door = new Axis { Mode = (int)Lex.AutoLoader.Door.Mode.Mode,
+            Uninit = (int)Lex.AutoLoader.Door.Modes.ModeUninitialized, Home = (int)Lex.AutoLoader.Door.Modes.ModeHome,
+            Move = (int)Lex.AutoLoader.Door.Modes.ModeMove, Hold = (int)Lex.AutoLoader.Door.Modes.ModeHold,
+            OpenLoop = (int)Lex.AutoLoader.Door.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.AutoLoader.Door.MoveParams.CurrentPosition, EncPos = (int)Lex.AutoLoader.Door.MoveParams.EncoderPosition,
+            TargetPos = (int)Lex.AutoLoader.Door.MoveParams.TargetPosition };
         public static readonly Axis[] Axes = { FastStage, SlowStage, AutoFocus, Cassette, Loader, Door };
 
-        // Motor.FastStage.GeneralParams: the travel the host checks after homing.
-        public const int FSHighMotionLimit = 0x02011443;
-        public const int FSLowMotionLimit = 0x02011444;
-        public const int FSTravelRange = 0x02011445;
+        // the travel the host checks after homing the fast stage
+        public const int FSHighMotionLimit = (int)Lex.Motor.FastStage.GeneralParams.HighMotionLimit;
+        public const int FSLowMotionLimit = (int)Lex.Motor.FastStage.GeneralParams.LowMotionLimit;
+        public const int FSTravelRange = (int)Lex.Motor.FastStage.GeneralParams.TravelRange;
 
-        // AutoLoader.Door: motion limits (general params) and the door-closed sensor (bit 30).
-        public const int DoorLowMotionLimit = 0x03031144;
-        public const int DoorSensors = 0x03031282;
+        public const int DoorLowMotionLimit = (int)Lex.AutoLoader.Door.GeneralParams.LowMotionLimit;
+        public const int DoorSensors = (int)Lex.AutoLoader.Door.DoorSensors.DoorClosedSensor;
         public const uint DoorClosedBit = 1u << 30;
 
-        // AutoLoader.Cassette: slot sensors (bits 23..0 = slots 1..24, bits 31..24 = 0xAA pattern),
-        // auxiliary mode (Cmd+Status) and its idle value, scanned barcode count, barcode commands.
-        public const int SlotSensors = 0x03011F85;
+        /// <summary>
+        /// Not in the lexicon yet: the loader's and the cassette's own door-closed words (host
+        /// names Lxc.SnStage.StageDoorSensors and Lexicon.Comm.Sensors.Sensors, bit 30), reported
+        /// closed always, as the host moves those axes with the door open.
+        /// </summary>
+        public static readonly int[] LoaderCassetteDoorWords = { 0x03021286, 0x03011F87 };
+
+        // slot sensors: bits 23..0 = slots 1..24, bits 31..24 = the 0xAA validity pattern
+        public const int SlotSensors = (int)Cas.CassetteSensors.SlotSensors;
         public const uint SlotPattern = 0xAA000000;
-        public const int AuxiliaryMode = 0x03010501;
-        public const int AuxiliaryModeIdle = 0x03010601, AuxiliaryModeCalibration = 0x03010603;
-        public const int ScannedBarcodes = 0x03010502;
-        public const int BarcodeCmdsClass = 0x030111;
+        public const int AuxiliaryMode = (int)Cas.AuxiliaryMode.AuxiliaryMode;
+        public const int AuxiliaryModeIdle = (int)Cas.AuxiliaryModes.AuxiliaryModeIdle;
+        public const int AuxiliaryModeCalibration = (int)Cas.AuxiliaryModes.AuxiliaryModeCalibration;
+        public const int ScannedBarcodes = (int)Cas.AuxiliaryMode.ScannedBarcodes;
+        public const int BarcodeCmdsClass = (int)Cas.PC.PCBarcodeCmds;
 
-        // AutoLoaderSim.CassetteSettings: the slot the host is loading from / ejecting to (0-based).
-        public const int SimSlotNumberOn = 0x0F010001;
-        public const int SimSlotNumberOff = 0x0F010002;
+        // the slot the host loads from / ejects to (0-based)
+        public const int SimSlotNumberOn = (int)Lex.AutoLoaderSim.CassetteSettings.Params.SlotNumberOn;
+        public const int SimSlotNumberOff = (int)Lex.AutoLoaderSim.CassetteSettings.Params.SlotNumberOff;
 
-        // DataAcquisition.DAQ
-        public const int DaqMode = 0x05010101;
-        public const int DaqIdle = 0x05010201, DaqCalibration = 0x05010202, DaqScan = 0x05010203;
-        public const int DaqLastError = 0x05010501, DaqNoError = 0x05010602;
-        public const int ISCControl = 0x05010701, ISCStatus = 0x05010702;
-        public const int RLCControl = 0x05010901, RLCStatus = 0x05010903;
-        public const int PMTSwitchControl = 0x05010C01, PMTSwitchStatus = 0x05010C02;
-        public const int NumScanLines = 0x05011201, NumPixelsPerLine = 0x05011202;
-        public const int FirstLineNumber = 0x05011301, LastLineNumber = 0x05011302, SendLines = 0x05011303;
-        public const int NumCalibSamples = 0x05010F01;
+        public const int DaqMode = (int)Daq.Mode.Mode;
+        public const int DaqIdle = (int)Daq.Modes.ModeIdle, DaqCalibration = (int)Daq.Modes.ModeCalibration, DaqScan = (int)Daq.Modes.ModeScan;
+        public const int DaqLastError = (int)Daq.Errors.LastErrorCode, DaqNoError = (int)Daq.ErrorCodes.NoError;
+        public const int ISCControl = (int)Daq.InputSwitchControl.ISCControl, ISCStatus = (int)Daq.InputSwitchControl.ISCStatus;
+        public const int RLCControl = (int)Daq.RefLightControl.RLCControl, RLCStatus = (int)Daq.RefLightControl.RLCStatus;
+        public const int PMTSwitchControl = (int)Daq.PMTSwitch.PMTSwitchControl, PMTSwitchStatus = (int)Daq.PMTSwitch.PMTSwitchStatus;
+        public const int NumScanLines = (int)Daq.ScanParams.NumScanLines, NumPixelsPerLine = (int)Daq.ScanParams.NumPixelsPerLine;
+        public const int FirstLineNumber = (int)Daq.LineDataBufferControl.FirstLineNumber;
+        public const int LastLineNumber = (int)Daq.LineDataBufferControl.LastLineNumber;
+        public const int SendLines = (int)Daq.LineDataBufferControl.SendLine;
+        public const int NumCalibSamples = (int)Daq.CalibrationModeParams.NumCalibSamples;
 
         /// <summary>
-        /// Codes the host uses that its lexicon does not hold yet (laser subsystems 0x402 green,
-        /// 0x403 red): one row per laser of { mode word, target power (cmd), external power,
-        /// internal power, TEC status word (bit 31 = temperature OK), DSP execution error, its
-        /// no-error value }.
+        /// Per laser (green, red): target power (cmd), external power, internal power, TEC status
+        /// word (bit 31 = temperature OK), last execution error and its no-error value.
         /// </summary>
         public static readonly int[,] Lasers =
         {
-            { 0x04020101, 0x04020341, 0x04020342, 0x04020343, 0x04020481, 0x04020501, 0x04020601 },
-            { 0x04030101, 0x04030341, 0x04030342, 0x04030343, 0x04030481, 0x04030501, 0x04030601 },
+            { (int)Lex.Laser.GreenLaser.Power.TargetPower, (int)Lex.Laser.GreenLaser.Power.ExternalPower,
+              (int)Lex.Laser.GreenLaser.Power.InternalPower, (int)Lex.Laser.GreenLaser.Power.TECTemperatureOK,
+              (int)Lex.Laser.GreenLaser.DSPExecErrors.LastErrorCode, (int)Lex.Laser.GreenLaser.DSPExecErrorCodes.NoError },
+            { (int)Lex.Laser.RedLaser.Power.TargetPower, (int)Lex.Laser.RedLaser.Power.ExternalPower,
+              (int)Lex.Laser.RedLaser.Power.InternalPower, (int)Lex.Laser.RedLaser.Power.TECTemperatureOK,
+              (int)Lex.Laser.RedLaser.DSPExecErrors.LastErrorCode, (int)Lex.Laser.RedLaser.DSPExecErrorCodes.NoError },
         };
         public const uint TecTemperatureOk = 1u << 31;
     }

@@ -47,13 +47,15 @@ namespace ScannerStandIn
                 Set(axis.Mode, (uint)axis.Uninit);
                 SetFloat(axis.CurPos, 0f);
             }
+            foreach (int word in Codes.LoaderCassetteDoorWords)
+                Set(word, Codes.DoorClosedBit);
             Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
             Set(Codes.DaqMode, (uint)Codes.DaqIdle);
             Set(Codes.DaqLastError, (uint)Codes.DaqNoError);
             for (int i = 0; i < Codes.Lasers.GetLength(0); i++)
             {
-                Set(Codes.Lasers[i, 4], Codes.TecTemperatureOk);
-                Set(Codes.Lasers[i, 5], (uint)Codes.Lasers[i, 6]);
+                Set(Codes.Lasers[i, 3], Codes.TecTemperatureOk);
+                Set(Codes.Lasers[i, 4], (uint)Codes.Lasers[i, 5]);
             }
             UpdateSensors();
         }
@@ -108,7 +110,9 @@ namespace ScannerStandIn
                     {
                         // auxiliary operations (LED init, cassette calibration, barcode reading)
                         // complete at once: slot positions for a calibration, else an empty read
-                        Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
+                        foreach (int word in Codes.LoaderCassetteDoorWords)
+                Set(word, Codes.DoorClosedBit);
+            Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
                         Set(Codes.ScannedBarcodes, 0);
                         if (value == Codes.AuxiliaryModeCalibration)
                             atoms.Add(SlotPositions());
@@ -129,11 +133,11 @@ namespace ScannerStandIn
                         atoms.Add(SendLines((int)value));
 
                     for (int i = 0; i < Codes.Lasers.GetLength(0); i++)
-                        if (id == Codes.Lasers[i, 1])
+                        if (id == Codes.Lasers[i, 0])
                         {
                             // the laser settles at once on its target power
+                            Set(Codes.Lasers[i, 1], value);
                             Set(Codes.Lasers[i, 2], value);
-                            Set(Codes.Lasers[i, 3], value);
                         }
                 }
 
