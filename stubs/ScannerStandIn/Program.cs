@@ -59,7 +59,7 @@ namespace ScannerStandIn
 
         private static string ManifestHash()
         {
-            string manifest = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "Firmware", "VersionManifest.csv");
+            string manifest = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Firmware", "VersionManifest.csv");
             if (!File.Exists(manifest))
                 return "STANDIN";
             using (var md5 = System.Security.Cryptography.MD5.Create())
