@@ -11,7 +11,8 @@ namespace Agilent.MicroArrayScanner.DataProcLib
         eBackBarcodeBottom,
         eFrontBarcodeRight,
         eFrontBarcodeLeft,
-        eUnknown
+        eUnknown,
+        Reverse
     }
     public enum eChannel
     {

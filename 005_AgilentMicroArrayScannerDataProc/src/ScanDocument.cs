@@ -408,7 +408,8 @@ namespace Agilent.MicroArrayScanner.DataProcLib
                     uint llen = TestAndSeek(page, linenumber, lsize, rf, (uint)line.Length, false);
                     if (llen > m_bscanline.Length)
                     {
-                        llen = (uint)m_bscanline.Length;
+                        //a compressed strip can be longer than the line it holds
+                        m_bscanline = new byte[llen];
                     }
                     m_Stream.Read(m_bscanline, 0, (int)llen);
                     m_Directories[page].Compressor.Decode(m_bscanline, ref m_uncompressed);
@@ -457,7 +458,8 @@ namespace Agilent.MicroArrayScanner.DataProcLib
                 uint llen = TestAndSeek(page, linenumber, lsize, rf, (uint)m_packedScanline.Length, false);
                 if (llen > m_bscanline.Length)
                 {
-                    llen = (uint)m_bscanline.Length;
+                    //a compressed strip can be longer than the line it holds
+                    m_bscanline = new byte[llen];
                 }
                 m_Stream.Read(m_bscanline, 0, (int)llen);
                 m_Directories[page].Compressor.Decode(m_bscanline, ref m_uncompressed);
@@ -693,8 +695,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
 
             uint strpOff = m_Directories[page].ImageOffsets[imgOffIter];
 
-            uint llen = (uint)(m_Directories[page].StandardTags.GetInt(TiffDict.TIFFTAG_IMAGEWIDTH) * RowsPerStrip *
-                m_Directories[page].StandardTags.GetInt(TiffDict.TIFFTAG_BITSPERSAMPLE) / 8);
+            uint llen = m_Directories[page].StandardTags.ImageStripByteCounts.Value[imgOffIter];
             if (linenumber < (m_Directories[page].ImageOffsets.Length - 1))
             {
                 llen = m_Directories[page].ImageOffsets[imgOffIter + 1] - strpOff;

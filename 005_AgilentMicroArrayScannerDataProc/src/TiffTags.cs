@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Host;
 using Agilent.MicroArrayScanner.UtilLib;
+using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 
 namespace Agilent.MicroArrayScanner.DataProcLib
 {
@@ -227,7 +228,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
 
         public void Convert(ScanImageHeader header, uint channel, uint reductionFactor)
         {
-            if ((header.ScanTIFFType == ScanConfig.TiffDynamicRangeType.CY3_CY5_32b) && (reductionFactor == 1))
+            if ((header.ScanTIFFType == ScanConfig.TiffDynamicRangeType.Tiff20bits) && (reductionFactor == 1))
             {
                 SetInt(TiffDict.TIFFTAG_BITSPERSAMPLE, 32);
                 SetInt(TiffDict.TIFFTAG_IMAGEWIDTH, CustomTags.PackedLineLength(header.ImageWidth));
@@ -273,9 +274,9 @@ namespace Agilent.MicroArrayScanner.DataProcLib
             header.Orientation = eScanOrientation.eUnknown;
             
             if (GetInt(TiffDict.TIFFTAG_BITSPERSAMPLE) == 32)
-                header.ScanTIFFType = ScanConfig.TiffDynamicRangeType.CY3_CY5_32b;
+                header.ScanTIFFType = ScanConfig.TiffDynamicRangeType.Tiff20bits;
             else
-                header.ScanTIFFType = ScanConfig.TiffDynamicRangeType.CY3_CY5_16b;
+                header.ScanTIFFType = ScanConfig.TiffDynamicRangeType.Tiff16bits;
 
             //Attributes in th Image obj, not custom TIFF obj
             header.ImageWidth = GetInt(TiffDict.TIFFTAG_IMAGEWIDTH);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Host;
+using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 
 namespace Agilent.MicroArrayScanner.DataProcLib
 {
@@ -45,7 +46,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
         #endregion //CTOR
         public void InitializeScan(string docname, ScanImageHeader oldhdr, 
                                    ChannelProperties channel1, ChannelProperties channel2, 
-                                   bool previewscan, bool generateSpecialTags)
+                                   bool previewscan = true, bool generateSpecialTags = true)
         {
             HasPreviewScans = previewscan;
 
@@ -71,7 +72,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
 
         public void InitializeScan(string docname, ScanImageHeader oldhdr,
                                   ChannelProperties channel1,
-                                   bool previewscan, bool generateSpecialTags)
+                                   bool previewscan = true, bool generateSpecialTags = true)
         {
             HasPreviewScans = previewscan;
 
