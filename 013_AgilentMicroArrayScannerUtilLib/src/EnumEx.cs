@@ -40,7 +40,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
 
 
 
-    public class EnumDescriptionConverter : EnumConverter, System.Windows.Data.IValueConverter
+    public class EnumDescriptionConverter : EnumConverter
     {
         private Type type;
         public EnumDescriptionConverter() : base(null)

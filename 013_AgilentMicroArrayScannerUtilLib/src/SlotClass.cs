@@ -68,11 +68,12 @@ namespace Agilent.MicroArrayScanner.UtilLib
         }
 
         /// <summary>
-        /// The label of the slot state (as shown in the slot table and by the cassette LEDs).
+        /// The label of the slot state: the first field of its description, as SlotCtrl reads it
+        /// for the slot table and the cassette LEDs.
         /// </summary>
         public string GetCurStateInfo()
         {
-            return SlotStatusLookup.Instance[m_CurState].StateString;
+            return EnumDescriptionConverter.GetDescription(typeof(SlotStateType), m_CurState.ToString()).Split(',')[0];
         }
 
         public string StateInfo

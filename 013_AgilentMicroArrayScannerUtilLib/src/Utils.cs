@@ -313,6 +313,82 @@ namespace Agilent.MicroArrayScanner.UtilLib
 
         #endregion
 
+        #region Test reports
+
+        /// <summary>
+        /// All Summary.html files (test group summaries) under the folder and its sub folders.
+        /// </summary>
+        public static void FindSummaryFiles(string folderPath, ref List<string> summaryFiles)
+        {
+            if (!Directory.Exists(folderPath))
+                return;
+            foreach (string file in Directory.GetFiles(folderPath, "Summary.html", SearchOption.AllDirectories))
+                summaryFiles.Add(file);
+        }
+
+        /// <summary>
+        /// Groups the rows of a test code table: groups[group][TestCode] = display name, with the
+        /// group and display name taken from the named columns.
+        /// </summary>
+        public static void CreateGroups(ref Dictionary<string, Dictionary<string, string>> groups,
+                                        Dictionary<string, List<string>> codes, string groupColumn, string displayColumn)
+        {
+            List<string> codeColumn = codes["TestCode"];
+            for (int i = 0; i < codeColumn.Count; i++)
+            {
+                string group = codes[groupColumn][i];
+                if (!groups.ContainsKey(group))
+                    groups.Add(group, new Dictionary<string, string>());
+                groups[group][codeColumn[i]] = codes[displayColumn][i];
+            }
+        }
+
+        /// <summary>
+        /// Writes reportPath + reportName + ".html": the header and instrument lines, then per group
+        /// one line per test code with its display name and its summary line (summaries[code]).
+        /// With highlightFail, "Fail" is shown in red. Returns the path of the report.
+        /// </summary>
+        public static string GenerateHtmlReport(string reportPath, string reportName, string reportHeader,
+                                                string serial, string model, string hostID, string operatr, bool highlightFail,
+                                                Dictionary<string, Dictionary<string, string>> groups, Dictionary<string, string> summaries)
+        {
+            string file = reportPath + reportName + ".html";
+            using (StreamWriter sw = new StreamWriter(file))
+            {
+                sw.WriteLine("<html>");
+                sw.WriteLine("<head>");
+                sw.WriteLine(string.Format("<title>{0}</title>", reportHeader));
+                sw.WriteLine("</head>");
+                sw.WriteLine("<body>");
+                sw.WriteLine(string.Format("<h2>{0}</h2>", reportHeader));
+                sw.WriteLine(string.Format("Serial: {0}<br>", serial));
+                sw.WriteLine(string.Format("Model: {0}<br>", model));
+                sw.WriteLine(string.Format("TimeStamp: {0}<br>", DateTime.Now));
+                sw.WriteLine(string.Format("Host ID: {0}<br>", hostID));
+                sw.WriteLine(string.Format("Operator: {0}<br>", operatr));
+                foreach (string group in groups.Keys)
+                {
+                    sw.WriteLine(string.Format("<h3>{0}</h3>", group));
+                    foreach (KeyValuePair<string, string> code in groups[group])
+                    {
+                        string summary;
+                        if (!summaries.TryGetValue(code.Key, out summary))
+                            summary = string.Empty;
+                        if (highlightFail && !summary.Contains(">Fail<"))
+                            summary = summary.Replace("Fail", "<font color=\"red\">Fail</font>");
+                        if (!summary.EndsWith("<br>"))
+                            summary += "<br>";
+                        sw.WriteLine(string.Format("{0}:&nbsp;&nbsp;{1}", code.Value, summary));
+                    }
+                }
+                sw.WriteLine("</body>");
+                sw.WriteLine("</html>");
+            }
+            return file;
+        }
+
+        #endregion
+
         #region Operating system
 
         [Flags]

@@ -175,11 +175,17 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon
             // seven libraries can be found.
             foreach(Assembly lib in libs)
             {
-                foreach (Type tp in lib.GetTypes())
+                // A library whose other types cannot all be loaded (a WPF library where WPF does
+                // not run) still gives the types that did load, its lexicon enums among them.
+                Type[] types;
+                try { types = lib.GetTypes(); }
+                catch (ReflectionTypeLoadException ex) { types = ex.Types; }
+
+                foreach (Type tp in types)
                 {
                     // These three enums describe entries rather than defining codes, so they are
                     // left out or their values would become entries.
-                    if (tp.FullName.StartsWith(libName) && tp.IsEnum &&
+                    if (tp != null && tp.FullName.StartsWith(libName) && tp.IsEnum &&
                         tp != typeof(LexiconEntry.ParamTypes) &&
                         tp != typeof(LexiconAttribute.FlashLevel) &&
                         tp != typeof(LexiconEntryGroup))
