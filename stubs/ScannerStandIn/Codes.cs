@@ -1,0 +1,123 @@
+// Byte codes the scanner stand-in reads and reports, taken from the host's lexicon (UtilLib).
+using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using Cas = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette;
+using Daq = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
+using Mon = Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor;
+
+namespace ScannerStandIn
+{
+    /// <summary>One motor axis: its mode word, the mode values the host sets and the position words.</summary>
+    internal class Axis
+    {
+        public int Mode, Uninit, Home, Move, Hold, OpenLoop;
+        public int CurPos, EncPos, TargetPos;
+    }
+
+    internal static class Codes
+    {
+        public const int LastCmdID = (int)Lex.DSP.Status.CommandSync.LastCmdID;
+        public const int LastCmdResult = (int)Lex.DSP.Status.CommandSync.LastCmdResult;
+        public const int DspInitialized = (int)Lex.DSP.Status.InitStatus.isDSPInitialized;
+
+        // Board presence words and the values the host compares them with.
+        public static readonly int[,] Boards =
+        {
+            { (int)Mon.PSDBoardStatus.PSD2BoardStatusMonitors.PSDBoardDetect, (int)Mon.BoardInfo.BoardStatusResult.PSDBoard },
+            { (int)Mon.ALBoardsStatus.AL2BoardsStatusMonitors.AutoLoaderBoardDetect, (int)Mon.BoardInfo.BoardStatusResult.ALBoard },
+            { (int)Mon.LaserBoardStatus.Laser2BoardStatusMonitors.LaserBoardDetect, (int)Mon.BoardInfo.BoardStatusResult.LaserBoard },
+            { (int)Mon.DriverBoardStatus.Driver2BoardStatusMonitors.DriverBoardDetect, (int)Mon.BoardInfo.BoardStatusResult.DriverBoard },
+        };
+        public const int DriverHardwareRevision = (int)Mon.DriverBoardStatus.DriverBoardStatusMonitors.Driver_HardwareRevision;
+        public const int LaserCurrentDraw = (int)Mon.LaserBoardStatus.LaserBoardStatusMonitors.Laser_DiodeCurrentGreen;
+
+        public static readonly Axis FastStage = new Axis { Mode = (int)Lex.Motor.FastStage.Mode.Mode,
+            Uninit = (int)Lex.Motor.FastStage.Modes.ModeUninitialized, Home = (int)Lex.Motor.FastStage.Modes.ModeHome,
+            Move = (int)Lex.Motor.FastStage.Modes.ModeMove, Hold = (int)Lex.Motor.FastStage.Modes.ModeHold,
+            OpenLoop = (int)Lex.Motor.FastStage.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.Motor.FastStage.MoveParams.CurrentPosition, TargetPos = (int)Lex.Motor.FastStage.MoveParams.TargetPosition };
+        public static readonly Axis SlowStage = new Axis { Mode = (int)Lex.Motor.SlowStage.Mode.Mode,
+            Uninit = (int)Lex.Motor.SlowStage.Modes.ModeUninitialized, Home = (int)Lex.Motor.SlowStage.Modes.ModeHome,
+            Move = (int)Lex.Motor.SlowStage.Modes.ModeMove, Hold = (int)Lex.Motor.SlowStage.Modes.ModeHold,
+            OpenLoop = (int)Lex.Motor.SlowStage.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.Motor.SlowStage.MoveParams.MotorCurrentPosition, EncPos = (int)Lex.Motor.SlowStage.MoveParams.EncoderPosition,
+            TargetPos = (int)Lex.Motor.SlowStage.MoveParams.TargetPosition };
+        public static readonly Axis AutoFocus = new Axis { Mode = (int)Lex.Motor.AutoFocus.Mode.Mode,
+            Uninit = (int)Lex.Motor.AutoFocus.Modes.ModeUninitialized, Home = (int)Lex.Motor.AutoFocus.Modes.ModeHome,
+            Move = (int)Lex.Motor.AutoFocus.Modes.ModeMove, Hold = (int)Lex.Motor.AutoFocus.Modes.ModeHold,
+            OpenLoop = (int)Lex.Motor.AutoFocus.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.Motor.AutoFocus.MoveParams.CurrentPosition, TargetPos = (int)Lex.Motor.AutoFocus.MoveParams.TargetPosition };
+        public static readonly Axis Cassette = new Axis { Mode = (int)Cas.Mode.Mode,
+            Uninit = (int)Cas.Modes.ModeUninitialized, Home = (int)Cas.Modes.ModeHome, Move = (int)Cas.Modes.ModeMove,
+            Hold = (int)Cas.Modes.ModeHold, OpenLoop = (int)Cas.Modes.ModeOpenLoop,
+            CurPos = (int)Cas.MoveParams.CurrentPosition, EncPos = (int)Cas.MoveParams.EncoderPosition, TargetPos = (int)Cas.MoveParams.TargetPosition };
+        public static readonly Axis Loader = new Axis { Mode = (int)Lex.AutoLoader.Loader.Mode.Mode,
+            Uninit = (int)Lex.AutoLoader.Loader.Modes.ModeUninitialized, Home = (int)Lex.AutoLoader.Loader.Modes.ModeHome,
+            Move = (int)Lex.AutoLoader.Loader.Modes.ModeMove, Hold = (int)Lex.AutoLoader.Loader.Modes.ModeHold,
+            OpenLoop = (int)Lex.AutoLoader.Loader.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.AutoLoader.Loader.MoveParams.CurrentPosition, EncPos = (int)Lex.AutoLoader.Loader.MoveParams.EncoderPosition,
+            TargetPos = (int)Lex.AutoLoader.Loader.MoveParams.TargetPosition };
+        public static readonly Axis Door = new Axis { Mode = (int)Lex.AutoLoader.Door.Mode.Mode,
+            Uninit = (int)Lex.AutoLoader.Door.Modes.ModeUninitialized, Home = (int)Lex.AutoLoader.Door.Modes.ModeHome,
+            Move = (int)Lex.AutoLoader.Door.Modes.ModeMove, Hold = (int)Lex.AutoLoader.Door.Modes.ModeHold,
+            OpenLoop = (int)Lex.AutoLoader.Door.Modes.ModeOpenLoop,
+            CurPos = (int)Lex.AutoLoader.Door.MoveParams.CurrentPosition, EncPos = (int)Lex.AutoLoader.Door.MoveParams.EncoderPosition,
+            TargetPos = (int)Lex.AutoLoader.Door.MoveParams.TargetPosition };
+        public static readonly Axis[] Axes = { FastStage, SlowStage, AutoFocus, Cassette, Loader, Door };
+
+        // the travel the host checks after homing the fast stage
+        public const int FSHighMotionLimit = (int)Lex.Motor.FastStage.GeneralParams.HighMotionLimit;
+        public const int FSLowMotionLimit = (int)Lex.Motor.FastStage.GeneralParams.LowMotionLimit;
+        public const int FSTravelRange = (int)Lex.Motor.FastStage.GeneralParams.TravelRange;
+
+        public const int DoorLowMotionLimit = (int)Lex.AutoLoader.Door.GeneralParams.LowMotionLimit;
+        public const int DoorSensors = (int)Lex.AutoLoader.Door.DoorSensors.DoorClosedSensor;
+        public const uint DoorClosedBit = 1u << 30;
+
+        /// <summary>
+        /// Not in the lexicon yet: the loader's and the cassette's own door-closed words (host
+        /// names Lxc.SnStage.StageDoorSensors and Lexicon.Comm.Sensors.Sensors, bit 30), reported
+        /// closed always, as the host moves those axes with the door open.
+        /// </summary>
+        public static readonly int[] LoaderCassetteDoorWords = { 0x03021286, 0x03011F87 };
+
+        // slot sensors: bits 23..0 = slots 1..24, bits 31..24 = the 0xAA validity pattern
+        public const int SlotSensors = (int)Cas.CassetteSensors.SlotSensors;
+        public const uint SlotPattern = 0xAA000000;
+        public const int AuxiliaryMode = (int)Cas.AuxiliaryMode.AuxiliaryMode;
+        public const int AuxiliaryModeIdle = (int)Cas.AuxiliaryModes.AuxiliaryModeIdle;
+        public const int AuxiliaryModeCalibration = (int)Cas.AuxiliaryModes.AuxiliaryModeCalibration;
+        public const int ScannedBarcodes = (int)Cas.AuxiliaryMode.ScannedBarcodes;
+        public const int BarcodeCmdsClass = (int)Cas.PC.PCBarcodeCmds;
+
+        // the slot the host loads from / ejects to (0-based)
+        public const int SimSlotNumberOn = (int)Lex.AutoLoaderSim.CassetteSettings.Params.SlotNumberOn;
+        public const int SimSlotNumberOff = (int)Lex.AutoLoaderSim.CassetteSettings.Params.SlotNumberOff;
+
+        public const int DaqMode = (int)Daq.Mode.Mode;
+        public const int DaqIdle = (int)Daq.Modes.ModeIdle, DaqCalibration = (int)Daq.Modes.ModeCalibration, DaqScan = (int)Daq.Modes.ModeScan;
+        public const int DaqLastError = (int)Daq.Errors.LastErrorCode, DaqNoError = (int)Daq.ErrorCodes.NoError;
+        public const int ISCControl = (int)Daq.InputSwitchControl.ISCControl, ISCStatus = (int)Daq.InputSwitchControl.ISCStatus;
+        public const int RLCControl = (int)Daq.RefLightControl.RLCControl, RLCStatus = (int)Daq.RefLightControl.RLCStatus;
+        public const int PMTSwitchControl = (int)Daq.PMTSwitch.PMTSwitchControl, PMTSwitchStatus = (int)Daq.PMTSwitch.PMTSwitchStatus;
+        public const int NumScanLines = (int)Daq.ScanParams.NumScanLines, NumPixelsPerLine = (int)Daq.ScanParams.NumPixelsPerLine;
+        public const int FirstLineNumber = (int)Daq.LineDataBufferControl.FirstLineNumber;
+        public const int LastLineNumber = (int)Daq.LineDataBufferControl.LastLineNumber;
+        public const int SendLines = (int)Daq.LineDataBufferControl.SendLine;
+        public const int NumCalibSamples = (int)Daq.CalibrationModeParams.NumCalibSamples;
+
+        /// <summary>
+        /// Per laser (green, red): target power (cmd), external power, internal power, TEC status
+        /// word (bit 31 = temperature OK), last execution error and its no-error value.
+        /// </summary>
+        public static readonly int[,] Lasers =
+        {
+            { (int)Lex.Laser.GreenLaser.Power.TargetPower, (int)Lex.Laser.GreenLaser.Power.ExternalPower,
+              (int)Lex.Laser.GreenLaser.Power.InternalPower, (int)Lex.Laser.GreenLaser.Power.TECTemperatureOK,
+              (int)Lex.Laser.GreenLaser.DSPExecErrors.LastErrorCode, (int)Lex.Laser.GreenLaser.DSPExecErrorCodes.NoError },
+            { (int)Lex.Laser.RedLaser.Power.TargetPower, (int)Lex.Laser.RedLaser.Power.ExternalPower,
+              (int)Lex.Laser.RedLaser.Power.InternalPower, (int)Lex.Laser.RedLaser.Power.TECTemperatureOK,
+              (int)Lex.Laser.RedLaser.DSPExecErrors.LastErrorCode, (int)Lex.Laser.RedLaser.DSPExecErrorCodes.NoError },
+        };
+        public const uint TecTemperatureOk = 1u << 31;
+    }
+}
