@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using QuaneniaSoftware.Windows.Controls.PropertyGrid.Editors;
+using QuaneniaSoftware.Windows.Controls.PropertyGrid.Primitives;
 
 namespace QuaneniaSoftware.Windows.Controls.PropertyGrid {
 	/// <summary>

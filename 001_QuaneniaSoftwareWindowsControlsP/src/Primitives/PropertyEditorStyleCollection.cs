@@ -1,0 +1,11 @@
+using System.Collections.ObjectModel;
+
+namespace QuaneniaSoftware.Windows.Controls.PropertyGrid.Primitives
+{
+	/// <summary>
+	/// Represents a collection of <see cref="PropertyEditorStyle"/> objects.
+	/// </summary>
+	public class PropertyEditorStyleCollection : Collection<PropertyEditorStyle>
+	{
+	}
+}
