@@ -150,6 +150,40 @@ namespace Agilent.MicroArrayScanner.UtilLib
             get { return CanProtocolModify || CanStateModify; }
         }
 
+        /// <summary>
+        /// Longest slide ID (barcode) that the slot table and the barcode input take.
+        /// </summary>
+        public const int MaxSlideIdLength = 32;
+
+        /// <summary>
+        /// The slide ID and the output folder can be changed while the scan settings can.
+        /// </summary>
+        public bool CanSlideIDModify
+        {
+            get { return CanProtocolModify; }
+        }
+
+        public bool CanOutputPathModify
+        {
+            get { return CanProtocolModify; }
+        }
+
+        /// <summary>
+        /// Colour of the slot state (the LED of the slot table), from the state's description.
+        /// </summary>
+        public System.Windows.Media.SolidColorBrush StateBrush
+        {
+            get { return new System.Windows.Media.SolidColorBrush(SlotStatusLookup.Instance[m_CurState].RGBColor); }
+        }
+
+        /// <summary>
+        /// The LED of the slot blinks in this state.
+        /// </summary>
+        public bool IsInBlinkState
+        {
+            get { return SlotStatusLookup.Instance[m_CurState].Blinking; }
+        }
+
         #endregion
 
         #region Scan of the slot
@@ -201,6 +235,14 @@ namespace Agilent.MicroArrayScanner.UtilLib
         public bool HasScanProtocol
         {
             get { return m_CurScan.HasScanProtocol; }
+        }
+
+        /// <summary>
+        /// The barcode information of the slide (its possible workflows).
+        /// </summary>
+        public BarcodeInfo AgwBarcodeInfo
+        {
+            get { return m_CurScan.AgwBarcodeInfo; }
         }
 
         /// <summary>
