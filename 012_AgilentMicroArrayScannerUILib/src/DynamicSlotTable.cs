@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using Microsoft.Windows.Controls;
 using Agilent.MicroArrayScanner.UtilLib;
 
 namespace Agilent.MicroArrayScanner.UILib
@@ -257,7 +256,7 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 // Only a queued slot gets free text entry, which is used to type its queue
                 // position.
-                if (slot.CurState == SlotStateType.Queued)
+                if (slot.CurState == SlotStateType.SLOT_INQUEUE)
                 {
                     StateEditor.IsEditable = true;
                 }
@@ -295,7 +294,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     textBox.ItemsSource = null;  // clear from the cache
                     textBox.ItemsSource = this.ItemsSource;
 
-                    if (((SlotClass)editingElement.DataContext).CurState == SlotStateType.Queued)
+                    if (((SlotClass)editingElement.DataContext).CurState == SlotStateType.SLOT_INQUEUE)
                     {
                         // For example, queue order 3 becomes the text "3".
                         textBox.PrepareForTextEditing(string.Format("{0}", ((SlotClass)editingElement.DataContext).InQOrder));

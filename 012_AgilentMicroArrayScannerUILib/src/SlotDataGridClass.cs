@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Microsoft.Windows.Controls;
 using System.Windows.Input;
 using System.ComponentModel;
 using Agilent.MicroArrayScanner.UtilLib;
@@ -366,27 +365,27 @@ namespace Agilent.MicroArrayScanner.UILib
                         // "add" test. Text that matches no keyword does nothing.
                         if (curStateInfo.Contains("first"))
                         {
-                            action = ScanQueueAction.MoveToFirst;
+                            action = ScanQueueAction.InQueueFirst;
                         }
                         else if (curStateInfo.Contains("last"))
                         {
-                            action = ScanQueueAction.MoveToLast;
+                            action = ScanQueueAction.InQueueLast;
                         }
                         else if (curStateInfo.Contains("remove"))
                         {
-                            action = ScanQueueAction.RemoveFromQueue;
+                            action = ScanQueueAction.DeQueue;
                         }
                         else if (curStateInfo.Contains("up"))
                         {
-                            action = ScanQueueAction.Up;
+                            action = ScanQueueAction.InQueueUp;
                         }
                         else if (curStateInfo.Contains("down"))
                         {
-                            action = ScanQueueAction.Down;
+                            action = ScanQueueAction.InQueueDown;
                         }
                         else if (curStateInfo.Contains("add"))
                         {
-                            action = ScanQueueAction.AddToQueue;
+                            action = ScanQueueAction.EnQueue;
                         }
                         else
                         {
@@ -396,7 +395,7 @@ namespace Agilent.MicroArrayScanner.UILib
                         // Removing from the queue needs no checks. Every other action first
                         // validates file names and disk space, but only for slots that are ready
                         // to queue.
-                        if (action != ScanQueueAction.RemoveFromQueue)
+                        if (action != ScanQueueAction.DeQueue)
                         {
                             ArrayList targetSlotList = new ArrayList();
                             foreach (SlotClass slot in SelectedSlots)
@@ -820,7 +819,7 @@ namespace Agilent.MicroArrayScanner.UILib
                             SlotStateType curState = slot.CurState;
                             switch (curState)
                             {
-                                case SlotStateType.inQ:
+                                case SlotStateType.SLOT_INQUEUE:
                                     // Move options are offered only for a single in-queue slot. A
                                     // multi-selection gets only "Remove from queue".
                                     if ((base.SelectionMode != DataGridSelectionMode.Extended) || (SelectedSlots.Count == 1))
@@ -866,9 +865,9 @@ namespace Agilent.MicroArrayScanner.UILib
                                     Style stateStyle = OperUICtrl.Resources["SlotStateEditorStyle"] as Style;
                                     stateEditor.SetStyle(stateStyle);
                                     break;
-                                case SlotStateType.ready:
-                                case SlotStateType.unready:
-                                case SlotStateType.scanned:
+                                case SlotStateType.SLOT_READY:
+                                case SlotStateType.SLOT_NO_PROTOCOL:
+                                case SlotStateType.SLOT_COMPLETE:
                                     // Several selected slots get a single generic "Add to queue".
                                     // One slot can choose first or last when the queue is not
                                     // empty.
@@ -980,10 +979,10 @@ namespace Agilent.MicroArrayScanner.UILib
                     // this path does nothing.
                     if (!stateEditor.IsDropDownOpen)
                     {
-                        ScanQueueAction action = ScanQueueAction.None;
+                        ScanQueueAction action = ScanQueueAction.InQueueOrder;
                         // A typed number moves this one row to that queue position. Text that does
                         // not parse falls through to keyword matching.
-                        if ((stateEditor.IsEditable == true) && (((SlotClass)e.Row.Item).CurState == SlotStateType.inQ))
+                        if ((stateEditor.IsEditable == true) && (((SlotClass)e.Row.Item).CurState == SlotStateType.SLOT_INQUEUE))
                         {
                             try
                             {
@@ -1006,27 +1005,27 @@ namespace Agilent.MicroArrayScanner.UILib
                             string curStateInfo = stateEditor.Text.ToLower();
                             if (curStateInfo.Contains("first"))
                             {
-                                action = ScanQueueAction.MoveToFirst;
+                                action = ScanQueueAction.InQueueFirst;
                             }
                             else if (curStateInfo.Contains("last"))
                             {
-                                action = ScanQueueAction.MoveToLast;
+                                action = ScanQueueAction.InQueueLast;
                             }
                             else if (curStateInfo.Contains("remove"))
                             {
-                                action = ScanQueueAction.RemoveFromQueue;
+                                action = ScanQueueAction.DeQueue;
                             }
                             else if (curStateInfo.Contains("up"))
                             {
-                                action = ScanQueueAction.Up;
+                                action = ScanQueueAction.InQueueUp;
                             }
                             else if (curStateInfo.Contains("down"))
                             {
-                                action = ScanQueueAction.Down;
+                                action = ScanQueueAction.InQueueDown;
                             }
                             else if (curStateInfo.Contains("add"))
                             {
-                                action = ScanQueueAction.AddToQueue;
+                                action = ScanQueueAction.EnQueue;
                             }
                             else
                             {
@@ -1036,7 +1035,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
                             // Unlike the drop-down path, here only AddToQueue is checked. Move
                             // actions skip the file-name and disk-space checks.
-                            if (action == ScanQueueAction.AddToQueue)
+                            if (action == ScanQueueAction.EnQueue)
                             {
                                 ArrayList targetSlotList = new ArrayList();
                                 foreach (SlotClass slot in SelectedSlots)

@@ -8,7 +8,6 @@ namespace Agilent.MicroArrayScanner.UILib
 	using System.Windows.Media;
 	using System.Windows.Input;
 
-    using Microsoft.Windows.Controls;
 
     using Agilent.MicroArrayScanner.UtilLib;
 
