@@ -21,6 +21,9 @@ using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UILib;
 using SystemStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.System.States;
+using MgrErrs = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScannerMgr.Errs;
+using MgrWarnings = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScannerMgr.Warnings;
+using MgrInfo = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScannerMgr.Info;
 
 namespace Agilent.MicroArrayScanner.Scanner
 {
@@ -65,7 +68,7 @@ namespace Agilent.MicroArrayScanner.Scanner
                 LatestSWVersion = string.Empty;
                 LatestSWReleaseDate = string.Empty;
 
-                StartState = SystemStates.Starting;
+                StartState = SystemStates.StartUp;
 
                 Thread.CurrentThread.Name = "Main";
 
@@ -183,7 +186,7 @@ namespace Agilent.MicroArrayScanner.Scanner
                 try
                 {
                     // In Diagnostic mode this whole section is skipped: no connectivity test,
-                    // firmware check or read-write config, so StartState stays Starting.
+                    // firmware check or read-write config, so StartState stays StartUp.
                     TryInstrumentConnectivity();
                 }
                 catch (Exception)
@@ -221,12 +224,13 @@ namespace Agilent.MicroArrayScanner.Scanner
                 }
 
                 // process version check result to decide if we would upgrade scanner FW or not
-                if (vcResult == null ||
-                    vcResult.ResultCode == FirmwareVersionCompare.CompareResult.ResultType.CompatibleSame)
+                // (Same: the scanner runs the firmware of this software; HostNewer: this software
+                // brings newer firmware; HostOlder: the scanner's firmware is newer)
+                if (vcResult == null)
                 {
                     StartState = SystemStates.Offline;
                 }
-                else if (vcResult.ResultCode == FirmwareVersionCompare.CompareResult.ResultType.CompatibleNewerHostVersion)
+                else if (vcResult.ResultCode == FirmwareVersionCompare.CompareResult.ResultType.Same)
                 {
                     // check the version of the scan server with the version of the config manifest file
                     if (ScanServerVersionHash != vcResult.InstalledManifestFileHash)
@@ -238,7 +242,7 @@ namespace Agilent.MicroArrayScanner.Scanner
                         StartState = SystemStates.Offline;
                     }
                 }
-                else if (vcResult.ResultCode == FirmwareVersionCompare.CompareResult.ResultType.CompatibleNewerScannerVersion)
+                else if (vcResult.ResultCode == FirmwareVersionCompare.CompareResult.ResultType.HostNewer)
                 {
                     // promp user to decide if we would upgrade or not
                     if (PromptForUpgradeFW(vcResult))
@@ -541,13 +545,13 @@ namespace Agilent.MicroArrayScanner.Scanner
 
         #region Property CanSwitchOnLasers
         /// <summary>
-        /// Enabled only while the main state is BaseCalibWarnings.
+        /// Enabled only while the main state is LasersOff (switched off after the idle time-out).
         /// </summary>
         public bool CanSwitchOnLasers
         {
             get
             {
-                return (ScannerMgr.MainState == SystemStates.BaseCalibWarnings);
+                return (ScannerMgr.MainState == SystemStates.LasersOff);
             }
         }
         #endregion // Property CanSwitchOnLasers
@@ -902,25 +906,25 @@ namespace Agilent.MicroArrayScanner.Scanner
 
         #region Method UpdateInstrLED
         /// <summary>
-        /// Yellow while lasers warm up, green while scanning or preview scanning, red for critical
-        /// error, multiple instance and firmware crash; every other state is dark gray.
+        /// Yellow while lasers warm up, green while scanning or stopping a scan, red for
+        /// error and suspended operation; every other state is dark gray.
         /// </summary>
         protected void UpdateInstrLED()
         {
             switch (ScannerMgr.MainState)
             {
-                case SystemStates.LaserWarmingUp:
+                case SystemStates.WarmUp:
                     InstrLEDColorBrush = Brushes.Yellow;
                     break;
                 case SystemStates.Scanning:
-                case SystemStates.PreviewScan:
+                case SystemStates.StoppingScan:
                     InstrLEDColorBrush = Brushes.Green;
                     break;
-                case SystemStates.CriticalError:
+                case SystemStates.Error:
                     InstrLEDColorBrush = Brushes.Red;
                     break;
-                case SystemStates.MultipleInstance:
-                case SystemStates.FirmwareCrash:
+                case SystemStates.Suspending:
+                case SystemStates.Suspended:
                     InstrLEDColorBrush = Brushes.Red;
                     break;
                 default:
@@ -974,7 +978,7 @@ namespace Agilent.MicroArrayScanner.Scanner
             {
                 if (!(ex is ScannerException))
                 {
-                    ScannerException.Log((uint)LogMsgCategory.ScannerHostError | (uint)ScannerError.ScanMgrUnknown, ex);
+                    ScannerException.Log((int)MgrErrs.OnExitException, ex, ex.Message);
                 }
                 ShowErrorMsgBox(string.Format(LocalizedMainUIMsgResources.GetString("mbShutdownErr_Msg"), ex.Message));
             }
@@ -1020,7 +1024,7 @@ namespace Agilent.MicroArrayScanner.Scanner
             {
                 // the system started hibernate and all the connections are now invalidated
                 // log such phenomenon
-                Logger.Instance.Log((uint)LogMsgCategory.ScannerHostWarning | (uint)ScannerWarning.Hibernated);
+                Logger.Instance.Log((int)MgrWarnings.ReceivedOSPowerModeSuspendEvent);
             }
         }
         #endregion // Method OnSysPowerModeChanged
@@ -1033,7 +1037,7 @@ namespace Agilent.MicroArrayScanner.Scanner
             if (e.Reason == Microsoft.Win32.SessionSwitchReason.RemoteConnect || e.Reason == Microsoft.Win32.SessionSwitchReason.RemoteDisconnect)
             {
                 // log the user session switched event for tracing purpose
-                Logger.Instance.Log("MainWindow", LogMsg.LogScope.Module, LogMsg.LogLevel.Error, "Received the system session switched event: {0}", (e.Reason == Microsoft.Win32.SessionSwitchReason.RemoteConnect ? "RemoteConnect" : "RemoteDisconnect"));
+                Logger.Instance.Log("MainWindow", LogMsg.LogScope.UI, LogMsg.LogLevel.Error, "Received the system session switched event: {0}", (e.Reason == Microsoft.Win32.SessionSwitchReason.RemoteConnect ? "RemoteConnect" : "RemoteDisconnect"));
             }
         }
         #endregion // Method OnSystemSessionSwitched
@@ -1226,14 +1230,14 @@ namespace Agilent.MicroArrayScanner.Scanner
                 {
                     // An empty setting from the start is logged as empty; a path that failed is
                     // logged as not accessible, with the path and the reason.
-                    Logger.Instance.Log((uint)LogMsgCategory.ScannerHostWarning | (uint)ScannerWarning.DefaultDataFolderEmpty);
+                    Logger.Instance.Log((int)MgrInfo.DefaultDataDirNotDefined);
                 }
                 else
                 {
                     // Replace removes every CR LF pair, not only a trailing one, so a multi-line
                     // message becomes one line.
                     errMsg = errMsg.Replace("\r\n", ""); // remove the "\r\n" at the end of the string
-                    Logger.Instance.Log((uint)LogMsgCategory.ScannerHostWarning | (uint)ScannerWarning.DefaultDataFolderNotAccessible, currentDataFolder, errMsg);
+                    Logger.Instance.Log((int)MgrInfo.DefaultDataDirError, currentDataFolder, errMsg);
                 }
             }
         }
@@ -1276,7 +1280,7 @@ namespace Agilent.MicroArrayScanner.Scanner
                             {
                                 // A Dx instrument whose configured guide name lacks the Dx model
                                 // key only gets a warning; the file is still kept.
-                                Logger.Instance.Log((uint)LogMsgCategory.ScannerHostWarning | (uint)ScannerWarning.UserGuideNotMatched);
+                                Logger.Instance.Log((int)MgrInfo.PreferredUserGuideNotMatchDx);
                             }
                             return;
                         }
@@ -1329,7 +1333,7 @@ namespace Agilent.MicroArrayScanner.Scanner
             // Logged whenever this search found no file, including when the setting stays empty.
             if (!bUserGuideFile)
             {
-                Logger.Instance.Log((uint)LogMsgCategory.ScannerHostWarning | (uint)ScannerWarning.NoUserGuideFile);
+                Logger.Instance.Log((int)MgrInfo.PreferredUserGuideNotDefined);
             }
 
             OnPropertyChanged("HasValidUserGuide");
@@ -1604,37 +1608,33 @@ namespace Agilent.MicroArrayScanner.Scanner
                 string reason = string.Empty;
                 switch (ScannerMgr.MainState)
                 {
-                    case SystemStates.Homing:
-                    case SystemStates.ParkingOff:
-                    case SystemStates.LaserWarmingUp:
+                    case SystemStates.Connecting:
+                    case SystemStates.Initialize:
+                    case SystemStates.WarmUp:
                         reason = "Wait for scanner become ready";
                         break;
 
-                    case SystemStates.PowerOn:
-                        reason = "Lasers must be on and warmed up";
-                        break;
-
-                    case SystemStates.Starting:
+                    case SystemStates.StartUp:
                     case SystemStates.Offline:
                         reason = "Scanner must be connected and ready";
                         break;
 
                     case SystemStates.Scanning:
-                    case SystemStates.PreviewScan:
+                    case SystemStates.StoppingScan:
                         reason = "Wait for scanning to stop";
                         break;
 
-                    case SystemStates.CriticalError:
+                    case SystemStates.Error:
                         reason = "Scanner error condition found, this must be resolved and power cycle the Scanner and restart Scan Control";
                         break;
 
-                    case SystemStates.PowerOff:
-                    case SystemStates.FlushingCooling:
+                    case SystemStates.Shutdown:
+                    case SystemStates.Exit:
                         reason = "Scanner shutting down, restart Scan Control";
                         break;
 
-                    case SystemStates.MultipleInstance:
-                    case SystemStates.FirmwareCrash:
+                    case SystemStates.Suspending:
+                    case SystemStates.Suspended:
                         if (ScannerMgr.CanReInitialize)
                         {
                             reason = "Scanner operation Suspended, wait for the system being re-iInitialized";
@@ -1645,8 +1645,8 @@ namespace Agilent.MicroArrayScanner.Scanner
                         }
                         break;
 
-                    case SystemStates.BaseCalibWarnings:
-                    case SystemStates.Standby:
+                    case SystemStates.LasersOff:
+                    case SystemStates.SwitchingOffLasers:
                         reason = "Lasers must be on and warmed up";
                         break;
 
@@ -2096,11 +2096,11 @@ namespace Agilent.MicroArrayScanner.Scanner
 
                 switch (upgradeDlg.UpgradeOption)
                 {
-                    case FirmwareUpgradeDialog.UpgradeOptionType.Cancel:
+                    case FirmwareUpgradeDialog.UpgradeOptionType.No:
                         StartState = SystemStates.Offline;
                         break;
 
-                    case FirmwareUpgradeDialog.UpgradeOptionType.AllowUpgradeFW:
+                    case FirmwareUpgradeDialog.UpgradeOptionType.DoUpgrade:
                         return true;
                 }
             }
