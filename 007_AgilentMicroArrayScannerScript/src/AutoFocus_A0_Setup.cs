@@ -2,7 +2,6 @@ using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.DataProcLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.WindowApp;
 
 namespace Agilent.MicroArrayScanner.Script
 {

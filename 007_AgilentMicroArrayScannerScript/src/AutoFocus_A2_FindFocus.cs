@@ -6,7 +6,6 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.DataProcLib;
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.UtilLib.WindowApp;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 
 namespace Agilent.MicroArrayScanner.Script

@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Agilent.MicroArrayScanner.Exceptions;
-using Agilent.MicroArrayScanner.ErrorProcLib;
-using Agilent.MicroArrayScanner.ErrorProcLib.HardwareErrors;
-using Agilent.MicroArrayScanner.FirmwareLib;
-using Agilent.MicroArrayScanner.HardwareLib;
 
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;

@@ -5,7 +5,6 @@ namespace Agilent.MicroArrayScanner.Script
    using Agilent.MicroArrayScanner.CommLib;
    using Agilent.MicroArrayScanner.SubSysLib;
    // FW Data Processing is a stub for DT use
-   using Agilent.MicroArrayScanner.DataProcessing;
    using Agilent.MicroArrayScanner.SystemLib;
    using Agilent.MicroArrayScanner.UtilLib;
    using Agilent.MicroArrayScanner.UtilLib.Lexicon;

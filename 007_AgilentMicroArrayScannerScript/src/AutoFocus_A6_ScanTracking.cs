@@ -1,13 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Agilent.MicroArrayScanner.Exceptions;
 using Agilent.MicroArrayScanner.DataProcLib;
-using Agilent.MicroArrayScanner.ErrorProcLib;
-using Agilent.MicroArrayScanner.ErrorProcLib.Errors;
-using Agilent.MicroArrayScanner.ErrorProcLib.HardwareErrors;
-using Agilent.MicroArrayScanner.ErrorProcLib.SoftwareErrors;
-using Agilent.MicroArrayScanner.FirmwareLib;
-using Agilent.MicroArrayScanner.HardwareLib;
 
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;

@@ -8,7 +8,6 @@ namespace Agilent.MicroArrayScanner.Script
   using Agilent.MicroArrayScanner.SystemLib;
   using Agilent.MicroArrayScanner.SubSysLib;
   using Agilent.MicroArrayScanner.UtilLib;
-  using Agilent.MicroArrayScanner.MotionLib.DSPLib;
   using Agilent.MicroArrayScanner.LogLib;
 
   using Agilent.MicroArrayScanner.UtilLib.Lexicon;

@@ -11,14 +11,7 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.LogLib;
 
-using Agilent.MicroArrayScanner.ControllerLib;
-using Agilent.MicroArrayScanner.ControllerLib.DSPCommand;
-using Agilent.MicroArrayScanner.HardwareLib;
-using Agilent.MicroArrayScanner.SubSysLib.DSPTrace;
-using Agilent.Error;
 
-using Agilent.MicroArrayScanner.SubSysLib.LoaderSubSystem.LoaderArm;
-using Agilent.MicroArrayScanner.SubSysLib.CassetteSubSystem;
 
 namespace Agilent.MicroArrayScanner.Script
 {

@@ -1,4 +1,3 @@
-using Agilent.Common.Resource;
 using Agilent.MicroArrayScanner.DataProcLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;

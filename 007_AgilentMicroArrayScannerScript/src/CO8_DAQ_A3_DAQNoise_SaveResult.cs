@@ -10,8 +10,6 @@ namespace Agilent.MicroArrayScanner.Script
     using System.Runtime.CompilerServices;
     using Agilent.MicroArrayScanner.Script;
     using Agilent.MicroArrayScanner.DataProcLib;
-    using Agilent.MicroArrayScanner.SubSysLib.Module;
-    using Agilent.MicroArrayScanner.UtilLib.Config;
 
     using make = UtilLib.Lexicon.ScannerLexicon;
     using D = UtilLib.Lexicon.DataAcquisition.DAQ;

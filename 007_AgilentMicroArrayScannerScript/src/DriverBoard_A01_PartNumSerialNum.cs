@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Config;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.Script;
 using Agilent.MicroArrayScanner.SystemLib;
 using System.IO;
 using Agilent.MicroArrayScanner.DataProcLib;
-using Agilent.MicroArrayScanner.SubSysLib.Module;
 using D = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 
 namespace Agilent.MicroArrayScanner.Script

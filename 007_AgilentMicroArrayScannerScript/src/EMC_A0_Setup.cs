@@ -3,9 +3,7 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.SubSysLib;
-using Agilent.MicroArrayScanner.UtilLib.Config;
 using System.Windows.Forms;
-using Agilent.MicroArrayScanner.SubSysLib.Module;
 
 namespace Agilent.MicroArrayScanner.Script
 {

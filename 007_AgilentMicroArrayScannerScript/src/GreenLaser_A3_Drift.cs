@@ -5,7 +5,6 @@ using Agilent.MicroArrayScanner.DataProcLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
-using HDS8300;
 
 namespace Agilent.MicroArrayScanner.Script
 {

@@ -3,7 +3,6 @@ using System;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
-using HDS8300;
 
 namespace Agilent.MicroArrayScanner.Script
 {

@@ -1,6 +1,5 @@
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
-using HDS8300;
 
 namespace Agilent.MicroArrayScanner.Script
 {

@@ -6,8 +6,6 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.OptimizerLib;
-using Agilent.MicroArrayScanner.UserConsoleCommUtilLib;
 using System.Diagnostics;
 
 namespace Agilent.MicroArrayScanner.Script

@@ -5,7 +5,6 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.OptimizerLib;
 
 namespace Agilent.MicroArrayScanner.Script
 {

@@ -8,8 +8,6 @@ namespace Agilent.MicroArrayScanner.Script
     using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
     using Agilent.MicroArrayScanner.SubSysLib;
     using Agilent.MicroArrayScanner.SystemLib;
-    using Agilent.MicroArrayScanner.SystemLib.Session;
-    using Agilent.MicroArrayScanner.UtilLib.Lexicon.Device;
 
     /// <summary>
     /// Perform a BERT test on the 22-bit 1Mword Main Board SDRAM.

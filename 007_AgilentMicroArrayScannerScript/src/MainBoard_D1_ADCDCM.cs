@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Agilent.MicroArrayScanner.ErrorLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.DataProcLib;
@@ -8,11 +7,7 @@ using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.Script;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.MotorDriver;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.CommonAnalog;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.CommonMotionControl;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.ADCDCM;
 
 namespace Agilent.MicroArrayScanner.Script
 {

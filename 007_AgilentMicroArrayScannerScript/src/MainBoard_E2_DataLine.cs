@@ -7,8 +7,6 @@ namespace Agilent.MicroArrayScanner.Script
     using Agilent.MicroArrayScanner.UtilLib.Lexicon;
     using Agilent.MicroArrayScanner.SubSysLib;
     using Agilent.MicroArrayScanner.SystemLib;
-    using Agilent.MicroArrayScanner.SystemLib.Session;
-    using Agilent.MicroArrayScanner.UtilLib.Lexicon.Device;
     using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
 
 

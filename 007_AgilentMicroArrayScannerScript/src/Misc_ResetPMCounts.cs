@@ -1,11 +1,4 @@
 using System;
-using Agilent.MicroArrayScanner.DMLib.CommonAttributes;
-using Agilent.MicroArrayScanner.DMLib.DefaultDataAdapter;
-using Agilent.MicroArrayScanner.DMLib.DefaultDataAccess;
-using Agilent.MicroArrayScanner.DMLib.ModelDAO.DefaultDAO;
-using Agilent.MicroArrayScanner.DMLib.PhysicalDataModel;
-using Agilent.MicroArrayScanner.DMLib.PhysicalDataModel.PMData;
-using Agilent.MicroArrayScanner.DMLib.TableCache;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.Script;
 

@@ -5,12 +5,6 @@ namespace Agilent.MicroArrayScanner.Script
     using Agilent.MicroArrayScanner.UtilLib;
     using Agilent.MicroArrayScanner.SubSysLib;
     using Agilent.MicroArrayScanner.SystemLib;
-    using Agilent.MicroArrayScanner.SystemLib.Session;
-    using Agilent.MicroArrayScanner.SubSysLib.Processing;
-    using Agilent.MicroArrayScanner.SubSysLib.Processing.DataStructures;
-    using Agilent.MicroArrayScanner.UtilLib.Lexicon.Device;
-    using Agilent.MicroArrayScanner.UtilLib.Lexicon.AlignCal;
-    using Agilent.MicroArrayScanner.Calibration;
 
     /// <summary>
     /// Setup Optics tests.

@@ -6,7 +6,6 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 
-using Agilent.MicroArrayScanner.Configuration;
 
 namespace Agilent.MicroArrayScanner.Script
 {

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
-using Agilent.MicroArrayScanner.ErrorLib;
 using Agilent.MicroArrayScanner.Script;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.STBY;
 using Agilent.MicroArrayScanner.DataProcLib;
 
 namespace Agilent.MicroArrayScanner.Script

@@ -3,14 +3,9 @@ using System.Collections.Generic;
 
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Motion;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Defaults;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DSP;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.PMT;
 
 using Agilent.MicroArrayScanner.SystemLib;
-using Agilent.MicroArrayScanner.SystemLib.Files;
 using Agilent.MicroArrayScanner.SubSysLib;
 
 namespace Agilent.MicroArrayScanner.Script

@@ -3,7 +3,6 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Device;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
 using PMTSwitchPositions = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.PMTSwitchPositions;
 using RefLightStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.RefLightStates;

@@ -7,7 +7,6 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Device;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using PMTSwitchPositions = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.PMTSwitchPositions;

@@ -4,10 +4,8 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Device;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Action;
 
 namespace Agilent.MicroArrayScanner.Script
 {

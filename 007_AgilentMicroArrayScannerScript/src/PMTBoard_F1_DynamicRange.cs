@@ -6,7 +6,6 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Utilities;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser;
 using Agilent.MicroArrayScanner.SubSysLib;
 

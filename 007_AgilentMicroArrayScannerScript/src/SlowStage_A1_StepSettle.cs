@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
-using Agilent.MicroArrayScanner.UtilLib.DarkCal;
 using Agilent.MicroArrayScanner.UtilLib;
 using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon.ScannerLexicon;
 using FState = Agilent.MicroArrayScanner.SubSysLib.FastStateClass;
