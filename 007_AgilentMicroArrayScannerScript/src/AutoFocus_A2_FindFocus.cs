@@ -72,15 +72,15 @@ namespace Agilent.MicroArrayScanner.Script
             // trace file already on disk are produced.
             switch (Env.TestLevel)
             {
-                case (int)TestLevel.Lifecycle:
+                case 1:
                     SkipLoader = false;
                     SkipFindFocus = false;
                     break;
-                case (int)TestLevel.Performance:
+                case 2:
                     SkipLoader = true;
                     SkipFindFocus = false;
                     break;
-                case (int)TestLevel.Post_Failure:
+                case 3:
                     SkipLoader = true;
                     SkipFindFocus = true;
                     break;
@@ -99,9 +99,9 @@ namespace Agilent.MicroArrayScanner.Script
         {
             HTLS.SetupReport(ref outputFolder, "AutoFocus", "FindFocus Test", "AutoFocus FindFocus Test");
             HTLS.ReportSectionHeader("AutoFocus Findfocus Test");
-            if (Env.TestLevel == (int)TestLevel.Performance || Env.TestLevel == (int)TestLevel.Post_Failure)
+            if (Env.TestLevel == 2 || Env.TestLevel == 3)
             {
-                if (Env.TestLevel == (int)TestLevel.Performance)
+                if (Env.TestLevel == 2)
                     HTLS.WriteReportResult("[Test level = 2: Skip load/eject slide]");
                 else
                     HTLS.WriteReportResult("[Test level = 3: Show last successful FindFocus data plots only]");

@@ -63,11 +63,11 @@ namespace Agilent.MicroArrayScanner.Script
       // Levels other than SemiExhaustive and Exhaustive run 3 cycles.
       switch(Env.TestLevel)
       {
-        case (int)TestLevel.SemiExhaustive:
+        case 1:
           NumberOfCycles = 3;
           break;
 
-        case (int)TestLevel.Exhaustive:
+        case 2:
           NumberOfCycles = 15;
           break;
 

@@ -58,11 +58,11 @@ namespace Agilent.MicroArrayScanner.Script
 			UniformityResults= Instr.COP.COUniformityResult;
 
 			//Chcek which test level to set loaderskip.
-			if(Env.TestLevel == TestLEVEL.SR1_TEST)
+			if(Env.TestLevel == 1)
 			{
 				SkipLoader = false;//need to initialize loader
 			}
-			else if(Env.TestLevel == TestLEVEL.SR2_TEST)
+			else if(Env.TestLevel == 2)
 			{
 				SkipLoader = true;
 			}

@@ -59,13 +59,13 @@ namespace Agilent.MicroArrayScanner.Script
             // Unknown test levels fall back to three cycles, the same as Characterization.
             switch (Env.TestLevel)
             {
-                case (int)TestSubLevel.Characterization:
+                case 1:
                     numRuns = 3;
                     break;
-                case (int)TestSubLevel.Specification:
+                case 2:
                     numRuns = 5;
                     break;
-                case (int)TestSubLevel.Thorough:
+                case 3:
                     numRuns = 10;
                     break;
                 default:

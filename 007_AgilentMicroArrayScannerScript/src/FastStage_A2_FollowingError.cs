@@ -157,13 +157,13 @@ namespace Agilent.MicroArrayScanner.Script
             // level.
             switch (Env.TestLevel)
             {
-                case (int)ETestLevel.Quick:
+                case 1:
                     numRuns = 1;
                     break;
-                case (int)ETestLevel.Normal:
+                case 2:
                     numRuns = 1;
                     break;
-                case (int)ETestLevel.Verification:
+                case 3:
                     numRuns = 1;
                     break;
 

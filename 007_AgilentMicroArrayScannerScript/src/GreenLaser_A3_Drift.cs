@@ -72,15 +72,15 @@ namespace Agilent.MicroArrayScanner.Script
         {
             switch ( Env.TestLevel )
             {
-                case MSTestLevels.Sanity:
+                case 1:
                     dataCollectionTime = 240;
                     break;
 
-                case MSTestLevels.Qualification:
+                case 2:
                     dataCollectionTime = 900;
                     break;
 
-                case MSTestLevels.USA:
+                case 3:
                     dataCollectionTime = 3600;
                     break;
 
@@ -130,17 +130,17 @@ namespace Agilent.MicroArrayScanner.Script
                 if ( Env.StopRequested )
                 {
                     Env.Report.WriteLine( "Green Laser Drift Test aborted by user." );
-                    Env.ScriptResult = SSTestResult.Aborted.ToString();
+                    Env.ScriptResult = "Aborted";
                     HWTestLibSupport.TestAborted = true;
                 }
                 else
                 {
-                    Env.ScriptResult = HTLS.testPassed ? SSTestResult.Pass.ToString() : SSTestResult.Fail.ToString();
+                    Env.ScriptResult = HTLS.testPassed ? HWTestLibSupport.Pass : HWTestLibSupport.Fail;
                 }
             }
             catch ( Exception e )
             {
-                Env.ScriptResult = SSTestResult.Fail.ToString(); 
+                Env.ScriptResult = HWTestLibSupport.Fail; 
                 string msg = string.Format( "Exception Occurred: {0}", e.Message );
                 Env.Report.WriteLine( msg );
                 HTLS.ExceptionOccurred = true;
@@ -161,11 +161,11 @@ namespace Agilent.MicroArrayScanner.Script
         {
 
             //Add the monitor channels
-            statusMonitors.Add( (int)MonitorChannels.Laser_Power_External );
+            statusMonitors.Add( (int)UtilLib.Lexicon.Laser.GreenLaser.Power.ExternalPower );
             // The CSV columns found later by name ("ExternalPower", "InternalPower") must come
             // from these channels.
-            statusMonitors.Add( (int)MonitorChannels.Laser_Power_Internal );
-            statusMonitors.Add( (int)MonitorChannels.Green_TEC_Current );
+            statusMonitors.Add( (int)UtilLib.Lexicon.Laser.GreenLaser.Power.InternalPower );
+            statusMonitors.Add( (int)UtilLib.Lexicon.Monitor.LaserBoardStatus.LaserBoardStatusMonitors.Laser_PDMonitorGreen );
 
             //Enable lasers, power stabilization and turn lasers to max. rated power level
             GL.Enable();
@@ -217,14 +217,14 @@ namespace Agilent.MicroArrayScanner.Script
                 StdDevOfMeans,
                 "%",
                 StdDevLaserDriftTolerance,
-                StdDevOfMeans < StdDevLaserDriftTolerance ? SSTestResult.Pass.ToString() : SSTestResult.Fail.ToString()));
+                StdDevOfMeans < StdDevLaserDriftTolerance ? HWTestLibSupport.Pass : HWTestLibSupport.Fail));
 
             HTLS.WriteSummaryResult(string.Format("{0} {1:F3} {2} [<{3} {2}][{4}]",
                 "Grn_Laser_Drift_StdDev:",
                 StdDevOfMeans,
                 "%",
                 StdDevLaserDriftTolerance,
-                StdDevOfMeans < StdDevLaserDriftTolerance ? SSTestResult.Pass.ToString() : SSTestResult.Fail.ToString()));
+                StdDevOfMeans < StdDevLaserDriftTolerance ? HWTestLibSupport.Pass : HWTestLibSupport.Fail));
 
             PlotDriftData(LaserDriftData);
         }
@@ -364,7 +364,7 @@ namespace Agilent.MicroArrayScanner.Script
                     if (monitorData.Count > 0)
                     {
                         HTLS.WriteLine(key);
-                        HTLS.PlotData(monitorData.ToArray(), 10, ImgFormat.JPG, "", key, units);
+                        HTLS.PlotData(monitorData.ToArray(), 10, 0, "", key, units);
                         HTLS.WriteLine(" ");
                     }
                 }

@@ -93,11 +93,11 @@ namespace Agilent.MicroArrayScanner.Script
                 AcquireData();
 
                 ProcessData();
-                Env.ScriptResult = HTLS.testPassed ? SSTestResult.Pass.ToString() : SSTestResult.Fail.ToString();
+                Env.ScriptResult = HTLS.testPassed ? HWTestLibSupport.Pass : HWTestLibSupport.Fail;
             }
             catch (Exception e)
             {
-                Env.ScriptResult = SSTestResult.Fail.ToString();
+                Env.ScriptResult = HWTestLibSupport.Fail;
                 string msg = string.Format("Exception Occurred: {0}", e.Message);
                 Env.Report.WriteLine(msg);
                 HTLS.ExceptionOccurred = true;

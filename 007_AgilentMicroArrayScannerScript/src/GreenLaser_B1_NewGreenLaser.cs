@@ -73,11 +73,11 @@ namespace Agilent.MicroArrayScanner.Script
                                        GL.CurrentDrawToMWatt( (uint)GL.LaserParams.InitialCurrentDraw )) );
                 HTLS.CloseSummaryCommentBlock();
 
-                Env.ScriptResult = HTLS.testPassed ? SSTestResult.Pass.ToString() : SSTestResult.Fail.ToString();
+                Env.ScriptResult = HTLS.testPassed ? HWTestLibSupport.Pass : HWTestLibSupport.Fail;
             }
             catch (Exception e)
             {
-                Env.ScriptResult = SSTestResult.Fail.ToString();
+                Env.ScriptResult = HWTestLibSupport.Fail;
                 string msg = string.Format("Exception Occurred: {0}", e.Message);
                 Env.Report.WriteLine(msg);
                 throw;

@@ -69,7 +69,7 @@ namespace Agilent.MicroArrayScanner.Script
             SC = Instr.ScanCollator;
 
             // The script defaults to Fail until Run completes.
-            Env.ScriptResult = (SSTestResult.Fail.ToString());
+            Env.ScriptResult = (HWTestLibSupport.Fail);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace Agilent.MicroArrayScanner.Script
                 DetectionLimitAnalysis();
                 WriteTestResult();
 
-                Env.ScriptResult = HTLS.testPassed ? (SSTestResult.Pass.ToString()) : (SSTestResult.Fail.ToString());
+                Env.ScriptResult = HTLS.testPassed ? (HWTestLibSupport.Pass) : (HWTestLibSupport.Fail);
             }
             catch (Exception e)
             {
@@ -99,7 +99,7 @@ namespace Agilent.MicroArrayScanner.Script
                 string msg = string.Format("Exception Occurred: {0}", e.Message);
                 Env.Report.WriteLine(msg);
                 HTLS.WriteReportResult("Test failed to execute: Test [Fail]");
-                Env.ScriptResult = (SSTestResult.Fail.ToString());
+                Env.ScriptResult = (HWTestLibSupport.Fail);
                 throw;
             }
             finally
