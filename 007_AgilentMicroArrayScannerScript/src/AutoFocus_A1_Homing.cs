@@ -6,6 +6,8 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using AFTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.TraceChannels;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
 
 namespace Agilent.MicroArrayScanner.Script
 {
@@ -63,11 +65,11 @@ namespace Agilent.MicroArrayScanner.Script
             SetTestParams();
 
             DSPTrace.Clear();
-            DSPTrace.SetTraceChannel((int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.TimeStamp);
-            DSPTrace.SetTraceChannel((int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.Mode);
-            DSPTrace.SetTraceChannel((int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.CommandedPosition);
-            DSPTrace.SetTraceChannel((int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.ActualPosition);
-            DSPTrace.SetTraceChannel((int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.PositionError);
+            DSPTrace.SetTraceChannel((int)DSPTraceNS.TraceChannels.TCTimeStamp);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCMode);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCCommandedPosition);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCActualPosition);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCPositionError);
             // 25000 samples are all pre-trigger, so the buffer holds the data up to the stop that
             // follows the constant-current hold.
             DSPTrace.DSPTraceParams.PreTriggerSize = 25000;
@@ -75,11 +77,11 @@ namespace Agilent.MicroArrayScanner.Script
             DSPTrace.DSPTraceParams.TraceRate = 1;
             DSPTrace.SetTraceParams();
 
-            int[] channels = new int[] {(int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.TimeStamp, 
-                                                        (int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.Mode,
-                                                        (int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.CommandedPosition,
-                                                        (int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.ActualPosition,
-                                                        (int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.PositionError};
+            int[] channels = new int[] {(int)DSPTraceNS.TraceChannels.TCTimeStamp, 
+                                                        (int)AFTrace.TCMode,
+                                                        (int)AFTrace.TCCommandedPosition,
+                                                        (int)AFTrace.TCActualPosition,
+                                                        (int)AFTrace.TCPositionError};
             string[] traceNames = new string[] { "TimeStamp", "Mode", "CommandedPos", "ActualPos", "PositionError" };
 
 
@@ -251,7 +253,7 @@ namespace Agilent.MicroArrayScanner.Script
                 Env.Report.WriteLine(message);
 
                 // Polls once a second with no timeout until the trace reports stopped.
-                if ((int)DSPTrace.Mode == (int)CommMessage.SymbolValue.AddionalInfo.DSPTrace.ModeStop)
+                if ((int)DSPTrace.Mode == (int)DSPTraceNS.TraceModes.ModeComplete)
                     break;
 
                 Env.Sleep(1000);

@@ -145,7 +145,7 @@ namespace Agilent.MicroArrayScanner.Script
             DAQ.CalibBufferParams.BufferSize = numMonitorPoints;
             // Decimation rate 0 keeps every sample, so the sample period below stays valid.
             DAQ.CalibBufferParams.DecimationRate = 0;
-            DAQ.SetInputSwitch( Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.INPUTSWITCH_GRID_FOR_MONITOR_AC_TEST );  
+            DAQ.SetInputSwitch( Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor );  
             // run the acquisition
             DAQMonitorData monData = new DAQMonitorData();
             DAQ.AcquireCalibration( monData );

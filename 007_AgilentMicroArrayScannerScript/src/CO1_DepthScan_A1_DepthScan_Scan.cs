@@ -4,9 +4,7 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon.ScannerLexicon;
-using Hw = Agilent.MicroArrayScanner.UtilLib.Lexicon.HW_AlertLexicon;
-using Sw = Agilent.MicroArrayScanner.UtilLib.Lexicon.SW_AlertLexicon;
-using WFUtil = Agilent.MicroArrayScanner.SystemLib.WorkflowUtilities;
+using WorkflowResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult;
 
 namespace Agilent.MicroArrayScanner.Script
    {
@@ -30,7 +28,7 @@ namespace Agilent.MicroArrayScanner.Script
 
         CollateScanWf wfCollateScan;
         SubmitToAGWWf wfSubmit;
-        Lex.WorkflowResult.ResultCodes wfResult;
+        WorkflowResult.ResultCodes wfResult;
 
         protected Lex m_Lex = Lex.Instance;
 
@@ -84,7 +82,7 @@ namespace Agilent.MicroArrayScanner.Script
             Instr.GreenLaser.SetPower(DepthScanParams.GreenLaser.Default * 0.001);
 
 
-            wfResult = Lex.WorkflowResult.ResultCodes.Generic.Normal;
+            wfResult = WorkflowResult.ResultCodes.Success;
 
             try
                 {
@@ -94,7 +92,7 @@ namespace Agilent.MicroArrayScanner.Script
                 }
             catch (Exception ex)
                 {
-                wfResult = Lex.WorkflowResult.ResultCodes.Generic.Error;
+                wfResult = WorkflowResult.ResultCodes.UnexpectedError;
                 Env.Report.WriteLine(ex.Message);
                 }
 
@@ -137,11 +135,11 @@ namespace Agilent.MicroArrayScanner.Script
             // The workflow exit callbacks have already set the script result by this point; this
             // line overrides them with a result based only on the scan workflow.
             Env.ScriptResult = "Fail";
-            if (wfResult == Lex.WorkflowResult.ResultCodes.Generic.Normal)
+            if (wfResult == WorkflowResult.ResultCodes.Success)
                 {
                 Env.ScriptResult = "Pass";
                 }
-            else if (wfResult == Lex.WorkflowResult.ResultCodes.Generic.CANCEL)
+            else if (wfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
                 {
                 // User cancelled the scan through the Scanner Software,
                 // continue on.
@@ -163,7 +161,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // Reads the scan result stored by Run, not the result of the collate workflow
                 // passed in as wf.
-                if (wfResult == Lex.WorkflowResult.ResultCodes.Generic.CANCEL)
+                if (wfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
                     {
                     Env.ScriptResult = "Pass";
                     }
@@ -186,7 +184,7 @@ namespace Agilent.MicroArrayScanner.Script
                 string resultString = m_Lex[(int)wfSubmit.WfResult].FQName;
                 Env.Report.WriteLine(string.Format("Submit Scan workflow completed.  Activity result code = {0}", resultString));
 
-                if (wfSubmit.WfResult == Lex.WorkflowResult.ResultCodes.Generic.Normal)
+                if (wfSubmit.WfResult == WorkflowResult.ResultCodes.Success)
                     {
                     Env.ScriptResult = "Pass";
                     }

@@ -78,7 +78,7 @@ namespace Agilent.MicroArrayScanner.Script
 			CutOffPercentage = DepthScanParams.CutOffPercentage;
 
 			eRowColumn = CrossSectionType.eRow;
-			eEvenOdd = CrossSectionRows.eEvenRows;
+			eEvenOdd = CrossSectionRows.eEven;
 						
 			// Starts as Fail so the result stays Fail unless Run reaches the end without throwing.
 			Env.ScriptResult = "Fail";
@@ -215,7 +215,7 @@ namespace Agilent.MicroArrayScanner.Script
 
 						HTLS.WriteReportResult(String.Format("Left Edge: {0:F0} (um) ", LeftEdgeR));
 						HTLS.WriteReportResult(String.Format("Right Edge: {0:F0} (um) ", RightEdgeR));
-						Env.Report.WriteLine("Plateau size: {0:F0} (um) [from {1:F0} (um) to {2:F0} (um)]",SizeR,LeftEdgeR,RightEdgeR);
+						Env.Report.WriteLine(string.Format("Plateau size: {0:F0} (um) [from {1:F0} (um) to {2:F0} (um)]",SizeR,LeftEdgeR,RightEdgeR));
 						
 						// Midpoint of the plateau as an um offset from the scan start, without the
 						// start added.
@@ -264,7 +264,7 @@ namespace Agilent.MicroArrayScanner.Script
 						HTLS.WriteReportResult(String.Format("Right Edge: {0:F0} (um) ", RightEdgeG));
 
 
-						Env.Report.WriteLine("Plateau size: {0:F0} (um) [from {1:F0} (um) to {2:F0} (um)]",SizeG,LeftEdgeG,RightEdgeG);
+						Env.Report.WriteLine(string.Format("Plateau size: {0:F0} (um) [from {1:F0} (um) to {2:F0} (um)]",SizeG,LeftEdgeG,RightEdgeG));
 
 						PlateauG = ((RightFit + LeftFit) / DepthScanLines / 2);
 					}
@@ -327,7 +327,7 @@ namespace Agilent.MicroArrayScanner.Script
 					Instr.AutoFocus.AFFocusParams.PSDIntercept*1e6,HWTestLibSupport.Pass));
 
 				HTLS.WriteReportResult(String.Format("Best Focus Position before glass thickness correction: {0:0.0} um ", best_focus_position));
-				Env.Report.WriteLine("Best focus position before glass thickness correction:{0:F1}(um)  ", best_focus_position);
+				Env.Report.WriteLine(string.Format("Best focus position before glass thickness correction:{0:F1}(um)  ", best_focus_position));
 				                                                                   
 				// Glass thickness in um is turned into metres and compared with a 1 mm reference,
 				// then scaled by the slope. For example, 1100 um gives (-0.0011 + 0.001) = -1e-4 m

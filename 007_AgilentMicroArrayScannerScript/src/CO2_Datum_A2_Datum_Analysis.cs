@@ -173,7 +173,7 @@ namespace Agilent.MicroArrayScanner.Script
             double[] lfosData = null;
             // The threshold is the mean of the vertical-sum profile over the template window at
             // the top-left search position. It is recomputed for the right image.
-            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, StartY, StartY + SizeXY - 1, StartX, StartX + SizeXY - 1, CrossSectionType.VerticalSum, CrossSectionRows.All, 0, ref lfosData);
+            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, StartY, StartY + SizeXY - 1, StartX, StartX + SizeXY - 1, CrossSectionType.eColumn, CrossSectionRows.eAll, 0, ref lfosData);
             IntensityThreshold = (uint)(Stats.Mean(lfosData));
             DatumParams param = new DatumParams(0, StartX, StartY, SizeXY, PixelSize, IntensityThreshold, SubSample);
             FindDatumPositions(TiffInputFile_Left, param, out x1, out y1,out OffsetX[0],out OffsetY[0]);
@@ -195,7 +195,7 @@ namespace Agilent.MicroArrayScanner.Script
             // DatumAngleCorrection is in radians, so it is scaled by 1000 to subtract it in mrad.
             angle -= DatumAngleCorrection*1000;
 
-            SC.GetCrossSectionDataForChannel(TiffInputFile_Right, StartY, StartY + SizeXY - 1, StartX, StartX + SizeXY - 1, CrossSectionType.VerticalSum, CrossSectionRows.All, 0, ref lfosData);
+            SC.GetCrossSectionDataForChannel(TiffInputFile_Right, StartY, StartY + SizeXY - 1, StartX, StartX + SizeXY - 1, CrossSectionType.eColumn, CrossSectionRows.eAll, 0, ref lfosData);
             IntensityThreshold = (uint)(Stats.Mean(lfosData));
             Env.Report.WriteLine(string.Format("Top Right Corner:"));
             HTLS.WriteReportResult(string.Format("Top Right Corner:"));
@@ -428,9 +428,9 @@ namespace Agilent.MicroArrayScanner.Script
 
             // Even and odd rows are summed separately over the same window, so any difference
             // between the two profiles comes from the even/odd line offset.
-            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.HorizontalSum, CrossSectionRows.Even, 0, ref EvenArry);
-            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.HorizontalSum, CrossSectionRows.Odd, 0, ref OddArry);
-            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.HorizontalSum, CrossSectionRows.Even, 1, ref EvenArry1);
+            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.eRow, CrossSectionRows.eEven, 0, ref EvenArry);
+            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.eRow, CrossSectionRows.eOdd, 0, ref OddArry);
+            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.eRow, CrossSectionRows.eEven, 1, ref EvenArry1);
 
             #region EvenOdd
             int EvenOddShift = FindShift(EvenArry, OddArry, false);
@@ -479,8 +479,8 @@ namespace Agilent.MicroArrayScanner.Script
 
             // Channel 0 and channel 1 are the red and green images of the same window. The
             // horizontal sum gives the offset along the fast-stage direction.
-            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.HorizontalSum, CrossSectionRows.All, 0, ref RedArray);
-            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.HorizontalSum, CrossSectionRows.All, 1, ref GreenArray);
+            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.eRow, CrossSectionRows.eAll, 0, ref RedArray);
+            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)hStartRow, (uint)hEndRow, (uint)hStartCol, (uint)hEndCol, CrossSectionType.eRow, CrossSectionRows.eAll, 1, ref GreenArray);
             // ScaleAdjust is used because the two lasers differ in brightness. FindShift
             // normalises these arrays in place, so the plots below show the normalised data.
             int FastStageShift = FindShift(RedArray, GreenArray, true);
@@ -490,8 +490,8 @@ namespace Agilent.MicroArrayScanner.Script
             double[] GreenArray1 = null;
             double[] RedArray1 = null;
 
-            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)vStartRow, (uint)vEndRow, (uint)vStartCol, (uint)vEndCol, CrossSectionType.VerticalSum, CrossSectionRows.All, 0, ref RedArray1);
-            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)vStartRow, (uint)vEndRow, (uint)vStartCol, (uint)vEndCol, CrossSectionType.VerticalSum, CrossSectionRows.All, 1, ref GreenArray1);
+            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)vStartRow, (uint)vEndRow, (uint)vStartCol, (uint)vEndCol, CrossSectionType.eColumn, CrossSectionRows.eAll, 0, ref RedArray1);
+            SC.GetCrossSectionDataForChannel(TiffInputFile_Left, (uint)vStartRow, (uint)vEndRow, (uint)vStartCol, (uint)vEndCol, CrossSectionType.eColumn, CrossSectionRows.eAll, 1, ref GreenArray1);
             int SlowStageShift = FindShift(RedArray1, GreenArray1, true);
             // The slow-direction shift is negated to match the sign used for the stored X offset.
             int slowDiff = (int)(-SlowStageShift * PixelSize);

@@ -5,6 +5,7 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using Workflow = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 
 namespace Agilent.MicroArrayScanner.Script
 {
@@ -100,7 +101,7 @@ namespace Agilent.MicroArrayScanner.Script
 			}
 			catch(Exception Ex)
 			{
-				wfResult = Workflow.WorkflowResult.ResultCodes.Failed;
+				wfResult = Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
 				Env.Report.WriteLine(Ex.Message);
 			}
 			//get the result short description
@@ -148,7 +149,7 @@ namespace Agilent.MicroArrayScanner.Script
 			}
 			else
 			{
-				if ( wfResult == Workflow.WorkflowResult.ResultCodes.Cancelled )
+				if ( wfResult == Workflow.WorkflowResult.ResultCodes.ScanSlotCancelled )
 				{
 					Env.ScriptResult = "Cancelled";
 				}
@@ -166,7 +167,7 @@ namespace Agilent.MicroArrayScanner.Script
 				string actResult = m_Lex[(int)wfResult].FQName;
 				Env.Report.WriteLine(string.Format("TestScanSlot workflow completed.  Activity result code = {0}", actResult));
 				// Evaluate the result
-				if ( wfResult == Workflow.WorkflowResult.ResultCodes.Cancelled )
+				if ( wfResult == Workflow.WorkflowResult.ResultCodes.ScanSlotCancelled )
 				{
 					Env.ScriptResult = "Pass";
 				}

@@ -154,7 +154,7 @@ namespace Agilent.MicroArrayScanner.Script
 				(uint)StartY, (uint)StartY + (uint)SizeY,
 				channel,
 				0.01,
-				out data);
+				ref data);
 			StdDev = Stats.StdDev(data);
 			Mean = Stats.Mean(data);
 		}
@@ -185,11 +185,11 @@ namespace Agilent.MicroArrayScanner.Script
 			double[] CrossSection2 = null;
 
 			SC.GetCrossSectionDataForChannel(TiffInputFile, (uint)EdgeY, (uint)(EdgeY + SizeY - 1),
-				(uint)EdgeX, (uint)(EdgeX + SizeX - 1), CrossSectionType.Row, CrossSectionRows.First,
-				0, out CrossSection1);
+				(uint)EdgeX, (uint)(EdgeX + SizeX - 1), CrossSectionType.eColumn, CrossSectionRows.eEven,
+				0, ref CrossSection1);
 			SC.GetCrossSectionDataForChannel(TiffInputFile, (uint)EdgeY, (uint)(EdgeY + SizeY - 1),
-				(uint)EdgeX, (uint)(EdgeX + SizeX - 1), CrossSectionType.Row, CrossSectionRows.First,
-				1, out CrossSection2);
+				(uint)EdgeX, (uint)(EdgeX + SizeX - 1), CrossSectionType.eColumn, CrossSectionRows.eEven,
+				1, ref CrossSection2);
 
 			//get the image format from the tiff file
 			ScanDocument ScanDoc = new ScanDocument(TiffInputFile);
@@ -221,7 +221,7 @@ namespace Agilent.MicroArrayScanner.Script
 		{
 			Env.Report.WriteLine("-Setup Report Summary...");
 			Env.Report.WriteLine(" ");
-			HTLS.SetupReport(out outputFolder, "CO3-Uniformity", "UniformityAnalysis", "Uniformity");
+			HTLS.SetupReport(ref outputFolder, "CO3-Uniformity", "UniformityAnalysis", "Uniformity");
 
 			//get the tiff image file
 			TiffInputFile = UniformityParams.TiffFile;
@@ -309,7 +309,7 @@ namespace Agilent.MicroArrayScanner.Script
 				List<double[]> crosssections = null;
 				double[] xs = null;
 				SC.GetCrossSectionData(TiffInputFile, (uint)StartY, (uint)(StartY+SizeY), (uint)StartX, (uint)(StartX+NSquaresX*SizeX),
-					CrossSectionType.Row, CrossSectionRows.Average, out crosssections, out xs);
+					CrossSectionType.eColumn, CrossSectionRows.eAll, ref crosssections, ref xs);
 
 				for(int c = 0; c < NSquaresX; ++c)
 				{		 			
@@ -426,11 +426,11 @@ namespace Agilent.MicroArrayScanner.Script
 			// Takes the first and second rows of channel 0 in the region given by these bounds and
 			// plots them against their index, under four column headers.
 			SC.GetCrossSectionDataForChannel(TiffInputFile, (uint)EdgeX, (uint)(EdgeX + 1000),
-				(uint)EdgeY, (uint)(ImageSizeY - EdgeY * 2), CrossSectionType.Row, CrossSectionRows.First,
-				0, out EvenCrossSection);
+				(uint)EdgeY, (uint)(ImageSizeY - EdgeY * 2), CrossSectionType.eColumn, CrossSectionRows.eEven,
+				0, ref EvenCrossSection);
 			SC.GetCrossSectionDataForChannel(TiffInputFile, (uint)EdgeX, (uint)(EdgeX + 1000),
-				(uint)EdgeY, (uint)(ImageSizeY - EdgeY * 2), CrossSectionType.Row, CrossSectionRows.Second,
-				0, out OddCrossSection);
+				(uint)EdgeY, (uint)(ImageSizeY - EdgeY * 2), CrossSectionType.eColumn, CrossSectionRows.eOdd,
+				0, ref OddCrossSection);
 			EvenOddCrossSections.Add(EvenCrossSection);
 			EvenOddCrossSections.Add(OddCrossSection);
 			double[] xs = new double[EvenCrossSection.Length];

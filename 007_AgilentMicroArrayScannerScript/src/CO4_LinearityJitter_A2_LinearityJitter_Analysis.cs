@@ -132,8 +132,8 @@ namespace Agilent.MicroArrayScanner.Script
                         (uint)(vlStartY + 100 - 1),
                         (uint)vlStartX,
                         (uint)(vlStartX + 100 - 1),
-                        CrossSectionType.Y,
-                        CrossSectionRows.Forward,
+                        CrossSectionType.eColumn,
+                        CrossSectionRows.eAll,
                         nChannel, ref CSData);
                 Threshold = (int)Stats.Mean(CSData);
                 #endregion
@@ -255,8 +255,8 @@ namespace Agilent.MicroArrayScanner.Script
                         (UInt32)end,
                         (UInt32)(targetLineX + i),
                         (UInt32)(targetLineX + i + 1),
-                        CrossSectionType.X,
-                        CrossSectionRows.Forward,
+                        CrossSectionType.eRow,
+                        CrossSectionRows.eAll,
                         nChannel, ref CSData);
                     }
                 else
@@ -266,8 +266,8 @@ namespace Agilent.MicroArrayScanner.Script
                         (UInt32)(targetLineY + i + 1),
                         (UInt32)direction,
                         (UInt32)end,
-                        CrossSectionType.Y,
-                        CrossSectionRows.Forward,
+                        CrossSectionType.eColumn,
+                        CrossSectionRows.eAll,
                         nChannel, ref CSData);
                 }
 
@@ -437,23 +437,23 @@ namespace Agilent.MicroArrayScanner.Script
             UInt32 endX = StartX + (UInt32)BarSize;
             UInt32 startY = StartY;
             UInt32 endY = StartY + (UInt32)BarSize;
-            CrossSectionType csType = CrossSectionType.XY;
+            CrossSectionType csType = CrossSectionType.eBoth;
 
             for (int l = 0; l < Size; l++)
             {
                 if (vertical) {
                     startX = StartX + (UInt32)l;
                     endX = startX + 1;
-                    csType = CrossSectionType.X;
+                    csType = CrossSectionType.eRow;
                 } else {
                     startY = StartY + (UInt32)l;
                     endY = startY + 1;
-                    csType = CrossSectionType.Y;
+                    csType = CrossSectionType.eColumn;
                 }
                 // Get the cross section data for the x position
                 SC.GetCrossSectionDataForChannel(TiffInputFile,
                     startY, endY, startX, endX, csType,
-                    CrossSectionRows.Forward, nChannel, ref CSData);
+                    CrossSectionRows.eAll, nChannel, ref CSData);
 
                 LinePos[l] = FindFirstThreshold(CSData, Threshold);
             }
@@ -560,7 +560,7 @@ namespace Agilent.MicroArrayScanner.Script
             double averagePercentMissed = 0.0;
             SC.FindBars(TiffInputFile, (UInt32)vlStartY, (UInt32)(vlStartY + vlSizeY)
                 , (UInt32)vlStartX, (UInt32)(vlStartX + vlSizeX)
-                , CrossSectionType.X, 1, BarSize,
+                , CrossSectionType.eRow, 1, BarSize,
                 out slope, ref lineFit, ref averagePercentMissed);
 
             Env.Report.WriteLine(String.Format("\nSlope = {0}, Offset = {1}, Percent missed = {2:0.0}%", slope, (1 - slope) * vlSizeY,
@@ -689,7 +689,7 @@ namespace Agilent.MicroArrayScanner.Script
             double averagePercentMissed = 0.0;
             SC.FindBars(TiffInputFile, (UInt32)hlStartY, (UInt32)(hlStartY + hlSizeY)
                 , (UInt32)hlStartX, (UInt32)(hlStartX + hlSizeX),
-                CrossSectionType.Y, 0, BarSize,
+                CrossSectionType.eColumn, 0, BarSize,
                 out slope, ref lineFit, ref averagePercentMissed);
 
             Env.Report.WriteLine(String.Format("\nSlope = {0}, Offset = {1}, Percent missed = {2:0.0}%", slope, (1 - slope) * hlSizeX,

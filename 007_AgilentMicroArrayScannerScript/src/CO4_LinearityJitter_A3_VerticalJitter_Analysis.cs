@@ -98,7 +98,7 @@ namespace Agilent.MicroArrayScanner.Script
                 // Samples a 100 by 100 pixel area starting at the vertical bar origin; its mean
                 // intensity becomes the edge threshold.
                 SC.GetCrossSectionDataForChannel(TiffInputFile, (uint)vlStartY, (uint)(vlStartY + 100 - 1), (uint)vlStartX, (uint)(vlStartX + 100 - 1),
-				                                 CrossSectionType.Horizontal, CrossSectionRows.Paired, nChannel, ref xSect);
+				                                 CrossSectionType.eColumn, CrossSectionRows.eAll, nChannel, ref xSect);
                 Threshold = (int)Stats.Mean(xSect);
                 int edgePos = 0;
                 // Searches 5 lines on each side of vlStartY over 50 columns. If an edge is found,
@@ -165,12 +165,12 @@ namespace Agilent.MicroArrayScanner.Script
 				if (vertical)
 				{
 					SC.GetCrossSectionDataForChannel(TiffInputFile, (uint)start, (uint)end, (uint)(targetLineX + i), (uint)((uint)targetLineX + i + 1),
-						                             CrossSectionType.Vertical, CrossSectionRows.Paired, nChannel, ref CrossSection);
+						                             CrossSectionType.eRow, CrossSectionRows.eAll, nChannel, ref CrossSection);
 				}
 				else
 				{
 					SC.GetCrossSectionDataForChannel(TiffInputFile, (uint)(targetLineY + i), (uint)(targetLineY + i + 1), (uint)start, (uint)end,
-						                             CrossSectionType.Horizontal, CrossSectionRows.Paired, nChannel, ref CrossSection);
+						                             CrossSectionType.eColumn, CrossSectionRows.eAll, nChannel, ref CrossSection);
 				}
 
 				bool bGoDown = false;
@@ -322,7 +322,7 @@ namespace Agilent.MicroArrayScanner.Script
 			uint x2 = (uint)(StartX+BarSize);
 			uint y1 = StartY;
 			uint y2 = (uint)(StartY+BarSize);
-			CrossSectionType xsType = CrossSectionType.None;
+			CrossSectionType xsType = CrossSectionType.eBoth;
 
 			for (int x = 0; x < Size; x++)
 			{
@@ -330,16 +330,16 @@ namespace Agilent.MicroArrayScanner.Script
 				{
 					x1 = (uint)(StartX + x);
 					x2 = (uint)(x1 + 1);
-					xsType = CrossSectionType.Vertical;
+					xsType = CrossSectionType.eRow;
 				}
 				else
 				{
 					y1 = (uint)(StartY + x);
 					y2 = (uint)(y1 + 1);
-					xsType = CrossSectionType.Horizontal;
+					xsType = CrossSectionType.eColumn;
 				}
 
-				SC.GetCrossSectionDataForChannel(TiffInputFile, y1, y2, x1, x2, xsType, CrossSectionRows.Paired, nChannel, ref xSect);
+				SC.GetCrossSectionDataForChannel(TiffInputFile, y1, y2, x1, x2, xsType, CrossSectionRows.eAll, nChannel, ref xSect);
 				XVal[x] = FindFirstThreshold(xSect, Threshold);
 			}
 
@@ -452,7 +452,7 @@ namespace Agilent.MicroArrayScanner.Script
 			List<double[]> results = new List<double[]>();
 			double VarR = 0;
 			SC.FindBars(TiffInputFile, (uint)vlStartY, (uint)(vlStartY + vlSizeY), (uint)vlStartX, (uint)(vlStartX + vlSizeX),
-				        CrossSectionType.Vertical, Threshold, BarSize, out m, ref results, ref VarR);
+				        CrossSectionType.eRow, Threshold, BarSize, out m, ref results, ref VarR);
 
 
 			Env.Report.WriteLine(string.Format("\nSlope = {0}, Offset = {1}, Percent missed = {2:0.0}%", m, (1-m)*vlSizeY, VarR*100));

@@ -58,7 +58,7 @@ namespace Agilent.MicroArrayScanner.Script
                     // On the first pass the channel is null, so the loop repeats and the red
                     // channel is used; on the second pass green is used and the loop ends.
                     channelsPresent = (CurPMTChannel == null);
-                    CurPMTChannel = (CurPMTChannel != null) ? Instr.GreenChannel : Instr.RedChannel;
+                    CurPMTChannel = (CurPMTChannel != null) ? (AnalogChannelClass)Instr.GreenChannel : Instr.RedChannel;
                     }
 
                 String chName = CurPMTChannel.ChannelName;

@@ -57,7 +57,7 @@ namespace Agilent.MicroArrayScanner.Script
 					// In the no-wizard case the first pass has CurLaser null, so it picks red and
 					// loops once more. The second pass picks green and stops.
 					bGoToBlue = CurLaser == null;
-					CurLaser = CurLaser != null ? Instr.GreenLaser : Instr.RedLaser;
+					CurLaser = CurLaser != null ? (Lasers)Instr.GreenLaser : Instr.RedLaser;
 				}
 				string colorName = CurLaser.LaserName;
 				// Each pass opens its own report, which the finally block of that pass closes.

@@ -13,7 +13,6 @@ namespace Agilent.MicroArrayScanner.Script
 
     using make = UtilLib.Lexicon.ScannerLexicon;
     using D = UtilLib.Lexicon.DataAcquisition.DAQ;
-    using SYR = SubSysLib.Config.DataAcquisitionDesign;
 
     /// <summary>
     /// Measures PMT noise at each channel's last calibrated voltage, with both lasers in standby,

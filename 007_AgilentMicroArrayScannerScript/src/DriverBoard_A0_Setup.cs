@@ -8,7 +8,6 @@ using Agilent.MicroArrayScanner.DataProcLib;
 using D = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 using System.Windows.Forms;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
-using SYR = Agilent.MicroArrayScanner.SubSysLib.Config.DataAcquisitionDesign;
 
 namespace Agilent.MicroArrayScanner.Script
 {

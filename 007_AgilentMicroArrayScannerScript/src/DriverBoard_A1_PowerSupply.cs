@@ -151,7 +151,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             // Input switch NONE is used so the acquisition returns monitor channels rather than
             // PMT data.
-            DAQ.SetInputSwitch(D.InputSwitchPositions.NONE);
+            DAQ.SetInputSwitch(D.InputSwitchPositions.ISPMonitor);
 
             DAQMonitorData data = new DAQMonitorData();
             DAQ.AcquireCalibration(data);

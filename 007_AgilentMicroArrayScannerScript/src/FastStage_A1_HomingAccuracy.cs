@@ -106,7 +106,7 @@ namespace Agilent.MicroArrayScanner.Script
             // the fastest trace rate.
             DSPTrace.DSPTraceParams.PreTriggerSize = 2500000;
             DSPTrace.DSPTraceParams.PostTriggerSize = 0;		// no post trigger
-            DSPTrace.DSPTraceParams.TraceRate = IDAP_COMM_FORMAT.RT28MICROSEC;		// fastest data rate capture
+            DSPTrace.DSPTraceParams.TraceRate = 1;		// fastest data rate capture
             DSPTrace.SetTraceParams();	// set trace trigger, buffer, and channel params
  
 
@@ -309,13 +309,13 @@ namespace Agilent.MicroArrayScanner.Script
 
         public void WaitForTraceCompletion()
         {
-            // This loop returns only when the trace mode reads ONESHOT_DONE, polling once per
+            // This loop returns only when the trace mode reads ModeComplete, polling once per
             // sleep and logging the mode each time.
             do
             {
                 string str = String.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(str);
-                if (DSPTrace.Mode == TRACE_MODE.ONESHOT_DONE) break;
+                if (DSPTrace.Mode == UtilLib.Lexicon.DSP.Trace.TraceModes.ModeComplete) break;
                 Env.Sleep(1000);
 
             } while (true);

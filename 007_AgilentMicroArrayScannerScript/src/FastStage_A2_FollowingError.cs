@@ -5,6 +5,8 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using FSTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage.TraceChannels;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
 using System.Linq;
 
 namespace Agilent.MicroArrayScanner.Script
@@ -202,14 +204,14 @@ namespace Agilent.MicroArrayScanner.Script
             DSPTrace.ClearTraceBuffer();
 
             //set DSP trace channels
-            DSPTrace.SetTraceChannel(DSPTraceChannel.FastStageTimestamp);
-            DSPTrace.SetTraceChannel(DSPTraceChannel.FastStageCommandPosition);
-            DSPTrace.SetTraceChannel(DSPTraceChannel.FastStageActualPosition);
-            DSPTrace.SetTraceChannel(DSPTraceChannel.FastStagePositionError);
-            DSPTrace.SetTraceChannel(DSPTraceChannel.FastStageCurrent);
-            DSPTrace.SetTraceChannel(DSPTraceChannel.FastStageSubstates);
-            DSPTrace.SetTraceChannel(DSPTraceChannel.FastStageActualVelocity);
-            DSPTrace.SetTraceChannel(DSPTraceChannel.FastStageVelocityError);
+            DSPTrace.SetTraceChannel((int)DSPTraceNS.TraceChannels.TCTimeStamp);
+            DSPTrace.SetTraceChannel((int)FSTrace.TCCommandedPosition);
+            DSPTrace.SetTraceChannel((int)FSTrace.TCActualPosition);
+            DSPTrace.SetTraceChannel((int)FSTrace.TCPositionError);
+            DSPTrace.SetTraceChannel((int)FSTrace.TCCurrent);
+            DSPTrace.SetTraceChannel((int)FSTrace.TCSubState);
+            DSPTrace.SetTraceChannel((int)FSTrace.TCActualVelocity);
+            DSPTrace.SetTraceChannel((int)FSTrace.TCVelocityError);
 
             //Setup and start the trace
             DSPTrace.DSPTraceParams.PreTriggerSize = 2500000;
@@ -220,14 +222,14 @@ namespace Agilent.MicroArrayScanner.Script
             // This maps each traced channel to the column name used in the dump file and later in
             // the CSV.
             var traceChanEnums = new int[8] {
-                (int)DSPTraceChannel.FastStageTimestamp,
-                (int)DSPTraceChannel.FastStageCommandPosition,
-                (int)DSPTraceChannel.FastStageActualPosition,
-                (int)DSPTraceChannel.FastStagePositionError,
-                (int)DSPTraceChannel.FastStageCurrent,
-                (int)DSPTraceChannel.FastStageSubstates,
-                (int)DSPTraceChannel.FastStageActualVelocity,
-                (int)DSPTraceChannel.FastStageVelocityError,
+                (int)DSPTraceNS.TraceChannels.TCTimeStamp,
+                (int)FSTrace.TCCommandedPosition,
+                (int)FSTrace.TCActualPosition,
+                (int)FSTrace.TCPositionError,
+                (int)FSTrace.TCCurrent,
+                (int)FSTrace.TCSubState,
+                (int)FSTrace.TCActualVelocity,
+                (int)FSTrace.TCVelocityError,
             };
 
             var traceNames = new string[8] {
@@ -1163,7 +1165,7 @@ namespace Agilent.MicroArrayScanner.Script
                 string msg = string.Format("WaitForScanCompletion Mode: {0}", FS.Mode);
                 Env.Report.WriteLine(msg);
 
-                if (FS.Mode == FastStageScanMode.Idle)
+                if (FS.Mode == UtilLib.Lexicon.Motor.FastStage.Modes.ModeHold)
                 {
                     break;
                 }
@@ -1183,7 +1185,7 @@ namespace Agilent.MicroArrayScanner.Script
                 string msg = string.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode);
                 Env.Report.WriteLine(msg);
 
-                if (DSPTrace.Mode == DSPTraceMode.Idle)
+                if (DSPTrace.Mode == DSPTraceNS.TraceModes.ModeComplete)
                 {
                     break;
                 }

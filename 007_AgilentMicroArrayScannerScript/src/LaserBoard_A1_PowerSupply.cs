@@ -49,7 +49,7 @@ namespace Agilent.MicroArrayScanner.Script
         int numMonitorPoints;
 
         //  Pass/Fail Test Limits:- Determined from Statical Analysis Ran on instrument Logs
-        Lexicon.ScannerLexicon Lex = Lexicon.ScannerLexicon.Instance;
+        UtilLib.Lexicon.ScannerLexicon Lex = UtilLib.Lexicon.ScannerLexicon.Instance;
         string outputFolder = "";
         string MonitorDataFileName = "MonitorData.csv";
         Dictionary<int, double[]> limits = new Dictionary<int, double[]>();
@@ -162,7 +162,7 @@ namespace Agilent.MicroArrayScanner.Script
             // Prepare for acquisition.
             DAQ.CalibBufferParams.BufferSize = numMonitorPoints;
             DAQ.CalibBufferParams.DecimationRate = 0;             // No sub sampling
-            DAQ.SetInputSwitch(Lexicon.DataAcquisition.DAQ.InputSwitchPositions.MONITOR);
+            DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor);
 
             // Instantiate a MonitorData object and run the acquisition.
             DAQMonitorData MonitorData = new DAQMonitorData();

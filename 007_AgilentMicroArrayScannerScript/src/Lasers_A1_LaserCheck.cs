@@ -85,8 +85,8 @@ namespace Agilent.MicroArrayScanner.Script
                 // Read laser usage hours
 
 
-                double RL_lineUsage = ScannerMgr.InstrumentConfig.GetDouble(InstrumentConfig.Key.InstrumentRedLaserUsage);
-                double GL_lineUsage = ScannerMgr.InstrumentConfig.GetDouble(InstrumentConfig.Key.InstrumentGreenLaserUsage);
+                double RL_lineUsage = ScannerMgr.InstrumentConfig.GetDouble((int)UtilLib.Lexicon.StateMachines.UsageTracking.UsageParams.HoursOfRedLaserUsage);
+                double GL_lineUsage = ScannerMgr.InstrumentConfig.GetDouble((int)UtilLib.Lexicon.StateMachines.UsageTracking.UsageParams.HoursOfGreenLaserUsage);
 
                 string lstr = String.Format("{0:0.00} Hours", GL_lineUsage);
                 HTLS.WriteReportResult(string.Format("GreenLaserUsage: {0}", lstr));

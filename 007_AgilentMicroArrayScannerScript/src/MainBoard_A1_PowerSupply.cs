@@ -5,6 +5,7 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using Status = Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor.MainBoardMonitor.MainBoard;
 
 namespace Agilent.MicroArrayScanner.Script
 {
@@ -49,12 +50,12 @@ namespace Agilent.MicroArrayScanner.Script
                 // Each entry is {nominal V, allowed +/- V on the mean, maximum standard deviation
                 // V}. For example, 3.3V Ideal must average 3.35 to 3.65 V with noise under 10 mV.
                 // Every monitored index needs an entry here, or the lookup in Run throws.
-                limits.Add((int)Status.PowKintex25V, new double[] { 15, 5e-1, 1e-2 });     // Intex 2.5V
-                limits.Add((int)Status.Pow3Point3V, new double[] { 5, 1e-1, 1e-2 });       // 3.3V
-                limits.Add((int)Status.Pow3Point3VIdeal, new double[] { 3.5, 1.5e-1, 1e-2 });     // 3.3V Ideal
-                limits.Add((int)Status.Pow5Volt, new double[] { 1.2, 1e-1, 1e-2 });       // 5V
-                limits.Add((int)Status.Pow3Point3vD, new double[] { 3.3, 1.5e-1, 1e-2 });       // 3.3V D
-                limits.Add((int)Status.Pow2Point5V, new double[] { 2.5, 2.0e-1, 1e-2 });    // 2.5V
+                limits.Add((int)Status.Main_V15a, new double[] { 15, 5e-1, 1e-2 });     // 15V
+                limits.Add((int)Status.Main_V5, new double[] { 5, 1e-1, 1e-2 });       // 5V
+                limits.Add((int)Status.Main_Ref3_3, new double[] { 3.5, 1.5e-1, 1e-2 });     // 3.3V Ref
+                limits.Add((int)Status.Main_V1_2, new double[] { 1.2, 1e-1, 1e-2 });       // 1.2V
+                limits.Add((int)Status.Main_V3_3, new double[] { 3.3, 1.5e-1, 1e-2 });       // 3.3V
+                limits.Add((int)Status.Main_Ref2_5, new double[] { 2.5, 2.0e-1, 1e-2 });    // 2.5V Ref
             }
 
             public void Run()
@@ -62,16 +63,16 @@ namespace Agilent.MicroArrayScanner.Script
                 Env.Report.WriteLine("-");
                 Env.Report.WriteLine("- Main Board Test A1: Power Supply.");
                 Env.Report.WriteLine("-");
-                HTLS.SetupReport(out outputFolder, "MainBoard", @"PowerSupply", "Main Board Power Supply");
+                HTLS.SetupReport(ref outputFolder, "MainBoard", @"PowerSupply", "Main Board Power Supply");
                 SetTestParams();
                 SetTestLimits();
                 List<int> monitorIndices = new List<int>();
-                monitorIndices.Add((int)Status.PowKintex25V);       // Intex 2.5V
-                monitorIndices.Add((int)Status.Pow3Point3V);        // 3.3V
-                monitorIndices.Add((int)Status.Pow3Point3VIdeal);   // 3.3V Ideal
-                monitorIndices.Add((int)Status.Pow5Volt);           // 5V
-                monitorIndices.Add((int)Status.Pow2Point5V);        // 2.5V
-                monitorIndices.Add((int)Status.Pow3Point3vD);       // 3.3V D
+                monitorIndices.Add((int)Status.Main_V15a);       // 15V
+                monitorIndices.Add((int)Status.Main_V5);        // 5V
+                monitorIndices.Add((int)Status.Main_Ref3_3);   // 3.3V Ref
+                monitorIndices.Add((int)Status.Main_V1_2);           // 1.2V
+                monitorIndices.Add((int)Status.Main_Ref2_5);        // 2.5V Ref
+                monitorIndices.Add((int)Status.Main_V3_3);       // 3.3V
 
                 try
                 {
@@ -80,7 +81,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                     DAQ.CalibBufferParams.BufferSize = numMonitorPoints;
                     DAQ.CalibBufferParams.DecimationRate = 0;
-                    DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.hardwiredConstant1);
+                    DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor);
 
                     DAQMonitorData calibMonitorData = new DAQMonitorData();
                     DAQ.AcquireCalibration(calibMonitorData);

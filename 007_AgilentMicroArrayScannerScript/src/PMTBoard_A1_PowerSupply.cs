@@ -5,6 +5,7 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using PMTMon = Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor.PMTBoardMonitor.PMTBoard;
 
 
 namespace Agilent.MicroArrayScanner.Script
@@ -51,12 +52,12 @@ namespace Agilent.MicroArrayScanner.Script
         {
             // Each entry is {expected mean V, allowed ± deviation V, max standard deviation V}.
             // The noise limit of 0.01 V is reported as 10 mV.
-            limits.Add(Lex[ParameterName.Volt15ADCinA].OpCode, new double[] { 1.8, 0.1, 0.01 });
-            limits.Add(Lex[ParameterName.Volt15ADCinB].OpCode, new double[] { 1.8, 0.1, 0.01 });
-            limits.Add(Lex[ParameterName.Volt24PMTsignalConditioner].OpCode, new double[] { 15.3, 1.2, 0.01 });
-            limits.Add(Lex[ParameterName.Volt24HVP].OpCode, new double[] { 15.3, 0.6, 0.01 });
-            limits.Add(Lex[ParameterName.VoltPos10].OpCode, new double[] { 3.5, 0.15, 0.01 });
-            limits.Add(Lex[ParameterName.VoltNeg10].OpCode, new double[] { 5.0, 0.2, 0.01 });
+            limits.Add((int)PMTMon.PMT_V1_8a, new double[] { 1.8, 0.1, 0.01 });
+            limits.Add((int)PMTMon.PMT_V1_8d, new double[] { 1.8, 0.1, 0.01 });
+            limits.Add((int)PMTMon.PMT_V15a, new double[] { 15.3, 1.2, 0.01 });
+            limits.Add((int)PMTMon.PMT_V15pmt, new double[] { 15.3, 0.6, 0.01 });
+            limits.Add((int)PMTMon.PMT_V3_3d, new double[] { 3.5, 0.15, 0.01 });
+            limits.Add((int)PMTMon.PMT_V5a, new double[] { 5.0, 0.2, 0.01 });
         }
 
         public void Run()
@@ -73,12 +74,12 @@ namespace Agilent.MicroArrayScanner.Script
             // Must list the same opcodes as SetTestLimits; a code without a limit entry throws a
             // missing-key exception.
             List<int> byteCodes = new List<int>();
-            byteCodes.Add(Lex[ParameterName.Volt15ADCinA].OpCode);
-            byteCodes.Add(Lex[ParameterName.Volt15ADCinB].OpCode);
-            byteCodes.Add(Lex[ParameterName.Volt24PMTsignalConditioner].OpCode);
-            byteCodes.Add(Lex[ParameterName.Volt24HVP].OpCode);
-            byteCodes.Add(Lex[ParameterName.VoltPos10].OpCode);
-            byteCodes.Add(Lex[ParameterName.VoltNeg10].OpCode);
+            byteCodes.Add((int)PMTMon.PMT_V1_8a);
+            byteCodes.Add((int)PMTMon.PMT_V1_8d);
+            byteCodes.Add((int)PMTMon.PMT_V15a);
+            byteCodes.Add((int)PMTMon.PMT_V15pmt);
+            byteCodes.Add((int)PMTMon.PMT_V3_3d);
+            byteCodes.Add((int)PMTMon.PMT_V5a);
 
             try
             {
@@ -90,7 +91,7 @@ namespace Agilent.MicroArrayScanner.Script
                 //call the required code to execute.
                 DAQ.CalibBufferParams.BufferSize = numMonitorPoints;
                 DAQ.CalibBufferParams.DecimationRate = 0;
-                DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.Park);
+                DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor);
 
                 DAQMonitorData DAQData = new DAQMonitorData();
                 DAQ.AcquireCalibration(DAQData);

@@ -427,33 +427,33 @@ namespace Agilent.MicroArrayScanner.Script
             DAQ.SetCalibrationBufferParams();
 
             string testName = "Offset";
-            DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.Offset);
+            DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.ISPOffset);
             // The order matters. Each step changes only the switches it names, so ZeroPMT and
             // NominalPMT rely on the input switch left in the ZeroPMT position.
             testPassed &= DoTest(testName);
 
             testName = "Reference";
-            DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.Reference);
+            DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.ISPReference);
             testPassed &= DoTest(testName);
 
             testName = "ZeroPMT";
-            DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.ZeroPMT);
+            DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.ISPPMT);
             // With the PMT switch at Offset, the detector path is measured with the PMT itself
             // disconnected.
-            DAQ.SetPMTSwitchPos(DAQLexicon.PMTSwitchPositions.Offset);
+            DAQ.SetPMTSwitchPos(DAQLexicon.PMTSwitchPositions.PMTSwitchOff);
             testPassed &= DoTest(testName);
 
             testName = "NominalPMT";
-            DAQ.SetPMTSwitchPos(DAQLexicon.PMTSwitchPositions.PMT);
+            DAQ.SetPMTSwitchPos(DAQLexicon.PMTSwitchPositions.PMTSwitchOn);
             // The laser modes are saved first so that only lasers that were on get re-enabled
             // afterwards.
             LaserLexicon.RedLaser.Modes redMode = Instr.RedLaser.Mode;
             LaserLexicon.GreenLaser.Modes greenMode = Instr.GreenLaser.Mode;
             // Lasers that are on are put on standby so the nominal-voltage measurement sees no
             // laser light at the PMT.
-            if (redMode != LaserLexicon.RedLaser.Modes.OFF)
+            if (redMode != LaserLexicon.RedLaser.Modes.ModeStandby)
                 ((Lasers)Instr.RedLaser).Standby();
-            if (greenMode != LaserLexicon.GreenLaser.Modes.OFF)
+            if (greenMode != LaserLexicon.GreenLaser.Modes.ModeStandby)
                 ((Lasers)Instr.GreenLaser).Standby();
             ((AnalogChannelClass)Instr.GreenChannel).SetPMTVoltage(nomimalPMTVoltGrn);
             ((AnalogChannelClass)Instr.RedChannel).SetPMTVoltage(nomimalPMTVoltRed);
@@ -462,12 +462,12 @@ namespace Agilent.MicroArrayScanner.Script
             testPassed &= DoTest(testName);
             // Restored only if the test returns. An exception from DoTest leaves the lasers on
             // standby.
-            if (redMode != LaserLexicon.RedLaser.Modes.OFF)
+            if (redMode != LaserLexicon.RedLaser.Modes.ModeStandby)
             {
                 ((Lasers)Instr.RedLaser).Enable();
                 ((Lasers)Instr.RedLaser).SetPower(((Lasers)Instr.RedLaser).TargetPower);
             }
-            if (greenMode != LaserLexicon.GreenLaser.Modes.OFF)
+            if (greenMode != LaserLexicon.GreenLaser.Modes.ModeStandby)
             {
                 ((Lasers)Instr.GreenLaser).Enable();
                 ((Lasers)Instr.GreenLaser).SetPower(((Lasers)Instr.GreenLaser).TargetPower);

@@ -103,7 +103,7 @@ namespace Agilent.MicroArrayScanner.Script
                 DAQADCData data = new DAQADCData();
 
                 // Get the offset and reference values.
-                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.Offset);
+                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.ISPOffset);
                 // Offset and reference are measured first because they define the thresholds for
                 // the step scan. The offset standard deviations are the noise baselines for the
                 // crosstalk checks.
@@ -115,7 +115,7 @@ namespace Agilent.MicroArrayScanner.Script
                 double offsetRL = data.RedLow.Mean;
                 double offsetGL = data.GreenLow.Mean;
 
-                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.Reference);
+                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.ISPReference);
                 DAQ.AcquireCalibration(data);
                 double referenceRH = data.RedHigh.Mean;
                 double referenceGH = data.GreenHigh.Mean;
@@ -123,7 +123,7 @@ namespace Agilent.MicroArrayScanner.Script
                 double referenceGL = data.GreenLow.Mean;
 
                 // Now acquire using the switched signal.
-                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.Bandwidth);
+                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.ISPSwitched);
                 DAQ.AcquireCalibration(data);
                 // The outputFolder is joined to the file name directly, with no separator.
                 data.OutputData(outputFolder + "SwitchedData.csv", true);
@@ -148,7 +148,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // Check Red-to-Green.
                 HTLS.ReportSubSectionHeader("Red-to-Green Crosstalk");
-                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.RedX5);
+                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.ISPSwitchedRed);
                 DAQ.AcquireCalibration(data);
                 data.OutputData(outputFolder + "RedSwitchedData.csv", true);
 
@@ -164,7 +164,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // Check Green-to-Red.
                 HTLS.ReportSubSectionHeader("Green-to-Red Crosstalk");
-                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.GrnX5);
+                DAQ.SetInputSwitch(DAQLexicon.InputSwitchPositions.ISPSwitchedGreen);
                 DAQ.AcquireCalibration(data);
                 data.OutputData(outputFolder + "GreenSwitchedData.csv", true);
 

@@ -121,7 +121,7 @@ namespace Agilent.MicroArrayScanner.Script
 			// Set before acquiring, so every monitor channel holds the full buffer of samples.
 			DAQ.CalibBufferParams.DecimationRate = 0;
 
-			DAQ.SetInputSwitch(Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.PSD_ADC_DAI_in);
+			DAQ.SetInputSwitch(Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor);
 			DAQ.AcquireCalibration(monitorData);
 
 			// Restricts the exported channels to the monitors under test before the data is

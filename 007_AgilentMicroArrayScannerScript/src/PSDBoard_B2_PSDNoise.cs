@@ -113,7 +113,7 @@ namespace Agilent.MicroArrayScanner.Script
 			DAQ.CalibBufferParams.BufferSize = numMonitorPoints;
 			DAQ.CalibBufferParams.DecimationRate = 0;
 
-			DAQ.SetInputSwitch(Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.PSD_ADC_DAI_in);
+			DAQ.SetInputSwitch(Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor);
 			DAQ.AcquireCalibration(monitorData);
 
 			monitorData.byteCodes = monitors;

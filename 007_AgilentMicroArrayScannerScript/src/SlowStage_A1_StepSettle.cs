@@ -6,9 +6,6 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon.ScannerLexicon;
-using FState = Agilent.MicroArrayScanner.SubSysLib.FastStateClass;
-using FS_Cmd = Agilent.MicroArrayScanner.SubSysLib.FastStageCmdClass;
-using SS_Cmd = Agilent.MicroArrayScanner.SubSysLib.SlowStageCmdClass;
 
 
 

@@ -341,7 +341,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 string msg = String.Format("WaitForMoveCompletion Mode: {0}", SS.Mode.ToString());
                 Env.Report.WriteLine(msg);
-                if (SS.Mode == LexiconConfig.MODE_HOLD)    // true if Scan or Move have Completed 
+                if (SS.Mode == UtilLib.Lexicon.Motor.SlowStage.Modes.ModeHold)    // true if Scan or Move have Completed 
                 {
                     break;
                 }
@@ -355,7 +355,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 String msg = String.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(msg);
-                if (DSPTrace.Mode == LexiconConfig.MODE_DSP_TRACE_IDLE)
+                if (DSPTrace.Mode == UtilLib.Lexicon.DSP.Trace.TraceModes.ModeComplete)
                 {
                     break;
                 }
