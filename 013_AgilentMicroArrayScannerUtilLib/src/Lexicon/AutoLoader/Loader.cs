@@ -32,7 +32,8 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader
 				PCTraceResults,
 				PCTraceTriggers,
 				PCGeneralParams,
-				PCLoaderSensors
+				PCLoaderSensors,
+				PCStageDoorSensors
 		}
 
 		public enum Modes
@@ -269,6 +270,19 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader
 				InCassetteSensor,
 				[Lexicon(Packing = Packing.Null, Bits = "27:0")]
 				LoadSensorNull
+		};
+
+		/// <summary>
+		/// The loader's own door word (PCStageDoorSensors): bit 31 is set while the door is closed.
+		/// </summary>
+		public enum StageDoorSensors
+		{
+			StageDoorSensorsBase = 0x3021380,
+				[Lexicon(Status = true,
+					  Packing = LexiconAttribute.PackingType.Bit, Bits = "31")]
+				DoorClosedSensor,
+				[Lexicon(Packing = Packing.Null, Bits = "30:0")]
+				DoorSensorNull
 		};
 
 		/////////////////////////////

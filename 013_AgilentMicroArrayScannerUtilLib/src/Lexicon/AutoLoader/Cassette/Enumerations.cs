@@ -478,6 +478,14 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette
 		LEDModeActive = LEDModesBase + 3,
 		[Lexicon(StatusVal=true,CmdVal=true)]
 		LEDModePending = LEDModesBase + 4,
+		[Lexicon(StatusVal=true,CmdVal=true)]
+		DefaultOn = LEDModesBase + 5,
+		[Lexicon(StatusVal=true,CmdVal=true)]
+		BlinkRed = LEDModesBase + 6,
+		[Lexicon(StatusVal=true,CmdVal=true)]
+		BlinkGreen = LEDModesBase + 7,
+		[Lexicon(StatusVal=true,CmdVal=true)]
+		BlinkBlue = LEDModesBase + 8,
 	}
 
     /// <summary>
@@ -495,6 +503,12 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette
 
         [Lexicon(Cmd = true)]
         LEDIntensity = LEDParamsIntBase + 0x0002,
+
+        /// <summary>
+        /// One slot's LED word: slot index from bit 27, blink flag bit 24, blue/green/red bytes.
+        /// </summary>
+        [Lexicon(Cmd = true)]
+        LEDCmd = LEDParamsIntBase + 0x0003,
 
         LEDParamsFloatBase = 0x03011440,
         [Lexicon(Flash = LexiconAttribute.FlashLevel.Devel, Cmd = true)]
@@ -628,5 +642,107 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette
 		[Lexicon(Cmd=true, TraceChannel=true)]
 		TCTabSensorBack= TCBase+14, 
 	}
+
+	/// <summary>
+	/// The Cassette Trace Results: the result TR&lt;x&gt; carries the samples of channel TC&lt;x&gt;.
+	/// </summary>
+	public enum TraceResults : int
+	{
+		TRIntBase = 0x03011A00,
+		[Lexicon(TraceResult=true)]
+		TRMode = TRIntBase+1,
+		[Lexicon(TraceResult=true)]
+		TRSubState = TRIntBase+2,
+		[Lexicon(TraceResult=true)]
+		TRLastGoodBarcode = TRIntBase+3,
+		[Lexicon(TraceResult=true)]
+		TRAuxiliaryMode = TRIntBase+4,
+		[Lexicon(TraceResult=true)]
+		TRTabSensorFront = TRIntBase+5,
+		[Lexicon(TraceResult=true)]
+		TRTabSensorBack = TRIntBase+6,
+		TRFloatBase = 0x03011A40,
+		[Lexicon(TraceResult=true)]
+		TRCurrent = TRFloatBase+1,
+		[Lexicon(TraceResult=true)]
+		TRCommandedPosition = TRFloatBase+2,
+		[Lexicon(TraceResult=true)]
+		TRActualPosition = TRFloatBase+3,
+		[Lexicon(TraceResult=true)]
+		TRCurrentPosition = TRFloatBase+4,
+		[Lexicon(TraceResult=true)]
+		TRPositionError = TRFloatBase+5,
+		[Lexicon(TraceResult=true)]
+		TRActualVelocity = TRFloatBase+6,
+		[Lexicon(TraceResult=true)]
+		TRVelocityError = TRFloatBase+7,
+		[Lexicon(TraceResult=true)]
+		TRIntegralTerm = TRFloatBase+8,
+	}
+
+	/// <summary>
+	/// The Cassette Trace Triggers.
+	/// </summary>
+	public enum TraceTriggers : int
+	{
+		TTBase = 0x03011B00,
+		[Lexicon(Cmd=true, TraceTrigger=true, TraceTriggerError=true)]
+		TTError = TTBase+1,
+		[Lexicon(Cmd=true, TraceTrigger=true)]
+		TTHold = TTBase+2,
+	}
 	#endregion
+
+	#region Trajectory
+	/// <summary>
+	/// The Cassette trajectories (PC.PCTrajectoryParams .. PC.PCTrajectoryBCScanParams, float pages).
+	/// </summary>
+	public enum TrajectoryParams : int
+	{
+		TrajectoryBase = 0x03010B40,
+		[Lexicon(Cmd=true, Flash=LexiconAttribute.FlashLevel.Devel)]
+		V = TrajectoryBase+1,
+		[Lexicon(Cmd=true, Flash=LexiconAttribute.FlashLevel.Devel)]
+		A = TrajectoryBase+2,
+	}
+
+	public enum TrajectoryHomeParams : int
+	{
+		TrajectoryHomeBase = 0x03010C40,
+		[Lexicon(Cmd=true, Flash=LexiconAttribute.FlashLevel.Devel)]
+		VHome = TrajectoryHomeBase+1,
+		[Lexicon(Cmd=true, Flash=LexiconAttribute.FlashLevel.Devel)]
+		AHome = TrajectoryHomeBase+2,
+	}
+
+	public enum TrajectoryCalParams : int
+	{
+		TrajectoryCalibrateBase = 0x03010D40,
+		[Lexicon(Cmd=true, Flash=LexiconAttribute.FlashLevel.Devel)]
+		VCal = TrajectoryCalibrateBase+1,
+		[Lexicon(Cmd=true, Flash=LexiconAttribute.FlashLevel.Devel)]
+		ACal = TrajectoryCalibrateBase+2,
+	}
+
+	public enum TrajectoryBCScanParams : int
+	{
+		TrajectoryBCScanParamsBase = 0x03010E40,
+		[Lexicon(Cmd=true, Flash=LexiconAttribute.FlashLevel.Devel)]
+		VBarCode = TrajectoryBCScanParamsBase+1,
+		[Lexicon(Cmd=true, Flash=LexiconAttribute.FlashLevel.Devel)]
+		ABarCode = TrajectoryBCScanParamsBase+2,
+	}
+	#endregion
+
+	/// <summary>
+	/// The Cassette IO word (PC.PCCassetteIO): bit 31 is set while the door is closed.
+	/// </summary>
+	public enum CassetteIO : int
+	{
+		CassetteIOBase = 0x03011E80,
+		[Lexicon(Status=true,Packing=LexiconAttribute.PackingType.Bit,Bits="31")]
+		DoorClosedSensor = CassetteIOBase+1,
+		[Lexicon(Packing=LexiconAttribute.PackingType.Null,Bits="30:0")]
+		CassetteIONull = CassetteIOBase+2,
+	}
 }

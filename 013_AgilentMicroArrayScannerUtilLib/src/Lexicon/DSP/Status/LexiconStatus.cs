@@ -79,7 +79,18 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Status
         PCErrors,
         PCResultErrorCodes,
         PCErrorCodes,
-        PCInitStatus
+        PCInitStatus,
+        PCStatusUpdate
+    }
+
+    /// <summary>
+    /// This area is PCStatusUpdate (0x7e0107) shifted left by 8 bits: the host asks the DSP to
+    /// start its status stream with this period.
+    /// </summary>
+    public enum StatusUpdate
+    {
+        StatusUpdateBase = 0x7e010700,
+        [Lexicon(Cmd = true, DisplayFormat = "{0} ms")]    StatusPeriod = 0x7e010701,
     }
 
     /// <summary>

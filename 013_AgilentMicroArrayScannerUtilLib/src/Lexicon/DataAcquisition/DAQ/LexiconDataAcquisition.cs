@@ -62,6 +62,7 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ
         [Lexicon(StatusVal = true)] MaxSignalExceeded,
         [Lexicon(StatusVal = true)] MaxMaxSignalExceeded,
         [Lexicon(StatusVal = true)] LineNotAvailableError,
+        [Lexicon(StatusVal = true)] ScanAborted,
     }
 
     /// <summary>
