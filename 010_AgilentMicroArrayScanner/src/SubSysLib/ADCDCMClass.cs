@@ -5,6 +5,7 @@ using System.Linq;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.CommLib;
+using DQA = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ_ADC;
 using System.IO;
 
 #endregion
@@ -258,7 +259,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <returns>the id of the class</returns>
         public override SS GetID()
         {
-            return SS.ADC_DCM;
+            return SS.SSAdcDCM;
         }
 
         /// <summary>
@@ -446,8 +447,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <returns>True if ADC DCM is reset.</returns>
         public bool ResetDCM()
         {
-            Command cmd = new Command((uint)CP.ADC_AD_AD24);
-            cmd.AddParameter((uint)Command.CADC_DCM.DCM_Reset, 0);
+            Command cmd = new Command((int)DQA.PC.PCAdcDcmCalibrate);
+            cmd.AddParameter((int)DQA.AdcDcmCalibration.DCMReset, 0);
 
             this.m_CmdManager.Send(cmd);
 
@@ -465,8 +466,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <returns>True if ADC DCM has succeeded in increasing delay.</returns>
         public bool IncrementDCM()
         {
-            Command cmd = new Command((uint)CP.ADC_AD_AD24);
-            cmd.AddParameter((uint)Command.CADC_DCM.IncrementDCM, 0);
+            Command cmd = new Command((int)DQA.PC.PCAdcDcmCalibrate);
+            cmd.AddParameter((int)DQA.AdcDcmCalibration.DCMIncrement, 0);
 
             this.m_CmdManager.Send(cmd);
 
@@ -484,8 +485,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <returns>True if adjust phase succeeds.</returns>
         public bool AdjustPhase()
         {
-            Command cmd = new Command((uint)CP.ADC_AD_AD24);
-            cmd.AddParameter((uint)Command.CADC_DCM.AdjustPhase, 0);
+            Command cmd = new Command((int)DQA.PC.PCAdcDcmCalibrate);
+            cmd.AddParameter((int)DQA.AdcDcmCalibration.ADCAdjustPhase, 0);
 
             this.m_CmdManager.Send(cmd);
 
@@ -501,8 +502,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <returns>True if ADC DCM has succeeded in decreasing delay.</returns>
         public bool DecrementDCM()
         {
-            Command cmd = new Command((uint)CP.ADC_AD_AD24);
-            cmd.AddParameter((uint)Command.CADC_DCM.DecrementDCM, 0);
+            Command cmd = new Command((int)DQA.PC.PCAdcDcmCalibrate);
+            cmd.AddParameter((int)DQA.AdcDcmCalibration.DCMDecrement, 0);
 
             this.m_CmdManager.Send(cmd);
 
@@ -521,14 +522,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             // Every field is written through its locking setter, so each value is read
             // consistently. Readers between two writes can still see a mix of old and new values.
-            this.AcquisitionStatusRegister = (int)this.m_MyStatus.GetUInt32Value((uint)SP.ADC_AD_AD20);
-            this.DCMIndex = this.m_MyStatus.GetIntValue((uint)SP.ADC_AD_AD02);
+            this.AcquisitionStatusRegister = (int)this.m_MyStatus.GetUInt32Value((int)DQA.AdcStatus.AdcDcmLockedAndReady);
+            this.DCMIndex = this.m_MyStatus.GetIntValue((int)DQA.AdcStatus.DCMIndex);
 
-            this.Frame = this.m_MyStatus.GetIntValue((uint)SP.ADC_AD_AD03);
-            this.RedLow = this.m_MyStatus.GetIntValue((uint)SP.ADC_AD_AD05);
-            this.RedHigh = this.m_MyStatus.GetIntValue((uint)SP.ADC_AD_AD06);
-            this.GreenLow = this.m_MyStatus.GetIntValue((uint)SP.ADC_AD_AD07);
-            this.GreenHigh = this.m_MyStatus.GetIntValue((uint)SP.ADC_AD_AD08);
+            this.Frame = this.m_MyStatus.GetIntValue((int)DQA.AdcStatus.ADCFrameChannel);
+            this.RedLow = this.m_MyStatus.GetIntValue((int)DQA.AdcStatus.RedLow);
+            this.RedHigh = this.m_MyStatus.GetIntValue((int)DQA.AdcStatus.RedHigh);
+            this.GreenLow = this.m_MyStatus.GetIntValue((int)DQA.AdcStatus.GreenLow);
+            this.GreenHigh = this.m_MyStatus.GetIntValue((int)DQA.AdcStatus.GreenHigh);
         }
 
         #endregion

@@ -3,7 +3,7 @@ using System.Threading;
 using LogLib = Agilent.MicroArrayScanner.LogLib;
 using Util = Agilent.MicroArrayScanner.UtilLib;
 using Comm = Agilent.MicroArrayScanner.CommLib;
-using Core = Agilent.MicroArrayScanner.Core;
+using DAQ = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using System.Text;
 using Agilent.MicroArrayScanner.UtilLib;
@@ -143,11 +143,11 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public override void Configure(Util.Config cfg)
         {
-            PMTGainExponent = cfg.GetDouble(Lex.CM.VCPA_PMTGE);
-            PMTVoltageRelativeTolerance = cfg.GetDouble(Lex.CM.VCPA_PRTL);
-            PMTVoltageAbsTolerance = cfg.GetDouble(Lex.CM.VCPA_PATL);
-            PMTVoltageTimeConstant = cfg.GetDouble(Lex.CM.VCPA_TTIC);
-            DACFullScaleVoltage = cfg.GetDouble(Lex.CM.VCPA_DFSV);
+            PMTGainExponent = cfg.GetDouble((int)DAQ.Flash.PMTGainExponent);
+            PMTVoltageRelativeTolerance = cfg.GetDouble((int)DAQ.Flash.PMTVoltageRelativeTolerance);
+            PMTVoltageAbsTolerance = cfg.GetDouble((int)DAQ.Flash.PMTVoltageAbsTolerance);
+            PMTVoltageTimeConstant = cfg.GetDouble((int)DAQ.Flash.PMTVoltageTimeConstant);
+            DACFullScaleVoltage = cfg.GetDouble((int)DAQ.ConversionFactors.DACFullScaleVoltage);
             m_IsConfigured = true;
         }
         public override void Init()
@@ -224,7 +224,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         protected void WaitForVoltageStable(double targetVoltage)
         {
             // Throws a timeout error for this channel once the stable-voltage time limit passes.
-            Comm.HWTimeOut st = new Comm.HWTimeOut(m_ScannerTimeOut.PMTStableVoltageTimeOut, Core.ErrorCode.TIMEOUT_PMTVOLTAGESTABLE, ChannelName);
+            Comm.HWTimeOut st = new Comm.HWTimeOut(m_ScannerTimeOut.PMTStableVoltageTimeOut, (int)DAQ.Errs.VoltageStableTimedOut, ChannelName);
 
             do
             {
@@ -243,7 +243,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             base.GetStatusUpdate();
             // SetPMTVoltage checks PMTSwitchStatus, so this update must run for voltage to be set.
-            PMTSwitchStatus = m_MyStatus.GetIntValue(Lex.INT.PMTSTATUS);
+            PMTSwitchStatus = m_MyStatus.GetIntValue((int)DAQ.PMTSwitch.PMTSwitchStatus);
         }
         #endregion
     }

@@ -30,7 +30,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         private A.Modes        m_Mode;
         private A.SubStates    m_SubState;
 
-        private A.DSPExecErrorCodes m_DSPExecError = A.DSPExecErrorCodes.NoExecError;
+        private A.DSPExecErrorCodes m_DSPExecError = A.DSPExecErrorCodes.NoError;
 
         private double  m_CurrentPosition;
         private double  m_CurrentPSDPosition;
@@ -295,8 +295,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public void ClearError()
         {
-            var cmd = new Command(( int )OpCodes.CLEAR_ERROR_OPCODE);
-            cmd.AddParameter( (int)Parameter.DSP_ERROR_PARAM, (int)A.DSPExecErrorCodes.NoExecError );
+            var cmd = new Command((int)A.PC.PCDSPExecErrors);
+            cmd.AddParameter( (int)A.Errors.LastErrorCode, (int)A.DSPExecErrorCodes.NoError );
             m_CmdManager.Send( cmd );
         } // ClearError
 
@@ -307,12 +307,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public override void Configure( Config cfg )
         {
-            GeneralParams.TravelRange = cfg.GetDouble( (int)Parameter.TRAVEL_RANGE );
-            GeneralParams.EncoderResolution = cfg.GetDouble( (int)Parameter.AF_ENCODER_RESOLUTION );
-            GeneralParams.FollowingErrorTolerance = cfg.GetDouble( (int)Parameter.FOLLOWING_ERROR_TOL );
-            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble( (int)Parameter.FOLLOWING_ERROR_TIME_CONSTANT );
-            GeneralParams.MotorPowerLimit = cfg.GetDouble( (int)Parameter.POWER_LIMIT );
-            GeneralParams.MotorPowerTimeConstant = cfg.GetDouble( (int)Parameter.POWER_TIME_CONSTANT );
+            GeneralParams.TravelRange = cfg.GetDouble( (int)A.GeneralParams.TravelRange );
+            GeneralParams.EncoderResolution = cfg.GetDouble( (int)A.GeneralParams.EncoderResolution );
+            GeneralParams.FollowingErrorTolerance = cfg.GetDouble( (int)A.GeneralParams.FollowingErrorTolerance );
+            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble( (int)A.GeneralParams.FollowingErrorTimeConstant );
+            GeneralParams.MotorPowerLimit = cfg.GetDouble( (int)A.GeneralParams.MotorPowerLimit );
+            GeneralParams.MotorPowerTimeConstant = cfg.GetDouble( (int)A.GeneralParams.MotorPowerTimeConstant );
             // Defaults to 1; ConfigureEx may replace this for Elmo S1 drives.
             GeneralParams.ElmoGainRatio = 1;
 
@@ -320,32 +320,32 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             ConfigureTrajectoryHomeParams( cfg );
 
             m_Positions.Clear();
-            m_Positions[(int)Parameter.PLATEN_START_POS] = cfg.GetDouble( (int)Parameter.PLATEN_START_POS );
+            m_Positions[(int)A.Positions.Neutral] = cfg.GetDouble( (int)A.Positions.Neutral );
 
-            PSDStandardSlope = cfg.GetDouble((int)Parameter.PSD_STANDARD_SLOPE);
+            PSDStandardSlope = cfg.GetDouble((int)A.FocusParams.PSDStandardSlope);
             // The standard slope and intercept are kept separately so they can be restored after
             // AFFocusParams is changed.
             AFFocusParams.PSDSlope = PSDStandardSlope;
 
-            PSDStandardIntercept = cfg.GetDouble((int)Parameter.PSD_STANDARD_INTERCEPT); 
+            PSDStandardIntercept = cfg.GetDouble((int)A.FocusParams.PSDStandardIntercept); 
             AFFocusParams.PSDIntercept = PSDStandardIntercept;
 
-            AFFocusParams.BestFocusPSDValue = cfg.GetDouble( (int)Parameter.BEST_FOCUS_PSD_VALUE );
+            AFFocusParams.BestFocusPSDValue = cfg.GetDouble( (int)A.FocusParams.BestFocusPSDValue );
            
-            GlassThicknessSlope = cfg.GetDouble( (int)Parameter.GLASS_THICKNESS_SLOPE );
+            GlassThicknessSlope = cfg.GetDouble( (int)A.FocusParams.GlassThicknessSlope );
             
-            AFFocusParams.PSDLowOffset = cfg.GetDouble( (int)Parameter.PSD_LOW_OFFSET );
-            AFFocusParams.PSDHighOffset = cfg.GetDouble( (int)Parameter.PSD_HIGH_OFFSET );
-            AFFocusParams.PSDThreshold = cfg.GetDouble( (int)Parameter.PSD_THRESHOLD );
+            AFFocusParams.PSDLowOffset = cfg.GetDouble( (int)A.FocusParams.PSDLowOffset );
+            AFFocusParams.PSDHighOffset = cfg.GetDouble( (int)A.FocusParams.PSDHighOffset );
+            AFFocusParams.PSDThreshold = cfg.GetDouble( (int)A.FocusParams.PSDThreshold );
 
-            m_AFFocusParams.RampTime = cfg.GetDouble( (int)Parameter.AF_FOCUS_RAMP_TIME );
-            AFFocusTraceParams.LowPosition = cfg.GetDouble( (int)Parameter.AF_TRACE_LOW_POSITION );
-            AFFocusTraceParams.HighPosition = cfg.GetDouble( (int)Parameter.AF_TRACE_HIGH_POSITION );
+            m_AFFocusParams.RampTime = cfg.GetDouble( (int)A.FocusParams.RampTime );
+            AFFocusTraceParams.LowPosition = cfg.GetDouble( (int)A.FocusParams.LowPosition );
+            AFFocusTraceParams.HighPosition = cfg.GetDouble( (int)A.FocusParams.HighPosition );
 
-			AFDepthScanParams.DepthScanInc = cfg.GetDouble((int)Parameter.DEPTH_SCAN_INCREMENT);
-			AFDepthScanParams.DepthScanLines = cfg.GetInt((int)Parameter.DEPTH_SCAN_LINES);
-			AFDepthScanParams.DepthScanStart = cfg.GetDouble((int)Parameter.DEPTH_SCAN_START);
-			AFDepthScanParams.DepthScanStop = cfg.GetDouble((int)Parameter.DEPTH_SCAN_STOP);
+			AFDepthScanParams.DepthScanInc = cfg.GetDouble((int)A.DepthScanParams.DepthScanInc);
+			AFDepthScanParams.DepthScanLines = cfg.GetInt((int)A.DepthScanParams.DepthScanLines);
+			AFDepthScanParams.DepthScanStart = cfg.GetDouble((int)A.DepthScanParams.DepthScanStart);
+			AFDepthScanParams.DepthScanStop = cfg.GetDouble((int)A.DepthScanParams.DepthScanStop);
             
 
             // Feed-forward drive terms start at zero on every Configure; only the tolerances come
@@ -355,10 +355,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             FFParams.SurfaceSlope = 0.0;
             FFParams.TargetAmp = 0.0;
 
-            FFParams.SkippedLines = cfg.GetInt((int)Parameter.AF_FEED_FORWARD_SKIPPED_LINES);
-            FFParams.FocusErrorTolerance = cfg.GetDouble((int)Parameter.AF_FEED_FORWARD_FOCUS_ERROR_TOLERANCE);
-            FFParams.AllowedHoldPercentage = cfg.GetDouble((int)Parameter.AF_FEED_FORWARD_ALLOWED_HOLD_PERCENTAGE);
-            FFParams.TransitionCorrectionSpec = cfg.GetDouble((int)Parameter.AF_FEED_FORWARD_TRANSITION_CORRECTION_SPEC);
+            FFParams.SkippedLines = cfg.GetInt((int)A.FFParams.SkippedLines);
+            FFParams.FocusErrorTolerance = cfg.GetDouble((int)A.FFParams.FocusErrorTolerance);
+            FFParams.AllowedHoldPercentage = cfg.GetDouble((int)A.FFParams.AllowedHoldPercentage);
+            FFParams.TransitionCorrectionSpec = cfg.GetDouble((int)A.FFParams.TransitionCorrectionSpec);
 
             //
             // Load the frequency response file.
@@ -379,32 +379,32 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             ProcessOutputfile(filename, FreqTable, AmpTable, PhaseTable, RequiredColumns);
 
-            MoveParams.MoveCompletionTolerance = cfg.GetDouble( (int)Parameter.AF_COMPLETION_TOLERANCE );
-            MoveParams.MoveCompletionSettlingTime = cfg.GetDouble( (int)Parameter.AF_COMPLETION_SETTLING_TIME );
+            MoveParams.MoveCompletionTolerance = cfg.GetDouble( (int)A.MoveParams.MoveCompletionTolerance );
+            MoveParams.MoveCompletionSettlingTime = cfg.GetDouble( (int)A.MoveParams.MoveCompletionSettlingTime );
 
             m_IsConfigured = true;
         } // Configure
 
         public override void ConfigureTrajectoryParams( Config cfg )
         {
-            PIDParams.DACLimit = cfg.GetDouble( (int)Parameter.AF_SCAN_DAC_LIMIT );
-            PIDParams.KP = cfg.GetDouble( (int)Parameter.AF_SCAN_KP );
-            PIDParams.KD = cfg.GetDouble( (int)Parameter.AF_SCAN_KD );
-            PIDParams.KI = cfg.GetDouble( (int)Parameter.AF_SCAN_KI );
-            PIDParams.KILimit = cfg.GetDouble( (int)Parameter.AF_SCAN_KI_LIMIT );
+            PIDParams.DACLimit = cfg.GetDouble( (int)A.PIDParams.DACLimit );
+            PIDParams.KP = cfg.GetDouble( (int)A.PIDParams.KP );
+            PIDParams.KD = cfg.GetDouble( (int)A.PIDParams.KD );
+            PIDParams.KI = cfg.GetDouble( (int)A.PIDParams.KI );
+            PIDParams.KILimit = cfg.GetDouble( (int)A.PIDParams.KILimit );
 
-            TrajectoryParams.MaxVelocity = cfg.GetDouble( (int)Parameter.AF_SCAN_MAX_VELOCITY );
-            TrajectoryParams.MaxAcceleration = cfg.GetDouble( (int)Parameter.AF_SCAN_MAX_ACCELERATION );
+            TrajectoryParams.MaxVelocity = cfg.GetDouble( (int)A.TrajectoryParams.V );
+            TrajectoryParams.MaxAcceleration = cfg.GetDouble( (int)A.TrajectoryParams.A );
         } // ConfigureTrajectoryParams
 
         public override void ConfigureTrajectoryHomeParams( Config cfg )
         {
-            PIDHomeParams.DACLimit = cfg.GetDouble( (int)Parameter.AF_HOME_DAC_LIMIT );
-            PIDHomeParams.KP = cfg.GetDouble( (int)Parameter.AF_HOME_KP );
-            PIDHomeParams.KD = cfg.GetDouble( (int)Parameter.AF_HOME_KD );
+            PIDHomeParams.DACLimit = cfg.GetDouble( (int)A.PIDHomeParams.DACLimitHome );
+            PIDHomeParams.KP = cfg.GetDouble( (int)A.PIDHomeParams.KPHome );
+            PIDHomeParams.KD = cfg.GetDouble( (int)A.PIDHomeParams.KDHome );
 
-            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble( (int)Parameter.AF_HOME_MAX_VELOCITY );
-            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble( (int)Parameter.AF_HOME_MAX_ACCELERATION );
+            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble( (int)A.TrajectoryHomeParams.VHome );
+            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble( (int)A.TrajectoryHomeParams.AHome );
         } //  ConfigureTrajectoryHomeParams
 
         /// <summary>
@@ -419,27 +419,27 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             if( !elmoS1BitSet )
             {
-                PIDParams.DACLimit = cfg.GetDouble( (int)Parameter.AF_SCAN_DAC_LIMIT_ANALOG );
-                PIDParams.KP = cfg.GetDouble( (int)Parameter.AF_SCAN_KP_ANALOG );
-                PIDParams.KD = cfg.GetDouble( (int)Parameter.AF_SCAN_KD_ANALOG );
-                PIDParams.KI = cfg.GetDouble( (int)Parameter.AF_SCAN_KI_ANALOG );
-                PIDParams.KILimit = cfg.GetDouble( (int)Parameter.AF_SCAN_KI_LIMIT_ANALOG );
+                PIDParams.DACLimit = cfg.GetDouble( (int)A.PIDParams.DACLimit_Whistle );
+                PIDParams.KP = cfg.GetDouble( (int)A.PIDParams.KP_Whistle );
+                PIDParams.KD = cfg.GetDouble( (int)A.PIDParams.KD_Whistle );
+                PIDParams.KI = cfg.GetDouble( (int)A.PIDParams.KI_Whistle );
+                PIDParams.KILimit = cfg.GetDouble( (int)A.PIDParams.KILimit_Whistle );
 
-                PIDHomeParams.DACLimit = cfg.GetDouble( (int)Parameter.AF_HOME_DAC_LIMIT_ANALOG );
+                PIDHomeParams.DACLimit = cfg.GetDouble( (int)A.PIDHomeParams.DACLimitHome_Whistle );
 
             } // if( !elmoS1BitSet )
             else
             {
                 // Use the Elmo S1 optimized values
-                PIDParams.DACLimit = cfg.GetDouble( (int)Parameter.AF_SCAN_DAC_LIMIT_ELMO_S1 );
-                PIDParams.KP = cfg.GetDouble( (int)Parameter.AF_SCAN_KP_ELMO_S1 );
-                PIDParams.KD = cfg.GetDouble( (int)Parameter.AF_SCAN_KD_ELMO_S1 );
-                PIDParams.KI = cfg.GetDouble( (int)Parameter.AF_SCAN_KI_ELMO_S1 );
-                PIDParams.KILimit = cfg.GetDouble( (int)Parameter.AF_SCAN_KI_LIMIT_ELMO_S1 );
+                PIDParams.DACLimit = cfg.GetDouble( (int)A.PIDParams.DACLimit_Whistle_LowGain );
+                PIDParams.KP = cfg.GetDouble( (int)A.PIDParams.KP_Whistle_LowGain );
+                PIDParams.KD = cfg.GetDouble( (int)A.PIDParams.KD_Whistle_LowGain );
+                PIDParams.KI = cfg.GetDouble( (int)A.PIDParams.KI_Whistle_LowGain );
+                PIDParams.KILimit = cfg.GetDouble( (int)A.PIDParams.KILimit_Whistle_LowGain );
 
-                PIDHomeParams.DACLimit = cfg.GetDouble( (int)Parameter.AF_HOME_DAC_LIMIT_ELMO_S1 );
+                PIDHomeParams.DACLimit = cfg.GetDouble( (int)A.PIDHomeParams.DACLimitHome_Whistle_LowGain );
 
-                GeneralParams.ElmoGainRatio = cfg.GetDouble( (int)Parameter.ELMO_S1_GAIN_RATIO );
+                GeneralParams.ElmoGainRatio = cfg.GetDouble( (int)A.GeneralParams.Whistle_ElmoGain_Low );
             } // else of if( !elmoS1BitSet )
         } // ConfigureEx
 
@@ -449,7 +449,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public override void UpdateServiceConfigParams( Config cfg )
         {
-            cfg.SetDouble( (int)Parameter.BEST_FOCUS_PSD_VALUE, AFFocusParams.BestFocusPSDValue );
+            cfg.SetDouble( (int)A.FocusParams.BestFocusPSDValue, AFFocusParams.BestFocusPSDValue );
         } // UpdateServiceConfig
 
         //
@@ -483,71 +483,71 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // Check whether the configuration files were loaded
             //
             if( !m_IsInitialized )
-                throw new ScannerException( ErrorCode.ILLEGAL_MOTOR_MODE_CHANGE_NOT_CONFIGURED );
+                throw new ScannerException( (int)A.Errs.ModeChangeWhenNotConfigured );
   
             switch( newMode )
             {
-                case A.Modes.OpenLoop:
-                    if( ( ( Mode == A.Modes.Uninitialized ) || ( Mode == A.Modes.Constant ) ) )
+                case A.Modes.ModeOpenLoop:
+                    if( ( ( Mode == A.Modes.ModeUninitialized ) || ( Mode == A.Modes.ModeConstant ) ) )
                     {
                         legalTransition = false;
                     }
                     break;
                 
 
-                case A.Modes.Hold:
-                    if( ( ( Mode == A.Modes.Uninitialized ) || 
-                          ( Mode == A.Modes.Home ) || 
-                          ( Mode == A.Modes.Constant ) ) )
+                case A.Modes.ModeHold:
+                    if( ( ( Mode == A.Modes.ModeUninitialized ) || 
+                          ( Mode == A.Modes.ModeHome ) || 
+                          ( Mode == A.Modes.ModeConstant ) ) )
                     {
                         legalTransition = false;
                     }
                     break;
 
-                case A.Modes.Home:
-                    if( !( ( Mode == A.Modes.Uninitialized ) || 
-                           ( Mode == A.Modes.OpenLoop ) ||
-                           ( Mode == A.Modes.Hold ) ) )
+                case A.Modes.ModeHome:
+                    if( !( ( Mode == A.Modes.ModeUninitialized ) || 
+                           ( Mode == A.Modes.ModeOpenLoop ) ||
+                           ( Mode == A.Modes.ModeHold ) ) )
                     {
                         legalTransition = false;
                     }
                     break;
 
                 // Closed-loop moves and SysID sweeps must start from Hold.
-                case A.Modes.Focus_ClosedLoop:
-                    if( Mode != A.Modes.Hold )
+                case A.Modes.ModeMove:
+                    if( Mode != A.Modes.ModeHold )
                         legalTransition = false;
                     break;
 
-                case A.Modes.Focus:
-                    if( !( ( Mode == A.Modes.Hold ) || 
-                           ( Mode == A.Modes.Focus ) ) )
+                case A.Modes.ModeFocus:
+                    if( !( ( Mode == A.Modes.ModeHold ) || 
+                           ( Mode == A.Modes.ModeFocus ) ) )
                     {
                         legalTransition = false;
                     }
                     break;  
 
                 // FeedForward may be re-entered, and may follow Hold or Focus.
-                case A.Modes.FeedForward:
-                    if( !( ( Mode == A.Modes.Hold ) || 
-                           ( Mode == A.Modes.Focus ) || 
-                           ( Mode == A.Modes.FeedForward ) ) )
+                case A.Modes.ModeFeedForward:
+                    if( !( ( Mode == A.Modes.ModeHold ) || 
+                           ( Mode == A.Modes.ModeFocus ) || 
+                           ( Mode == A.Modes.ModeFeedForward ) ) )
                     {
                         legalTransition = false;
                     }
                     break;
 
-                case A.Modes.SysIDOpenLoop:
-                    if( Mode != A.Modes.Hold )
+                case A.Modes.ModeSysID:
+                    if( Mode != A.Modes.ModeHold )
                         legalTransition = false;
                     break;
 
-                case A.Modes.Constant:
-                    if( Mode != A.Modes.Uninitialized )
+                case A.Modes.ModeConstant:
+                    if( Mode != A.Modes.ModeUninitialized )
                         legalTransition = false;
                     break;
 
-                case A.Modes.Uninitialized:
+                case A.Modes.ModeUninitialized:
                     legalTransition = true;
                     break;
 
@@ -559,7 +559,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             } // switch( newMode )
 
             if( !legalTransition )
-                throw new ScannerException( ErrorCode.ILLEGAL_MOTOR_MODE_CHANGE, Mode, newMode );
+                throw new ScannerException( (int)A.Errs.IllegalModeChange, Mode, newMode );
         } // CheckStateTransition
 
         /// <summary>
@@ -573,10 +573,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             CheckStateTransition( newMode );
 
-            Logger.Instance.Log( LogMsgCodes.AF_CHANGING_MODE, m_Lex[(int)newMode].ParamName );
+            Logger.Instance.Log( (int)A.Info.ChangeMode, m_Lex[(int)newMode].ParamName );
 
-            var cmd = new Command( (int)OpCodes.AF_UPDATE_MODE_OPCODE );
-            cmd.AddParameter( ( int )Parameter.AF_MODE, ( int )newMode );
+            var cmd = new Command( (int)A.PC.PCMode );
+            cmd.AddParameter( (int)A.Mode.Mode, ( int )newMode );
             m_CmdManager.Send( cmd );
         } // ChangeMode()
 
@@ -626,60 +626,60 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             CheckLock();
 
             // General parameters may only be changed while the controller is uninitialized.
-            if( Mode != A.Modes.Uninitialized )
-                throw new ScannerException( ErrorCode.ILLEGAL_PARAMETER_CHANGE );
+            if( Mode != A.Modes.ModeUninitialized )
+                throw new ScannerException( (int)A.Errs.GeneralParamsSetWhenNotInitialized );
 
-            var cmd = new Command( (int)OpCodes.SET_GENERAL_PARAMS_OPCODE );
+            var cmd = new Command( (int)A.PC.PCGeneralParams );
 
-            cmd.AddParameter( ( int )Parameter.POWER_LIMIT, ( float )GeneralParams.MotorPowerLimit );
-            cmd.AddParameter( ( int )Parameter.AF_ENCODER_RESOLUTION, ( float )GeneralParams.EncoderResolution );
-            cmd.AddParameter( ( int )Parameter.AF_ENCODER_ZERO_POSITION, ( float )GeneralParams.EncoderZeroPosition );
-            cmd.AddParameter( ( int )Parameter.FOLLOWING_ERROR_TOL, ( float )GeneralParams.FollowingErrorTolerance );
-            cmd.AddParameter( ( int )Parameter.POWER_TIME_CONSTANT, ( float )GeneralParams.MotorPowerTimeConstant );
-            cmd.AddParameter( ( int )Parameter.FOLLOWING_ERROR_TIME_CONSTANT, ( float )GeneralParams.FollowingErrorTimeConstant );
-            cmd.AddParameter( ( int )Parameter.ELMO_GAIN_RATIO, ( float )GeneralParams.ElmoGainRatio );
+            cmd.AddParameter( (int)A.GeneralParams.MotorPowerLimit, ( float )GeneralParams.MotorPowerLimit );
+            cmd.AddParameter( (int)A.GeneralParams.EncoderResolution, ( float )GeneralParams.EncoderResolution );
+            cmd.AddParameter( (int)A.GeneralParams.EncoderZeroPosition, ( float )GeneralParams.EncoderZeroPosition );
+            cmd.AddParameter( (int)A.GeneralParams.FollowingErrorTolerance, ( float )GeneralParams.FollowingErrorTolerance );
+            cmd.AddParameter( (int)A.GeneralParams.MotorPowerTimeConstant, ( float )GeneralParams.MotorPowerTimeConstant );
+            cmd.AddParameter( (int)A.GeneralParams.FollowingErrorTimeConstant, ( float )GeneralParams.FollowingErrorTimeConstant );
+            cmd.AddParameter( (int)A.GeneralParams.ElmoGainRatio, ( float )GeneralParams.ElmoGainRatio );
 
             m_CmdManager.Send( cmd );
         } // SetGeneralParams
 
         public override void SetPIDParams()
         {
-            var cmd = new Command( ( int )OpCodes.AF_SET_MOTION_PID_PARAMS_OPCODE );
+            var cmd = new Command( (int)A.PC.PCPIDParams );
 
-            cmd.AddParameter( ( int )Parameter.AF_SCAN_DAC_LIMIT, ( float )PIDParams.DACLimit );
-            cmd.AddParameter( ( int )Parameter.AF_SCAN_KP, ( float )PIDParams.KP );
-            cmd.AddParameter( ( int )Parameter.AF_SCAN_KD, ( float )PIDParams.KD );
-            cmd.AddParameter( ( int )Parameter.AF_SCAN_KI, ( float )PIDParams.KI );
-            cmd.AddParameter( ( int )Parameter.AF_SCAN_KI_LIMIT, ( float )PIDParams.KILimit );
+            cmd.AddParameter( (int)A.PIDParams.DACLimit, ( float )PIDParams.DACLimit );
+            cmd.AddParameter( (int)A.PIDParams.KP, ( float )PIDParams.KP );
+            cmd.AddParameter( (int)A.PIDParams.KD, ( float )PIDParams.KD );
+            cmd.AddParameter( (int)A.PIDParams.KI, ( float )PIDParams.KI );
+            cmd.AddParameter( (int)A.PIDParams.KILimit, ( float )PIDParams.KILimit );
             m_CmdManager.Send( cmd );
         } // SetPIDParams
 
         public void SetSysIDParams()
         {
-            var cmd = new Command( ( int )OpCodes.AF_SET_SYS_ID_PARAMS_OPCODE );
+            var cmd = new Command( (int)A.PC.PCSysIDParams );
 
-            cmd.AddParameter( ( int )Parameter.SYS_ID_PARAMS_AMP, ( float )SysIDParams.Amp );
-            cmd.AddParameter( ( int )Parameter.SYS_ID_PARAMS_FREQ_START, ( float )SysIDParams.FStart );
-            cmd.AddParameter( ( int )Parameter.SYS_ID_PARAMS_FREQ_STOP, ( float )SysIDParams.FStop );
-            cmd.AddParameter( ( int )Parameter.SYS_ID_PARAMS_SWEEP_TIME, ( float )SysIDParams.SweepTime );
-            cmd.AddParameter( ( int )Parameter.SYS_ID_PARAMS_TYPE, SysIDParams.SysIDType );
-            cmd.AddParameter( ( int )Parameter.SYS_ID_PARAMS_SYS_ID_ZERO, ( float )SysIDParams.SysIDZero );
+            cmd.AddParameter( (int)A.SysIDParams.Amp, ( float )SysIDParams.Amp );
+            cmd.AddParameter( (int)A.SysIDParams.FStart, ( float )SysIDParams.FStart );
+            cmd.AddParameter( (int)A.SysIDParams.FStop, ( float )SysIDParams.FStop );
+            cmd.AddParameter( (int)A.SysIDParams.SweepTime, ( float )SysIDParams.SweepTime );
+            cmd.AddParameter( (int)A.SysIDParams.SysIDType, SysIDParams.SysIDType );
+            cmd.AddParameter( (int)A.SysIDParams.SysIDZero, ( float )SysIDParams.SysIDZero );
             m_CmdManager.Send( cmd );
         } // SetSysIDParams
 
         public void SetFFParams()
         {
-            var cmd = new Command( ( int )OpCodes.AF_SET_FEED_FORWARD_PARAMS_OPCODE );
+            var cmd = new Command( (int)A.PC.PCFFParams );
 
-            cmd.AddParameter( ( int )Parameter.AF_FEED_FORWARD_SURFACE_SLOPE, ( float )FFParams.SurfaceSlope );
-            cmd.AddParameter( ( int )Parameter.AF_FEED_FORWARD_TARGET_AMP, ( float )FFParams.TargetAmp );
-            cmd.AddParameter( ( int )Parameter.AF_FEED_FORWARD_DRIVE_AMP, ( float )FFParams.DriveAmp );
-            cmd.AddParameter( ( int )Parameter.AF_FEED_FORWARD_DRIVE_PHASE, ( float )FFParams.DrivePhase );
-            cmd.AddParameter( ( int )Parameter.AF_FEED_FORWARD_ALLOWED_HOLD_PERCENTAGE, ( float )FFParams.AllowedHoldPercentage );
-            cmd.AddParameter( ( int )Parameter.AF_FEED_FORWARD_FOCUS_ERROR_TOLERANCE, ( float )FFParams.FocusErrorTolerance);
-            cmd.AddParameter( ( int )Parameter.AF_FEED_FORWARD_TRANSITION_CORRECTION_SPEC, ( float )FFParams.TransitionCorrectionSpec );
+            cmd.AddParameter( (int)A.FFParams.SurfaceSlope, ( float )FFParams.SurfaceSlope );
+            cmd.AddParameter( (int)A.FFParams.TargetAmp, ( float )FFParams.TargetAmp );
+            cmd.AddParameter( (int)A.FFParams.DriveAmp, ( float )FFParams.DriveAmp );
+            cmd.AddParameter( (int)A.FFParams.DrivePhase, ( float )FFParams.DrivePhase );
+            cmd.AddParameter( (int)A.FFParams.AllowedHoldPercentage, ( float )FFParams.AllowedHoldPercentage );
+            cmd.AddParameter( (int)A.FFParams.FocusErrorTolerance, ( float )FFParams.FocusErrorTolerance);
+            cmd.AddParameter( (int)A.FFParams.TransitionCorrectionSpec, ( float )FFParams.TransitionCorrectionSpec );
 
-            cmd.AddParameter( ( int )Parameter.AF_FEED_FORWARD_SKIPPED_LINES, FFParams.SkippedLines );
+            cmd.AddParameter( (int)A.FFParams.SkippedLines, FFParams.SkippedLines );
             m_CmdManager.Send( cmd );
         } // SetFFParams
 
@@ -692,104 +692,104 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             CheckLock();
 
-            var cmd = new Command((int)OpCodes.AF_SET_FFDRIVE_TABLE_OPCODE);
+            var cmd = new Command((int)A.PC.PCFFDriveParams);
 
             // The start index is sent as a float, like every other numeric parameter in these
             // commands.
-            cmd.AddParameter((int)Parameter.AF_SET_FFDRIVE_TABLE_START, (float)start);
+            cmd.AddParameter((int)A.FFDriveParams.StartIndex, (float)start);
             for (int i = 0; i < Length; i++)
             {
-                  cmd.AddParameter((int)Parameter.AF_SET_FFDRIVE_TABLE_AMPLITUDE, (float)FFDriveTable[start+i]);
+                  cmd.AddParameter((int)A.FFDriveParams.FFDrive, (float)FFDriveTable[start+i]);
             }
            m_CmdManager.Send( cmd );
         } // SetFFDriveParams
 
         public override void SetPIDHomeParams()
         {
-            var cmd = new Command( ( int )OpCodes.AF_SET_PID_HOME_OPCODE );
+            var cmd = new Command( (int)A.PC.PCPIDHomeParams );
 
-            cmd.AddParameter( ( int )Parameter.AF_HOME_DAC_LIMIT, ( float )PIDHomeParams.DACLimit );
-            cmd.AddParameter( ( int )Parameter.AF_HOME_KP, ( float )PIDHomeParams.KP );
-            cmd.AddParameter( ( int )Parameter.AF_HOME_KD, ( float )PIDHomeParams.KD );
+            cmd.AddParameter( (int)A.PIDHomeParams.DACLimitHome, ( float )PIDHomeParams.DACLimit );
+            cmd.AddParameter( (int)A.PIDHomeParams.KPHome, ( float )PIDHomeParams.KP );
+            cmd.AddParameter( (int)A.PIDHomeParams.KDHome, ( float )PIDHomeParams.KD );
             m_CmdManager.Send( cmd );
         } // SetPIDHomeParams
 
         public override void SetTrajectoryParams()
         {
-            var cmd = new Command( ( int )OpCodes.AF_SET_TRAJECTORY_OPCODE );
+            var cmd = new Command( (int)A.PC.PCTrajectoryParams );
 
-            cmd.AddParameter( ( int )Parameter.AF_SCAN_MAX_ACCELERATION, ( float )TrajectoryParams.MaxAcceleration );
-            cmd.AddParameter( ( int )Parameter.AF_SCAN_MAX_VELOCITY, ( float )TrajectoryParams.MaxVelocity );
+            cmd.AddParameter( (int)A.TrajectoryParams.A, ( float )TrajectoryParams.MaxAcceleration );
+            cmd.AddParameter( (int)A.TrajectoryParams.V, ( float )TrajectoryParams.MaxVelocity );
 
             m_CmdManager.Send( cmd );
         } // SetTrajectoryParams
 
         public override void SetTrajectoryHomeParams()
         {
-            var cmd = new Command( ( int )OpCodes.AF_SET_TRAJECTORY_HOME_OPCODE );
+            var cmd = new Command( (int)A.PC.PCTrajectoryHomeParams );
 
-            cmd.AddParameter( ( int )Parameter.AF_HOME_MAX_ACCELERATION, ( float )TrajectoryHomeParams.MaxAcceleration );
-            cmd.AddParameter( ( int )Parameter.AF_HOME_MAX_VELOCITY, ( float )TrajectoryHomeParams.MaxVelocity );
+            cmd.AddParameter( (int)A.TrajectoryHomeParams.AHome, ( float )TrajectoryHomeParams.MaxAcceleration );
+            cmd.AddParameter( (int)A.TrajectoryHomeParams.VHome, ( float )TrajectoryHomeParams.MaxVelocity );
 
             m_CmdManager.Send( cmd );
         } // SetTrajectoryHomeParams
 
         public override void SetMoveParams()
         {
-            var cmd = new Command( ( int )OpCodes.AF_SET_MOVE_OPCODE );
+            var cmd = new Command( (int)A.PC.PCMoveParams );
 
-            cmd.AddParameter( ( int )Parameter.AF_TARGET_POSITION, ( float )MoveParams.TargetPosition );
-            cmd.AddParameter( ( int )Parameter.AF_COMPLETION_TOLERANCE, ( float )MoveParams.MoveCompletionTolerance );
-            cmd.AddParameter( ( int )Parameter.AF_COMPLETION_SETTLING_TIME, ( float )MoveParams.MoveCompletionSettlingTime );
+            cmd.AddParameter( (int)A.MoveParams.TargetPosition, ( float )MoveParams.TargetPosition );
+            cmd.AddParameter( (int)A.MoveParams.MoveCompletionTolerance, ( float )MoveParams.MoveCompletionTolerance );
+            cmd.AddParameter( (int)A.MoveParams.MoveCompletionSettlingTime, ( float )MoveParams.MoveCompletionSettlingTime );
 
             m_CmdManager.Send( cmd );
         } // SetMoveParams
 
         public override void SetScanParams()
         {
-            var cmd = new Command((int)OpCodes.AF_SET_SCAN_OPCODE);
+            var cmd = new Command((int)A.PC.PCScanParams);
 
-            cmd.AddParameter((int)Parameter.AF_SCAN_IS_DEPTH_SCAN, AFScanParams.IsDepthScan);
+            cmd.AddParameter((int)A.ScanParams.IsDepthScan, AFScanParams.IsDepthScan);
             m_CmdManager.Send(cmd);
         } // SetScanParams
 
         public override void SetScanParams( SlotClass slot )
         {
-            var cmd = new Command((int)OpCodes.AF_SET_SCAN_OPCODE);
+            var cmd = new Command((int)A.PC.PCScanParams);
             if (slot.IsDepthScan)
             {
-                cmd.AddParameter((int)Parameter.AF_SCAN_IS_DEPTH_SCAN, (int) 1);
+                cmd.AddParameter((int)A.ScanParams.IsDepthScan, (int) 1);
             }
             else
             {
-                cmd.AddParameter((int)Parameter.AF_SCAN_IS_DEPTH_SCAN, (int) 0);
+                cmd.AddParameter((int)A.ScanParams.IsDepthScan, (int) 0);
             }
             m_CmdManager.Send(cmd);
         } // SetScanParams
 
         public void SetDepthScanParams()
         {
-            var cmd = new Command((int)OpCodes.AF_SET_DS_OPCODE);
+            var cmd = new Command((int)A.PC.PCDepthScanParams);
 
-            cmd.AddParameter((int)Parameter.DEPTH_SCAN_LINES, AFDepthScanParams.DepthScanLines);
-            cmd.AddParameter((int)Parameter.DEPTH_SCAN_INCREMENT, (float)AFDepthScanParams.DepthScanInc);
-            cmd.AddParameter((int)Parameter.DEPTH_SCAN_START, (float)AFDepthScanParams.DepthScanStart);
-            cmd.AddParameter((int)Parameter.DEPTH_SCAN_STOP, (float)AFDepthScanParams.DepthScanStop);
+            cmd.AddParameter((int)A.DepthScanParams.DepthScanLines, AFDepthScanParams.DepthScanLines);
+            cmd.AddParameter((int)A.DepthScanParams.DepthScanInc, (float)AFDepthScanParams.DepthScanInc);
+            cmd.AddParameter((int)A.DepthScanParams.DepthScanStart, (float)AFDepthScanParams.DepthScanStart);
+            cmd.AddParameter((int)A.DepthScanParams.DepthScanStop, (float)AFDepthScanParams.DepthScanStop);
 
             m_CmdManager.Send(cmd);
         } // SetDepthScanParams
 
         public override void SetFocusParams()
         {
-            var cmd = new Command( ( int )OpCodes.AF_SET_FOCUS_OPCODE );
-            cmd.AddParameter( ( int )Parameter.PSD_SLOPE, ( float )AFFocusParams.PSDSlope );
-            cmd.AddParameter( ( int )Parameter.PSD_INTERCEPT, ( float )AFFocusParams.PSDIntercept );
-            cmd.AddParameter( ( int )Parameter.PSD_LOW_OFFSET, ( float )AFFocusParams.PSDLowOffset );
-            cmd.AddParameter( ( int )Parameter.PSD_HIGH_OFFSET, ( float )AFFocusParams.PSDHighOffset );
-            cmd.AddParameter( ( int )Parameter.PSD_THRESHOLD, ( float )AFFocusParams.PSDThreshold );
-            cmd.AddParameter( ( int )Parameter.AF_FOCUS_RAMP_TIME, ( float )AFFocusParams.RampTime );
-            cmd.AddParameter( ( int )Parameter.AF_PSD_TARGET_POSITION, ( float ) AFFocusParams.PSDTargetPosition );
-            cmd.AddParameter( ( int)Parameter.BEST_FOCUS_PSD_VALUE, ( float )AFFocusParams.BestFocusPSDValue );
+            var cmd = new Command( (int)A.PC.PCFocusParams );
+            cmd.AddParameter( (int)A.FocusParams.PSDSlope, ( float )AFFocusParams.PSDSlope );
+            cmd.AddParameter( (int)A.FocusParams.PSDIntercept, ( float )AFFocusParams.PSDIntercept );
+            cmd.AddParameter( (int)A.FocusParams.PSDLowOffset, ( float )AFFocusParams.PSDLowOffset );
+            cmd.AddParameter( (int)A.FocusParams.PSDHighOffset, ( float )AFFocusParams.PSDHighOffset );
+            cmd.AddParameter( (int)A.FocusParams.PSDThreshold, ( float )AFFocusParams.PSDThreshold );
+            cmd.AddParameter( (int)A.FocusParams.RampTime, ( float )AFFocusParams.RampTime );
+            cmd.AddParameter( (int)A.FocusParams.PSDTargetPosition, ( float ) AFFocusParams.PSDTargetPosition );
+            cmd.AddParameter( (int)A.FocusParams.BestFocusPSDValue, ( float )AFFocusParams.BestFocusPSDValue );
             m_CmdManager.Send( cmd );
         } // SetFocusParams
         
@@ -799,14 +799,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public override void SetFocusParams(SlotClass slot)
         {
-            var cmd = new Command((int)OpCodes.AF_SET_FOCUS_OPCODE);
+            var cmd = new Command((int)A.PC.PCFocusParams);
             if (slot.IsDepthScan)
             {
-                cmd.AddParameter((int)Parameter.BEST_FOCUS_PSD_VALUE, (float)0.0);
+                cmd.AddParameter((int)A.FocusParams.BestFocusPSDValue, (float)0.0);
             }
             else
             {
-                cmd.AddParameter((int)Parameter.BEST_FOCUS_PSD_VALUE, (float)AFFocusParams.BestFocusPSDValue);
+                cmd.AddParameter((int)A.FocusParams.BestFocusPSDValue, (float)AFFocusParams.BestFocusPSDValue);
             }
             m_CmdManager.Send(cmd);
         } // SetFocusParams
@@ -815,28 +815,28 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             CheckLock();
 
-            ChangeMode( A.Modes.Focus );
+            ChangeMode( A.Modes.ModeFocus );
         } // Focus
 
         public void FeedForward()
         {
             CheckLock();
 
-            ChangeMode( A.Modes.FeedForward );
+            ChangeMode( A.Modes.ModeFeedForward );
         } // FeedForward
 
         public override void Hold()
         {
             CheckLock();
 
-            ChangeMode( A.Modes.Hold );
+            ChangeMode( A.Modes.ModeHold );
         } // Hold
                    
         public void SysID()
         {
             CheckLock();
 
-            ChangeMode( A.Modes.SysIDOpenLoop );
+            ChangeMode( A.Modes.ModeSysID );
         } // SysID
 
         public override void Move()
@@ -850,20 +850,20 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 // Positions are held in metres and reported in micrometres, hence the 1e6 factor;
                 // the same applies to the log and error text below.
-                throw new ScannerException( ErrorCode.MOVE_BEYOND_MOTION_LIMITS, MoveParams.TargetPosition * 1e6);
+                throw new ScannerException( (int)A.Errs.MoveTargetPositionOutsideMotionLimits, MoveParams.TargetPosition * 1e6);
             } // if
 
             // The timeout is the larger of the configured AF move timeout and twice the full
             // travel time at maximum velocity. Example: limits 0 and 0.001 with MaxVelocity 0.0005
             // give 2 * 0.001 / 0.0005 = 4.
             var timeout = new HWTimeOut( Math.Max( 2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryParams.MaxVelocity, m_ScannerTimeOut.AFMove ), 
-                                         ErrorCode.AF_MOVE_TIMEOUT );
+                                         (int)A.Errs.MoveMethodTimedOut );
 
-            Logger.Instance.Log( LogMsgCodes.AF_MOVE_BEGIN, MoveParams.TargetPosition * 1e6 );
+            Logger.Instance.Log( (int)A.Info.BeginMove, MoveParams.TargetPosition * 1e6 );
 
             // The move runs in closed-loop focus mode; the controller is expected to return to
             // Hold on its own when the move completes, which ends the wait loop.
-            ChangeMode( A.Modes.Focus_ClosedLoop );
+            ChangeMode( A.Modes.ModeMove );
 
             // The wait is woken by each status update or after one second at most, and
             // CheckTimeOut throws once the deadline passes, so a move that never reaches Hold ends
@@ -874,9 +874,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
                 timeout.CheckTimeOut();
             }
-            while( Mode != A.Modes.Hold );
+            while( Mode != A.Modes.ModeHold );
 
-            Logger.Instance.Log( LogMsgCodes.AF_MOVE_END );
+            Logger.Instance.Log( (int)A.Info.EndMove );
         } // Move
 
         public override void Move( double targetPosition )
@@ -910,13 +910,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             CheckLock();
 
-            Logger.Instance.Log( LogMsgCodes.AF_HOME_BEGIN );
+            Logger.Instance.Log( (int)A.Info.BeginHome );
 
             // Homing ends when the controller switches itself to OpenLoop; the loop below waits
             // for that status change.
-            ChangeMode( A.Modes.Home ); // CheckLock not run here
+            ChangeMode( A.Modes.ModeHome ); // CheckLock not run here
 
-            var timeout = new HWTimeOut( m_ScannerTimeOut.AFHome, ErrorCode.AF_HOME_TIMEOUT );
+            var timeout = new HWTimeOut( m_ScannerTimeOut.AFHome, (int)A.Errs.HomeMethodTimedOut );
 
             do
             {
@@ -924,45 +924,45 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
                 timeout.CheckTimeOut();
             }
-            while( Mode != A.Modes.OpenLoop );
+            while( Mode != A.Modes.ModeOpenLoop );
 
-            Logger.Instance.Log( LogMsgCodes.AF_HOME_END );
+            Logger.Instance.Log( (int)A.Info.EndHome );
 
             // After homing, the limits found must span at least the configured travel range,
             // otherwise homing is reported as failed with the measured span in micrometres.
             if( ( HighMotionLimit - LowMotionLimit ) < GeneralParams.TravelRange )
-                throw new ScannerException( ErrorCode.AF_HOME_ERROR, ( HighMotionLimit - LowMotionLimit ) * 1e6 );
+                throw new ScannerException( (int)A.Errs.HomeInsufficientTravel, ( HighMotionLimit - LowMotionLimit ) * 1e6 );
 
-            Log( LogMsg.LogLevel.DEBUG, string.Format( "Autofocus low motion limit set to {0}", GeneralParams.LowMotionLimit ) );
-            Log( LogMsg.LogLevel.DEBUG, string.Format( "Autofocus high motion limit set to {0}", GeneralParams.HighMotionLimit ) );
+            Log( LogMsg.LogLevel.Debug, string.Format( "Autofocus low motion limit set to {0}", GeneralParams.LowMotionLimit ) );
+            Log( LogMsg.LogLevel.Debug, string.Format( "Autofocus high motion limit set to {0}", GeneralParams.HighMotionLimit ) );
 
-            Logger.Instance.Log( LogMsgCodes.AF_HOME_END );
+            Logger.Instance.Log( (int)A.Info.EndHome );
         } // Home
 
         public override void Uninitialize()
         {
             CheckLock();
 
-            ChangeMode( A.Modes.Uninitialized );
+            ChangeMode( A.Modes.ModeUninitialized );
         } // Uninitialize
 
         public void Constant()
         {
             CheckLock();
 
-            ChangeMode( A.Modes.Constant );
+            ChangeMode( A.Modes.ModeConstant );
         } // Constant
 
         public override void OpenLoop()
         {
             CheckLock();
 
-            ChangeMode( A.Modes.OpenLoop );
+            ChangeMode( A.Modes.ModeOpenLoop );
         } // OpenLoop
 
-        public override Lexicon.SS GetID()
+        public override Agilent.MicroArrayScanner.UtilLib.Lexicon.SS GetID()
         {
-            return( Lexicon.SS.AUTO_FOCUS );
+            return( Agilent.MicroArrayScanner.UtilLib.Lexicon.SS.SSAutoFocus );
         } // GetID
 
         /// <summary>
@@ -972,7 +972,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override double Position( int byteCode )
         {
             if( !m_Positions.ContainsKey( byteCode ) )
-                throw new ScannerException( ErrorCode.POSITION_NOT_INITIALIZED, m_Lex[byteCode].FQName );
+                throw new ScannerException( (int)A.Errs.UnknownPosition, m_Lex[byteCode].FQName );
 
             return( m_Positions[ byteCode ] );
         } // Position
@@ -984,7 +984,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // SetPosition can only overwrite a key that Configure loaded; it never adds a new key.
             if( !m_Positions.ContainsKey( byteCode ) )
-                throw new ScannerException( ErrorCode.POSITION_NOT_INITIALIZED, m_Lex[byteCode].FQName );
+                throw new ScannerException( (int)A.Errs.UnknownPosition, m_Lex[byteCode].FQName );
 
             m_Positions[byteCode] = position;
         } // SetPosition
@@ -993,7 +993,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             CheckLock();
 
-            ChangeMode( A.Modes.Hold );
+            ChangeMode( A.Modes.ModeHold );
         } // EndScan
 
         /// <summary>
@@ -1032,64 +1032,64 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         [ScannerMethod( LogMsgBuilder=true )]
         public static void  BuildLogMsgs()
         {
-            LogMsg.LogScope scope      = LogMsg.LogScope.AUTOFOCUS;
-            LogMsg.LogLevel infoLevel  = LogMsg.LogLevel.INFO;
-            LogMsg.LogLevel errorLevel = LogMsg.LogLevel.WARN;
+            LogMsg.LogScope scope      = LogMsg.LogScope.Subsystem;
+            LogMsg.LogLevel infoLevel  = LogMsg.LogLevel.Info;
+            LogMsg.LogLevel errorLevel = LogMsg.LogLevel.Warning;
 
             //
             // INFORMATIONAL MESSAGES
             //
-            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)LogMsgCodes.AF_MOVE_BEGIN,
+            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)A.Info.BeginMove,
                                         "Begin autofocus move to target position {0:F2} um" ) );
 
-            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)LogMsgCodes.AF_MOVE_END,
+            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)A.Info.EndMove,
                                         "End autofocus move" ) );
 
-            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)LogMsgCodes.AF_CHANGING_MODE,
+            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)A.Info.ChangeMode,
                                         "Placing autofocus into mode '{0}'" ) );
 
-            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)LogMsgCodes.AF_HOME_BEGIN,
+            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)A.Info.BeginHome,
                                         "Begin autofocus home" ) );
 
-            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)LogMsgCodes.AF_HOME_END,
+            LogMsgs.Add( new LogMsg(    infoLevel, scope,(int)A.Info.EndHome,
                                         "End autofocus home" ) );
 
             //
             // FAULT MESSAGES
             //
-            LogMsgs.Add( new LogMsg(    errorLevel, scope,(int)LogMsgCodes.AF_MOVE_BEYOND_MOTION_LIMITS,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope,(int)A.Errs.MoveTargetPositionOutsideMotionLimits,
                                         "Failed to move autofocus: Target position {0:F2} um is outside motion limits" ) );
 
-            LogMsgs.Add( new LogMsg(    errorLevel, scope,(int)LogMsgCodes.AF_MOVE_UNABLE_TO_EXECUTE,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope,(int)A.Errs.IllegalScanParams,
                                         "Scan trajectory cannot be executed: {0}" ) );
 
-            LogMsgs.Add( new LogMsg(    errorLevel, scope,(int)LogMsgCodes.AF_MOVE_TIMEOUT,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope,(int)A.Errs.MoveMethodTimedOut,
                                         "Failed to move autofocus: Method timed out" ) );
 
-            LogMsgs.Add( new LogMsg(    errorLevel, scope,(int)LogMsgCodes.AF_CHANGING_MODE_FAILED,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope,(int)A.Errs.MoveUnexpectedModeChange,
                                         "Failed to move autofocus: Mode unexpectedly changed to '{0}'" ) );
 
-            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)LogMsgCodes.AF_HOME_TIMEOUT,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)A.Errs.HomeMethodTimedOut,
                                         "Failed to home autofocus: Method timed out" ) );
 
-            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)LogMsgCodes.AF_HOMING_FAILED,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)A.Errs.HomeUnexpectedModeChange,
                                         "Failed to home autofocus: Mode unexpectedly changed to '{0}'" ) );
 
-            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)LogMsgCodes.AF_HOME_ERROR,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)A.Errs.HomeInsufficientTravel,
                                         "Autofocus did not travel through the expected range while homing: " +
                                         "Travel was {0:F2} um" ) );
 
-            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)LogMsgCodes.ILLEGAL_MOTOR_MODE_CHANGE_NOT_CONFIGURED,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)A.Errs.ModeChangeWhenNotConfigured,
                                         "Illegal autofocus mode change: Stage is not configured" ) );
 
             // Takes two arguments, the current mode and the requested mode, in that order.
-            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)LogMsgCodes.ILLEGAL_MOTOR_MODE_CHANGE_FAILED,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)A.Errs.IllegalModeChange,
                                         "Illegal autofocus mode change: Current mode '{0}'; requested mode '{1}'") );
 
-            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)LogMsgCodes.ILLEGAL_PARAMETER_CHANGE,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)A.Errs.GeneralParamsSetWhenNotInitialized,
                                         "Cannot set General params: Mode != ModeUnitialized" ) );
 
-            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)LogMsgCodes.POSITION_NOT_INITIALIZED,
+            LogMsgs.Add( new LogMsg(    errorLevel, scope, (int)A.Errs.UnknownPosition,
                                         "Error retrieving Position: '{0}' was not loaded from the configuration file" ) );
         } // BuildLogMsgs()
 
@@ -1135,22 +1135,22 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             base.GetStatusUpdate();
 
-            DSPExecError = ( A.DSPExecErrorCodes )m_MyStatus.GetIntValue( ( int )Parameter.DSP_ERROR_PARAM );
-            Mode = ( A.Modes )m_MyStatus.GetIntValue( ( int )Parameter.AF_MODE );
-            SubState = ( A.SubStates )m_MyStatus.GetIntValue( ( int )Parameter.AF_SUB_STATE );
+            DSPExecError = ( A.DSPExecErrorCodes )m_MyStatus.GetIntValue( (int)A.Errors.LastErrorCode );
+            Mode = ( A.Modes )m_MyStatus.GetIntValue( (int)A.Mode.Mode );
+            SubState = ( A.SubStates )m_MyStatus.GetIntValue( (int)A.SubState.SubState );
 
-            CurrentPosition = m_MyStatus.GetFloatValue( ( int )Parameter.CURRENT_POSITION );
-            CurrentPSDPosition = m_MyStatus.GetFloatValue((int)Parameter.CURRENT_PSD_POSITION);
-            FocusPercentage = m_MyStatus.GetFloatValue( ( int )Parameter.FOCUS_PERCENTAGE );
+            CurrentPosition = m_MyStatus.GetFloatValue( (int)A.MoveParams.CurrentPosition );
+            CurrentPSDPosition = m_MyStatus.GetFloatValue((int)A.FocusParams.PSDCurrentPosition);
+            FocusPercentage = m_MyStatus.GetFloatValue( (int)A.FocusParams.FocusPercentage );
 
             // Homing measures these limits on the controller, and they replace the ones held in
             // GeneralParams.
-            LowMotionLimit = m_MyStatus.GetFloatValue( ( int )Parameter.LOW_MOTION_LIMIT );
-            HighMotionLimit = m_MyStatus.GetFloatValue( ( int )Parameter.HIGH_MOTION_LIMIT );
-            AveragePower = m_MyStatus.GetFloatValue( ( int )Parameter.POWER_STATUS );
-            MaxFollowingError = m_MyStatus.GetFloatValue( ( int )Parameter.MAX_FOLLOWING_ERROR );
-            PSDRawPosition = m_MyStatus.GetFloatValue((int)Parameter.PSD_RAW_POSITION);
-            PSDValueAPlusB = m_MyStatus.GetFloatValue((int)Parameter.PSD_VALUE_APLUSB);
+            LowMotionLimit = m_MyStatus.GetFloatValue( (int)A.GeneralParams.LowMotionLimit );
+            HighMotionLimit = m_MyStatus.GetFloatValue( (int)A.GeneralParams.HighMotionLimit );
+            AveragePower = m_MyStatus.GetFloatValue( (int)A.Monitors.AveragePower );
+            MaxFollowingError = m_MyStatus.GetFloatValue( (int)A.Monitors.MaxFollowingError );
+            PSDRawPosition = m_MyStatus.GetFloatValue((int)A.Monitors.PSD_RawPosition);
+            PSDValueAPlusB = m_MyStatus.GetFloatValue((int)A.Monitors.PSD_APlusB);
         } // GetStatusUpdate
         /// <summary>
         /// Reads a tab-delimited table whose first line names the columns; each value under a

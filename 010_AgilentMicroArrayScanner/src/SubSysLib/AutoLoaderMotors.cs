@@ -44,6 +44,6 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     /// <summary>
     /// Sealed so no derived motor class can report a subsystem class other than AutoLoader.
     /// </summary>
-    protected sealed override Lexicon.SSC GetClass() { return Lexicon.SSC.AutoLoader; }
+    protected sealed override Lexicon.SSC GetClass() { return Lexicon.SSC.SSCAutoLoader; }
   }
 }

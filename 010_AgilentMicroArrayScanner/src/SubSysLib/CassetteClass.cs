@@ -5,6 +5,7 @@ using System.Collections;
 using System.Text;
 using SU = Agilent.MicroArrayScanner.UtilLib.Utils;
 using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.LogLib;
@@ -62,7 +63,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <summary>
         /// Unknown until the first status update.
         /// </summary>
-        Lexicon.AutoLoader.Cassette.DSPExecErrorCodes m_DSPExecError = Lex.AutoLoader.Cassette.DSPExecErrorCodes.Unknown;
+        Lexicon.AutoLoader.Cassette.DSPExecErrorCodes m_DSPExecError = Lex.AutoLoader.Cassette.DSPExecErrorCodes.DSPExecErrorCodesBase;
 
         private string m_sBarcode = "";
 
@@ -241,66 +242,66 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public override Lexicon.SS GetID()
         {
-            return Lexicon.SS.Cassette;
+            return Lexicon.SS.SSCassette;
         }
 
         public override void Configure(Config cfg)
         {
             ConfigureTrajectory(cfg);
-            m_TrajectoryCalibrateParams.MaxVelocity = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryCalibrateMaxVelocity);
-            m_TrajectoryCalibrateParams.MaxAcceleration = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryCalibrateMaxAcc);
-            m_TrajectoryBarcodeScanParams.MaxVelocity = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryBarcodeScanMaxVelocity);
-            m_TrajectoryBarcodeScanParams.MaxAcceleration = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryBarcodeScanMaxAcc);
-            GeneralParams.StepResolution = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralStepResolution);
-            GeneralParams.EncoderResolution = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralEncoderResolution);
-            GeneralParams.LowMotionLimit = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralLowMotionLimit);
-            GeneralParams.HighMotionLimit = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralHighMotionLimit);
-            GeneralParams.HomeFlagPosition = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralHomeFlagPosition);
-            GeneralParams.FollowingErrorTolerance = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralFollowingErrorTolerance);
-            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralFollowingErrorTimeConstant);
-            MoveParams.MoveCompletionTolerance = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.MoveMoveCompletionTolerance);
+            m_TrajectoryCalibrateParams.MaxVelocity = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.TrajectoryCalParams.VCal);
+            m_TrajectoryCalibrateParams.MaxAcceleration = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.TrajectoryCalParams.ACal);
+            m_TrajectoryBarcodeScanParams.MaxVelocity = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.TrajectoryBCScanParams.VBarCode);
+            m_TrajectoryBarcodeScanParams.MaxAcceleration = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.TrajectoryBCScanParams.ABarCode);
+            GeneralParams.StepResolution = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.GeneralParams.StepResolution);
+            GeneralParams.EncoderResolution = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.GeneralParams.EncoderResolution);
+            GeneralParams.LowMotionLimit = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.GeneralParams.LowMotionLimit);
+            GeneralParams.HighMotionLimit = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.GeneralParams.HighMotionLimit);
+            GeneralParams.HomeFlagPosition = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.GeneralParams.HomeFlagPosition);
+            GeneralParams.FollowingErrorTolerance = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.GeneralParams.FollowingErrorTolerance);
+            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.GeneralParams.FollowingErrorTimeConstant);
+            MoveParams.MoveCompletionTolerance = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.MoveParams.MoveCompletionTolerance);
             // The positions table is cleared and rebuilt again below; the second build is the one
             // that stays.
             m_Positions.Clear();
-            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSensorsPosition, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSensorsPosition));
-            SlideClearRelative = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSlideClearRelative);
-            SlideToSlide = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSlideToSlide);
-            BarcodeReadRelative = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsBarcodeRead);
-            BarcodePositionTolerance = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsBarcodePositionTolerance);
+            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.OpenDoorPos, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.OpenDoorPos));
+            SlideClearRelative = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.ClearRelative);
+            SlideToSlide = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.SlideToSlide);
+            BarcodeReadRelative = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.BarcodeReadRelative);
+            BarcodePositionTolerance = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.BarcodePositionTolerance);
             m_Positions.Clear();
-            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSensorsPosition, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSensorsPosition));
-            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSlideClearRelative, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSlideClearRelative));
-            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSlideToSlide, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsSlideToSlide));
-            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsBarcodeRead, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsBarcodeRead));
-            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsBarcodePositionTolerance, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsBarcodePositionTolerance));
-            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsFactorySlotOne, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsFactorySlotOne));
+            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.OpenDoorPos, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.OpenDoorPos));
+            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.ClearRelative, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.ClearRelative));
+            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.SlideToSlide, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.SlideToSlide));
+            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.BarcodeReadRelative, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.BarcodeReadRelative));
+            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.BarcodePositionTolerance, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.BarcodePositionTolerance));
+            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.Slot1Load, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.Slot1Load));
             // The factory slot-1 position is also the base RestoreSlotPositions builds on and the
             // reference ValidateSlotPositions checks against.
-            m_baseSlotPosition = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsFactorySlotOne);
+            m_baseSlotPosition = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.Slot1Load);
             // Called after SlideToSlide and the factory slot are read, because it builds the slot
             // table from both.
             RestoreSlotPositions();
-            MaxBarcode = cfg.GetInt((int)Lexicon.AutoLoader.Cassette.Parameters.MaxBarcodesMaxBarcode);
-            m_reset = cfg.GetString((int)Lexicon.AutoLoader.Cassette.Parameters.BcodeReaderReset);
+            MaxBarcode = cfg.GetInt((int)Lexicon.AutoLoader.Cassette.MiscParams.MaxBarcodeString);
+            m_reset = cfg.GetString((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeResetStr);
             // The configuration stores a carriage return as the token "_r_", and it is turned back
             // into '\r' before being sent to the reader.
             m_reset = m_reset.Replace("_r_", "\r");
-            m_laserOn = cfg.GetString((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserON);
+            m_laserOn = cfg.GetString((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserOnStr);
             m_laserOn = m_laserOn.Replace("_r_", "\r");
-            m_laserOff = cfg.GetString((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserOFF);
+            m_laserOff = cfg.GetString((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserOffStr);
             m_laserOff = m_laserOff.Replace("_r_", "\r");
-            m_laserInit = cfg.GetString((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserINIT);
+            m_laserInit = cfg.GetString((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserInitStr);
             m_laserInit = m_laserInit.Replace("_r_", "\r");
-            m_laserOnce = cfg.GetString((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserONCE);
+            m_laserOnce = cfg.GetString((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserOnceStr);
             m_laserOnce = m_laserOnce.Replace("_r_", "\r");
-            m_laserContinuous = cfg.GetString((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserCONTINUOUS);
+            m_laserContinuous = cfg.GetString((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserContinuousStr);
             m_laserContinuous = m_laserContinuous.Replace("_r_", "\r");
-            m_startTestMode = cfg.GetString((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderStartTestMode);
+            m_startTestMode = cfg.GetString((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeTestModeStr);
             m_startTestMode = m_startTestMode.Replace("_r_", "\r");
-            m_quitTestMode = cfg.GetString((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderQuitTestMode);
+            m_quitTestMode = cfg.GetString((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeQuitTestModeStr);
             m_quitTestMode = m_quitTestMode.Replace("_r_", "\r");
-            LEDBlinkRate = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.LEDBlinkRate);
-            LEDInitWord = (uint)cfg.GetInt((int)Lexicon.AutoLoader.Cassette.Parameters.LEDInitWord);
+            LEDBlinkRate = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.LEDParams.BlinkRate);
+            LEDInitWord = (uint)cfg.GetInt((int)Lexicon.AutoLoader.Cassette.LEDParams.InitWord);
             // A fixed 0.25 mm jog step, in metres, used when seeking a slot's tab sensors.
             CalibrationIncrement = 0.00025;
             m_IsConfigured = true;
@@ -309,21 +310,21 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public override void ConfigureTrajectory(Config cfg)
         {
-            TrajectoryParams.MaxVelocity = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryMaxVelocity);
-            TrajectoryParams.MaxAcceleration = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryMaxAcc);
-            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryHomeMaxVelocity);
-            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryHomeMaxAcc);
+            TrajectoryParams.MaxVelocity = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.TrajectoryParams.V);
+            TrajectoryParams.MaxAcceleration = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.TrajectoryParams.A);
+            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.TrajectoryHomeParams.VHome);
+            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.TrajectoryHomeParams.AHome);
         }
 
         public void UpdateConfigCalParams(Config cfg)
         {
             // Saves the current slot-1 position as the new factory slot, so the next Configure
             // rebuilds the slots from it.
-            cfg.SetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.PositionsFactorySlotOne, this.m_slotLoadPosition[0]);
+            cfg.SetDouble((int)Lexicon.AutoLoader.Cassette.Positions.Slot1Load, this.m_slotLoadPosition[0]);
         }
         public void UpdateConfigMotionParams(Config cfg)
         {
-            cfg.SetDouble((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralHighMotionLimit, this.GeneralParams.HighMotionLimit);
+            cfg.SetDouble((int)Lexicon.AutoLoader.Cassette.GeneralParams.HighMotionLimit, this.GeneralParams.HighMotionLimit);
         }
         public override void Init()
         {
@@ -352,14 +353,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             base.GetStatusUpdate();
 
-            Mode = (Lexicon.AutoLoader.Cassette.Modes)this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.StatusWords.Mode);
-            LEDMode = (Lexicon.AutoLoader.Cassette.LEDModes)this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.StatusWords.LEDSubState);
-            AuxiliaryMode = (Lexicon.AutoLoader.Cassette.AuxiliaryModes)this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.StatusWords.AuxiliarySubState);
-            CurrentPosition = this.m_MyStatus.GetFloatValue((int)Lexicon.AutoLoader.Cassette.StatusWords.CurrentPosition);
-            EncoderPosition = this.m_MyStatus.GetFloatValue((int)Lexicon.AutoLoader.Cassette.StatusWords.EncoderPosition);
-            MaxFollowingError = this.m_MyStatus.GetFloatValue((int)Lexicon.AutoLoader.Cassette.StatusWords.MaxFollowingError);
+            Mode = (Lexicon.AutoLoader.Cassette.Modes)this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.Mode.Mode);
+            LEDMode = (Lexicon.AutoLoader.Cassette.LEDModes)this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.LEDMode.LEDMode);
+            AuxiliaryMode = (Lexicon.AutoLoader.Cassette.AuxiliaryModes)this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.AuxiliaryMode.AuxiliaryMode);
+            CurrentPosition = this.m_MyStatus.GetFloatValue((int)Lexicon.AutoLoader.Cassette.MoveParams.CurrentPosition);
+            EncoderPosition = this.m_MyStatus.GetFloatValue((int)Lexicon.AutoLoader.Cassette.MoveParams.EncoderPosition);
+            MaxFollowingError = this.m_MyStatus.GetFloatValue((int)Lexicon.AutoLoader.Cassette.Monitors.MaxFollowingError);
 
-            this.DSPExecError = (Lexicon.AutoLoader.Cassette.DSPExecErrorCodes)this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.StatusWords.DSPExecError);
+            this.DSPExecError = (Lexicon.AutoLoader.Cassette.DSPExecErrorCodes)this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.DSPExecErrors.LastErrorCode);
 
             // The slot sensors, tab sensors, home sensor and door sensor are each read as single
             // bits at positions taken from the lexicon.
@@ -367,9 +368,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             int anHighBit = 0;
             int anLowBit = 0;
             // Read the slot sensor bit field.
-            anSlotBits = this.m_MyStatus.GetUInt32Value((int)Lexicon.AutoLoader.Cassette.StatusWords.SlotSensors);
-            anHighBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.StatusWords.SlotSensors].Attr.HighBitPos;
-            anLowBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.StatusWords.SlotSensors].Attr.LowBitPos;
+            anSlotBits = this.m_MyStatus.GetUInt32Value((int)Lexicon.AutoLoader.Cassette.CassetteSensors.SlotSensors);
+            anHighBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.CassetteSensors.SlotSensors].Attr.HighBitPos;
+            anLowBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.CassetteSensors.SlotSensors].Attr.LowBitPos;
             this.SlotSensors = Status.GetBitFieldValue(anSlotBits, anHighBit, anLowBit);
             // Read the bits above the slot sensors, these are not responsible for slide sensing.
             this.m_SlotSensorsHBit = Status.GetBitFieldValue(anSlotBits, 31, anHighBit + 1);
@@ -380,22 +381,22 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             bool anValue;
             // The back tab, front tab and home bits all come from this one status word.
-            anSlotBits = this.m_MyStatus.GetUInt32Value((int)Lexicon.AutoLoader.Cassette.CassetteSensors.SlidePresenceBck);
-            anHighBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.CassetteSensors.SlidePresenceBck].Attr.HighBitPos;
+            anSlotBits = this.m_MyStatus.GetUInt32Value((int)Lexicon.AutoLoader.Cassette.CassetteSensors.BackTabSensor);
+            anHighBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.CassetteSensors.BackTabSensor].Attr.HighBitPos;
             anValue = Status.GetBit(anSlotBits, anHighBit);
             this.TabSensorBack = anValue;
-            anHighBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.CassetteSensors.SlidePresenceFwd].Attr.HighBitPos;
+            anHighBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.CassetteSensors.FrontTabSensor].Attr.HighBitPos;
             anValue = Status.GetBit(anSlotBits, anHighBit);
             this.TabSensorFront = anValue;
-            anHighBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.CassetteSensors.TriggerHomeSensor].Attr.HighBitPos;
+            anHighBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.CassetteSensors.HomeSensor].Attr.HighBitPos;
             anValue = Status.GetBit(anSlotBits, anHighBit);
             this.HomeSensor = anValue;
 
-            this.m_scannedBarcodes = this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.StatusWords.ScannedBarcodes);
+            this.m_scannedBarcodes = this.m_MyStatus.GetIntValue((int)Lexicon.AutoLoader.Cassette.AuxiliaryMode.ScannedBarcodes);
 
             //update door sensor
-            UInt32 anSensor = this.m_MyStatus.GetUInt32Value((int)Lexicon.Comm.Sensors.Sensors);
-            anHighBit = this.m_Lex[(int)Lexicon.Comm.Sensors.Sensors].Attr.HighBitPos;
+            UInt32 anSensor = this.m_MyStatus.GetUInt32Value((int)Lexicon.AutoLoader.Cassette.CassetteIO.DoorClosedSensor);
+            anHighBit = this.m_Lex[(int)Lexicon.AutoLoader.Cassette.CassetteIO.DoorClosedSensor].Attr.HighBitPos;
             // The door bit is only acted on in Move and Home when NeedCheckDoorPosition is set.
             this.IsDoorSensorClosed = Status.GetBit(anSensor, anHighBit);
         }
@@ -459,7 +460,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             bool anIsSuccess = false;
             if (!this.IsCalibrated)
-                throw new ScannerException(ErrLib.ErrorCode.CassetteNotCalibrated);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.UninitializedSlotArray);
 
             ValidateSlotNo(slotNo);
             // Stops 1.5 mm short of the stored load position so the final approach is always a jog
@@ -479,7 +480,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 anIsSuccess = true;
 
             if (!anIsSuccess)
-                throw new ScannerException(ErrLib.ErrorCode.CassetteSlotLoadPositionFailed, slotNo, this.TabSensorBack, this.TabSensorFront);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.FailToFindLoadPosition, slotNo, this.TabSensorBack, this.TabSensorFront);
         }
 
         /// <summary>
@@ -494,7 +495,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public void MoveToSlotClear(int slotNo)
         {
             if (!this.IsCalibrated)
-                throw new ScannerException(ErrLib.ErrorCode.CassetteNotCalibrated);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.UninitializedSlotArray);
 
             ValidateSlotNo(slotNo);
             // Finding the clear position starts from the slot's load position, so MoveToSlotLoad's
@@ -573,30 +574,30 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // Valid indexes run 0 to 23. Anything else throws before the array is indexed.
             if ((slotNum < 0) || (slotNum >= NumSlots))
-                throw new ScannerException(ErrLib.ErrorCode.CassetteInvalidSlotNumber);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.InvalidSlotNumber);
         }
         
         public void SetTrigger(int tr)
         {
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetSlotSenseTrgger);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.LedTrigger, tr);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCDiagnostics);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Diagnostics.SetTrigger, tr);
             this.m_CmdManager.Send(aCmd);
         }
 
         public void SetCassetteLedSensors(bool bOnOff)
         {
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetSlotSenseTrgger);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.LedSensorMode, (bOnOff ? 1 : 0));
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCDiagnostics);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Diagnostics.SetSensorsOnOrOff, (bOnOff ? 1 : 0));
             this.m_CmdManager.Send(aCmd);
         }
 
         ///<summary>Sets the LED blink rate on the CASSETTE</summary>
         public void SetLEDParams()
         {
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetCassetteLedParam);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCLEDParams);
             // The blink rate is sent as a single-precision float.
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.LEDBlinkRate, (float)this.LEDBlinkRate);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.LEDInitWord, (int)this.LEDInitWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.LEDParams.BlinkRate, (float)this.LEDBlinkRate);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.LEDParams.InitWord, (int)this.LEDInitWord);
             this.m_CmdManager.Send(aCmd);
         }
 
@@ -631,18 +632,18 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         private void SetLEDsToDSP(int slotNum, uint ledWord)
         {
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetCassetteLedParam);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCLEDParams);
             // The packed word is sent as a signed int. Slot indexes 16 and above set bit 31, so
             // those words are negative.
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.LEDCmd, (int)ledWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.LEDParams.LEDCmd, (int)ledWord);
             this.m_CmdManager.Send(aCmd);
         }
 
         public void SetLedMode(Lexicon.AutoLoader.Cassette.LEDModes ledMode)
         {
             CheckLEDModeTransition(ref ledMode);
-            Command aCmd = new Command(Lexicon.CmdID.FCTcasLedMchg);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.StatusWords.LEDSubState, (int)ledMode);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCLEDMode);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.LEDMode.LEDMode, (int)ledMode);
             this.m_CmdManager.Send(aCmd);
         }
 
@@ -650,7 +651,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             bool anIsValidTransition = true;
             if (!this.m_IsConfigured)
-                throw new ScannerException(ErrLib.ErrorCode.AutoLoaderStateTransitionNotConfigured);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.ModeChangeWhenNotConfigured);
             switch (newMode)
             {
                 case Lex.AutoLoader.Cassette.LEDModes.BlinkRed:
@@ -676,28 +677,28 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     break;
             }
             if (!anIsValidTransition)
-                Logger.Instance.Log(ErrLib.ErrorCode.AutoLoaderLedStateTransitionInvalid, this.LEDMode.ToString(), newMode.ToString());
+                Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Errs.IllegalLEDModeChange, this.LEDMode.ToString(), newMode.ToString());
         }
 
         public void SetInitializeAuxiliary()
         {
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetCassetteAux);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.StatusWords.AuxiliarySubState, (int)Lexicon.AutoLoader.Cassette.AuxiliaryModes.InitializeLEDs); // Fill the correct bits
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCAuxiliaryMode);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.AuxiliaryMode.AuxiliaryMode, (int)Lexicon.AutoLoader.Cassette.AuxiliaryModes.AuxiliaryModeInit); // Fill the correct bits
             this.m_CmdManager.Send(aCmd);
             int i = 0;
-            while (this.AuxiliaryMode != Lexicon.AutoLoader.Cassette.AuxiliaryModes.AuxiliaryCompleted)
+            while (this.AuxiliaryMode != Lexicon.AutoLoader.Cassette.AuxiliaryModes.AuxiliaryModeIdle)
             {
                 System.Threading.Thread.Sleep(100);
                 i++;
                 if (i > 50)
-                    throw new ScannerException(ErrLib.ErrorCode.CassetteBarcodeReaderInitFailed);
+                    throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.InitializeBarcodeFailed);
             }
         }
 
         private void SendScanningCommand(Lexicon.AutoLoader.Cassette.AuxiliaryModes scan)
         {
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetCassetteAux);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.StatusWords.AuxiliarySubState, (int)scan);		// Fill the correct bits
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCAuxiliaryMode);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.AuxiliaryMode.AuxiliaryMode, (int)scan);		// Fill the correct bits
             this.m_CmdManager.Send(aCmd);
         }
 
@@ -709,14 +710,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             this.CassetteDataAvailableSignal =  m_CassetteAtomHandler.ByteDataAtom.SetupForReceiving(m_CassetteBuffer);
             try
             {
-                SendScanningCommand(Lexicon.AutoLoader.Cassette.AuxiliaryModes.MoveSensorsTriggered); // Start move first, followed by slot load calculation
+                SendScanningCommand(Lexicon.AutoLoader.Cassette.AuxiliaryModes.AuxiliaryModeCalibration); // Start move first, followed by slot load calculation
             }
             catch (ScannerException anErr)
             {
                 // Releases the receive buffer when the start command fails, so a later setup does
                 // not find it still registered.
                 m_CassetteAtomHandler.ByteDataAtom.CleanUp();
-                throw new ScannerException(ErrLib.ErrorCode.CassetteStartCalibrationFailed, anErr);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.StartingSlotCalibrationFailed, anErr);
             }
         }
 
@@ -727,7 +728,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 // wait for the aux state is completed before return data.
                 for (int i = 0; i < 200; i++)
                 {
-                    if (this.AuxiliaryMode == Lex.AutoLoader.Cassette.AuxiliaryModes.AuxiliaryCompleted)
+                    if (this.AuxiliaryMode == Lexicon.AutoLoader.Cassette.AuxiliaryModes.AuxiliaryModeIdle)
                         break;
                     else Thread.Sleep(100);
                 }
@@ -741,15 +742,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     // log a message about the state of our calibration
                     if (!this.IsCalibrated)
                     {
-                        Logger.Instance.Log(ErrLib.ErrorCode.CassetteCalibrationUnsuccessful);
-                        Logger.Instance.Log(ErrLib.ErrorCode.CassettePositionsAre, this.GetSlotPositionsInfo());
+                        Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Errs.CalibrateSlotFailed);
+                        Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Info.SlotPositions, this.GetSlotPositionsInfo());
                         // A failed calibration is logged but not thrown. Callers must check
                         // IsCalibrated; the slot table now holds the rejected values.
                         return;// Non-throwing Error event, calibration needed to be performed, but its failed to get calibrated, the cassette is not usable.
                     }
                 }
                 else
-                    Logger.Instance.Log(ErrLib.ErrorCode.CassetteProcessCalibrationDataFailed); // Timed Out
+                    Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Errs.GetSlotCalibrationDataFailed); // Timed Out
             }
             finally
             {
@@ -804,7 +805,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 ManualResetEvent anAsyncCassetteDataAvailableSignal = this.m_CassetteAtomHandler.ByteDataAtom.SetupForReceiving(m_CassetteBuffer);
                 this.ClearBarcodes();
 
-                SendScanningCommand(Lexicon.AutoLoader.Cassette.AuxiliaryModes.BarcodeReadAllTriggered);
+                SendScanningCommand(Lexicon.AutoLoader.Cassette.AuxiliaryModes.AuxiliaryModeScanBarcodes);
                 // The scan runs from the high limit downward. The reply with position 0 marks the
                 // lower end and ends the loop.
                 this.Move(GeneralParams.HighMotionLimit); //move to HighMotionLimit for barcode reading
@@ -813,7 +814,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 {
                     // Each pass asks the reader for another continuous read and then waits up to 5
                     // s for one reply. A wait that times out simply loops again.
-                    SendBarcodeCommand(Lexicon.AutoLoader.Cassette.BarcodeCmds.DSPtactBarcodeContinuous);
+                    SendBarcodeCommand(Lexicon.AutoLoader.Cassette.BarcodeCmds.GetScannedBarcode);
                     if (anAsyncCassetteDataAvailableSignal.WaitOne(5000))    // Wait on the async data command
                     {
                         anAsyncCassetteDataAvailableSignal.Reset();
@@ -831,13 +832,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 // Read failures are logged, not thrown. BarcodeList keeps whatever was stored
                 // before the failure.
-                Logger.Instance.Log(ErrLib.ErrorCode.CassetteBarcodeReadFailed, anErr.Message);
+                Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Errs.BarcodeReadFailure, anErr.Message);
             }
             finally
             {
                 // Removes the ", " left after the last entry.
                 this.BarcodeLogString = this.BarcodeLogString.TrimEnd(new char[] { ',', ' ' });
-                Logger.Instance.Log(ErrLib.ErrorCode.CassetteReadBarcodes, this.BarcodeLogString);
+                Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Info.ReadBarcodes, this.BarcodeLogString);
                 // Releases the receive buffer on every exit, whether the read succeeded or not.
                 m_CassetteAtomHandler.ByteDataAtom.CleanUp();
             }
@@ -850,7 +851,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             m_CassetteAtomHandler.ByteDataAtom.CleanUp();
             m_CassetteBuffer = new Byte[8 + (MaxBarcode * 4)];
             this.BCCassetteDataAvailableSignal = this.m_CassetteAtomHandler.ByteDataAtom.SetupForReceiving(m_CassetteBuffer);
-            SendScanningCommand(Lexicon.AutoLoader.Cassette.AuxiliaryModes.BarcodeReadOneCycle);
+            SendScanningCommand(Lexicon.AutoLoader.Cassette.AuxiliaryModes.AuxiliaryModeReadOneBarcode);
         }
 
         public string ReturnLastBarcode()
@@ -870,7 +871,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // The reader trigger goes first, then the receive setup, then the wait, and the
             // trigger is stopped afterwards.
-            SendBarcodeCommand(Lexicon.AutoLoader.Cassette.BarcodeCmds.DSPtactBarcodeReadTrigger);
+            SendBarcodeCommand(Lexicon.AutoLoader.Cassette.BarcodeCmds.SetBarcodeReaderOn);
             ReadOneBarcode();
             string anSlideBarcode = ReturnLastBarcode();
             SetBarcodeReaderOnOff(false);
@@ -933,44 +934,44 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public void SetBarcodeStrings()
         {
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetAllString);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeStrings);
             int[] anWord = PrepString(this.m_laserOn);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserON, anWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserOnStr, anWord);
             this.m_CmdManager.Send(aCmd);
 
-            aCmd = new Command(Lexicon.CmdID.FCTsetAllString);
+            aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeStrings);
             anWord = PrepString(this.m_laserOff);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserOFF, anWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserOffStr, anWord);
             this.m_CmdManager.Send(aCmd);
 
-            aCmd = new Command(Lexicon.CmdID.FCTsetAllString);
+            aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeStrings);
             anWord = PrepString(this.m_laserInit);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserINIT, anWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserInitStr, anWord);
             this.m_CmdManager.Send(aCmd);
 
-            aCmd = new Command(Lexicon.CmdID.FCTsetAllString);
+            aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeStrings);
             anWord = PrepString(this.m_laserContinuous);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserCONTINUOUS, anWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserContinuousStr, anWord);
             this.m_CmdManager.Send(aCmd);
 
-            aCmd = new Command(Lexicon.CmdID.FCTsetAllString);
+            aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeStrings);
             anWord = PrepString(this.m_laserOnce);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderLaserONCE, anWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeLaserOnceStr, anWord);
             this.m_CmdManager.Send(aCmd);
 
-            aCmd = new Command(Lexicon.CmdID.FCTsetAllString);
+            aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeStrings);
             anWord = PrepString(this.m_reset);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.BcodeReaderReset, anWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeResetStr, anWord);
             this.m_CmdManager.Send(aCmd);
 
-            aCmd = new Command(Lexicon.CmdID.FCTsetAllString);
+            aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeStrings);
             anWord = PrepString(this.m_startTestMode);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderStartTestMode, anWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeTestModeStr, anWord);
             this.m_CmdManager.Send(aCmd);
 
-            aCmd = new Command(Lexicon.CmdID.FCTsetAllString);
+            aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeStrings);
             anWord = PrepString(this.m_quitTestMode);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.BarCodeReaderQuitTestMode, anWord);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.BarcodeStrings.BarcodeQuitTestModeStr, anWord);
             this.m_CmdManager.Send(aCmd);
         }
 
@@ -994,26 +995,26 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public void SetBarcodeReaderMode(bool bContinuous)
         {
             if (bContinuous)
-                SendBarcodeCommand(Lexicon.AutoLoader.Cassette.BarcodeCmds.DSPtactBarcodeContinuousTrigger);
+                SendBarcodeCommand(Lexicon.AutoLoader.Cassette.BarcodeCmds.SetBarcodeReadModeContinous);
             else
-                SendBarcodeCommand(Lexicon.AutoLoader.Cassette.BarcodeCmds.DSPtactBarcodeContinuousTriggerStop);
+                SendBarcodeCommand(Lexicon.AutoLoader.Cassette.BarcodeCmds.SetBarcodeReadModeOnce);
         }
 
         public void SetBarcodeReaderOnOff(bool bOn)
         {
 
             if (bOn)
-                SendBarcodeTrigger(Lexicon.AutoLoader.Cassette.BarcodeCmds.DSPtactBarcodeReadTrigger);
+                SendBarcodeTrigger(Lexicon.AutoLoader.Cassette.BarcodeCmds.SetBarcodeReaderOn);
             else
-                SendBarcodeTrigger(Lexicon.AutoLoader.Cassette.BarcodeCmds.DSPtactBarcodeReadTriggerStop);
+                SendBarcodeTrigger(Lexicon.AutoLoader.Cassette.BarcodeCmds.SetBarcodeReaderOff);
         }
 
         public void SetBarcodeTestOnOff(bool bOn)
         {
             if (bOn)
-                SendBarcodeTrigger(Lexicon.AutoLoader.Cassette.BarcodeCmds.DSPtactBarcodeTestTrigger);
+                SendBarcodeTrigger(Lexicon.AutoLoader.Cassette.BarcodeCmds.SetBarcodeTestModeOn);
             else
-                SendBarcodeTrigger(Lexicon.AutoLoader.Cassette.BarcodeCmds.DSPtactBarcodeTestTriggerStop);
+                SendBarcodeTrigger(Lexicon.AutoLoader.Cassette.BarcodeCmds.SetBarcodeTestModeOff);
         }
 
         public string GetBarcodeAtSlot(int slotNo)
@@ -1024,14 +1025,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public void SendBarcodeCommand(Lexicon.AutoLoader.Cassette.BarcodeCmds bcodeCmd)
         {
-            HWTimeOut anTimeOut = new HWTimeOut(m_ScannerTimeOut.ScanBarcodes, ErrLib.ErrorCode.CassetteBarcodeReadTimedOut);
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetCasBarcode);
+            HWTimeOut anTimeOut = new HWTimeOut(m_ScannerTimeOut.ScanBarcodes, (int)Lexicon.AutoLoader.Cassette.Errs.BarcodeScanTimedOut);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeCmds);
             aCmd.AddParameter((int)bcodeCmd, 0);
             this.m_CmdManager.Send(aCmd);
 
             // Blocks while the reader reports active, polling every 10 ms until the scan-barcodes
             // timeout throws.
-            while (this.AuxiliaryMode == Lexicon.AutoLoader.Cassette.AuxiliaryModes.BarcodeReadActive)
+            while (this.AuxiliaryMode == Lexicon.AutoLoader.Cassette.AuxiliaryModes.AuxiliaryModeAwaitingResponse)
             {
                 System.Threading.Thread.Sleep(10);
                 anTimeOut.CheckTimeOut();
@@ -1043,7 +1044,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         private void SendBarcodeTrigger(Lexicon.AutoLoader.Cassette.BarcodeCmds bcodeCmd)
         {
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetCasBarcode);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCBarcodeCmds);
             aCmd.AddParameter((int)bcodeCmd, 0);
             this.m_CmdManager.Send(aCmd);
         }
@@ -1054,14 +1055,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void SetGeneralParams()
         {
             this.CheckLock();
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetGeneralParam);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralStepResolution, (float)GeneralParams.StepResolution);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralEncoderResolution, (float)GeneralParams.EncoderResolution);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralLowMotionLimit, (float)GeneralParams.LowMotionLimit);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralHighMotionLimit, (float)GeneralParams.HighMotionLimit);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralHomeFlagPosition, (float)GeneralParams.HomeFlagPosition);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralFollowingErrorTolerance, (float)GeneralParams.FollowingErrorTolerance);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.GeneralFollowingErrorTimeConstant, (float)GeneralParams.FollowingErrorTimeConstant);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCGeneralParams);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.GeneralParams.StepResolution, (float)GeneralParams.StepResolution);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.GeneralParams.EncoderResolution, (float)GeneralParams.EncoderResolution);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.GeneralParams.LowMotionLimit, (float)GeneralParams.LowMotionLimit);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.GeneralParams.HighMotionLimit, (float)GeneralParams.HighMotionLimit);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.GeneralParams.HomeFlagPosition, (float)GeneralParams.HomeFlagPosition);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.GeneralParams.FollowingErrorTolerance, (float)GeneralParams.FollowingErrorTolerance);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.GeneralParams.FollowingErrorTimeConstant, (float)GeneralParams.FollowingErrorTimeConstant);
             // All values are sent as floats in one command, so the firmware receives them
             // together.
             this.m_CmdManager.Send(aCmd); // One command for all params.
@@ -1070,52 +1071,52 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void SetTrajectoryParams()
         {
             this.CheckLock();
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetTrajectoryParam);			// Set the velocity
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryMaxVelocity, (float)TrajectoryParams.MaxVelocity);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryMaxAcc, (float)TrajectoryParams.MaxAcceleration);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCTrajectoryParams);			// Set the velocity
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.TrajectoryParams.V, (float)TrajectoryParams.MaxVelocity);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.TrajectoryParams.A, (float)TrajectoryParams.MaxAcceleration);
             this.m_CmdManager.Send(aCmd); // One command for all params.
         }
         public override void SetTrajectoryHomeParams()
         {
             this.CheckLock();
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetTrajectoryHomeParam);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryHomeMaxAcc, (float)TrajectoryHomeParams.MaxAcceleration);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryHomeMaxVelocity, (float)TrajectoryHomeParams.MaxVelocity);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCTrajectoryHomeParams);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.TrajectoryHomeParams.AHome, (float)TrajectoryHomeParams.MaxAcceleration);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.TrajectoryHomeParams.VHome, (float)TrajectoryHomeParams.MaxVelocity);
             this.m_CmdManager.Send(aCmd);
         }
         public void SetTrajectoryCalibrateParams()
         {
             this.CheckLock();
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetTrajectoryCalParam);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryCalibrateMaxAcc, (float)m_TrajectoryCalibrateParams.MaxAcceleration);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryCalibrateMaxVelocity, (float)m_TrajectoryCalibrateParams.MaxVelocity);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCTrajectoryCalParams);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.TrajectoryCalParams.ACal, (float)m_TrajectoryCalibrateParams.MaxAcceleration);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.TrajectoryCalParams.VCal, (float)m_TrajectoryCalibrateParams.MaxVelocity);
             this.m_CmdManager.Send(aCmd);
         }
         public void SetTrajectoryScanBarcodeParams()
         {
             this.CheckLock();
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetTrajectoryBarcodeParam);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryBarcodeScanMaxAcc, (float)m_TrajectoryBarcodeScanParams.MaxAcceleration);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.TrajectoryBarcodeScanMaxVelocity, (float)m_TrajectoryBarcodeScanParams.MaxVelocity);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCTrajectoryBCScanParams);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.TrajectoryBCScanParams.ABarCode, (float)m_TrajectoryBarcodeScanParams.MaxAcceleration);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.TrajectoryBCScanParams.VBarCode, (float)m_TrajectoryBarcodeScanParams.MaxVelocity);
             this.m_CmdManager.Send(aCmd);
         }
         public override void SetMoveParams()
         {
             this.CheckLock();
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetMoveParam);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.MoveTargetPosition, (float)MoveParams.TargetPosition);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.MoveMoveCompletionTolerance, (float)MoveParams.MoveCompletionTolerance);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCMoveParams);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.MoveParams.TargetPosition, (float)MoveParams.TargetPosition);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.MoveParams.MoveCompletionTolerance, (float)MoveParams.MoveCompletionTolerance);
             this.m_CmdManager.Send(aCmd);
         }
 
         public void SetMoveToSensorParams()
         {
             this.CheckLock();
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetMoveParam);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCMoveParams);
             // Only the sensor code, direction and state are sent, not the target position.
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.MoveSensorByteCode, (Int32)this.MoveParams.SensorByteCode);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.MoveSensorDirection, MoveParams.SensorDirection);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Parameters.MoveSensorState, MoveParams.SensorState);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.MoveParams.SensorByteCode, (Int32)this.MoveParams.SensorByteCode);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.MoveParams.SensorDirection, MoveParams.SensorDirection);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.MoveParams.SensorState, MoveParams.SensorState);
             this.m_CmdManager.Send(aCmd);
         }
 
@@ -1129,7 +1130,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             SetMoveToSensorParams();
             // Moving to a sensor is not checked against the current mode, so it can start from any
             // mode.
-            ChangeMode(Lexicon.AutoLoader.Cassette.Modes.MoveToSensorTriggered);
+            ChangeMode(Lexicon.AutoLoader.Cassette.Modes.ModeMoveToSensor);
 
             this.WaitOnSensor(sensor, state);
         }
@@ -1142,7 +1143,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // configured loader move timeout. For example, limits of 0 and 0.1 m at 0.02 m/s give
             // 10 s.
             double anTimeOut = Math.Max(2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / anVelocity, m_ScannerTimeOut.LoaderMove);
-            HWTimeOut anTimer = new HWTimeOut(anTimeOut, ErrLib.ErrorCode.CassetteMoveTimedOut);
+            HWTimeOut anTimer = new HWTimeOut(anTimeOut, (int)Lexicon.AutoLoader.Cassette.Errs.MoveMethodTimedOut);
             bool anMotionContinues = true;
             // This loop does not wait between checks. It spins on the status fields until the
             // sensor matches the requested state or the timer throws.
@@ -1150,13 +1151,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 switch (sensor)
                 {
-                    case Lex.AutoLoader.Cassette.CassetteSensors.SlidePresenceFwd:
+                    case Lexicon.AutoLoader.Cassette.CassetteSensors.FrontTabSensor:
                         anMotionContinues = !(state == this.TabSensorFront);
                         break;
-                    case Lex.AutoLoader.Cassette.CassetteSensors.SlidePresenceBck:
+                    case Lexicon.AutoLoader.Cassette.CassetteSensors.BackTabSensor:
                         anMotionContinues = !(state == this.TabSensorBack);
                         break;
-                    case Lex.AutoLoader.Cassette.CassetteSensors.TriggerHomeSensor:
+                    case Lexicon.AutoLoader.Cassette.CassetteSensors.HomeSensor:
                         anMotionContinues = !(state == this.HomeSensor);
                         break;
                 }
@@ -1171,17 +1172,17 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // the slide-clear distance plus 1.5 mm from the current position. This covers the jog
             // and clear moves around a slot.
             if (!IsLoaderSafe() && Math.Abs(MoveParams.TargetPosition - CurrentPosition) > (SlideClearRelative + 1.5E-3))
-                throw new ScannerException(ErrLib.ErrorCode.CassetteMoveFailLoaderArm);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.UnsafeLoaderPosition);
 
             // Validate the target position is in range
             if ((MoveParams.TargetPosition > GeneralParams.HighMotionLimit) || (MoveParams.TargetPosition < GeneralParams.LowMotionLimit))
-                    throw new ScannerException(ErrLib.ErrorCode.CassetteMoveFailOfLimit, MoveParams.TargetPosition * 1000);
+                    throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.TargetPositionOutsideLimits, MoveParams.TargetPosition * 1000);
 
             {
                 // The move timeout starts before the move mode is sent.
-                HWTimeOut anTimeout = new HWTimeOut(ScannerTimeOut.Instance.CassetteMove, ErrLib.ErrorCode.CassetteMoveTimedOut);
-                Logger.Instance.Log(ErrLib.ErrorCode.CassetteMove, MoveParams.TargetPosition * 1000);
-                ChangeMode(Lexicon.AutoLoader.Cassette.Modes.MoveToDestinationTriggered);
+                HWTimeOut anTimeout = new HWTimeOut(ScannerTimeOut.Instance.CassetteMove, (int)Lexicon.AutoLoader.Cassette.Errs.MoveMethodTimedOut);
+                Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Info.BeginMove, MoveParams.TargetPosition * 1000);
+                ChangeMode(Lexicon.AutoLoader.Cassette.Modes.ModeMove);
                 bool aIsMoveContinued = false;
                 do
                 {
@@ -1193,8 +1194,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                         if (!aIsMoveContinued)
                         {
                             // the door is not at closed position, stop the cassette move
-                            Logger.Instance.Log(ErrLib.ErrorCode.CassetteMoveFailDetectOpenDoorM, this.CurrentPosition * 1000);
-                            ChangeMode(Lexicon.AutoLoader.Cassette.Modes.Hold);
+                            Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Info.DoorOpenDetectedWhenMove, this.CurrentPosition * 1000);
+                            ChangeMode(Lexicon.AutoLoader.Cassette.Modes.ModeHold);
                             aIsMoveContinued = true;
                         }
                         m_StatusUpdEvt.WaitOne(200);
@@ -1204,17 +1205,17 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     anTimeout.CheckTimeOut();
                     // While moving, the only modes allowed are the move mode and Hold. Any other
                     // mode means the firmware left the move on its own.
-                    if ((this.Mode != Lexicon.AutoLoader.Cassette.Modes.MoveToDestinationTriggered) && ( this.Mode != Lexicon.AutoLoader.Cassette.Modes.Hold))
+                    if ((this.Mode != Lexicon.AutoLoader.Cassette.Modes.ModeMove) && ( this.Mode != Lexicon.AutoLoader.Cassette.Modes.ModeHold))
                     {
-                        throw new ScannerException(ErrLib.ErrorCode.CassetteIllegalChangeToModeMove, this.Mode);
+                        throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.MoveMethodFailure, this.Mode);
                     }
                 }
-                while (this.Mode != Lexicon.AutoLoader.Cassette.Modes.Hold); // target statement terminates loop
-                Logger.Instance.Log(ErrLib.ErrorCode.CassetteMoveEnd);
+                while (this.Mode != Lexicon.AutoLoader.Cassette.Modes.ModeHold); // target statement terminates loop
+                Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Info.EndMove);
                 // Even when the move ends in Hold, an open door during it is reported as a
                 // failure.
                 if (aIsMoveContinued) // user raised the cover during the cassette move
-                    throw new ScannerException(ErrLib.ErrorCode.SubsystemMoveCheckDoorFailed, "moving at position '" + (this.CurrentPosition*1000).ToString("F2") + "' mm");
+                    throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.DoorNotClosedDuringMotion, "moving at position '" + (this.CurrentPosition*1000).ToString("F2") + "' mm");
             }
         }
 
@@ -1253,12 +1254,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             if (!this.IsLoaderSafe())
             {
-                throw new ScannerException(ErrLib.ErrorCode.CassetteMoveFailLoaderArm);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.UnsafeLoaderPosition);
             }
 
-            HWTimeOut anTimeout = new HWTimeOut(m_ScannerTimeOut.DoorHome, ErrLib.ErrorCode.CassetteMoveTimedOut);
-            Logger.Instance.Log(ErrLib.ErrorCode.CassetteMoveHome);
-            ChangeMode(Lexicon.AutoLoader.Cassette.Modes.HomeTriggered);
+            HWTimeOut anTimeout = new HWTimeOut(m_ScannerTimeOut.DoorHome, (int)Lexicon.AutoLoader.Cassette.Errs.MoveMethodTimedOut);
+            Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Info.BeginHome);
+            ChangeMode(Lexicon.AutoLoader.Cassette.Modes.ModeHome);
             bool aIsHomeContinued = false;
             do
             {
@@ -1270,8 +1271,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     if (!aIsHomeContinued)
                     {
                         // the door is not at closed position, stop the cassette move
-                        Logger.Instance.Log(ErrLib.ErrorCode.CassetteHomeFailDetectOpenDoor);
-                        ChangeMode(Lexicon.AutoLoader.Cassette.Modes.Uninitialized);
+                        Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Info.DoorOpenDetectedWhenHome);
+                        ChangeMode(Lexicon.AutoLoader.Cassette.Modes.ModeUninitialized);
                         aIsHomeContinued = true;
                     }
                     m_StatusUpdEvt.WaitOne(200);
@@ -1281,20 +1282,20 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 anTimeout.CheckTimeOut();
                 // While homing, the only modes allowed are HomeTriggered and OpenLoop, plus
                 // Uninitialized after an open door.
-                if (this.Mode != Lexicon.AutoLoader.Cassette.Modes.HomeTriggered && this.Mode != Lexicon.AutoLoader.Cassette.Modes.OpenLoop)
+                if (this.Mode != Lexicon.AutoLoader.Cassette.Modes.ModeHome && this.Mode != Lexicon.AutoLoader.Cassette.Modes.ModeOpenLoop)
                 {
-                    if (aIsHomeContinued && this.Mode == Lexicon.AutoLoader.Cassette.Modes.Uninitialized)
+                    if (aIsHomeContinued && this.Mode == Lexicon.AutoLoader.Cassette.Modes.ModeUninitialized)
                         break;
                     else
-                        throw new ScannerException(ErrLib.ErrorCode.CassetteIllegalChangeToModeHome, this.Mode);
+                        throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.HomeMethodFailure, this.Mode);
                 }
             }
-            while (this.Mode != Lexicon.AutoLoader.Cassette.Modes.OpenLoop); // target statement terminates loop
-            Logger.Instance.Log(ErrLib.ErrorCode.CassetteMoveHomeEnd);
+            while (this.Mode != Lexicon.AutoLoader.Cassette.Modes.ModeOpenLoop); // target statement terminates loop
+            Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Info.EndHome);
             // Homing stopped by the door is always reported as a failure, even though the loop
             // ends normally.
             if (aIsHomeContinued) // user raised the cover during the cassette move
-                throw new ScannerException(ErrLib.ErrorCode.SubsystemMoveCheckDoorFailed, "homing");
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.DoorNotClosedDuringMotion, "homing");
         }
 
         /// <summary>
@@ -1304,7 +1305,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         private bool IsLoaderSafe()
         {
             // Throws a cast exception if the factory does not return a LoaderClass for the loader.
-            LoaderClass aLoader = (LoaderClass)SubSystemFactory.Instance(Lex.SS.Loader);
+            LoaderClass aLoader = (LoaderClass)SubSystemFactory.Instance(Lex.SS.SSLoader);
             if (aLoader.LoadSensorInCassette) // the loader arm is in the cassette path
                 return false;
 
@@ -1314,17 +1315,17 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void Uninitialize()
         {
             CheckLock();
-            this.ChangeMode(Lexicon.AutoLoader.Cassette.Modes.Uninitialized);
+            this.ChangeMode(Lexicon.AutoLoader.Cassette.Modes.ModeUninitialized);
         }
         public override void Hold()
         {
             CheckLock();
-            this.ChangeMode(Lexicon.AutoLoader.Cassette.Modes.Hold);
+            this.ChangeMode(Lexicon.AutoLoader.Cassette.Modes.ModeHold);
         }
         public override void OpenLoop()
         {
             CheckLock();
-            this.ChangeMode(Lexicon.AutoLoader.Cassette.Modes.OpenLoop);
+            this.ChangeMode(Lexicon.AutoLoader.Cassette.Modes.ModeOpenLoop);
         }
 
         public override double Position(int byteCode)
@@ -1332,7 +1333,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // Only the positions added in Configure exist. Unknown codes throw rather than adding
             // a new entry.
             if (!this.m_Positions.ContainsKey(byteCode))
-                throw new ScannerException(ErrLib.ErrorCode.CassettePositionGetFailed, this.m_Lex[byteCode].FQName);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.UnknownPosition, this.m_Lex[byteCode].FQName);
             else return m_Positions[byteCode];
         }
 
@@ -1340,7 +1341,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // Updates existing entries only. A code Configure did not load throws.
             if (!this.m_Positions.ContainsKey(byteCode))
-                throw new ScannerException(ErrLib.ErrorCode.CassettePositionGetFailed, this.m_Lex[byteCode].FQName);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.UnknownPosition, this.m_Lex[byteCode].FQName);
             else m_Positions[byteCode] = position;
         }
 
@@ -1378,33 +1379,33 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             bool IsValidTransition = true;
             if (!this.m_IsConfigured)
-                throw new ScannerException(ErrLib.ErrorCode.AutoLoaderStateTransitionNotConfigured);
+                throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.ModeChangeWhenNotConfigured);
             switch (newMode)
             {
-                case Lex.AutoLoader.Cassette.Modes.Uninitialized:
+                case Lexicon.AutoLoader.Cassette.Modes.ModeUninitialized:
                     // The local mode is set at once here, so a check made before the next status
                     // update already sees Uninitialized.
-                    this.Mode = Lex.AutoLoader.Cassette.Modes.Uninitialized;
+                    this.Mode = Lexicon.AutoLoader.Cassette.Modes.ModeUninitialized;
                     break;
-                case Lex.AutoLoader.Cassette.Modes.OpenLoop:
-                    if (Mode != Lex.AutoLoader.Cassette.Modes.Hold && Mode != Lex.AutoLoader.Cassette.Modes.OpenLoop) IsValidTransition = false;
+                case Lexicon.AutoLoader.Cassette.Modes.ModeOpenLoop:
+                    if (Mode != Lexicon.AutoLoader.Cassette.Modes.ModeHold && Mode != Lexicon.AutoLoader.Cassette.Modes.ModeOpenLoop) IsValidTransition = false;
                     break;
-                case Lex.AutoLoader.Cassette.Modes.Hold:
-                    if (Mode == Lex.AutoLoader.Cassette.Modes.Uninitialized || Mode == Lex.AutoLoader.Cassette.Modes.HomeTriggered) IsValidTransition = false;
+                case Lexicon.AutoLoader.Cassette.Modes.ModeHold:
+                    if (Mode == Lexicon.AutoLoader.Cassette.Modes.ModeUninitialized || Mode == Lexicon.AutoLoader.Cassette.Modes.ModeHome) IsValidTransition = false;
                     break;
-                case Lex.AutoLoader.Cassette.Modes.HomeTriggered:
-                    if (Mode != Lex.AutoLoader.Cassette.Modes.Uninitialized && Mode != Lex.AutoLoader.Cassette.Modes.OpenLoop && Mode != Lex.AutoLoader.Cassette.Modes.Hold) IsValidTransition = false;
+                case Lexicon.AutoLoader.Cassette.Modes.ModeHome:
+                    if (Mode != Lexicon.AutoLoader.Cassette.Modes.ModeUninitialized && Mode != Lexicon.AutoLoader.Cassette.Modes.ModeOpenLoop && Mode != Lexicon.AutoLoader.Cassette.Modes.ModeHold) IsValidTransition = false;
                     break;
-                case Lex.AutoLoader.Cassette.Modes.MoveToDestinationTriggered:
-                    if (Mode != Lex.AutoLoader.Cassette.Modes.Hold) IsValidTransition = false;
+                case Lexicon.AutoLoader.Cassette.Modes.ModeMove:
+                    if (Mode != Lexicon.AutoLoader.Cassette.Modes.ModeHold) IsValidTransition = false;
                     break;
-                case Lex.AutoLoader.Cassette.Modes.MoveToSensorTriggered:
+                case Lexicon.AutoLoader.Cassette.Modes.ModeMoveToSensor:
                     break;
                 default:
                     IsValidTransition = true;
                     break;
             }
-            if (!IsValidTransition) throw new ScannerException(ErrLib.ErrorCode.CassetteStateTransitionInvalid, Mode, newMode);
+            if (!IsValidTransition) throw new ScannerException((int)Lexicon.AutoLoader.Cassette.Errs.IllegalModeChange, Mode, newMode);
         }
 
         private void ChangeMode(Lexicon.AutoLoader.Cassette.Modes newMode)
@@ -1412,9 +1413,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // The transition is checked against the last reported mode before the command is sent.
             // An invalid request throws and nothing is sent.
             CheckStateTransition(newMode);
-            Logger.Instance.Log(ErrLib.ErrorCode.CassetteModeSet, m_Lex[(int)newMode].ParamName);
-            Command aCmd = new Command(Lexicon.CmdID.FCTsetCasMode);
-            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.StatusWords.Mode, (int)newMode);
+            Logger.Instance.Log((int)Lexicon.AutoLoader.Cassette.Info.ChangeMode, m_Lex[(int)newMode].ParamName);
+            Command aCmd = new Command((int)Lexicon.AutoLoader.Cassette.PC.PCMode);
+            aCmd.AddParameter((int)Lexicon.AutoLoader.Cassette.Mode.Mode, (int)newMode);
             this.m_CmdManager.Send(aCmd);
         }
 
@@ -1467,44 +1468,44 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         [ScannerMethodAttribute(LogMsgBuilder = true)]
         public static new void BuildLogMsgs()
         {
-            LogMsg.LogScope anScope = LogMsg.LogScope.SubSystem;
+            LogMsg.LogScope anScope = LogMsg.LogScope.Subsystem;
             LogMsg.LogLevel anLevel = LogMsg.LogLevel.Debug;
 
             // Debug events
-            LogMsgs.Add(new LogMsg(anLevel, anScope, ErrLib.ErrorCode.CassetteMove, "Begin cassette move to target position '{0:F2}' mm."));
-            LogMsgs.Add(new LogMsg(anLevel, anScope, ErrLib.ErrorCode.CassetteMoveEnd, "End cassette move."));
-            LogMsgs.Add(new LogMsg(anLevel, anScope, ErrLib.ErrorCode.CassetteModeSet, "Placing cassette into mode '{0}'."));
-            LogMsgs.Add(new LogMsg(anLevel, anScope, ErrLib.ErrorCode.CassetteMoveHome, "Begin cassette home."));
-            LogMsgs.Add(new LogMsg(anLevel, anScope, ErrLib.ErrorCode.CassetteMoveHomeEnd, "End cassette home."));
-            LogMsgs.Add(new LogMsg(anLevel, anScope, ErrLib.ErrorCode.CassetteReadBarcodes, "Read Barcodes: '{0}'."));
-            LogMsgs.Add(new LogMsg(anLevel, anScope, ErrLib.ErrorCode.CassettePositionsAre, "Slot Positions: '{0}'."));
-            LogMsgs.Add(new LogMsg(anLevel, anScope, ErrLib.ErrorCode.CassetteMoveFailDetectOpenDoorM, "Detected the door is not at closed position.  Cassette will try to stop the moving around position '{0:F2}' mm."));
-            LogMsgs.Add(new LogMsg(anLevel, anScope, ErrLib.ErrorCode.CassetteHomeFailDetectOpenDoor, "Detected the door is not at closed position during Cassette homing."));
+            LogMsgs.Add(new LogMsg(anLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Info.BeginMove, "Begin cassette move to target position '{0:F2}' mm."));
+            LogMsgs.Add(new LogMsg(anLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Info.EndMove, "End cassette move."));
+            LogMsgs.Add(new LogMsg(anLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Info.ChangeMode, "Placing cassette into mode '{0}'."));
+            LogMsgs.Add(new LogMsg(anLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Info.BeginHome, "Begin cassette home."));
+            LogMsgs.Add(new LogMsg(anLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Info.EndHome, "End cassette home."));
+            LogMsgs.Add(new LogMsg(anLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Info.ReadBarcodes, "Read Barcodes: '{0}'."));
+            LogMsgs.Add(new LogMsg(anLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Info.SlotPositions, "Slot Positions: '{0}'."));
+            LogMsgs.Add(new LogMsg(anLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Info.DoorOpenDetectedWhenMove, "Detected the door is not at closed position.  Cassette will try to stop the moving around position '{0:F2}' mm."));
+            LogMsgs.Add(new LogMsg(anLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Info.DoorOpenDetectedWhenHome, "Detected the door is not at closed position during Cassette homing."));
 
             // Error events
             LogMsg.LogLevel anErrorLevel = LogMsg.LogLevel.Error;
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteMoveFailOfLimit, "Cassette move failed: Target position '{0:F2}' mm is outside motion limits"));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteBarcodeReaderInitFailed, "Failure to initialize barcode reader."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteStartCalibrationFailed, "Failure to start cassette slot calibration."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteCalibrationUnsuccessful, "Cassette slot calibration failed."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteProcessCalibrationDataFailed, "Get cassette slot calibration data failed.: Timed Out."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteMoveTimedOut, "Cassette move failed: Method timed out."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteIllegalChangeToModeMove, "Cassette move failed: Illegal change to mode {0}."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteIllegalChangeToModeHome, "Cassette home failed: Illegal change to mode {0}."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteHomeTimedOut, "Cassette home failed: Method timed out."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteBarcodeReadTimedOut, "Read barcodes failed: Method timed out."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.AutoLoaderStateTransitionNotConfigured, "Cassette mode change failed: Stage is not configured."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteStateTransitionInvalid, "Cassette mode change failed: Illegal transition requested from '{0}' to '{1}'."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.AutoLoaderLedStateTransitionInvalid, "Cassette LED mode change failed: Illegal transition requested from '{0}' to '{1}'."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteBarcodeReadFailed, "Cassette barcode read failed: Timed Out."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteGeneralParamsSet, "Set general params failed: Mode != ModeUnitialized."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassettePositionGetFailed, "Get cassette position failed: Position '{0}' was not loaded from the configuration file."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteNotCalibrated, "Cassette is not calibrated."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteSlotSensorsError, "Slot Sensors read error."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteInvalidSlotNumber, "Slot number is invalid."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteSlotLoadPositionFailed, "Load position for slot {0} not found: BackTabSensor='{1}'; FrontTabSensor='{2}'."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.CassetteMoveFailLoaderArm, "Loader arm is in cassette path."));
-            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, ErrLib.ErrorCode.SubsystemMoveCheckDoorFailed, "Detected the door is not at closed position. Cassette stopped {0}."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.TargetPositionOutsideLimits, "Cassette move failed: Target position '{0:F2}' mm is outside motion limits"));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.InitializeBarcodeFailed, "Failure to initialize barcode reader."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.StartingSlotCalibrationFailed, "Failure to start cassette slot calibration."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.CalibrateSlotFailed, "Cassette slot calibration failed."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.GetSlotCalibrationDataFailed, "Get cassette slot calibration data failed.: Timed Out."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.MoveMethodTimedOut, "Cassette move failed: Method timed out."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.MoveMethodFailure, "Cassette move failed: Illegal change to mode {0}."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.HomeMethodFailure, "Cassette home failed: Illegal change to mode {0}."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.HomeMethodTimedOut, "Cassette home failed: Method timed out."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.BarcodeScanTimedOut, "Read barcodes failed: Method timed out."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.ModeChangeWhenNotConfigured, "Cassette mode change failed: Stage is not configured."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.IllegalModeChange, "Cassette mode change failed: Illegal transition requested from '{0}' to '{1}'."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.IllegalLEDModeChange, "Cassette LED mode change failed: Illegal transition requested from '{0}' to '{1}'."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.BarcodeReadFailure, "Cassette barcode read failed: Timed Out."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.GeneralParamsSetWhenInitialized, "Set general params failed: Mode != ModeUnitialized."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.UnknownPosition, "Get cassette position failed: Position '{0}' was not loaded from the configuration file."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.UninitializedSlotArray, "Cassette is not calibrated."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.SlotSensorsError, "Slot Sensors read error."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.InvalidSlotNumber, "Slot number is invalid."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.FailToFindLoadPosition, "Load position for slot {0} not found: BackTabSensor='{1}'; FrontTabSensor='{2}'."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.UnsafeLoaderPosition, "Loader arm is in cassette path."));
+            LogMsgs.Add(new LogMsg(anErrorLevel, anScope, (int)Lexicon.AutoLoader.Cassette.Errs.DoorNotClosedDuringMotion, "Detected the door is not at closed position. Cassette stopped {0}."));
         }
 
         #endregion

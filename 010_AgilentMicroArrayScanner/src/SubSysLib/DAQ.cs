@@ -10,7 +10,7 @@ using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
 using Agilent.MicroArrayScanner.LogLib;
 using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Me = Agilent.MicroArrayScanner.UtilLib.LogMsg;
-using Gt = Agilent.MicroArrayScanner.Global;
+using DAQ = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 
 namespace Agilent.MicroArrayScanner.SubSysLib
 {
@@ -33,7 +33,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         private DAQScanParamsClass m_DAQScanParams = new DAQScanParamsClass();
         private int m_InputSwitchPosition;
         private int m_MaxPMTCounts;
-        private DAQ.ErrorCodes m_DSPExecError = DAQ.ErrorCodes.Unknown;
+        private DAQ.ErrorCodes m_DSPExecError = DAQ.ErrorCodes.Dummy;
         private DAQ.RefLightStates m_ReferenceLightPosition;
         /// <summary>
         /// This is the default intensity used until Configure loads RefLightMaxCounts.
@@ -186,7 +186,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 }
             }
         }
-        public bool IsPMTEnabled { get { return EnablePMT == (int)DAQ.PMTSwitchPositions.PMT; } }
+        public bool IsPMTEnabled { get { return EnablePMT == (int)DAQ.PMTSwitchPositions.PMTSwitchOn; } }
         public int ReferenceLightIntensity { get { return m_refLightIntensity; } set { m_refLightIntensity = value; } }
 
         
@@ -198,17 +198,17 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public override void Configure(Config cfg)
         {
-            CalibratedSensitivity = cfg.GetDouble(ConfigParams.CalibratedSensitivity);
-            CalibBufferParams.BufferSize = cfg.GetInt(ConfigParams.CalibBufferSize);
-            CalibBufferParams.DecimationRate = cfg.GetInt(ConfigParams.CalibBufferDecimationRate);
-            ReferenceLightIntensity = cfg.GetInt(ConfigParams.RefLightMaxCounts);
-            DACFullScaleVoltage = cfg.GetDouble(ConfigParams.DACFullScaleVoltage);
-            ADCFullScaleVoltage = cfg.GetDouble(ConfigParams.ADCFullScaleVoltage);
-            DAQSafetyParams.Enable = cfg.GetBool(ConfigParams.PMTLiveSafetyEnable);
-            DAQSafetyParams.PMTMaxSignal = cfg.GetDouble(ConfigParams.PMTMaxSignal);
-            DAQSafetyParams.PMTMaxSignalTimeConstant = cfg.GetDouble(ConfigParams.PMTMaxSignalTimeConstant);
-            DAQSafetyParams.PMTMaxMaxSignal = cfg.GetDouble(ConfigParams.PMTMaxMaxSignal);
-            DAQSafetyParams.PMTMaxMaxSignalTimeConstant = cfg.GetDouble(ConfigParams.PMTMaxMaxSignalTimeConstant);
+            CalibratedSensitivity = cfg.GetDouble((int)DAQ.Flash.CalibratedSensitivity);
+            CalibBufferParams.BufferSize = cfg.GetInt((int)DAQ.CalibrationModeParams.NumCalibSamples);
+            CalibBufferParams.DecimationRate = cfg.GetInt((int)DAQ.CalibrationModeParams.DecimationRate);
+            ReferenceLightIntensity = cfg.GetInt((int)DAQ.RefLightControl.RLSLightIntensity);
+            DACFullScaleVoltage = cfg.GetDouble((int)DAQ.ConversionFactors.DACFullScaleVoltage);
+            ADCFullScaleVoltage = cfg.GetDouble((int)DAQ.ConversionFactors.ADCFullScaleVoltage);
+            DAQSafetyParams.Enable = cfg.GetBool((int)DAQ.Flash.PMTSafety);
+            DAQSafetyParams.PMTMaxSignal = cfg.GetDouble((int)DAQ.Flash.PMTMaxSignal);
+            DAQSafetyParams.PMTMaxSignalTimeConstant = cfg.GetDouble((int)DAQ.Flash.PMTMaxSignalTimeConstant);
+            DAQSafetyParams.PMTMaxMaxSignal = cfg.GetDouble((int)DAQ.Flash.PMTMaxMaxSignal);
+            DAQSafetyParams.PMTMaxMaxSignalTimeConstant = cfg.GetDouble((int)DAQ.Flash.PMTMaxMaxSignalTimeConstant);
             // Configure only stores values. Nothing is sent to the board until Init or the
             // individual setters run.
             m_IsConfigured = true;
@@ -221,10 +221,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // m_IsInitialized must be set before ChangeMode, because CheckStateTransition throws
             // DAQIsNotInitialized while it is false. Moving this line below the mode change would
             // make every Init fail.
-            ChangeMode(DAQ.Modes.Normal);
+            ChangeMode(DAQ.Modes.ModeIdle);
             // The board starts in Normal mode with the detector switch on Dark, and safety limits
             // are sent before safety monitoring is switched.
-            SetPMTSwitchPos(DAQ.PMTSwitchPositions.Dark);
+            SetPMTSwitchPos(DAQ.PMTSwitchPositions.PMTSwitchOff);
             SetSafetyParams();
             // SetSafety overwrites DAQSafetyParams.Enable with its argument. The configured value
             // is saved here so that monitoring is commanded off at start-up while the setting from
@@ -243,7 +243,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // The current intensity, including any change made in service mode, is written back to
             // the config under RefLightMaxCounts.
-            cfg.SetInt(ConfigParams.RefLightMaxCounts, ReferenceLightIntensity);
+            cfg.SetInt((int)DAQ.RefLightControl.RLSLightIntensity, ReferenceLightIntensity);
         }
 
         public override void ShutDown()
@@ -256,9 +256,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             this.CheckLock();
             // m_Lex is indexed by the enum's integer value to get the display name for the log.
-            Logger.Instance.Log(Gt.LM.SetInputSwitch, m_Lex[(int)inputSwitchPosition].ParamName);
-            Command cmd = new Command(Cmd.DAQ.SetInputSwitch);
-            cmd.AddParameter(Param.DAQ.InputSwitch, (int)inputSwitchPosition);
+            Logger.Instance.Log((int)DAQ.Info.SetInputSwitch, m_Lex[(int)inputSwitchPosition].ParamName);
+            Command cmd = new Command((int)DAQ.PC.PCInputSwitchControl);
+            cmd.AddParameter((int)DAQ.InputSwitchControl.ISCControl, (int)inputSwitchPosition);
             m_CmdManager.Send(cmd);
         }
 
@@ -281,13 +281,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             this.CheckLock();
 
-            Logger.Instance.Log(Gt.LM.SetReferenceLight, 
+            Logger.Instance.Log((int)DAQ.Info.SetReferenceLightState, 
                 m_Lex[(int)refLightPosition].ParamName,
-                refLightPosition == DAQ.RefLightStates.On ? string.Format(" [with specified intensity count '{0}']", intensityCts) : string.Empty);
-            Command cmd = new Command(Cmd.DAQ.SetReferenceLight);
+                refLightPosition == DAQ.RefLightStates.RLSLightOn ? string.Format(" [with specified intensity count '{0}']", intensityCts) : string.Empty);
+            Command cmd = new Command((int)DAQ.PC.PCRefLightControl);
 
-            cmd.AddParameter(Param.DAQ.RefLightMaxCounts, intensityCts);
-            cmd.AddParameter(Param.DAQ.RefLightPosition, (int)refLightPosition);
+            cmd.AddParameter((int)DAQ.RefLightControl.RLSLightIntensity, intensityCts);
+            cmd.AddParameter((int)DAQ.RefLightControl.RLCControl, (int)refLightPosition);
 
             m_CmdManager.Send(cmd);
             // The thread pauses 100 ms after the command so the light has time to change before
@@ -299,13 +299,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             this.CheckLock();
 
-            Logger.Instance.Log(Gt.LM.SetReferenceLightIntensity, intensityCts);
+            Logger.Instance.Log((int)DAQ.Info.SetReferenceLightIntensity, intensityCts);
             
-            Command cmd = new Command(Cmd.DAQ.SetReferenceLight);            
-            cmd.AddParameter(Param.DAQ.RefLightMaxCounts, intensityCts);
+            Command cmd = new Command((int)DAQ.PC.PCRefLightControl);            
+            cmd.AddParameter((int)DAQ.RefLightControl.RLSLightIntensity, intensityCts);
             // The position comes from the last status update, not from a new request. This resends
             // the current on/off state, so only the intensity changes.
-            cmd.AddParameter(Param.DAQ.RefLightPosition, (int)this.ReferenceLight);
+            cmd.AddParameter((int)DAQ.RefLightControl.RLCControl, (int)this.ReferenceLight);
             m_CmdManager.Send(cmd);
             Thread.Sleep(100);
             
@@ -315,9 +315,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             this.CheckLock();
 
-            Logger.Instance.Log(Gt.LM.SetPMTSwitchPos, m_Lex[(int)posState].ParamName);
-            Command cmd = new Command(Cmd.DAQ.SetPMTSwitchPos);
-            cmd.AddParameter(Param.DAQ.PMTPos, (int)posState);
+            Logger.Instance.Log((int)DAQ.Info.EnablePMT, m_Lex[(int)posState].ParamName);
+            Command cmd = new Command((int)DAQ.PC.PCPMTSwitch);
+            cmd.AddParameter((int)DAQ.PMTSwitch.PMTSwitchControl, (int)posState);
             m_CmdManager.Send(cmd);
         }
 
@@ -335,7 +335,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // the board enters Calibration mode is caught. The wait handle comes back unsignalled
             // and is signalled when the buffer has been filled.
             ManualResetEvent mEvent = m_CalibAtomHandler.CalibDataAtom.SetupForReceiving(data.CalibBuffer);
-            this.ChangeMode(DAQ.Modes.Calibration);
+            this.ChangeMode(DAQ.Modes.ModeCalibration);
             // ScannerTimeOut.Instance.CalData is in seconds and is converted to milliseconds. For
             // example, 2.5 s gives a wait of 2500 ms. If the wait times out, ScannerException is
             // thrown and the clean-up lines below are not reached.
@@ -347,7 +347,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             }
             else
             {
-                throw new ScannerException((int)Gt.LM.CalibrationAcquireFail);
+                throw new ScannerException((int)DAQ.Errs.CalibrationDataTimedOut);
             }
 
             mEvent = null;
@@ -382,14 +382,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         #endregion
         public void SetSafetyParams()
         {
-            Logger.Instance.Log(Gt.LM.SetDAQSafetyParams);
-            Command cmd = new Command(Cmd.DAQ.SetSafetyParameters );
+            Logger.Instance.Log((int)DAQ.Info.SetSafetyParams);
+            Command cmd = new Command((int)DAQ.PC.PCFlash );
             // The limits are sent as float, so double values from the config lose precision beyond
             // single precision.
-            cmd.AddParameter(Param.DAQ.PMTMaxSignal, (float)DAQSafetyParams.PMTMaxSignal);
-            cmd.AddParameter(Param.DAQ.PMTMaxSignalTimeConstant, (float)DAQSafetyParams.PMTMaxSignalTimeConstant);
-            cmd.AddParameter(Param.DAQ.PMTMaxMaxSignal, (float)DAQSafetyParams.PMTMaxMaxSignal);
-            cmd.AddParameter(Param.DAQ.PMTMaxMaxSignalTimeConstant, (float)DAQSafetyParams.PMTMaxMaxSignalTimeConstant);
+            cmd.AddParameter((int)DAQ.Flash.PMTMaxSignal, (float)DAQSafetyParams.PMTMaxSignal);
+            cmd.AddParameter((int)DAQ.Flash.PMTMaxSignalTimeConstant, (float)DAQSafetyParams.PMTMaxSignalTimeConstant);
+            cmd.AddParameter((int)DAQ.Flash.PMTMaxMaxSignal, (float)DAQSafetyParams.PMTMaxMaxSignal);
+            cmd.AddParameter((int)DAQ.Flash.PMTMaxMaxSignalTimeConstant, (float)DAQSafetyParams.PMTMaxMaxSignalTimeConstant);
             m_CmdManager.Send(cmd);
         }
 
@@ -402,9 +402,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 SetSafetyParams(); //Just in case...
                 Thread.Sleep(200);
             }
-            Logger.Instance.Log(Gt.LM.SetDAQSafety, SafetyOn);
-            Command cmd = new Command(Cmd.DAQ.SetSafetyParameters);
-            cmd.AddParameter(Param.DAQ.PMTLiveSafetyEnable, SafetyOn ? (int)DAQ.SafetyEnable.Enable : (int)DAQ.SafetyEnable.Disable);
+            Logger.Instance.Log((int)DAQ.Info.SetSafety, SafetyOn);
+            Command cmd = new Command((int)DAQ.PC.PCFlash);
+            cmd.AddParameter((int)DAQ.Flash.PMTSafety, SafetyOn ? (int)DAQ.SafetyEnable.Enable : (int)DAQ.SafetyEnable.Disable);
             m_CmdManager.Send(cmd);
             // Enable records the last state commanded here, not a state read back from the board.
             DAQSafetyParams.Enable = SafetyOn;
@@ -414,7 +414,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // This logs the calibration buffer parameters even though the command sends scan
             // geometry.
-            Logger.Instance.Log(Gt.LM.SetDAQCalBufferParams, CalibBufferParams.BufferSize, CalibBufferParams.DecimationRate);
+            Logger.Instance.Log((int)DAQ.Info.SetCalibrationBufferParams, CalibBufferParams.BufferSize, CalibBufferParams.DecimationRate);
             // NumPixelsY of the scan protocol is used as the number of pixels per scan line.
             DAQScanParams.NumPixelsPerLine = slot.ScanProtocol.NumPixelsY;
             DAQScanParams.NumScanLines = slot.ScanProtocol.NumScanLines;
@@ -424,25 +424,25 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public override void SetScanParams()
         {
-            Command cmd = new Command(Cmd.DAQ.SetScanParams);
-            cmd.AddParameter(Param.DAQ.NumPixelsPerLine, DAQScanParams.NumPixelsPerLine );
-            cmd.AddParameter(Param.DAQ.NumScanLines, DAQScanParams.NumScanLines);
+            Command cmd = new Command((int)DAQ.PC.PCScanParams);
+            cmd.AddParameter((int)DAQ.ScanParams.NumPixelsPerLine, DAQScanParams.NumPixelsPerLine );
+            cmd.AddParameter((int)DAQ.ScanParams.NumScanLines, DAQScanParams.NumScanLines);
             m_CmdManager.Send(cmd);
         }
 
         public void SetCalibrationBufferParams()
         {
-            Logger.Instance.Log(Gt.LM.SetDAQCalBufferParams, CalibBufferParams.BufferSize, CalibBufferParams.DecimationRate);
+            Logger.Instance.Log((int)DAQ.Info.SetCalibrationBufferParams, CalibBufferParams.BufferSize, CalibBufferParams.DecimationRate);
 
-            Command cmd = new Command(Cmd.DAQ.SetCalBufferParams);
-            cmd.AddParameter(Param.DAQ.CalBufferSize, CalibBufferParams.BufferSize);
-            cmd.AddParameter(Param.DAQ.CalBufferDecimationRate, CalibBufferParams.DecimationRate);
+            Command cmd = new Command((int)DAQ.PC.PCCalibrationModeParams);
+            cmd.AddParameter((int)DAQ.CalibrationModeParams.NumCalibSamples, CalibBufferParams.BufferSize);
+            cmd.AddParameter((int)DAQ.CalibrationModeParams.DecimationRate, CalibBufferParams.DecimationRate);
             m_CmdManager.Send(cmd);
         }
 
         public override Lex.SS GetID()
         {
-            return Lex.SS.DAQ;
+            return Lex.SS.SSDAQ;
         }
 
         /// <summary>
@@ -451,13 +451,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public void BeginScan()
         {
             this.CheckLock();
-            this.ChangeMode(DAQ.Modes.Scanning);
+            this.ChangeMode(DAQ.Modes.ModeScan);
         }
 
         public void EndScan()
         {
             this.CheckLock();
-            this.ChangeMode(DAQ.Modes.Normal);
+            this.ChangeMode(DAQ.Modes.ModeIdle);
         }
 
         public override string ToString()
@@ -492,39 +492,39 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             #region Info
 
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.SetDAQPMTVoltage, "Setting '{0}' PMT voltage to '{1:F2}' V."));
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.SetInputSwitch, "Setting input switch to position '{0}'."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.SetPMTVoltage, "Setting '{0}' PMT voltage to '{1:F2}' V."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.SetInputSwitch, "Setting input switch to position '{0}'."));
             // The second placeholder receives the intensity suffix, or an empty string when the
             // light is not switched On.
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.SetReferenceLight, "Setting reference light switch to position '{0}'{1}."));
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.SetReferenceLightIntensity, "Setting reference light intensity count to '{0}'."));
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.SetDAQSafetyParams, "Setting PMT safety parameters."));
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.SetDAQSafety, "Setting PMT safety monitoring to '{0}'."));
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.SetDAQCalBufferParams, "Setting calibration buffer params: NumSamples='{0}'; DecimationRate='{1}'."));
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.ChangeDAQMode, "Placing DAQ into mode '{0}'."));
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.ChangeADCMode, "Placing ADC into mode '{0}'."));
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.SetPMTSwitchPos, "Setting PMT switch to position '{0}'."));
-            LogMsgs.Add(new Me(LogInfo, LogSc, (int)Gt.LM.AnalyzedPRBS, "Analyzed PRBS channel '{0}': Good counts='{1}'; Bad counts='{2}'."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.SetReferenceLightState, "Setting reference light switch to position '{0}'{1}."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.SetReferenceLightIntensity, "Setting reference light intensity count to '{0}'."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.SetSafetyParams, "Setting PMT safety parameters."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.SetSafety, "Setting PMT safety monitoring to '{0}'."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.SetCalibrationBufferParams, "Setting calibration buffer params: NumSamples='{0}'; DecimationRate='{1}'."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.ChangeMode, "Placing DAQ into mode '{0}'."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.SetADCMode, "Placing ADC into mode '{0}'."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.EnablePMT, "Setting PMT switch to position '{0}'."));
+            LogMsgs.Add(new Me(LogInfo, LogSc, (int)DAQ.Info.PRBSStatus, "Analyzed PRBS channel '{0}': Good counts='{1}'; Bad counts='{2}'."));
 
             #endregion
             #region Warn
 
-            const Me.LogLevel LogWarn = Me.LogLevel.Warn;
+            const Me.LogLevel LogWarn = Me.LogLevel.Warning;
 
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.LinesPerScanNotSet, "The number of pixels per scan line has not been set. The scan will be aborted."));
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.CalibrationAcquireFail, "Calibration data acquisition failed: Instrument did not respond within the timeout period."));
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.DAQIsNotInitialized, "DAQ mode change failed: DAQ is not initialized."));
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.CannotChangeStates, "DAQ mode change failed: Cannot change from mode '{0}' to mode '{1}'."));
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.CannotChangeADCStates, "ADC mode change failed: Cannot set ADCMode='{0}' when DAQMode='{1}'."));
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.PRBSAcquireFail, "PRBS data acquisition failed: Instrument did not respond within the timeout period."));
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.DAQPowerSupplyVoltageExceedsLimit, 
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.PixelsPerLineNotSet, "The number of pixels per scan line has not been set. The scan will be aborted."));
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.CalibrationDataTimedOut, "Calibration data acquisition failed: Instrument did not respond within the timeout period."));
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.ModeChangeWhenNotConfigured, "DAQ mode change failed: DAQ is not initialized."));
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.IllegalModeChange, "DAQ mode change failed: Cannot change from mode '{0}' to mode '{1}'."));
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.IllegalADCModeChange, "ADC mode change failed: Cannot set ADCMode='{0}' when DAQMode='{1}'."));
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.PRBSDataTimedOut, "PRBS data acquisition failed: Instrument did not respond within the timeout period."));
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.RequestedVoltageOutsideLimits, 
                 "Set {0} PMT voltage failed: Requested voltage '{1:F2}' V is outside power supply limits."));
 
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.PMTMultFactorNotWithinRangeDefaultUsed, 
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.PMTMultiplierFactorOutsideLimits, 
                 "{0} PMT multiplier factor value '{1}' is not within allowed range, the default value '{2}' will be used."));
 
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.DAQPowerSupplyDidNotStabilize, "Set {0} PMT voltage failed: Voltage did not stabilize within the timeout period."));
-            LogMsgs.Add(new Me(LogWarn, LogSc, (int)Gt.LM.DAQPowerSupplyIsNotEnabled, "Set {0} PMT voltage failed: PMT must be enabled to set voltage."));
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.VoltageStableTimedOut, "Set {0} PMT voltage failed: Voltage did not stabilize within the timeout period."));
+            LogMsgs.Add(new Me(LogWarn, LogSc, (int)DAQ.Errs.PMTSwitchNotOn, "Set {0} PMT voltage failed: PMT must be enabled to set voltage."));
             
 
             #endregion
@@ -538,16 +538,16 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             base.GetStatusUpdate();
             // Each status field is written under m_StatusLock through its private setter, so
             // readers on other threads see whole values.
-            InputSwitchPosition = m_MyStatus.GetIntValue(Param.DAQ.InputSwitchStatus);
-            ReferenceLight = (DAQ.RefLightStates) m_MyStatus.GetIntValue(Param.DAQ.RefLightPositionStatus);
+            InputSwitchPosition = m_MyStatus.GetIntValue((int)DAQ.InputSwitchControl.ISCStatus);
+            ReferenceLight = (DAQ.RefLightStates) m_MyStatus.GetIntValue((int)DAQ.RefLightControl.RLCStatus);
             // Mode is refreshed only here, from the board's operating-mode status. ChangeMode does
             // not set it.
-            Mode = (DAQ.Modes)m_MyStatus.GetIntValue(Param.Common.OperatingModeCommon);
+            Mode = (DAQ.Modes)m_MyStatus.GetIntValue((int)DAQ.Mode.Mode);
             // The raw detector-switch status is kept as an int. IsPMTEnabled compares it to the
             // PMT switch position.
-            EnablePMT = m_MyStatus.GetIntValue(Param.DAQ.PMTPosStatus);
-            MaxPMTCounts = m_MyStatus.GetIntValue(Param.DAQ.MaxPMTCounts);
-            DSPExecError = (DAQ.ErrorCodes)m_MyStatus.GetIntValue(Param.Common.DSPExecCause);
+            EnablePMT = m_MyStatus.GetIntValue((int)DAQ.PMTSwitch.PMTSwitchStatus);
+            MaxPMTCounts = m_MyStatus.GetIntValue((int)DAQ.PMTSwitch.MaxPMTCounts);
+            DSPExecError = (DAQ.ErrorCodes)m_MyStatus.GetIntValue((int)DAQ.Errors.LastErrorCode);
         }
 
 
@@ -558,9 +558,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         private void ChangeMode(DAQ.Modes newMode)
         {
             CheckStateTransition(newMode);
-            Logger.Instance.Log(Gt.LM.ChangeDAQMode, m_Lex[(int)newMode].ParamName);
-            Command cmd = new Command(Cmd.DAQ.SetDAQMode);
-            cmd.AddParameter(Param.Common.OperatingModeCommon, (int)newMode);
+            Logger.Instance.Log((int)DAQ.Info.ChangeMode, m_Lex[(int)newMode].ParamName);
+            Command cmd = new Command((int)DAQ.PC.PCMode);
+            cmd.AddParameter((int)DAQ.Mode.Mode, (int)newMode);
             m_CmdManager.Send(cmd);
         }
 
@@ -570,10 +570,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             this.CheckLock();
             //Full Scale voltage loaded via config file as 'DACFullScaleVoltage'.
 
-            Command cmd = new Command(Cmd.DAQ.SetConversionFactors);
+            Command cmd = new Command((int)DAQ.PC.PCConversionFactors);
             // Both full-scale voltages are sent as float. Init sends them before any mode change.
-            cmd.AddParameter(Param.DAQ.DACFullScaleVoltage, (float)this.DACFullScaleVoltage);
-            cmd.AddParameter(Param.DAQ.ADCFullScaleVoltage, (float)this.ADCFullScaleVoltage);
+            cmd.AddParameter((int)DAQ.ConversionFactors.DACFullScaleVoltage, (float)this.DACFullScaleVoltage);
+            cmd.AddParameter((int)DAQ.ConversionFactors.ADCFullScaleVoltage, (float)this.ADCFullScaleVoltage);
             m_CmdManager.Send(cmd);
         }
 
@@ -589,18 +589,18 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // Normal included.
             if (m_IsInitialized == false)
             {
-                throw new ScannerException((int)Gt.LM.DAQIsNotInitialized);
+                throw new ScannerException((int)DAQ.Errs.ModeChangeWhenNotConfigured);
             }
             switch (newMode)
             {
                 // Calibration requires Normal mode, so a running scan must end before calibrating.
-                case DAQ.Modes.Calibration: if (Mode != DAQ.Modes.Normal) l_valid = false; break;
-                case DAQ.Modes.Scanning: if (Mode != DAQ.Modes.Normal) l_valid = false; break;
-                case DAQ.Modes.Normal: break;
+                case DAQ.Modes.ModeCalibration: if (Mode != DAQ.Modes.ModeIdle) l_valid = false; break;
+                case DAQ.Modes.ModeScan: if (Mode != DAQ.Modes.ModeIdle) l_valid = false; break;
+                case DAQ.Modes.ModeIdle: break;
             }
             if (l_valid == false)
             {
-                throw new Agilent.MicroArrayScanner.UtilLib.ScannerException((int)Gt.LM.CannotChangeStates, Mode, newMode);
+                throw new Agilent.MicroArrayScanner.UtilLib.ScannerException((int)DAQ.Errs.IllegalModeChange, Mode, newMode);
             }
         }
 

@@ -43,28 +43,28 @@ namespace Agilent.MicroArrayScanner.SubSysLib
       ushort LFSROldValue = Data[0];
       switch (InputSwitchPosition)
       {
-        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.InputSwitch_Ground:
+        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPADCZeroScale:
           for(int i=0; i<Data.Count; i++)
           {
             DataValid[i] = Data[i] == 0;
           }
           break;
 
-        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.InputSwitch_ZeroDBFS:
+        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPADCFullScale:
           for(int i=0; i<Data.Count; i++)
           {
             DataValid[i] = Data[i] == 0x3FFF;
           }
           break;
 
-        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.InputSwitch_HalfDBFS:
+        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPADCBitToggle:
           for(int i=0; i<Data.Count; i++)
           {
             DataValid[i] = Data[i] == 0x2AAA;
           }
           break;
 
-        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.InputSwitch_Alternating:
+        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPADCWordToggle:
           for(int i=0; i<Data.Count; i++)
           {
             DataValid[i] = (Data[i] == LFSROldValue)?true:false;
@@ -74,7 +74,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           }
           break;
 
-        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.InputSwitch_AD9252:
+        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPPRBS:
           uint LFSRValue = 0;
           uint LFSRXOR;
           // Builds a 23-bit LFSR state from the inverted first three words, keeping the top 23 of

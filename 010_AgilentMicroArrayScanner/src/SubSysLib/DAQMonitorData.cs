@@ -65,35 +65,35 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // bit 31 downward.
             entry = ScannerLexicon.Instance[byteCode + i];
             
-            if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.Utf8String)
+            if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.Null)
               break;
 
             if (!Data.ContainsKey(entry.ByteCode))
               Data.Add(entry.ByteCode, new List<object>());
 
-            if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.Float)
+            if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.Int)
             {
               double convertedValue = ((int)value - entry.Attr.DisplayOffset) * entry.Attr.DisplayScale;
               Data[entry.ByteCode].Add(convertedValue);
             }
 
-            else if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.Integer)
+            else if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.UInt)
             {
               double convertedValue = ((((double)value) - entry.Attr.DisplayOffset) * entry.Attr.DisplayScale);
               Data[entry.ByteCode].Add(convertedValue);
             }
-            else if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.BitField)
+            else if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.UInt16)
             {
               double convertedValue = (Status.GetUInt16Value(value, entry.Attr.HighBitPos, entry.Attr.LowBitPos) - entry.Attr.DisplayOffset) * entry.Attr.DisplayScale;
               Data[entry.ByteCode].Add(convertedValue);
             }
-            else if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.Boolean)
+            else if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.Bit)
             {
               bool convertedValue = Status.GetBit(value, entry.Attr.HighBitPos);
               Data[entry.ByteCode].Add(convertedValue);
             }
             
-            else if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.StatusFlags)
+            else if (entry.Attr.Packing == Lexicon.LexiconAttribute.PackingType.BitField)
             {
               System.Collections.BitArray bb = Status.GetBitFieldValue(value, entry.Attr.HighBitPos, entry.Attr.LowBitPos);
               String bits = "";

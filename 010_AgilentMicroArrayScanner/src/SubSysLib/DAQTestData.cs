@@ -37,7 +37,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
       uint LFSRValue = Data[0];
       switch (InputSwitchPosition)
       {
-        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.InputSwitch_8bitCounter:
+        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPDMACounter:
           int counter = 0;
           int badcounter = 0;
           for (int i = 0; i < Data.Count; i++)
@@ -52,7 +52,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             counter = (counter + 1) % 0x100;
           }
           break;
-        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.InputSwitch_LFSRCounter:
+        case Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPPRBS:
           uint tmp;
           for (int i = 0; i < Data.Count; i++)
           {

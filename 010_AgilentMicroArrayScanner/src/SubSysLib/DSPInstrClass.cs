@@ -4,6 +4,7 @@ using System.Threading;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.JTag;
 using Agilent.MicroArrayScanner.LogLib;
@@ -38,27 +39,27 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public static void BuildLogMsgs()
         {
             // No need to assign default values for parameters
-            LogMsg.LogScope myScope = LogMsg.LogScope.USER | LogMsg.LogScope.ENGINE;
+            LogMsg.LogScope myScope = LogMsg.LogScope.Subsystem;
             // Debug messages carry both the DEBUG and INFO flags.
-            LogMsg.LogLevel myLevel = LogMsg.LogLevel.DEBUG | LogMsg.LogLevel.INFO;
+            LogMsg.LogLevel myLevel = LogMsg.LogLevel.Debug;
 
             // Debug
-            LogMsgs.Add(new LogMsg(myLevel, myScope, Lexicon.LEX_LOGMSG_DSP_EnterJTagMode,
+            LogMsgs.Add(new LogMsg(myLevel, myScope, (int)Lexicon.DSP.JTag.Info.EnterJTagMode,
                 "Enter JTag mode."));
-            LogMsgs.Add(new LogMsg(myLevel, myScope, Lexicon.LEX_LOGMSG_DSP_ExitJTagMode,
+            LogMsgs.Add(new LogMsg(myLevel, myScope, (int)Lexicon.DSP.JTag.Info.ExitJTagMode,
                 "Exit JTag mode."));
-            LogMsgs.Add(new LogMsg(myLevel, myScope, Lexicon.LEX_LOGMSG_DSP_JTagUserCodeBeforeTransfer,
+            LogMsgs.Add(new LogMsg(myLevel, myScope, (int)Lexicon.DSP.JTag.Info.SelectedJTagDeviceUsercode,
                 "CPLD Usercode for selected JTag device'{0}': '{1}' [Device type id = '{2}']."));
-            LogMsgs.Add(new LogMsg(myLevel, myScope, Lexicon.LEX_LOGMSG_DSP_JTagXferStart,
+            LogMsgs.Add(new LogMsg(myLevel, myScope, (int)Lexicon.DSP.JTag.Info.LoadJTagProgFile,
                 "Loaded JTag CPLD firmware upgrade file: '{0}' [Total data for transferring: '{1}' bytes]."));
-            LogMsgs.Add(new LogMsg(myLevel, myScope, Lexicon.LEX_LOGMSG_DSP_JTagXferProgress,
+            LogMsgs.Add(new LogMsg(myLevel, myScope, (int)Lexicon.DSP.JTag.Info.TransferJTagProgFileData,
                 "Transferring JTag CPLD firmware upgrade file data: Sent {0} bytes, remaining = {1} bytes"));
 
             // The error messages below keep the same scope as the debug ones.
-            myLevel = LogMsg.LogLevel.ERR;
-            LogMsgs.Add(new LogMsg(myLevel, myScope, Lexicon.LEX_ERR_DSP_ErrXferTimeout,
+            myLevel = LogMsg.LogLevel.Error;
+            LogMsgs.Add(new LogMsg(myLevel, myScope, (int)Lexicon.DSP.JTag.Errs.JTagTransferDataTimeout,
                 "JTag CPLD firmware upgrade failed: Timeout while waiting for transferring program data to DSP. [XsvfErrorCode = {0}]"));
-            LogMsgs.Add(new LogMsg(myLevel, myScope, Lexicon.LEX_ERR_DSP_ErrJTagXferFailed,
+            LogMsgs.Add(new LogMsg(myLevel, myScope, (int)Lexicon.DSP.JTag.Errs.JTagModeErr,
                 "JTag CPLD firmware upgrade failed: {0}. [XsvfErrorCode = {1}]"));
 
 
@@ -85,7 +86,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         int m_LastWatchDogKickInterval;
 
         // JTag status values
-        JTagMode m_JTagMode;
+        JTagModes m_JTagMode;
         JTagDevice m_JTagTargetDevice;
         JTagExecErrorCodes m_JTagXferErrCode;
         int m_JTagHostSentBytes;
@@ -157,7 +158,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <summary>
         /// The current JTag mode.
         /// </summary>
-        public JTagMode JTagMode
+        public JTagModes JTagMode
         {
             get
             {
@@ -225,8 +226,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             get
             {
                 // This is based on the selected device reported in status, not on JTagMode.
-                return this.JTagCurSelDevice != JTagDevice.JTagDeviceNone &&
-                    this.JTagCurSelDevice != JTagDevice.JTagDeviceUnknown;
+                return this.JTagCurSelDevice != JTagDevice.DevNone &&
+                    this.JTagCurSelDevice != JTagDevice.DevBase;
             }
         }
 
@@ -267,7 +268,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             get
             {
                 // The value is only as current as the last status update.
-                return this.JTagXferErrCode != JTagExecErrorCodes.XSVF_ERROR_NONE;
+                return this.JTagXferErrCode != JTagExecErrorCodes.NoError;
             }
         }
 
@@ -293,8 +294,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             base.Init();
             // This clears any progress left from an earlier transfer before status updates start.
             this.JTagHostSent = 0;
-            Command cmd = new Command(Lexicon.CMD_StartStatusUpdate);
-            cmd.AddParameter(Lexicon.LEX_Status_DSP_Period, 1);	//  Interval - 1 minisecond
+            Command cmd = new Command((int)Lexicon.DSP.Status.PC.PCStatusUpdate);
+            cmd.AddParameter((int)Lexicon.DSP.Status.StatusUpdate.StatusPeriod, 1);	//  Interval - 1 minisecond
             this.m_CmdManager.Send(cmd);
         }//method
 
@@ -324,23 +325,23 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             // A state not listed here leaves all three colours off.
             switch(ledState) {
-                case Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display.StatusLEDStates.Red:
+                case Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display.StatusLEDStates.ErrorLedState:
                     bRedOnOff = true;
                     bGreenOnOff = false;
                     bBlueOnOff = false;
                     break;
                 // Yellow is shown by turning on red and green together.
-                case Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display.StatusLEDStates.Yellow:
+                case Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display.StatusLEDStates.InitializingLedState:
                     bRedOnOff = true;
                     bGreenOnOff = true;
                     bBlueOnOff = false;
                     break;
-                case Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display.StatusLEDStates.Green:
+                case Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display.StatusLEDStates.ScanningLedState:
                     bRedOnOff = false;
                     bGreenOnOff = true;
                     bBlueOnOff = false;
                     break;
-                case Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display.StatusLEDStates.Off:
+                case Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display.StatusLEDStates.OffLedState:
                     bRedOnOff = false;
                     bGreenOnOff = false;
                     bBlueOnOff = false;
@@ -354,15 +355,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public void SetStatusLed(bool bRedOnOff, bool bGreenOnOff, bool bBlueOnOff)
         {
-            Command cmd = new Command(Lexicon.CMD_SetStatusLed);
+            Command cmd = new Command((int)Lexicon.DSP.Display.PC.PCLEDStatusCommands);
             int redOnOff = (bRedOnOff == true) ? 1 : 0;
-            cmd.AddParameter(Lexicon.LEX_PARAM_OnOff_Red, redOnOff);
+            cmd.AddParameter((int)Lexicon.DSP.Display.LEDStatusCommands.RedLedState, redOnOff);
 
             int greenOnOff = (bGreenOnOff == true) ? 1 : 0;
-            cmd.AddParameter(Lexicon.LEX_PARAM_OnOff_Green, greenOnOff);
+            cmd.AddParameter((int)Lexicon.DSP.Display.LEDStatusCommands.GreenLedState, greenOnOff);
 
             int blueOnOff = (bBlueOnOff == true) ? 1 : 0;
-            cmd.AddParameter(Lexicon.LEX_PARAM_OnOff_Blue, blueOnOff);
+            cmd.AddParameter((int)Lexicon.DSP.Display.LEDStatusCommands.BlueLedState, blueOnOff);
 
             this.m_CmdManager.Send(cmd);
         }
@@ -374,10 +375,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <param name="Data">Data to poke</param>
         public void Poke(int Address, int Data)
         {
-            Command cmd = new Command(Lexicon.CMD_DSP);
-            cmd.AddParameter(Lexicon.LEX_PARAM_DSP_Entity, Lexicon.LEX_PARAM_DSP_Command_Entity);
-            cmd.AddParameter(Lexicon.LEX_PARAM_DSP_Address, Address);
-            cmd.AddParameter(Lexicon.LEX_PARAM_DSP_Data, Data);
+            Command cmd = new Command((int)Lexicon.DSP.PeekPoke.PC.PCPeekPoke);
+            cmd.AddParameter((int)Lexicon.DSP.PeekPoke.PeekPoke.PeekPokeCommand, (int)Lexicon.DSP.PeekPoke.PeekPokeCommands.CommandPoke);
+            cmd.AddParameter((int)Lexicon.DSP.PeekPoke.PeekPoke.PeekPokeAddress, Address);
+            cmd.AddParameter((int)Lexicon.DSP.PeekPoke.PeekPoke.PeekPokeData, Data);
             this.m_CmdManager.Send(cmd);
         }
 
@@ -387,9 +388,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <param name="Address">Location to peek</param>
         public void Peek(int Address)
         {
-            Command cmd = new Command(Lexicon.CMD_DSP);
-            cmd.AddParameter(Lexicon.LEX_PARAM_DSP_Entity, Lexicon.LEX_PARAM_DSP_Request_Entity);
-            cmd.AddParameter(Lexicon.LEX_PARAM_DSP_Address, Address);
+            Command cmd = new Command((int)Lexicon.DSP.PeekPoke.PC.PCPeekPoke);
+            cmd.AddParameter((int)Lexicon.DSP.PeekPoke.PeekPoke.PeekPokeCommand, (int)Lexicon.DSP.PeekPoke.PeekPokeCommands.CommandPeek);
+            cmd.AddParameter((int)Lexicon.DSP.PeekPoke.PeekPoke.PeekPokeAddress, Address);
             // Peek only sends the request. The value arrives later through GetStatusUpdate into
             // PeekData.
             this.m_CmdManager.Send(cmd);
@@ -406,10 +407,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             if (Address < 6 || Address > 9)
                 return;
             
-            Command cmd = new Command(Lexicon.CMD_DSP);
-            cmd.AddParameter(Lexicon.LEX_PARAM_DSP_Entity, Lexicon.LEX_PARAM_DSP_Clk_Entity);
-            cmd.AddParameter(Lexicon.LEX_PARAM_DSP_Address, Address);
-            cmd.AddParameter(Lexicon.LEX_PARAM_DSP_Data, bClkOnOff ? 0 : 1);
+            Command cmd = new Command((int)Lexicon.DSP.PeekPoke.PC.PCPeekPoke);
+            cmd.AddParameter((int)Lexicon.DSP.PeekPoke.PeekPoke.PeekPokeCommand, (int)Lexicon.DSP.PeekPoke.PeekPokeCommands.CommandSetClock);
+            cmd.AddParameter((int)Lexicon.DSP.PeekPoke.PeekPoke.PeekPokeAddress, Address);
+            cmd.AddParameter((int)Lexicon.DSP.PeekPoke.PeekPoke.PeekPokeData, bClkOnOff ? 0 : 1);
             this.m_CmdManager.Send(cmd);
         }
 
@@ -418,7 +419,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public override SS GetID()
         {
-            return Lexicon.SS.SS_DSP;
+            return Lexicon.SS.SSDSPInstr;
         }
 
         /// <summary>
@@ -427,7 +428,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         protected override SSC GetClass()
         {
-            return Lexicon.SSC.SSC_DSP;
+            return Lexicon.SSC.SSCDSP;
         }
 
         /// <summary>
@@ -442,41 +443,41 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // casts are not range-checked.
             Status MyStatus = this.m_MyStatus;
 
-            this.PeekData = MyStatus.GetIntValue(Lexicon.LEX_PARAM_DSP_Data);
+            this.PeekData = MyStatus.GetIntValue((int)Lexicon.DSP.PeekPoke.PeekPoke.PeekPokeData);
 
-            this.JTagMode = (JTagMode)MyStatus.GetIntValue(Lexicon.LEX_Status_DSP_JTagMode);
-            this.JTagCurSelDevice = (JTagDevice)MyStatus.GetIntValue(Lexicon.LEX_Status_DSP_JTagTargetDevice);
-            this.JTagXferErrCode = (JTagExecErrorCodes)MyStatus.GetIntValue(Lexicon.LEX_Status_DSP_JTagErrorCode);
+            this.JTagMode = (JTagModes)MyStatus.GetIntValue((int)Lexicon.DSP.JTag.JTagMode.DspJTagMode);
+            this.JTagCurSelDevice = (JTagDevice)MyStatus.GetIntValue((int)Lexicon.DSP.JTag.JTagParams.JTagCurSelDevice);
+            this.JTagXferErrCode = (JTagExecErrorCodes)MyStatus.GetIntValue((int)Lexicon.DSP.JTag.JTagExecErrors.XsvfErrorCode);
 
             int endpos, startpos;
 
             // First 16 Bits (Laser)
-            UInt32 Bits = MyStatus.GetUInt32Value(Lexicon.LEX_Status_DSP_POST_Bits);
+            UInt32 Bits = MyStatus.GetUInt32Value((int)Lexicon.DSP.Status.Tachometers.LaserFan);
 
             // The bit positions come from the lexicon attributes rather than constants, so the
             // field layout is defined there.
-            endpos = (int)m_Lex[Lexicon.LEX_Status_DSP_POST_Bits].Attr.HighBitPos;
-            startpos = (int)m_Lex[Lexicon.LEX_Status_DSP_POST_Bits].Attr.LowBitPos;
+            endpos = (int)m_Lex[(int)Lexicon.DSP.Status.Tachometers.LaserFan].Attr.HighBitPos;
+            startpos = (int)m_Lex[(int)Lexicon.DSP.Status.Tachometers.LaserFan].Attr.LowBitPos;
             m_laserTach = (int)(Status.GetUInt16Value(Bits, endpos, startpos));
 
             // Second 16 Bits (EMod0 = EMod_Red)
-            endpos = (int)m_Lex[Lexicon.LEX_Status_DSP_POST_Bits2].Attr.HighBitPos;
-            startpos = (int)m_Lex[Lexicon.LEX_Status_DSP_POST_Bits2].Attr.LowBitPos;
+            endpos = (int)m_Lex[(int)Lexicon.DSP.Status.Tachometers.EmodFan0].Attr.HighBitPos;
+            startpos = (int)m_Lex[(int)Lexicon.DSP.Status.Tachometers.EmodFan0].Attr.LowBitPos;
             m_emod0Tach = (int)(Status.GetUInt16Value(Bits, endpos, startpos));
 
             // Third 16 Bits (EMod1 = EMod_Green)
-            endpos = (int)m_Lex[Lexicon.LEX_Status_DSP_POST_Bits3].Attr.HighBitPos;
-            startpos = (int)m_Lex[Lexicon.LEX_Status_DSP_POST_Bits3].Attr.LowBitPos;
+            endpos = (int)m_Lex[(int)Lexicon.DSP.Status.Tachometers.EmodFan1].Attr.HighBitPos;
+            startpos = (int)m_Lex[(int)Lexicon.DSP.Status.Tachometers.EmodFan1].Attr.LowBitPos;
             m_emod1Tach = (int)(Status.GetUInt16Value(Bits, endpos, startpos));
 
             // Fourth 16 Bits (Core)
-            endpos = (int)m_Lex[Lexicon.LEX_Status_DSP_POST_Bits4].Attr.HighBitPos;
-            startpos = (int)m_Lex[Lexicon.LEX_Status_DSP_POST_Bits4].Attr.LowBitPos;
+            endpos = (int)m_Lex[(int)Lexicon.DSP.Status.Tachometers.SystemFan].Attr.HighBitPos;
+            startpos = (int)m_Lex[(int)Lexicon.DSP.Status.Tachometers.SystemFan].Attr.LowBitPos;
             m_systemTach = (int)(Status.GetUInt16Value(Bits, endpos, startpos));
 
-            m_driverTach = (int)(this.m_MyStatus.GetIntValue(Lexicon.LEX_Status_DSP_CORE_I2CCNFT));
+            m_driverTach = (int)(this.m_MyStatus.GetIntValue((int)Lexicon.DSP.Status.Tachometers.DriverFan));
 
-            this.m_LastWatchDogKickInterval = MyStatus.GetIntValue(Lexicon.LEX_Status_DSP_Watchdog_Interval);
+            this.m_LastWatchDogKickInterval = MyStatus.GetIntValue((int)Lexicon.DSP.Status.WatchdogTimer.WatchdogKickInterval);
 
         }//method
 
@@ -512,8 +513,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public void SelectJTagDevice(JTagDevice device)
         {
             //Select a FPGA image in the FLASH for loading
-            Command cmd = new Command(Lexicon.CMD_JTag);
-            cmd.AddParameter(Lexicon.LEX_PARAM_DSP_JTagDevice, (int)device);
+            Command cmd = new Command((int)Lexicon.DSP.JTag.PC.PCJTagCtrl);
+            cmd.AddParameter((int)Lexicon.DSP.JTag.JTagCtrl.JTagSelect, (int)device);
 
             this.m_CmdManager.Send(cmd, false);
         }
@@ -525,9 +526,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // Selecting no device first takes the board out of any earlier JTag session before the
             // requested device is selected.
-            this.SelectJTagDevice(JTagDevice.JTagDeviceNone);
+            this.SelectJTagDevice(JTagDevice.DevNone);
             this.JTagHostSent = 0;
-            Logger.Instance.Log(Lexicon.LEX_LOGMSG_DSP_EnterJTagMode);
+            Logger.Instance.Log((int)Lexicon.DSP.JTag.Info.EnterJTagMode);
 
             this.SelectJTagDevice(device);
 
@@ -542,9 +543,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
                 // Each attempt polls every 200 ms and throws after the sixth poll, about 1.2 s.
                 // Reaching Error also ends the wait without an exception.
-                while (this.JTagMode != JTagMode.JTAG_Receive &&
-                    this.JTagMode != JTagMode.JTAG_Idle &&
-                    this.JTagMode != JTagMode.JTAG_Error)
+                while (this.JTagMode != JTagModes.ModeRdyForBlock &&
+                    this.JTagMode != JTagModes.ModeIdle &&
+                    this.JTagMode != JTagModes.ModeError)
                 {
                     Thread.Sleep(200);
                     count++;
@@ -557,7 +558,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                         //generic USB driver will always prefer to throw this previous JTag warning
                         //when the connection is terminated by someone, somehow
                         throw new ScannerException(
-                                Lexicon.LEX_ERR_DSP_ErrXferTimeout,
+                                (int)Lexicon.DSP.JTag.Errs.JTagTransferDataTimeout,
                                 this.JTagXferErrCode);
                     }
                 }
@@ -568,11 +569,11 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             // The ID and usercode are taken from the latest status. This method does not check
             // that the board is in Error mode.
-            string deviceIdCode = CPLDIdCodeToString(this.m_MyStatus.GetIntValue(Lexicon.LEX_Status_DSP_JTagTargetDeviceId));
+            string deviceIdCode = CPLDIdCodeToString(this.m_MyStatus.GetIntValue((int)Lexicon.DSP.JTag.JTagParams.JTagTargetDevice));
 
-            cpldUserCode = CPLDUserCodeToString(this.m_MyStatus.GetIntValue(Lexicon.LEX_Status_DSP_JTagUserCode));
+            cpldUserCode = CPLDUserCodeToString(this.m_MyStatus.GetIntValue((int)Lexicon.DSP.JTag.JTagParams.JTagTargetCPLDUserCode));
 
-            Logger.Instance.Log(Lexicon.LEX_LOGMSG_DSP_JTagUserCodeBeforeTransfer, device, cpldUserCode, deviceIdCode);
+            Logger.Instance.Log((int)Lexicon.DSP.JTag.Info.SelectedJTagDeviceUsercode, device, cpldUserCode, deviceIdCode);
                
             return cpldUserCode;
 
@@ -590,12 +591,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             try
             {
-                Logger.Instance.Log(Lexicon.LEX_LOGMSG_DSP_ExitJTagMode);
+                Logger.Instance.Log((int)Lexicon.DSP.JTag.Info.ExitJTagMode);
 
                 //The exit from JTag might need up to 2 rounds of operation.
                 for(int i=0; i<5 && this.IsInJTageMode; i++)
                 {
-                    this.SelectJTagDevice(JTagDevice.JTagDeviceNone);
+                    this.SelectJTagDevice(JTagDevice.DevNone);
                     Thread.Sleep(200);
                 }
             }
@@ -610,7 +611,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public string GetJTagDeviceUsercode(JTagDevice device)
         {
-            Logger.Instance.Log(Lexicon.LEX_LOGMSG_DSP_EnterJTagMode);
+            Logger.Instance.Log((int)Lexicon.DSP.JTag.Info.EnterJTagMode);
             this.JTagHostSent = 0;
 
             //No XSVF data to load - This function is for Usercode query.
@@ -623,15 +624,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             //Prevent fatal error caused by messages buffered.
             for (int retry = 0; retry < retryCount; retry++)
             {
-                Command cmd = new Command(Lexicon.CMD_JTag);
-                cmd.AddParameter(Lexicon.LEX_PARAM_DSP_JTagQueryDevice, (int)device);
+                Command cmd = new Command((int)Lexicon.DSP.JTag.PC.PCJTagCtrl);
+                cmd.AddParameter((int)Lexicon.DSP.JTag.JTagCtrl.JTagReadUsercode, (int)device);
                 this.m_CmdManager.Send(cmd, false);
                 int count = 0;
 
                 // A query finishes in Idle or Error. Receive is not accepted here, unlike in
                 // StartJTag.
-                while (this.JTagMode != JTagMode.JTAG_Error &&
-                    this.JTagMode != JTagMode.JTAG_Idle)
+                while (this.JTagMode != JTagModes.ModeError &&
+                    this.JTagMode != JTagModes.ModeIdle)
                 {
                     Thread.Sleep(200);
                     count++;
@@ -644,21 +645,21 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                         //generic USB driver will always prefer to throw this previous JTag warning
                         //when the connection is terminated by someone, somehow
                         throw new ScannerException(
-                                Lexicon.LEX_ERR_DSP_ErrXferTimeout,
+                                (int)Lexicon.DSP.JTag.Errs.JTagTransferDataTimeout,
                                 this.JTagXferErrCode);
                     }
                 }
                 Thread.Sleep(200);
             }
 
-            string deviceIdCode = CPLDIdCodeToString(this.m_MyStatus.GetIntValue(Lexicon.LEX_Status_DSP_JTagTargetDeviceId));
+            string deviceIdCode = CPLDIdCodeToString(this.m_MyStatus.GetIntValue((int)Lexicon.DSP.JTag.JTagParams.JTagTargetDevice));
 
-            cpldUserCode = CPLDUserCodeToString(this.m_MyStatus.GetIntValue(Lexicon.LEX_Status_DSP_JTagUserCode));
+            cpldUserCode = CPLDUserCodeToString(this.m_MyStatus.GetIntValue((int)Lexicon.DSP.JTag.JTagParams.JTagTargetCPLDUserCode));
 
-            Logger.Instance.Log(Lexicon.LEX_LOGMSG_DSP_JTagUserCodeBeforeTransfer, device, cpldUserCode, deviceIdCode);
+            Logger.Instance.Log((int)Lexicon.DSP.JTag.Info.SelectedJTagDeviceUsercode, device, cpldUserCode, deviceIdCode);
 
             // This only logs the exit. No device deselect command is sent.
-            Logger.Instance.Log(Lexicon.LEX_LOGMSG_DSP_ExitJTagMode);
+            Logger.Instance.Log((int)Lexicon.DSP.JTag.Info.ExitJTagMode);
                
             return cpldUserCode;
         }
@@ -705,7 +706,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 }
 
                 // The logged size includes the padding bytes.
-                Logger.Instance.Log(Lexicon.LEX_LOGMSG_DSP_JTagXferStart, filename, XSVFData.Length);
+                Logger.Instance.Log((int)Lexicon.DSP.JTag.Info.LoadJTagProgFile, filename, XSVFData.Length);
             }
 
         }
@@ -741,7 +742,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 {
                     // An error reported by the board ends the transfer without an exception.
                     // Callers need to check IsJTageXferError afterwards.
-                    if (this.JTagMode == JTagMode.JTAG_Error)
+                    if (this.JTagMode == JTagModes.ModeError)
                     {
                         break;
                     }
@@ -750,11 +751,11 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     // checks of 50 ms each, roughly 5 s with no Receive, raise the timeout.
                     if (timeOutCounter > CheckTimeout)
                     {
-                        throw new ScannerException(Lexicon.LEX_ERR_DSP_ErrXferTimeout,
+                        throw new ScannerException((int)Lexicon.DSP.JTag.Errs.JTagTransferDataTimeout,
                             this.JTagXferErrCode);
                     }
 
-                    if (this.JTagMode == JTagMode.JTAG_Receive)
+                    if (this.JTagMode == JTagModes.ModeRdyForBlock)
                     {
                         timeOutCounter = 0;
 
@@ -771,8 +772,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                         // describes.
                         this.SetDataJTagDatablockLength(MaxLen);
                         
-                        Command cmd = new Command(Lexicon.CMD_JTag);
-                        cmd.AddParameter(Lexicon.LEX_PARAM_DSP_JTagData, JTagData);
+                        Command cmd = new Command((int)Lexicon.DSP.JTag.PC.PCJTagCtrl);
+                        cmd.AddParameter((int)Lexicon.DSP.JTag.JTagCtrl.JTagDataBlock, JTagData);
                         this.m_CmdManager.Send(cmd, false);
 
                         totalLen -= MaxLen;
@@ -794,7 +795,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                         if ((int)(((double)AccuInterval/(double)this.XSVFData.Length)*100) >= 5 || 
                             totalLen == 0)
                         {
-                            Logger.Instance.Log(Lexicon.LEX_LOGMSG_DSP_JTagXferProgress,
+                            Logger.Instance.Log((int)Lexicon.DSP.JTag.Info.TransferJTagProgFileData,
                                 AccuInterval, totalLen); 
                             AccuInterval = 0;
                         }
@@ -807,7 +808,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
                 // The board returns to Idle or Error once it has processed the last block. This
                 // wait has no counter of its own.
-                while (this.JTagMode != JTagMode.JTAG_Idle && this.JTagMode != JTagMode.JTAG_Error)
+                while (this.JTagMode != JTagModes.ModeIdle && this.JTagMode != JTagModes.ModeError)
                 {
                     Thread.Sleep(CheckInterval);
                 }
@@ -831,8 +832,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public void SetDataJTagDatablockLength(int len)
         {
             Command cmd = null;
-            cmd = new Command(Lexicon.CMD_JTag);
-            cmd.AddParameter(Lexicon.LEX_PARAM_Size, len);
+            cmd = new Command((int)Lexicon.DSP.JTag.PC.PCJTagCtrl);
+            cmd.AddParameter((int)Lexicon.DSP.JTag.JTagCtrl.JTagDataBlockLength, len);
 
             this.m_CmdManager.Send(cmd, false);
         }
@@ -890,23 +891,23 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 int revisionMask = 0;
                 switch (device)
                 {
-                    case JTagDevice.JTagDeviceCPLD0:
-                        tagRev = Lexicon.LEX_Status_DSP_CPLD0Rev;
-                        revisionMask = Lexicon.LEX_DSP_SDRAMControllerRevision_Mask;
+                    case JTagDevice.DevAutoloader:
+                        tagRev = (int)Lexicon.Monitor.ALBoardsStatus.ALBoardsStatusMonitors.AL_HardwareRevisionDriver;
+                        revisionMask = (int)Lexicon.Monitor.ALBoardsStatus.ALBoardsStatusMonitors.AL_HardwareRevisionDriver;
                         break;
-                    case JTagDevice.JTagDeviceCPLD1:
-                        tagRev = Lexicon.LEX_Status_DSP_CPLD1Rev;
-                        revisionMask = Lexicon.LEX_DSP_GalvosCPLDRevision_Mask;
+                    case JTagDevice.DevDriver:
+                        tagRev = (int)Lexicon.Monitor.DriverBoardStatus.DriverBoardStatusMonitors.Driver_HardwareRevision;
+                        revisionMask = (int)Lexicon.Monitor.DriverBoardStatus.DriverBoardStatusMonitors.Driver_HardwareRevision;
                         break;
-                    case JTagDevice.JTagDeviceXCV400:
-                        tagRev = Lexicon.LEX_Status_DSP_XCV400Rev;
-                        revisionMask = Lexicon.LEX_DSP_PowerSupplyCPLDRevision_Mask;
+                    case JTagDevice.DevPSD:
+                        tagRev = (int)Lexicon.Monitor.PSDBoardStatus.PSDBoardStatusMonitors.PSD_HardwareRevision;
+                        revisionMask = (int)Lexicon.Monitor.PSDBoardStatus.PSDBoardStatusMonitors.PSD_HardwareRevision;
                         break;
-                    case JTagDevice.JTagDeviceXCV200:
-                        tagRev = Lexicon.LEX_Status_DSP_XCV200Rev;
-                        revisionMask = Lexicon.LEX_DSP_ControlCPLDRevision_Mask;
+                    case JTagDevice.DevLaser:
+                        tagRev = (int)Lexicon.Monitor.LaserBoardStatus.LaserBoardStatusMonitors.Laser_HardwareRevision;
+                        revisionMask = (int)Lexicon.Monitor.LaserBoardStatus.LaserBoardStatusMonitors.Laser_HardwareRevision;
                         break;
-                    case JTagDevice.JTagDeviceNone:
+                    case JTagDevice.DevNone:
                     // An unrecognised device returns -1 without reading status.
                     default:
                         return -1;

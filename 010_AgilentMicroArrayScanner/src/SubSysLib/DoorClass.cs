@@ -7,13 +7,8 @@ using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.UtilLib;
 
-using AType = Agilent.MicroArrayScanner.UtilLib.Lexicon.Data.AType;
-using Axis = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.AxisX;
 using Door = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Door;
-using Err = Agilent.MicroArrayScanner.UtilLib.Lexicon.Err.ErrFlags;
-using Scope = Agilent.MicroArrayScanner.UtilLib.Lexicon.Cmd.Scope;
 using SS = Agilent.MicroArrayScanner.UtilLib.Lexicon.SS;
-using SSubSys = Agilent.MicroArrayScanner.UtilLib.Lexicon.Cmd.SubSys;
 
 #endregion //USing Directives
 
@@ -45,7 +40,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         private double m_MaxFollowingError = 0;
 
-        private Door.Modes m_Mode = Door.Modes.Uninitialized;
+        private Door.Modes m_Mode = Door.Modes.ModeUninitialized;
 
         private bool m_DoorSensorClosed = false;
 
@@ -173,7 +168,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             }
         }
 
-        private Door.DSPExecErrorCodes m_DSPExecError = Door.DSPExecErrorCodes.None;
+        private Door.DSPExecErrorCodes m_DSPExecError = Door.DSPExecErrorCodes.NoError;
         public Door.DSPExecErrorCodes DSPExecError
         {
             get
@@ -250,7 +245,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         ///  </summary>
         public override SS GetID()
         {
-            return Agilent.MicroArrayScanner.UtilLib.Lexicon.SS.Door;
+            return Agilent.MicroArrayScanner.UtilLib.Lexicon.SS.SSDoor;
         }
 
         /// <summary>
@@ -261,25 +256,25 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
 
             // Read in general parameters
-            GeneralParams.StepResolution = cfg.GetDouble( Door.StepRes );
-            GeneralParams.EncoderResolution = cfg.GetDouble( Door.EncRes );
-            GeneralParams.LowMotionLimit = cfg.GetDouble( Door.LowMotionLimit );
-            GeneralParams.HighMotionLimit = cfg.GetDouble( Door.HighMotionLimit );
-            GeneralParams.HomeFlagPosition = cfg.GetDouble( Door.HomeFlagPosition );
-            GeneralParams.FollowingErrorTolerance = cfg.GetDouble( Door.FollErrTolerance );
-            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble( Door.FollErrTimeConstant );
+            GeneralParams.StepResolution = cfg.GetDouble( (int)Door.GeneralParams.StepResolution );
+            GeneralParams.EncoderResolution = cfg.GetDouble( (int)Door.GeneralParams.EncoderResolution );
+            GeneralParams.LowMotionLimit = cfg.GetDouble( (int)Door.GeneralParams.LowMotionLimit );
+            GeneralParams.HighMotionLimit = cfg.GetDouble( (int)Door.GeneralParams.HighMotionLimit );
+            GeneralParams.HomeFlagPosition = cfg.GetDouble( (int)Door.GeneralParams.HomeFlagPosition );
+            GeneralParams.FollowingErrorTolerance = cfg.GetDouble( (int)Door.GeneralParams.FollowingErrorTolerance );
+            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble( (int)Door.GeneralParams.FollowingErrorTimeConstant );
 
             // Read in Trajectory Params
             ConfigureTrajectory( cfg );
 
             // Read in Move Params
-            MoveParams.MoveCompletionTolerance = cfg.GetDouble( Door.TgtCompletionTolerance );
+            MoveParams.MoveCompletionTolerance = cfg.GetDouble( (int)Door.MoveParams.MoveCompletionTolerance );
 
             // Read Positions
             m_Positions.Clear( );
-            m_Positions.Add( Door.DoorClose, cfg.GetDouble( Door.DoorClose ) );
-            m_Positions.Add( Door.DoorOpen, cfg.GetDouble( Door.DoorOpen ) );
-            m_Positions.Add( Door.DoorSample, cfg.GetDouble( Door.DoorSample ) );
+            m_Positions.Add( (int)Door.Positions.Closed, cfg.GetDouble( (int)Door.Positions.Closed ) );
+            m_Positions.Add( (int)Door.Positions.Opened, cfg.GetDouble( (int)Door.Positions.Opened ) );
+            m_Positions.Add( (int)Door.Positions.Park, cfg.GetDouble( (int)Door.Positions.Park ) );
 
             m_IsConfigured = true;
         }
@@ -291,12 +286,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void ConfigureTrajectory( Config cfg )
         {
             // Move trajectory is fixed
-            TrajectoryParams.MaxVelocity = cfg.GetDouble( Door.MaxVelocityVel );
-            TrajectoryParams.MaxAcceleration = cfg.GetDouble( Door.MaxAccVel );
+            TrajectoryParams.MaxVelocity = cfg.GetDouble( (int)Door.TrajectoryParams.V );
+            TrajectoryParams.MaxAcceleration = cfg.GetDouble( (int)Door.TrajectoryParams.A );
 
             // Load Home specific parameters
-            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble( Door.MaxVelocityHome );
-            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble( Door.MaxAccHome );
+            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble( (int)Door.TrajectoryHomeParams.VHome );
+            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble( (int)Door.TrajectoryHomeParams.AHome );
         }
 
         /// <summary>
@@ -326,28 +321,28 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             // General parameters, including motion limits and resolutions, may only be sent while
             // the controller is uninitialized.
-            if ( Mode != Door.Modes.Uninitialized )
+            if ( Mode != Door.Modes.ModeUninitialized )
             {
-                throw(new ScannerException(UtilsMsg.SetGeneralParamsMode));
+                throw(new ScannerException((int)Door.Errs.GeneralParamsSetWhenInitialized));
             }
 
             var cmd = new Command( CmdInit );
 
             // conversion of mm to step
-            cmd.AddParameter(Door.StepRes, (float) GeneralParams.StepResolution);
+            cmd.AddParameter((int)Door.GeneralParams.StepResolution, (float) GeneralParams.StepResolution);
             // conversion of mm to encoder input
-            cmd.AddParameter(Door.EncRes, (float)GeneralParams.EncoderResolution);
+            cmd.AddParameter((int)Door.GeneralParams.EncoderResolution, (float)GeneralParams.EncoderResolution);
 
             // Set move limits
-            cmd.AddParameter(Door.LowMotionLimit, (float) GeneralParams.LowMotionLimit);
-            cmd.AddParameter(Door.HighMotionLimit, (float) GeneralParams.HighMotionLimit);
+            cmd.AddParameter((int)Door.GeneralParams.LowMotionLimit, (float) GeneralParams.LowMotionLimit);
+            cmd.AddParameter((int)Door.GeneralParams.HighMotionLimit, (float) GeneralParams.HighMotionLimit);
             
             // Home Parms
-            cmd.AddParameter(Door.HomeFlagPosition, (float) GeneralParams.HomeFlagPosition);
+            cmd.AddParameter((int)Door.GeneralParams.HomeFlagPosition, (float) GeneralParams.HomeFlagPosition);
 
             // Following Error Params
-            cmd.AddParameter(Door.FollErrTolerance, (float) GeneralParams.FollowingErrorTolerance);
-            cmd.AddParameter(Door.FollErrTimeConstant, (float) GeneralParams.FollowingErrorTimeConstant);
+            cmd.AddParameter((int)Door.GeneralParams.FollowingErrorTolerance, (float) GeneralParams.FollowingErrorTolerance);
+            cmd.AddParameter((int)Door.GeneralParams.FollowingErrorTimeConstant, (float) GeneralParams.FollowingErrorTimeConstant);
 
             // Load packet into command manager
             m_CmdManager.Send( cmd );
@@ -361,8 +356,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             var cmd = new Command( CmdTrajSetParams );
 
             // Move
-            cmd.AddParameter(Door.MaxVelocityVel, (float)TrajectoryParams.MaxVelocity);
-            cmd.AddParameter(Door.MaxAccVel, (float)TrajectoryParams.MaxAcceleration);
+            cmd.AddParameter((int)Door.TrajectoryParams.V, (float)TrajectoryParams.MaxVelocity);
+            cmd.AddParameter((int)Door.TrajectoryParams.A, (float)TrajectoryParams.MaxAcceleration);
 
             // Load packet into command manager
             m_CmdManager.Send( cmd );
@@ -375,8 +370,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             var cmd = new Command( CmdTrajSetHomeParams );
 
             // Home
-            cmd.AddParameter(Door.MaxAccHome, (float)TrajectoryHomeParams.MaxAcceleration);
-            cmd.AddParameter(Door.MaxVelocityHome, (float)TrajectoryHomeParams.MaxVelocity);
+            cmd.AddParameter((int)Door.TrajectoryHomeParams.AHome, (float)TrajectoryHomeParams.MaxAcceleration);
+            cmd.AddParameter((int)Door.TrajectoryHomeParams.VHome, (float)TrajectoryHomeParams.MaxVelocity);
 
             // Load packet into command manager
             m_CmdManager.Send( cmd );
@@ -389,8 +384,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             var cmd = new Command( CmdMoveSetParams );
 
             // Equal Move
-            cmd.AddParameter(Door.TgtPosition, (float) MoveParams.TargetPosition);
-            cmd.AddParameter(Door.TgtCompletionTolerance, (float) MoveParams.MoveCompletionTolerance);
+            cmd.AddParameter((int)Door.MoveParams.TargetPosition, (float) MoveParams.TargetPosition);
+            cmd.AddParameter((int)Door.MoveParams.MoveCompletionTolerance, (float) MoveParams.MoveCompletionTolerance);
 
             // Load packet into command manager
             m_CmdManager.Send( cmd );
@@ -418,7 +413,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 // Target is multiplied by 1000 to match the "mm" wording of the DoorMoveLimit
                 // message, so the stored position units are a thousandth of a millimetre shown.
-                throw(new ScannerException( UtilsMsg.DoorMoveLimit,
+                throw(new ScannerException( (int)Door.Errs.TargetPositionOutsideLimits,
                                                     MoveParams.TargetPosition * 1000 ));
             }
 
@@ -426,13 +421,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // travel span divided by the move velocity. Example: limits 0 to 40 and MaxVelocity 20
             // give 2 * 40 / 20 = 4 units, so a configured timeout below that is raised to it.
             var timer = new HWTimeOut( Math.Max((2.0 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit)) / TrajectoryParams.MaxVelocity,
-                                            m_ScannerTimeOut.DoorMove), UtilsMsg.DoorMoveTmOut );
+                                            m_ScannerTimeOut.DoorMove), (int)Door.Errs.MoveMethodTimedOut );
 
             // Start Move
-            Logger.Instance.Log( (int) UtilsLog.IDDoorMove, MoveParams.TargetPosition * 1000 );
+            Logger.Instance.Log( (int)Door.Info.BeginMove, MoveParams.TargetPosition * 1000 );
             // The mode change must follow the limit check and the SetMoveParams call in the public
             // overloads, so the controller already holds the target when EqualMove starts.
-            ChangeMode( Door.Modes.EqualMove );
+            ChangeMode( Door.Modes.ModeMove );
 
             // Main loop to check for unwanted mode change, timeout, monitoring
             do
@@ -443,23 +438,23 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
                 // A following error reported by the controller ends the move at once, before the
                 // timeout and mode checks.
-                if ( DSPExecError == Door.DSPExecErrorCodes.FollowingError )
+                if ( DSPExecError == Door.DSPExecErrorCodes.FollowingErrorTooLarge )
                 {
-                    throw(new ScannerException(UtilsMsg.DoorFollowingError));
+                    throw(new ScannerException((int)Door.Errs.FollowingError));
                 }
 
                 timer.CheckTimeOut( );
 
                 // check if the controller stayed in equalmove
-                if ( (Mode != Door.Modes.EqualMove) &&
-                     (Mode != Door.Modes.Hold) )
+                if ( (Mode != Door.Modes.ModeMove) &&
+                     (Mode != Door.Modes.ModeHold) )
                 {
-                    throw(new ScannerException(UtilsMsg.DoorMoveMode, Mode ));
+                    throw(new ScannerException((int)Door.Errs.MoveMethodFailure, Mode ));
                 }
             }
-            while ( Mode != Door.Modes.Hold );
+            while ( Mode != Door.Modes.ModeHold );
 
-            Logger.Instance.Log( (int) UtilsLog.IDDoorCompMove );
+            Logger.Instance.Log( (int)Door.Info.EndMove );
         }
 
         /// <summary>
@@ -499,12 +494,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             CheckLock( );
 
-            var   timer = new HWTimeOut( m_ScannerTimeOut.DoorHome, UtilsMsg.DoorHomeTmOut );
+            var   timer = new HWTimeOut( m_ScannerTimeOut.DoorHome, (int)Door.Errs.HomeMethodTimedOut );
 
-            Logger.Instance.Log( (int) UtilsLog.IDDoorHome );
+            Logger.Instance.Log( (int)Door.Info.BeginHome );
 
             // Start Home
-            ChangeMode( Door.Modes.HomeMove );
+            ChangeMode( Door.Modes.ModeHome );
 
             // Main loop to check for unwanted mode change, timeout, monitoring
             do
@@ -515,15 +510,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 timer.CheckTimeOut( );
 
                 // check if the controller stayed in Home mode
-                if ( Mode != Door.Modes.HomeMove &&
-                     Mode != Door.Modes.OpenLoop )
+                if ( Mode != Door.Modes.ModeHome &&
+                     Mode != Door.Modes.ModeOpenLoop )
                 {
-                    throw(new ScannerException(UtilsMsg.DoorHome, Mode ));
+                    throw(new ScannerException((int)Door.Errs.HomeMethodFailure, Mode ));
                 }
             }
-            while ( Mode != Door.Modes.OpenLoop );
+            while ( Mode != Door.Modes.ModeOpenLoop );
 
-            Logger.Instance.Log( (int) UtilsLog.IDDoorCompHome );
+            Logger.Instance.Log( (int)Door.Info.EndHome );
         }
 
         /// <summary>
@@ -532,19 +527,19 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void Uninitialize( )
         {
             CheckLock( );
-            ChangeMode( Door.Modes.Uninitialized );
+            ChangeMode( Door.Modes.ModeUninitialized );
         }
 
         public override void Hold( )
         {
             CheckLock( );
-            ChangeMode( Door.Modes.Hold );
+            ChangeMode( Door.Modes.ModeHold );
         }
 
         public override void OpenLoop( )
         {
             CheckLock( );
-            ChangeMode( Door.Modes.OpenLoop );
+            ChangeMode( Door.Modes.ModeOpenLoop );
         }
 
         /// <summary>
@@ -555,7 +550,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // throw exception spefific to byteCode as of this version
             if ( !m_Positions.ContainsKey ( byteCode ) )
             {
-                throw(new ScannerException(UtilsMsg.GetDoorPositionFailed,
+                throw(new ScannerException((int)Door.Errs.UnknownPosition,
                                                      m_Lex[ byteCode ].FQName ));
             }
 
@@ -567,7 +562,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // throw exception spefific to byteCode
             if ( !m_Positions.ContainsKey ( byteCode ) )
             {
-                throw(new ScannerException(UtilsMsg.GetDoorPositionFailed,
+                throw(new ScannerException((int)Door.Errs.UnknownPosition,
                                                      m_Lex[ byteCode ].FQName ));
             }
 
@@ -584,17 +579,17 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             base.GetStatusUpdate( );
 
             // Common Params
-            Mode = ( Door.Modes ) m_MyStatus.GetIntValue( AType.Mode );
-            CurrentPosition = m_MyStatus.GetFloatValue( Door.StatCurPosition );
-            EncoderPosition = m_MyStatus.GetFloatValue( Door.StatEncPosition );
-            MaxFollowingError = m_MyStatus.GetFloatValue( Door.StatFollErrMax );
-            DSPExecError = (Door.DSPExecErrorCodes) m_MyStatus.GetIntValue(Door.ErrDSPExec);
+            Mode = ( Door.Modes ) m_MyStatus.GetIntValue( (int)Door.Mode.Mode );
+            CurrentPosition = m_MyStatus.GetFloatValue( (int)Door.MoveParams.CurrentPosition );
+            EncoderPosition = m_MyStatus.GetFloatValue( (int)Door.MoveParams.EncoderPosition );
+            MaxFollowingError = m_MyStatus.GetFloatValue( (int)Door.Monitors.MaxFollowingError );
+            DSPExecError = (Door.DSPExecErrorCodes) m_MyStatus.GetIntValue((int)Door.DSPExecErrors.LastErrorCode);
 
             // Door close sensor bit;
-            var doorSensorBits = m_MyStatus.GetUInt32Value(Door.StatMtrExtStatus);
+            var doorSensorBits = m_MyStatus.GetUInt32Value((int)Door.DoorSensors.DoorClosedSensor);
             // The door sensor state is the bit at the lexicon's HighBitPos within the extended
             // motor status word.
-            var bitPos = m_Lex[Door.StatMtrExtStatus].Attr.HighBitPos;
+            var bitPos = m_Lex[(int)Door.DoorSensors.DoorClosedSensor].Attr.HighBitPos;
             this.DoorSensorClosed = Status.GetBit(doorSensorBits, bitPos);
         }
 
@@ -611,56 +606,56 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // check for config has been made prior
             if ( !m_IsConfigured )
             {
-                throw(new ScannerException(UtilsMsg.DoorModeConfig ));
+                throw(new ScannerException((int)Door.Errs.ModeChangeWhenNotConfigured ));
             }
 
             switch ( newMode )
             {
                 // Uninitialized is always accepted and the cached Mode is set at once, before the
                 // controller reports it, so a later check in the same call sees Uninitialized.
-                case Door.Modes.Uninitialized:  Mode = Door.Modes.Uninitialized;
+                case Door.Modes.ModeUninitialized:  Mode = Door.Modes.ModeUninitialized;
                     break;
 
-                case Door.Modes.OpenLoop:
+                case Door.Modes.ModeOpenLoop:
                     // OpenLoop is reachable only from Hold or from OpenLoop itself.
-                    if ( ! ( ( Mode == Door.Modes.Hold ) ||
-                             ( Mode == Door.Modes.OpenLoop ) ) )
+                    if ( ! ( ( Mode == Door.Modes.ModeHold ) ||
+                             ( Mode == Door.Modes.ModeOpenLoop ) ) )
                     {
                         okTransition = false;
                     }
                     break;
 
-                case Door.Modes.Hold:
+                case Door.Modes.ModeHold:
                     // Hold is refused from Uninitialized and from HomeMove; every other mode may
                     // go to Hold.
-                    if ( ( Mode == Door.Modes.Uninitialized ) ||
-                         ( Mode == Door.Modes.HomeMove ) )
+                    if ( ( Mode == Door.Modes.ModeUninitialized ) ||
+                         ( Mode == Door.Modes.ModeHome ) )
                     {
                         okTransition = false;
                     }
                     break;
 
-                case Door.Modes.HomeMove:
+                case Door.Modes.ModeHome:
                     // Homing may start only from Uninitialized, OpenLoop or Hold, so a move in
                     // progress cannot be turned into a home.
-                    if ( !(( Mode == Door.Modes.Uninitialized ) ||
-                           ( Mode == Door.Modes.OpenLoop ) ||
-                           ( Mode == Door.Modes.Hold ) ) )
+                    if ( !(( Mode == Door.Modes.ModeUninitialized ) ||
+                           ( Mode == Door.Modes.ModeOpenLoop ) ||
+                           ( Mode == Door.Modes.ModeHold ) ) )
                     {
                         okTransition = false;
                     }
 
                     break;
-                case Door.Modes.EqualMove:
+                case Door.Modes.ModeMove:
                     // A move may only be started from Hold; Move() relies on this and on the loop
                     // below to see Hold again when the move ends.
-                    if ( Mode != Door.Modes.Hold )
+                    if ( Mode != Door.Modes.ModeHold )
                     {
                         okTransition = false;
                     }
                     break;
                 // SpreadMove passes without any check here.
-                case Door.Modes.SpreadMove:
+                case Door.Modes.ModeMoveToSensor:
                     break;
             }   // switch
 
@@ -668,7 +663,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 // Any transition flagged as disallowed above ends here, naming both the current
                 // and the requested mode.
-                throw(new ScannerException(UtilsMsg.DoorModeTransition, Mode , newMode ));
+                throw(new ScannerException((int)Door.Errs.IllegalModeChange, Mode , newMode ));
             }
         }
 
@@ -678,9 +673,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             CheckStateTransition( newMode );
 
             // Build the mode change request
-            Logger.Instance.Log( (int) UtilsLog.IDDoorChangeMode, m_Lex[ (int) newMode ].ParamName );
+            Logger.Instance.Log( (int)Door.Info.ChangeMode, m_Lex[ (int) newMode ].ParamName );
             var cmd = new Command( CmdModeSet );
-            cmd.AddParameter( AType.Mode, (int) newMode );
+            cmd.AddParameter( (int)Door.Mode.Mode, (int) newMode );
             m_CmdManager.Send( cmd );
 
             // Short pause after sending the mode request, giving the controller time to act before
@@ -741,27 +736,27 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         [ScannerMethodAttribute( LogMsgBuilder = true )]
         static public void BuildLogMsgs( )
         {
-            LogMsg.LogLevel   logLevel = LogMsg.LogLevel.Normal;
-            LogMsg.LogScope logScope = LogMsg.LogScope.Motion;
+            LogMsg.LogLevel   logLevel = LogMsg.LogLevel.Info;
+            LogMsg.LogScope logScope = LogMsg.LogScope.Subsystem;
 
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsLog.IDDoorMove, "Begin door move to target position '{0:F2}' mm."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsLog.IDDoorCompMove, "End door move."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsLog.IDDoorChangeMode, "Placing door into mode '{0}'."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsLog.IDDoorHome, "Begin door home."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsLog.IDDoorCompHome, "End door home."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Info.BeginMove, "Begin door move to target position '{0:F2}' mm."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Info.EndMove, "End door move."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Info.ChangeMode, "Placing door into mode '{0}'."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Info.BeginHome, "Begin door home."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Info.EndHome, "End door home."  ) );
 
-            logLevel = LogMsg.LogLevel.Exception;
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.DoorMoveLimit, "Door move failed: Target position '{0:F2}' mm is outside motion limits" ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.DoorMoveTmOut, "Door move failed: Method timed out."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.DoorMoveMode, "Door move failed: Illegal change to mode {0}."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.DoorHome, "Door Home failed: Illegal change to mode {0}."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.DoorHomeTmOut, "Door home failed: Method timed out."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.DoorModeConfig, "Door mode change failed: Stage is not configured."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.DoorModeTransition, "Door mode change failed: Illegal transition requested from '{0}' to '{1}'."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.SetGeneralParamsMode, "Set general params failed: Mode != ModeUnitialized."  ) );
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.DoorFollowingError, "Following error during motion"  ) );
+            logLevel = LogMsg.LogLevel.Error;
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.TargetPositionOutsideLimits, "Door move failed: Target position '{0:F2}' mm is outside motion limits" ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.MoveMethodTimedOut, "Door move failed: Method timed out."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.MoveMethodFailure, "Door move failed: Illegal change to mode {0}."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.HomeMethodFailure, "Door Home failed: Illegal change to mode {0}."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.HomeMethodTimedOut, "Door home failed: Method timed out."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.ModeChangeWhenNotConfigured, "Door mode change failed: Stage is not configured."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.IllegalModeChange, "Door mode change failed: Illegal transition requested from '{0}' to '{1}'."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.GeneralParamsSetWhenInitialized, "Set general params failed: Mode != ModeUnitialized."  ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.FollowingError, "Following error during motion"  ) );
 
-            LogMsgs.Add( new LogMsg( logLevel, logScope, UtilsMsg.GetDoorPositionFailed, "Get door position failed: Position '{0}' was not loaded from the configuration file." ) );
+            LogMsgs.Add( new LogMsg( logLevel, logScope, (int)Door.Errs.UnknownPosition, "Get door position failed: Position '{0}' was not loaded from the configuration file." ) );
         }
         #endregion // Logger Support
     }

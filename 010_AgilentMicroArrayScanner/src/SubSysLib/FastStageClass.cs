@@ -6,7 +6,7 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.DataProcLib;
 using Agilent.MicroArrayScanner.LogLib;
 using Lx = Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor;
+using FastStage = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
 
 namespace Agilent.MicroArrayScanner.SubSysLib
 {
@@ -21,7 +21,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// </summary>
 		FastStage.SubStates m_SubState; // cached FQChoice value
 		double m_CurrentPosition;
-		FastStage.DSPExecErrorCodes m_DSPExecError = FastStage.DSPExecErrorCodes.DspNoError; // cached FQChoice value
+		FastStage.DSPExecErrorCodes m_DSPExecError = FastStage.DSPExecErrorCodes.NoError; // cached FQChoice value
 
 		float m_AveragePower;
 		double m_MaxFollowingError;
@@ -210,35 +210,35 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 		public void ClearError()
 		{
-			Command cmd = new Command(Lx.SS.FastStage.DSP.SetDSPExecError);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.DSPExecError, (int)FastStage.DSPExecErrorCodes.DspNoError);
+			Command cmd = new Command((int)FastStage.PC.PCDSPExecErrors);
+			cmd.AddParameter((int)FastStage.Errors.LastErrorCode, (int)FastStage.DSPExecErrorCodes.NoError);
 			m_CmdManager.Send(cmd);
 		}
 
 		public override void Configure(Config cfg)
 		{
-			GeneralParams.TravelRange = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageEncoderTravelRange );
-			GeneralParams.EncoderResolution = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageEncoderResolution );
-			GeneralParams.FollowingErrorTolerance = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageFollowingErrorTol );
-			GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageFollowingErrorTC );
-			GeneralParams.MotorPowerLimit = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageMotorPowerLimit );
-			GeneralParams.MotorPowerTimeConstant = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageMotorPowerTC );
+			GeneralParams.TravelRange = cfg.GetDouble( (int)FastStage.GeneralParams.TravelRange );
+			GeneralParams.EncoderResolution = cfg.GetDouble( (int)FastStage.GeneralParams.EncoderResolution );
+			GeneralParams.FollowingErrorTolerance = cfg.GetDouble( (int)FastStage.GeneralParams.FollowingErrorTolerance );
+			GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble( (int)FastStage.GeneralParams.FollowingErrorTimeConstant );
+			GeneralParams.MotorPowerLimit = cfg.GetDouble( (int)FastStage.GeneralParams.MotorPowerLimit );
+			GeneralParams.MotorPowerTimeConstant = cfg.GetDouble( (int)FastStage.GeneralParams.MotorPowerTimeConstant );
 
 			ConfigureTrajectoryParams( cfg );
 			ConfigureTrajectoryHomeParams( cfg );
 
-			MoveParams.MoveCompletionTolerance = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageMoveCompletionTol );
-			MoveParams.MoveCompletionSettlingTime = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageMoveCompletionSettlingTime );
+			MoveParams.MoveCompletionTolerance = cfg.GetDouble( (int)FastStage.MoveParams.MoveCompletionTolerance );
+			MoveParams.MoveCompletionSettlingTime = cfg.GetDouble( (int)FastStage.MoveParams.MoveCompletionSettlingTime );
 
-			LowScanBorderWidth = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageLowScanOvershoot );
-			HighScanBorderWidth = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageHighScanOvershoot );
-			ExtraScanLines = cfg.GetInt( Lx.SS.Scanner.ConfigParams.FastStageExtraLines );
-			MaxScanVelocityForHiSensitivity = cfg.GetDouble(Lx.SS.Scanner.ConfigParams.FastStageHiSensitivityVelocity);
+			LowScanBorderWidth = cfg.GetDouble( (int)FastStage.ScanParams.LowScanBorderWidth );
+			HighScanBorderWidth = cfg.GetDouble( (int)FastStage.ScanParams.HighScanBorderWidth );
+			ExtraScanLines = cfg.GetInt( (int)FastStage.ScanParams.ExtraScanLines );
+			MaxScanVelocityForHiSensitivity = cfg.GetDouble((int)FastStage.ScanParams.MaxVelocityForHiSensitivity);
 
 			m_Positions.Clear();
-			m_Positions.Add( Lx.SS.FastStage.Scanner.ParkPosition, cfg.GetDouble( Lx.SS.FastStage.Scanner.ParkPosition ) );
-			m_Positions.Add( Lx.SS.FastStage.Scanner.HighPosition, cfg.GetDouble( Lx.SS.FastStage.Scanner.HighPosition ) );
-			m_Positions.Add(Lx.SS.FastStage.Scanner.HomePosition, cfg.GetDouble(Lx.SS.FastStage.Scanner.HomePosition));
+			m_Positions.Add( (int)FastStage.Positions.Park, cfg.GetDouble( (int)FastStage.Positions.Park ) );
+			m_Positions.Add( (int)FastStage.Positions.SlideLoad, cfg.GetDouble( (int)FastStage.Positions.SlideLoad ) );
+			m_Positions.Add((int)FastStage.Positions.Datum, cfg.GetDouble((int)FastStage.Positions.Datum));
 
 			// The flag is set before the turnaround time is worked out. The mode checks in
 			// CheckStateTransition depend on it.
@@ -254,33 +254,33 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 		public override void ConfigureTrajectoryParams( Config cfg )
 		{
-			PIDParams.DACLimit = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageDACLimit );
-			PIDParams.KP = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageKP );
-			PIDParams.KD = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageKD );
-			PIDParams.KI = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageKI );
-			PIDParams.KILimit = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageKILimit );
-			PIDParams.C = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageFeedFwdGain );
-			PIDParams.AF = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageFeedFwdAcc );
-			PIDParams.VF = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageFeedFwdVelocity );
-			PIDParams.KPScan = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageKPScan );
-			PIDParams.KDScan = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageKDScan );
+			PIDParams.DACLimit = cfg.GetDouble( (int)FastStage.PIDParams.DACLimit );
+			PIDParams.KP = cfg.GetDouble( (int)FastStage.PIDParams.KP );
+			PIDParams.KD = cfg.GetDouble( (int)FastStage.PIDParams.KD );
+			PIDParams.KI = cfg.GetDouble( (int)FastStage.PIDParams.KI );
+			PIDParams.KILimit = cfg.GetDouble( (int)FastStage.PIDParams.KILimit );
+			PIDParams.C = cfg.GetDouble( (int)FastStage.PIDParams.C );
+			PIDParams.AF = cfg.GetDouble( (int)FastStage.PIDParams.AF );
+			PIDParams.VF = cfg.GetDouble( (int)FastStage.PIDParams.VF );
+			PIDParams.KPScan = cfg.GetDouble( (int)FastStage.PIDParams.KPScan );
+			PIDParams.KDScan = cfg.GetDouble( (int)FastStage.PIDParams.KDScan );
 
-			MaxScanVelocity = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageScanVelocity );
+			MaxScanVelocity = cfg.GetDouble( (int)FastStage.TrajectoryParams.V );
 			TrajectoryParams.MaxVelocity = MaxScanVelocity;
-			TrajectoryParams.MaxAcceleration = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageScanAcceleration );
-			TrajectoryParams.MaxJerk = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageScanJerk );
+			TrajectoryParams.MaxAcceleration = cfg.GetDouble( (int)FastStage.TrajectoryParams.A );
+			TrajectoryParams.MaxJerk = cfg.GetDouble( (int)FastStage.TrajectoryParams.J );
 		}
 
 		public override void ConfigureTrajectoryHomeParams( Config cfg )
 		{
 			// ControlHome
-			PIDHomeParams.DACLimit = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageHomeDACLimit );
-			PIDHomeParams.KP = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageHomeKP );
-			PIDHomeParams.KD = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageHomeKD );
+			PIDHomeParams.DACLimit = cfg.GetDouble( (int)FastStage.PIDHomeParams.DACLimitHome );
+			PIDHomeParams.KP = cfg.GetDouble( (int)FastStage.PIDHomeParams.KPHome );
+			PIDHomeParams.KD = cfg.GetDouble( (int)FastStage.PIDHomeParams.KDHome );
 
 			// Trajectory Home
-			TrajectoryHomeParams.MaxVelocity = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageHomeVelocity );
-			TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble( Lx.SS.Scanner.ConfigParams.FastStageHomeAcceleration );
+			TrajectoryHomeParams.MaxVelocity = cfg.GetDouble( (int)FastStage.TrajectoryHomeParams.VHome );
+			TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble( (int)FastStage.TrajectoryHomeParams.AHome );
 		}
 
 		public override void Init()
@@ -317,15 +317,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			CheckLock();
 			// General parameters, including the encoder zero, can only be sent while the stage is
 			// uninitialized.
-			if ( Mode != FastStage.Modes.ModeUninitialized ) throw new ScannerException( Lx.ExceptionMsgs.InvalidFastStageCommandMode );
+			if ( Mode != FastStage.Modes.ModeUninitialized ) throw new ScannerException( (int)FastStage.Errs.GeneralParamsSetWhenNotInitialized );
 
-			Command cmd = new Command( Lx.SS.FastStage.DSP.SetGeneralParams );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageMotorPowerLimit, (float)GeneralParams.MotorPowerLimit );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageEncoderResolution, (float)GeneralParams.EncoderResolution );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageEncoderZeroPosition, (float)GeneralParams.EncoderZeroPosition );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageFollowingErrorTol, (float)GeneralParams.FollowingErrorTolerance );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageMotorPowerTC, (float)GeneralParams.MotorPowerTimeConstant );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageFollowingErrorTC, (float)GeneralParams.FollowingErrorTimeConstant );
+			Command cmd = new Command( (int)FastStage.PC.PCGeneralParams );
+			cmd.AddParameter( (int)FastStage.GeneralParams.MotorPowerLimit, (float)GeneralParams.MotorPowerLimit );
+			cmd.AddParameter( (int)FastStage.GeneralParams.EncoderResolution, (float)GeneralParams.EncoderResolution );
+			cmd.AddParameter( (int)FastStage.GeneralParams.EncoderZeroPosition, (float)GeneralParams.EncoderZeroPosition );
+			cmd.AddParameter( (int)FastStage.GeneralParams.FollowingErrorTolerance, (float)GeneralParams.FollowingErrorTolerance );
+			cmd.AddParameter( (int)FastStage.GeneralParams.MotorPowerTimeConstant, (float)GeneralParams.MotorPowerTimeConstant );
+			cmd.AddParameter( (int)FastStage.GeneralParams.FollowingErrorTimeConstant, (float)GeneralParams.FollowingErrorTimeConstant );
 
 			m_CmdManager.Send( cmd );
 		}
@@ -333,40 +333,40 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		public override void SetPIDParams()
 		{
 			CheckLock();
-			Command cmd = new Command( Lx.SS.FastStage.DSP.SetControlPIDParams );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageDACLimit, (float)PIDParams.DACLimit );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageKP, (float)PIDParams.KP );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageKD, (float)PIDParams.KD );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageKI, (float)PIDParams.KI );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageKILimit, (float)PIDParams.KILimit );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageFeedFwdGain, (float)PIDParams.C );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageFeedFwdAcc, (float)PIDParams.AF );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageFeedFwdVelocity, (float)PIDParams.VF );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageKDScan, (float)PIDParams.KDScan );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageKPScan, (float)PIDParams.KPScan );
+			Command cmd = new Command( (int)FastStage.PC.PCPIDParams );
+			cmd.AddParameter( (int)FastStage.PIDParams.DACLimit, (float)PIDParams.DACLimit );
+			cmd.AddParameter( (int)FastStage.PIDParams.KP, (float)PIDParams.KP );
+			cmd.AddParameter( (int)FastStage.PIDParams.KD, (float)PIDParams.KD );
+			cmd.AddParameter( (int)FastStage.PIDParams.KI, (float)PIDParams.KI );
+			cmd.AddParameter( (int)FastStage.PIDParams.KILimit, (float)PIDParams.KILimit );
+			cmd.AddParameter( (int)FastStage.PIDParams.C, (float)PIDParams.C );
+			cmd.AddParameter( (int)FastStage.PIDParams.AF, (float)PIDParams.AF );
+			cmd.AddParameter( (int)FastStage.PIDParams.VF, (float)PIDParams.VF );
+			cmd.AddParameter( (int)FastStage.PIDParams.KDScan, (float)PIDParams.KDScan );
+			cmd.AddParameter( (int)FastStage.PIDParams.KPScan, (float)PIDParams.KPScan );
 
 			m_CmdManager.Send( cmd );
 		}
 
         public void SetSysIDParams()
         {
-            Command cmd = new Command(Lx.SS.FastStage.DSP.SetSysIDParams);
-            cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageSysIDAmp, (float)SysIDParams.Amp);
-            cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageSysIDFStart, (float)SysIDParams.FStart);
-            cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageSysIDFStop, (float)SysIDParams.FStop);
-            cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageSysIDSweepTime, (float)SysIDParams.SweepTime);
-            cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageSysIDType, SysIDParams.SysIDType);
-            cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageSysIDZero, (float)SysIDParams.SysIDZero);
+            Command cmd = new Command((int)FastStage.PC.PCSysIDParams);
+            cmd.AddParameter((int)FastStage.SysIDParams.Amp, (float)SysIDParams.Amp);
+            cmd.AddParameter((int)FastStage.SysIDParams.FStart, (float)SysIDParams.FStart);
+            cmd.AddParameter((int)FastStage.SysIDParams.FStop, (float)SysIDParams.FStop);
+            cmd.AddParameter((int)FastStage.SysIDParams.SweepTime, (float)SysIDParams.SweepTime);
+            cmd.AddParameter((int)FastStage.SysIDParams.SysIDType, SysIDParams.SysIDType);
+            cmd.AddParameter((int)FastStage.SysIDParams.SysIDZero, (float)SysIDParams.SysIDZero);
             m_CmdManager.Send(cmd);
         }
 
 		public override void SetPIDHomeParams()
 		{
 			CheckLock();
-			Command cmd = new Command( Lx.SS.FastStage.DSP.SetControlHomePIDParams );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageHomeDACLimit, (float)PIDHomeParams.DACLimit );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageHomeKP, (float)PIDHomeParams.KP );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageHomeKD, (float)PIDHomeParams.KD );
+			Command cmd = new Command( (int)FastStage.PC.PCPIDHomeParams );
+			cmd.AddParameter( (int)FastStage.PIDHomeParams.DACLimitHome, (float)PIDHomeParams.DACLimit );
+			cmd.AddParameter( (int)FastStage.PIDHomeParams.KPHome, (float)PIDHomeParams.KP );
+			cmd.AddParameter( (int)FastStage.PIDHomeParams.KDHome, (float)PIDHomeParams.KD );
 
 			m_CmdManager.Send( cmd );
 		}
@@ -374,10 +374,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		public override void SetTrajectoryParams()
 		{
 			CheckLock();
-			Command cmd = new Command( Lx.SS.FastStage.DSP.SetTrajectoryParams );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageScanAcceleration, (float)TrajectoryParams.MaxAcceleration );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageScanVelocity, (float)TrajectoryParams.MaxVelocity );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageScanJerk, (float)TrajectoryParams.MaxJerk );
+			Command cmd = new Command( (int)FastStage.PC.PCTrajectoryParams );
+			cmd.AddParameter( (int)FastStage.TrajectoryParams.A, (float)TrajectoryParams.MaxAcceleration );
+			cmd.AddParameter( (int)FastStage.TrajectoryParams.V, (float)TrajectoryParams.MaxVelocity );
+			cmd.AddParameter( (int)FastStage.TrajectoryParams.J, (float)TrajectoryParams.MaxJerk );
 
 			m_CmdManager.Send( cmd );
 		}
@@ -385,9 +385,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		public override void SetTrajectoryHomeParams()
 		{
 			CheckLock();
-			Command cmd = new Command( Lx.SS.FastStage.DSP.SetTrajectoryHomeParams );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageHomeAcceleration, (float)TrajectoryHomeParams.MaxAcceleration );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageHomeVelocity, (float)TrajectoryHomeParams.MaxVelocity );
+			Command cmd = new Command( (int)FastStage.PC.PCTrajectoryHomeParams );
+			cmd.AddParameter( (int)FastStage.TrajectoryHomeParams.AHome, (float)TrajectoryHomeParams.MaxAcceleration );
+			cmd.AddParameter( (int)FastStage.TrajectoryHomeParams.VHome, (float)TrajectoryHomeParams.MaxVelocity );
 
 			m_CmdManager.Send( cmd );
 		}
@@ -395,10 +395,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		public override void SetMoveParams()
 		{
 			CheckLock();
-			Command cmd = new Command( Lx.SS.FastStage.DSP.SetMoveParams );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStagePosition, (float)MoveParams.TargetPosition );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageMoveCompletionTol, (float)MoveParams.MoveCompletionTolerance );
-			cmd.AddParameter( Lx.SS.FastStage.DSP.FastStageMoveCompletionSettlingTime, (float)MoveParams.MoveCompletionSettlingTime );
+			Command cmd = new Command( (int)FastStage.PC.PCMoveParams );
+			cmd.AddParameter( (int)FastStage.MoveParams.TargetPosition, (float)MoveParams.TargetPosition );
+			cmd.AddParameter( (int)FastStage.MoveParams.MoveCompletionTolerance, (float)MoveParams.MoveCompletionTolerance );
+			cmd.AddParameter( (int)FastStage.MoveParams.MoveCompletionSettlingTime, (float)MoveParams.MoveCompletionSettlingTime );
 			m_CmdManager.Send( cmd );
 		}
 
@@ -435,16 +435,16 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		public override void SetScanParams()
 		{
 			CheckLock();
-			Command cmd = new Command( Lx.SS.FastStage.DSP.SetScanParams );
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageNumScanPasses, FSScanParams.NumScanPasses);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageNumPixelsPerLine, FSScanParams.NumPixelsPerLine);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageHighScanBorderWidth, (float)HighScanBorderWidth);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageLowScanBorderWidth, (float)LowScanBorderWidth);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageLowScanRegionEdge, (float)FSScanParams.LowScanRegionEdge);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageNumScanLines, FSScanParams.NumScanLines);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStagePixelSize, (float)FSScanParams.PixelSize);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageHighGlassLimit, (float)FSScanParams.HighGlassLimit);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageLowGlassLimit, (float)FSScanParams.LowGlassLimit);
+			Command cmd = new Command( (int)FastStage.PC.PCScanParams );
+			cmd.AddParameter((int)FastStage.ScanParams.NumScanPasses, FSScanParams.NumScanPasses);
+			cmd.AddParameter((int)FastStage.ScanParams.NumPixelsPerLine, FSScanParams.NumPixelsPerLine);
+			cmd.AddParameter((int)FastStage.ScanParams.HighScanBorderWidth, (float)HighScanBorderWidth);
+			cmd.AddParameter((int)FastStage.ScanParams.LowScanBorderWidth, (float)LowScanBorderWidth);
+			cmd.AddParameter((int)FastStage.ScanParams.LowScanRegionEdge, (float)FSScanParams.LowScanRegionEdge);
+			cmd.AddParameter((int)FastStage.ScanParams.NumScanLines, FSScanParams.NumScanLines);
+			cmd.AddParameter((int)FastStage.ScanParams.PixelSize, (float)FSScanParams.PixelSize);
+			cmd.AddParameter((int)FastStage.ScanParams.HighGlassLimit, (float)FSScanParams.HighGlassLimit);
+			cmd.AddParameter((int)FastStage.ScanParams.LowGlassLimit, (float)FSScanParams.LowGlassLimit);
 
 			m_CmdManager.Send(cmd);
 		}
@@ -455,9 +455,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		public void SetGlassLimits()
 		{
 			CheckLock();
-			Command cmd = new Command(Lx.SS.FastStage.DSP.SetScanParams);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageHighGlassLimit, (float)FSScanParams.HighGlassLimit);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageLowGlassLimit, (float)FSScanParams.LowGlassLimit);
+			Command cmd = new Command((int)FastStage.PC.PCScanParams);
+			cmd.AddParameter((int)FastStage.ScanParams.HighGlassLimit, (float)FSScanParams.HighGlassLimit);
+			cmd.AddParameter((int)FastStage.ScanParams.LowGlassLimit, (float)FSScanParams.LowGlassLimit);
 
 			m_CmdManager.Send(cmd);
 		}
@@ -467,14 +467,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			CheckLock();
 
 			if ( ( MoveParams.TargetPosition > GeneralParams.HighMotionLimit ) || ( MoveParams.TargetPosition < GeneralParams.LowMotionLimit ) )
-			  throw new ScannerException( Lx.ExceptionMsgs.FastStageMoveOutsideMotionLimits, (MoveParams.TargetPosition * 1000) );
+			  throw new ScannerException( (int)FastStage.Errs.TargetPositionOutsideLimits, (MoveParams.TargetPosition * 1000) );
 			
 			// The timeout is the larger of the configured move timeout and twice the full span at
 			// home velocity. A zero home velocity gives infinity here, so the span term always
 			// wins.
-			HWTimeOut timeout = new HWTimeOut( Math.Max( 2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryHomeParams.MaxVelocity, m_ScannerTimeOut.FSMove ), Lx.ExceptionMsgs.MethodTimeout );
+			HWTimeOut timeout = new HWTimeOut( Math.Max( 2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryHomeParams.MaxVelocity, m_ScannerTimeOut.FSMove ), (int)FastStage.Errs.MoveMethodTimedOut );
 
-			Logger.Instance.Log(Lx.EventLogMsgs.FastStageMove, (MoveParams.TargetPosition * 1000));
+			Logger.Instance.Log((int)FastStage.Info.BeginMove, (MoveParams.TargetPosition * 1000));
 
 			ChangeMode( FastStage.Modes.ModeMove );
 
@@ -483,9 +483,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			{
 				m_StatusUpdEvt.WaitOne( 1000 );
 				timeout.CheckTimeOut();
-			} while ( Mode != FastStage.Modes.ModeControlHold );
+			} while ( Mode != FastStage.Modes.ModeHold );
 
-			Logger.Instance.Log(Lx.EventLogMsgs.FastStageMoveEnd);
+			Logger.Instance.Log((int)FastStage.Info.EndMove);
 		}
 
 		public override void Move(double targetPosition)
@@ -521,51 +521,51 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			// since SetScanParams(slot) cannot start a scan that breaks the limits.
 			CheckScanTrajectory(FSScanParams);
 			SetScanParams();
-			ChangeMode( FastStage.Modes.ModeScan );
+			ChangeMode( FastStage.Modes.ModeScanPositionControl );
 		}
 
 		public override void Home()
 		{
 			CheckLock();
 
-			HWTimeOut timeout = new HWTimeOut(m_ScannerTimeOut.FSHome, Lx.ExceptionMsgs.FastStageHomeTimeout);
+			HWTimeOut timeout = new HWTimeOut(m_ScannerTimeOut.FSHome, (int)FastStage.Errs.HomeMethodTimedOut);
 
-			Logger.Instance.Log(Lx.EventLogMsgs.FastStageHomeBegin);
+			Logger.Instance.Log((int)FastStage.Info.BeginHome);
 
-			ChangeMode(FastStage.Modes.ModeControlHome); 
+			ChangeMode(FastStage.Modes.ModeHome); 
 			
 			// return when stage is both done needing CPU access and is in open loop mode
 			do
 			{
 				m_StatusUpdEvt.WaitOne( 1000 );
 				timeout.CheckTimeOut();
-			} while ( Mode != FastStage.Modes.ModeOpenLoopHold );
+			} while ( Mode != FastStage.Modes.ModeOpenLoop );
 
 			// make sure the full stage travel range is available after the home
 			if (HighMotionLimit - LowMotionLimit < GeneralParams.TravelRange)
 			{
 				// leave the stage in a safe mode
 				ChangeMode(FastStage.Modes.ModeUninitialized);
-				throw new ScannerException(Lx.ExceptionMsgs.FastStageHomeHotElements, (HighMotionLimit - LowMotionLimit) * 1000);
+				throw new ScannerException((int)FastStage.Errs.HomeInsufficientTravel, (HighMotionLimit - LowMotionLimit) * 1000);
 			} 
 
 			// center the travel range around motion limit zero.
 			GeneralParams.EncoderZeroPosition  = -(HighMotionLimit - LowMotionLimit - GeneralParams.TravelRange) / 2;
 
-			Command cmd = new Command(Lx.SS.FastStage.DSP.SetGeneralParams);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageEncoderZeroPosition, (float)GeneralParams.EncoderZeroPosition);
+			Command cmd = new Command((int)FastStage.PC.PCGeneralParams);
+			cmd.AddParameter((int)FastStage.GeneralParams.EncoderZeroPosition, (float)GeneralParams.EncoderZeroPosition);
 			// The signal processor then works with limits 0 to TravelRange. The logged
 			// GeneralParams limits stay as they were read before this command, until the next
 			// status update.
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageLowMotionLimit, (float)0);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageHighMotionLimit, (float)GeneralParams.TravelRange);
+			cmd.AddParameter((int)FastStage.GeneralParams.LowMotionLimit, (float)0);
+			cmd.AddParameter((int)FastStage.GeneralParams.HighMotionLimit, (float)GeneralParams.TravelRange);
 			m_CmdManager.Send(cmd);
 
-			Log(LogMsg.LogLevel.evTrace, string.Format("Fast stage low motion limit set to {0:F4}", GeneralParams.LowMotionLimit * 1000));
-			Log(LogMsg.LogLevel.evTrace, string.Format("Fast stage high motion limit set to {0:F4}", GeneralParams.HighMotionLimit * 1000));
-			Log(LogMsg.LogLevel.evTrace, string.Format("Fast stage encoder offset set to {0:F4}", GeneralParams.EncoderZeroPosition * 1000));
+			Log(LogMsg.LogLevel.Debug, string.Format("Fast stage low motion limit set to {0:F4}", GeneralParams.LowMotionLimit * 1000));
+			Log(LogMsg.LogLevel.Debug, string.Format("Fast stage high motion limit set to {0:F4}", GeneralParams.HighMotionLimit * 1000));
+			Log(LogMsg.LogLevel.Debug, string.Format("Fast stage encoder offset set to {0:F4}", GeneralParams.EncoderZeroPosition * 1000));
 
-			Logger.Instance.Log(Lx.EventLogMsgs.FastStageHomeEnd);
+			Logger.Instance.Log((int)FastStage.Info.EndHome);
 		}
 
 		public override void Uninitialize()
@@ -577,30 +577,30 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		public override void Hold()
 		{
 			CheckLock();
-			ChangeMode( FastStage.Modes.ModeControlHold );
+			ChangeMode( FastStage.Modes.ModeHold );
 		}
 
 		public void FeedForward()
 		{
 			CheckLock();
-			ChangeMode(FastStage.Modes.ModeTestTorque);
+			ChangeMode(FastStage.Modes.ModeFeedForward);
 		}
 
         public void Constant()
         {
            CheckLock();
-           ChangeMode(FastStage.Modes.ModeTestConstant);
+           ChangeMode(FastStage.Modes.ModeConstant);
         }
 
 		public override void OpenLoop()
 		{
 			CheckLock();
-			ChangeMode( FastStage.Modes.ModeOpenLoopHold );
+			ChangeMode( FastStage.Modes.ModeOpenLoop );
 		}
 
 		public override Lx.SS GetID()
 		{
-			return Lx.SS.FastStage.hexId;
+			return Lx.SS.SSFastStage;
 		}
 
 		/// <summary>
@@ -611,7 +611,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			if ( m_Positions.ContainsKey( byteCode ) )
 				return m_Positions[ byteCode ];
 			else
-				throw new ScannerException( Lx.ExceptionMsgs.PositionNotConfigured, m_Lex[ byteCode ].FQName );
+				throw new ScannerException( (int)FastStage.Errs.UnknownPosition, m_Lex[ byteCode ].FQName );
 		}
 
 		public override void SetPosition( int byteCode, double position )
@@ -619,32 +619,32 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			if ( m_Positions.ContainsKey( byteCode ) )
 				m_Positions[ byteCode ] = position;
 			else
-				throw new ScannerException( Lx.ExceptionMsgs.PositionNotConfigured, m_Lex[ byteCode ].FQName );
+				throw new ScannerException( (int)FastStage.Errs.UnknownPosition, m_Lex[ byteCode ].FQName );
 		}
 
 		public void EndScan()
 		{
 			CheckLock();
 
-			ChangeMode(FastStage.Modes.ModeControlHold);
+			ChangeMode(FastStage.Modes.ModeHold);
 
 			// The stop is sent before the timeout is made, and the wait uses the same limit as
 			// Move. The closing Move then needs ControlHold, which this loop waits for.
-			HWTimeOut timeout = new HWTimeOut( Math.Max(2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryHomeParams.MaxVelocity, m_ScannerTimeOut.FSMove), Lx.ExceptionMsgs.FastStageEndScanTimeout );
+			HWTimeOut timeout = new HWTimeOut( Math.Max(2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryHomeParams.MaxVelocity, m_ScannerTimeOut.FSMove), (int)FastStage.Errs.Scan2HoldTimedOut );
 			// return when stage is both done needing CPU access and is in control mode
 			do
 			{
 				m_StatusUpdEvt.WaitOne( 1000 );
 				timeout.CheckTimeOut();
-			} while ( Mode != FastStage.Modes.ModeControlHold );
+			} while ( Mode != FastStage.Modes.ModeHold );
 
 			// Each scan ends parked at the configured high position.
-			Move( Position( Lx.SS.FastStage.Scanner.HighPosition ) );
+			Move( Position( (int)FastStage.Positions.SlideLoad ) );
 		}
 
 		public override void UpdateServiceConfigParams( Config cfg )
 		{
-			cfg.SetDouble( Lx.SS.FastStage.Scanner.HomePosition, Position( Lx.SS.FastStage.Scanner.HomePosition ) );
+			cfg.SetDouble( (int)FastStage.Positions.Datum, Position( (int)FastStage.Positions.Datum ) );
 		}
 
 		public override string ToString()
@@ -716,14 +716,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			// The mode, limits and position come from the latest status message. Each is written
 			// under the status lock, but not all together, so a reader can see a mix of old and
 			// new values.
-			Mode = (FastStage.Modes)m_MyStatus.GetIntValue(Lx.SS.FastStage.DSP.FastStageMode);
-			DSPExecError = (FastStage.DSPExecErrorCodes)m_MyStatus.GetIntValue(Lx.SS.FastStage.DSP.DSPExecError);
-			SubState = (FastStage.SubStates)m_MyStatus.GetIntValue(Lx.SS.FastStage.DSP.FastStageSubState);
-			CurrentPosition = m_MyStatus.GetFloatValue(Lx.SS.FastStage.DSP.FastStagePositionDisp);
-			LowMotionLimit = m_MyStatus.GetFloatValue(Lx.SS.FastStage.DSP.FastStageLowMotionLimit);
-			HighMotionLimit = m_MyStatus.GetFloatValue(Lx.SS.FastStage.DSP.FastStageHighMotionLimit);
-			AveragePower = m_MyStatus.GetFloatValue(Lx.SS.FastStage.DSP.FastStageMotorPower);
-			MaxFollowingError = m_MyStatus.GetFloatValue(Lx.SS.FastStage.DSP.FastStageFollowingError);
+			Mode = (FastStage.Modes)m_MyStatus.GetIntValue((int)FastStage.Mode.Mode);
+			DSPExecError = (FastStage.DSPExecErrorCodes)m_MyStatus.GetIntValue((int)FastStage.Errors.LastErrorCode);
+			SubState = (FastStage.SubStates)m_MyStatus.GetIntValue((int)FastStage.SubState.SubState);
+			CurrentPosition = m_MyStatus.GetFloatValue((int)FastStage.MoveParams.CurrentPosition);
+			LowMotionLimit = m_MyStatus.GetFloatValue((int)FastStage.GeneralParams.LowMotionLimit);
+			HighMotionLimit = m_MyStatus.GetFloatValue((int)FastStage.GeneralParams.HighMotionLimit);
+			AveragePower = m_MyStatus.GetFloatValue((int)FastStage.Monitors.AveragePower);
+			MaxFollowingError = m_MyStatus.GetFloatValue((int)FastStage.Monitors.MaxFollowingError);
 		}
 
 		/// <summary>
@@ -734,47 +734,47 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		{
 			bool StateTransitionOK = true;
 
-			if ( !m_IsConfigured ) throw new ScannerException( Lx.ExceptionMsgs.FastStageNotConfigured ); // really shouldn't get here
+			if ( !m_IsConfigured ) throw new ScannerException( (int)FastStage.Errs.ModeChangeWhenNotConfigured ); // really shouldn't get here
 
 			switch (newMode)
 			{
-				case FastStage.Modes.ModeOpenLoopHold:
-					if ((Mode != FastStage.Modes.ModeControlHold) && (Mode != FastStage.Modes.ModeOpenLoopHold))
+				case FastStage.Modes.ModeOpenLoop:
+					if ((Mode != FastStage.Modes.ModeHold) && (Mode != FastStage.Modes.ModeOpenLoop))
 						StateTransitionOK = false;
 					break;
 
-				case FastStage.Modes.ModeControlHold:
-					if ((Mode == FastStage.Modes.ModeUninitialized) || (Mode == FastStage.Modes.ModeControlHome))
+				case FastStage.Modes.ModeHold:
+					if ((Mode == FastStage.Modes.ModeUninitialized) || (Mode == FastStage.Modes.ModeHome))
 						StateTransitionOK = false;
 					break;
 
-                case FastStage.Modes.ModeControlHome:
-                    if ((Mode != FastStage.Modes.ModeUninitialized) && (Mode != FastStage.Modes.ModeOpenLoopHold) && (Mode != FastStage.Modes.ModeControlHold))
+                case FastStage.Modes.ModeHome:
+                    if ((Mode != FastStage.Modes.ModeUninitialized) && (Mode != FastStage.Modes.ModeOpenLoop) && (Mode != FastStage.Modes.ModeHold))
 						StateTransitionOK = false;
 					break;
 
 				case FastStage.Modes.ModeMove:
-					if (Mode != FastStage.Modes.ModeControlHold)
+					if (Mode != FastStage.Modes.ModeHold)
 						StateTransitionOK = false;
 					break;
 
-				case FastStage.Modes.ModeScan:
-                    if (Mode != FastStage.Modes.ModeControlHold)
+				case FastStage.Modes.ModeScanPositionControl:
+                    if (Mode != FastStage.Modes.ModeHold)
 						StateTransitionOK = false;
 					break;
 
-				case FastStage.Modes.ModeScanReturn:
-					if (Mode != FastStage.Modes.ModeControlHold)
+				case FastStage.Modes.ModeScanVelocityControl:
+					if (Mode != FastStage.Modes.ModeHold)
 						StateTransitionOK = false;
 					break;
 
-				case FastStage.Modes.ModeTestTorque:
+				case FastStage.Modes.ModeFeedForward:
                     // Test mode is a debug functionality that is allowed only for Control Hold mode
-                    if (Mode != FastStage.Modes.ModeControlHold)
+                    if (Mode != FastStage.Modes.ModeHold)
                         StateTransitionOK = false;
                     break;
 
-                case FastStage.Modes.ModeTestConstant:
+                case FastStage.Modes.ModeConstant:
                     // Test mode is a debug functionality that is allowed only for Uninitialized mode
                     if (Mode != FastStage.Modes.ModeUninitialized)
                         StateTransitionOK = false;
@@ -787,15 +787,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 				default:
 					break;
 			}
-			if ( !StateTransitionOK ) throw new ScannerException( Lx.ExceptionMsgs.FastStageModeChangeFailed, Mode, newMode );
+			if ( !StateTransitionOK ) throw new ScannerException( (int)FastStage.Errs.IllegalModeChange, Mode, newMode );
 		}
 
 		private void ChangeMode(FastStage.Modes newMode)
 		{
 			CheckStateTransition( newMode );
-			Logger.Instance.Log(Lx.EventLogMsgs.FastStageModeChange, m_Lex[(int)newMode].ParamName);
-			Command cmd = new Command(Lx.SS.FastStage.DSP.SetFastStageMode);
-			cmd.AddParameter(Lx.SS.FastStage.DSP.FastStageMode, (int)newMode);
+			Logger.Instance.Log((int)FastStage.Info.ChangeMode, m_Lex[(int)newMode].ParamName);
+			Command cmd = new Command((int)FastStage.PC.PCMode);
+			cmd.AddParameter((int)FastStage.Mode.Mode, (int)newMode);
 			m_CmdManager.Send( cmd );
 		}
 
@@ -818,7 +818,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 			double vEffective = TrajectoryParams.MaxVelocity - vJerk;
 			if (vEffective < 0)
-				throw new ScannerException( Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("vJerk '{0:F4}' < 0", vEffective));
+				throw new ScannerException( (int)FastStage.Errs.IllegalScanParams, string.Format("vJerk '{0:F4}' < 0", vEffective));
 
 			double tRamp = vEffective / TrajectoryParams.MaxAcceleration;
 			// Distance covered during the constant-acceleration ramp. Adding the jerk-limited
@@ -835,17 +835,17 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			double HomeLimit = CurScanParams.LowScanRegionEdge - LowScanBorderWidth;
 			double dHomeToLowJerk = HomeLimit - dIntermediate;
 			if (dHomeToLowJerk < GeneralParams.LowMotionLimit)
-				throw new ScannerException( Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("LowScanTurnaround '{0:F4} mm' < GeneralParams.LowMotionLimit'{1:F4} mm'", dHomeToLowJerk * 1000, GeneralParams.LowMotionLimit * 1000 ));
+				throw new ScannerException( (int)FastStage.Errs.IllegalScanParams, string.Format("LowScanTurnaround '{0:F4} mm' < GeneralParams.LowMotionLimit'{1:F4} mm'", dHomeToLowJerk * 1000, GeneralParams.LowMotionLimit * 1000 ));
 
 			double BackOffZone = HiScanJerkPoint + HighScanBorderWidth;
 			// The high turnaround runs the same turnaround distance beyond the high border.
 			double dBackOffZoneToHighJerk = BackOffZone + dIntermediate; // end + turnaround
 			if (dBackOffZoneToHighJerk > GeneralParams.HighMotionLimit)
-				throw new ScannerException( Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("HighScanTurnaround '{0:F4} mm' > GeneralParams.HighMotionLimit '{1:F4} mm'", dBackOffZoneToHighJerk * 1000, GeneralParams.HighMotionLimit * 1000 ));
+				throw new ScannerException( (int)FastStage.Errs.IllegalScanParams, string.Format("HighScanTurnaround '{0:F4} mm' > GeneralParams.HighMotionLimit '{1:F4} mm'", dBackOffZoneToHighJerk * 1000, GeneralParams.HighMotionLimit * 1000 ));
 
 			// Sanity check
 			if (HomeLimit > BackOffZone)
-				throw new ScannerException(Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("LowScanInnerJerkPoint '{0:F4} mm' > HighScanInnerJerkPoint '{1:F4} mm'", HomeLimit * 1000, BackOffZone * 1000));
+				throw new ScannerException((int)FastStage.Errs.IllegalScanParams, string.Format("LowScanInnerJerkPoint '{0:F4} mm' > HighScanInnerJerkPoint '{1:F4} mm'", HomeLimit * 1000, BackOffZone * 1000));
 
             // From here the check covers the first stroke from rest: the stage must reach scan
             // speed before it reaches the high border.
@@ -856,7 +856,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 			// Sanity check
 			if (dHomeToLowJerk + dFirstRamp > BackOffZone)
-				throw new ScannerException(Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("LowScanTurnaround '{0:F4} mm' + dFirstRamp '{1:F4} mm' > HighScanInnerJerkPoint '{2:F4} mm'", dHomeToLowJerk * 1000, dFirstRamp * 1000, BackOffZone * 1000));
+				throw new ScannerException((int)FastStage.Errs.IllegalScanParams, string.Format("LowScanTurnaround '{0:F4} mm' + dFirstRamp '{1:F4} mm' > HighScanInnerJerkPoint '{2:F4} mm'", dHomeToLowJerk * 1000, dFirstRamp * 1000, BackOffZone * 1000));
 
 			// One full back-and-forth cycle is two turnarounds plus two traversals of the pixel
 			// line at MaxVelocity. Example: tRamp 0.01 s, tJerk 0.0025 s, 1000 pixels of 5e-6 m at
@@ -890,7 +890,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 			double vEffective = TrajectoryParams.MaxVelocity - vJerk;
 			if (vEffective < 0)
-				throw new ScannerException(Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("vJerk '{0:F4}' < 0", vEffective));
+				throw new ScannerException((int)FastStage.Errs.IllegalScanParams, string.Format("vJerk '{0:F4}' < 0", vEffective));
 
 			double tRamp = vEffective / TrajectoryParams.MaxAcceleration;
 			double dRamp = TrajectoryParams.MaxAcceleration * tRamp * tRamp / 2;
@@ -900,15 +900,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			double lowEdge = scanParams.LowScanRegionEdge - LowScanBorderWidth;
 			double lowTurnaround = lowEdge - dTurnaround;
 			if (lowTurnaround < GeneralParams.LowMotionLimit)
-				throw new ScannerException(Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("LowScanTurnaround '{0:F4} mm' < GeneralParams.LowMotionLimit'{1:F4} mm'", lowTurnaround * 1000, GeneralParams.LowMotionLimit * 1000));
+				throw new ScannerException((int)FastStage.Errs.IllegalScanParams, string.Format("LowScanTurnaround '{0:F4} mm' < GeneralParams.LowMotionLimit'{1:F4} mm'", lowTurnaround * 1000, GeneralParams.LowMotionLimit * 1000));
 
 			double highEdge = highJerkPoint + HighScanBorderWidth;
 			double highTurnaround = highEdge + dTurnaround;
 			if (highTurnaround > GeneralParams.HighMotionLimit)
-				throw new ScannerException(Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("HighScanTurnaround '{0:F4} mm' > GeneralParams.HighMotionLimit '{1:F4} mm'", highTurnaround * 1000, GeneralParams.HighMotionLimit * 1000));
+				throw new ScannerException((int)FastStage.Errs.IllegalScanParams, string.Format("HighScanTurnaround '{0:F4} mm' > GeneralParams.HighMotionLimit '{1:F4} mm'", highTurnaround * 1000, GeneralParams.HighMotionLimit * 1000));
 
 			if (lowEdge > highEdge)
-				throw new ScannerException(Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("LowScanInnerJerkPoint '{0:F4} mm' > HighScanInnerJerkPoint '{1:F4} mm'", lowEdge * 1000, highEdge * 1000));
+				throw new ScannerException((int)FastStage.Errs.IllegalScanParams, string.Format("LowScanInnerJerkPoint '{0:F4} mm' > HighScanInnerJerkPoint '{1:F4} mm'", lowEdge * 1000, highEdge * 1000));
 
 			double dJerkEnd = TrajectoryParams.MaxJerk * tJerk * tJerk * tJerk / 6;
 			double tConstVel = (vEffective - vJerk) / TrajectoryParams.MaxAcceleration;
@@ -916,7 +916,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			double dFirstRamp = dJerkEnd + dConstVel + dJerk;
 
 			if (lowTurnaround + dFirstRamp > highEdge)
-				throw new ScannerException(Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, string.Format("LowScanTurnaround '{0:F4} mm' + dFirstRamp '{1:F4} mm' > HighScanInnerJerkPoint '{2:F4} mm'", lowTurnaround * 1000, dFirstRamp * 1000, highEdge * 1000));
+				throw new ScannerException((int)FastStage.Errs.IllegalScanParams, string.Format("LowScanTurnaround '{0:F4} mm' + dFirstRamp '{1:F4} mm' > HighScanInnerJerkPoint '{2:F4} mm'", lowTurnaround * 1000, dFirstRamp * 1000, highEdge * 1000));
 
 			double cycleTime = (tRamp * 4 + tJerk * 4) + (scanLength * 2 / TrajectoryParams.MaxVelocity);
 
@@ -932,28 +932,28 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		[ScannerMethod( LogMsgBuilder = true )]
 		public static void BuildLogMsgs()
 		{
-			LogMsg.LogScope scope = LogMsg.LogScope.scDefault;
-			LogMsg.LogLevel evt = LogMsg.LogLevel.evMethods;
-			LogMsgs.Add( new LogMsg( evt, scope, Lx.EventLogMsgs.FastStageMove, "Begin fast stage move to target position '{0:F4} mm'." ) );
-			LogMsgs.Add( new LogMsg( evt, scope, Lx.EventLogMsgs.FastStageMoveEnd, "End fast stage move." ) );
-			LogMsgs.Add( new LogMsg( evt, scope, Lx.EventLogMsgs.FastStageModeChange, "Placing fast stage into mode '{0}'." ) );
-			LogMsgs.Add( new LogMsg( evt, scope, Lx.EventLogMsgs.FastStageHomeBegin, "Begin fast stage home." ) );
-			LogMsgs.Add( new LogMsg( evt, scope, Lx.EventLogMsgs.FastStageHomeEnd, "End fast stage home." ) );
+			LogMsg.LogScope scope = LogMsg.LogScope.Subsystem;
+			LogMsg.LogLevel evt = LogMsg.LogLevel.Info;
+			LogMsgs.Add( new LogMsg( evt, scope, (int)FastStage.Info.BeginMove, "Begin fast stage move to target position '{0:F4} mm'." ) );
+			LogMsgs.Add( new LogMsg( evt, scope, (int)FastStage.Info.EndMove, "End fast stage move." ) );
+			LogMsgs.Add( new LogMsg( evt, scope, (int)FastStage.Info.ChangeMode, "Placing fast stage into mode '{0}'." ) );
+			LogMsgs.Add( new LogMsg( evt, scope, (int)FastStage.Info.BeginHome, "Begin fast stage home." ) );
+			LogMsgs.Add( new LogMsg( evt, scope, (int)FastStage.Info.EndHome, "End fast stage home." ) );
 
-			LogMsg.LogLevel err = LogMsg.LogLevel.evError;
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageMoveOutsideMotionLimits, "Fast stage move failed: Target position '{0:F4} mm' is outside motion limits." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageScanTrajectoryInfeasible, "Fast stage scan trajectory cannot be executed: Reason '{0}'." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.MethodTimeout, "Fast stage move failed: Method timed out." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageEndScanTimeout, "Fast stage mode change from 'ModeScanPositionControl' to 'Modehold' failed: Method timed out." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageMoveFailedUnexpectedMode , "Fast stage move failed: Mode unexpectedly changed to '{0}'." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageHomeTimeout, "Fast stage home failed: Method timed out." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageHomeFailed, "Fast stage home failed: Mode unexpectedly changed to '{0}'." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageHomeHotElements, "Fast stage home failed: Stage did not travel through the expected range while homing: Travel was '{0:F4} mm'." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageNotConfigured, "Fast stage mode change failed: Stage is not configured." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageModeChangeFailed, "Fast stage mode change failed: Current mode '{0}'; requested mode '{1}'." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.InvalidFastStageCommandMode, "Cannot set fast stage general params: Mode != ModeUnitialized." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.PositionNotConfigured, "Retrieve fast stage position '{0}' failed:  Position is not configured." ) );
-			LogMsgs.Add( new LogMsg( err, scope, Lx.ExceptionMsgs.FastStageFeedFwdTimeout, "Fast stage feedforward timed out." ) );
+			LogMsg.LogLevel err = LogMsg.LogLevel.Error;
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.TargetPositionOutsideLimits, "Fast stage move failed: Target position '{0:F4} mm' is outside motion limits." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.IllegalScanParams, "Fast stage scan trajectory cannot be executed: Reason '{0}'." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.MoveMethodTimedOut, "Fast stage move failed: Method timed out." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.Scan2HoldTimedOut, "Fast stage mode change from 'ModeScanPositionControl' to 'Modehold' failed: Method timed out." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.MoveUnexpectedModeChange , "Fast stage move failed: Mode unexpectedly changed to '{0}'." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.HomeMethodTimedOut, "Fast stage home failed: Method timed out." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.HomeUnexpectedModeChange, "Fast stage home failed: Mode unexpectedly changed to '{0}'." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.HomeInsufficientTravel, "Fast stage home failed: Stage did not travel through the expected range while homing: Travel was '{0:F4} mm'." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.ModeChangeWhenNotConfigured, "Fast stage mode change failed: Stage is not configured." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.IllegalModeChange, "Fast stage mode change failed: Current mode '{0}'; requested mode '{1}'." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.GeneralParamsSetWhenNotInitialized, "Cannot set fast stage general params: Mode != ModeUnitialized." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.UnknownPosition, "Retrieve fast stage position '{0}' failed:  Position is not configured." ) );
+			LogMsgs.Add( new LogMsg( err, scope, (int)FastStage.Errs.FFTimedOut, "Fast stage feedforward timed out." ) );
 		}
 		#endregion
 	}

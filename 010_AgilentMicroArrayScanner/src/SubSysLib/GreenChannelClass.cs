@@ -1,8 +1,9 @@
 using LogLib = Agilent.MicroArrayScanner.LogLib;
 using Util = Agilent.MicroArrayScanner.UtilLib;
 using Comm = Agilent.MicroArrayScanner.CommLib;
-using Core = Agilent.MicroArrayScanner.Core;
+using DAQ = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using GreenLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.GreenChannel;
 
 namespace Agilent.MicroArrayScanner.SubSysLib
 {
@@ -21,28 +22,28 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             base.Configure(cfg);
             // Only a stored 1 counts as true; any other value is false.
-            HasBeenCalibrated = (cfg.GetInt(Lex.CM.GPMT_HBCL) == 0x01);      
-            CalibrationError = (cfg.GetInt(Lex.CM.GPMT_CERR) == 0x01);    
-            ReferenceLightSignal = cfg.GetDouble(Lex.CM.GPMT_RFSL);
-            MfgDefaultVoltage = cfg.GetDouble(Lex.CM.GPMT_DFLV);
-            LastCalibratedVoltage = cfg.GetDouble(Lex.CM.GPMT_LCVL);
-            LastGoodVoltage = cfg.GetDouble(Lex.CM.GPMT_LGVL);
-            TargetFUPerNanoWt = (uint)cfg.GetInt(Lex.CM.GPMT_ANWT);
-            ActualFUPerNanoWt = (uint)cfg.GetInt(Lex.CM.GPMT_NWFU);
-            PMTMultiplierFactor = cfg.GetDouble(Lex.CM.GPMT_PMMF);
-            MaxPMTMultiplierFactor = cfg.GetDouble(Lex.CM.GPMT_PMMX);
-            MinPMTMultiplierFactor = cfg.GetDouble(Lex.CM.GPMT_PMIN);
+            HasBeenCalibrated = (cfg.GetInt((int)GreenLex.Flash.HasBeenCalibrated) == 0x01);      
+            CalibrationError = (cfg.GetInt((int)GreenLex.Flash.CalibrationError) == 0x01);    
+            ReferenceLightSignal = cfg.GetDouble((int)GreenLex.Flash.ReferenceLightSignal);
+            MfgDefaultVoltage = cfg.GetDouble((int)GreenLex.Flash.MfgDefaultVoltage);
+            LastCalibratedVoltage = cfg.GetDouble((int)GreenLex.Flash.LastCalibratedVoltage);
+            LastGoodVoltage = cfg.GetDouble((int)GreenLex.Flash.LastGoodVoltage);
+            TargetFUPerNanoWt = (uint)cfg.GetInt((int)GreenLex.Flash.TargetFUPerNanoWt);
+            ActualFUPerNanoWt = (uint)cfg.GetInt((int)GreenLex.Flash.ActualFUPerNanoWt);
+            PMTMultiplierFactor = cfg.GetDouble((int)GreenLex.Flash.PMTMultiplierFactor);
+            MaxPMTMultiplierFactor = cfg.GetDouble((int)GreenLex.Flash.MaxPMTMultiplierFactor);
+            MinPMTMultiplierFactor = cfg.GetDouble((int)GreenLex.Flash.MinPMTMultiplierFactor);
             // A multiplier outside its min to max range is replaced by the default, logged, and
             // written back to the config.
             if (PMTMultiplierFactor < MinPMTMultiplierFactor || PMTMultiplierFactor > MaxPMTMultiplierFactor)
             {
-                double PMTMulFactor = cfg.GetDefaultDouble(Lex.CM.GPMT_PMMF);
-                LogLib.Logger.Instance.Log(Core.ErrorCode.DEVICE_CONFDESIGNLIMITERROR, ChannelName, PMTMultiplierFactor, PMTMulFactor);
+                double PMTMulFactor = cfg.GetDefaultDouble((int)GreenLex.Flash.PMTMultiplierFactor);
+                LogLib.Logger.Instance.Log((int)DAQ.Errs.PMTMultiplierFactorOutsideLimits, ChannelName, PMTMultiplierFactor, PMTMulFactor);
                 PMTMultiplierFactor = PMTMulFactor;
-                cfg.SetDouble(Lex.CM.GPMT_PMMF, PMTMulFactor);
+                cfg.SetDouble((int)GreenLex.Flash.PMTMultiplierFactor, PMTMulFactor);
             }
 
-            MaxPMTVoltage = cfg.GetDouble(Lex.CM.GPMT_MAXA);
+            MaxPMTVoltage = cfg.GetDouble((int)GreenLex.PMTVoltages.MaximumVoltage);
             m_IsConfigured = true;
         }
         /// <summary>
@@ -51,18 +52,18 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public override void UpdateUserConfigParams(Util.Config cfg)
         {
-            cfg.SetDouble(Lex.CM.GPMT_LGVL, LastGoodVoltage);
+            cfg.SetDouble((int)GreenLex.Flash.LastGoodVoltage, LastGoodVoltage);
 
-            cfg.SetInt(Lex.CM.GPMT_HBCL, (HasBeenCalibrated) ? 1:0);
-            cfg.SetInt(Lex.CM.GPMT_CERR, (CalibrationError) ? 1:0);
+            cfg.SetInt((int)GreenLex.Flash.HasBeenCalibrated, (HasBeenCalibrated) ? 1:0);
+            cfg.SetInt((int)GreenLex.Flash.CalibrationError, (CalibrationError) ? 1:0);
         }
         public override void UpdateServiceConfigParams(Util.Config cfg)
         {
-            cfg.SetDouble(Lex.CM.GPMT_LCVL, LastCalibratedVoltage);
-            cfg.SetDouble(Lex.CM.GPMT_RFSL, ReferenceLightSignal);
+            cfg.SetDouble((int)GreenLex.Flash.LastCalibratedVoltage, LastCalibratedVoltage);
+            cfg.SetDouble((int)GreenLex.Flash.ReferenceLightSignal, ReferenceLightSignal);
             // The value is written as a double though it is read back through GetInt.
-            cfg.SetDouble(Lex.CM.GPMT_NWFU, (double)ActualFUPerNanoWt);
-            cfg.SetDouble(Lex.CM.GPMT_PMMF, PMTMultiplierFactor);
+            cfg.SetDouble((int)GreenLex.Flash.ActualFUPerNanoWt, (double)ActualFUPerNanoWt);
+            cfg.SetDouble((int)GreenLex.Flash.PMTMultiplierFactor, PMTMultiplierFactor);
         }
         //----------------Instrument Control functions ------------------
 
@@ -75,11 +76,11 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // Voltage is only set while the switch reports on; otherwise a state error is thrown
             // before anything is sent.
-            if (PMTSwitchStatus != Core.Def.PMTSWITCH_ON)
+            if (PMTSwitchStatus != (int)DAQ.PMTSwitchPositions.PMTSwitchOn)
             {
-                throw new Util.ScannerException(Core.ErrorCode.TEC_STATE_ERROR, ChannelName);
+                throw new Util.ScannerException((int)DAQ.Errs.PMTSwitchNotOn, ChannelName);
             }
-            LogLib.Logger.Instance.Log(Core.ErrorCode.TRACE_INF_CHMN_SETPMT, ChannelName, voltage);
+            LogLib.Logger.Instance.Log((int)DAQ.Info.SetPMTVoltage, ChannelName, voltage);
 
             CheckLock();
 
@@ -87,24 +88,24 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // thrown and no command is sent.
             if (voltage > MaxPMTVoltage || voltage < 0)
             {
-                throw new Util.ScannerException(Core.ErrorCode.ILLEGAL_PMTVOLTAGE, ChannelName, voltage);
+                throw new Util.ScannerException((int)DAQ.Errs.RequestedVoltageOutsideLimits, ChannelName, voltage);
             }
 
-            Comm.Command GreenVoltCmd = new Comm.Command(Lex.GreenPMTVoltageCMD);
+            Comm.Command GreenVoltCmd = new Comm.Command((int)GreenLex.PC.PCPMTVoltages);
             // The command carries the voltage as a float, so some precision is lost.
-            GreenVoltCmd.AddParameter(Lex.CM.PMT_VLTA, (float)voltage);
+            GreenVoltCmd.AddParameter((int)GreenLex.PMTVoltages.TargetVoltage, (float)voltage);
             m_CmdManager.Send(GreenVoltCmd);
             // Blocks until the reading settles plus the dwell time, or throws on timeout.
             WaitForVoltageStable(voltage); 
         }
 
-        public override Lex.SS GetID() { return Lex.SS.GREENPMT; }
+        public override Lex.SS GetID() { return Lex.SS.SSGreenChannel; }
 
         protected override void GetStatusUpdate()
         {
             base.GetStatusUpdate();
             // The green channel reads its voltage from status field PM2IPMTVCMD.
-            PMTVoltage = m_MyStatus.GetFloatValue(Lex.GEO.PM2IPMTVCMD);
+            PMTVoltage = m_MyStatus.GetFloatValue((int)GreenLex.PMTVoltages.ActualVoltage);
     	}
     }
 }

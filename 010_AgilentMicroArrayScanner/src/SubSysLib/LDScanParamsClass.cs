@@ -1,5 +1,5 @@
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Host;
+using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 
 namespace Agilent.MicroArrayScanner.SubSysLib
 {

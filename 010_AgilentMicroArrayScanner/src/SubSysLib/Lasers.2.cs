@@ -276,7 +276,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     /// </summary>
     public bool WaitForPowerStable()
     {
-      HWTimeOut timeout = new HWTimeOut(ScannerTimeOut.Instance.LaserWarmup);
+      HWTimeOut timeout = new HWTimeOut(ScannerTimeOut.Instance.LaserWarmup, 0);
 
       while (timeout.CheckTimeOut())
       {
@@ -294,7 +294,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
     public bool WaitForVarianceStable()
     {
-      HWTimeOut timeout = new HWTimeOut(ScannerTimeOut.Instance.LaserWarmup);
+      HWTimeOut timeout = new HWTimeOut(ScannerTimeOut.Instance.LaserWarmup, 0);
 
       while (timeout.CheckTimeOut())
       {
@@ -540,13 +540,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
       #region Info
       LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Info, LogMsg.LogScope.Library, 67174403, "Placing {0} laser into mode '{1}'."));
       LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Info, LogMsg.LogScope.Library, 67174404, "Setting {0} laser power  to '{1:0.00}' mW."));
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Info, LogMsg.LogScope.Command, 67174409, "Current {0} Laser power info: {1}."));
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Info, LogMsg.LogScope.Local, 67174409, "Current {0} Laser power info: {1}."));
       #endregion
 
       #region Warning
 
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, LogMsg.LogScope.Library, 67174657, "{0} laser nearing end of life [InitialCurrentDraw = {1} mA, CurrentDraw = {2} mA].", LogMsg.LogRendering.MessageBox));
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, LogMsg.LogScope.Library, 67174658, "{0} Laser is misaligned.", LogMsg.LogRendering.MessageBox));
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, LogMsg.LogScope.Library, 67174657, "{0} laser nearing end of life [InitialCurrentDraw = {1} mA, CurrentDraw = {2} mA].", LogMsg.LogRendering.UserView));
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, LogMsg.LogScope.Library, 67174658, "{0} Laser is misaligned.", LogMsg.LogRendering.UserView));
 
       #endregion
 
@@ -561,10 +561,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
       LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174915, "Enable '{0}' laser failed: Illegal mode change. Current mode '{1}'; requested mode '{2}'"));
       LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174920, "Laser warmup failed: {0} laser TEC did not stabilize within the timeout period."));
       LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174921, "Set {0} laser power failed: power  '{1:0.00}' mW is outside the allowed range '{2:0.00}' mW to '{3:0.00}' mW."));
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174922, "{0} laser power error: Instrument operation halted.", LogMsg.LogRendering.MessageBox));    
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174922, "{0} laser power error: Instrument operation halted.", LogMsg.LogRendering.UserView));    
 
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Command, 67174923, "Detected {0} laser external power variation during scan exceeded the allowed limit."));
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174924, "{0} laser power drift error: scan data discarded, instrument operation halted.", LogMsg.LogRendering.ExceptionDialogNoRethrow));
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Local, 67174923, "Detected {0} laser external power variation during scan exceeded the allowed limit."));
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174924, "{0} laser power drift error: scan data discarded, instrument operation halted.", LogMsg.LogRendering.UserView));
       #endregion
     }
     #endregion

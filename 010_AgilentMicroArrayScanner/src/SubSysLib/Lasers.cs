@@ -4,7 +4,9 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.LogLib;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser;
+using RedLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser;
+using GreenLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser;
+using GeneralLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GeneralLaser;
 
 namespace Agilent.MicroArrayScanner.SubSysLib
 {
@@ -125,7 +127,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// <summary>
 		/// DSP Execution Error Codes
 		/// </summary>
-		Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser.DSPExecErrorCodes m_DSPExecError = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser.DSPExecErrorCodes.NO_ERROR;
+		Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser.DSPExecErrorCodes m_DSPExecError = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser.DSPExecErrorCodes.NoError;
 
 		/// <summary>
 		/// Gets the Mode of the laser
@@ -166,32 +168,32 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// <param name="cfg">Shim Configuration member where the data is being loaded</param>
 		public override void Configure(Agilent.MicroArrayScanner.UtilLib.Config cfg)
 		{
-			LaserParams.CalibratedPower			= cfg.GetDouble(LexFile.RED_LASER_CALIBRATED_POWER);
-			LaserParams.PowerReductionFactor	= cfg.GetDouble(LexFile.RED_LASER_POWER_REDUCTION_FACTOR);
+			LaserParams.CalibratedPower			= cfg.GetDouble((int)RedLaser.FlashValues.CalibratedPower);
+			LaserParams.PowerReductionFactor	= cfg.GetDouble((int)RedLaser.FlashValues.PowerReductionFactor);
 
-			LaserParams.ExternalPowerADCFullScale	= cfg.GetDouble(LexFile.RED_LASER_EXTERNAL_POWER_ADC_FULLSCALE);
-			LaserParams.ExternalPowerADCOffset		= cfg.GetDouble(LexFile.RED_LASER_EXTERNAL_POWER_ADC_OFFSET);
+			LaserParams.ExternalPowerADCFullScale	= cfg.GetDouble((int)RedLaser.FlashValues.ExternalPowerADCFullScale);
+			LaserParams.ExternalPowerADCOffset		= cfg.GetDouble((int)RedLaser.FlashValues.ExternalPowerADCOffset);
 
-			LaserParams.InternalPowerADCFullScale	= cfg.GetDouble(LexFile.RED_LASER_INTERNAL_POWER_ADC_FULLSCALE);
-			LaserParams.InternalPowerADCOffset		= cfg.GetDouble(LexFile.RED_LASER_INTERNAL_POWER_ADC_OFFSET);
+			LaserParams.InternalPowerADCFullScale	= cfg.GetDouble((int)RedLaser.FlashValues.InternalPowerADCFullScale);
+			LaserParams.InternalPowerADCOffset		= cfg.GetDouble((int)RedLaser.FlashValues.InternalPowerADCOffset);
 
-			LaserParams.PowerADCFullScaleMax		= cfg.GetDouble(LexFile.RED_LASER_POWER_ADC_FULLSCALE_MAX);
-			LaserParams.PowerADCFullScaleMin		= cfg.GetDouble(LexFile.RED_LASER_POWER_ADC_FULLSCALE_MIN);
+			LaserParams.PowerADCFullScaleMax		= cfg.GetDouble((int)RedLaser.FlashValues.PowerADCFullScaleMax);
+			LaserParams.PowerADCFullScaleMin		= cfg.GetDouble((int)RedLaser.FlashValues.PowerADCFullScaleMin);
 
-			LaserParams.PowerDACFullScale		= cfg.GetDouble(LexFile.RED_LASER_POWER_DAC_FULLSCALE);
-			LaserParams.PowerDACOffset			= cfg.GetDouble(LexFile.RED_LASER_POWER_DAC_OFFSET);
+			LaserParams.PowerDACFullScale		= cfg.GetDouble((int)RedLaser.FlashValues.PowerDACFullScale);
+			LaserParams.PowerDACOffset			= cfg.GetDouble((int)RedLaser.FlashValues.PowerDACOffset);
 
-			LaserParams.StabilityTestPeriod		= cfg.GetDouble(LexFile.RED_LASER_STABILITY_TEST_PERIOD);
+			LaserParams.StabilityTestPeriod		= cfg.GetDouble((int)RedLaser.FlashValues.StabilityTestPeriod);
 
-			LaserParams.StabilityCOVLimit		= cfg.GetDouble(LexFile.RED_LASER_STABILITY_COV_LIMIT);
-			LaserParams.StabilityPowerTolerance	= cfg.GetDouble(LexFile.RED_LASER_STABILITY_POWER_TOLERANCE);
+			LaserParams.StabilityCOVLimit		= cfg.GetDouble((int)RedLaser.FlashValues.StabilityCOVLimit);
+			LaserParams.StabilityPowerTolerance	= cfg.GetDouble((int)RedLaser.FlashValues.StabilityPowerTolerance);
 
-			LaserParams.ExternalPowerTimeConstant	= cfg.GetDouble(LexFile.RED_LASER_EXT_POWER_TIME_CONST);
-			LaserParams.InternalPowerTimeConstant	= cfg.GetDouble(LexFile.RED_LASER_INT_POWER_TIME_CONST);
+			LaserParams.ExternalPowerTimeConstant	= cfg.GetDouble((int)RedLaser.FlashValues.ExternalPowerTimeConstant);
+			LaserParams.InternalPowerTimeConstant	= cfg.GetDouble((int)RedLaser.FlashValues.InternalPowerTimeConstant);
 
-			LaserParams.InitialCurrentDraw = cfg.GetDouble(LexFile.RED_LASER_INITIAL_CURRENT_DRAW);
+			LaserParams.InitialCurrentDraw = cfg.GetDouble((int)RedLaser.FlashValues.InitialCurrentDraw);
 
-			MFGDeltaCurrent = cfg.GetDouble(LexFile.RED_LASER_MFG_DELTACURRENT);
+			MFGDeltaCurrent = cfg.GetDouble((int)RedLaser.Power.MfgDeltaCurrent);
 
 			// The list holds one entry per 0.1 of the stability test period, truncated to a whole
 			// number. A period of 2.0 gives 20 entries, and a period of 0.25 gives 2.
@@ -233,15 +235,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			// LaserParams may lose precision on the way to the hardware. Only the ADC, DAC and
 			// time-constant factors are sent here; the power and stability limits stay on the host
 			// side.
-			Command setCalibrationFactors = new Command(ComLexFile.CMD_LASER_SET_CALIB_FACTORS);
-			setCalibrationFactors.AddParameter(LexFile.RED_LASER_EXTERNAL_POWER_ADC_FULLSCALE, (float)LaserParams.ExternalPowerADCFullScale);
-			setCalibrationFactors.AddParameter(LexFile.RED_LASER_EXTERNAL_POWER_ADC_OFFSET, (float)LaserParams.ExternalPowerADCOffset);
-			setCalibrationFactors.AddParameter(LexFile.RED_LASER_INTERNAL_POWER_ADC_FULLSCALE, (float)LaserParams.InternalPowerADCFullScale);
-			setCalibrationFactors.AddParameter(LexFile.RED_LASER_INTERNAL_POWER_ADC_OFFSET, (float)LaserParams.InternalPowerADCOffset);
-			setCalibrationFactors.AddParameter(LexFile.RED_LASER_POWER_DAC_FULLSCALE, (float)LaserParams.PowerDACFullScale);
-			setCalibrationFactors.AddParameter(LexFile.RED_LASER_POWER_DAC_OFFSET, (float)LaserParams.PowerDACOffset);
-			setCalibrationFactors.AddParameter(LexFile.RED_LASER_EXT_POWER_TIME_CONST, (float)LaserParams.ExternalPowerTimeConstant);
-			setCalibrationFactors.AddParameter(LexFile.RED_LASER_INT_POWER_TIME_CONST, (float)LaserParams.InternalPowerTimeConstant);
+			Command setCalibrationFactors = new Command((int)RedLaser.PC.PCFlashValues);
+			setCalibrationFactors.AddParameter((int)RedLaser.FlashValues.ExternalPowerADCFullScale, (float)LaserParams.ExternalPowerADCFullScale);
+			setCalibrationFactors.AddParameter((int)RedLaser.FlashValues.ExternalPowerADCOffset, (float)LaserParams.ExternalPowerADCOffset);
+			setCalibrationFactors.AddParameter((int)RedLaser.FlashValues.InternalPowerADCFullScale, (float)LaserParams.InternalPowerADCFullScale);
+			setCalibrationFactors.AddParameter((int)RedLaser.FlashValues.InternalPowerADCOffset, (float)LaserParams.InternalPowerADCOffset);
+			setCalibrationFactors.AddParameter((int)RedLaser.FlashValues.PowerDACFullScale, (float)LaserParams.PowerDACFullScale);
+			setCalibrationFactors.AddParameter((int)RedLaser.FlashValues.PowerDACOffset, (float)LaserParams.PowerDACOffset);
+			setCalibrationFactors.AddParameter((int)RedLaser.FlashValues.ExternalPowerTimeConstant, (float)LaserParams.ExternalPowerTimeConstant);
+			setCalibrationFactors.AddParameter((int)RedLaser.FlashValues.InternalPowerTimeConstant, (float)LaserParams.InternalPowerTimeConstant);
 
 			m_CmdManager.Send(setCalibrationFactors);
 		}
@@ -257,14 +259,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		{
 			// Only the ADC and DAC calibration values are written back. The power, stability and
 			// time-constant settings are left as loaded.
-			cfg.SetDouble(LexFile.RED_LASER_EXTERNAL_POWER_ADC_FULLSCALE, LaserParams.ExternalPowerADCFullScale);
-			cfg.SetDouble(LexFile.RED_LASER_EXTERNAL_POWER_ADC_OFFSET, LaserParams.ExternalPowerADCOffset);
+			cfg.SetDouble((int)RedLaser.FlashValues.ExternalPowerADCFullScale, LaserParams.ExternalPowerADCFullScale);
+			cfg.SetDouble((int)RedLaser.FlashValues.ExternalPowerADCOffset, LaserParams.ExternalPowerADCOffset);
 
-			cfg.SetDouble(LexFile.RED_LASER_INTERNAL_POWER_ADC_FULLSCALE, LaserParams.InternalPowerADCFullScale);
-			cfg.SetDouble(LexFile.RED_LASER_INTERNAL_POWER_ADC_OFFSET, LaserParams.InternalPowerADCOffset);
+			cfg.SetDouble((int)RedLaser.FlashValues.InternalPowerADCFullScale, LaserParams.InternalPowerADCFullScale);
+			cfg.SetDouble((int)RedLaser.FlashValues.InternalPowerADCOffset, LaserParams.InternalPowerADCOffset);
 
-			cfg.SetDouble(LexFile.RED_LASER_POWER_DAC_FULLSCALE, LaserParams.PowerDACFullScale);
-			cfg.SetDouble(LexFile.RED_LASER_POWER_DAC_OFFSET, LaserParams.PowerDACOffset);
+			cfg.SetDouble((int)RedLaser.FlashValues.PowerDACFullScale, LaserParams.PowerDACFullScale);
+			cfg.SetDouble((int)RedLaser.FlashValues.PowerDACOffset, LaserParams.PowerDACOffset);
 		}
 
 		/// <summary>
@@ -278,7 +280,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			// This stores the last on-state reading, which may be stale if the laser has not been
 			// on since it was read. The value is written into cfg but not saved to disk here.
 			LaserParams.InitialCurrentDraw = CurrentDraw;
-			cfg.SetDouble(LexFile.RED_LASER_INITIAL_CURRENT_DRAW, LaserParams.InitialCurrentDraw);
+			cfg.SetDouble((int)RedLaser.FlashValues.InitialCurrentDraw, LaserParams.InitialCurrentDraw);
 		}
 
 		#endregion Init/Exit Commands
@@ -294,7 +296,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			// hardware reports LASER_ON.
 			base.Enable();
 
-			ChangeMode(RedLaser.Modes.LASER_ON);
+			ChangeMode(RedLaser.Modes.ModeEnabled);
 		}
 
 		/// <summary>
@@ -302,7 +304,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// </summary>
 		public override void Standby()
 		{
-			ChangeMode(RedLaser.Modes.STANDBY);
+			ChangeMode(RedLaser.Modes.ModeStandby);
 		}
 
 		/// <summary>
@@ -331,8 +333,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		{
 			// Power can only be changed while the laser reports LASER_ON; in any other mode this
 			// throws before anything is sent.
-			if (Mode != RedLaser.Modes.LASER_ON)
-				throw new ScannerException(ErrorCodes.CANNOT_CHANGE_LASER_POWER, LaserName, Mode);
+			if (Mode != RedLaser.Modes.ModeEnabled)
+				throw new ScannerException((int)GeneralLaser.Errs.ModeNotEnabled, LaserName, Mode);
 
 			// Both sides are truncated to whole multiples of 1e-9 before comparing. A target that
 			// exceeds the maximum by less than that step is accepted, for example 0.0200000000001
@@ -341,13 +343,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			{
 				// The limits in the error are the logged values times 1000, the same scaling used
 				// for the log entry below.
-				throw new ScannerException(ErrorCodes.LASERPOWER_OUT_OF_RANGE, LaserName, targetPower * 1e3, 0.0, AllowedPowerRangeMax * 1e3);
+				throw new ScannerException((int)GeneralLaser.Errs.LaserPowerInvalid, LaserName, targetPower * 1e3, 0.0, AllowedPowerRangeMax * 1e3);
 			}
 
-			Logger.Instance.Log(LogFile.SCANNER_SET_LASER_POWER, LaserName, targetPower * 1e3);
+			Logger.Instance.Log((int)GeneralLaser.Info.SetPower, LaserName, targetPower * 1e3);
 
-			Command setLaserPower = new Command(ComLexFile.CMD_LASER_SET_TB_TARGET_POWER);
-			setLaserPower.AddParameter(LexFile.RED_TB_TARGET_POWER, (float)targetPower);
+			Command setLaserPower = new Command((int)RedLaser.PC.PCPower);
+			setLaserPower.AddParameter((int)RedLaser.Power.TargetPower, (float)targetPower);
 
 			m_CmdManager.Send(setLaserPower);
 
@@ -366,7 +368,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// <returns></returns>
 		public override SS GetID()
 		{
-			return (SS)AcqSubSys.RED_LASER;
+			return SS.SSRedLaser;
 		}
 
 		/// <summary>
@@ -395,7 +397,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			if (bResetOldLaserWarning)
 				ResetOldLaserWarning();
 
-			if (Mode == RedLaser.Modes.LASER_ON)
+			if (Mode == RedLaser.Modes.ModeEnabled)
 				CheckLaserCurrentDraw(CurrentDraw);
 		}
 
@@ -423,26 +425,26 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		{
 			base.GetStatusUpdate();
 
-			Mode = (RedLaser.Modes)m_MyStatus.GetIntValue(RedLaser.LASER_MODE);
+			Mode = (RedLaser.Modes)m_MyStatus.GetIntValue((int)RedLaser.Mode.Mode);
 
-			ExternalPower = m_MyStatus.GetFloatValue(RedLaser.TB_EXTERNAL_POWER);
-			InternalPower = m_MyStatus.GetFloatValue(RedLaser.TB_INTERNAL_POWER);
+			ExternalPower = m_MyStatus.GetFloatValue((int)RedLaser.Power.ExternalPower);
+			InternalPower = m_MyStatus.GetFloatValue((int)RedLaser.Power.InternalPower);
 
 			// The TEC flag is a single bit of the status word, at the high-bit position defined
 			// for this lexicon entry.
-			int pos = m_Lex[RedLaser.TEC_TEMPERATURE_STATUS].Attr.HighBitPos;
-			uint hwValue = m_MyStatus.GetUInt32Value(RedLaser.TEC_TEMPERATURE_STATUS);
+			int pos = m_Lex[(int)RedLaser.Power.TECTemperatureOK].Attr.HighBitPos;
+			uint hwValue = m_MyStatus.GetUInt32Value((int)RedLaser.Power.TECTemperatureOK);
 			TECTemperatureOK = CommLib.Status.GetBit(hwValue, pos);
 
 			// CurrentDraw is only refreshed while the laser is on. In any other mode it keeps the
 			// last value read with the laser on.
-			if (Mode == RedLaser.Modes.LASER_ON)
+			if (Mode == RedLaser.Modes.ModeEnabled)
 			{
 				// Current draw is a 16-bit unsigned number
 				CurrentDraw = m_MyStatus.GetUInt32Value(2139423362) & 0xFFFF; // 0000MMMM,0ELLCTEM
 			}
 
-			DSPExecError = (RedLaser.DSPExecErrorCodes)m_MyStatus.GetIntValue(RedLaser.DSP_EXECUTION_ERROR);
+			DSPExecError = (RedLaser.DSPExecErrorCodes)m_MyStatus.GetIntValue((int)RedLaser.DSPExecErrors.LastErrorCode);
 		}
 		#endregion Status Handling
 		#region State Transition Functions
@@ -455,14 +457,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		{
 			// The mode value doubles as an index into m_Lex to get a readable name for the log
 			// entry.
-			Logger.Instance.Log(LogFile.SCANNER_SET_LASER_STATE, LaserName, m_Lex[(int)newMode].ParamName);
+			Logger.Instance.Log((int)GeneralLaser.Info.ChangeMode, LaserName, m_Lex[(int)newMode].ParamName);
 
-			Command cmd = new Command(ComLexFile.CMD_LASER_SET_STATE);
-			cmd.AddParameter(RedLaser.LASER_MODE, (int)newMode);
+			Command cmd = new Command((int)RedLaser.PC.PCMode);
+			cmd.AddParameter((int)RedLaser.Mode.Mode, (int)newMode);
 
 			m_CmdManager.Send(cmd);
 
-			HWTimeOut hwTimeOut = new HWTimeOut(1.0, ErrorCodes.LASER_STATE_TRANSITION_FAILED, LaserName, newMode.ToString());
+			HWTimeOut hwTimeOut = new HWTimeOut(1.0, (int)GeneralLaser.Errs.ModeChangeTimeout, LaserName, newMode.ToString());
 
 			// Mode changes only when a status update writes it, so this loop relies on status
 			// updates arriving from elsewhere while it waits. It ends either when the reported
@@ -486,22 +488,19 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			// This throws before any mode is checked if Configure has not run.
 			if (!m_IsConfigured)
 			{
-				throw new ScannerException(ErrorCodes.LASER_NOT_CONFIGURED, LaserName);
+				throw new ScannerException((int)GeneralLaser.Errs.ModeChangeWhenNotConfigured, LaserName);
 			}
 
 			switch (newMode)
 			{
-				case RedLaser.Modes.SHUT_DOWN:						
+				case RedLaser.Modes.ModeStandby:						
 					break;
 				
-				case RedLaser.Modes.STANDBY:						
-					break;
-				
-				case RedLaser.Modes.LASER_ON:
+				case RedLaser.Modes.ModeEnabled:
 					// Turning the red laser on requires the TEC temperature to be reported as OK.
 					if (!TECTemperatureOK) 
 					{						
-						throw new ScannerException(ErrorCodes.CANNOT_CHANGE_LASER_STATE, LaserName, Mode, newMode);
+						throw new ScannerException((int)GeneralLaser.Errs.IllegalModeChange, LaserName, Mode, newMode);
 					}
 					break;
 				
@@ -511,7 +510,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 			if (!isTransitionErrorFree)
 			{
-				throw new ScannerException(ErrorCodes.CANNOT_CHANGE_LASER_STATE,
+				throw new ScannerException((int)GeneralLaser.Errs.IllegalModeChange,
 					LaserName, Mode, newMode);
 			}
 		}
@@ -530,7 +529,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// <summary>
 		/// DSP Execution Error Codes
 		/// </summary>
-		Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.DSPExecErrorCodes m_DSPExecError = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.DSPExecErrorCodes.NO_ERROR;
+		Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.DSPExecErrorCodes m_DSPExecError = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.DSPExecErrorCodes.NoError;
 
 		/// <summary>
 		/// Gets the Mode of the laser
@@ -570,32 +569,32 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// <param name="cfg">Shim Configuration member where the data is being loaded</param>
 		public override void Configure(Agilent.MicroArrayScanner.UtilLib.Config cfg)
 		{
-			LaserParams.CalibratedPower			= cfg.GetDouble(LexFile.GREEN_LASER_CALIBRATED_POWER);
-			LaserParams.PowerReductionFactor	= cfg.GetDouble(LexFile.GREEN_LASER_POWER_REDUCTION_FACTOR);
+			LaserParams.CalibratedPower			= cfg.GetDouble((int)GreenLaser.FlashValues.CalibratedPower);
+			LaserParams.PowerReductionFactor	= cfg.GetDouble((int)GreenLaser.FlashValues.PowerReductionFactor);
 
-			LaserParams.ExternalPowerADCFullScale	= cfg.GetDouble(LexFile.GREEN_LASER_EXTERNAL_POWER_ADC_FULLSCALE);
-			LaserParams.ExternalPowerADCOffset		= cfg.GetDouble(LexFile.GREEN_LASER_EXTERNAL_POWER_ADC_OFFSET);
+			LaserParams.ExternalPowerADCFullScale	= cfg.GetDouble((int)GreenLaser.FlashValues.ExternalPowerADCFullScale);
+			LaserParams.ExternalPowerADCOffset		= cfg.GetDouble((int)GreenLaser.FlashValues.ExternalPowerADCOffset);
 
-			LaserParams.InternalPowerADCFullScale	= cfg.GetDouble(LexFile.GREEN_LASER_INTERNAL_POWER_ADC_FULLSCALE);
-			LaserParams.InternalPowerADCOffset		= cfg.GetDouble(LexFile.GREEN_LASER_INTERNAL_POWER_ADC_OFFSET);
+			LaserParams.InternalPowerADCFullScale	= cfg.GetDouble((int)GreenLaser.FlashValues.InternalPowerADCFullScale);
+			LaserParams.InternalPowerADCOffset		= cfg.GetDouble((int)GreenLaser.FlashValues.InternalPowerADCOffset);
 
-			LaserParams.PowerADCFullScaleMax		= cfg.GetDouble(LexFile.GREEN_LASER_POWER_ADC_FULLSCALE_MAX);
-			LaserParams.PowerADCFullScaleMin		= cfg.GetDouble(LexFile.GREEN_LASER_POWER_ADC_FULLSCALE_MIN);
+			LaserParams.PowerADCFullScaleMax		= cfg.GetDouble((int)GreenLaser.FlashValues.PowerADCFullScaleMax);
+			LaserParams.PowerADCFullScaleMin		= cfg.GetDouble((int)GreenLaser.FlashValues.PowerADCFullScaleMin);
 
-			LaserParams.PowerDACFullScale		= cfg.GetDouble(LexFile.GREEN_LASER_POWER_DAC_FULLSCALE);
-			LaserParams.PowerDACOffset			= cfg.GetDouble(LexFile.GREEN_LASER_POWER_DAC_OFFSET);
+			LaserParams.PowerDACFullScale		= cfg.GetDouble((int)GreenLaser.FlashValues.PowerDACFullScale);
+			LaserParams.PowerDACOffset			= cfg.GetDouble((int)GreenLaser.FlashValues.PowerDACOffset);
 
-			LaserParams.StabilityTestPeriod		= cfg.GetDouble(LexFile.GREEN_LASER_STABILITY_TEST_PERIOD);
+			LaserParams.StabilityTestPeriod		= cfg.GetDouble((int)GreenLaser.FlashValues.StabilityTestPeriod);
 
-			LaserParams.StabilityCOVLimit		= cfg.GetDouble(LexFile.GREEN_LASER_STABILITY_COV_LIMIT);
-			LaserParams.StabilityPowerTolerance	= cfg.GetDouble(LexFile.GREEN_LASER_STABILITY_POWER_TOLERANCE);
+			LaserParams.StabilityCOVLimit		= cfg.GetDouble((int)GreenLaser.FlashValues.StabilityCOVLimit);
+			LaserParams.StabilityPowerTolerance	= cfg.GetDouble((int)GreenLaser.FlashValues.StabilityPowerTolerance);
 
-			LaserParams.ExternalPowerTimeConstant	= cfg.GetDouble(LexFile.GREEN_LASER_EXT_POWER_TIME_CONST);
-			LaserParams.InternalPowerTimeConstant	= cfg.GetDouble(LexFile.GREEN_LASER_INT_POWER_TIME_CONST);
+			LaserParams.ExternalPowerTimeConstant	= cfg.GetDouble((int)GreenLaser.FlashValues.ExternalPowerTimeConstant);
+			LaserParams.InternalPowerTimeConstant	= cfg.GetDouble((int)GreenLaser.FlashValues.InternalPowerTimeConstant);
 
-			LaserParams.InitialCurrentDraw = cfg.GetDouble(LexFile.GREEN_LASER_INITIAL_CURRENT_DRAW);
+			LaserParams.InitialCurrentDraw = cfg.GetDouble((int)GreenLaser.FlashValues.InitialCurrentDraw);
 
-			MFGDeltaCurrent = cfg.GetDouble(LexFile.GREEN_LASER_MFG_DELTACURRENT);
+			MFGDeltaCurrent = cfg.GetDouble((int)GreenLaser.Power.MfgDeltaCurrent);
 
 			// The period is divided into 0.1 steps and truncated, so 2.0 gives 20 entries and 0.05
 			// gives 0.
@@ -631,15 +630,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		{
 			CheckLock();
 
-			Command setCalibrationFactors = new Command(ComLexFile.CMD_LASER_GREEN_SET_CALIB_FACTORS);
-			setCalibrationFactors.AddParameter(LexFile.GREEN_LASER_EXTERNAL_POWER_ADC_FULLSCALE, (float)LaserParams.ExternalPowerADCFullScale);
-			setCalibrationFactors.AddParameter(LexFile.GREEN_LASER_EXTERNAL_POWER_ADC_OFFSET, (float)LaserParams.ExternalPowerADCOffset);
-			setCalibrationFactors.AddParameter(LexFile.GREEN_LASER_INTERNAL_POWER_ADC_FULLSCALE, (float)LaserParams.InternalPowerADCFullScale);
-			setCalibrationFactors.AddParameter(LexFile.GREEN_LASER_INTERNAL_POWER_ADC_OFFSET, (float)LaserParams.InternalPowerADCOffset);
-			setCalibrationFactors.AddParameter(LexFile.GREEN_LASER_POWER_DAC_FULLSCALE, (float)LaserParams.PowerDACFullScale);
-			setCalibrationFactors.AddParameter(LexFile.GREEN_LASER_POWER_DAC_OFFSET, (float)LaserParams.PowerDACOffset);
-			setCalibrationFactors.AddParameter(LexFile.GREEN_LASER_EXT_POWER_TIME_CONST, (float)LaserParams.ExternalPowerTimeConstant);
-			setCalibrationFactors.AddParameter(LexFile.GREEN_LASER_INT_POWER_TIME_CONST, (float)LaserParams.InternalPowerTimeConstant);
+			Command setCalibrationFactors = new Command((int)GreenLaser.PC.PCFlashValues);
+			setCalibrationFactors.AddParameter((int)GreenLaser.FlashValues.ExternalPowerADCFullScale, (float)LaserParams.ExternalPowerADCFullScale);
+			setCalibrationFactors.AddParameter((int)GreenLaser.FlashValues.ExternalPowerADCOffset, (float)LaserParams.ExternalPowerADCOffset);
+			setCalibrationFactors.AddParameter((int)GreenLaser.FlashValues.InternalPowerADCFullScale, (float)LaserParams.InternalPowerADCFullScale);
+			setCalibrationFactors.AddParameter((int)GreenLaser.FlashValues.InternalPowerADCOffset, (float)LaserParams.InternalPowerADCOffset);
+			setCalibrationFactors.AddParameter((int)GreenLaser.FlashValues.PowerDACFullScale, (float)LaserParams.PowerDACFullScale);
+			setCalibrationFactors.AddParameter((int)GreenLaser.FlashValues.PowerDACOffset, (float)LaserParams.PowerDACOffset);
+			setCalibrationFactors.AddParameter((int)GreenLaser.FlashValues.ExternalPowerTimeConstant, (float)LaserParams.ExternalPowerTimeConstant);
+			setCalibrationFactors.AddParameter((int)GreenLaser.FlashValues.InternalPowerTimeConstant, (float)LaserParams.InternalPowerTimeConstant);
 
 			m_CmdManager.Send(setCalibrationFactors);
 		}
@@ -654,12 +653,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		public override void UpdateConfigParams(Agilent.MicroArrayScanner.UtilLib.Config cfg)
 		{
 			// Only the six ADC/DAC values are written back; the other loaded settings are not.
-			cfg.SetDouble(LexFile.GREEN_LASER_EXTERNAL_POWER_ADC_FULLSCALE, LaserParams.ExternalPowerADCFullScale);
-			cfg.SetDouble(LexFile.GREEN_LASER_EXTERNAL_POWER_ADC_OFFSET, LaserParams.ExternalPowerADCOffset);
-			cfg.SetDouble(LexFile.GREEN_LASER_INTERNAL_POWER_ADC_FULLSCALE, LaserParams.InternalPowerADCFullScale);
-			cfg.SetDouble(LexFile.GREEN_LASER_INTERNAL_POWER_ADC_OFFSET, LaserParams.InternalPowerADCOffset);
-			cfg.SetDouble(LexFile.GREEN_LASER_POWER_DAC_FULLSCALE, LaserParams.PowerDACFullScale);
-			cfg.SetDouble(LexFile.GREEN_LASER_POWER_DAC_OFFSET, LaserParams.PowerDACOffset);
+			cfg.SetDouble((int)GreenLaser.FlashValues.ExternalPowerADCFullScale, LaserParams.ExternalPowerADCFullScale);
+			cfg.SetDouble((int)GreenLaser.FlashValues.ExternalPowerADCOffset, LaserParams.ExternalPowerADCOffset);
+			cfg.SetDouble((int)GreenLaser.FlashValues.InternalPowerADCFullScale, LaserParams.InternalPowerADCFullScale);
+			cfg.SetDouble((int)GreenLaser.FlashValues.InternalPowerADCOffset, LaserParams.InternalPowerADCOffset);
+			cfg.SetDouble((int)GreenLaser.FlashValues.PowerDACFullScale, LaserParams.PowerDACFullScale);
+			cfg.SetDouble((int)GreenLaser.FlashValues.PowerDACOffset, LaserParams.PowerDACOffset);
 		}
 
 		/// <summary>
@@ -673,7 +672,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			// This uses the most recent on-state draw, which does not change while the laser is
 			// off.
 			LaserParams.InitialCurrentDraw = CurrentDraw;
-			cfg.SetDouble(LexFile.GREEN_LASER_INITIAL_CURRENT_DRAW, LaserParams.InitialCurrentDraw);
+			cfg.SetDouble((int)GreenLaser.FlashValues.InitialCurrentDraw, LaserParams.InitialCurrentDraw);
 		}
 
 		#endregion Init/Exit Commands
@@ -689,7 +688,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			// timeout fires.
 			base.Enable();
 
-			ChangeMode(GreenLaser.Modes.LASER_ON);
+			ChangeMode(GreenLaser.Modes.ModeEnabled);
 		}
 
 		/// <summary>
@@ -697,7 +696,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// </summary>
 		public override void Standby()
 		{
-			ChangeMode(GreenLaser.Modes.STANDBY);
+			ChangeMode(GreenLaser.Modes.ModeStandby);
 		}
 
 		/// <summary>
@@ -725,21 +724,21 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		{
 			// Changing power needs LASER_ON. Note the error carries a fixed name rather than
 			// LaserName.
-			if (Mode != GreenLaser.Modes.LASER_ON)
-				throw new ScannerException(ErrorCodes.CANNOT_CHANGE_LASER_POWER, "Green", Mode);
+			if (Mode != GreenLaser.Modes.ModeEnabled)
+				throw new ScannerException((int)GeneralLaser.Errs.ModeNotEnabled, "Green", Mode);
 
 			// The comparison is done on values truncated to 1e-9 steps, so excesses smaller than
 			// one step pass. Zero is accepted and negatives are rejected.
 			if (targetPower < 0 || (int)(targetPower*1e9) > (int)(AllowedPowerRangeMax*1e9))
 			{
-				throw new ScannerException(ErrorCodes.LASERPOWER_OUT_OF_RANGE,
+				throw new ScannerException((int)GeneralLaser.Errs.LaserPowerInvalid,
 					LaserName, targetPower*1e3, 0.0, AllowedPowerRangeMax*1e3);
 			}
 
-			Logger.Instance.Log(LogFile.SCANNER_SET_LASER_POWER, LaserName, targetPower * 1e3);
+			Logger.Instance.Log((int)GeneralLaser.Info.SetPower, LaserName, targetPower * 1e3);
 
-			Command setLaserPower = new Command(ComLexFile.CMD_LASER_GREEN_SET_TB_TARGET_POWER);
-			setLaserPower.AddParameter(LexFile.GREEN_TB_TARGET_POWER, (float)targetPower);
+			Command setLaserPower = new Command((int)GreenLaser.PC.PCPower);
+			setLaserPower.AddParameter((int)GreenLaser.Power.TargetPower, (float)targetPower);
 
 			m_CmdManager.Send(setLaserPower);
 
@@ -758,7 +757,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// <returns></returns>
 		public override SS GetID()
 		{
-			return (SS)AcqSubSys.GREEN_LASER;
+			return SS.SSGreenLaser;
 		}
 
 		/// <summary>
@@ -770,7 +769,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			if (bResetOldLaserWarning)
 				ResetOldLaserWarning();
 
-			if (Mode == GreenLaser.Modes.LASER_ON)
+			if (Mode == GreenLaser.Modes.ModeEnabled)
 				CheckLaserCurrentDraw(CurrentDraw);
 		}
 
@@ -798,20 +797,20 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		{
 			base.GetStatusUpdate();
 
-			Mode = (GreenLaser.Modes)m_MyStatus.GetIntValue(GreenLaser.LASER_MODE);
+			Mode = (GreenLaser.Modes)m_MyStatus.GetIntValue((int)GreenLaser.Mode.Mode);
 
-			ExternalPower = m_MyStatus.GetFloatValue(GreenLaser.TB_EXTERNAL_POWER);
-			InternalPower = m_MyStatus.GetFloatValue(GreenLaser.TB_INTERNAL_POWER);
+			ExternalPower = m_MyStatus.GetFloatValue((int)GreenLaser.Power.ExternalPower);
+			InternalPower = m_MyStatus.GetFloatValue((int)GreenLaser.Power.InternalPower);
 
 			// The TEC flag is the bit at the high-bit position the lexicon gives for this status
 			// entry.
-			int pos = m_Lex[GreenLaser.TEC_TEMPERATURE_STATUS].Attr.HighBitPos;
-			uint hwValue = m_MyStatus.GetUInt32Value(GreenLaser.TEC_TEMPERATURE_STATUS);
+			int pos = m_Lex[(int)GreenLaser.Power.TECTemperatureOK].Attr.HighBitPos;
+			uint hwValue = m_MyStatus.GetUInt32Value((int)GreenLaser.Power.TECTemperatureOK);
 			TECTemperatureOK = CommLib.Status.GetBit(hwValue, pos);
 
 			// CurrentDraw is refreshed only in LASER_ON, so in other modes it keeps its last
 			// on-state reading.
-			if (Mode == GreenLaser.Modes.LASER_ON)
+			if (Mode == GreenLaser.Modes.ModeEnabled)
 			{
 				// The green draw is the high 16 bits of the status word shared with the red laser.
 				// Shifting before masking keeps the result in 0..65535, so a raw 0x12345678 gives
@@ -819,7 +818,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 				CurrentDraw = ((m_MyStatus.GetUInt32Value(2139423362) >> 16) & 0xFFFF); // MMMM0000,0ELLCTEM
 			}
 
-			DSPExecError = (GreenLaser.DSPExecErrorCodes)m_MyStatus.GetIntValue(GreenLaser.DSP_EXECUTION_ERROR);
+			DSPExecError = (GreenLaser.DSPExecErrorCodes)m_MyStatus.GetIntValue((int)GreenLaser.DSPExecErrors.LastErrorCode);
 		}
 		#endregion Status Handling
 
@@ -831,14 +830,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 		/// <param name="newMode">mode to transition to.</param>
 		private void ChangeMode(Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.Modes newMode)
 		{
-			Logger.Instance.Log(LogFile.SCANNER_SET_LASER_STATE, LaserName, m_Lex[(int)newMode].ParamName);
+			Logger.Instance.Log((int)GeneralLaser.Info.ChangeMode, LaserName, m_Lex[(int)newMode].ParamName);
 
-			Command cmd = new Command(ComLexFile.CMD_LASER_GREEN_SET_STATE);
-			cmd.AddParameter( GreenLaser.LASER_MODE, (int)newMode );
+			Command cmd = new Command((int)GreenLaser.PC.PCMode);
+			cmd.AddParameter( (int)GreenLaser.Mode.Mode, (int)newMode );
 
 			m_CmdManager.Send( cmd );
 
-			HWTimeOut hwTimeOut = new HWTimeOut(1.0, ErrorCodes.LASER_STATE_TRANSITION_FAILED, LaserName, newMode.ToString());
+			HWTimeOut hwTimeOut = new HWTimeOut(1.0, (int)GeneralLaser.Errs.ModeChangeTimeout, LaserName, newMode.ToString());
 
 			// Mode is written only by status updates, so this waits for the hardware to report the
 			// new mode. It leaves either on a match or when CheckTimeOut throws once the 1.0 limit
@@ -860,18 +859,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 			if (!m_IsConfigured)
 			{
-				throw new ScannerException(ErrorCodes.LASER_NOT_CONFIGURED, LaserName);
+				throw new ScannerException((int)GeneralLaser.Errs.ModeChangeWhenNotConfigured, LaserName);
 			}
 
 			switch (newMode)
 			{
-				case GreenLaser.Modes.SHUT_DOWN:						
+				case GreenLaser.Modes.ModeStandby:						
 					break;
 				
-				case GreenLaser.Modes.STANDBY:						
-					break;
-				
-				case GreenLaser.Modes.LASER_ON:
+				case GreenLaser.Modes.ModeEnabled:
 					break;
 				
 				default:
@@ -880,7 +876,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 			if (!isTransitionErrorFree)
 			{
-				throw new ScannerException(ErrorCodes.CANNOT_CHANGE_LASER_STATE,
+				throw new ScannerException((int)GeneralLaser.Errs.IllegalModeChange,
 					LaserName, Mode, newMode);
 			}
 		}

@@ -6,9 +6,15 @@ using Agilent.MicroArrayScanner.DataProcLib;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
+using DAQ = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 using System.Threading;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Host;
+using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
+using LDP = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataCollection.LineDataProcessor;
+using RedLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser;
+using GreenLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser;
+using GeneralLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GeneralLaser;
+using Instr = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument;
 
 
 namespace Agilent.MicroArrayScanner.SubSysLib
@@ -416,9 +422,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
                 if (!m_ReadDataFromDisk)
                 {
-                    const LogMsg.LogScope LD_MAIN = LogMsg.LogScope.Datacollection;
-                    LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Information, LD_MAIN
-                                           , (int)Messages.INVALID_IMAGE_FILE
+                    const LogMsg.LogScope LD_MAIN = LogMsg.LogScope.Subsystem;
+                    LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Info, LD_MAIN
+                                           , (int)LDP.Info.ImageSourceFileNotFound
                                            , "Unable to find the requested image source file. Read data has been disabled."));
                 }
             }
@@ -432,35 +438,35 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public override void Configure(Config cfg)
         {
-            ScanParams.CalibratedPowerRed = cfg.GetDouble(ConfigurationIds.ScanCtrl_Calibrated_Power_Ch1);
-            ScanParams.CalibratedPowerGreen = cfg.GetDouble(ConfigurationIds.ScanCtrl_Calibrated_Power_Ch2);
+            ScanParams.CalibratedPowerRed = cfg.GetDouble((int)RedLaser.FlashValues.CalibratedPower);
+            ScanParams.CalibratedPowerGreen = cfg.GetDouble((int)GreenLaser.FlashValues.CalibratedPower);
             ScanParams.CurTargetPowerRed = ScanParams.CalibratedPowerRed;
             ScanParams.CurTargetPowerGreen = ScanParams.CalibratedPowerGreen;
 
             // These two reads return values that are not stored.
-            cfg.GetDouble(ConfigurationIds.ScanCtrl_Laser_Power_Status_Ch1);
-            cfg.GetDouble(ConfigurationIds.ScanCtrl_Laser_Power_Status_Ch2);
+            cfg.GetDouble((int)RedLaser.FlashValues.PowerADCFullScaleCounts);
+            cfg.GetDouble((int)GreenLaser.FlashValues.PowerADCFullScaleCounts);
 
-            ScanParams.GreenFullScaleCounts = cfg.GetDouble(ConfigurationIds.ScanCtrl_Laser_Power_Status_Ch2);
-            ScanParams.RedFullScaleCounts = cfg.GetDouble(ConfigurationIds.ScanCtrl_Laser_Power_Status_Ch1);
+            ScanParams.GreenFullScaleCounts = cfg.GetDouble((int)GreenLaser.FlashValues.PowerADCFullScaleCounts);
+            ScanParams.RedFullScaleCounts = cfg.GetDouble((int)RedLaser.FlashValues.PowerADCFullScaleCounts);
 
             // Initialize the ext power calibration params
-            ScanParams.GreenExternalPowerFullScale = cfg.GetDouble(ConfigurationIds.ExtPwrCalibrationCh2);
-            ScanParams.RedExternalPowerFullScale = cfg.GetDouble(ConfigurationIds.ExtPwrCalibrationCh1);
-            ScanParams.GreenExternalPowerOffset = cfg.GetDouble(ConfigurationIds.ExtPwrCalibrationOffsetCh2);
-            ScanParams.RedExternalPowerOffset = cfg.GetDouble(ConfigurationIds.ExtPwrCalibrationOffsetCh1);
+            ScanParams.GreenExternalPowerFullScale = cfg.GetDouble((int)GreenLaser.FlashValues.ExternalPowerADCFullScale);
+            ScanParams.RedExternalPowerFullScale = cfg.GetDouble((int)RedLaser.FlashValues.ExternalPowerADCFullScale);
+            ScanParams.GreenExternalPowerOffset = cfg.GetDouble((int)GreenLaser.FlashValues.ExternalPowerADCOffset);
+            ScanParams.RedExternalPowerOffset = cfg.GetDouble((int)RedLaser.FlashValues.ExternalPowerADCOffset);
 
 
-            m_StoreDataToDisk = cfg.GetBool(ConfigurationIds.LD_StoreToDisk);
-            m_ReadDataFromDisk = cfg.GetBool(ConfigurationIds.LD_ReadFromDisk);
-            m_GreenLaserPowerCorrectionOption = (ScanConfig.eLaserCorrectionOptions)cfg.GetInt(ConfigurationIds.LD_Green_Laser_Power_Correction_Option);
-            m_RedLaserPowerCorrectionOption = (ScanConfig.eLaserCorrectionOptions)cfg.GetInt(ConfigurationIds.LD_Red_Laser_Power_Correction_Option);
+            m_StoreDataToDisk = cfg.GetBool((int)LDP.Params.StoreDataToDisk);
+            m_ReadDataFromDisk = cfg.GetBool((int)LDP.Params.ReadDataFromDisk);
+            m_GreenLaserPowerCorrectionOption = (ScanConfig.eLaserCorrectionOptions)cfg.GetInt((int)LDP.Params.GreenLaserPowerCorrectionOption);
+            m_RedLaserPowerCorrectionOption = (ScanConfig.eLaserCorrectionOptions)cfg.GetInt((int)LDP.Params.RedLaserPowerCorrectionOption);
 
             // Keep the initial option
             ScanParams.CorrectGreenLaserPowerBy = m_GreenLaserPowerCorrectionOption;
             ScanParams.CorrectRedLaserPowerBy = m_RedLaserPowerCorrectionOption;
 
-            m_NoOfScanLinesForLaserCorrection = cfg.GetInt(ConfigurationIds.LD_Number_Scan_Lines_Correction);
+            m_NoOfScanLinesForLaserCorrection = cfg.GetInt((int)LDP.Params.NoOfScanLinesForLaserCorrection);
 
             // you cannot read and create data files at the same time.
             // turn off the create option if you have both on.
@@ -468,20 +474,20 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 m_ReadDataFromDisk = false;
                 m_StoreDataToDisk = false;
-                const LogMsg.LogScope LD_MAIN = LogMsg.LogScope.Datacollection;
-                LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Information, LD_MAIN
-                                       , (int)Messages.INI_SETTING_MISMATCHED
+                const LogMsg.LogScope LD_MAIN = LogMsg.LogScope.Subsystem;
+                LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Info, LD_MAIN
+                                       , (int)LDP.Errors.ReadStoreDataFlagsConflict
                                        , "LineDataProcessor.xml has read and store data enabled. Read and store data has been disabled."));
             }
 
             // System specific scanner information
-            ScannerMakeInfo = cfg.GetString(ConfigurationIds.ScannerMake);
-            ScannerModelInfo = cfg.GetString(ConfigurationIds.ScannerModel);
+            ScannerMakeInfo = cfg.GetString((int)Instr.Identification.ScannerMake);
+            ScannerModelInfo = cfg.GetString((int)Instr.Identification.ScannerModel);
             ScanSoftwareInfo = string.Format("Scan Control {0}", Globals.Version);// = "Scan Control V6.3.1b";
 
             // Delta PD lockdown
-            ExternalPowerToleranceWarning = cfg.GetDouble(ConfigurationIds.ExtPwrToleranceWarning);  // = 15%;
-            ExternalPowerToleranceLimit = cfg.GetDouble(ConfigurationIds.ExtPwrToleranceLimit);  // = 30%;
+            ExternalPowerToleranceWarning = cfg.GetDouble((int)GeneralLaser.FlashValues.ExternalPowerToleranceWarning);  // = 15%;
+            ExternalPowerToleranceLimit = cfg.GetDouble((int)GeneralLaser.FlashValues.ExternalPowerToleranceLimit);  // = 30%;
 
             m_IsConfigured = true;
         }
@@ -489,7 +495,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public override SS GetID()
         {
-            return SS.DOT1_LDP;
+            return SS.SSLineDataProcessor;
         }
 
         /// <summary>
@@ -598,7 +604,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             m_NumImagePixels = ScanParams.NumPixelsY - Math.Abs(ScanParams.GreenLaserOffsetY);
 
             //For Low Resolution scan, it's compressed by (Linebining, PixelBinning) = (2, 2)
-            if (slot.ScanProtocol.ScanResPassInfo == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.UserInput.ChannelsAndResolution.Resolutions_600_1200)
+            if (slot.ScanProtocol.ScanResPassInfo == ScanConfig.ScanResPassType.Res10um)
             {
                 // At 600/1200 resolution both image dimensions are halved, matching 2x pixel and
                 // line binning. For example, 994 x 996 becomes 497 x 498.
@@ -689,11 +695,11 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 m_dGreenLaserExternalRatio = 1;
                 m_dRedLaserExternalRatio = 1;
 
-                Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_EXT_POWERING_MSG
+                Logger.Instance.Log((int)LDP.Info.ExternalPowerAtBeginScan
                         , "Red", string.Format("Target power = '{0:0.00}' mW, External power = '{1:0.00}' mW, Internal power = '{2:0.00}' mW"
                             , ScanParams.CurTargetPowerRed * 1000F, m_dRedLaserExternalPower * 1000F, m_dRedLaserInternalPower * 1000));
 
-                Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_EXT_POWERING_MSG
+                Logger.Instance.Log((int)LDP.Info.ExternalPowerAtBeginScan
                     , "Green", string.Format("Target power is '{0:0.00}' mW, External power is '{1:0.00}' mW, Internal power = '{2:0.00}' mW"
                         , ScanParams.CurTargetPowerGreen * 1000F, m_dGreenLaserExternalPower * 1000F, m_dGreenLaserInternalPower * 1000));
 
@@ -726,13 +732,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                         msg = "Green";
                     }
 
-                    throw new ScannerException(Messages.LASER_MISALIGNED, msg);
+                    throw new ScannerException((int)LDP.Errors.LasersMisaligned, msg);
                 }
 
                 // Updated to bring back Ext Compensation logic - From CloudIndigo Release
                 // The following automatic correction only applies to normal scan 
                 // No further correction for XDRLow, XDRHigh from cloudIndigo release.
-                if (ScanParams.CurScanType == ScanType.Normal)
+                if (ScanParams.CurScanType == ScanType.SCANTYPE_NORMAL)
                 {
                     // Apply external PD normalization to Green laser
                     if (ScanParams.CurTargetPowerGreen - m_dGreenLaserExternalPower > ScanParams.CurTargetPowerGreen * ExternalPowerToleranceWarning)
@@ -742,7 +748,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                         // 0.002 / 0.010 = 1.138.
                         Double CoeffGreenLaser = 1.00f - SaturationCoeffGMultiplier * (m_dGreenLaserExternalPower * 1000);
                         m_dGreenLaserExternalRatio = 1 + (CoeffGreenLaser * (ScanParams.CurTargetPowerGreen - m_dGreenLaserExternalPower) / m_dGreenLaserExternalPower);
-                        Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_LASER_ADJUSTMENT_MSG
+                        Logger.Instance.Log((int)LDP.Info.LaserPowerAdjusted
                             , "Green", string.Format("External PD normalization applied [LaserExternalRatio = {0:F3}].", m_dGreenLaserExternalRatio));
                     }
 
@@ -751,7 +757,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     {
                         Double CoeffRedLaser = 1.00f - SaturationCoeffRMultiplier * (m_dRedLaserExternalPower * 1000);
                         m_dRedLaserExternalRatio = 1 + (CoeffRedLaser * (ScanParams.CurTargetPowerRed - m_dRedLaserExternalPower) / m_dRedLaserExternalPower);
-                        Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_LASER_ADJUSTMENT_MSG
+                        Logger.Instance.Log((int)LDP.Info.LaserPowerAdjusted
                             , "Red", string.Format("External PD normalization applied [LaserExternalRatio = {0:F3}].", m_dRedLaserExternalRatio));
                     }
                 }
@@ -838,8 +844,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 }
 
                 // Prepare RedChannel TIFF Header
-                if (ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingRed ||
-                        ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingBoth)
+                if (ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.Red ||
+                        ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.RedGreen)
                 {
                     // New ScanImage Header v3.1
                     redChannelHeader = new ScanImageHeader();
@@ -882,7 +888,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     // For 16-bit TIFFs, saturation = floor((65536 - lowOffset) * gainRatio + 0.5 +
                     // 10). For example, offset 100 and gain 12 give 65436 * 12 = 785232, so
                     // saturation is 785242. 15-bit TIFFs use 65526.
-                    if (ScanParams.TiffDynamicRange == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.UserInput.MSC_TiffDynamicRange.Tiff16)
+                    if (ScanParams.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Tiff16bits)
                         redChannelHeader.Channels[0].SaturationValue = (uint)(Math.Floor((65536 - ScanCalibParams.RedLowOffset) * 1.0 * ScanCalibParams.RedGainRatio + 0.5 + FixedPMTOffset));
                     else //Tiff Depth 15
                         redChannelHeader.Channels[0].SaturationValue = (uint)(65526);
@@ -900,8 +906,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 }
 
                 // Prepare GreenChannel TIFF Header
-                if (ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingGreen ||
-                      ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingBoth)
+                if (ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.Green ||
+                      ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.RedGreen)
                 {
                     // New ScanImage Header v3.1
                     greenChannelHeader = new ScanImageHeader();
@@ -937,7 +943,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     greenChannelHeader.Operator = ScanParams.Operator;
                     greenChannelHeader.Description = ScanParams.Description;
 
-                    if (ScanParams.TiffDynamicRange == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.UserInput.MSC_TiffDynamicRange.Tiff16)
+                    if (ScanParams.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Tiff16bits)
                         greenChannelHeader.Channels[0].SaturationValue = (uint)(Math.Floor((65536 - ScanCalibParams.GreenLowOffset) * 1.0 * ScanCalibParams.GreenGainRatio + 0.5 + FixedPMTOffset));
                     else //Tiff Depth 15
                         greenChannelHeader.Channels[0].SaturationValue = (uint)(65526);
@@ -985,7 +991,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             }
             catch (Exception ex)
             {
-                Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_LDP_UNKNOWN_ERROR, ex.Message);
+                Logger.Instance.Log((int)LDP.Errors.UnknownError, ex.Message);
                 throw ex;
             }
 
@@ -999,13 +1005,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // Returns 1 while lines remain and the DSP reports success, 0 when done or aborted,
             // and -1 for any other DSP error. The error is logged first.
             if (LinesProcessed < ScanParams.NumDataLines &&
-                Error == DAQ.ErrorCodes.Success)
+                Error == DAQ.ErrorCodes.NoError)
             {
                 return (1);
             }
             else
             {
-                if (Error == DAQ.ErrorCodes.Success)
+                if (Error == DAQ.ErrorCodes.NoError)
                 {
                     return (0);
                 }
@@ -1013,13 +1019,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 {
                     return 0;
                 }
-                else if (Error == DAQ.ErrorCodes.BufferOverrun)
+                else if (Error == DAQ.ErrorCodes.LineDataBufferFailure)
                 {
                     Logger.Instance.Log((int)Error);
                 }
                 else
                 {
-                    Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_SCAN_LINE_ERROR, Error);
+                    Logger.Instance.Log((int)LDP.Errors.DSPErrorReceivedWhileScanning, Error);
                 }
                 return (-1);
             }
@@ -1068,8 +1074,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 if (bIsRedChannel)
                 {
-                    if (ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingRed ||
-                            ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingBoth)
+                    if (ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.Red ||
+                            ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.RedGreen)
                     {
                         // With 2x line binning, every second call for a channel is averaged with
                         // the stored first call. For example, values 100 and 301 average to 200 by
@@ -1122,8 +1128,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 }
                 else
                 {
-                    if (ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingGreen ||
-                            ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingBoth)
+                    if (ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.Green ||
+                            ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.RedGreen)
                     {
                         if (ScanParams.LineBinning == 2)
                         {
@@ -1168,7 +1174,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             }
             catch (Exception e)
             {
-                Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_LDP_UNKNOWN_ERROR, e.Message);
+                Logger.Instance.Log((int)LDP.Errors.UnknownError, e.Message);
             }
         }
 
@@ -1213,7 +1219,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 // Calculate average ratio for every line
                 redLaserRatio /= ScanParams.NumPixelsY;
                 // Make sure  NumberOfScanlineForCorrection is at least 1
-                if (ScanParams.CorrectRedLaserPowerBy == ScanConfig.eLaserCorrectionOptions.RunningAverage && m_NoOfScanLinesForLaserCorrection > 1)
+                if (ScanParams.CorrectRedLaserPowerBy == ScanConfig.eLaserCorrectionOptions.ePerFewScanlines && m_NoOfScanLinesForLaserCorrection > 1)
                 {
                     // Enqueue the correction values in computed scanlines
 
@@ -1234,7 +1240,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     }
                 }
                 // Check the option is to adjust the power per - Average Value of Lines
-                if (ScanParams.CorrectRedLaserPowerBy == ScanConfig.eLaserCorrectionOptions.RunningAverage && m_NoOfScanLinesForLaserCorrection > 1)
+                if (ScanParams.CorrectRedLaserPowerBy == ScanConfig.eLaserCorrectionOptions.ePerFewScanlines && m_NoOfScanLinesForLaserCorrection > 1)
                 {
                     redLaserRatio = 0; // clear off the trash
                     // This reads exactly N entries. It depends on the queue holding N values,
@@ -1252,7 +1258,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 // Any failure gives a ratio of 1, so the line is written without laser correction
                 // instead of stopping the scan.
                 redLaserRatio = 1; // set default value in case of exception
-                Logger.Instance.Log((int)Messages.LASER_POWER_CORRECTION_OPTION_FAILED, ScanParams.CorrectRedLaserPowerBy, m_NoOfScanLinesForLaserCorrection, e.Message);
+                Logger.Instance.Log((int)LDP.Errors.LaserPowerCorrectionError, ScanParams.CorrectRedLaserPowerBy, m_NoOfScanLinesForLaserCorrection, e.Message);
             }
         }
 
@@ -1288,7 +1294,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 greenLaserRatio_1 /= ScanParams.NumPixelsY;
 
                 // Check if the option is set to adjust the power per - Average Value of Lines
-                if (ScanParams.CorrectGreenLaserPowerBy == ScanConfig.eLaserCorrectionOptions.RunningAverage && m_NoOfScanLinesForLaserCorrection > 1)
+                if (ScanParams.CorrectGreenLaserPowerBy == ScanConfig.eLaserCorrectionOptions.ePerFewScanlines && m_NoOfScanLinesForLaserCorrection > 1)
                 {
                     // Enqueue the correction values in computed scanlines
                     if (m_GreenLaserCorrectionValues.Count > m_NoOfScanLinesForLaserCorrection)
@@ -1300,7 +1306,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 }
 
                 // Check if the option is to adjust the power per - the average the correction values
-                if (ScanParams.CorrectGreenLaserPowerBy == ScanConfig.eLaserCorrectionOptions.RunningAverage && m_NoOfScanLinesForLaserCorrection > 1)
+                if (ScanParams.CorrectGreenLaserPowerBy == ScanConfig.eLaserCorrectionOptions.ePerFewScanlines && m_NoOfScanLinesForLaserCorrection > 1)
                 {
                     // Compute the average
                     greenLaserRatio_1 = 0;
@@ -1320,7 +1326,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 // set default value in case of exception
                 greenLaserRatioFinal = 1;
-                Logger.Instance.Log((int)Messages.LASER_POWER_CORRECTION_OPTION_FAILED, ScanParams.CorrectGreenLaserPowerBy, m_NoOfScanLinesForLaserCorrection, e.Message);
+                Logger.Instance.Log((int)LDP.Errors.LaserPowerCorrectionError, ScanParams.CorrectGreenLaserPowerBy, m_NoOfScanLinesForLaserCorrection, e.Message);
             }
         }
 
@@ -1398,7 +1404,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     // this one in the buffer are neither stored nor written.
                     if (LinesProcessed >= ScanParams.NumDataLines)
                     {
-                        Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_TOO_MANY_RECV_SCANLINES, ScanParams.NumDataLines);
+                        Logger.Instance.Log((int)LDP.Errors.TooManyScanLines, ScanParams.NumDataLines);
                         return;
                     }
 
@@ -1423,33 +1429,33 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                         // direction at 1, because the alternation state cannot be trusted.
                         m_FirstLine = true;
                         DataError = true;
-                        Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_INVALID_SCAN_LINE_HEADER, LinesProcessed);
+                        Logger.Instance.Log((int)LDP.Errors.InvalidScanLineHeader, LinesProcessed);
                     }
                     else if ((int)LineHeader.PixelsPerLine != ScanParams.NumPixelsY)
                     {
                         DataError = true;
-                        Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_SCAN_PIXEL_MISMATCH, LinesProcessed, ScanParams.NumPixelsY, LineHeader.PixelsPerLine);
+                        Logger.Instance.Log((int)LDP.Errors.InvalidScanLineHeaderIncorrectNumPixels, LinesProcessed, ScanParams.NumPixelsY, LineHeader.PixelsPerLine);
                     }
                     else if (LinesProcessed != (int)LineHeader.LineNumber)
                     {
                         // Non-Critical error  will lost only 1 scanline.
-                        Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_SCAN_LINE_MISMATCH, LinesProcessed, LineHeader.LineNumber);
+                        Logger.Instance.Log((int)LDP.Errors.InvalidScanLineHeaderIncorrectLineNumber, LinesProcessed, LineHeader.LineNumber);
                     }
                     else
                     {
                         // Perfect condition... continue with scan processing
-                        if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.NoRunningAverage)
+                        if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ePerScanline)
                         {
                             // NoRunningAverage and RunningAverage both average the per-pixel laser
                             // ratio over one line. Only RunningAverage then also averages across
                             // recent lines.
                             CalculateGreenLaserAverage(bBytesInPosition, scanLinesRequested, 1, LineHeader.LineDirection, ref greenLaserRatio);
                         }
-                        else if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.RunningAverage)
+                        else if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ePerFewScanlines)
                         {
                             CalculateGreenLaserAverage(bBytesInPosition, scanLinesRequested, m_NoOfScanLinesForLaserCorrection, LineHeader.LineDirection, ref greenLaserRatio);
                         }
-                        else if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.Instantaneous)
+                        else if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.eUniformCorrection)
                         {
                             Double CoeffGreenLaser;
                             // The instantaneous option uses the internal laser power snapshot
@@ -1459,7 +1465,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                             // Default case - adjust the power per-line, based the correspoding scan-line
                             greenLaserRatio = 1 + ((double)CoeffGreenLaser * (ScanParams.CurTargetPowerGreen - m_dGreenLaserInternalPower) / m_dGreenLaserInternalPower);
                         }
-                        else if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ReadupLaserPower)
+                        else if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.eNoCorrection)
                         {
                             // No adjustment of power at the scan line level
                             greenLaserRatio = 1;
@@ -1468,22 +1474,22 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 
                         // Get the Red Channel Ratio
-                        if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.NoRunningAverage)
+                        if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ePerScanline)
                         {
                             CalculateRedLaserAverage(bBytesInPosition, scanLinesRequested, 1, LineHeader.LineDirection, ref redLaserRatio);
                         }
-                        else if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.RunningAverage)
+                        else if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ePerFewScanlines)
                         {
                             CalculateRedLaserAverage(bBytesInPosition, scanLinesRequested, m_NoOfScanLinesForLaserCorrection, LineHeader.LineDirection, ref redLaserRatio);
                         }
-                        else if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.Instantaneous)
+                        else if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.eUniformCorrection)
                         {
                             Double CoeffRedLaser;
                             CoeffRedLaser = 1.00f - SaturationCoeffRMultiplier * (m_dRedLaserInternalPower * 1000);
                             // Default case - adjust the power per-line, based the correspoding scan-line
                             redLaserRatio = 1 + ((double)CoeffRedLaser * (ScanParams.CurTargetPowerRed - m_dRedLaserInternalPower) / m_dRedLaserInternalPower);
                         }
-                        else if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ReadupLaserPower)
+                        else if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.eNoCorrection)
                         {
                             // No adjustment of power at the scan line level
                             redLaserRatio = 1;
@@ -1511,7 +1517,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                             //New Laser correction code (CloudIndigo)
 
                             #region =Adjust Laser Power Correction if needed
-                            if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.Pixel)
+                            if (ScanParams.CorrectRedLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ePerPixel)
                             {
                                 // The Pixel option replaces the ratio per pixel, so the external
                                 // factor applied above does not reach these pixels. A pixel with a
@@ -1530,7 +1536,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                                 }
                             }
 
-                            if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.Pixel)
+                            if (ScanParams.CorrectGreenLaserPowerBy == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ePerPixel)
                             {
                                 if (ScanPixel.GreenLaserPower != 0)
                                 {
@@ -1958,7 +1964,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             }
             else
             {
-                Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_GET_SCAN_LINE_FAILED, LinesProcessed);
+                Logger.Instance.Log((int)LDP.Errors.LineDataTimeOut, LinesProcessed);
                 AbortScan();
             }
         }
@@ -2012,7 +2018,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // A shortfall is logged only for scans that were not aborted.
             if (LinesProcessed < ScanParams.NumDataLines && !m_AbortedScan)
             {
-                Logger.Instance.Log((int)Messages.LINE_DATA_PROCESSOR_SCAN_END_BUT_NOT_COMPLETE, ScanParams.NumDataLines, LinesProcessed);
+                Logger.Instance.Log((int)LDP.Errors.NotEnoughScanLines, ScanParams.NumDataLines, LinesProcessed);
             }
 
             // The receive buffer is released only once per scan, guarded by this flag, so a second
@@ -2023,13 +2029,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 m_AtomHandler.LineDataAtom.CleanUp();
                 m_isInitializedForScanning = false;
             }
-            if (ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingRed ||
-                    ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingBoth)
+            if (ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.Red ||
+                    ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.RedGreen)
             {
                 redChannelScan.Close();
             }
-            if (ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingGreen ||
-                    ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingBoth)
+            if (ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.Green ||
+                    ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.RedGreen)
             {
                 greenChannelScan.Close();
             }
@@ -2056,15 +2062,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 m_AtomHandler.LineDataAtom.CleanUp();
 
                 // in case of aborted scan we want to remove the file.                
-                if (ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingRed ||
-                            ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingBoth)
+                if (ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.Red ||
+                            ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.RedGreen)
                 {
                     redChannelScan.Close();
                     // An aborted scan deletes its partial TIFFs after closing them.
                     File.Delete(RedScanFilePath);
                 }
-                if (ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingGreen ||
-                        ScanParams.ChannelsToScan == DyeChannel.ImageGeneratedUsingBoth)
+                if (ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.Green ||
+                        ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.RedGreen)
                 {
                     greenChannelScan.Close();
 
@@ -2083,14 +2089,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             base.GetStatusUpdate();
             // These status values are copied under m_StatusLock through the properties. The laser
             // power fields are plain assignments read by BeginScan.
-            FirstLineNumber = m_MyStatus.GetIntValue((int)DAQ.AddressOffset.FirstLineReady);
-            LastLineNumber = m_MyStatus.GetIntValue((int)DAQ.AddressOffset.LastLineReady);
-            Mode = (DAQ.Modes)m_MyStatus.GetIntValue((int)DAQ.AddressOffset.Mode);
-            Error = (DAQ.ErrorCodes)m_MyStatus.GetIntValue((int)DAQ.AddressOffset.ErrorCode);
-            m_dGreenLaserInternalPowerStatus = m_MyStatus.GetFloatValue((int)DAQ.AddressOffsetFloat.G_LASER_POWER);
-            m_dRedLaserInternalPowerStatus = m_MyStatus.GetFloatValue((int)DAQ.AddressOffsetFloat.R_LASER_POWER);
-            m_dGreenLaserExternalPowerUpdateStatus = m_MyStatus.GetFloatValue((int)DAQ.AddressOffsetFloat.G_LASER_RATIO);
-            m_dRedLaserExternalPowerUpdateStatus = m_MyStatus.GetFloatValue((int)DAQ.AddressOffsetFloat.R_LASER_RATIO);
+            FirstLineNumber = m_MyStatus.GetIntValue((int)DAQ.LineDataBufferControl.FirstLineNumber);
+            LastLineNumber = m_MyStatus.GetIntValue((int)DAQ.LineDataBufferControl.LastLineNumber);
+            Mode = (DAQ.Modes)m_MyStatus.GetIntValue((int)DAQ.Mode.Mode);
+            Error = (DAQ.ErrorCodes)m_MyStatus.GetIntValue((int)DAQ.Errors.LastErrorCode);
+            m_dGreenLaserInternalPowerStatus = m_MyStatus.GetFloatValue((int)GreenLaser.Power.InternalPower);
+            m_dRedLaserInternalPowerStatus = m_MyStatus.GetFloatValue((int)RedLaser.Power.InternalPower);
+            m_dGreenLaserExternalPowerUpdateStatus = m_MyStatus.GetFloatValue((int)GreenLaser.Power.ExternalPower);
+            m_dRedLaserExternalPowerUpdateStatus = m_MyStatus.GetFloatValue((int)RedLaser.Power.ExternalPower);
 
         }
         #endregion
@@ -2155,8 +2161,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 if (moreScanLinesAvailable > 0)
                 {
                     // Build the message
-                    m_scanLineReq = new Command((int)DAQ.Opcodes.ScanLineReq);
-                    m_scanLineReq.AddParameter((int)DAQ.AddressOffset.NumLinesToProcess, moreScanLinesAvailable);
+                    m_scanLineReq = new Command((int)DAQ.PC.PCLineDataBufferControl);
+                    m_scanLineReq.AddParameter((int)DAQ.LineDataBufferControl.SendLine, moreScanLinesAvailable);
                     // The send's second argument is false.
                     m_CmdManager.Send(m_scanLineReq, false);
                 }
@@ -2445,28 +2451,28 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         [ScannerMethod(LogMsgBuilder = true)]
         public static void BuildLogMsgs()
         {
-            const LogMsg.LogScope LDP_MAIN = LogMsg.LogScope.Datacollection;
-            const LogMsg.LogLevel LDP_INFORMATION = LogMsg.LogLevel.Information;
-            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_REQUEST_SCANLINE_DIDNT_CONTAIN_MAGIC, "Direction Values for this scan are incorrect First line direction value is '{1}' and needs to be 1 or -1. Ignoring"));
-            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_SCAN_LINES_NOT_READY, "Didn't find the line available '{0}' -- retrying."));
-            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_TOO_MANY_RECV_SCANLINES, "Warning: Recevied too many Scanlines only expecting '{0}'."));
-            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_LASER_ADJUSTMENT_MSG, "{0} Laser is misaligned: {1}", LogMsg.LogRendering.Dialog));
+            const LogMsg.LogScope LDP_MAIN = LogMsg.LogScope.Subsystem;
+            const LogMsg.LogLevel LDP_INFORMATION = LogMsg.LogLevel.Info;
+            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.InvalidScanLineHeaderIncorrectDirection, "Direction Values for this scan are incorrect First line direction value is '{1}' and needs to be 1 or -1. Ignoring"));
+            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.LineNotAvailable, "Didn't find the line available '{0}' -- retrying."));
+            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.TooManyScanLines, "Warning: Recevied too many Scanlines only expecting '{0}'."));
+            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.LaserPowerAdjusted, "{0} Laser is misaligned: {1}", LogMsg.LogRendering.UserView));
 
             const LogMsg.LogLevel LDP_ERROR = LogMsg.LogLevel.Error;
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_SCAN_LINE_ERROR, "LineDataProcessor received DSP error: {0}"));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)ErrorCodes.EncoderError, "Scan Failed:  EncoderError: Encoder Error detected on the last line. "));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)ErrorCodes.PixelClockError, "Scan Failed:  PixelClockError: The pixel clock generated an Error. "));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)ErrorCodes.LineLengthError, "Scan Failed:  LineLengthError: Number of pixels gathered in last line does not equal the expected line length. "));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)ErrorCodes.BufferOverrun, "Scan Failed:  The Scanner ran out of memory buffering scan lines."));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)ErrorCodes.RedPMTLimitExceeded, "Max PMT signal Exceeded. May caused by bright slide features.  Scan aborted.", LogMsg.LogRendering.Toast));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_SCAN_END_BUT_NOT_COMPLETE, "End scan failed: Expected '{0}' scanlines, received '{1}'."));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_GET_SCAN_LINE_FAILED, "Get scan line '{0}' failed: Timed out."));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_INVALID_SCAN_LINE_HEADER, "Get scan line '{0}' failed: Header did not contain magic number."));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_SCAN_PIXEL_MISMATCH, "Get scan line '{0}' failed: Scan protocol pixels-per-line '{1}' did not match header value '{2}'."));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_SCAN_LINE_MISMATCH, "Get scan line '{0}' failed: Expected line number '{0}' did not match header value '{1}'."));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)Messages.LASER_POWER_CORRECTION_OPTION_FAILED, "Laser power correction option '{0}' failed: No of lines used for correction {1}. Details:{2}"));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)Messages.LINE_DATA_PROCESSOR_LDP_UNKNOWN_ERROR, "Unknown Error in DataCollection. ErrorDetails:{0}"));
-            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)ErrorCodes.LaserError, "Laser power error detected before starting scan.", LogMsg.LogRendering.Toast));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.DSPErrorReceivedWhileScanning, "LineDataProcessor received DSP error: {0}"));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)DAQ.ErrorCodes.EncoderError, "Scan Failed:  EncoderError: Encoder Error detected on the last line. "));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)DAQ.ErrorCodes.PixelClockError, "Scan Failed:  PixelClockError: The pixel clock generated an Error. "));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)DAQ.ErrorCodes.LineLengthError, "Scan Failed:  LineLengthError: Number of pixels gathered in last line does not equal the expected line length. "));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)DAQ.ErrorCodes.LineDataBufferFailure, "Scan Failed:  The Scanner ran out of memory buffering scan lines."));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)DAQ.ErrorCodes.MaxSignalExceeded, "Max PMT signal Exceeded. May caused by bright slide features.  Scan aborted.", LogMsg.LogRendering.StatusBar));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.NotEnoughScanLines, "End scan failed: Expected '{0}' scanlines, received '{1}'."));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.LineDataTimeOut, "Get scan line '{0}' failed: Timed out."));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.InvalidScanLineHeader, "Get scan line '{0}' failed: Header did not contain magic number."));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.InvalidScanLineHeaderIncorrectNumPixels, "Get scan line '{0}' failed: Scan protocol pixels-per-line '{1}' did not match header value '{2}'."));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.InvalidScanLineHeaderIncorrectLineNumber, "Get scan line '{0}' failed: Expected line number '{0}' did not match header value '{1}'."));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.LaserPowerCorrectionError, "Laser power correction option '{0}' failed: No of lines used for correction {1}. Details:{2}"));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.UnknownError, "Unknown Error in DataCollection. ErrorDetails:{0}"));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.LaserExternalPowerError, "Laser power error detected before starting scan.", LogMsg.LogRendering.StatusBar));
         }
 
         public override string ToString()
@@ -2478,8 +2484,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             sb.AppendLine("InternalParams,ReadDataFromDisk," + m_ReadDataFromDisk.ToString());
             sb.AppendLine("InternalParams,StoreDataToDisk," + m_StoreDataToDisk.ToString());
             sb.AppendLine("InternalParams,LaserPowerCorrectionOption," + m_GreenLaserPowerCorrectionOption.ToString());
-            if (m_GreenLaserPowerCorrectionOption == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.RunningAverage ||
-                    m_RedLaserPowerCorrectionOption == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.RunningAverage)
+            if (m_GreenLaserPowerCorrectionOption == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ePerFewScanlines ||
+                    m_RedLaserPowerCorrectionOption == Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.eLaserCorrectionOptions.ePerFewScanlines)
             {
                 sb.AppendLine("InternalParams,No Of ScanLines For Laser Power Correction," + m_NoOfScanLinesForLaserCorrection.ToString());
             }

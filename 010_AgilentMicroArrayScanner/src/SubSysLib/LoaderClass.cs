@@ -5,7 +5,7 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.DataProcLib;
 using Agilent.MicroArrayScanner.LogLib;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader;
+using Loader = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Loader;
 using Lxc = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Msgs = Agilent.MicroArrayScanner.UtilLib.LogMsgs;
 
@@ -256,42 +256,42 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <summary>
         /// Help Agilent.MicroArrayScanner.SubSysLib.LoaderClass.GetID Method
         /// </summary>
-        public override Lxc.SS GetID() { return Lxc.SS.Loader; }
+        public override Lxc.SS GetID() { return Lxc.SS.SSLoader; }
 
         /// <summary>
         /// Help Agilent.MicroArrayScanner.SubSysLib.LoaderClass.Configure Method
         /// </summary>
         public override void Configure(Config cfg)
         {
-            GeneralParams.StepResolution = cfg.GetDouble(Lxc.Loader.StepResolution.ByteCode);
-            GeneralParams.EncoderResolution = cfg.GetDouble(Lxc.Loader.EncoderResolution.ByteCode);
-            GeneralParams.LowMotionLimit = cfg.GetDouble(Lxc.Loader.LowMotionLimit.ByteCode);
-            GeneralParams.HighMotionLimit = cfg.GetDouble(Lxc.Loader.HighMotionLimit.ByteCode);
-            GeneralParams.HomeFlagPosition = cfg.GetDouble(Lxc.Loader.HomeFlagPosition.ByteCode);
-            GeneralParams.FollowingErrorTolerance = cfg.GetDouble(Lxc.Loader.FollowingErrorTolerance.ByteCode);
-            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble(Lxc.Loader.FollowingErrorTimeConstant.ByteCode);
-            GeneralParams.AlternateHomeFlagPosition = cfg.GetDouble(Lxc.Loader.AlternateHomeFlagPosition.ByteCode);
+            GeneralParams.StepResolution = cfg.GetDouble((int)Loader.GeneralParams.StepResolution);
+            GeneralParams.EncoderResolution = cfg.GetDouble((int)Loader.GeneralParams.EncoderResolution);
+            GeneralParams.LowMotionLimit = cfg.GetDouble((int)Loader.GeneralParams.LowMotionLimit);
+            GeneralParams.HighMotionLimit = cfg.GetDouble((int)Loader.GeneralParams.HighMotionLimit);
+            GeneralParams.HomeFlagPosition = cfg.GetDouble((int)Loader.GeneralParams.HomeFlagPosition);
+            GeneralParams.FollowingErrorTolerance = cfg.GetDouble((int)Loader.GeneralParams.FollowingErrorTolerance);
+            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble((int)Loader.GeneralParams.FollowingErrorTimeConstant);
+            GeneralParams.AlternateHomeFlagPosition = cfg.GetDouble((int)Loader.GeneralParams.AlternateHomeFlagPosition);
             // ConfigureTrajectory already reads the four trajectory values, so the lines that
             // follow read the same keys again.
             ConfigureTrajectory(cfg);
 
-            TrajectoryParams.MaxVelocity = cfg.GetDouble(Lxc.Loader.Trajectory_MaxVelocity.ByteCode);
-            TrajectoryParams.MaxAcceleration = cfg.GetDouble(Lxc.Loader.Trajectory_MaxAcceleration.ByteCode);
+            TrajectoryParams.MaxVelocity = cfg.GetDouble((int)Loader.TrajectoryParams.V);
+            TrajectoryParams.MaxAcceleration = cfg.GetDouble((int)Loader.TrajectoryParams.A);
 
-            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble(Lxc.Loader.TrajectoryHome_MaxVelocity.ByteCode);
-            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble(Lxc.Loader.TrajectoryHome_MaxAcceleration.ByteCode);
+            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble((int)Loader.TrajectoryHomeParams.VHome);
+            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble((int)Loader.TrajectoryHomeParams.AHome);
 
-            MoveParams.MoveCompletionTolerance = cfg.GetDouble(Lxc.Loader.MoveCompletionTolerance.ByteCode);
+            MoveParams.MoveCompletionTolerance = cfg.GetDouble((int)Loader.MoveParams.MoveCompletionTolerance);
 
             // The named positions are rebuilt from scratch. Position and SetPosition throw for any
             // code not added here.
             m_Positions.Clear();
-            m_Positions.Add(Lxc.Loader.OpenLoop.ByteCode, cfg.GetDouble(Lxc.Loader.OpenLoop.ByteCode));
-            m_Positions.Add(Lxc.Loader.Eject.ByteCode, cfg.GetDouble(Lxc.Loader.Eject.ByteCode));
-            m_Positions.Add(Lxc.Loader.Close.ByteCode, cfg.GetDouble(Lxc.Loader.Close.ByteCode));
-            m_Positions.Add(Lxc.Loader.Load.ByteCode, cfg.GetDouble(Lxc.Loader.Load.ByteCode));
-            m_Positions.Add(Lxc.Loader.Park.ByteCode, cfg.GetDouble(Lxc.Loader.Park.ByteCode));
-            m_Positions.Add(Lxc.Loader.Wait.ByteCode, cfg.GetDouble(Lxc.Loader.Wait.ByteCode));
+            m_Positions.Add((int)Loader.Positions.EjectComplete, cfg.GetDouble((int)Loader.Positions.EjectComplete));
+            m_Positions.Add((int)Loader.Positions.ReadyToEject, cfg.GetDouble((int)Loader.Positions.ReadyToEject));
+            m_Positions.Add((int)Loader.Positions.ReadyToEjectSensorOffset, cfg.GetDouble((int)Loader.Positions.ReadyToEjectSensorOffset));
+            m_Positions.Add((int)Loader.Positions.LoadComplete, cfg.GetDouble((int)Loader.Positions.LoadComplete));
+            m_Positions.Add((int)Loader.Positions.Park, cfg.GetDouble((int)Loader.Positions.Park));
+            m_Positions.Add((int)Loader.Positions.ReadyToLoad, cfg.GetDouble((int)Loader.Positions.ReadyToLoad));
             m_IsConfigured = true;
         }
         /// <summary>
@@ -299,19 +299,19 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public void UpdateConfigParams(Config cfg)
         {
-            cfg.SetDouble(Lxc.Loader.HomeFlagPosition.ByteCode, GeneralParams.HomeFlagPosition);
-            cfg.SetDouble(Lxc.Loader.Close.ByteCode, Position(Lxc.Loader.Close.ByteCode));
+            cfg.SetDouble((int)Loader.GeneralParams.HomeFlagPosition, GeneralParams.HomeFlagPosition);
+            cfg.SetDouble((int)Loader.Positions.ReadyToEjectSensorOffset, Position((int)Loader.Positions.ReadyToEjectSensorOffset));
         }
         /// <summary>
         /// Help Agilent.MicroArrayScanner.SubSysLib.LoaderClass.ConfigureTrajectory Method
         /// </summary>
         public override void ConfigureTrajectory(Config cfg)
         {
-            TrajectoryParams.MaxVelocity = cfg.GetDouble(Lxc.Loader.Trajectory_MaxVelocity.ByteCode);
-            TrajectoryParams.MaxAcceleration = cfg.GetDouble(Lxc.Loader.Trajectory_MaxAcceleration.ByteCode);
+            TrajectoryParams.MaxVelocity = cfg.GetDouble((int)Loader.TrajectoryParams.V);
+            TrajectoryParams.MaxAcceleration = cfg.GetDouble((int)Loader.TrajectoryParams.A);
 
-            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble(Lxc.Loader.TrajectoryHome_MaxVelocity.ByteCode);
-            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble(Lxc.Loader.TrajectoryHome_MaxAcceleration.ByteCode);
+            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble((int)Loader.TrajectoryHomeParams.VHome);
+            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble((int)Loader.TrajectoryHomeParams.AHome);
         }
         /// <summary>
         /// Help Agilent.MicroArrayScanner.SubSysLib.LoaderClass.Init Method
@@ -345,20 +345,20 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             CheckLock();
             // General parameters such as limits and resolutions are accepted only while the loader
             // is Uninitialized.
-            if (Mode != Loader.Modes.Unitialized)
+            if (Mode != Loader.Modes.ModeUninitialized)
             {
                 throw new ScannerException(0x03020709);
             }
             Command cmd = new Command(0x030211);
 
-            cmd.AddParameter(Lxc.Loader.StepResolution.ByteCode, (float)(GeneralParams.StepResolution));
-            cmd.AddParameter(Lxc.Loader.EncoderResolution.ByteCode, (float)(GeneralParams.EncoderResolution));
-            cmd.AddParameter(Lxc.Loader.LowMotionLimit.ByteCode, (float)(GeneralParams.LowMotionLimit));
-            cmd.AddParameter(Lxc.Loader.HighMotionLimit.ByteCode, (float)(GeneralParams.HighMotionLimit));
-            cmd.AddParameter(Lxc.Loader.HomeFlagPosition.ByteCode, (float)(GeneralParams.HomeFlagPosition));
-            cmd.AddParameter(Lxc.Loader.FollowingErrorTolerance.ByteCode, (float)(GeneralParams.FollowingErrorTolerance));
-            cmd.AddParameter(Lxc.Loader.FollowingErrorTimeConstant.ByteCode, (float)(GeneralParams.FollowingErrorTimeConstant));
-            cmd.AddParameter(Lxc.Loader.AlternateHomeFlagPosition.ByteCode, (float)(GeneralParams.AlternateHomeFlagPosition));
+            cmd.AddParameter((int)Loader.GeneralParams.StepResolution, (float)(GeneralParams.StepResolution));
+            cmd.AddParameter((int)Loader.GeneralParams.EncoderResolution, (float)(GeneralParams.EncoderResolution));
+            cmd.AddParameter((int)Loader.GeneralParams.LowMotionLimit, (float)(GeneralParams.LowMotionLimit));
+            cmd.AddParameter((int)Loader.GeneralParams.HighMotionLimit, (float)(GeneralParams.HighMotionLimit));
+            cmd.AddParameter((int)Loader.GeneralParams.HomeFlagPosition, (float)(GeneralParams.HomeFlagPosition));
+            cmd.AddParameter((int)Loader.GeneralParams.FollowingErrorTolerance, (float)(GeneralParams.FollowingErrorTolerance));
+            cmd.AddParameter((int)Loader.GeneralParams.FollowingErrorTimeConstant, (float)(GeneralParams.FollowingErrorTimeConstant));
+            cmd.AddParameter((int)Loader.GeneralParams.AlternateHomeFlagPosition, (float)(GeneralParams.AlternateHomeFlagPosition));
 
             m_CmdManager.Send(cmd);
         }
@@ -371,8 +371,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             CheckLock();
 
             Command cmd = new Command(0x030208);
-            cmd.AddParameter(Lxc.Loader.Trajectory_MaxVelocity.ByteCode, (float)(TrajectoryParams.MaxVelocity));
-            cmd.AddParameter(Lxc.Loader.Trajectory_MaxAcceleration.ByteCode, (float)(TrajectoryParams.MaxAcceleration));
+            cmd.AddParameter((int)Loader.TrajectoryParams.V, (float)(TrajectoryParams.MaxVelocity));
+            cmd.AddParameter((int)Loader.TrajectoryParams.A, (float)(TrajectoryParams.MaxAcceleration));
 
             m_CmdManager.Send(cmd);
         }
@@ -423,8 +423,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             CheckLock();
 
             Command cmd = new Command(0x030209);
-            cmd.AddParameter(Lxc.Loader.TrajectoryHome_MaxAcceleration.ByteCode, (float)(TrajectoryHomeParams.MaxAcceleration));
-            cmd.AddParameter(Lxc.Loader.TrajectoryHome_MaxVelocity.ByteCode, (float)(TrajectoryHomeParams.MaxVelocity));
+            cmd.AddParameter((int)Loader.TrajectoryHomeParams.AHome, (float)(TrajectoryHomeParams.MaxAcceleration));
+            cmd.AddParameter((int)Loader.TrajectoryHomeParams.VHome, (float)(TrajectoryHomeParams.MaxVelocity));
 
             m_CmdManager.Send(cmd);
         }
@@ -437,8 +437,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             CheckLock();
 
             Command cmd = new Command(0x03020A);
-            cmd.AddParameter(Lxc.Loader.TargetPosition.ByteCode, (float)(MoveParams.TargetPosition));
-            cmd.AddParameter(Lxc.Loader.MoveCompletionTolerance.ByteCode, (float)(MoveParams.MoveCompletionTolerance));
+            cmd.AddParameter((int)Loader.MoveParams.TargetPosition, (float)(MoveParams.TargetPosition));
+            cmd.AddParameter((int)Loader.MoveParams.MoveCompletionTolerance, (float)(MoveParams.MoveCompletionTolerance));
 
             m_CmdManager.Send(cmd);
         }
@@ -453,9 +453,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // This uses the same command code as SetMoveParams, but carries the sensor parameters
             // instead of the target position.
             Command cmd = new Command(0x03020A);
-            cmd.AddParameter(Lxc.Loader.SensorByteCode.ByteCode, (int)(MoveParams.SensorByteCode));
-            cmd.AddParameter(Lxc.Loader.SensorDirection.ByteCode, MoveParams.SensorDirection);
-            cmd.AddParameter(Lxc.Loader.SensorState.ByteCode, MoveParams.SensorState);
+            cmd.AddParameter((int)Loader.MoveParams.SensorByteCode, (int)(MoveParams.SensorByteCode));
+            cmd.AddParameter((int)Loader.MoveParams.SensorDirection, MoveParams.SensorDirection);
+            cmd.AddParameter((int)Loader.MoveParams.SensorState, MoveParams.SensorState);
 
             m_CmdManager.Send(cmd);
         }
@@ -482,7 +482,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             MoveParams.SensorState = (state) ? 1 : 0;
             SetMoveToSensorParams();
 
-            ChangeMode(Loader.Modes.MoveToSensor);
+            ChangeMode(Loader.Modes.ModeMoveToSensor);
             WaitOnSensor(sensor, state);
         }
 
@@ -500,16 +500,16 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 switch (sensor)
                 {
-                    case (Loader.LoaderSensors.InCassette):
+                    case (Loader.LoaderSensors.InCassetteSensor):
                         loopSensor = (state != LoadSensorInCassette);
                         break;
-                    case (Loader.LoaderSensors.Loaded):
+                    case (Loader.LoaderSensors.LoadCompleteSensor):
                         loopSensor = (state != LoadSensorLoaded);
                         break;
-                    case (Loader.LoaderSensors.Park):
+                    case (Loader.LoaderSensors.LoaderParkSensor):
                         loopSensor = (state != LoadSensorPark);
                         break;
-                    case (Loader.LoaderSensors.Eject):
+                    case (Loader.LoaderSensors.ReadyToEjectSensor):
                         loopSensor = (state != LoadSensorEject);
                         break;
                 }
@@ -535,7 +535,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // loader move timeout. The modeless and sensor waits take the longer of the two.
             var timeOut = new HWTimeOut(Math.Min(2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryParams.MaxVelocity, m_ScannerTimeOut.LoaderMove), 0x03020702);
             Logger.Instance.Log(0x03020D01, (MoveParams.TargetPosition * 1000));
-            ChangeMode(Loader.Modes.ClosedLoop);
+            ChangeMode(Loader.Modes.ModeMove);
             bool doorNotClosed = false;
             // The loop ends once the controller reports Hold, which it reaches at the end of a
             // closed-loop move. Any mode other than ClosedLoop or Hold aborts with an exception.
@@ -547,16 +547,16 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 if (NeedCheckDoorPosition && !IsDoorSensorClosed && !doorNotClosed)
                 {
                     Logger.Instance.Log(0x03020D06, (CurrentPosition * 1000));
-                    ChangeMode(Loader.Modes.Hold);
+                    ChangeMode(Loader.Modes.ModeHold);
                     doorNotClosed = true;
                 }
                 m_StatusUpdEvt.WaitOne(200);
                 timeOut.CheckTimeOut();
-                if ((Mode != Loader.Modes.ClosedLoop) && (Mode != Loader.Modes.Hold))
+                if ((Mode != Loader.Modes.ModeMove) && (Mode != Loader.Modes.ModeHold))
                 {
                     throw new ScannerException(0x03020703, Mode);
                 }
-            } while (Mode != Loader.Modes.Hold);
+            } while (Mode != Loader.Modes.ModeHold);
             Logger.Instance.Log(0x03020D02);
             // The door error is raised only after the loader has reported Hold, so the caller is
             // never left with a loader still moving.
@@ -589,11 +589,11 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // The mode command is sent directly, bypassing CheckStateTransition, so this move does
             // not depend on the current Mode.
             var cmd = new Command(0x030201);
-            cmd.AddParameter(Lxc.Loader._Mode.ByteCode, (int)Lxc.AutoLoader.Loader.Modes.OpenLoopModeless);
+            cmd.AddParameter((int)Loader.Mode.Mode, (int)Lxc.AutoLoader.Loader.Modes.ModeOpenLoop);
             m_CmdManager.Send(cmd);
             // wait for move end
             var timeOut = new HWTimeOut(Math.Max(2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryParams.MaxVelocity, m_ScannerTimeOut.LoaderMove), 0x03020702);
-            ChangeMode(Loader.Modes.ClosedLoop);
+            ChangeMode(Loader.Modes.ModeMove);
             // The move counts as complete within 0.0002, which is 0.2 mm. The loader is then left
             // Uninitialized.
             while (Math.Abs(MoveParams.TargetPosition - CurrentPosition) > 0.0002)
@@ -601,7 +601,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 m_StatusUpdEvt.WaitOne(200);
                 timeOut.CheckTimeOut();
             }
-            ChangeMode(Loader.Modes.Unitialized);
+            ChangeMode(Loader.Modes.ModeUninitialized);
         }
 
         /// <summary>
@@ -627,7 +627,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             Logger.Instance.Log(0x03020D04);
 
-            ChangeMode(Loader.Modes.Home);
+            ChangeMode(Loader.Modes.ModeHome);
             bool doorNotClosed = false;
             // Homing ends when the controller reports OpenLoopModeless. While the door is open,
             // status is polled every 200 ms instead of every 1000 ms.
@@ -640,7 +640,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     if (!doorNotClosed)
                     {
                         Logger.Instance.Log(0x03020D07);
-                        ChangeMode(Loader.Modes.Unitialized);
+                        ChangeMode(Loader.Modes.ModeUninitialized);
                         doorNotClosed = true;
                     }
                     m_StatusUpdEvt.WaitOne(200);
@@ -652,9 +652,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 timeOut.CheckTimeOut();
                 // A mode other than Home or OpenLoopModeless is an error unless it is the
                 // Uninitialized mode caused by the door.
-                if ((Mode != Loader.Modes.Home) && (Mode != Loader.Modes.OpenLoopModeless))
+                if ((Mode != Loader.Modes.ModeHome) && (Mode != Loader.Modes.ModeOpenLoop))
                 {
-                    if (doorNotClosed && Mode == Loader.Modes.Unitialized)
+                    if (doorNotClosed && Mode == Loader.Modes.ModeUninitialized)
                     {
                         break;
                     }
@@ -663,7 +663,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                         throw new ScannerException(0x03020705, Mode);
                     }
                 }
-            } while (Mode != Loader.Modes.OpenLoopModeless);
+            } while (Mode != Loader.Modes.ModeOpenLoop);
             Logger.Instance.Log(0x03020D05);
             if (doorNotClosed)
             {
@@ -677,7 +677,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void Uninitialize()
         {
             CheckLock();
-            ChangeMode(Loader.Modes.Unitialized);
+            ChangeMode(Loader.Modes.ModeUninitialized);
         }
 
         /// <summary>
@@ -686,7 +686,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void Hold()
         {
             CheckLock();
-            ChangeMode(Loader.Modes.Hold);
+            ChangeMode(Loader.Modes.ModeHold);
         }
 
         /// <summary>
@@ -695,7 +695,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void OpenLoop()
         {
             CheckLock();
-            ChangeMode(Loader.Modes.OpenLoopModeless);
+            ChangeMode(Loader.Modes.ModeOpenLoop);
         }
 
         /// <summary>
@@ -738,28 +738,28 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             base.GetStatusUpdate();
             // Mode and the other status values are overwritten from each status update. Status
             // from the controller is the source of these values between commands.
-            Mode = (Loader.Modes)m_MyStatus.GetIntValue(Lxc.Loader._Mode.ByteCode);
-            CurrentPosition = m_MyStatus.GetFloatValue(Lxc.Loader.CurrentPosition.ByteCode);
-            EncoderPosition = m_MyStatus.GetFloatValue(Lxc.Loader.EncoderPosition.ByteCode);
-            MaxFollowingError = m_MyStatus.GetFloatValue(Lxc.Loader.MaxFollowingError.ByteCode);
-            DSPExecError = (Loader.DSPExecErrorCodes)m_MyStatus.GetIntValue(Lxc.Motion.DSPExecError.ByteCode);
+            Mode = (Loader.Modes)m_MyStatus.GetIntValue((int)Loader.Mode.Mode);
+            CurrentPosition = m_MyStatus.GetFloatValue((int)Loader.MoveParams.CurrentPosition);
+            EncoderPosition = m_MyStatus.GetFloatValue((int)Loader.MoveParams.EncoderPosition);
+            MaxFollowingError = m_MyStatus.GetFloatValue((int)Loader.Monitors.MaxFollowingError);
+            DSPExecError = (Loader.DSPExecErrorCodes)m_MyStatus.GetIntValue((int)Loader.DSPExecErrors.LastErrorCode);
 
             // The four loader sensors share one status word, read once under the Eject code. Each
             // sensor is then picked by its own high bit position.
-            int bitPos = m_Lex[(int)Loader.LoaderSensors.Eject].Attr.HighBitPos;
-            uint byteval = m_MyStatus.GetUInt32Value((int)Loader.LoaderSensors.Eject);
+            int bitPos = m_Lex[(int)Loader.LoaderSensors.ReadyToEjectSensor].Attr.HighBitPos;
+            uint byteval = m_MyStatus.GetUInt32Value((int)Loader.LoaderSensors.ReadyToEjectSensor);
             LoadSensorEject = Status.GetBit(byteval, bitPos);
-            bitPos = m_Lex[(int)Loader.LoaderSensors.Loaded].Attr.HighBitPos;
+            bitPos = m_Lex[(int)Loader.LoaderSensors.LoadCompleteSensor].Attr.HighBitPos;
             LoadSensorLoaded = Status.GetBit(byteval, bitPos);
-            bitPos = m_Lex[(int)Loader.LoaderSensors.Park].Attr.HighBitPos;
+            bitPos = m_Lex[(int)Loader.LoaderSensors.LoaderParkSensor].Attr.HighBitPos;
             LoadSensorPark = Status.GetBit(byteval, bitPos);
-            bitPos = m_Lex[(int)Loader.LoaderSensors.InCassette].Attr.HighBitPos;
+            bitPos = m_Lex[(int)Loader.LoaderSensors.InCassetteSensor].Attr.HighBitPos;
             LoadSensorInCassette = Status.GetBit(byteval, bitPos);
 
             // The door sensor is a separate word. Move and Home read its value through
             // IsDoorSensorClosed, but only when NeedCheckDoorPosition is set.
-            byteval = m_MyStatus.GetUInt32Value(Lxc.SnStage.StageDoorSensors.ByteCode);
-            bitPos = m_Lex[Lxc.SnStage.StageDoorSensors.ByteCode].Attr.HighBitPos;
+            byteval = m_MyStatus.GetUInt32Value((int)Loader.StageDoorSensors.DoorClosedSensor);
+            bitPos = m_Lex[(int)Loader.StageDoorSensors.DoorClosedSensor].Attr.HighBitPos;
             IsDoorSensorClosed = Status.GetBit(byteval, bitPos);
         }
 
@@ -780,41 +780,41 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 // Uninitialized is always allowed. It is also the only transition that sets Mode
                 // locally at once, rather than waiting for the next status update.
-                case (Loader.Modes.Unitialized):
-                    Mode = Loader.Modes.Unitialized;
+                case (Loader.Modes.ModeUninitialized):
+                    Mode = Loader.Modes.ModeUninitialized;
                     break;
                 // Open loop is entered only from Hold or from open loop itself.
-                case (Loader.Modes.OpenLoopModeless):
-                    if ((Mode != Loader.Modes.Hold) && (Mode != Loader.Modes.OpenLoopModeless))
+                case (Loader.Modes.ModeOpenLoop):
+                    if ((Mode != Loader.Modes.ModeHold) && (Mode != Loader.Modes.ModeOpenLoop))
                     {
                         valid = false;
                     }
                     break;
                 // Hold is refused from Uninitialized and from Home.
-                case (Loader.Modes.Hold):
-                    if ((Mode == Loader.Modes.Unitialized) || (Mode == Loader.Modes.Home))
+                case (Loader.Modes.ModeHold):
+                    if ((Mode == Loader.Modes.ModeUninitialized) || (Mode == Loader.Modes.ModeHome))
                     {
                         valid = false;
                     }
                     break;
                 // Homing may start from Uninitialized, OpenLoopModeless or Hold.
-                case (Loader.Modes.Home):
-                    if ((Mode != Loader.Modes.Unitialized) && (Mode != Loader.Modes.OpenLoopModeless) && (Mode != Loader.Modes.Hold))
+                case (Loader.Modes.ModeHome):
+                    if ((Mode != Loader.Modes.ModeUninitialized) && (Mode != Loader.Modes.ModeOpenLoop) && (Mode != Loader.Modes.ModeHold))
                     {
                         valid = false;
                     }
                     break;
                 // A closed-loop move may start only from Hold, so the loader must be holding
                 // before Move is called.
-                case (Loader.Modes.ClosedLoop):
-                    if ((Mode != Loader.Modes.Hold))
+                case (Loader.Modes.ModeMove):
+                    if ((Mode != Loader.Modes.ModeHold))
                     {
                         valid = false;
                     }
                     break;
 
                 // MoveToSensor is accepted from any mode.
-                case (Loader.Modes.MoveToSensor):
+                case (Loader.Modes.ModeMoveToSensor):
                     break;
                 default:
                     break;
@@ -837,7 +837,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             Logger.Instance.Log(0x03020D03, m_Lex[((int)newMode)].ParamName);
             Command cmd = new Command(0x030201);
 
-            cmd.AddParameter(Lxc.Loader._Mode.ByteCode, ((int)(newMode)));
+            cmd.AddParameter((int)Loader.Mode.Mode, ((int)(newMode)));
 
             m_CmdManager.Send(cmd);
         }
@@ -878,7 +878,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         [ScannerMethod(LogMsgBuilder = true)]
         public static void BuildLogMsgs()
         {
-            LogMsg.LogScope lvlScope = LogMsg.LogScope.Hardware;
+            LogMsg.LogScope lvlScope = LogMsg.LogScope.Subsystem;
             LogMsg.LogLevel lvlDebug = LogMsg.LogLevel.Debug;
 
             Msgs.Add(new LogMsg(lvlDebug, lvlScope, 0x03020D01, "Begin loader move to target position '{0:F2}' mm."));

@@ -68,7 +68,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     /// <returns></returns>
     protected sealed override SSC GetClass()
     {
-      return Lexicon.SSC.MotionStage;
+      return SSC.SSCMotor;
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using Agilent.MicroArrayScanner.UtilLib;
+using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 
 namespace Agilent.MicroArrayScanner.SubSysLib
 {

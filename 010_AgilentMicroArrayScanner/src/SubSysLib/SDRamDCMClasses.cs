@@ -132,7 +132,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         // return the id of this class -- used for acquiring subsys lock.
         public override SS GetID()
         {
-            return SS.FLATSTAGE;
+            return SS.SSSDRamDCM;
         }
         /// <summary>
         /// This method performs the calibration - run PRBS pattern in SDRam at minimum, than offset

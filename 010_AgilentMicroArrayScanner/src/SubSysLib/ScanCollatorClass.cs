@@ -10,6 +10,7 @@ using System.Drawing;
 using Agilent.MicroArrayScanner.DataProcLib;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.UtilLib;
+using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 
 #endregion
 
@@ -91,7 +92,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     /// <returns></returns>
     public override Lexicon.SS GetID()
     {
-      return Lexicon.SS.ScanCollatorC;
+      return Lexicon.SS.SSScanCollator;
     }
 
     /// <summary>
@@ -101,9 +102,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     public override void Configure(Config cfg)
     {
       this.SCollatorParams.Configure(cfg);
-      this.m_StoreDataToDisk = cfg.GetBool(Lexicon.Host.ScollatorC.StoreDataToDisk);
-      this.m_ReadDataFromDisk = cfg.GetBool(Lexicon.Host.ScollatorC.ReadDataFromDisk);
-      this.m_MaxAFHoldPercent = cfg.GetDouble(Lexicon.Host.ScollatorC.MaxAFHoldPercent);
+      this.m_StoreDataToDisk = cfg.GetBool((int)Lexicon.DataCollection.LineDataProcessor.Params.StoreDataToDisk);
+      this.m_ReadDataFromDisk = cfg.GetBool((int)Lexicon.DataCollection.LineDataProcessor.Params.ReadDataFromDisk);
+      this.m_MaxAFHoldPercent = cfg.GetDouble((int)Lexicon.DataCollection.ScanCollator.ScanCollationConfig.MaxAFHoldPercent);
       // Storing and replaying parameters are exclusive; if both are set, neither is used.
       if (m_ReadDataFromDisk == true && m_StoreDataToDisk == true)
       {
@@ -143,33 +144,33 @@ namespace Agilent.MicroArrayScanner.SubSysLib
       //By subtracting from 1 multiplying * 100 we can get the current Autofocus value.
       SCollatorParams.PercentAutoFocusHold = (1 - scan.PercentAutoFocusHold) * 100;
 
-      if (SCollatorParams.SplitImage == Lexicon.Host.ScanConfig.BoolExtType.kTrue)
+      if (SCollatorParams.SplitImage == Lexicon.Host.ScanConfig.BoolExtType.True)
       {
         scan.UnLockOutputFileNameSecond();
       }
 
       // Flip versus no flip combined with scan direction picks one of four orientations;
       // IncrementDirection 1 is left, any other value is treated as right.
-      if (scan.ScanProtocol.ImageTransform == Lexicon.Host.ScanConfig.ImageTransform.kTransFlip)
+      if (scan.ScanProtocol.ImageTransform == Lexicon.Host.ScanConfig.TransformType.TFInvert)
       {
         if (scan.ScanProtocol.IncrementDirection == 1) //Left
         {
-          this.SCollatorParams.Transform = Lexicon.Host.ScanConfig.TransformType.kRotate180Left;
+          this.SCollatorParams.Transform = Lexicon.Host.ScanConfig.TransformType.TFInvert;
         }
         else //Right
         {
-          this.SCollatorParams.Transform = Lexicon.Host.ScanConfig.TransformType.kRotate180Right;
+          this.SCollatorParams.Transform = Lexicon.Host.ScanConfig.TransformType.TFFlipY;
         }
       }
       else 
       {
         if (scan.ScanProtocol.IncrementDirection == 1)//Left
         {
-          this.SCollatorParams.Transform = Lexicon.Host.ScanConfig.TransformType.kNoTransform;
+          this.SCollatorParams.Transform = Lexicon.Host.ScanConfig.TransformType.TFNone;
         }
         else //Right
         {
-          this.SCollatorParams.Transform = Lexicon.Host.ScanConfig.TransformType.kHorizFlip;
+          this.SCollatorParams.Transform = Lexicon.Host.ScanConfig.TransformType.TFFlipX;
         }
       }   
     
@@ -227,10 +228,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         ScanDocument pRedImage = null;
         ScanDocument pGreenImage = null;
 
-        if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kRed || SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kBoth)
+        if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.Red || SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.RedGreen)
         {
           pRedImage = new Agilent.MicroArrayScanner.DataProcLib.ScanDocument(SCollatorParams.RedChannelFileName);
-          Logger.Instance.Log(Lexicon.SS_ScanCollatorC.RedChannelFileOpened, SCollatorParams.RedChannelFileName);
+          Logger.Instance.Log((int)Lexicon.DataCollection.ScanCollator.Info.RedChannelFileOpened, SCollatorParams.RedChannelFileName);
           //Copy Calibrated values from Input image to Output Image for (Red)
           pRedImage.ImageHeader.CalibratedLaserValues[0] = SCollatorParams.CalibratedPowerRed;
           pRedImage.ImageHeader.CalibratedLaserValues[1] = SCollatorParams.CalibratedPowerGreen;
@@ -238,10 +239,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           pRedImage.ImageHeader.CalibrationErrorStatus[1] = SCollatorParams.GreenPMTCalibError;
         }
 
-        if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kGreen || SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kBoth)
+        if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.Green || SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.RedGreen)
         {
           pGreenImage = new Agilent.MicroArrayScanner.DataProcLib.ScanDocument(SCollatorParams.GreenChannelFileName);
-          Logger.Instance.Log(Lexicon.SS_ScanCollatorC.GreenChannelFileOpened, SCollatorParams.GreenChannelFileName);
+          Logger.Instance.Log((int)Lexicon.DataCollection.ScanCollator.Info.GreenChannelFileOpened, SCollatorParams.GreenChannelFileName);
           //Copy Calibrated values from Input image to Output Image for (Green)
           pGreenImage.ImageHeader.CalibratedLaserValues[0] = SCollatorParams.CalibratedPowerRed;
           pGreenImage.ImageHeader.CalibratedLaserValues[1] = SCollatorParams.CalibratedPowerGreen;
@@ -253,12 +254,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         TransformImage xform = new TransformImage(SCollatorParams.Transform, SCollatorParams.CollationCacheSize);
         TransformImage xformGreen = null;
 
-        if (SCollatorParams.SplitImage == Lexicon.Host.ScanConfig.BoolExtType.kTrue)
+        if (SCollatorParams.SplitImage == Lexicon.Host.ScanConfig.BoolExtType.True)
         {
           xformGreen = new TransformImage(SCollatorParams.Transform, SCollatorParams.CollationCacheSize);
 
         }
-        Logger.Instance.Log(Lexicon.SS_ScanCollatorC.TransformAppliedToScan, SCollatorParams.Transform);
+        Logger.Instance.Log((int)Lexicon.DataCollection.ScanCollator.Info.TransformAppliedToScan, SCollatorParams.Transform);
         uint topLeftY = 0, topLeftX = 0;           
           
         // Use the Scan Region from the protocol rather than that passed in the stim file
@@ -279,14 +280,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 
         // Adjust the number of scan lines based on res
-        if (SCollatorParams.ResType == Lexicon.Host.ScanConfig.ImageResType.kHiRes)
+        if (SCollatorParams.ResType == Lexicon.Host.ScanConfig.ScanResPassType.Res10um)
         {
           // High resolution halves both dimensions, e.g. 2000 lines become 1000.
           fScanLines = fScanLines / 2.00;
           fPixelsPerLine = fPixelsPerLine / 2.00;
         }
 
-        if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kRed)
+        if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.Red)
         {
  
           pRedImage.ImageHeader.Make = SCollatorParams.Make;
@@ -303,7 +304,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           pRedImage.ImageHeader.PercentAutoFocusHold = SCollatorParams.PercentAutoFocusHold;
 
           //C Resource system keeps TIFF compression as false by default 
-          if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.kTrue)
+          if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.True)
           {
               pRedImage.ImageHeader.CompressTiff = true;
           }
@@ -313,7 +314,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           xform.InitializeScan(SCollatorParams.CollatedFileName, pRedImage.ImageHeader, pRedImage.ImageHeader.Channels[(uint)ScanChannelNumber.eCH1]);
           
         }
-        else if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kGreen)
+        else if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.Green)
         {         
           pGreenImage.ImageHeader.Make = SCollatorParams.Make;
           pGreenImage.ImageHeader.Model = SCollatorParams.Model;
@@ -328,7 +329,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           pGreenImage.ImageHeader.PercentAutoFocusHold = SCollatorParams.PercentAutoFocusHold;
 
           //C Resource system keeps TIFF compression as false by default 
-          if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.kTrue)
+          if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.True)
           {
               pGreenImage.ImageHeader.CompressTiff =true ;
           }
@@ -338,9 +339,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           // Initialization will automatically include channels from that image.
           xform.InitializeScan(SCollatorParams.CollatedFileName, pGreenImage.ImageHeader, pGreenImage.ImageHeader.Channels[(uint)ScanChannelNumber.eCH1]);
         }
-        else if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kBoth)
+        else if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.RedGreen)
         {
-          if (SCollatorParams.SplitImage == Lexicon.Host.ScanConfig.BoolExtType.kTrue)
+          if (SCollatorParams.SplitImage == Lexicon.Host.ScanConfig.BoolExtType.True)
           {
             //First Transform Green data
             pGreenImage.ImageHeader.Make = SCollatorParams.Make;
@@ -359,7 +360,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             pGreenImage.ImageHeader.NumberOfFiles = 2;
 
             //C Resource system keeps TIFF compression as false by default 
-            if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.kTrue)
+            if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.True)
             {
                 pGreenImage.ImageHeader.CompressTiff = true;
             }
@@ -381,7 +382,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             pRedImage.ImageHeader.NumberOfFiles = 2;
 
             //C Resource system keeps TIFF compression as false by default 
-            if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.kTrue)
+            if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.True)
             {
                 pRedImage.ImageHeader.CompressTiff = true;
             }
@@ -403,7 +404,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           pRedImage.ImageHeader.PercentAutoFocusHold = SCollatorParams.PercentAutoFocusHold;
 
           //C Resource system uses TIFF compression as false by default 
-          if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.kTrue)
+          if (SCollatorParams.CompressTiff == Lexicon.Host.ScanConfig.BoolExtType.True)
           {
               pRedImage.ImageHeader.CompressTiff = true;
           }
@@ -421,13 +422,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         //Transform non-zero input.... (leave the padded zeros)
 
-        if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kRed)
+        if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.Red)
         {
           // Pass 0 writes the main image. Big TIFFs and resolutions under 5 get a second pass into
           // output channel 1 from the same input channel.
           xform.TransformWithImage(0, pRedImage, 0);
 
-          if ((xform.OutputScan.ImageHeader.ScanTIFFType == Lexicon.DataProc.TIFFType.kTypeBig) ||
+          if ((xform.OutputScan.ImageHeader.ScanTIFFType == Lexicon.Host.ScanConfig.TiffDynamicRangeType.Tiff20bits) ||
               (xform.OutputScan.ImageHeader.ResolutionX < 5))
           {
             xform.TransformWithImage(1, pRedImage, 0);
@@ -436,11 +437,11 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           pRedImage.Close();
           xform.Close();
         }
-        else if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kGreen)
+        else if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.Green)
         {
           xform.TransformWithImage(0, pGreenImage, 0);
 
-          if ((xform.OutputScan.ImageHeader.ScanTIFFType == Lexicon.DataProc.TIFFType.kTypeBig) ||
+          if ((xform.OutputScan.ImageHeader.ScanTIFFType == Lexicon.Host.ScanConfig.TiffDynamicRangeType.Tiff20bits) ||
               (xform.OutputScan.ImageHeader.ResolutionX < 5))
           {
             xform.TransformWithImage(1, pGreenImage, 0);
@@ -449,13 +450,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           pGreenImage.Close();
           xform.Close();
         }
-        else if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.kBoth)
+        else if (SCollatorParams.ChannelsToScan == Lexicon.Host.ScanConfig.DyeChannelType.RedGreen)
         {
-          if (SCollatorParams.SplitImage == Lexicon.Host.ScanConfig.BoolExtType.kTrue)
+          if (SCollatorParams.SplitImage == Lexicon.Host.ScanConfig.BoolExtType.True)
           {
             xform.TransformWithImage(0, pRedImage, 0);
 
-            if ((xform.OutputScan.ImageHeader.ScanTIFFType == Lexicon.DataProc.TIFFType.kTypeBig) ||
+            if ((xform.OutputScan.ImageHeader.ScanTIFFType == Lexicon.Host.ScanConfig.TiffDynamicRangeType.Tiff20bits) ||
                 (xform.OutputScan.ImageHeader.ResolutionX < 5))
             {
               xform.TransformWithImage(1, pRedImage, 0);
@@ -467,7 +468,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             xform.Close();
             xformGreen.TransformWithImage(0, pGreenImage, 0);
 
-            if ((xformGreen.OutputScan.ImageHeader.ScanTIFFType == Lexicon.DataProc.TIFFType.kTypeBig) ||
+            if ((xformGreen.OutputScan.ImageHeader.ScanTIFFType == Lexicon.Host.ScanConfig.TiffDynamicRangeType.Tiff20bits) ||
                 (xformGreen.OutputScan.ImageHeader.ResolutionX < 5))
             {
               xformGreen.TransformWithImage(1, pGreenImage, 0);
@@ -481,7 +482,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             xform.TransformWithImage(0, pRedImage, 0);
             xform.TransformWithImage(1, pGreenImage, 0);
 
-            if ((xform.OutputScan.ImageHeader.ScanTIFFType == Lexicon.DataProc.TIFFType.kTypeBig) ||
+            if ((xform.OutputScan.ImageHeader.ScanTIFFType == Lexicon.Host.ScanConfig.TiffDynamicRangeType.Tiff20bits) ||
                 (xform.OutputScan.ImageHeader.ResolutionX < 5))
             {
               // Dual-channel big outputs use slots 2 and 3 for the second pass, after red in 0 and
@@ -500,14 +501,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
           throw new ScannerException("Invalid DyeChannel Value.");
         }
 
-        Logger.Instance.Log(Lexicon.SS_ScanCollatorC.TransformComplete, SCollatorParams.CollatedFileName);
+        Logger.Instance.Log((int)Lexicon.DataCollection.ScanCollator.Info.TransformComplete, SCollatorParams.CollatedFileName);
         PerformFinalization();
       }
       catch (Exception e)
       {
         // Every failure, including the invalid-channel case, reaches callers wrapped as the
         // generic collation error. Input files are not deleted on failure.
-        throw new ScannerException(Lexicon.SS_ScanCollatorC.UnknownCollationError, e);
+        throw new ScannerException((int)Lexicon.DataCollection.ScanCollator.Errs.UnknownError, e);
       }
     }
 
@@ -853,7 +854,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         GetCrossSectionData(strFilename, startRow, endRow, startCol, endCol, eRowColumn, eEvenOdd, ref xData, ref yData);
         string[] legend = new string[] { "Intensity", "Channel1", "Channel2" };
-        Stats.Plot(xData, yData, Path.GetDirectoryName(strFilename) + "\\" + Path.GetFileNameWithoutExtension(strFilename) + (eRowColumn == CrossSectionType.eRow ? "_Row" : "_Column"), eRowColumn == CrossSectionType.eRow ? "Row" : "Column", "Intensity", legend, false);
+        Stats.Plot(xData, yData, Path.GetDirectoryName(strFilename) + "\\" + Path.GetFileNameWithoutExtension(strFilename) + (eRowColumn == CrossSectionType.eRow ? "_Row" : "_Column"), eRowColumn == CrossSectionType.eRow ? "Row" : "Column", "Intensity", legend, false, false);
     }
 
     public void GetCrossSectionDataForChannel(string strFilename, uint startRow, uint endRow, uint startCol, uint endCol, CrossSectionType eRowColumn, CrossSectionRows eEvenOdd, int nChannel, ref double[] data)
@@ -1115,14 +1116,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     [ScannerMethod(LogMsgBuilder = true)]
     public static void BuildLogMsgs()
     {
-      LogMsg.LogScope lPrivateScope = LogMsg.LogScope.eLocalTask;
-      LogMsg.LogLevel lLevel = LogMsg.LogLevel.eInternalError;
+      LogMsg.LogScope lPrivateScope = LogMsg.LogScope.Local;
+      LogMsg.LogLevel lLevel = LogMsg.LogLevel.Debug;
 
-      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, Lexicon.SS_ScanCollatorC.RedChannelFileOpened, "Opened red image file '{0}' for collation."));
-      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, Lexicon.SS_ScanCollatorC.GreenChannelFileOpened, "Opened green image file '{0}' for collation."));
-      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, Lexicon.SS_ScanCollatorC.TransformComplete, "Collation complete; saved intermediate file '{0}'."));
-      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, Lexicon.SS_ScanCollatorC.TransformAppliedToScan, "Applying transform '{0}'."));
-      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, Lexicon.SS_ScanCollatorC.UnknownCollationError, "Scan collation failed: Unknown error."));
+      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, (int)Lexicon.DataCollection.ScanCollator.Info.RedChannelFileOpened, "Opened red image file '{0}' for collation."));
+      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, (int)Lexicon.DataCollection.ScanCollator.Info.GreenChannelFileOpened, "Opened green image file '{0}' for collation."));
+      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, (int)Lexicon.DataCollection.ScanCollator.Info.TransformComplete, "Collation complete; saved intermediate file '{0}'."));
+      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, (int)Lexicon.DataCollection.ScanCollator.Info.TransformAppliedToScan, "Applying transform '{0}'."));
+      LogMsgs.Add(new LogMsg(lLevel, lPrivateScope, (int)Lexicon.DataCollection.ScanCollator.Errs.UnknownError, "Scan collation failed: Unknown error."));
     }
 
     /// <summary>
@@ -1154,4 +1155,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         }
     }
   }
+
+  /// <summary>
+  /// Index of a channel in a scan image header's Channels array.
+  /// </summary>
+  public enum ScanChannelNumber { eCH1 = 0, eCH2 = 1 };
 }

@@ -1,7 +1,6 @@
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-using Agilent.MicroArrayScanner.UtilLib.Product;
 
 
 namespace Agilent.MicroArrayScanner.SubSysLib
@@ -33,7 +32,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public override SS GetID()
         {
-            return SS.TOPOCHIP_SIM;
+            return SS.SSSimHostInterop;
         }
 
     }

@@ -4,7 +4,7 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.LogLib;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor;
+using SlowStage = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage;
 
 
 namespace Agilent.MicroArrayScanner.SubSysLib
@@ -30,7 +30,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         private SlowStage.Modes m_Mode;
         private SlowStage.SubStates m_SubState;
         private SSScanParamsClass m_ScanParams = new SSScanParamsClass();
-        private SlowStage.DSPExecErrorCodes m_DSPExecError = SlowStage.DSPExecErrorCodes.None;
+        private SlowStage.DSPExecErrorCodes m_DSPExecError = SlowStage.DSPExecErrorCodes.NoError;
 
         /// <summary>
         /// Scan parameters for the slow stage.  Values are sent to the subsystem at the start of each scan.
@@ -230,25 +230,25 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // Every key must be present in the configuration; m_IsConfigured is only set at the
             // end, so a failing read leaves the stage unable to change mode.
-            GeneralParams.StepResolution = cfg.GetDouble(InstLexicon.SS_SLOWSTEPSIZE);
-            GeneralParams.EncoderResolution = cfg.GetDouble(InstLexicon.SS_SLOWENCRES);
-            GeneralParams.LowMotionLimit = cfg.GetDouble(InstLexicon.SS_SLOWSOFTMINPOS);
-            GeneralParams.HighMotionLimit = cfg.GetDouble(InstLexicon.SS_SLOWSOFTMAXPOS);
-            GeneralParams.HomeFlagPosition = cfg.GetDouble(InstLexicon.SS_SLOWHOMEPOS);
-            GeneralParams.FollowingErrorTolerance = cfg.GetDouble(InstLexicon.SS_SLOWPOSERRTOL);
-            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble(InstLexicon.SS_SLOWPOSERRTIME);
-            GeneralParams.LoaderClear = cfg.GetDouble(InstLexicon.SS_LOADERCLEAR);
-            ScanParams.ScanBaseVelocity = cfg.GetDouble(InstLexicon.SS_SLOWSCANVELOBASE);
+            GeneralParams.StepResolution = cfg.GetDouble((int)SlowStage.GeneralParams.StepResolution);
+            GeneralParams.EncoderResolution = cfg.GetDouble((int)SlowStage.GeneralParams.EncoderResolution);
+            GeneralParams.LowMotionLimit = cfg.GetDouble((int)SlowStage.GeneralParams.LowMotionLimit);
+            GeneralParams.HighMotionLimit = cfg.GetDouble((int)SlowStage.GeneralParams.HighMotionLimit);
+            GeneralParams.HomeFlagPosition = cfg.GetDouble((int)SlowStage.GeneralParams.HomeFlagPosition);
+            GeneralParams.FollowingErrorTolerance = cfg.GetDouble((int)SlowStage.GeneralParams.FollowingErrorTolerance);
+            GeneralParams.FollowingErrorTimeConstant = cfg.GetDouble((int)SlowStage.GeneralParams.FollowingErrorTimeConstant);
+            GeneralParams.LoaderClear = cfg.GetDouble((int)SlowStage.Positions.CassetteClear);
+            ScanParams.ScanBaseVelocity = cfg.GetDouble((int)SlowStage.ScanModeParams.ScanBaseVelocity);
             ConfigureTrajectoryParams(cfg);
             ConfigureTrajectoryHomeParams(cfg);
-            MoveParams.MoveCompletionTolerance = cfg.GetDouble(InstLexicon.SS_SLOWAPCMOVETOL);
+            MoveParams.MoveCompletionTolerance = cfg.GetDouble((int)SlowStage.MoveParams.MoveCompletionTolerance);
             
             // Load the transport position values.
             m_Positions.Clear();
-            m_Positions.Add(InstLexicon.SS_SLOWLOADPOS, cfg.GetDouble(InstLexicon.SS_SLOWLOADPOS));
-            m_Positions.Add(InstLexicon.SS_LOADERCLEAR, cfg.GetDouble(InstLexicon.SS_LOADERCLEAR));
-            m_Positions.Add(InstLexicon.SS_SLOWPOS, cfg.GetDouble(InstLexicon.SS_SLOWPOS));
-            m_Positions.Add(InstLexicon.SS_SLOWENDPOS, cfg.GetDouble(InstLexicon.SS_SLOWENDPOS));
+            m_Positions.Add((int)SlowStage.Positions.CassetteLoad, cfg.GetDouble((int)SlowStage.Positions.CassetteLoad));
+            m_Positions.Add((int)SlowStage.Positions.CassetteClear, cfg.GetDouble((int)SlowStage.Positions.CassetteClear));
+            m_Positions.Add((int)SlowStage.Positions.Datum, cfg.GetDouble((int)SlowStage.Positions.Datum));
+            m_Positions.Add((int)SlowStage.Positions.FOVCenter, cfg.GetDouble((int)SlowStage.Positions.FOVCenter));
 
             // CheckStateTransition refuses every mode change until this flag is set.
             m_IsConfigured = true;
@@ -260,8 +260,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <param name="cfg">The configuration file</param>
         public override void  ConfigureTrajectoryParams(Config cfg)
         {
-            TrajectoryParams.MaxVelocity = cfg.GetDouble(InstLexicon.SS_SLOWTRMAXVEL);
-            TrajectoryParams.MaxAcceleration = cfg.GetDouble(InstLexicon.SS_SLOWTRMAXACCEL);
+            TrajectoryParams.MaxVelocity = cfg.GetDouble((int)SlowStage.TrajectoryParams.V);
+            TrajectoryParams.MaxAcceleration = cfg.GetDouble((int)SlowStage.TrajectoryParams.A);
         }
 
         /// <summary>
@@ -270,8 +270,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <param name="cfg">The configuration file</param>
         public override void  ConfigureTrajectoryHomeParams(Config cfg)
         {
-            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble(InstLexicon.SS_SLOWHMTRMAXVEL);
-            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble(InstLexicon.SS_SLOWHMTRMAXACCEL);
+            TrajectoryHomeParams.MaxVelocity = cfg.GetDouble((int)SlowStage.TrajectoryHomeParams.VHome);
+            TrajectoryHomeParams.MaxAcceleration = cfg.GetDouble((int)SlowStage.TrajectoryHomeParams.AHome);
         }
 
         /// <summary>
@@ -282,18 +282,18 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             CheckLock();
             // The instrument accepts general params only while uninitialized; in any other mode
             // this throws before anything is sent.
-            if (Mode != SlowStage.Modes.Uninitialized)
-                throw new ScannerException(ScannerExceptionCode.SS_GENPARAMS_NOTUNINIT, new object[] { });
+            if (Mode != SlowStage.Modes.ModeUninitialized)
+                throw new ScannerException((int)SlowStage.Errs.GeneralParamsSetWhenInitialized, new object[] { });
 
 
-            Command cmd = new Command(InstCmd.CMD_SSSLOWPROG6);
-            cmd.AddParameter(InstLexicon.SS_SLOWSTEPSIZE, (float)GeneralParams.StepResolution);
-            cmd.AddParameter(InstLexicon.SS_SLOWENCRES, (float)GeneralParams.EncoderResolution);
-            cmd.AddParameter(InstLexicon.SS_SLOWSOFTMINPOS, (float)GeneralParams.LowMotionLimit);
-            cmd.AddParameter(InstLexicon.SS_SLOWSOFTMAXPOS, (float)GeneralParams.HighMotionLimit);
-            cmd.AddParameter(InstLexicon.SS_SLOWHOMEPOS, (float)GeneralParams.HomeFlagPosition);
-            cmd.AddParameter(InstLexicon.SS_SLOWPOSERRTOL, (float)GeneralParams.FollowingErrorTolerance);
-            cmd.AddParameter(InstLexicon.SS_SLOWPOSERRTIME, (float)GeneralParams.FollowingErrorTimeConstant);
+            Command cmd = new Command((int)SlowStage.PC.PCGeneralParams);
+            cmd.AddParameter((int)SlowStage.GeneralParams.StepResolution, (float)GeneralParams.StepResolution);
+            cmd.AddParameter((int)SlowStage.GeneralParams.EncoderResolution, (float)GeneralParams.EncoderResolution);
+            cmd.AddParameter((int)SlowStage.GeneralParams.LowMotionLimit, (float)GeneralParams.LowMotionLimit);
+            cmd.AddParameter((int)SlowStage.GeneralParams.HighMotionLimit, (float)GeneralParams.HighMotionLimit);
+            cmd.AddParameter((int)SlowStage.GeneralParams.HomeFlagPosition, (float)GeneralParams.HomeFlagPosition);
+            cmd.AddParameter((int)SlowStage.GeneralParams.FollowingErrorTolerance, (float)GeneralParams.FollowingErrorTolerance);
+            cmd.AddParameter((int)SlowStage.GeneralParams.FollowingErrorTimeConstant, (float)GeneralParams.FollowingErrorTimeConstant);
             // The loader clear value goes out under a local parameter id instead of a lexicon id.
             cmd.AddParameter(SS_SLOWLOADERCLEARPARAM, (float)GeneralParams.LoaderClear);
 
@@ -320,9 +320,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void  SetTrajectoryParams()
         {
             CheckLock();
-            Command cmd = new Command(InstCmd.CMD_SSSLOWPROG_TRAJ);
-            cmd.AddParameter(InstLexicon.SS_SLOWTRMAXVEL, (float)TrajectoryParams.MaxVelocity);
-            cmd.AddParameter(InstLexicon.SS_SLOWTRMAXACCEL, (float)TrajectoryParams.MaxAcceleration);
+            Command cmd = new Command((int)SlowStage.PC.PCTrajectoryParams);
+            cmd.AddParameter((int)SlowStage.TrajectoryParams.V, (float)TrajectoryParams.MaxVelocity);
+            cmd.AddParameter((int)SlowStage.TrajectoryParams.A, (float)TrajectoryParams.MaxAcceleration);
             m_CmdManager.Send(cmd);
         }
 
@@ -332,9 +332,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void  SetTrajectoryHomeParams()
         {
             CheckLock();
-            Command cmd = new Command(InstCmd.CMD_SSSLOWPROG_HOME);
-            cmd.AddParameter(InstLexicon.SS_SLOWHMTRMAXACCEL, (float)TrajectoryHomeParams.MaxAcceleration);
-            cmd.AddParameter(InstLexicon.SS_SLOWHMTRMAXVEL, (float)TrajectoryHomeParams.MaxVelocity);
+            Command cmd = new Command((int)SlowStage.PC.PCTrajectoryHomeParams);
+            cmd.AddParameter((int)SlowStage.TrajectoryHomeParams.AHome, (float)TrajectoryHomeParams.MaxAcceleration);
+            cmd.AddParameter((int)SlowStage.TrajectoryHomeParams.VHome, (float)TrajectoryHomeParams.MaxVelocity);
             m_CmdManager.Send(cmd);
         }
 
@@ -344,9 +344,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void  SetMoveParams()
         {
             CheckLock();
-            Command cmd = new Command(InstCmd.CMD_SSSLOWPROG_MOVE);
-            cmd.AddParameter(InstLexicon.SS_SLOWAPCMOVETARG, (float)MoveParams.TargetPosition);
-            cmd.AddParameter(InstLexicon.SS_SLOWAPCMOVETOL, (float)MoveParams.MoveCompletionTolerance);
+            Command cmd = new Command((int)SlowStage.PC.PCMoveParams);
+            cmd.AddParameter((int)SlowStage.MoveParams.TargetPosition, (float)MoveParams.TargetPosition);
+            cmd.AddParameter((int)SlowStage.MoveParams.MoveCompletionTolerance, (float)MoveParams.MoveCompletionTolerance);
             m_CmdManager.Send(cmd);
         }
 
@@ -367,7 +367,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // edge than half the scan width, except for FLSH scans. Example: 1000 lines at a pixel
             // size of 5e-6 m give a half width of 0.0025 m, so a stage 3 mm from the edge
             // reverses.
-            if (Math.Abs(ScanParams.LowScanRegionEdge - m_CurrentPosition) > (slotInfo.ScanProtocol.NumScanLines * slotInfo.ScanProtocol.PixelSizeX / 2.0) && slotInfo.CurScanType != ScanType.FLSH)
+            if (Math.Abs(ScanParams.LowScanRegionEdge - m_CurrentPosition) > (slotInfo.ScanProtocol.NumScanLines * slotInfo.ScanProtocol.PixelSizeX / 2.0) && slotInfo.CurScanType != ScanType.SCANTYPE_DEPTHSCAN)
             {
                 slotInfo.ScanProtocol.IncrementDirection = -1;
                 
@@ -389,9 +389,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void  SetScanParams()
         {
             CheckLock();
-            Command cmd = new Command(InstCmd.CMD_SSSLOWPROG_SCAN);
-            cmd.AddParameter(InstLexicon.SS_SLOWINCDIST, (float)ScanParams.IncrementDistance);
-            cmd.AddParameter(InstLexicon.SS_SLOWSCANVELO, (float)ScanParams.ScanVelocity);
+            Command cmd = new Command((int)SlowStage.PC.PCScanParams);
+            cmd.AddParameter((int)SlowStage.ScanModeParams.IncrementDistance, (float)ScanParams.IncrementDistance);
+            cmd.AddParameter((int)SlowStage.ScanModeParams.ScanVelocity, (float)ScanParams.ScanVelocity);
             m_CmdManager.Send(cmd);
         }
 
@@ -401,10 +401,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public void SetMoveToSensorParams()
         {
             CheckLock();
-            Command cmd = new Command(InstCmd.CMD_SSSLOWPROG_MOVE);
-            cmd.AddParameter(InstLexicon.SS_SLOWSENSINPUT, (int)MoveParams.SensorByteCode);
-            cmd.AddParameter(InstLexicon.SS_SLOWSENSDIR, MoveParams.SensorDirection);
-            cmd.AddParameter(InstLexicon.SS_SLOWSENSSTATE, MoveParams.SensorState);
+            Command cmd = new Command((int)SlowStage.PC.PCMoveParams);
+            cmd.AddParameter((int)SlowStage.MoveParams.SensorByteCode, (int)MoveParams.SensorByteCode);
+            cmd.AddParameter((int)SlowStage.MoveParams.SensorDirection, MoveParams.SensorDirection);
+            cmd.AddParameter((int)SlowStage.MoveParams.SensorState, MoveParams.SensorState);
             m_CmdManager.Send(cmd);
         }
 
@@ -425,7 +425,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             SetMoveToSensorParams();
 
             // MoveToSensor is accepted from any configured mode by CheckStateTransition.
-            ChangeMode(SlowStage.Modes.MoveToSensor);
+            ChangeMode(SlowStage.Modes.ModeMoveToSensor);
             WaitOnSensor(sensor, state);
         }
 
@@ -438,7 +438,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // velocity, and never shorter than the configured loader-move timeout. Example: limits
             // 0.000 to 0.060 m at 0.02 m/s give 2 * 0.060 / 0.02 = 6 s, so a 10 s loader timeout
             // would be used instead.
-            HWTimeOut to = new HWTimeOut(Math.Max(2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryHomeParams.MaxVelocity, m_ScannerTimeOut.LoaderMove), ScannerExceptionCode.SS_MOVE_FAILED_TIMEOUT);
+            HWTimeOut to = new HWTimeOut(Math.Max(2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryHomeParams.MaxVelocity, m_ScannerTimeOut.LoaderMove), (int)SlowStage.Errs.MoveMethodTimedOut);
             
             bool retVal = true;
 
@@ -446,7 +446,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // the loop ends only when the timeout throws.
             while (retVal)
             {
-                if (sensor == SlowStage.SlowStageSensors.SENSOR_SLOWSTAGE_LOADER)
+                if (sensor == SlowStage.SlowStageSensors.SSSensorAtLoad)
                 {
                     retVal = (state != SlowStageSensorAtLoad);
                 }
@@ -461,7 +461,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public void FollowLoader()
         {
-            ChangeMode(SlowStage.Modes.FollowLoader);
+            ChangeMode(SlowStage.Modes.ModeFollowLoader);
         }
 
         /// <summary>
@@ -474,14 +474,14 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // an out-of-range target never puts the stage into Move. The value is logged in
             // millimetres.
             if (MoveParams.TargetPosition > GeneralParams.HighMotionLimit || MoveParams.TargetPosition < GeneralParams.LowMotionLimit)
-                throw new ScannerException(InstLog.SS_MOVE_FAILED_MOTIONLIMITS_INSTLOG, new object[] { MoveParams.TargetPosition * 1000 });
+                throw new ScannerException((int)SlowStage.Errs.TargetPositionOutsideLimits, new object[] { MoveParams.TargetPosition * 1000 });
 
             // Same rule as the sensor wait, but scaled by the normal trajectory velocity and
             // floored at the configured slow stage move timeout.
-            HWTimeOut to = new HWTimeOut(Math.Max(2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryParams.MaxVelocity, m_ScannerTimeOut.SSMove), ScannerExceptionCode.SS_MOVE_FAILED_TIMEOUT);
-            Logger.Instance.Log(InstLog.SS_MOVESTARTING_INSTLOG, new object[] { MoveParams.TargetPosition * 1000 });
+            HWTimeOut to = new HWTimeOut(Math.Max(2 * (GeneralParams.HighMotionLimit - GeneralParams.LowMotionLimit) / TrajectoryParams.MaxVelocity, m_ScannerTimeOut.SSMove), (int)SlowStage.Errs.MoveMethodTimedOut);
+            Logger.Instance.Log((int)SlowStage.Info.BeginMove, new object[] { MoveParams.TargetPosition * 1000 });
 
-            ChangeMode(SlowStage.Modes.Move);
+            ChangeMode(SlowStage.Modes.ModeMove);
             
             // The stage must pass through Move and land in ClosedLoop; any other mode seen on a
             // status update aborts the move. ClosedLoop is accepted inside the loop because the
@@ -492,11 +492,11 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 // rechecked at least once a second even when no update arrives.
                 m_StatusUpdEvt.WaitOne(1000);
                 to.CheckTimeOut();
-                if (Mode != SlowStage.Modes.Move && Mode != SlowStage.Modes.ClosedLoop)
-                    throw new ScannerException(ScannerExceptionCode.SS_MOVE_FAILED_MODECHANGE, new object[] { Mode });
-            } while (Mode != SlowStage.Modes.ClosedLoop);
+                if (Mode != SlowStage.Modes.ModeMove && Mode != SlowStage.Modes.ModeHold)
+                    throw new ScannerException((int)SlowStage.Errs.MoveUnexpectedModeChange, new object[] { Mode });
+            } while (Mode != SlowStage.Modes.ModeHold);
 
-            Logger.Instance.Log(InstLog.SS_MOVEENDED_INSTLOG, new object[] { });
+            Logger.Instance.Log((int)SlowStage.Info.EndMove, new object[] { });
         }
 
         /// <summary>
@@ -538,7 +538,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // The move ends in ClosedLoop, which is the only mode ClosedLoopScan may be entered
             // from.
             Move(ScanParams.LowScanRegionEdge);
-            ChangeMode(SlowStage.Modes.ClosedLoopScan);
+            ChangeMode(SlowStage.Modes.ModeScan);
         }
 
         /// <summary>
@@ -547,7 +547,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public void EndScan()
         {
             CheckLock();
-            ChangeMode(SlowStage.Modes.ClosedLoop);
+            ChangeMode(SlowStage.Modes.ModeHold);
         }
 
 
@@ -556,7 +556,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// </summary>
         public override void UpdateServiceConfigParams(Config cfg)
         {
-            cfg.SetDouble(InstLexicon.SS_SLOWENDPOS, this.Position(InstLexicon.SS_SLOWENDPOS));
+            cfg.SetDouble((int)SlowStage.Positions.FOVCenter, this.Position((int)SlowStage.Positions.FOVCenter));
         }
 
         /// <summary>
@@ -565,9 +565,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <param name="cfg">The configuration file</param>
         public void UpdateSSPositionParams(Config cfg)
         {
-            cfg.SetDouble(InstLexicon.SS_SLOWPOS, this.Position(InstLexicon.SS_SLOWPOS));
-            cfg.SetDouble(InstLexicon.SS_LOADERCLEAR, this.Position(InstLexicon.SS_LOADERCLEAR));
-            cfg.SetDouble(InstLexicon.SS_SLOWSOFTMINPOS, this.GeneralParams.LowMotionLimit);
+            cfg.SetDouble((int)SlowStage.Positions.Datum, this.Position((int)SlowStage.Positions.Datum));
+            cfg.SetDouble((int)SlowStage.Positions.CassetteClear, this.Position((int)SlowStage.Positions.CassetteClear));
+            cfg.SetDouble((int)SlowStage.GeneralParams.LowMotionLimit, this.GeneralParams.LowMotionLimit);
         }
 
         /// <summary>
@@ -576,10 +576,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void Home()
         {
             CheckLock();
-            HWTimeOut to = new HWTimeOut(m_ScannerTimeOut.SSHome, ScannerExceptionCode.SS_HOME_FAILED_TIMEOUT);
-            Logger.Instance.Log(InstLog.SS_HOMESTARTING_INSTLOG, new object[] { });
+            HWTimeOut to = new HWTimeOut(m_ScannerTimeOut.SSHome, (int)SlowStage.Errs.HomeMethodTimedOut);
+            Logger.Instance.Log((int)SlowStage.Info.BeginHome, new object[] { });
 
-            ChangeMode(SlowStage.Modes.Home);
+            ChangeMode(SlowStage.Modes.ModeHome);
             
             // Homing is complete when the instrument reports OpenLoop; no intermediate mode is
             // treated as a failure here, only the timeout.
@@ -587,9 +587,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 m_StatusUpdEvt.WaitOne(1000);
                 to.CheckTimeOut();
-            } while (Mode != SlowStage.Modes.OpenLoop);
+            } while (Mode != SlowStage.Modes.ModeOpenLoop);
 
-            Logger.Instance.Log(InstLog.SS_HOMEENDED_INSTLOG, new object[] { });
+            Logger.Instance.Log((int)SlowStage.Info.EndHome, new object[] { });
         }
 
         /// <summary>
@@ -598,7 +598,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void Uninitialize()
         {
             CheckLock();
-            ChangeMode(SlowStage.Modes.Uninitialized);
+            ChangeMode(SlowStage.Modes.ModeUninitialized);
         }
 
         /// <summary>
@@ -607,7 +607,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void Hold()
         {
             CheckLock();
-            ChangeMode(SlowStage.Modes.ClosedLoop);
+            ChangeMode(SlowStage.Modes.ModeHold);
         }
 
         /// <summary>
@@ -616,7 +616,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void OpenLoop()
         {
             CheckLock();
-            ChangeMode(SlowStage.Modes.OpenLoop);
+            ChangeMode(SlowStage.Modes.ModeOpenLoop);
         }
 
         /// <summary>
@@ -625,7 +625,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <returns>The subsystem id.</returns>
         public override SS GetID()
         {
-            return SS.SS_SLOW;
+            return SS.SSSlowStage;
         }
 
         /// <summary>
@@ -638,7 +638,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // Only the four ids loaded in Configure exist; any other id, or any id before
             // Configure, throws.
             if (!m_Positions.ContainsKey(byteCode))
-                throw new ScannerException(ScannerExceptionCode.SS_POSITION_NOT_CONFIGURED, new object[] { m_Lex[byteCode].FQName });
+                throw new ScannerException((int)SlowStage.Errs.UnknownPosition, new object[] { m_Lex[byteCode].FQName });
 
             return m_Positions[byteCode];
         }
@@ -652,7 +652,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             // SetPosition can update only positions that were loaded, never add new ones.
             if (!m_Positions.ContainsKey(byteCode))
-                throw new ScannerException(ScannerExceptionCode.SS_POSITION_NOT_CONFIGURED, new object[] { m_Lex[byteCode].FQName });
+                throw new ScannerException((int)SlowStage.Errs.UnknownPosition, new object[] { m_Lex[byteCode].FQName });
 
             m_Positions[byteCode] = position;
         }
@@ -701,41 +701,41 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
             // These setters each take the status lock separately, so a reader can see a mix of old
             // and new values during an update.
-            Mode = (SlowStage.Modes)m_MyStatus.GetIntValue(InstLexicon.SS_SLOWMODE);
-            SubState = (SlowStage.SubStates)m_MyStatus.GetIntValue(InstLexicon.SS_SLOWSUBSTATE);
-            CurrentPosition = m_MyStatus.GetFloatValue(InstLexicon.SS_SLOWPOSITION);
-            MotorPosition = m_MyStatus.GetFloatValue(InstLexicon.SS_SLOWMOTORPOS);
-            TargetPosition = m_MyStatus.GetFloatValue(InstLexicon.SS_SLOWAPCMOVETARG);
-            MaxFollowingError = m_MyStatus.GetFloatValue(InstLexicon.SS_SLOWMAXPOSERR);
+            Mode = (SlowStage.Modes)m_MyStatus.GetIntValue((int)SlowStage.Mode.Mode);
+            SubState = (SlowStage.SubStates)m_MyStatus.GetIntValue((int)SlowStage.SubState.SubState);
+            CurrentPosition = m_MyStatus.GetFloatValue((int)SlowStage.MoveParams.EncoderPosition);
+            MotorPosition = m_MyStatus.GetFloatValue((int)SlowStage.MoveParams.MotorCurrentPosition);
+            TargetPosition = m_MyStatus.GetFloatValue((int)SlowStage.MoveParams.TargetPosition);
+            MaxFollowingError = m_MyStatus.GetFloatValue((int)SlowStage.Monitors.MaxFollowingError);
 
-            MotionSystemFlags = m_MyStatus.GetUInt32Value(InstLexicon.SS_SLOWMOVEFLAGS);
+            MotionSystemFlags = m_MyStatus.GetUInt32Value((int)SlowStage.Monitors.BelowReferenceFlag);
             // The below-reference bit is read from the position given by the flags word's own
             // lexicon entry.
-            int hbp = m_Lex[InstLexicon.SS_SLOWMOVEFLAGS].Attr.HighBitPos;
+            int hbp = m_Lex[(int)SlowStage.Monitors.BelowReferenceFlag].Attr.HighBitPos;
             BelowReferenceFlag = Status.GetBit(MotionSystemFlags, hbp);
 
-            hbp = m_Lex[InstLexicon.SS_SLOWABOVELOW].Attr.HighBitPos;
+            hbp = m_Lex[(int)SlowStage.Monitors.AboveLowMotionLimit].Attr.HighBitPos;
             AboveLowMotionLimit = Status.GetBit(MotionSystemFlags, hbp);
 
-            hbp = m_Lex[InstLexicon.SS_SLOWBELOWHIGH].Attr.HighBitPos;
+            hbp = m_Lex[(int)SlowStage.Monitors.BelowHighMotionLimit].Attr.HighBitPos;
             BelowHighMotionLimit = Status.GetBit(MotionSystemFlags, hbp);
             
-            hbp = m_Lex[InstLexicon.SS_SLOWENCODERERR].Attr.HighBitPos;
+            hbp = m_Lex[(int)SlowStage.Monitors.SlowStageEncoderError].Attr.HighBitPos;
             SlowStageEncoderError = Status.GetBit(MotionSystemFlags, hbp);
 
             // Update the at load sensor state from the sensor input bits.
-            hbp = m_Lex[InstLexicon.SENSOR_SLOWSTAGE_LOADER].Attr.HighBitPos;
-            uint ioinputstate = m_MyStatus.GetUInt32Value(InstLexicon.SENSOR_SLOWSTAGE_LOADER);
+            hbp = m_Lex[(int)SlowStage.SlowStageSensors.SSSensorAtLoad].Attr.HighBitPos;
+            uint ioinputstate = m_MyStatus.GetUInt32Value((int)SlowStage.SlowStageSensors.SSSensorAtLoad);
 
             // The load and slide sensor bits are both taken from the single input word read under
             // the loader sensor id.
             SlowStageSensorAtLoad = Status.GetBit(ioinputstate, hbp);
 
             //get the home position sensor bit
-            hbp = m_Lex[InstLexicon.SENSOR_SLOWSTAGE_SLIDE].Attr.HighBitPos;
+            hbp = m_Lex[(int)SlowStage.SlowStageSensors.SSSensorSlideLocation].Attr.HighBitPos;
             SlowStageSensorSlidePosition = Status.GetBit(ioinputstate, hbp);
 
-            DSPExecError = (SlowStage.DSPExecErrorCodes)m_MyStatus.GetIntValue(InstLexicon.SS_SLOW_DSPEXECERROR);
+            DSPExecError = (SlowStage.DSPExecErrorCodes)m_MyStatus.GetIntValue((int)SlowStage.DSPExecErrors.LastErrorCode);
         }
 
         /// <summary>
@@ -747,57 +747,57 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             bool retVal = true;
             if (!m_IsConfigured)
             {
-                throw new ScannerException(ScannerExceptionCode.SS_MODECHANGE_NOTCON, new object[] { });
+                throw new ScannerException((int)SlowStage.Errs.ModeChangeWhenNotConfigured, new object[] { });
             }
             switch (newMode)
             {
-                case SlowStage.Modes.OpenLoop:
+                case SlowStage.Modes.ModeOpenLoop:
                     // OpenLoop may be entered only from ClosedLoop or OpenLoop itself.
-                    if (Mode != SlowStage.Modes.ClosedLoop && Mode != SlowStage.Modes.OpenLoop)
+                    if (Mode != SlowStage.Modes.ModeHold && Mode != SlowStage.Modes.ModeOpenLoop)
                     {
                         retVal = false;
                     }
                     break;
-                case SlowStage.Modes.ClosedLoop:
+                case SlowStage.Modes.ModeHold:
                     // ClosedLoop is refused while uninitialized or homing, so a hold during a home
                     // throws.
-                    if (Mode == SlowStage.Modes.Uninitialized || Mode == SlowStage.Modes.Home)
+                    if (Mode == SlowStage.Modes.ModeUninitialized || Mode == SlowStage.Modes.ModeHome)
                     {
                         retVal = false;
                     }
                     break;
-                case SlowStage.Modes.Home:
-                    if (Mode != SlowStage.Modes.Uninitialized && Mode != SlowStage.Modes.OpenLoop && Mode != SlowStage.Modes.ClosedLoop)
+                case SlowStage.Modes.ModeHome:
+                    if (Mode != SlowStage.Modes.ModeUninitialized && Mode != SlowStage.Modes.ModeOpenLoop && Mode != SlowStage.Modes.ModeHold)
                     {
                         retVal = false;
                     }
                     break;
-                case SlowStage.Modes.Move:
+                case SlowStage.Modes.ModeMove:
                     // Move and ClosedLoopScan both require the stage to be holding in ClosedLoop.
-                    if (Mode != SlowStage.Modes.ClosedLoop)
+                    if (Mode != SlowStage.Modes.ModeHold)
                     {
                         retVal = false;
                     }
                     break;
-                case SlowStage.Modes.ClosedLoopScan:
-                    if (Mode != SlowStage.Modes.ClosedLoop)
+                case SlowStage.Modes.ModeScan:
+                    if (Mode != SlowStage.Modes.ModeHold)
                     {
                         retVal = false;
                     }
                     break;
                 // Uninitialized, MoveToSensor and FollowLoader are allowed from any mode, and so
                 // is any mode not listed.
-                case SlowStage.Modes.Uninitialized:
+                case SlowStage.Modes.ModeUninitialized:
                     break;
-                case SlowStage.Modes.MoveToSensor:
+                case SlowStage.Modes.ModeMoveToSensor:
                     break;
-                case SlowStage.Modes.FollowLoader:
+                case SlowStage.Modes.ModeFollowLoader:
                     break;
                 default:
                     break;
             }
             if (!retVal)
-                throw new ScannerException(ScannerExceptionCode.SS_MODECHANGE_ILLEGAL, new object[] { Mode, newMode });
+                throw new ScannerException((int)SlowStage.Errs.IllegalModeChange, new object[] { Mode, newMode });
         }
 
         /// <summary>
@@ -808,9 +808,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         {
             CheckStateTransition(newMode);
             // The mode value itself is used as the lexicon id to look up the name that is logged.
-            Logger.Instance.Log(InstLog.SS_SETSLOWMODE_INSTLOG, new object[] { m_Lex[(int)newMode].ParamName });
-            Command cmd = new Command(InstCmd.CMD_SSSLOW_CONTROL);
-            cmd.AddParameter(InstLexicon.SS_SLOWMODE, (int)newMode);
+            Logger.Instance.Log((int)SlowStage.Info.ChangeMode, new object[] { m_Lex[(int)newMode].ParamName });
+            Command cmd = new Command((int)SlowStage.PC.PCMode);
+            cmd.AddParameter((int)SlowStage.Mode.Mode, (int)newMode);
             m_CmdManager.Send(cmd);
         }
 
@@ -823,7 +823,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             if (ScanParams.LowScanRegionEdge < LowMotionLimit || ScanParams.LowScanRegionEdge > HighMotionLimit)
             {
                 // Values are reported in millimetres and the increment in micrometres.
-                throw new ScannerException(ScannerExceptionCode.SS_SCANTRAJ_NA, new object[] {string.Format("Start scan point '{0:F4} mm' is outside the motion limits '{1:F4} mm - {2:F4} mm', NumScanLines '{3}',IncrementDistance '{4} um'",
+                throw new ScannerException((int)SlowStage.Errs.IllegalScanParams, new object[] {string.Format("Start scan point '{0:F4} mm' is outside the motion limits '{1:F4} mm - {2:F4} mm', NumScanLines '{3}',IncrementDistance '{4} um'",
                     ScanParams.LowScanRegionEdge * 1000, LowMotionLimit * 1000, HighMotionLimit * 1000, ScanParams.NumScanLines, ScanParams.IncrementDistance * 1e6)});
             }
             // The end point is the start plus NumScanLines times IncrementDistance; e.g. 0.010 m +
@@ -831,7 +831,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // an end below the start, which is why both limits are checked.
             if (ScanParams.LowScanRegionEdge + ScanParams.NumScanLines * ScanParams.IncrementDistance < LowMotionLimit || ScanParams.LowScanRegionEdge + ScanParams.NumScanLines * ScanParams.IncrementDistance > HighMotionLimit)
             {
-                throw new ScannerException(ScannerExceptionCode.SS_SCANTRAJ_NA, new object[] {string.Format("End scan point '{0:F4} mm' is outside the motion limits '{1:F4} mm - {2:F4} mm',Start scan point '{3:F4}',NumScanLines '{4}',IncrementDistance '{5} um'",
+                throw new ScannerException((int)SlowStage.Errs.IllegalScanParams, new object[] {string.Format("End scan point '{0:F4} mm' is outside the motion limits '{1:F4} mm - {2:F4} mm',Start scan point '{3:F4}',NumScanLines '{4}',IncrementDistance '{5} um'",
                     (ScanParams.LowScanRegionEdge + ScanParams.NumScanLines * ScanParams.IncrementDistance) * 1000, LowMotionLimit * 1000, HighMotionLimit * 1000,ScanParams.LowScanRegionEdge*1000 ,ScanParams.NumScanLines, ScanParams.IncrementDistance * 1e6)});
             }
         }
@@ -848,23 +848,23 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // the arguments passed at each call.
             LogMsg.LogScope scope = LogMsg.LogScope.Instrument;
             LogMsg.LogLevel lvl = LogMsg.LogLevel.Info;
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_MOVESTARTING_INSTLOG, "Begin slow stage move to target position '{0:F4}' mm."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_MOVEENDED_INSTLOG, "End slow stage move."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_SETSLOWMODE_INSTLOG, "Placing slow stage into mode '{0}'."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_HOMESTARTING_INSTLOG, "Begin slow stage home."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_HOMEENDED_INSTLOG, "End slow stage home."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Info.BeginMove, "Begin slow stage move to target position '{0:F4}' mm."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Info.EndMove, "End slow stage move."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Info.ChangeMode, "Placing slow stage into mode '{0}'."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Info.BeginHome, "Begin slow stage home."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Info.EndHome, "End slow stage home."));
 
             lvl = LogMsg.LogLevel.Error;
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_MOVE_FAILED_MOTIONLIMITS_INSTLOG, "Slow stage move failed: Target position {0:F4} mm is outside motion limits."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_MOVE_FAILED_TIMEOUT_INSTLOG, "Slow stage move failed: Method timed out."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_MOVE_FAILED_MODECHANGE_INSTLOG, "Slow stage move failed: Mode unexpectedly changed to '{0}'."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_HOME_FAILED_TIMEOUT_INSTLOG, "Slow stage home failed: Method timed out."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_HOME_FAILED_MODECHANGE_INSTLOG, "Slow stage home failed: Mode unexpectedly changed to '{0}'."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_SCANTRAJ_NA_INSTLOG, "Scan trajectory cannot be executed: '{0}'."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_MODECHANGE_NOTCONFIG_INSTLOG, "Illegal slow stage mode change: Stage is not configured."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_MODECHANGE_ILLEGAL_INSTLOG, "Illegal slow stage mode change: Current mode '{0}'; requested mode '{1}'."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_GENPARAM_NOTUNINIT_INSTLOG, "Cannot set general params: Mode != ModeUnitialized."));
-            LogMsgs.Add(new LogMsg(lvl, scope, InstLog.SS_POSITION_NOT_CONFIGURED_INSTLOG, "Error retrieving position: '{0}' was not loaded from the configuration file."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.TargetPositionOutsideLimits, "Slow stage move failed: Target position {0:F4} mm is outside motion limits."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.MoveMethodTimedOut, "Slow stage move failed: Method timed out."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.MoveUnexpectedModeChange, "Slow stage move failed: Mode unexpectedly changed to '{0}'."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.HomeMethodTimedOut, "Slow stage home failed: Method timed out."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.HomeUnexpectedModeChange, "Slow stage home failed: Mode unexpectedly changed to '{0}'."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.IllegalScanParams, "Scan trajectory cannot be executed: '{0}'."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.ModeChangeWhenNotConfigured, "Illegal slow stage mode change: Stage is not configured."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.IllegalModeChange, "Illegal slow stage mode change: Current mode '{0}'; requested mode '{1}'."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.GeneralParamsSetWhenInitialized, "Cannot set general params: Mode != ModeUnitialized."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)SlowStage.Errs.UnknownPosition, "Error retrieving position: '{0}' was not loaded from the configuration file."));
         }
 
         #endregion LogMsgs

@@ -113,7 +113,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             Logger.Instance.CloseSMLogFile();
         }
 
-        public override SS GetID() { return SS.eStatusMonitor; }
+        public override SS GetID() { return SS.SSStatusMonitor; }
 
         /// <summary>
         /// Plots another CSV file by swapping it in for the last log file for one call.
@@ -307,7 +307,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     }
                     //Get entire ulong value
                     UInt32 packedVal = m_MyStatus.GetUInt32Value(checkDataType.ByteCode);
-                    if (logField.Attr.Packing == LexiconAttribute.PackingType.None)
+                    if (logField.Attr.Packing == LexiconAttribute.PackingType.NoPacking)
                     {
                         sLine = "N/A";
                     }
@@ -356,8 +356,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         [ScannerMethod(LogMsgBuilder = true)]
         public static void BuildLogMsgs()
         {
-            LogMsg.LogScope scope = LogMsg.LogScope.eClass;
-            LogMsg.LogLevel level = LogMsg.LogLevel.eError;
+            LogMsg.LogScope scope = LogMsg.LogScope.Subsystem;
+            LogMsg.LogLevel level = LogMsg.LogLevel.Error;
 
             LogMsgs.Add(new LogMsg(level, scope, 202375425, "Add status monitor item failed: FQName '{0}' is not a member of the lexicon."));
             LogMsgs.Add(new LogMsg(level, scope, 202375426, "Add status monitor item failed: FQName '{0}' is not a status item."));

@@ -378,28 +378,28 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         protected void Log(LogMsg.LogLevel level, string formatString, params object[] stringParams)
         {
-            Logger.Instance.Log(GetFullDisplayName(), LogMsg.LogScope.eClass, level, formatString, stringParams);
+            Logger.Instance.Log(GetFullDisplayName(), LogMsg.LogScope.Subsystem, level, formatString, stringParams);
         }
 
         #region ###########    Message Logging    ############
         [ScannerMethod(LogMsgBuilder = true)]
         public static void BuildSSLogInfoTable()
         {
-            LogMsg.LogScope scope = LogMsg.LogScope.eClass;
-            LogMsg.LogLevel level = LogMsg.LogLevel.eDebug;
+            LogMsg.LogScope scope = LogMsg.LogScope.Subsystem;
+            LogMsg.LogLevel level = LogMsg.LogLevel.Debug;
 
 
             LogMsgs.Add(new LogMsg(level, scope, 16908545, "Lock '{0}' (LockID='{1}'; CallingMethod='{2}'; ReferenceCount='{3}')."));
             LogMsgs.Add(new LogMsg(level, scope, 16908547, "Release lock '{0}' (LockID='{1}'; CallingMethod ='{2}'; ReferenceCount='{3}')."));
-            LogMsgs.Add(new LogMsg(LogMsg.LogLevel.eWarning, scope, 16908801, "'{0}' was locked before, the lock state has been reset during subsystem initialization: was locked by LockID='{1}'; ReferenceCount='{2}')."));
+            LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, scope, 16908801, "'{0}' was locked before, the lock state has been reset during subsystem initialization: was locked by LockID='{1}'; ReferenceCount='{2}')."));
             
-            level = LogMsg.LogLevel.eError;
+            level = LogMsg.LogLevel.Error;
             LogMsgs.Add(new LogMsg(level, scope, 16908289, "Lock '{0}' failed: New lock ID != lock ID (NewLockID='{1}'; CallingMethod='{2}'; locked by LockID='{3}'; ReferenceCount='{4}')."));
             LogMsgs.Add(new LogMsg(level, scope, 16908291, "Release lock '{0}' failed: ReferenceCount is already zero."));
             LogMsgs.Add(new LogMsg(level, scope, 16908290, "Release lock '{0}' failed: New lock ID != lock ID (NewLockID='{1}'; CallingMethod='{2}'; LockID='{3}'; ReferenceCount='{4}')."));
             LogMsgs.Add(new LogMsg(level, scope, 16908292, "Status lock by subsystem '{0}' failed."));
             LogMsgs.Add(new LogMsg(level, scope, 16908294,"Status wait by subsystem '{0}' failed."));
-            LogMsgs.Add(new LogMsg(LogMsg.LogLevel.eError,scope, 16908293,"CheckLock failed in subsystem '{0}' method '{1}':  New lock ID != lock ID (NewLockID = '{2}'; CallingMethod = '{3}'; LockID = '{4}'; ReferenceCount = '{5}'."));
+            LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error,scope, 16908293,"CheckLock failed in subsystem '{0}' method '{1}':  New lock ID != lock ID (NewLockID = '{2}'; CallingMethod = '{3}'; LockID = '{4}'; ReferenceCount = '{5}'."));
          }
         #endregion
     }
@@ -439,29 +439,29 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 {
                     #region Supported Subsystems
 
-                    case SS.eAutoFocus: instance = new AutoFocusClass(); break;
-                    case SS.eCassette: instance = new CassetteClass(); break;
-                    case SS.eLoader: instance = new LoaderClass(); break;
-                    case SS.eDoor: instance = new DoorClass(); break;
-                    case SS.eDAQ: instance = new DAQClass(); break;
-                    case SS.eFastStage: instance = new FastStageClass(); break;
-                    case SS.eSlowStage: instance = new SlowStageClass(); break;
-                    case SS.eLineDataProc: instance = new LineDataProcessorClass(); break;
-                    case SS.eScanCollator: instance = new ScanCollatorClass(); break;
+                    case SS.SSAutoFocus: instance = new AutoFocusClass(); break;
+                    case SS.SSCassette: instance = new CassetteClass(); break;
+                    case SS.SSLoader: instance = new LoaderClass(); break;
+                    case SS.SSDoor: instance = new DoorClass(); break;
+                    case SS.SSDAQ: instance = new DAQClass(); break;
+                    case SS.SSFastStage: instance = new FastStageClass(); break;
+                    case SS.SSSlowStage: instance = new SlowStageClass(); break;
+                    case SS.SSLineDataProcessor: instance = new LineDataProcessorClass(); break;
+                    case SS.SSScanCollator: instance = new ScanCollatorClass(); break;
 
-                    case SS.eGreenLaser: instance = new GreenLaserClass(); break;
-                    case SS.eRedLaser: instance = new RedLaserClass(); break;
-                    case SS.eGreenChannel: instance = new GreenChannelClass(); break;
-                    case SS.eRedChannel: instance = new RedChannelClass(); break;
+                    case SS.SSGreenLaser: instance = new GreenLaserClass(); break;
+                    case SS.SSRedLaser: instance = new RedLaserClass(); break;
+                    case SS.SSGreenChannel: instance = new GreenChannelClass(); break;
+                    case SS.SSRedChannel: instance = new RedChannelClass(); break;
 
-                    case SS.eADCDCM: instance = new ADCDCMClass(); break;
-                    case SS.eSDRamDCM: instance = new SDRamDCMClass(); break;
+                    case SS.SSAdcDCM: instance = new ADCDCMClass(); break;
+                    case SS.SSSDRamDCM: instance = new SDRamDCMClass(); break;
 
-                    case SS.eDSPTrace: instance = new DSPTraceClass(); break;
-                    case SS.eDSPInstr: instance = new DSPInstrClass(); break;
+                    case SS.SSDSPTrace: instance = new DSPTraceClass(); break;
+                    case SS.SSDSPInstr: instance = new DSPInstrClass(); break;
 
-                    case SS.eStatusMonitor: instance = new StatusMonitorClass(); break;
-                    case SS.eScannerSim: instance = new SimClass(); break;
+                    case SS.SSStatusMonitor: instance = new StatusMonitorClass(); break;
+                    case SS.SSSimHostInterop: instance = new SimClass(); break;
                     #endregion
 
                     default:

@@ -24,7 +24,18 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ
         [LexiconAttribute(HostError = true)]
         PMTMultiplierFactorOutsideLimits,
         [LexiconAttribute(HostError = true)]
-        PMTSwitchNotOn
+        PMTSwitchNotOn,
+        [LexiconAttribute(HostError = true)]
+        PixelsPerLineNotSet
+    }
+
+    /// <summary>
+    /// Values of Flash.PMTSafety (PMT live safety monitoring); below 0x10000, so not lexicon codes.
+    /// </summary>
+    public enum SafetyEnable
+    {
+        Disable = 0,
+        Enable = 1
     }
     // data acquisition subsystem info codes
     public enum Info : int

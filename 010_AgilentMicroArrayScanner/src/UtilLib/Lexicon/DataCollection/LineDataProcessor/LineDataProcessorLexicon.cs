@@ -45,9 +45,15 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.DataCollection.LineDataProce
     public enum Info : int
     {
         /// <summary>
-        /// This enum holds only its base, so no info codes are defined yet.
+        /// ExternalPowerAtBeginScan is 100729601.
         /// </summary>
-        InfoBase = 100729600
+        InfoBase = 100729600,
+        [LexiconAttribute(Info = true)]
+        ExternalPowerAtBeginScan,
+        [LexiconAttribute(Info = true)]
+        LaserPowerAdjusted,
+        [LexiconAttribute(Info = true)]
+        ImageSourceFileNotFound
     }
 
     /// <summary>

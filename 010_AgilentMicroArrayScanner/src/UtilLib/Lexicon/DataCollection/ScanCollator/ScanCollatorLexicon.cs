@@ -41,9 +41,28 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.DataCollection.ScanCollator
 
     //**********************************
     // Package Ids
+    //**********************************
+    // Info Codes
+    public enum Info : int
+    {
+        /// <summary>
+        /// RedChannelFileOpened is 100795137.
+        /// </summary>
+        InfoBase = 100795136,
+        [LexiconAttribute(Info = true)]
+        RedChannelFileOpened,
+        [LexiconAttribute(Info = true)]
+        GreenChannelFileOpened,
+        [LexiconAttribute(Info = true)]
+        TransformAppliedToScan,
+        [LexiconAttribute(Info = true)]
+        TransformComplete
+    }
+
     public enum PC : int
     {
         PCScanCollationConfig = 393729,
-        PCScanCollationErrors = 393730
+        PCScanCollationErrors = 393730,
+        PCScanCollationInfo = 393731
     }
 }
