@@ -119,5 +119,13 @@ namespace ScannerStandIn
               (int)Lex.Laser.RedLaser.DSPExecErrors.LastErrorCode, (int)Lex.Laser.RedLaser.DSPExecErrorCodes.NoError },
         };
         public const uint TecTemperatureOk = 1u << 31;
+
+        // DSP.Trace: the trace mode word and its values, the trace size, channel on/off values
+        // and the time-stamp result that starts every sample of the trace data.
+        public const int TraceMode = 0x7E020101;
+        public const int TraceIdle = 0x7E020201, TraceTriggered = 0x7E020203, TraceComplete = 0x7E020204, TraceDump = 0x7E020205;
+        public const int TracePreTrigger = 0x7E020001, TracePostTrigger = 0x7E020002;
+        public const int TraceChannelOn = 0x7E020601, TraceChannelOff = 0x7E020602;
+        public const int TraceTimeStampResult = 0x7E020401;
     }
 }

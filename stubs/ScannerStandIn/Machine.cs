@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace ScannerStandIn
 {
@@ -19,7 +20,7 @@ namespace ScannerStandIn
     /// </summary>
     internal class Machine
     {
-        public const int RawDataAtom = 802, LineDataAtom = 803, ByteDataAtom = 805;
+        public const int RawDataAtom = 802, LineDataAtom = 803, TraceDataAtom = 804, ByteDataAtom = 805;
         private const int LinesPerTick = 16;
 
         private readonly object m_Lock = new object();
@@ -28,6 +29,8 @@ namespace ScannerStandIn
         private int m_SlotHint = -1;
         private readonly float? m_DoorClosedPosition;
         private bool m_Scanning;
+        private readonly List<int> m_TraceResults = new List<int>();
+        private static Dictionary<int, int> s_TraceResultOfChannel;
 
         public Machine(IEnumerable<int> occupiedSlots, float? doorClosedPosition)
         {
@@ -52,6 +55,7 @@ namespace ScannerStandIn
             Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
             Set(Codes.DaqMode, (uint)Codes.DaqIdle);
             Set(Codes.DaqLastError, (uint)Codes.DaqNoError);
+            Set(Codes.TraceMode, (uint)Codes.TraceIdle);
             for (int i = 0; i < Codes.Lasers.GetLength(0); i++)
             {
                 Set(Codes.Lasers[i, 3], Codes.TecTemperatureOk);
@@ -131,6 +135,14 @@ namespace ScannerStandIn
                         SetDaqMode((int)value, atoms);
                     else if (id == Codes.SendLines)
                         atoms.Add(SendLines((int)value));
+                    else if (id == Codes.TraceMode)
+                        SetTraceMode((int)value, atoms);
+                    else if ((value == Codes.TraceChannelOn || value == Codes.TraceChannelOff) && TraceResultOf(id) != 0)
+                    {
+                        m_TraceResults.Remove(TraceResultOf(id));
+                        if (value == Codes.TraceChannelOn)
+                            m_TraceResults.Add(TraceResultOf(id));
+                    }
 
                     for (int i = 0; i < Codes.Lasers.GetLength(0); i++)
                         if (id == Codes.Lasers[i, 0])
@@ -276,6 +288,74 @@ namespace ScannerStandIn
             if (dx * dx + dy * dy < 36)
                 counts += 40000;
             return (1u << 24) | counts;
+        }
+
+        /// <summary>
+        /// The trace completes as soon as it is triggered; a dump sends the samples and returns the
+        /// trace to idle.
+        /// </summary>
+        private void SetTraceMode(int mode, List<DataAtom> atoms)
+        {
+            if (mode == Codes.TraceTriggered)
+                Set(Codes.TraceMode, (uint)Codes.TraceComplete);
+            else if (mode == Codes.TraceDump)
+            {
+                atoms.Add(TraceData((int)(Get(Codes.TracePreTrigger) + Get(Codes.TracePostTrigger))));
+                Set(Codes.TraceMode, (uint)Codes.TraceIdle);
+            }
+        }
+
+        /// <summary>
+        /// The trace data: per sample the pair (time-stamp result, sample number), then one pair
+        /// (result, value) per traced channel; every channel is a ramp of the sample number.
+        /// </summary>
+        private DataAtom TraceData(int samples)
+        {
+            int pairs = 1 + m_TraceResults.Count;
+            byte[] payload = new byte[samples * pairs * 8];
+            for (int s = 0; s < samples; s++)
+            {
+                int o = s * pairs * 8;
+                BitConverter.GetBytes(Codes.TraceTimeStampResult).CopyTo(payload, o);
+                BitConverter.GetBytes(s).CopyTo(payload, o + 4);
+                for (int c = 0; c < m_TraceResults.Count; c++)
+                {
+                    int result = m_TraceResults[c];
+                    BitConverter.GetBytes(result).CopyTo(payload, o + 8 * (c + 1));
+                    byte[] value = (result & 0xC0) == 0x40 ? BitConverter.GetBytes(s * 0.001f) : BitConverter.GetBytes(s);
+                    value.CopyTo(payload, o + 8 * (c + 1) + 4);
+                }
+            }
+            return new DataAtom { Type = TraceDataAtom, SubSequence = 0, Payload = payload };
+        }
+
+        /// <summary>
+        /// The trace result of a trace channel, from the host lexicon (UtilLib): channel TC&lt;x&gt;
+        /// of a TraceChannels enum is reported as TR&lt;x&gt; of the TraceResults enum beside it; 0
+        /// for codes that are no trace channel.
+        /// </summary>
+        private static int TraceResultOf(int channel)
+        {
+            if (s_TraceResultOfChannel == null)
+            {
+                Dictionary<int, int> map = new Dictionary<int, int>();
+                Assembly lexicon = typeof(Agilent.MicroArrayScanner.UtilLib.Lexicon.LexiconAttribute).Assembly;
+                Type[] types;
+                try { types = lexicon.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types; }   // WPF types do not load under Mono
+                foreach (Type channels in types)
+                {
+                    Type results = channels != null && channels.IsEnum && channels.Name == "TraceChannels" ? lexicon.GetType(channels.Namespace + ".TraceResults") : null;
+                    if (results == null)
+                        continue;
+                    foreach (string name in Enum.GetNames(channels))
+                        if (name.StartsWith("TC") && Enum.IsDefined(results, "TR" + name.Substring(2)))
+                            map[(int)Enum.Parse(channels, name)] = (int)Enum.Parse(results, "TR" + name.Substring(2));
+                }
+                s_TraceResultOfChannel = map;
+            }
+            int result;
+            return s_TraceResultOfChannel.TryGetValue(channel, out result) ? result : 0;
         }
 
         /// <summary>The cassette calibration result: one increasing float position per slot.</summary>
