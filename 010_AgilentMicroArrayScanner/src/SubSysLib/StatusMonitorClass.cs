@@ -25,7 +25,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         int m_Lines = 0;
 
-        public List<LexiconEntry> LexiconEntries { get; private set; }
+        public List<LexiconEntry> LexiconEntries { get; private set; } = new List<LexiconEntry>();
         public int Rate { get; private set; }
 
         Stopwatch m_SW = new Stopwatch();

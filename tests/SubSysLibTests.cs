@@ -1,0 +1,181 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Agilent.MicroArrayScanner.CommLib;
+using Agilent.MicroArrayScanner.DataProcLib;
+using Agilent.MicroArrayScanner.LogLib;
+using Agilent.MicroArrayScanner.SubSysLib;
+using Agilent.MicroArrayScanner.UtilLib;
+using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using DAQ = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
+using Door = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Door;
+using LDP = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataCollection.LineDataProcessor;
+using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
+using Trace = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
+using Xunit;
+
+/// <summary>An instrument configuration held in memory: one main file, items added by code.</summary>
+public class MemoryConfig : Config
+{
+    public MemoryConfig()
+    {
+        MainConfigFile = new ConfigFile { ConfigData = new ConfigData(), XMLFilePath = "memory", IsMainData = true };
+        m_ConfigFiles.Add(MainConfigFile.XMLFilePath, MainConfigFile);
+    }
+
+    public MemoryConfig Set(object code, object value)
+    {
+        AddItem(Convert.ToInt32(code), value.GetType().Name, Convert.ToString(value, CultureInfo.InvariantCulture), "");
+        return this;
+    }
+}
+
+/// <summary>
+/// The scanner stand-in on a free port of 127.0.0.1 with the program's command manager connected
+/// to it, the time-outs configured and the log messages of the libraries registered.
+/// </summary>
+public class SubSysFixture : IDisposable
+{
+    public ScannerStandIn.StandIn StandIn { get; private set; }
+    public string OutputDir { get; private set; }
+
+    public SubSysFixture()
+    {
+        foreach (string lib in new[] { "UtilLib", "CommLib", "SubSysLib" })
+            foreach (Type type in LoadableTypes(Assembly.Load(lib)))
+                foreach (MethodInfo m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                    if (m.GetCustomAttributes(typeof(ScannerMethodAttribute), false).Cast<ScannerMethodAttribute>().Any(a => a.LogMsgBuilder))
+                        try { m.Invoke(null, null); } catch (TargetInvocationException) { }   // registered before
+
+        MemoryConfig timeOuts = new MemoryConfig();
+        foreach (FieldInfo f in typeof(ScannerTimeOutLexicon).GetFields())
+            timeOuts.Set(f.GetValue(null), 10.0);
+        ScannerTimeOut.Instance.Configure(timeOuts);
+
+        OutputDir = Path.Combine(Path.GetTempPath(), "subsys-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(OutputDir);
+        StandIn = ScannerStandIn.Program.Create(new[] { "0" });
+        StandIn.Start();
+        CommandMgr.Instance.Init("127.0.0.1", StandIn.Port);
+    }
+
+    private static Type[] LoadableTypes(Assembly lib)
+    {
+        try { return lib.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+    }
+
+    public void Dispose()
+    {
+        CommandMgr.Instance.ShutDown();
+        StandIn.Stop();
+        Directory.Delete(OutputDir, true);
+    }
+}
+
+/// <summary>SubSysLib's subsystems against the scanner stand-in.</summary>
+[Collection("Instrument")]
+public class SubSysLibTests : IClassFixture<SubSysFixture>
+{
+    private readonly SubSysFixture m_Fixture;
+
+    public SubSysLibTests(SubSysFixture fixture)
+    {
+        m_Fixture = fixture;
+    }
+
+    [Fact]
+    public void DoorHomesAndMovesWithinItsLimits()
+    {
+        DoorClass door = (DoorClass)SubSystemFactory.Instance(SS.SSDoor);
+        door.Configure(new MemoryConfig()
+            .Set(Door.GeneralParams.StepResolution, 100.0).Set(Door.GeneralParams.EncoderResolution, 100.0)
+            .Set(Door.GeneralParams.LowMotionLimit, 0.0).Set(Door.GeneralParams.HighMotionLimit, 0.05)
+            .Set(Door.GeneralParams.HomeFlagPosition, 0.0).Set(Door.GeneralParams.FollowingErrorTolerance, 0.001)
+            .Set(Door.GeneralParams.FollowingErrorTimeConstant, 0.1).Set(Door.TrajectoryParams.V, 0.05)
+            .Set(Door.TrajectoryParams.A, 0.5).Set(Door.TrajectoryHomeParams.VHome, 0.05).Set(Door.TrajectoryHomeParams.AHome, 0.5)
+            .Set(Door.MoveParams.MoveCompletionTolerance, 0.0001).Set(Door.Positions.Closed, 0.0)
+            .Set(Door.Positions.Opened, 0.04).Set(Door.Positions.Park, 0.01));
+        door.Init();
+
+        door.Home();
+        Assert.Equal(Door.Modes.ModeOpenLoop, door.Mode);
+        door.Hold();
+        door.Move(door.Position((int)Door.Positions.Opened));
+        Assert.Equal(Door.Modes.ModeHold, door.Mode);
+        Assert.Equal(0.04, door.CurrentPosition, 5);
+        Assert.False(door.IsDoorClosed);
+        door.Move(door.Position((int)Door.Positions.Closed));
+        Assert.True(door.IsDoorClosed);
+
+        ScannerException outside = Assert.Throws<ScannerException>(() => door.Move(0.06));
+        Assert.Equal((int)Door.Errs.TargetPositionOutsideLimits, outside.ByteCode);
+        door.OpenLoop();
+        ScannerException illegal = Assert.Throws<ScannerException>(() => door.Move(0.01));   // a move starts from hold only
+        Assert.Equal((int)Door.Errs.IllegalModeChange, illegal.ByteCode);
+    }
+
+    [Fact]
+    public void SubsystemsFollowTheStatusStream()
+    {
+        // every subsystem reads its status on the reader thread; one bad read would end the stream
+        foreach (SS id in new[] { SS.SSAutoFocus, SS.SSCassette, SS.SSLoader, SS.SSDoor, SS.SSDAQ, SS.SSFastStage, SS.SSSlowStage,
+            SS.SSLineDataProcessor, SS.SSScanCollator, SS.SSGreenLaser, SS.SSRedLaser, SS.SSGreenChannel, SS.SSRedChannel,
+            SS.SSAdcDCM, SS.SSSDRamDCM, SS.SSDSPTrace, SS.SSDSPInstr, SS.SSStatusMonitor, SS.SSSimHostInterop })
+            Assert.Equal(id, SubSystemFactory.Instance(id).GetID());
+        long atoms = HWStatus.Instance.NumAtomsReceived;
+        System.Threading.Thread.Sleep(500);
+        Assert.True(HWStatus.Instance.NumAtomsReceived > atoms + 1);
+    }
+
+    [Fact]
+    public void DSPTraceCollectsAndDumpsATrace()
+    {
+        DSPTraceClass trace = (DSPTraceClass)SubSystemFactory.Instance(SS.SSDSPTrace);
+        trace.Configure(new MemoryConfig());
+        trace.Init();
+        trace.Clear();
+        int position = (int)Door.TraceChannels.TCActualPosition, mode = (int)Door.TraceChannels.TCMode;
+        trace.SetTraceChannel(mode);
+        trace.SetTraceChannel(position);
+        trace.DSPTraceParams.PreTriggerSize = 8;
+        trace.DSPTraceParams.PostTriggerSize = 4;
+        trace.DSPTraceParams.TraceRate = 1;
+        trace.SetTraceParams();
+        trace.SetDumpFileMap(new[] { position, (int)Trace.TraceChannels.TCTimeStamp }, new[] { "Position", "Time" });
+
+        trace.Start();
+        Assert.Equal(Trace.TraceModes.ModeTrace, trace.Mode);
+        ScannerException busy = Assert.Throws<ScannerException>(() => trace.SetTraceParams());
+        Assert.Equal((int)Trace.Errs.CannotSetTraceParams, busy.ByteCode);
+        trace.Stop();
+        string file = Path.Combine(m_Fixture.OutputDir, "trace.txt");
+        trace.Dump(file, true);
+
+        Assert.Equal(Trace.TraceModes.ModeIdle, trace.Mode);
+        Assert.Equal(file, trace.LastTraceFileName);
+        string[] lines = File.ReadAllLines(file);
+        Assert.Equal(new[] { "Position\tTime", "0\t0", "0.0010000000474974513\t1" }, lines.Take(3));
+        Assert.Equal(13, lines.Length);
+        Assert.Equal(Enumerable.Range(0, 12), trace.GetChannelAsInt(mode));
+        Assert.Equal(0.011, trace.GetChannelAsDouble(position).Last(), 6);
+        Assert.Equal(trace.GetChannelAsDouble(position), trace.GetChannelAsDouble(position, file));
+        ScannerException notInts = Assert.Throws<ScannerException>(() => trace.GetChannelAsInt(position));
+        Assert.Equal((int)Trace.Errs.TCValuesNotInts, notInts.ByteCode);
+    }
+
+    [Fact]
+    public void ParameterFileWritesAndReadsBack()
+    {
+        ScanCalibParamsClass written = new ScanCalibParamsClass { IsValid = true, RedGainRatio = 11.5, GreenLowOffset = -3.25, RedNoOfPts = 4096 };
+        string file = Path.Combine(m_Fixture.OutputDir, "scan.cal");
+        new ManageScanParams().SerializeObject(written, file);
+
+        ScanCalibParamsClass read = new ScanCalibParamsClass();
+        new ManageScanParams().DeSerializeObject(read, file);
+        Assert.Equal(written.ToString(), read.ToString());
+        Assert.Contains("RatioGG,11.5", File.ReadAllLines(file));
+    }
+}
