@@ -47,16 +47,24 @@ namespace Agilent.MicroArrayScanner.UtilLib
                     DirectoryInfo dirInfo = Directory.CreateDirectory(CommonApplicationDataDir);
 
                     // since we just newly created the directory, this next section shouldn't fail...
-                    secInfo = dirInfo.GetAccessControl();
-                    access = new FileSystemAccessRule(
-                        everyone,
-                        FileSystemRights.FullControl,
-                        InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
-                        PropagationFlags.None,
-                        AccessControlType.Allow);
-                    bool modified;
-                    secInfo.ModifyAccessRule(AccessControlModification.Add, access, out modified);
-                    dirInfo.SetAccessControl(secInfo);
+                    try
+                    {
+                        secInfo = dirInfo.GetAccessControl();
+                        access = new FileSystemAccessRule(
+                            everyone,
+                            FileSystemRights.FullControl,
+                            InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                            PropagationFlags.None,
+                            AccessControlType.Allow);
+                        bool modified;
+                        secInfo.ModifyAccessRule(AccessControlModification.Add, access, out modified);
+                        dirInfo.SetAccessControl(secInfo);
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                        // access rules are a Windows file system feature; elsewhere the folder keeps
+                        // the permissions it was created with
+                    }
                 }
 
                 LogDir = CommonApplicationDataDir + "\\Logs";

@@ -106,7 +106,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
             {
                   Logger.Instance.Log(ScanProtocolDataMgrLogMsg.i_AddProtocol, protocol.Name);
                   ScanProtocolClass newProtocol = new ScanProtocolClass(protocol);
-                  BindRegion("Add", newProtocol);
+                  BindRegion("Add", newProtocol, protocol.ScanRegionName);
                   newProtocol.Checksum = ScanConfigDataMgr.GetMd5Sum(newProtocol.ToStringForValidation());
                   AddConfigDataItem(newProtocol);
                   SaveConfigFiles();
@@ -120,7 +120,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
                   Logger.Instance.Log(ScanProtocolDataMgrLogMsg.i_UpdateProtocol, protocol.Name);
                   ScanProtocolClass cachedProtocol = GetCachedProtocol("Update", protocol.Name);
                   ScanProtocolClass newProtocol = new ScanProtocolClass(protocol);
-                  BindRegion("Update", newProtocol);
+                  BindRegion("Update", newProtocol, protocol.ScanRegionName);
                   newProtocol.Checksum = ScanConfigDataMgr.GetMd5Sum(newProtocol.ToStringForValidation());
 
                   cachedProtocol.Copy(newProtocol);
@@ -149,9 +149,8 @@ namespace Agilent.MicroArrayScanner.UtilLib
             /// <summary>
             /// Attaches a copy of the named region (with its chip package) to the protocol.
             /// </summary>
-            private void BindRegion(string action, ScanProtocolClass protocol)
+            private void BindRegion(string action, ScanProtocolClass protocol, string regionName)
             {
-                  string regionName = protocol.ScanRegionName;
                   if (regionName == null || RegionMgr.HasRegion(regionName) == false)
                         throw new ScannerException(ScanProtocolDataMgrLogMsg.e_ProtocolRegionNotFound, action, protocol.Name, regionName);
                   protocol.ScanRegion = RegionMgr.GetRegion(regionName);
