@@ -10,7 +10,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
     /// <summary>
     /// Hardware Test Library Support
     /// </summary>
-    public class HWTestLibSupport
+    public partial class HWTestLibSupport
     {
 #region DataContainer
         /// <summary>
