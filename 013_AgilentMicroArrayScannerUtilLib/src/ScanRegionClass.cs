@@ -196,8 +196,8 @@ namespace Agilent.MicroArrayScanner.UtilLib
         }
 
         /// <summary>
-        /// Copies every value into this instance's own objects (point, size, positions and a copy
-        /// of the package). A null source is ignored.
+        /// Copies every value into this instance's own objects (point, size, positions and
+        /// package). A null source is ignored.
         /// </summary>
         public override void Copy(object source)
         {
@@ -215,7 +215,12 @@ namespace Agilent.MicroArrayScanner.UtilLib
             m_AFPositions.Clear();
             foreach (AFLocation l in other.AFPositions)
                 m_AFPositions.Add(l.Clone());
-            m_ChipPackage = other.ChipPackage == null ? null : (ChipPackageClass)other.ChipPackage.Clone();
+            // the package is copied into this region's own package object, so a Transform built
+            // on this region keeps seeing the current package
+            if (other.ChipPackage == null || m_ChipPackage == null)
+                m_ChipPackage = other.ChipPackage == null ? null : (ChipPackageClass)other.ChipPackage.Clone();
+            else
+                m_ChipPackage.Copy(other.ChipPackage);
 
             OnPropertyChanged("Name");
             OnPropertyChanged("AgilentDefined");
