@@ -127,7 +127,7 @@ namespace Agilent.MicroArrayScanner.UILib
 		/// <returns></returns>
 		protected WorkflowResult.ResultCodes DoHomingWF()
 		{
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 
 			// initialize stage
 			try
@@ -137,7 +137,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 
@@ -151,7 +151,7 @@ namespace Agilent.MicroArrayScanner.UILib
 		/// <returns></returns>
 		protected WorkflowResult.ResultCodes DoPositionWF()
 		{
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 
 			// move to position
 			try
@@ -160,7 +160,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 
@@ -174,7 +174,7 @@ namespace Agilent.MicroArrayScanner.UILib
 		/// <returns></returns>
 		protected WorkflowResult.ResultCodes DoPositionAFWF()
 		{
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 
 			// move to focus
 			try
@@ -183,7 +183,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 
@@ -196,7 +196,7 @@ namespace Agilent.MicroArrayScanner.UILib
 		/// <returns></returns>
 		protected WorkflowResult.ResultCodes DoFindFocusWF()
 		{
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 
 			// find focus
 			try
@@ -205,7 +205,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 
@@ -278,10 +278,10 @@ namespace Agilent.MicroArrayScanner.UILib
 			// lock opto
 			if (ScannerMgr.Instrument.AutoFocus.SetLock() == false)
 			{
-				return WorkflowResult.ResultCodes.eSubsystemLockFail;
+				return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
 			}
 
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 			try
 			{
 				// set the AF in closed loop mode so the gapping can be adjusted
@@ -308,7 +308,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 			finally
@@ -329,16 +329,16 @@ namespace Agilent.MicroArrayScanner.UILib
 			// AF is not in eConstant mode
 			if (ScannerMgr.Instrument.AutoFocus.Mode != MotionStage.MotionStageModes.eConstant)
 			{
-				return WorkflowResult.ResultCodes.SUCCESS;
+				return WorkflowResult.ResultCodes.Success;
 			}
 
 			// lock opto
 			if (ScannerMgr.Instrument.AutoFocus.SetLock() == false)
 			{
-				return WorkflowResult.ResultCodes.eSubsystemLockFail;
+				return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
 			}
 
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 			try
 			{
 				// set the AF back to normal operational mode
@@ -350,7 +350,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 			finally
@@ -372,10 +372,10 @@ namespace Agilent.MicroArrayScanner.UILib
 
 			if (ScannerMgr.Instrument.LockSubsys(ssIDList, "ExitFindFocusAction", 0) == false)
 			{
-				return WorkflowResult.ResultCodes.eSubsystemLockFail;
+				return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
 			}
 
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 			try
 			{
 				// Switches the AF to open loop when leaving the find focus page forward. The
@@ -384,7 +384,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 			finally
@@ -405,10 +405,10 @@ namespace Agilent.MicroArrayScanner.UILib
 			ssIDList.Add(stage.GetID());
 			if (ScannerMgr.Instrument.LockSubsys(ssIDList, "Homing " + stage.GetID().ToString() + " stage", 0) == false)
 			{
-				return WorkflowResult.ResultCodes.eSubsystemLockFail;
+				return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
 			}
 
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 			try
 			{
 				// Order matters: uninitialize, then home, then hold. The stage ends up holding at
@@ -419,7 +419,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 			finally
@@ -442,10 +442,10 @@ namespace Agilent.MicroArrayScanner.UILib
 			ssIDList.Add(stage.GetID());
 			if (ScannerMgr.Instrument.LockSubsys(ssIDList, "Homing " + stage.GetID().ToString() + " stage", 0) == false)
 			{
-				return WorkflowResult.ResultCodes.eSubsystemLockFail;
+				return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
 			}
 			// move
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 			try
 			{
 				// The target is in metres; the click handlers set it through StagePos.
@@ -453,7 +453,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 			finally
@@ -473,9 +473,9 @@ namespace Agilent.MicroArrayScanner.UILib
 			ssIDList.Add(ScannerMgr.Instrument.AutoFocus.GetID());
 			if (ScannerMgr.Instrument.LockSubsys(ssIDList, "Autofocus positioning", 0) == false)
 			{
-				return WorkflowResult.ResultCodes.eSubsystemLockFail;
+				return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
 			}
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 
 			try
 			{
@@ -483,7 +483,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 			finally
@@ -499,7 +499,7 @@ namespace Agilent.MicroArrayScanner.UILib
 		/// <returns></returns>
 		protected WorkflowResult.ResultCodes DoFindFocus()
 		{
-			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.SUCCESS;
+			WorkflowResult.ResultCodes resCode = WorkflowResult.ResultCodes.Success;
 
 			//find focus
 			try
@@ -515,7 +515,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
 				// The result's FirstXIntercept is used as the AF target when the search succeeds.
 				MicroArrayScanner.SystemLib.Instrument.FindFocusQuality findFocusQuality = ScannerMgr.Instrument.FindFocusAtCurrentLocation(10000);
-				if (findFocusQuality.ActyResult == ActivityResult.ResultCodes.SUCCESS)
+				if (findFocusQuality.ActyResult == ActivityResult.ResultCodes.Success)
 				{
 					// Hold, move to the found focus, then hold again, so the AF stays at the found
 					// position.
@@ -538,11 +538,11 @@ namespace Agilent.MicroArrayScanner.UILib
 
 				// Both branches return the same code. The outcome reaches the user through
 				// FindFocusProgress and m_CurAFFocusPos.
-				resCode = WorkflowResult.ResultCodes.eWorkflowCancelled;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 			}
 			catch
 			{
-				resCode = WorkflowResult.ResultCodes.eIllegalStateTransition;
+				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				throw;
 			}
 
@@ -568,7 +568,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			{
 				try
 				{
-					if (StopAFConstantMode() == WorkflowResult.ResultCodes.eSubsystemLockFail)
+					if (StopAFConstantMode() == WorkflowResult.ResultCodes.WorkflowFailedToLockResources)
 					{
 						ShowMessageBox(MsgBoxType.MsgBoxErr, "Failed to stop AF Constant Mode: Couldn't lock the sub system");
 					}
@@ -586,7 +586,7 @@ namespace Agilent.MicroArrayScanner.UILib
 				{ 
 					try
 					{
-						if (ExitFindFocusAction() == WorkflowResult.ResultCodes.eSubsystemLockFail)
+						if (ExitFindFocusAction() == WorkflowResult.ResultCodes.WorkflowFailedToLockResources)
 						{
 							ShowMessageBox(MsgBoxType.MsgBoxErr, "Failed to stop AF Constant Mode: couldn't lock the sub system(s)");
 						}

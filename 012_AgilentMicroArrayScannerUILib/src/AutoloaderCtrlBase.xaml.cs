@@ -9,10 +9,7 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Xml;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Mmi;
 using System.Windows.Threading;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Cal;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using System.Windows.Media.Animation;
 
@@ -163,7 +160,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 {
                     switch (wf.WfResult)
                     {
-                        case WorkflowResult.ResultCodes.FailLocked:
+                        case WorkflowResult.ResultCodes.WorkflowFailedToLockResources:
                             ShowMessageBox(MsgBoxType.MsgBoxWarn, string.Format("Task '{0}' could not be executed: Required resources are locked by another task.",
                                 (wf as UITaskWorkflow).Name));
                             break;
@@ -226,7 +223,7 @@ namespace Agilent.MicroArrayScanner.UILib
             // Returns before the try so a lock held by another task is never released here.
             if (!m_CurrentStage.SetLock())
             {
-                return WorkflowResult.ResultCodes.FailLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -240,7 +237,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -283,7 +280,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_CurrentStage.SetLock())
             {
-                return WorkflowResult.ResultCodes.FailLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -294,7 +291,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -325,7 +322,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_CurrentStage.SetLock())
             {
-                return WorkflowResult.ResultCodes.FailLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -337,7 +334,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -372,7 +369,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_CurrentStage.SetLock())
             {
-                return WorkflowResult.ResultCodes.FailLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -384,7 +381,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -419,7 +416,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_CurrentStage.SetLock())
             {
-                return WorkflowResult.ResultCodes.FailLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -430,7 +427,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -466,7 +463,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_CurrentStage.SetLock())
             {
-                return WorkflowResult.ResultCodes.FailLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -481,7 +478,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -525,7 +522,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_CurrentStage.SetLock())
             {
-                return WorkflowResult.ResultCodes.FailLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -538,7 +535,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -571,7 +568,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_CurrentStage.SetLock())
             {
-                return WorkflowResult.ResultCodes.FailLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -585,7 +582,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -663,7 +660,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -701,7 +698,7 @@ namespace Agilent.MicroArrayScanner.UILib
              }
             catch
              {
-                 ret = WorkflowResult.ResultCodes.Failed;
+                 ret = WorkflowResult.ResultCodes.WorkflowFailed;
                  throw;
              }
             finally
@@ -732,7 +729,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -781,7 +778,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.Failed;
+                ret = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally

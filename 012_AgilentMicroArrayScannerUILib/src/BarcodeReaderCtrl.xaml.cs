@@ -206,7 +206,7 @@ namespace Agilent.MicroArrayScanner.UILib
             // waiting.
             if (!m_cas.SetLock())
             {
-                return WorkflowResult.ResultCodes.HW_SubsystemBusy;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes rc = WorkflowResult.ResultCodes.Success;
@@ -220,7 +220,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rc = WorkflowResult.ResultCodes.Error;
+                rc = WorkflowResult.ResultCodes.WorkflowFailed;
                 // Rethrown so the workflow reports the exception text; the finally block still
                 // releases the lock, so a failed home never leaves the cassette locked.
                 throw;
@@ -241,7 +241,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_cas.SetLock())
             {
-                return WorkflowResult.ResultCodes.HW_SubsystemBusy;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             WorkflowResult.ResultCodes rc = WorkflowResult.ResultCodes.Success;
@@ -252,7 +252,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rc = WorkflowResult.ResultCodes.Error;
+                rc = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally

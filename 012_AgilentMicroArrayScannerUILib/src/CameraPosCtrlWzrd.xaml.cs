@@ -15,18 +15,11 @@ using System.IO;
 using System.Windows.Forms.Integration;
 using System.Windows.Threading;
 
-using Agilent.MicroArrayScanner.BasicInstrLib;
 
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.LogLib;
-using Agilent.MicroArrayScanner.DataLib;
 
-using Agilent.MicroArrayScanner.ErrLib;
-using Agilent.MicroArrayScanner.RepLib;
-using Agilent.MicroArrayScanner.XmlLib;
 using Agilent.MicroArrayScanner.SubSysLib;
-using Agilent.MicroArrayScanner.ScriptLib;
-using Agilent.MicroArrayScanner.SysLib;
 using Agilent.MicroArrayScanner.SystemLib;  // for ScannerMgrClass
 using Agilent.MicroArrayScanner.UILib;
 

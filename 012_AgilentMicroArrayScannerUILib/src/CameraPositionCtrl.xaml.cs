@@ -301,9 +301,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!Stage.SetLock())
             {
-                return WorkflowResult.ResultCodes.CannotUseSubSystemLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Successful;
+            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
             try
             {
                 // StageOpticalAxisPos is set by the click handler before the task starts. This
@@ -312,7 +312,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.SystemError;
+                ret = WorkflowResult.ResultCodes.UnexpectedError;
                 // The error is thrown again so the workflow sees it. The finally still releases
                 // the lock and clears Stage, so the screen can accept new commands.
                 throw;
@@ -343,9 +343,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!Stage.SetLock())
             {
-                return WorkflowResult.ResultCodes.CannotUseSubSystemLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Successful;
+            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
             try
             {
                 // Example: Direction -1 with a coarse step gives a relative move of -100E-6.
@@ -354,7 +354,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.SystemError;
+                ret = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             finally
@@ -382,9 +382,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!Stage.SetLock())
             {
-                return WorkflowResult.ResultCodes.CannotUseSubSystemLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Successful;
+            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
             try
             {
                 // After homing, hold is applied while the lock is still held, before it is
@@ -394,7 +394,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.SystemError;
+                ret = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             finally
@@ -421,16 +421,16 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!Stage.SetLock())
             {
-                return WorkflowResult.ResultCodes.CannotUseSubSystemLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Successful;
+            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
             try
             {
                 Stage.Hold();
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.SystemError;
+                ret = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             finally
@@ -457,16 +457,16 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!Stage.SetLock())
             {
-                return WorkflowResult.ResultCodes.CannotUseSubSystemLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Successful;
+            WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
             try
             {
                 Stage.OpenLoop();
             }
             catch
             {
-                ret = WorkflowResult.ResultCodes.SystemError;
+                ret = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             finally

@@ -10,11 +10,9 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.LogLib;
-using Agilent.MicroArrayScanner.Constants;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.SStageDefinition; 
 
 using QuaneniaSoftware.Windows.Controls.Wizard;
 
@@ -447,11 +445,11 @@ namespace Agilent.MicroArrayScanner.UILib
         #region private Functions
         protected WorkflowResult.ResultCodes DoAdjustSlowStageLimitWF()
         {
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
 
             if (!m_ss.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             try
             {
@@ -483,7 +481,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {
@@ -502,7 +500,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected void OnSSToLoadFinished(UITaskWorkflow wf)
         {
-            if (wf.WfResult == WorkflowResult.ResultCodes.SUCCESS)
+            if (wf.WfResult == WorkflowResult.ResultCodes.Success)
             {
                 try
                 {
@@ -529,12 +527,12 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoAdjustCassetteLimitWF()
         {
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
-            ActivityResult.ResultCodes activityRslt = ActivityResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
+            ActivityResult.ResultCodes activityRslt = ActivityResult.ResultCodes.Success;
 
             if (!m_cas.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             // Keeps the current high limit so it can be put back in memory if finding the limit
@@ -554,7 +552,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 List<int> instrumentStatus = new List<int>();
                 activityRslt = ScannerMgr.Instrument.CassetteFindHighLimit(instrumentStatus);
 
-                if (activityRslt != ActivityResult.ResultCodes.SUCCESS)
+                if (activityRslt != ActivityResult.ResultCodes.Success)
                 {
                     throw new ScannerException("Cassette High Motion Adjustment Failure: "
                              + activityRslt.ToString());
@@ -563,7 +561,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
                 // Restores the in-memory limit only. Nothing was written to the configuration on
                 // this path, because saving happens in OnCassHighLimitFinished and only on
                 // success.
@@ -586,7 +584,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected void OnCassHighLimitFinished(UITaskWorkflow wf)
         {
-            if ( wf.WfResult == WorkflowResult.ResultCodes.SUCCESS)
+            if ( wf.WfResult == WorkflowResult.ResultCodes.Success)
             {
                 // Runs on the UI thread after the workflow has ended. The found limit is persisted
                 // only when the workflow succeeded.
@@ -627,12 +625,12 @@ namespace Agilent.MicroArrayScanner.UILib
         protected void OnCassCalibrationFinished(UITaskWorkflow wf)
         {
             string msg = "";
-            if ( wf.WfResult == WorkflowResult.ResultCodes.SUCCESS)
+            if ( wf.WfResult == WorkflowResult.ResultCodes.Success)
             {
                 List<int> instrumentStatus = new List<int>();
                 // Even when the calibration workflow succeeds, the positions are checked again. A
                 // failed check is reported as a tab sensor problem.
-                if (ScannerMgr.Instrument.ValidateCassettePositions(instrumentStatus) == ActivityResult.ResultCodes.SUCCESS)
+                if (ScannerMgr.Instrument.ValidateCassettePositions(instrumentStatus) == ActivityResult.ResultCodes.Success)
                 {
                     msg = "Success";
                 }
@@ -672,7 +670,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected void OnLdrZeroFinished(UITaskWorkflow wf)
         {
-            if (wf.WfResult == WorkflowResult.ResultCodes.SUCCESS)
+            if (wf.WfResult == WorkflowResult.ResultCodes.Success)
             {
 
             }
@@ -698,12 +696,12 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoAdjustLdrZeroWF()
         {
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
-            ActivityResult.ResultCodes activityRslt = ActivityResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
+            ActivityResult.ResultCodes activityRslt = ActivityResult.ResultCodes.Success;
 
             if (!m_ldr.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             try
@@ -713,7 +711,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 // taken, LOCKOUT is returned without doing anything.
                 activityRslt = ScannerMgr.Instrument.LoaderArmSetZero(instrumentStatus);
 
-                if (activityRslt != ActivityResult.ResultCodes.SUCCESS)
+                if (activityRslt != ActivityResult.ResultCodes.Success)
                 {
                     throw new ScannerException("Loader Zero Position Adjustment Failure: "
                              + activityRslt.ToString());
@@ -722,7 +720,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {
@@ -736,9 +734,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_ldr.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -760,7 +758,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {
@@ -773,15 +771,15 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoCalibrateCassPosWF()
         {
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
-            ActivityResult.ResultCodes activityRslt = ActivityResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
+            ActivityResult.ResultCodes activityRslt = ActivityResult.ResultCodes.Success;
 
             try
             {
                 List<int> instrumentStatus = new List<int>();
                 activityRslt = ScannerMgr.Instrument.CalibrateCassettePositions(instrumentStatus);
 
-                if (activityRslt != ActivityResult.ResultCodes.SUCCESS)
+                if (activityRslt != ActivityResult.ResultCodes.Success)
                 {
                     throw new ScannerException("Cassette Position Calibration Failure: "
                              + activityRslt.ToString());
@@ -804,9 +802,9 @@ namespace Agilent.MicroArrayScanner.UILib
             // any exception into FAILURE after logging it.
             if (!m_cas.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -817,7 +815,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {
@@ -831,9 +829,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_ldr.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -843,7 +841,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {
@@ -857,9 +855,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_ss.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -869,7 +867,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {
@@ -883,9 +881,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_cas.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
             try
             {
                 m_cas.Move(m_casPos);
@@ -893,7 +891,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {
@@ -907,9 +905,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_ss.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
             try
             {
                 m_ss.Move(m_ssPos);
@@ -917,7 +915,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {
@@ -930,9 +928,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_cas.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -943,7 +941,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {
@@ -957,9 +955,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!m_cas.SetLock())
             {
-                return WorkflowResult.ResultCodes.LOCKOUT;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.SUCCESS;
+            WorkflowResult.ResultCodes rslt = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -968,7 +966,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (System.Exception ex)
             {
                 Logger.Instance.LogException(ex.Message);
-                rslt = WorkflowResult.ResultCodes.FAILURE;
+                rslt = WorkflowResult.ResultCodes.WorkflowFailed;
             }
             finally
             {

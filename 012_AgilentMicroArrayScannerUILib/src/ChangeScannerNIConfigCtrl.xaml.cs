@@ -17,7 +17,7 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
+using static Agilent.MicroArrayScanner.UtilLib.LogMsg;
 
 
 
@@ -366,7 +366,7 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         protected WorkflowResult.ResultCodes DoGetCurrentNISettingsWF()
         {
-            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.WF_BEGIN;
+            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Success;
             try
             {
                 TaskProgress = 10;
@@ -383,7 +383,7 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 // On failure the progress resets to 0, which also clears the percentage text, and
                 // the error is rethrown to the workflow.
-                result = WorkflowResult.ResultCodes.WF_ERR_PROCESS;
+                result = WorkflowResult.ResultCodes.WorkflowFailed;
                 ScannerException.Log(151060742, ex, "GetScannerNISettings");
                 ShowMessageBox(MsgBoxType.MsgBoxInfo, String.Format("Failed to get scanner NI settings: {0}", ex.Message));
                 TaskProgress = 0;
@@ -401,7 +401,7 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         protected WorkflowResult.ResultCodes DoChangeScannerNISettingsWF()
         {
-            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.WF_BEGIN;
+            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Success;
             try
             {
                 TaskProgress = 10;
@@ -430,7 +430,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                result = WorkflowResult.ResultCodes.WF_ERR_PROCESS;
+                result = WorkflowResult.ResultCodes.WorkflowFailed;
                 ScannerException.Log(151060742, ex, "ChangeScannerNISettings");
                 ShowMessageBox(MsgBoxType.MsgBoxInfo,
                     String.Format("Failed to change scanner NI settings: {0}", ex.Message));

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using QuaneniaSoftware.Windows.Controls.PropertyGrid;
 using QuaneniaSoftware.Windows.Controls.PropertyGrid.Primitives;
 
-using Agilent.MicroArrayScanner.CommonGui;
 using Agilent.MicroArrayScanner.UtilLib;
 
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;

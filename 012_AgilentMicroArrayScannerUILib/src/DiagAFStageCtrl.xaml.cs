@@ -156,10 +156,10 @@ namespace Agilent.MicroArrayScanner.UILib
             // taken is never released.
             if (!Stage.SetLock())
             {
-                return WorkflowResult.ResultCodes.Busy;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
-            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.NoError;
+            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -171,7 +171,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                result = WorkflowResult.ResultCodes.CriticalError;
+                result = WorkflowResult.ResultCodes.UnexpectedError;
                 // The exception is rethrown, so the CriticalError value is never returned. It only
                 // shows the intended code while the workflow sees the exception.
                 throw;
@@ -267,7 +267,7 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         protected WorkflowResult.ResultCodes DoFindFocus()
         {
-            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.NoError;
+            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -277,7 +277,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch
             {
                 // As in DoFocus, the rethrow means this value is never returned.
-                result = WorkflowResult.ResultCodes.CriticalError;
+                result = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
 

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 
 using Agilent.MicroArrayScanner.SystemLib;
-using Agilent.Mira.BaseLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using QuaneniaSoftware.Windows.Controls.Wizard;
 

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 
 using Agilent.MicroArrayScanner.SystemLib;
-using Agilent.Mira.BaseLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor;
 using Agilent.MicroArrayScanner.UtilLib;
 

@@ -3,12 +3,9 @@ namespace Agilent.MicroArrayScanner.UILib
     using Agilent.MicroArrayScanner.SubSysLib;
     using Agilent.MicroArrayScanner.SystemLib;
     using Agilent.MicroArrayScanner.UtilLib;
-    using Agilent.MicroArrayScanner.UtilLib.DataChannel;
     using Agilent.MicroArrayScanner.UtilLib.Lexicon;
-    using Agilent.MicroArrayScanner.UtilLib.Lexicon.Command;
     using Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser;
     using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-    using Agilent.MicroArrayScanner.UtilLib.Messenger;
     using System;
     using System.Windows.Controls;
     using System.Windows;
@@ -105,7 +102,7 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         protected WorkflowResult.ResultCodes DoGreenLsrMode()
         {
-            WorkflowResult.ResultCodes retCode = WorkflowResult.ResultCodes.Ok;
+            WorkflowResult.ResultCodes retCode = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -122,7 +119,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
             catch
             {
-                retCode = WorkflowResult.ResultCodes.SubSystemFailure;
+                retCode = WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
 
@@ -147,7 +144,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoGreenPwr()
         {
-            WorkflowResult.ResultCodes retCode = WorkflowResult.ResultCodes.Ok;
+            WorkflowResult.ResultCodes retCode = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -156,7 +153,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
             catch
             {
-                retCode = WorkflowResult.ResultCodes.SubSystemFailure;
+                retCode = WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
 
@@ -217,7 +214,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoRedLsrMode()
         {
-            WorkflowResult.ResultCodes retCode = WorkflowResult.ResultCodes.Ok;
+            WorkflowResult.ResultCodes retCode = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -234,7 +231,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
             catch
             {
-                retCode = WorkflowResult.ResultCodes.SubSystemFailure;
+                retCode = WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
 
@@ -259,7 +256,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoRedPwr()
         {
-            WorkflowResult.ResultCodes retCode = WorkflowResult.ResultCodes.Ok;
+            WorkflowResult.ResultCodes retCode = WorkflowResult.ResultCodes.Success;
 
             try
             {
@@ -268,7 +265,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
             catch
             {
-                retCode = WorkflowResult.ResultCodes.SubSystemFailure;
+                retCode = WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
 

@@ -4,13 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
-using Agilent.MicroArrayScanner.ConfigData;
-using Agilent.MicroArrayScanner.ControlLib;
 using Agilent.MicroArrayScanner.UtilLib;
-using Agilent.MicroArrayScanner.DiFoResource;
-using Agilent.MicroArrayScanner.DataAccessLib;
-using Agilent.MicroArrayScanner.BusinessLib;
-using Agilent.MicroArrayScanner.SubSysLib.Binding.Converters;
 using System.Windows.Threading;
 using Agilent.MicroArrayScanner.UILib;
 
@@ -108,7 +102,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     {
                         // This is the code every Do method returns when SetLock fails, so no stage
                         // command was issued.
-                        case Lexicon.Workflow.WorkflowResult.ResultCodes.TaskExecutionLockFailure:
+                        case Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources:
                             ShowMessageBox(MsgBoxType.MsgBoxWarn,
                                 string.Format("Task '{0}' could not be executed: Required resources are locked by another task.",
                                               ((UITaskWorkflow)wf).Name));
@@ -172,7 +166,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!this.Stage.SetLock())
             {
-                return Lexicon.Workflow.WorkflowResult.ResultCodes.TaskExecutionLockFailure;
+                return Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             Lexicon.Workflow.WorkflowResult.ResultCodes ret = Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
@@ -185,7 +179,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.StageControlFailure;
+                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
             finally
@@ -226,7 +220,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!this.Stage.SetLock())
             {
-                return Lexicon.Workflow.WorkflowResult.ResultCodes.TaskExecutionLockFailure;
+                return Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             Lexicon.Workflow.WorkflowResult.ResultCodes ret = Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
@@ -236,7 +230,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.StageControlFailure;
+                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
             finally
@@ -263,7 +257,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!this.Stage.SetLock())
             {
-                return Lexicon.Workflow.WorkflowResult.ResultCodes.TaskExecutionLockFailure;
+                return Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             Lexicon.Workflow.WorkflowResult.ResultCodes ret = Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
@@ -273,7 +267,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.StageControlFailure;
+                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
             finally
@@ -304,7 +298,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!this.Stage.SetLock())
             {
-                return Lexicon.Workflow.WorkflowResult.ResultCodes.TaskExecutionLockFailure;
+                return Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             Lexicon.Workflow.WorkflowResult.ResultCodes ret = Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
@@ -314,7 +308,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.StageControlFailure;
+                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
             finally
@@ -350,7 +344,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!this.Stage.SetLock())
             {
-                return Lexicon.Workflow.WorkflowResult.ResultCodes.TaskExecutionLockFailure;
+                return Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             Lexicon.Workflow.WorkflowResult.ResultCodes ret = Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
@@ -363,7 +357,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.StageControlFailure;
+                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
             finally
@@ -403,7 +397,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!this.Stage.SetLock())
             {
-                return Lexicon.Workflow.WorkflowResult.ResultCodes.TaskExecutionLockFailure;
+                return Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             Lexicon.Workflow.WorkflowResult.ResultCodes ret = Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
@@ -416,7 +410,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.StageControlFailure;
+                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
             finally
@@ -443,7 +437,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!this.Stage.SetLock())
             {
-                return Lexicon.Workflow.WorkflowResult.ResultCodes.TaskExecutionLockFailure;
+                return Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             Lexicon.Workflow.WorkflowResult.ResultCodes ret = Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
@@ -457,7 +451,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.StageControlFailure;
+                ret = Lexicon.Workflow.WorkflowResult.ResultCodes.SubSystemError;
                 throw;
             }
             finally

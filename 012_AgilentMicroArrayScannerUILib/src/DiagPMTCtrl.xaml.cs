@@ -272,7 +272,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 // The result code is set and the exception is then rethrown, so the Failed code is
                 // never returned to the caller. Reporting of the failure is left to the task
                 // runner that catches the rethrown exception.
-                aWfResult = WORKFLOW.ResultCodes.SetReferenceLightFailedF;
+                aWfResult = WORKFLOW.ResultCodes.SubSystemError;
                 throw;
             }
 
@@ -332,7 +332,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                aWfResult = WORKFLOW.ResultCodes.DOInputSwitchSetFailedF;
+                aWfResult = WORKFLOW.ResultCodes.SubSystemError;
                 throw;
             }
             return aWfResult;
@@ -387,7 +387,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                aWfResult = WORKFLOW.ResultCodes.GreenPMTSetFailedF;
+                aWfResult = WORKFLOW.ResultCodes.SubSystemError;
                 throw;
             }
             return aWfResult;
@@ -424,7 +424,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                aWfResult = WORKFLOW.ResultCodes.RedPMTSetFailedF;
+                aWfResult = WORKFLOW.ResultCodes.SubSystemError;
                 throw;
             }
             return aWfResult;
@@ -464,7 +464,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                aWfResult = WORKFLOW.ResultCodes.PMTSwitchFailedF;
+                aWfResult = WORKFLOW.ResultCodes.SubSystemError;
                 throw;
             }
             return aWfResult;
@@ -531,7 +531,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                aWfResult = WORKFLOW.ResultCodes.CalibratePMTSetFailedF;
+                aWfResult = WORKFLOW.ResultCodes.SubSystemError;
                 throw;
             }
 

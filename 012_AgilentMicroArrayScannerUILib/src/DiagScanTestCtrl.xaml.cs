@@ -456,7 +456,7 @@ namespace Agilent.MicroArrayScanner.UILib
             // Counts scans in this run from 1; OnStartScanClicked resets it to 0, and the datum
             // bypass rules and the repeat check in OnDoScanFinished both read it.
             CurScanNumber++;
-            Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes result = UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Ok;
+            Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes result = UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
             try
             {
                 bool isBypassMoveIn = IsSkipLoadEjectSlide;
@@ -489,7 +489,7 @@ namespace Agilent.MicroArrayScanner.UILib
         /// <returns></returns>
         protected Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes DoCollate()
         {
-            Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes result = UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Ok;
+            Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes result = UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
             try
             {
                 uint TimeOut = 10000;
@@ -637,7 +637,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (DoCollateWf != null)
             {
-                if (DoCollateWf.WfResult == UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Ok)
+                if (DoCollateWf.WfResult == UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Success)
                 {
                     OnPropertyChanged("IsCollating");
                     OnPropertyChanged("IsCollated");

@@ -17,12 +17,8 @@ using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib.FirmwareManifest;
 using Agilent.MicroArrayScanner.SystemLib;
-using Agilent.MicroArrayScanner.UtilLib.InstrumentModel;
-using Agilent.MicroArrayScanner.UtilLib.Scanner;
-using Agilent.MicroArrayScanner.CommLib.ScannerMgr;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-using Agilent.MicroArrayScanner.CommLib.ScannerMgr.Protocol;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
 
 
@@ -261,7 +257,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoConnectTask()
         {
-            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Succeeded;
+            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Success;
             try
             {
                 if (NeedTestConnect)
@@ -299,7 +295,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch 
             {
-                result = WorkflowResult.ResultCodes.SubroutineFailed;
+                result = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return result;
@@ -307,14 +303,14 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoDisconnectTask()
         {
-            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Succeeded;
+            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Success;
             try
             {
                 DoDisconnect();
             }
             catch 
             {
-                result = WorkflowResult.ResultCodes.SubroutineFailed;
+                result = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return result;
@@ -563,10 +559,10 @@ namespace Agilent.MicroArrayScanner.UILib
                 };
                 lockName = lockName.Trim(new char[] { ',' });
                 Logger.Instance.Log((int)Errors.ErrorCodes.FAILED_OBTAIN_LOCK_FOR_ACTIVITY_fmt, actyName, lockName);
-                return ActivityResult.ResultCodes.SubsysNotReady;
+                return ActivityResult.ResultCodes.FailedToLockResources;
             }
             
-            result = ActivityResult.ResultCodes.Successful;
+            result = ActivityResult.ResultCodes.Success;
 
             try
             {
@@ -596,12 +592,12 @@ namespace Agilent.MicroArrayScanner.UILib
                 // A ScannerException keeps its byte code on the instrument and gives Failed. Any
                 // other exception gives SubroutineFailed. Neither one escapes the method.
                 Instr.LastErrorByteCode = se.ByteCode;
-                result = ActivityResult.ResultCodes.Failed;
+                result = ActivityResult.ResultCodes.ActivityError;
                 Logger.Instance.Log((int)Errors.ErrorCodes.ACTIVITY_FAILED_fmt, actyName);
             }
             catch (Exception e)
             {
-                result = ActivityResult.ResultCodes.SubroutineFailed;
+                result = ActivityResult.ResultCodes.UnexpectedError;
                 ScannerException.Log((int)result, e, actyName);
             }
             finally
@@ -638,10 +634,10 @@ namespace Agilent.MicroArrayScanner.UILib
                 };
                 lockName = lockName.Trim(new char[] { ',' });
                 Logger.Instance.Log((int)Errors.ErrorCodes.FAILED_OBTAIN_LOCK_FOR_ACTIVITY_fmt, actyName, lockName);
-                return ActivityResult.ResultCodes.SubsysNotReady;
+                return ActivityResult.ResultCodes.FailedToLockResources;
             }
             
-            result = ActivityResult.ResultCodes.Successful;
+            result = ActivityResult.ResultCodes.Success;
 
             try
             {
@@ -653,12 +649,12 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (ScannerException se)
             {
                 Instr.LastErrorByteCode = se.ByteCode;
-                result = ActivityResult.ResultCodes.Failed;
+                result = ActivityResult.ResultCodes.ActivityError;
                 Logger.Instance.Log((int)Errors.ErrorCodes.ACTIVITY_FAILED_fmt, actyName);
             }
             catch (Exception e)
             {
-                result = ActivityResult.ResultCodes.SubroutineFailed;
+                result = ActivityResult.ResultCodes.UnexpectedError;
                 ScannerException.Log((int)result, e, actyName);
             }
             finally

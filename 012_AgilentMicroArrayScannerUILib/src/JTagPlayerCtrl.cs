@@ -123,7 +123,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoGetCPLDUsercodeWF()
         {
-            WorkflowResult.ResultCodes s_UnknownTaskError = WorkflowResult.ResultCodes.S_Success;
+            WorkflowResult.ResultCodes s_UnknownTaskError = WorkflowResult.ResultCodes.Success;
             try
             {
                 // This runs as a workflow task. The change notification is raised here because the
@@ -133,7 +133,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                s_UnknownTaskError = WorkflowResult.ResultCodes.S_UnknownTaskError;
+                s_UnknownTaskError = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             return s_UnknownTaskError;
@@ -141,7 +141,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoJTagUpgradeWF()
         {
-            WorkflowResult.ResultCodes s_UnknownTaskError = WorkflowResult.ResultCodes.S_Success;
+            WorkflowResult.ResultCodes s_UnknownTaskError = WorkflowResult.ResultCodes.Success;
             try
             {
                 // ExitJTag in the finally block always runs, even when StartJTag or the transfer
@@ -151,7 +151,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                s_UnknownTaskError = WorkflowResult.ResultCodes.S_UnknownTaskError;
+                s_UnknownTaskError = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             finally

@@ -442,14 +442,14 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         protected WorkflowResult.ResultCodes DoWarmupWF()
         {
-            WorkflowResult.ResultCodes rc = WorkflowResult.ResultCodes.eOK;
+            WorkflowResult.ResultCodes rc = WorkflowResult.ResultCodes.Success;
             try
             {
                 DoWarmupActivity();
             }
             catch
             {
-                rc = WorkflowResult.ResultCodes.eFailed;
+                rc = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return rc;
@@ -492,14 +492,14 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoNewADCWF()
         {
-            WorkflowResult.ResultCodes rc = WorkflowResult.ResultCodes.eOK;
+            WorkflowResult.ResultCodes rc = WorkflowResult.ResultCodes.Success;
             try
             {
                 DoNewADCActivity();
             }
             catch
             {
-                rc = WorkflowResult.ResultCodes.eFailed;
+                rc = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return rc;
@@ -540,14 +540,14 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoNewDACWF()
         {
-            WorkflowResult.ResultCodes rc = WorkflowResult.ResultCodes.eOK;
+            WorkflowResult.ResultCodes rc = WorkflowResult.ResultCodes.Success;
             try
             {
                 DoNewDACActivity();
             }
             catch
             {
-                rc = WorkflowResult.ResultCodes.eFailed;
+                rc = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return rc;

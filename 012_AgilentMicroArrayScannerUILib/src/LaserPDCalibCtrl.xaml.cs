@@ -938,7 +938,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rc = WorkflowResult.ResultCodes.Other;
+                rc = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return (rc);
@@ -971,7 +971,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rc = WorkflowResult.ResultCodes.Other;
+                rc = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return (rc);
@@ -1036,7 +1036,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rc = WorkflowResult.ResultCodes.Other;
+                rc = WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return (rc);

@@ -1016,7 +1016,7 @@ namespace Agilent.MicroArrayScanner.UILib
         //
         protected WorkflowResult.ResultCodes DoEnableLaserForCalibWF()
         {
-            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.NoError;
+            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Success;
             try
             {
                 EnableLaserForCalib(true);
@@ -1050,7 +1050,7 @@ namespace Agilent.MicroArrayScanner.UILib
         //
         protected WorkflowResult.ResultCodes DoSetLaserPowerWF()
         {
-            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.NoError;
+            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Success;
             try
             {
                 SetLaserCalibPower(CurTargetPower);
@@ -1126,7 +1126,7 @@ namespace Agilent.MicroArrayScanner.UILib
         //
         protected WorkflowResult.ResultCodes ApplyCalibResults()
         {
-            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.NoError;
+            WorkflowResult.ResultCodes result = WorkflowResult.ResultCodes.Success;
             try
             {
                 DoApplyCalibResults();

@@ -7,8 +7,6 @@ using System.Xml.Serialization;
 using Microsoft.Win32;
 using Util = Agilent.MicroArrayScanner.UtilLib;
 using sys = Agilent.MicroArrayScanner.SubSysLib;
-using Agilent.MicroArrayScanner.UtilLib.PeachException;
-using MicroArrayScanner.CommLib.ScannerClientLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
   #endregion
@@ -245,14 +243,14 @@ namespace Agilent.MicroArrayScanner.UILib
 
     protected Util.Lexicon.Workflow.WorkflowResult.ResultCodes DoSetLaserPowerWF()
     {
-      Util.Lexicon.Workflow.WorkflowResult.ResultCodes eRet = Util.Lexicon.Workflow.WorkflowResult.ResultCodes.Start;
+      Util.Lexicon.Workflow.WorkflowResult.ResultCodes eRet = Util.Lexicon.Workflow.WorkflowResult.ResultCodes.Success;
       try
       {
         SetLaserPower(CurrentLaser, TargetPower);
       }
       catch
       {
-        eRet = Util.Lexicon.Workflow.WorkflowResult.ResultCodes.Error;
+        eRet = Util.Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
         throw;
       }
 

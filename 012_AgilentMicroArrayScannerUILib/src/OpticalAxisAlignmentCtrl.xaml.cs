@@ -158,7 +158,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rtnCode = WorkflowResult.ResultCodes.UnknownError;
+                rtnCode = WorkflowResult.ResultCodes.UnexpectedError;
                 // The code is set before rethrowing. The exception itself still propagates to
                 // RunWfTask, and the exit callback presumably still restores IsPageIdle.
                 throw;
@@ -189,7 +189,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rtnCode = WorkflowResult.ResultCodes.UnknownError;
+                rtnCode = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             return rtnCode;
@@ -216,7 +216,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rtnCode = WorkflowResult.ResultCodes.UnknownError;
+                rtnCode = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             return rtnCode;
@@ -255,7 +255,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rtnCode = WorkflowResult.ResultCodes.UnknownError;
+                rtnCode = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             return rtnCode;
@@ -493,7 +493,7 @@ namespace Agilent.MicroArrayScanner.UILib
             newLockList.Add(SStage.GetID());
             if (ScannerMgr.Instrument.LockSubsys(newLockList, "MoveToCurFOVCenterPos") == false)
             {
-                return WorkflowResult.ResultCodes.SubSystemLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             WorkflowResult.ResultCodes rtnCode = WorkflowResult.ResultCodes.Success;
             try
@@ -520,7 +520,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rtnCode = WorkflowResult.ResultCodes.UnknownError;
+                rtnCode = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             finally
@@ -540,7 +540,7 @@ namespace Agilent.MicroArrayScanner.UILib
             newLockList.Add(ScannerMgr.Instrument.RedLaser.GetID());
             if (ScannerMgr.Instrument.LockSubsys(newLockList , "UpdateFOVCenterPos") == false)
             {
-                return WorkflowResult.ResultCodes.SubSystemLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             WorkflowResult.ResultCodes rtnCode = WorkflowResult.ResultCodes.Success;
             try
@@ -562,7 +562,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rtnCode = WorkflowResult.ResultCodes.UnknownError;
+                rtnCode = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             finally
@@ -579,7 +579,7 @@ namespace Agilent.MicroArrayScanner.UILib
             newLockList.Add(ScannerMgr.Instrument.RedLaser.GetID());
             if (ScannerMgr.Instrument.LockSubsys(newLockList, "MeasureLaserCenterPos") == false)
             {
-                return WorkflowResult.ResultCodes.SubSystemLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             WorkflowResult.ResultCodes rtnCode = WorkflowResult.ResultCodes.Success;
             try
@@ -597,7 +597,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rtnCode = WorkflowResult.ResultCodes.UnknownError;
+                rtnCode = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             finally
@@ -612,7 +612,7 @@ namespace Agilent.MicroArrayScanner.UILib
             // Arrow-key jogs lock only the one stage being moved, not the whole pair.
             if (stage.SetLock() == false)
             {
-                return WorkflowResult.ResultCodes.SubSystemLocked;
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             WorkflowResult.ResultCodes rtnCode = WorkflowResult.ResultCodes.Success;
             try
@@ -621,7 +621,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                rtnCode = WorkflowResult.ResultCodes.UnknownError;
+                rtnCode = WorkflowResult.ResultCodes.UnexpectedError;
                 throw;
             }
             finally

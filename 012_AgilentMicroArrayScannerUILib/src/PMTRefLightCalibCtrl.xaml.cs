@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Threading;
-using QuaneniaSoftware.Windows.Controls.Wizard.Primitives;
 using QuaneniaSoftware.Windows.Controls.Wizard;
 
 using Agilent.MicroArrayScanner.UtilLib;
@@ -1004,7 +1003,7 @@ namespace Agilent.MicroArrayScanner.UILib
 					CalibLEDStatusInfo = "PMT Reference light calibrated!";
 					OnPropertyChanged("IsRefLEDCalibrated");
 				}
-				else if (status != ActivityResult.ResultCodes.StopByUser)
+				else if (status != ActivityResult.ResultCodes.UserAbort)
 				{
 					throw new ScannerException("Calibrate PMT RefLight Intensity SetPt Failure: " + status.ToString());
 				}
@@ -1014,7 +1013,7 @@ namespace Agilent.MicroArrayScanner.UILib
 				Logger.Instance.LogException(ex.Message);
 				// A failure is reported as needing post-recovery rather than as an outright
 				// failure of the workflow.
-				result = WorkflowResult.ResultCodes.TaskTakePostRecovery;
+				result = WorkflowResult.ResultCodes.WorkflowFailed;
 				ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Task 'DoCalibRefLED' failed.\r\n\r\n{0}", ex.Message));
 			}
 			return result;

@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Exceptions;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 
@@ -136,14 +135,14 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             // Any exception is passed on to the workflow runner after the status is set. As a
             // result, ExecutionError is never actually returned from this path.
-            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.OK;
+            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.Success;
             try
             {
                 wfStatus = InitPSDAlignment();
             }
             catch
             {
-                wfStatus = Workflow.WorkflowResult.ResultCodes.ExecutionError;
+                wfStatus = Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return wfStatus;
@@ -166,14 +165,14 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected Workflow.WorkflowResult.ResultCodes DoHomingWF()
         {
-            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.OK;
+            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.Success;
             try
             {
                 wfStatus = DoStageHoming((MotionStage)Stage);
             }
             catch
             {
-                wfStatus = Workflow.WorkflowResult.ResultCodes.ExecutionError;
+                wfStatus = Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return wfStatus;
@@ -181,14 +180,14 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected Workflow.WorkflowResult.ResultCodes DoPositionWF()
         {
-            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.OK;
+            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.Success;
             try
             {
                 wfStatus = DoStagePositioning((MotionStage)Stage, StagePos);
             }
             catch
             {
-                wfStatus = Workflow.WorkflowResult.ResultCodes.ExecutionError;
+                wfStatus = Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             return wfStatus;
@@ -201,9 +200,9 @@ namespace Agilent.MicroArrayScanner.UILib
 
             if (!ScannerMgr.Instrument.LockSubsys(subSysToLock, "Homing " + ((SubSystem)stage).GetID().ToString() + " stage", 0))
             {
-                return Workflow.WorkflowResult.ResultCodes.InstrumentBusy;
+                return Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.OK;
+            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.Success;
             try
             {
                 // Uninitialize is called first, so Home runs as a fresh datum even on a stage that
@@ -214,7 +213,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch
             {
-                wfStatus = Workflow.WorkflowResult.ResultCodes.ExecutionError;
+                wfStatus = Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -234,16 +233,16 @@ namespace Agilent.MicroArrayScanner.UILib
             // lock-log entries.
             if (!ScannerMgr.Instrument.LockSubsys(subSysToLock, "Homing " + ((SubSystem)stage).GetID().ToString() + " stage", 0))
             {
-                return Workflow.WorkflowResult.ResultCodes.InstrumentBusy;
+                return Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
-            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.OK;
+            Workflow.WorkflowResult.ResultCodes wfStatus = Workflow.WorkflowResult.ResultCodes.Success;
             try
             {
                 stage.Move(pos);
             }
             catch
             {
-                wfStatus = Workflow.WorkflowResult.ResultCodes.ExecutionError;
+                wfStatus = Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
                 throw;
             }
             finally
@@ -272,7 +271,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected Workflow.WorkflowResult.ResultCodes DoPSDAlignStopWF()
         {
-            return Workflow.WorkflowResult.ResultCodes.OK;
+            return Workflow.WorkflowResult.ResultCodes.Success;
         }
 
         protected void OnPSDAlignStopWFExit(UITaskWorkflow wf)
@@ -641,7 +640,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
             if (!ScannerMgr.Instrument.LockSubsys(subSysToLock, "InitPSDAlignment", 0))
             {
-                return Workflow.WorkflowResult.ResultCodes.InstrumentBusy;
+                return Workflow.WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
 
             try
@@ -671,7 +670,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 ScannerMgr.Instrument.UnlockSubsys(subSysToLock, "InitPSDAlignment");
             }
 
-            return Workflow.WorkflowResult.ResultCodes.OK;
+            return Workflow.WorkflowResult.ResultCodes.Success;
         }
 
 

@@ -9,9 +9,6 @@ using System.Windows.Threading;
 
 using QuaneniaSoftware.Windows.Controls.Wizard;
 
-using Agilent.MicroArrayScanner.UtilLib.OperationContext;
-using Agilent.MicroArrayScanner.UtilLib.Workflow;
-using Agilent.MicroArrayScanner.UtilLib.PathNames;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
@@ -607,7 +604,7 @@ namespace Agilent.MicroArrayScanner.UILib
       }
       catch
       {
-        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Aborted;
+        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
         throw;
       }
 
@@ -751,7 +748,7 @@ namespace Agilent.MicroArrayScanner.UILib
       }
       catch
       {
-        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Aborted;
+        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
         throw;
       }
 
@@ -792,7 +789,7 @@ namespace Agilent.MicroArrayScanner.UILib
       }
       catch
       {
-        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Aborted;
+        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
         throw;
       }
 
@@ -809,7 +806,7 @@ namespace Agilent.MicroArrayScanner.UILib
       }
       catch
       {
-        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Aborted;
+        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
         throw;
       }
 
@@ -839,7 +836,7 @@ namespace Agilent.MicroArrayScanner.UILib
       }
       catch
       {
-        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Aborted;
+        result = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
         throw;
       }
 

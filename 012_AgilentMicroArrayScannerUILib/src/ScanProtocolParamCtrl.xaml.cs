@@ -13,7 +13,6 @@ using QuaneniaSoftware.Windows;
 using QuaneniaSoftware.Windows.Controls.PropertyGrid;
 using QuaneniaSoftware.Windows.Controls.PropertyGrid.Primitives;
 using QuaneniaSoftware.Windows.Controls.PropertyGrid.Editors;
-using QuaneniaSoftware.Windows.Controls.PropertyGrid.TypeConverters;
 
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;

@@ -13,7 +13,6 @@ using WForms = System.Windows.Forms;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using System.ComponentModel;
-using Microsoft.Windows.Controls;
 
 namespace Agilent.MicroArrayScanner.UILib
 {
@@ -41,13 +40,13 @@ namespace Agilent.MicroArrayScanner.UILib
             AmadidMap = CollectionViewSource.GetDefaultView(m_BarcodeInfoList);
 
             this.gridDesignIDMApping.ItemsSource = AmadidMap;
-            foreach (Microsoft.Windows.Controls.DataGridColumn dgcol in this.gridDesignIDMApping.Columns)
+            foreach (System.Windows.Controls.DataGridColumn dgcol in this.gridDesignIDMApping.Columns)
             {
                 // The protocol column is found by its header text, so renaming the header in XAML
                 // stops the combo box from getting its protocol list.
                 if (dgcol.Header.Equals("Scan Protocol"))
                 {
-                    var dccol = (Microsoft.Windows.Controls.DataGridComboBoxColumn)dgcol;
+                    var dccol = (System.Windows.Controls.DataGridComboBoxColumn)dgcol;
                     dccol.ItemsSource = ScannerMgr.ScanProtocolMgr.ProtocolNames.ToList();
                 }
             }
@@ -317,7 +316,7 @@ namespace Agilent.MicroArrayScanner.UILib
     public class RowDataInfoValidationRule : ValidationRule
     {
 
-        public Microsoft.Windows.Controls.DataGrid dataGrid { get; set; }
+        public System.Windows.Controls.DataGrid dataGrid { get; set; }
 
 
         public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)

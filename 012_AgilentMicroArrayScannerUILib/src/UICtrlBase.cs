@@ -7,7 +7,6 @@ namespace Agilent.MicroArrayScanner.UILib
     using System.Windows.Controls;
     using System.Windows.Media;
 
-    using Microsoft.Windows.Controls;
 
     using Agilent.MicroArrayScanner.UtilLib;
     using Agilent.MicroArrayScanner.UtilLib.Lexicon;

@@ -7,7 +7,6 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument;
-using Agilent.MicroArrayScanner.UtilLib.TempMon;
 
 namespace Agilent.MicroArrayScanner.UILib
 {

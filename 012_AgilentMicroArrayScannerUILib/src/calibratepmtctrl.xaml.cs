@@ -566,7 +566,7 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         protected WorkflowResult.ResultCodes DoPMTSetVolt()
         {
-            WorkflowResult.ResultCodes retVal = WorkflowResult.ResultCodes.CheckFailFatal;
+            WorkflowResult.ResultCodes retVal = WorkflowResult.ResultCodes.WorkflowFailed;
             try
             {
                 if (ScannerMgr.Instrument.IsConnected)
@@ -598,7 +598,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                retVal = WorkflowResult.ResultCodes.CheckFailRetriable;
+                retVal = WorkflowResult.ResultCodes.ActivityFailed;
                 ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Task 'DoPMTSetVolt' failed.\r\n\r\n{0}", ex.Message));
             }
             return retVal;
@@ -630,7 +630,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         protected WorkflowResult.ResultCodes DoCalibPMT()
         {
-            WorkflowResult.ResultCodes retVal = WorkflowResult.ResultCodes.CheckFailFatal;
+            WorkflowResult.ResultCodes retVal = WorkflowResult.ResultCodes.WorkflowFailed;
             try
             {
                 double volt = StartVolt;
@@ -698,7 +698,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ee)
             {
-                retVal = WorkflowResult.ResultCodes.CheckFailRetriable;
+                retVal = WorkflowResult.ResultCodes.ActivityFailed;
                 ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Task 'DoCalibPMT' failed.\r\n\r\n{0}", ee.Message));
             }
             return retVal;
