@@ -246,6 +246,23 @@ namespace Agilent.MicroArrayScanner.UtilLib
             return string.Format("{0} {1}", minutes, unitMinute);
         }
 
+        /// <summary>
+        /// A time in seconds as hours, minutes and seconds, leading zero units left out, e.g. 3725
+        /// gives "1 hr 2 min 5 sec" and 45 gives "45 sec".
+        /// </summary>
+        public static string GetFormatedTimeInfo(double seconds, string unitHour, string unitMinute, string unitSecond)
+        {
+            int total = (int)Math.Ceiling(Math.Max(seconds, 0d));
+            int hours = total / 3600;
+            int minutes = (total % 3600) / 60;
+            total %= 60;
+            if (hours > 0)
+                return string.Format("{0} {1} {2} {3} {4} {5}", hours, unitHour, minutes, unitMinute, total, unitSecond);
+            if (minutes > 0)
+                return string.Format("{0} {1} {2} {3}", minutes, unitMinute, total, unitSecond);
+            return string.Format("{0} {1}", total, unitSecond);
+        }
+
         #endregion
 
         #region Version strings
