@@ -78,8 +78,8 @@ namespace Agilent.MicroArrayScanner.UILib
             TextRange tr = null;
             switch (level)
             {
-                case LogMsg.LogLevel.Verbose:
-                    // Verbose messages are never shown and never enqueued, so they do not count
+                case LogMsg.LogLevel.Hidden:
+                    // Hidden messages are never shown and never enqueued, so they do not count
                     // toward the line limit.
                     return;
                 default:
@@ -100,14 +100,14 @@ namespace Agilent.MicroArrayScanner.UILib
                 case LogMsg.LogLevel.Warning:
                     c = Brushes.DarkOrange;
                     break;
-                case LogMsg.LogLevel.Normal:
+                case LogMsg.LogLevel.Info:
                     c = Brushes.Black;
                     break;
                 default:
                     c = Brushes.Red;
                     break;
             }
-            // tr is only null for Verbose, which has already returned, so colouring always runs
+            // tr is only null for Hidden, which has already returned, so colouring always runs
             // for shown messages.
             if (tr != null)
             {

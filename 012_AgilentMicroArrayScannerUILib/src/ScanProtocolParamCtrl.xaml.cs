@@ -606,7 +606,7 @@ namespace Agilent.MicroArrayScanner.UILib
                         someProperty.Value = ScanConfig.BoolExtType.False;
                         ScanConfig.BoolExtType preVal = ScanConfig.BoolExtType.True;
                         ScanConfig.BoolExtType lastVal = ScanConfig.BoolExtType.False;
-                        OnScanProtocolPropertyChanged(this, new ScanProtocolPropertyChangeEventArgs("SplitImage", preVal, lastVal));
+                        OnScanProtocolPropertyChanged(this, new ScanProtocolPropertyChangeEventArgs("SplitImage", lastVal, preVal));
                     }
                     #endregion
 

@@ -5,6 +5,8 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Documents;
 using System.Windows.Media;
 
@@ -436,6 +438,25 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void ScanRegionControl_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
+        }
+
+        /// <summary>
+        /// Enter in a grid field commits the typed value at once, so the preview is redrawn
+        /// without leaving the field.
+        /// </summary>
+        private void OnScanRegionPropertyGridKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key != Key.Enter)
+                return;
+
+            TextBox editor = Keyboard.FocusedElement as TextBox;
+            if (editor != null)
+            {
+                BindingExpression binding = editor.GetBindingExpression(TextBox.TextProperty);
+                if (binding != null)
+                    binding.UpdateSource();
+                e.Handled = true;
+            }
         }
 
         /// <summary>
