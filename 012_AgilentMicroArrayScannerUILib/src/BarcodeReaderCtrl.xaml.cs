@@ -146,7 +146,7 @@ namespace Agilent.MicroArrayScanner.UILib
         private void Step2Page_Selected(object sender, QuaneniaSoftware.Windows.Controls.Wizard.WizardSelectedPageChangeEventArgs e)
         {
            
-            QuaneniaSoftware.Windows.Controls.Wizard.WizardSelectionFlags newFlags = e.SelectionFlags;        
+            QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags newFlags = e.SelectionFlags;        
         }
 
         private void btnreaderOn_click(object sender, RoutedEventArgs e)
@@ -177,7 +177,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void Step3Page_Selected(object sender, QuaneniaSoftware.Windows.Controls.Wizard.WizardSelectedPageChangeEventArgs e)
         {
-            QuaneniaSoftware.Windows.Controls.Wizard.WizardSelectionFlags newFlags = e.SelectionFlags;
+            QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags newFlags = e.SelectionFlags;
 
         }
 

@@ -161,8 +161,8 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             try
             {
-                // Tests the OldPage flag bit; OldSelectedPage is only read when that flag is set.
-                if ((((int)(e.SelectionFlags)) & ((int)(WizardSelectionFlags.OldPage))) == ((int)(WizardSelectionFlags.OldPage)))
+                // OldSelectedPage is only read when there is an old page.
+                if (e.OldSelectedPage != null)
                 {
                     // Compares Title, not Name as the button and IsStarted code do, so the begin
                     // entry is logged only if the info page's title is also "InfoPage".

@@ -147,12 +147,12 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void Step2Page_Selected(object sender, WizardSelectedPageChangeEventArgs e)
         {
-            WizardSelectionFlags flags = e.SelectionFlags;
+            WizardPageSelectionFlags flags = e.SelectionFlags;
         }
 
         private void Step3Page_Selected(object sender, WizardSelectedPageChangeEventArgs e)
         {
-            WizardSelectionFlags flags = e.SelectionFlags;
+            WizardPageSelectionFlags flags = e.SelectionFlags;
         }
 
         private void Step4Page_Selected(object sender, WizardSelectedPageChangeEventArgs e)
@@ -161,20 +161,20 @@ namespace Agilent.MicroArrayScanner.UILib
             // run is not shown again.
             txtCalibrateResult.Text = "";
 
-            WizardSelectionFlags flags = e.SelectionFlags;
+            WizardPageSelectionFlags flags = e.SelectionFlags;
         }
 
         private void Step5Page_Selected(object sender, WizardSelectedPageChangeEventArgs e)
         {
             txtCalibrateResult.Text = "";
 
-            WizardSelectionFlags flags = e.SelectionFlags;
+            WizardPageSelectionFlags flags = e.SelectionFlags;
         }
         private void Step6Page_Selected(object sender, WizardSelectedPageChangeEventArgs e)
         {
             txtCalibrateResult.Text = "";
 
-            WizardSelectionFlags flags = e.SelectionFlags;
+            WizardPageSelectionFlags flags = e.SelectionFlags;
         }
 
 

@@ -474,8 +474,7 @@ namespace Agilent.MicroArrayScanner.UILib
 		private void wizard_PreviewSelectedPageChanging(object sender, WizardSelectedPageChangeEventArgs e)
 		{
 			if (e.OldSelectedPage == InfoPage) {
-				if (((e.SelectionFlags & WizardPageSelectionFlags.NavigateForward) == WizardPageSelectionFlags.NavigateForward) ||
-					((e.SelectionFlags & WizardPageSelectionFlags.PreviousPageUnavailable) == WizardPageSelectionFlags.PreviousPageUnavailable))
+				if ((e.SelectionFlags & WizardPageSelectionFlags.ForwardProgress) == WizardPageSelectionFlags.ForwardProgress)
 				{
                     // Entering the wizard from the info page discards results from an earlier
                     // pass.
@@ -487,8 +486,7 @@ namespace Agilent.MicroArrayScanner.UILib
 				}
 			}
 			if (e.OldSelectedPage == Step4Page) {
-				if (((e.SelectionFlags & WizardPageSelectionFlags.NavigateBack) == WizardPageSelectionFlags.NavigateBack) ||
-					((e.SelectionFlags & WizardPageSelectionFlags.NextPageUnavailable) == WizardPageSelectionFlags.NextPageUnavailable))
+				if ((e.SelectionFlags & WizardPageSelectionFlags.BackwardProgress) == WizardPageSelectionFlags.BackwardProgress)
 				{
 					if (IsAnalysisOnly) {
 						e.NewSelectedPage = InfoPage;

@@ -306,21 +306,21 @@ namespace Agilent.MicroArrayScanner.UILib
             // only allow going from the info page to the analysis page
             if (IsAnalysisOnly) {
                 // forward button
-                if ((e.OldSelectedPage == InfoPage) && (((e.SelectionFlags & SelectionChangeFlags.Forward) ==
-                                                          SelectionChangeFlags.Forward)
+                if ((e.OldSelectedPage == InfoPage) && (((e.SelectionFlags & WizardPageSelectionFlags.ForwardProgress) ==
+                                                          WizardPageSelectionFlags.ForwardProgress)
                                                     ||
-                                                       ((e.SelectionFlags & SelectionChangeFlags.UserSelectedNextButton) ==
-                                                          SelectionChangeFlags.UserSelectedNextButton))) {
+                                                       ((e.SelectionFlags & WizardPageSelectionFlags.NextPageCommand) ==
+                                                          WizardPageSelectionFlags.NextPageCommand))) {
                     // Overriding NewSelectedPage in the preview event redirects the move before it
                     // happens; the laser and scan pages are never shown.
                     e.NewSelectedPage = Step3Page;
                 }
                 // backward button
-                else if ((e.OldSelectedPage == Step3Page) && (((e.SelectionFlags & SelectionChangeFlags.Backward) ==
-                                                                SelectionChangeFlags.Backward) ||
+                else if ((e.OldSelectedPage == Step3Page) && (((e.SelectionFlags & WizardPageSelectionFlags.BackwardProgress) ==
+                                                                WizardPageSelectionFlags.BackwardProgress) ||
                                                               ((e.SelectionFlags &
-                                                                SelectionChangeFlags.UserSelectedBackButton) ==
-                                                                SelectionChangeFlags.UserSelectedBackButton))) {
+                                                                WizardPageSelectionFlags.PreviousPageCommand) ==
+                                                                WizardPageSelectionFlags.PreviousPageCommand))) {
                     e.NewSelectedPage = InfoPage;
                 }
             }

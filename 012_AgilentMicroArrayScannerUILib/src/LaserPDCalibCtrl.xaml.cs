@@ -480,7 +480,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             // The laser is driven only on forward navigation, so going Back onto this page does
             // not re-run the power step or clear the entry.
-            if (e.SelectionFlags == WizardPageSelectionFlags.NavigateForward)
+            if ((e.SelectionFlags & WizardPageSelectionFlags.ForwardProgress) == WizardPageSelectionFlags.ForwardProgress)
             {
                 try
                 {
@@ -513,7 +513,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void Step4Page_Selected(object sender, WizardSelectedPageChangeEventArgs e)
         {
-            if (e.SelectionFlags == WizardPageSelectionFlags.NavigateForward)
+            if ((e.SelectionFlags & WizardPageSelectionFlags.ForwardProgress) == WizardPageSelectionFlags.ForwardProgress)
             {
                 try
                 {
@@ -544,7 +544,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void Step5Page_Selected(object sender, WizardSelectedPageChangeEventArgs e)
         {
-            if (e.SelectionFlags == WizardPageSelectionFlags.NavigateForward)
+            if ((e.SelectionFlags & WizardPageSelectionFlags.ForwardProgress) == WizardPageSelectionFlags.ForwardProgress)
             {
                 // Logs every input to the fit before any of it is used, so a failed or odd result
                 // can be traced in the SysLog.

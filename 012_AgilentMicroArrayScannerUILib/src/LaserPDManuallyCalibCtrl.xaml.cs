@@ -546,7 +546,7 @@ namespace Agilent.MicroArrayScanner.UILib
             PowerStepSize = (rbHiPowerCoarseStep.IsChecked.Value) ? 0.001 : 0.0001;
             // Only a manual page selection (the user pressing Next/Back) starts the laser. Any
             // other selection just refreshes the step size.
-            if (e.SelectionFlags == QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags.Manual)
+            if ((e.SelectionFlags & (QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags.NextPageCommand | QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags.PreviousPageCommand)) != 0)
             {
                 try
                 {
@@ -603,7 +603,7 @@ namespace Agilent.MicroArrayScanner.UILib
         private void Step4Page_Selected(object sender, QuaneniaSoftware.Windows.Controls.Wizard.WizardSelectedPageChangeEventArgs e)
         {
             PowerStepSize = (rbLoPowerCoarseStep.IsChecked.Value) ? 0.001 : 0.0001;
-            if (e.SelectionFlags == QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags.Manual)
+            if ((e.SelectionFlags & (QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags.NextPageCommand | QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags.PreviousPageCommand)) != 0)
             {
                 try
                 {
@@ -637,7 +637,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void Step5Page_Selected(object sender, QuaneniaSoftware.Windows.Controls.Wizard.WizardSelectedPageChangeEventArgs e)
         {
-            if (e.SelectionFlags == QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags.Manual)
+            if ((e.SelectionFlags & (QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags.NextPageCommand | QuaneniaSoftware.Windows.Controls.Wizard.WizardPageSelectionFlags.PreviousPageCommand)) != 0)
             {
                 // calculate the new set
                 double pwrScale = 0.0;

@@ -308,10 +308,10 @@ namespace Agilent.MicroArrayScanner.UILib
             if (IsAnalysisOnly)
             {
                 if ((e.OldSelectedPage == InfoPage) &&
-                   ((e.SelectionFlags & WizardSelectionFlags.Forward) == WizardSelectionFlags.Forward || ((e.SelectionFlags & WizardSelectionFlags.Finish) == WizardSelectionFlags.Finish)))
+                   ((e.SelectionFlags & WizardPageSelectionFlags.ForwardProgress) == WizardPageSelectionFlags.ForwardProgress))
                     e.NewSelectedPage = Step3Page;
                 if ((e.OldSelectedPage == Step3Page) &&
-                    ((e.SelectionFlags & WizardSelectionFlags.Back) == WizardSelectionFlags.Back || ((e.SelectionFlags & WizardSelectionFlags.Cancel) == WizardSelectionFlags.Cancel)))
+                    ((e.SelectionFlags & WizardPageSelectionFlags.BackwardProgress) == WizardPageSelectionFlags.BackwardProgress))
                     e.NewSelectedPage = InfoPage;
             }
         }
