@@ -9,6 +9,12 @@ namespace Agilent.MicroArrayScanner.UtilLib
     /// </summary>
     public class SlotClass : INotifyPropertyChanged
     {
+        /// <summary>
+        /// Longest slide ID (barcode) the slot table, the barcode input and the file naming
+        /// prefix editors accept.
+        /// </summary>
+        public const int MaxSlideIdLength = 32;
+
         private int m_SlotNum;
         private SlotStateType m_CurState = SlotStateType.SLOT_AVAILABLE;
         private int m_InQOrder;
