@@ -17,6 +17,7 @@ using QuaneniaSoftware.Windows.Controls.PropertyGrid.Editors;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Host;
+using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 using Agilent.MicroArrayScanner.UILib.XamlLocalized;
 
 namespace Agilent.MicroArrayScanner.UILib
@@ -150,7 +151,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     return false;
 
                 // Only the 16-bit range allows an XDR scan.
-                return m_CurProtocol.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Dynamic16;
+                return m_CurProtocol.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Tiff16bits;
             }
         }
         public bool CanSetupSplitImage
@@ -161,8 +162,8 @@ namespace Agilent.MicroArrayScanner.UILib
                     return false;
 
                 // Split image needs Red_Green, the 16-bit range and a non-XDR scan, all at once.
-                return m_CurProtocol.DyeChannel == ScanConfig.DyeChannelType.Red_Green &&
-                        m_CurProtocol.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Dynamic16 &&
+                return m_CurProtocol.DyeChannel == ScanConfig.DyeChannelType.RedGreen &&
+                        m_CurProtocol.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Tiff16bits &&
                         !m_CurProtocol.IsXDRScan;
             }
         }
@@ -430,14 +431,14 @@ namespace Agilent.MicroArrayScanner.UILib
                 for (int i = 1; i < protocolList.Count; i++)
                 {
                     // Merge rule: the view starts as a clone of the first protocol. Each field
-                    // that differs in any later protocol collapses to a fixed value: All,
-                    // "Undefined", Manual, AllRange, 0 for the gains, -1 for the ratio, or
-                    // Rotate0And180. Because each test checks the field is not already that value,
+                    // that differs in any later protocol collapses to a fixed value: Undefined
+                    // (the region name "Undefined"), 0 for the gains or -1 for the ratio.
+                    // Because each test checks the field is not already that value,
                     // a field stays collapsed once set. For example, red gains of 100, 100 and 80
                     // give 0. A first protocol that already holds one of these values keeps it
                     // whatever the later protocols hold.
-                    if (dummyProtocol.DyeChannel != ScanConfig.DyeChannelType.All && dummyProtocol.DyeChannel != ((ScanProtocolClass)protocolList[i]).DyeChannel)
-                        dummyProtocol.DyeChannel = ScanConfig.DyeChannelType.All;
+                    if (dummyProtocol.DyeChannel != ScanConfig.DyeChannelType.Undefined && dummyProtocol.DyeChannel != ((ScanProtocolClass)protocolList[i]).DyeChannel)
+                        dummyProtocol.DyeChannel = ScanConfig.DyeChannelType.Undefined;
 
                     if (dummyProtocol.ScanRegionName != "Undefined" && dummyProtocol.ScanRegionName != ((ScanProtocolClass)protocolList[i]).ScanRegionName)
                     {
@@ -445,11 +446,11 @@ namespace Agilent.MicroArrayScanner.UILib
                         dummyProtocol.ScanRegionName = "Undefined";
                     }
 
-                    if (dummyProtocol.ScanResPassInfo != ScanConfig.ScanResPassType.Manual && dummyProtocol.ScanResPassInfo != ((ScanProtocolClass)protocolList[i]).ScanResPassInfo)
-                        dummyProtocol.ScanResPassInfo = ScanConfig.ScanResPassType.Manual;
+                    if (dummyProtocol.ScanResPassInfo != ScanConfig.ScanResPassType.Undefined && dummyProtocol.ScanResPassInfo != ((ScanProtocolClass)protocolList[i]).ScanResPassInfo)
+                        dummyProtocol.ScanResPassInfo = ScanConfig.ScanResPassType.Undefined;
 
-                    if (dummyProtocol.TiffDynamicRange != ScanConfig.TiffDynamicRangeType.AllRange && dummyProtocol.TiffDynamicRange != ((ScanProtocolClass)protocolList[i]).TiffDynamicRange)
-                        dummyProtocol.TiffDynamicRange = ScanConfig.TiffDynamicRangeType.AllRange;
+                    if (dummyProtocol.TiffDynamicRange != ScanConfig.TiffDynamicRangeType.Undefined && dummyProtocol.TiffDynamicRange != ((ScanProtocolClass)protocolList[i]).TiffDynamicRange)
+                        dummyProtocol.TiffDynamicRange = ScanConfig.TiffDynamicRangeType.Undefined;
 
                     if (dummyProtocol.PMTScaleRed != 0 && dummyProtocol.PMTScaleRed != ((ScanProtocolClass)protocolList[i]).PMTScaleRed)
                         dummyProtocol.PMTScaleRed = 0;
@@ -460,40 +461,40 @@ namespace Agilent.MicroArrayScanner.UILib
                     if (dummyProtocol.XDRRatio != -1 && dummyProtocol.XDRRatio != ((ScanProtocolClass)protocolList[i]).XDRRatio)
                         dummyProtocol.XDRRatio = -1;
 
-                    if (dummyProtocol.ImageTransform != ScanConfig.TransformType.Rotate0And180 && dummyProtocol.ImageTransform != ((ScanProtocolClass)protocolList[i]).ImageTransform)
-                        dummyProtocol.ImageTransform = ScanConfig.TransformType.Rotate0And180;
+                    if (dummyProtocol.ImageTransform != ScanConfig.TransformType.Undefined && dummyProtocol.ImageTransform != ((ScanProtocolClass)protocolList[i]).ImageTransform)
+                        dummyProtocol.ImageTransform = ScanConfig.TransformType.Undefined;
 
-                    if (dummyProtocol.SplitImage != ScanConfig.BoolExtType.All && dummyProtocol.SplitImage != ((ScanProtocolClass)protocolList[i]).SplitImage)
-                        dummyProtocol.SplitImage = ScanConfig.BoolExtType.All;
+                    if (dummyProtocol.SplitImage != ScanConfig.BoolExtType.Undefined && dummyProtocol.SplitImage != ((ScanProtocolClass)protocolList[i]).SplitImage)
+                        dummyProtocol.SplitImage = ScanConfig.BoolExtType.Undefined;
 
-                    if (dummyProtocol.CompressTiff != ScanConfig.BoolExtType.All && dummyProtocol.CompressTiff != ((ScanProtocolClass)protocolList[i]).CompressTiff)
-                        dummyProtocol.CompressTiff = ScanConfig.BoolExtType.All;
+                    if (dummyProtocol.CompressTiff != ScanConfig.BoolExtType.Undefined && dummyProtocol.CompressTiff != ((ScanProtocolClass)protocolList[i]).CompressTiff)
+                        dummyProtocol.CompressTiff = ScanConfig.BoolExtType.Undefined;
 
-                    // If the prefix types differ, the prefix resets to AsWritten with empty text.
-                    // If both types are Customized but the texts differ, the type stays and only
-                    // the text is cleared: Customized "A" and Customized "B" give Customized "".
-                    if (dummyProtocol.FileNamingPrefix1.PrefixType != ScanConfig.NamingPrefixType.AsWritten && dummyProtocol.FileNamingPrefix1.PrefixType != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix1.PrefixType)
+                    // If the prefix types differ, the prefix resets to Undefined with empty text.
+                    // If both types are Customize but the texts differ, the type stays and only
+                    // the text is cleared: Customize "A" and Customize "B" give Customize "".
+                    if (dummyProtocol.FileNamingPrefix1.PrefixType != ScanConfig.NamingPrefixType.Undefined && dummyProtocol.FileNamingPrefix1.PrefixType != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix1.PrefixType)
                     {
-                        dummyProtocol.FileNamingPrefix1.PrefixType = ScanConfig.NamingPrefixType.AsWritten;
+                        dummyProtocol.FileNamingPrefix1.PrefixType = ScanConfig.NamingPrefixType.Undefined;
                         dummyProtocol.FileNamingPrefix1.Customized = "";
                     }
-                    else if (dummyProtocol.FileNamingPrefix1.PrefixType == ScanConfig.NamingPrefixType.Customized && dummyProtocol.FileNamingPrefix1.Customized != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix1.Customized)
+                    else if (dummyProtocol.FileNamingPrefix1.PrefixType == ScanConfig.NamingPrefixType.Customize && dummyProtocol.FileNamingPrefix1.Customized != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix1.Customized)
                         dummyProtocol.FileNamingPrefix1.Customized = "";
 
-                    if (dummyProtocol.FileNamingPrefix2.PrefixType != ScanConfig.NamingPrefixType.AsWritten && dummyProtocol.FileNamingPrefix2.PrefixType != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix2.PrefixType)
+                    if (dummyProtocol.FileNamingPrefix2.PrefixType != ScanConfig.NamingPrefixType.Undefined && dummyProtocol.FileNamingPrefix2.PrefixType != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix2.PrefixType)
                     {
-                        dummyProtocol.FileNamingPrefix2.PrefixType = ScanConfig.NamingPrefixType.AsWritten;
+                        dummyProtocol.FileNamingPrefix2.PrefixType = ScanConfig.NamingPrefixType.Undefined;
                         dummyProtocol.FileNamingPrefix2.Customized = "";
                     }
-                    else if (dummyProtocol.FileNamingPrefix2.PrefixType == ScanConfig.NamingPrefixType.Customized && dummyProtocol.FileNamingPrefix2.Customized != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix2.Customized)
+                    else if (dummyProtocol.FileNamingPrefix2.PrefixType == ScanConfig.NamingPrefixType.Customize && dummyProtocol.FileNamingPrefix2.Customized != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix2.Customized)
                         dummyProtocol.FileNamingPrefix2.Customized = "";
 
-                    if (dummyProtocol.FileNamingPrefix3.PrefixType != ScanConfig.NamingPrefixType.AsWritten && dummyProtocol.FileNamingPrefix3.PrefixType != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix3.PrefixType)
+                    if (dummyProtocol.FileNamingPrefix3.PrefixType != ScanConfig.NamingPrefixType.Undefined && dummyProtocol.FileNamingPrefix3.PrefixType != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix3.PrefixType)
                     {
-                        dummyProtocol.FileNamingPrefix3.PrefixType = ScanConfig.NamingPrefixType.AsWritten;
+                        dummyProtocol.FileNamingPrefix3.PrefixType = ScanConfig.NamingPrefixType.Undefined;
                         dummyProtocol.FileNamingPrefix3.Customized = "";
                     }
-                    else if (dummyProtocol.FileNamingPrefix3.PrefixType == ScanConfig.NamingPrefixType.Customized && dummyProtocol.FileNamingPrefix3.Customized != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix3.Customized)
+                    else if (dummyProtocol.FileNamingPrefix3.PrefixType == ScanConfig.NamingPrefixType.Customize && dummyProtocol.FileNamingPrefix3.Customized != ((ScanProtocolClass)protocolList[i]).FileNamingPrefix3.Customized)
                         dummyProtocol.FileNamingPrefix3.Customized = "";
                 }
             }
@@ -522,7 +523,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 // A 20-bit range forces the ratio to 0. Otherwise a ratio below
                 // MinAllowedXDRLoPMTRatio is raised to it, and a minimum of 0 forces 0. Example:
                 // ratio 0.05 with minimum 0.1 becomes 0.1 and reports ("XDRRatio", 0.1, 0.05).
-                if (CurProtocol.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Dynamic20)
+                if (CurProtocol.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Tiff20bits)
                 {
                     curRatio = 0;
                 }
@@ -596,8 +597,8 @@ namespace Agilent.MicroArrayScanner.UILib
                 // Split image is forced from True to False when the range is 20-bit, the channel
                 // is not Red_Green, or the scan is XDR, and the change is reported. Any value
                 // other than True is left as is here.
-                if (CurProtocol.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Dynamic20 ||
-                    CurProtocol.DyeChannel != ScanConfig.DyeChannelType.Red_Green ||
+                if (CurProtocol.TiffDynamicRange == ScanConfig.TiffDynamicRangeType.Tiff20bits ||
+                    CurProtocol.DyeChannel != ScanConfig.DyeChannelType.RedGreen ||
                     CurProtocol.IsXDRScan)
                 {
                     #region Set default value

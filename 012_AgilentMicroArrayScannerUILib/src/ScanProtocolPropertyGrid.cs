@@ -94,6 +94,12 @@ namespace Agilent.MicroArrayScanner.UILib
         protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
         {
             base.PrepareContainerForItemOverride(element, item);
+            // A property item knows the row that shows it.
+            ScanProtocolPropertyItem propertyItem = item as ScanProtocolPropertyItem;
+            if (propertyItem != null)
+            {
+                propertyItem.PropertyItemCtrl = element as ScanProtocolPropertyGridDataAccessorItem;
+            }
         }
 
         protected override DependencyObject GetContainerForItemOverride()
@@ -344,7 +350,7 @@ namespace Agilent.MicroArrayScanner.UILib
             // Choices start from every NamingPrefixType value in declaration order.
             ArrayList list = new ArrayList(Enum.GetValues(typeof(Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.NamingPrefixType)));
             //remove label type
-            list.Remove(Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.NamingPrefixType.Label);
+            list.Remove(Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig.NamingPrefixType.Undefined);
             // The list is fixed and not bound, so changes to the enum values after construction
             // are not reflected.
             _comboBoxElementFactory.SetValue(ItemsControl.ItemsSourceProperty, list);

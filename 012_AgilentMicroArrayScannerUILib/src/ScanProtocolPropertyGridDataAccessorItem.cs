@@ -172,6 +172,19 @@ namespace Agilent.MicroArrayScanner.UILib
             return ret;
         }
 
+        /// <summary>
+        /// Child rows are kept by their value name in ChildItems.
+        /// </summary>
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            ScanProtocolPropertyGridDataAccessorItem childItem = element as ScanProtocolPropertyGridDataAccessorItem;
+            if (childItem != null && childItem.ValueName != null)
+            {
+                m_ChildItems[childItem.ValueName] = childItem;
+            }
+        }
+
         protected override void OnContextMenuOpening(ContextMenuEventArgs e)
         {
             base.OnContextMenuOpening(e);
@@ -216,6 +229,16 @@ namespace Agilent.MicroArrayScanner.UILib
         public ScanProtocolParamCtrl GetPropertyGridParentCtrl()
         {
             return CurPropertyGrid.ParentCtrl ;
+        }
+        /// <summary>
+        /// Makes the child rows read their values again after this row's value was reset.
+        /// </summary>
+        public void ResetChild()
+        {
+            foreach (ScanProtocolPropertyGridDataAccessorItem childItem in m_ChildItems.Values)
+            {
+                childItem.Refresh();
+            }
         }
 #endregion
     }

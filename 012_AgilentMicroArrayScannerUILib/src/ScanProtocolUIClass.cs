@@ -405,20 +405,20 @@ namespace Agilent.MicroArrayScanner.UILib
             double ratio = 0.0;
             switch (ratioType)
             {
-                case XDRRatioType.Point05:
+                case XDRRatioType.XDR5Percent:
                     ratio = 0.05;
                     break;
-                case XDRRatioType.Point1:
+                case XDRRatioType.XDR10Percent:
                     ratio = 0.1;
                     break;
-                case XDRRatioType.Point2:
+                case XDRRatioType.XDR20Percent:
                     ratio = 0.2;
                     break;
-                case XDRRatioType.Point5:
+                case XDRRatioType.XDR50Percent:
                     ratio = 0.5;
                     break;
                 // NoXDR and any unknown enum value both map to 0.
-                case XDRRatioType.NoXDR:
+                case XDRRatioType.XDRNone:
                 default:
                     break;
             }
@@ -437,23 +437,23 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 ratio = AdjustXDRLoPMTRatio(ratio);
             }
-            XDRRatioType ratioType = XDRRatioType.NoXDR;
+            XDRRatioType ratioType = XDRRatioType.XDRNone;
             // The ratio is truncated to hundredths. For example 0.2 * 100 gives 20, which maps to
             // Point2. Any value not in the switch maps to NoXDR.
             int dRatio = (int)(ratio*100);
             switch (dRatio)
             {
                 case 5:
-                    ratioType = XDRRatioType.Point05;
+                    ratioType = XDRRatioType.XDR5Percent;
                     break;
                 case 10:
-                    ratioType = XDRRatioType.Point1;
+                    ratioType = XDRRatioType.XDR10Percent;
                     break;
                 case 20:
-                    ratioType = XDRRatioType.Point2;
+                    ratioType = XDRRatioType.XDR20Percent;
                     break;
                 case 50:
-                    ratioType = XDRRatioType.Point5;
+                    ratioType = XDRRatioType.XDR50Percent;
                     break;
                 default:
                     break;
@@ -987,19 +987,19 @@ namespace Agilent.MicroArrayScanner.UILib
             switch (ratioType)
             {
                 // Unknown enum values, like NoXDR, give 0.
-                case XDRRatioType.NoXDR:
+                case XDRRatioType.XDRNone:
                     ratio = 0;
                     break;
-                case XDRRatioType.Point05:
+                case XDRRatioType.XDR5Percent:
                     ratio = 0.05;
                     break;
-                case XDRRatioType.Point1:
+                case XDRRatioType.XDR10Percent:
                     ratio = 0.1;
                     break;
-                case XDRRatioType.Point2:
+                case XDRRatioType.XDR20Percent:
                     ratio = 0.2;
                     break;
-                case XDRRatioType.Point5:
+                case XDRRatioType.XDR50Percent:
                     ratio = 0.5;
                     break;
                 default:
@@ -1022,23 +1022,23 @@ namespace Agilent.MicroArrayScanner.UILib
             // Point2 and 0.75 gives Point5. Values below 0.05 or above 1.0 give NoXDR.
             if (ratio < 0.05 || ratio > 1.0)
             {
-                return XDRRatioType.NoXDR;
+                return XDRRatioType.XDRNone;
             }
             else if (ratio < 0.1)
             {
-                return XDRRatioType.Point05;
+                return XDRRatioType.XDR5Percent;
             }
             else if (ratio < 0.2)
             {
-                return XDRRatioType.Point1;
+                return XDRRatioType.XDR10Percent;
             }
             else if (ratio < 0.5)
             {
-                return XDRRatioType.Point2;
+                return XDRRatioType.XDR20Percent;
             }
             else
             {
-                return XDRRatioType.Point5;
+                return XDRRatioType.XDR50Percent;
             }
         }
 

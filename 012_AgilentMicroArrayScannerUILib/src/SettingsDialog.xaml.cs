@@ -11,6 +11,7 @@ using System.IO;
 using WForms = System.Windows.Forms;
 
 using Agilent.MicroArrayScanner.UtilLib;
+using Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.AppConfig;
 using Agilent.MicroArrayScanner.SystemLib;
 using System.ComponentModel;
 
@@ -59,23 +60,23 @@ namespace Agilent.MicroArrayScanner.UILib
             LoadUserGuideFileNames();
             try
             {
-                txtDefScanDataFolder.Text = ScannerMgr.AppConfig.GetString((int)ConfigItem.DataPath);
+                txtDefScanDataFolder.Text = ScannerMgr.AppConfig.GetString((int)ApplicationSettings.DefaultScanDataFolder);
 
                 // initialize cbRunFE
-                cbRunFE.SelectedItem = ScannerMgr.AppConfig.GetString((int)ConfigItem.AutoRunFE);
+                cbRunFE.SelectedItem = ScannerMgr.AppConfig.GetString((int)ApplicationSettings.StartFE);
                 // If the stored value is neither "Yes" nor "No", SelectedItem stays null and
                 // ToString throws. The catch below then treats the settings as missing and
                 // disables saving.
                 IsRunFE = cbRunFE.SelectedItem.ToString() == "Yes";
 
                 // initialize txtFEPath
-                txtFEPath.Text = ScannerMgr.AppConfig.GetString((int)ConfigItem.FEPath);
+                txtFEPath.Text = ScannerMgr.AppConfig.GetString((int)ApplicationSettings.FEPath);
 
                 // initialize AutoControlHost
-                ((WForms.NumericUpDown)this.AutoControlHost.Child).Value = ((ScannerMgr.AppConfig.GetInt((int)ConfigItem.ScannerPowerDown)));
+                ((WForms.NumericUpDown)this.AutoControlHost.Child).Value = ((ScannerMgr.AppConfig.GetInt((int)ApplicationSettings.AutoLaserTimeout)));
 
                 // initialize cbUserGuideFiles
-                string strPreferredUGFile = ScannerMgr.AppConfig.GetString((int)ConfigItem.UserGuideFileName);
+                string strPreferredUGFile = ScannerMgr.AppConfig.GetString((int)ApplicationSettings.UserGuideFile);
                 if (!string.IsNullOrEmpty(strPreferredUGFile))
                 {
                     for (int i = 0; i < cbUserGuideFiles.Items.Count; ++i)
@@ -216,25 +217,25 @@ namespace Agilent.MicroArrayScanner.UILib
                 //
                 // save the settings
                 //
-                int configItemKey = (int)ConfigItem.DataPath;
+                int configItemKey = (int)ApplicationSettings.DefaultScanDataFolder;
                 ScannerMgr.AppConfig.SetString(configItemKey, txtDefScanDataFolder.Text);
                 // The new data folder takes effect in the running program as well as in the saved
                 // config.
                 Globals.DefaultDataDir = txtDefScanDataFolder.Text;
 
-                configItemKey = (int)ConfigItem.FEPath;
+                configItemKey = (int)ApplicationSettings.FEPath;
                 ScannerMgr.AppConfig.SetString(configItemKey, txtFEPath.Text);
 
-                configItemKey = (int)ConfigItem.AutoRunFE;
+                configItemKey = (int)ApplicationSettings.StartFE;
                 ScannerMgr.AppConfig.SetString(configItemKey, cbRunFE.SelectionBoxItem.ToString());
 
-                configItemKey = (int)ConfigItem.ScannerPowerDown;
+                configItemKey = (int)ApplicationSettings.AutoLaserTimeout;
                 ScannerMgr.AppConfig.SetInt(configItemKey, (int)((WForms.NumericUpDown)this.AutoControlHost.Child).Value);
                 // The dialog edits minutes but the manager keeps seconds, e.g. 5 minutes gives a
                 // timeout of 300.
                 ScannerMgr.m_LaserOffTimeout = ((int)((WForms.NumericUpDown)this.AutoControlHost.Child).Value) * 60;
 
-                configItemKey = (int)ConfigItem.UserGuideFileName;
+                configItemKey = (int)ApplicationSettings.UserGuideFile;
                 ScannerMgr.AppConfig.SetString(configItemKey, cbUserGuideFiles.SelectionBoxItem.ToString());
 
                 ScannerMgr.SaveAppConfig();
