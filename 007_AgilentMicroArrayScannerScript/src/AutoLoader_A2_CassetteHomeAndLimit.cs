@@ -8,7 +8,6 @@ namespace Agilent.MicroArrayScanner.Script
   using Agilent.MicroArrayScanner.SystemLib;
   using Agilent.MicroArrayScanner.SubSysLib;
   using Agilent.MicroArrayScanner.UtilLib;
-  using Agilent.MicroArrayScanner.MotionLib.DSPLib;
   using Agilent.MicroArrayScanner.LogLib;
 
   using Agilent.MicroArrayScanner.UtilLib.Lexicon;
@@ -64,11 +63,11 @@ namespace Agilent.MicroArrayScanner.Script
       // Levels other than SemiExhaustive and Exhaustive run 3 cycles.
       switch(Env.TestLevel)
       {
-        case (int)TestLevel.SemiExhaustive:
+        case 1:
           NumberOfCycles = 3;
           break;
 
-        case (int)TestLevel.Exhaustive:
+        case 2:
           NumberOfCycles = 15;
           break;
 

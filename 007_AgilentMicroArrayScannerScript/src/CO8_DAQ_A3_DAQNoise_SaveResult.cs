@@ -10,12 +10,9 @@ namespace Agilent.MicroArrayScanner.Script
     using System.Runtime.CompilerServices;
     using Agilent.MicroArrayScanner.Script;
     using Agilent.MicroArrayScanner.DataProcLib;
-    using Agilent.MicroArrayScanner.SubSysLib.Module;
-    using Agilent.MicroArrayScanner.UtilLib.Config;
 
     using make = UtilLib.Lexicon.ScannerLexicon;
     using D = UtilLib.Lexicon.DataAcquisition.DAQ;
-    using SYR = SubSysLib.Config.DataAcquisitionDesign;
 
     /// <summary>
     /// Measures PMT noise at each channel's last calibrated voltage, with both lasers in standby,
