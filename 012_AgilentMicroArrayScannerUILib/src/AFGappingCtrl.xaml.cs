@@ -14,6 +14,7 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
+using Motor = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor;
 
 namespace Agilent.MicroArrayScanner.UILib
 {
@@ -94,15 +95,15 @@ namespace Agilent.MicroArrayScanner.UILib
 		{
 			get
 			{
-				// False while disconnected, while the fast stage is in eHome mode, or while the
-				// slow stage is in eInitialize mode. In every other case it is true.
+				// False while disconnected, while the fast stage is homing, or while the
+				// slow stage is homing. In every other case it is true.
 				if (ScannerMgr.Instrument.IsConnected == false)
 					return false;
 
-				if (ScannerMgr.Instrument.FastStage.Mode == MicroArrayScanner.SubSysLib.MotionStage.MotionStageModes.eHome)
+				if (ScannerMgr.Instrument.FastStage.Mode == Motor.FastStage.Modes.ModeHome)
 					return false;
 
-				if (ScannerMgr.Instrument.SlowStage.Mode == MicroArrayScanner.SubSysLib.MotionStage.MotionStageModes.eInitialize)
+				if (ScannerMgr.Instrument.SlowStage.Mode == Motor.SlowStage.Modes.ModeHome)
 					return false;
 
 				return true;
@@ -285,7 +286,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			try
 			{
 				// set the AF in closed loop mode so the gapping can be adjusted
-				if (ScannerMgr.Instrument.AutoFocus.Mode != MotionStage.MotionStageModes.eClosedLoopHold)
+				if (ScannerMgr.Instrument.AutoFocus.Mode != Motor.AutoFocus.Modes.ModeHold)
                 {
 					// in case the mode is not eClosedLoopHold, uninitialize the AF
 					ScannerMgr.Instrument.AutoFocus.Uninitialize();
@@ -327,7 +328,7 @@ namespace Agilent.MicroArrayScanner.UILib
 		protected WorkflowResult.ResultCodes StopAFConstantMode()
 		{
 			// AF is not in eConstant mode
-			if (ScannerMgr.Instrument.AutoFocus.Mode != MotionStage.MotionStageModes.eConstant)
+			if (ScannerMgr.Instrument.AutoFocus.Mode != Motor.AutoFocus.Modes.ModeConstant)
 			{
 				return WorkflowResult.ResultCodes.Success;
 			}
@@ -507,7 +508,7 @@ namespace Agilent.MicroArrayScanner.UILib
 				FindFocusProgress = "Find focus...";
 				// Homes only when the AF is in closed loop hold. In every case it is put into hold
 				// before the search.
-				if (ScannerMgr.Instrument.AutoFocus.Mode == MotionStage.MotionStageModes.eClosedLoopHold)
+				if (ScannerMgr.Instrument.AutoFocus.Mode == Motor.AutoFocus.Modes.ModeHold)
 				{	// in case the mode is eClosedLoopHold, set it to the stage default mode 
 					ScannerMgr.Instrument.AutoFocus.Home();
 				}

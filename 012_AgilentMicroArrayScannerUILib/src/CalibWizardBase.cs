@@ -6,6 +6,7 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.LogLib;
 using System.Windows;
 using QuaneniaSoftware.Windows.Controls.Wizard;
+using WizardInfo = Agilent.MicroArrayScanner.UtilLib.Lexicon.CalibWizard.General.Info;
 
 namespace Agilent.MicroArrayScanner.UILib
 {
@@ -151,10 +152,11 @@ namespace Agilent.MicroArrayScanner.UILib
         public static void CalibWizardBaseBuildLogMsgs()
         {
             LogMsg.LogScope s = LogMsg.LogScope.UI;
-            LogMsg.LogLevel l = LogMsg.LogLevel.INFO;
-            LogMsgs.Add(new LogMsg(l, s, (int)LogReader.ClientMessageCodes.UI_WIZARD_BEGIN, "Begin CalibWizard '{0}'."));
-            LogMsgs.Add(new LogMsg(l, s, (int)LogReader.ClientMessageCodes.UI_WIZARD_CANCEL, "CalibWizard '{0}' canceled."));
-            LogMsgs.Add(new LogMsg(l, s, (int)LogReader.ClientMessageCodes.UI_WIZARD_END, "End CalibWizard '{0}'."));
+            LogMsg.LogLevel l = LogMsg.LogLevel.Info;
+            LogMsgs.Add(new LogMsg(l, s, (int)WizardInfo.BeginWizard, "Begin CalibWizard '{0}'."));
+            LogMsgs.Add(new LogMsg(l, s, (int)WizardInfo.WizardCanceled, "CalibWizard '{0}' canceled."));
+            LogMsgs.Add(new LogMsg(l, s, (int)WizardInfo.EndWizard, "End CalibWizard '{0}'."));
+            LogMsgs.Add(new LogMsg(l, s, (int)WizardInfo.RefLightSetAndMeasured, "Reference light '{0}': {1} channel signal {2} counts{3}."));
         }
 
         protected void OnWizardSelectedPageChanged(object sender, WizardSelectedPageChangeEventArgs e)
@@ -171,7 +173,7 @@ namespace Agilent.MicroArrayScanner.UILib
                         IsCanceled = false;
                         // Leaving the info page marks the start of a run: the cancel flag is reset
                         // and the begin entry logged with the concrete class name.
-                        Logger.Instance.Log((int)LogReader.ClientMessageCodes.UI_WIZARD_BEGIN, this.GetType().Name);
+                        Logger.Instance.Log((int)WizardInfo.BeginWizard, this.GetType().Name);
                     }
                 }
             }
@@ -182,7 +184,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             try
             {
-                Logger.Instance.Log((int)LogReader.ClientMessageCodes.UI_WIZARD_CANCEL, this.GetType().Name);
+                Logger.Instance.Log((int)WizardInfo.WizardCanceled, this.GetType().Name);
             }
             catch (Exception) { }
         }
@@ -191,7 +193,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             try
             {
-                Logger.Instance.Log((int)LogReader.ClientMessageCodes.UI_WIZARD_END, this.GetType().Name);
+                Logger.Instance.Log((int)WizardInfo.EndWizard, this.GetType().Name);
             }
             catch (Exception) { }
         }

@@ -7,6 +7,7 @@ using SysLocal = Agilent.MicroArrayScanner.SystemLib;
 using SSLocal = Agilent.MicroArrayScanner.SubSysLib;
 using System.Windows.Threading;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
+using Motor = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor;
 using Agilent.MicroArrayScanner.UtilLib;
 
 namespace Agilent.MicroArrayScanner.UILib
@@ -186,7 +187,7 @@ namespace Agilent.MicroArrayScanner.UILib
             Stage = FS;
             // Reads the stored optical axis position and keeps it as the saved baseline. After
             // this move, IsFlashModified is false for this stage until the stage is jogged again.
-            FSOpticalAxisPos = FS.Position((uint)SSLocal.FastStageClass.Address.OpticalAxis);
+            FSOpticalAxisPos = FS.Position((int)Motor.FastStage.Positions.FOVCenter);
             StageOpticalAxisPos = FSOpticalAxisPos;
             OnMoveToCurrentOpticalAxisClicked();
         }
@@ -198,7 +199,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
             //Move to current SS optical axis position
             Stage = SS;
-            SSOpticalAxisPos = SS.Position((uint)SSLocal.SlowStageClass.Address.OpticalAxis);
+            SSOpticalAxisPos = SS.Position((int)Motor.SlowStage.Positions.FOVCenter);
             StageOpticalAxisPos = SSOpticalAxisPos;
             OnMoveToCurrentOpticalAxisClicked();
         }
@@ -232,9 +233,9 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             //Update local variables
             FSOpticalAxisPos = FS.CurrentPosition;
-            FS.SetPosition((uint)SSLocal.FastStageClass.Address.OpticalAxis, FSOpticalAxisPos);
+            FS.SetPosition((int)Motor.FastStage.Positions.FOVCenter, FSOpticalAxisPos);
             SSOpticalAxisPos = SS.CurrentPosition;
-            SS.SetPosition((uint)SSLocal.SlowStageClass.Address.OpticalAxis, SSOpticalAxisPos);
+            SS.SetPosition((int)Motor.SlowStage.Positions.FOVCenter, SSOpticalAxisPos);
 
             //Save values
             FS.UpdateServiceConfigParams(ScannerMgr.ConfigMgr.InstrumentConfig);

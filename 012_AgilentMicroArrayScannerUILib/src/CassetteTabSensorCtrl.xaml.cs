@@ -15,6 +15,7 @@ using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 
 using QuaneniaSoftware.Windows.Controls.Wizard;
+using SlowStagePositions = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage.Positions;
 
 namespace Agilent.MicroArrayScanner.UILib
 {
@@ -268,7 +269,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             // The Load target is read before the workflow starts, because DoSlowStageMove moves to
             // whatever m_ssPos holds.
-            m_ssPos = m_ss.Position((int)SlowStagePositions.Load);
+            m_ssPos = m_ss.Position((int)SlowStagePositions.CassetteLoad);
             try
             {
                 RunWfTask(m_ss.GetBriefDisplayName() + ".MoveSSToLoad", DoSlowStageMove);
@@ -303,7 +304,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void btnSSToLoad_Click(object sender, RoutedEventArgs e)
         {
-            m_ssPos = m_ss.Position((int)SlowStagePositions.Load);
+            m_ssPos = m_ss.Position((int)SlowStagePositions.CassetteLoad);
             try
             {
                 // Navigation on Step 6 stays disabled until OnSSToLoadFinished runs.
@@ -460,17 +461,17 @@ namespace Agilent.MicroArrayScanner.UILib
                 double lowLimitPos = m_ss.GeneralParams.LowMotionLimit;
                 double currentPos = m_ss.CurrentPosition;
                 double diffPosition = lowLimitPos - currentPos;
-                // The TipLed position is shifted by the same amount the low limit moves. For
-                // example, with an old low limit of 1.000, a current position of 1.250 and TipLed
-                // at 5.000, the difference is -0.250, so TipLed becomes 4.750.
-                double tipLedPos = m_ss.Position((int)SlowStagePositions.TipLed) + diffPosition;
+                // The Datum position is shifted by the same amount the low limit moves. For
+                // example, with an old low limit of 1.000, a current position of 1.250 and Datum
+                // at 5.000, the difference is -0.250, so Datum becomes 4.750.
+                double tipLedPos = m_ss.Position((int)SlowStagePositions.Datum) + diffPosition;
 
                 // The new low motion limit is placed 0.0001 above the current position. The Load
                 // position is placed 0.001 above it, so Load always lies inside the new limit.
                 m_ss.GeneralParams.LowMotionLimit = (currentPos + 0.0001);
 
-                m_ss.SetPosition((int)SlowStagePositions.Load, (currentPos + 0.001));
-                m_ss.SetPosition((int)SlowStagePositions.TipLed, tipLedPos);
+                m_ss.SetPosition((int)SlowStagePositions.CassetteLoad, (currentPos + 0.001));
+                m_ss.SetPosition((int)SlowStagePositions.Datum, tipLedPos);
                 m_ss.SetGeneralParams();
 
                 // Writes the new positions into the instrument configuration and saves it. Unlike
@@ -546,7 +547,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 Config config = ScannerMgr.ConfigMgr.GetInstrReadWriteDefaultConfig();
                 if (config != null)
                 {
-                    m_cas.GeneralParams.HighMotionLimit = config.GetDouble((int)InstrumentConfigItem.CassetteHighMotionLimit);
+                    m_cas.GeneralParams.HighMotionLimit = config.GetDouble((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette.GeneralParams.HighMotionLimit);
                 }
 
                 List<int> instrumentStatus = new List<int>();

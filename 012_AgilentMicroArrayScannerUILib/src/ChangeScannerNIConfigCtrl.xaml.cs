@@ -281,7 +281,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             try
             {
-                Logger.Instance.Log("ChangeScannerNIConfigCtrl", LogScope.Default, LogLevel.Info, "Setup changing IP script");
+                Logger.Instance.Log("ChangeScannerNIConfigCtrl", LogScope.UI, LogLevel.Info, "Setup changing IP script");
 
                 FtpUtilsClass ftpu = new FtpUtilsClass(CurIPAddr, UserName, PassWord);
 
@@ -325,7 +325,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 else
                 {
                     ftpu.MakeDirectoryFTP(scURIScriptDir);
-                    Logger.Instance.Log("ChangeScannerNIConfigCtrl", LogScope.Default, LogLevel.Info, "Created a folder on SC4 server for uploading the script");
+                    Logger.Instance.Log("ChangeScannerNIConfigCtrl", LogScope.UI, LogLevel.Info, "Created a folder on SC4 server for uploading the script");
 
                 }
 
@@ -346,12 +346,12 @@ namespace Agilent.MicroArrayScanner.UILib
 
                     ftpu.StoreFileFTP(scURIScriptFile, tmpScriptFile, false);
 
-                    Logger.Instance.Log("ChangeScannerNIConfigCtrl", LogScope.Default, LogLevel.Info, "Uploaded the changing IP script");
+                    Logger.Instance.Log("ChangeScannerNIConfigCtrl", LogScope.UI, LogLevel.Info, "Uploaded the changing IP script");
 
                 }
                 else
                 {
-                    Logger.Instance.Log("ChangeScannerNIConfigCtrl", LogScope.Default, LogLevel.Info, "Found the changing IP script on SC4 server");
+                    Logger.Instance.Log("ChangeScannerNIConfigCtrl", LogScope.UI, LogLevel.Info, "Found the changing IP script on SC4 server");
                 }
 
             }

@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.SystemLib;
+using Transform = Agilent.MicroArrayScanner.UtilLib.Transform;
 
 
 namespace Agilent.MicroArrayScanner.UILib
@@ -80,7 +81,7 @@ namespace Agilent.MicroArrayScanner.UILib
             IsShowResults = true;
 
             LPSettingCtrl = new LaserPowerSettingCtrl(scannerMgr);
-            ScanTestCtrl = new DiagScanTestCtrl(scannerMgr,ScanType.Normal);
+            ScanTestCtrl = new DiagScanTestCtrl(scannerMgr,ScanType.SCANTYPE_DATUMFINDING);
 
             CurScriptFilePath = ScriptFilesRootPath + @"\CheckOut\CO2-Datum\A2-Datum_Analysis.cs";
             COParams = scannerMgr.Instrument.COP.CODatumParams;

@@ -40,7 +40,7 @@ namespace Agilent.MicroArrayScanner.UILib
             : base(scannerMgr)
         {
             LPSettingCtrl = new LaserPowerSettingCtrl(scannerMgr);
-            ScanTestCtrl = new DiagScanTestCtrl(scannerMgr, Agilent.MicroArrayScanner.UtilLib.ScanType.DEPTH_SCAN);
+            ScanTestCtrl = new DiagScanTestCtrl(scannerMgr, Agilent.MicroArrayScanner.UtilLib.ScanType.SCANTYPE_DEPTHSCAN);
             // The default analysis script lives under the script root in the checkout folder for
             // this test.
             CurScriptFilePath = ScriptFilesRootPath + "\\CheckOut\\CO1-DepthScan\\A2-DepthScan_Analysis.cs";

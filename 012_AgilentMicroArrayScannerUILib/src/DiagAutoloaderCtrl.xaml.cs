@@ -10,6 +10,7 @@ namespace Agilent.MicroArrayScanner.UILib
     using Agilent.MicroArrayScanner.CommLib;
     using Agilent.MicroArrayScanner.UtilLib;
     using Agilent.MicroArrayScanner.SubSysLib;
+    using AutoLoader = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader;
 
     /// <summary>
     /// Interaction logic for DiagAutoloaderCtrl.xaml
@@ -71,12 +72,12 @@ namespace Agilent.MicroArrayScanner.UILib
         private void InitMovePositions()
         {
             m_DoorPos = new AutoLoader.Door.Positions[] { 
-                AutoLoader.Door.Positions.Open, AutoLoader.Door.Positions.Closed, AutoLoader.Door.Positions.TransferPos};
+                AutoLoader.Door.Positions.Opened, AutoLoader.Door.Positions.Closed, AutoLoader.Door.Positions.Park};
 
             m_LoaderPos = new AutoLoader.Loader.Positions[] 
-                {AutoLoader.Loader.Positions.Left, AutoLoader.Loader.Positions.TransferLeft, AutoLoader.Loader.Positions.TransferMiddle, AutoLoader.Loader.Positions.TransferRight, AutoLoader.Loader.Positions.Right};
+                {AutoLoader.Loader.Positions.Park, AutoLoader.Loader.Positions.ReadyToLoad, AutoLoader.Loader.Positions.LoadComplete, AutoLoader.Loader.Positions.ReadyToEject, AutoLoader.Loader.Positions.EjectComplete};
 
-            m_CassettePos = new AutoLoader.Cassette.Positions[] {AutoLoader.Cassette.Positions.Transfer};
+            m_CassettePos = new AutoLoader.Cassette.Positions[] {AutoLoader.Cassette.Positions.Park};
 
 
 

@@ -4,8 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Data;
 
 using Agilent.MicroArrayScanner.SystemLib;
+using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor;
 using Agilent.MicroArrayScanner.UtilLib;
+using FastStage = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
 
 
 namespace Agilent.MicroArrayScanner.UILib
@@ -30,7 +32,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
             // Order here maps combo box indexes to positions in MovePos_Click, so both must stay
             // in step.
-            this.m_fsPos = new FastStage.Positions[] { FastStage.Positions.Load, FastStage.Positions.Unload};
+            this.m_fsPos = new FastStage.Positions[] { FastStage.Positions.SlideLoad, FastStage.Positions.Park};
 
             this.cbMovePosition.Items.Clear();
             foreach (FastStage.Positions pos in this.m_fsPos)
@@ -133,7 +135,7 @@ namespace Agilent.MicroArrayScanner.UILib
         }
         private void ParamsUIGrid_Loaded(object sender, RoutedEventArgs e)
         {
-            MotionStageMgrClass stage  = this.Stage;
+            MotionStage stage  = this.Stage;
         }
 
         private void ParamsUIGrid_Initialized(object sender, EventArgs e)

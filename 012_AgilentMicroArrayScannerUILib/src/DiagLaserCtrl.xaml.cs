@@ -12,6 +12,8 @@ namespace Agilent.MicroArrayScanner.UILib
     using System;
     using System.Windows.Threading;
     using Microsoft.Win32;
+    using GreenLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser;
+    using RedLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser;
 
     /// <summary>
     /// Interaction logic for DiagLaserCtrl.xaml
@@ -45,13 +47,13 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void btnGrnLsrEnable_Click(object sender, RoutedEventArgs e)
         {
-            grnMode = GreenLaser.Modes.GrnEnable;
+            grnMode = GreenLaser.Modes.ModeEnabled;
             this.OnGreenLaserModeClicked();
         }
 
         private void btnGrnLsrDisble_Click(object sender, RoutedEventArgs e)
         {
-            grnMode = GreenLaser.Modes.GrnDisble;
+            grnMode = GreenLaser.Modes.ModeStandby;
             this.OnGreenLaserModeClicked();
         }
 
@@ -106,12 +108,12 @@ namespace Agilent.MicroArrayScanner.UILib
 
             try
             {
-                if (grnMode == GreenLaser.Modes.GrnDisble)
+                if (grnMode == GreenLaser.Modes.ModeStandby)
                 {
                     Instr.GreenLaser.Standby();
                 }
 
-                else if (grnMode == GreenLaser.Modes.GrnEnable)
+                else if (grnMode == GreenLaser.Modes.ModeEnabled)
                 {
                     Instr.GreenLaser.Enable();
                 }
@@ -168,13 +170,13 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void btnRedLsrEnable_Click(object sender, RoutedEventArgs e)
         {
-            redMode = RedLaser.Modes.RedEnable;
+            redMode = RedLaser.Modes.ModeEnabled;
             this.OnRedLaserModeClicked();
         }
 
         private void btnRedLsrDisble_Click(object sender, RoutedEventArgs e)
         {
-            redMode = RedLaser.Modes.RedDisble;
+            redMode = RedLaser.Modes.ModeStandby;
             this.OnRedLaserModeClicked();
         }
 
@@ -218,12 +220,12 @@ namespace Agilent.MicroArrayScanner.UILib
 
             try
             {
-                if (redMode == RedLaser.Modes.RedDisble)
+                if (redMode == RedLaser.Modes.ModeStandby)
                 {
                     Instr.RedLaser.Standby();
                 }
 
-                else if (redMode == RedLaser.Modes.RedEnable)
+                else if (redMode == RedLaser.Modes.ModeEnabled)
                 {
                     Instr.RedLaser.Enable();
                 }

@@ -7,6 +7,7 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using System.Windows.Threading;
 using Agilent.MicroArrayScanner.UILib;
+using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 
 namespace Agilent.MicroArrayScanner.UILib
 {

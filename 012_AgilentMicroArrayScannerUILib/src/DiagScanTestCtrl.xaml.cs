@@ -36,11 +36,11 @@ namespace Agilent.MicroArrayScanner.UILib
         public bool StopScanFlag { get; protected set; }
         public bool IsCollating
         {
-            get { return (CurrentScan != null ? CurrentScan.State == ScanStateType.Collating : false); }
+            get { return (CurrentScan != null ? CurrentScan.State == ScanStateType.SCAN_COLLATING : false); }
         }
         public bool IsCollated
         {
-            get { return (CurrentScan != null ? CurrentScan.State == ScanStateType.Collated : false); }
+            get { return (CurrentScan != null ? CurrentScan.State == ScanStateType.SCAN_COLLATED : false); }
         }
 
         public bool IsIdle
@@ -173,13 +173,13 @@ namespace Agilent.MicroArrayScanner.UILib
             DefaultLaserPowerInfo = "unknown";
             // Only the generic diagnostic and user-defined types let the user choose a protocol
             // and laser power; every other type is predefined.
-            IsPredefinedScan = scanType != ScanType.DiagScanTest && scanType != ScanType.UserDefined;
+            IsPredefinedScan = scanType != ScanType.SCANTYPE_NORMAL && scanType != ScanType.SCANTYPE_NORMAL;
 
             DoScanWf = null;
             DoCollateWf = null;
             TotalScans = 1;
             // Datum needs a left and a right scan, so it runs two scans; all other types run one.
-            if (scanType == ScanType.Datum)
+            if (scanType == ScanType.SCANTYPE_DATUMFINDING)
                 TotalScans = 2;
             SelProtocolName = "";
             CurScanNumber = 0;
@@ -314,7 +314,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 // and other types need a protocol picked by hand.
                 switch (Slot.CurScanType)
                 {
-                    case ScanType.Datum:
+                    case ScanType.SCANTYPE_DATUMFINDING:
                         if (SelProtocolName != m_Instrument.COP.CODatumParams.LeftProtocol)
                         {
                             SelProtocolName = m_Instrument.COP.CODatumParams.LeftProtocol;
@@ -322,7 +322,7 @@ namespace Agilent.MicroArrayScanner.UILib
                         }
                         break;
 
-                    case ScanType.Depth:
+                    case ScanType.SCANTYPE_DEPTHSCAN:
                         if (SelProtocolName != m_Instrument.COP.CODepthScanParams.Protocol)
                         {
                             SelProtocolName = m_Instrument.COP.CODepthScanParams.Protocol;
@@ -330,7 +330,7 @@ namespace Agilent.MicroArrayScanner.UILib
                         }
                         break;
 
-                    case ScanType.Uniformity:
+                    case ScanType.SCANTYPE_UNIFORMITY:
                         if (SelProtocolName != m_Instrument.COP.COUniformityParams.Protocol)
                         {
                             SelProtocolName = m_Instrument.COP.COUniformityParams.Protocol;
@@ -338,7 +338,7 @@ namespace Agilent.MicroArrayScanner.UILib
                         }
                         break;
 
-                    case ScanType.LinearityJitter:
+                    case ScanType.SCANTYPE_LINEARITYJITTER:
                         if (SelProtocolName != m_Instrument.COP.COLinearityJitterParams.Protocol)
                         {
                             SelProtocolName = m_Instrument.COP.COLinearityJitterParams.Protocol;
@@ -346,7 +346,7 @@ namespace Agilent.MicroArrayScanner.UILib
                         }
                         break;
 
-                    case ScanType.DetectionLimit:
+                    case ScanType.SCANTYPE_DETECTIONLIMIT:
                         ShowMessageBox(MsgBoxType.MsgBoxErr, "Please define a ScanProtocol for the DetectionLimit scan");
                         return false;
 
@@ -365,7 +365,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 Slot.PropertyChanged += new PropertyChangedEventHandler(OnSlotScanPropertyChanged);
                 Slot.SetSlotNumber(SlideSlotNum);
                 Slot.OutputPath = ImageOutputDir;
-                Slot.CurState = SlotStateType.Scanning;
+                Slot.CurState = SlotStateType.SLOT_SCANNING;
                 // Both barcode entries are cleared first so a barcode from an earlier run does not
                 // carry over; only the first entry is set again, and only from non-empty input.
                 Slot.UpdateBarcode("", true);
@@ -461,7 +461,7 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 bool isBypassMoveIn = IsSkipLoadEjectSlide;
                 bool isBypassMoveOut = IsSkipLoadEjectSlide;
-                if (Slot.CurScanType == ScanType.Datum)
+                if (Slot.CurScanType == ScanType.SCANTYPE_DATUMFINDING)
                 {
                     // A datum run is two scans of one slide: the first keeps the slide in (no
                     // move-out) and the second skips the move-in, so the slide is loaded once and
@@ -501,11 +501,11 @@ namespace Agilent.MicroArrayScanner.UILib
                 CollatedFileName = CurrentScan.ImageFileName;
                 // The state is set before and after collating so IsCollating and IsCollated follow
                 // the work; CanClose refuses while collating.
-                CurrentScan.State = ScanStateType.Collating;
+                CurrentScan.State = ScanStateType.SCAN_COLLATING;
 
                 ((InstrumentBase)ScannerMgr.Instrument).CollateScan(CurrentScan, TimeOut);
 
-                CurrentScan.State = ScanStateType.Collated;
+                CurrentScan.State = ScanStateType.SCAN_COLLATED;
                 ((InstrumentBase)ScannerMgr.Instrument).SubmitResults(ScannerMgr, CurrentScan, TimeOut);
                 // The last scan of the run stays as CurrentScan so its status and file name remain
                 // shown; earlier scans are dropped so the display goes back to the slot's values.
@@ -543,7 +543,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 // Collating starts only once a scan is complete and no collate workflow is
                 // running; DoCollateWf is cleared in OnDoCollateFinished, which lets the next scan
                 // of a datum run collate.
-                if (sender == Slot && Slot.ScanState == ScanStateType.ScanCompleted && DoCollateWf == null)
+                if (sender == Slot && Slot.ScanState == ScanStateType.SCAN_SCANNED && DoCollateWf == null)
                 {
                     try
                     {
@@ -603,7 +603,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 {
                     // After the first datum scan the second one uses the right protocol; the first
                     // used the left one set in OnStartScanClicked.
-                    if (CurScanNumber == 1 && Slot.CurScanType == ScanType.Datum)
+                    if (CurScanNumber == 1 && Slot.CurScanType == ScanType.SCANTYPE_DATUMFINDING)
                     {
                         SelProtocolName = m_Instrument.COP.CODatumParams.RightProtocol;
                         OnPropertyChanged("SelProtocolName");
@@ -646,7 +646,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 {
                     // A failed collate is marked on the scan so the status display shows it.
                     if (CurrentScan != null)
-                        CurrentScan.State = ScanStateType.CollateFail;
+                        CurrentScan.State = ScanStateType.SCAN_ERROR;
                 }
                 DoCollateWf = null;
             }
@@ -777,23 +777,23 @@ namespace Agilent.MicroArrayScanner.UILib
             LoadScanProtocolNames();
             switch (Slot.CurScanType)
             {
-                case ScanType.Depth:
+                case ScanType.SCANTYPE_DEPTHSCAN:
                     SelProtocolName = m_Instrument.COP.CODepthScanParams.Protocol;
                     break;
 
-                case ScanType.Datum:
+                case ScanType.SCANTYPE_DATUMFINDING:
                     SelProtocolName = m_Instrument.COP.CODatumParams.LeftProtocol;
                     break;
 
-                case ScanType.Uniformity:
+                case ScanType.SCANTYPE_UNIFORMITY:
                     SelProtocolName = m_Instrument.COP.COUniformityParams.Protocol;
                     break;
 
-                case ScanType.LinearityJitter:
+                case ScanType.SCANTYPE_LINEARITYJITTER:
                     SelProtocolName = m_Instrument.COP.COLinearityJitterParams.Protocol;
                     break;
 
-                case ScanType.DetectionLimit:
+                case ScanType.SCANTYPE_DETECTIONLIMIT:
                     // select nothing
                     break;
 
@@ -821,22 +821,22 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 switch (Slot.CurScanType)
                 {
-                    case ScanType.Depth:
+                    case ScanType.SCANTYPE_DEPTHSCAN:
                         SelProtocolName = m_Instrument.COP.CODepthScanParams.Protocol;
                         break;
 
-                    case ScanType.Datum:
+                    case ScanType.SCANTYPE_DATUMFINDING:
                         if (CurScanNumber == 0 || CurScanNumber == 1)
                             SelProtocolName = m_Instrument.COP.CODatumParams.LeftProtocol;
                         else if (CurScanNumber == 2)
                             SelProtocolName = m_Instrument.COP.CODatumParams.RightProtocol;
                         break;
 
-                    case ScanType.Uniformity:
+                    case ScanType.SCANTYPE_UNIFORMITY:
                         SelProtocolName = m_Instrument.COP.COUniformityParams.Protocol;
                         break;
 
-                    case ScanType.LinearityJitter:
+                    case ScanType.SCANTYPE_LINEARITYJITTER:
                         SelProtocolName = m_Instrument.COP.COLinearityJitterParams.Protocol;
                         break;
                 }
@@ -874,7 +874,7 @@ namespace Agilent.MicroArrayScanner.UILib
             if (SelProtocolName == m_Instrument.COP.CODatumParams.LeftProtocol ||
                 SelProtocolName == m_Instrument.COP.CODatumParams.RightProtocol)
             {
-                Slot.CurScanType = ScanType.Datum;
+                Slot.CurScanType = ScanType.SCANTYPE_DATUMFINDING;
                 DefaultLaserPowerRed = m_Instrument.COP.CODatumParams.RedLaser.Default;
                 DefaultLaserPowerGrn = m_Instrument.COP.CODatumParams.GreenLaser.Default;
                 HiLimitLaserPowerRed = m_Instrument.COP.CODatumParams.RedLaser.HighLimit;
@@ -882,7 +882,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             else if (SelProtocolName == m_Instrument.COP.CODepthScanParams.Protocol)
             {
-                Slot.CurScanType = ScanType.Depth;
+                Slot.CurScanType = ScanType.SCANTYPE_DEPTHSCAN;
                 DefaultLaserPowerRed = m_Instrument.COP.CODepthScanParams.RedLaser.Default;
                 DefaultLaserPowerGrn = m_Instrument.COP.CODepthScanParams.GreenLaser.Default;
                 HiLimitLaserPowerRed = m_Instrument.COP.CODepthScanParams.RedLaser.HighLimit;
@@ -890,7 +890,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             else if (SelProtocolName == m_Instrument.COP.COUniformityParams.Protocol)
             {
-                Slot.CurScanType = ScanType.Uniformity;
+                Slot.CurScanType = ScanType.SCANTYPE_UNIFORMITY;
                 DefaultLaserPowerRed = m_Instrument.COP.COUniformityParams.RedLaser.Default;
                 DefaultLaserPowerGrn = m_Instrument.COP.COUniformityParams.GreenLaser.Default;
                 HiLimitLaserPowerRed = m_Instrument.COP.COUniformityParams.RedLaser.HighLimit;
@@ -898,7 +898,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             else if (SelProtocolName == m_Instrument.COP.COLinearityJitterParams.Protocol)
             {
-                Slot.CurScanType = ScanType.LinearityJitter;
+                Slot.CurScanType = ScanType.SCANTYPE_LINEARITYJITTER;
                 DefaultLaserPowerRed = m_Instrument.COP.COLinearityJitterParams.RedLaser.Default;
                 DefaultLaserPowerGrn = m_Instrument.COP.COLinearityJitterParams.GreenLaser.Default;
                 HiLimitLaserPowerRed = m_Instrument.COP.COLinearityJitterParams.RedLaser.HighLimit;
@@ -906,7 +906,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             else if (SelProtocolName == m_Instrument.COP.CODetLimParams.Protocol)
             {
-                Slot.CurScanType = ScanType.DetectionLimit;
+                Slot.CurScanType = ScanType.SCANTYPE_DETECTIONLIMIT;
                 DefaultLaserPowerRed = m_Instrument.COP.CODetLimParams.RedLaser.Default;
                 DefaultLaserPowerGrn = m_Instrument.COP.CODetLimParams.GreenLaser.Default;
                 HiLimitLaserPowerRed = m_Instrument.COP.CODetLimParams.RedLaser.HighLimit;
@@ -914,7 +914,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             else
             {
-                Slot.CurScanType = ScanType.DiagScanTest;
+                Slot.CurScanType = ScanType.SCANTYPE_NORMAL;
                 DefaultLaserPowerRed = 13;
                 DefaultLaserPowerGrn = 13;
                 HiLimitLaserPowerRed = 20;

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor;
+using SlowStage = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage;
 namespace Agilent.MicroArrayScanner.UILib
 {
     /// <summary>
@@ -28,8 +29,8 @@ namespace Agilent.MicroArrayScanner.UILib
             // order as it.
             m_ssPos = new SlowStage.Positions[] 
             { 
-                SlowStage.Positions.S_Pos_Bed,
-                SlowStage.Positions.S_Pos_Scanning,
+                SlowStage.Positions.CassetteLoad,
+                SlowStage.Positions.FOVCenter,
             };
             cbMovePosition.Items.Clear();
             foreach (SlowStage.Positions p in m_ssPos)

@@ -20,6 +20,9 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
+using ActGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.General;
+using DAQ = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
+using ME = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.AppConfig.Addresses;
 
 
 namespace Agilent.MicroArrayScanner.UILib
@@ -383,7 +386,7 @@ namespace Agilent.MicroArrayScanner.UILib
             try
             {
                 bool isChanged = false;
-                int configItemID = (int)ME.IpAddressModBusTCP;
+                int configItemID = (int)ME.IPAddress;
 
                 // An empty result from ContainsItem means the item is missing, so it is added as a
                 // host read-write string item.
@@ -451,8 +454,8 @@ namespace Agilent.MicroArrayScanner.UILib
 
             CurConnectActyTitle = "Connect to instrument";
 
-            hostname = ScannerMgr.AppConfig.GetString((int)ME.IpAddressModBusTCP);
-            port = ScannerMgr.AppConfig.GetInt((int)ME.ModBusTCPPort);
+            hostname = ScannerMgr.AppConfig.GetString((int)ME.IPAddress);
+            port = ScannerMgr.AppConfig.GetInt((int)ME.TCPPort);
 
             Instr.Connect(hostname, port);
         }
@@ -539,7 +542,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             ActivityResult.ResultCodes result;
             string actyName = "EnablePMTsAndSetVoltage";
-            Logger.Instance.Log((int)Debug.DebugLogEvents.dlogEvGenericMessage, actyName);
+            Logger.Instance.Log((int)ActGeneral.Info.BeginActivity, actyName);
 
             List<SS> locks = new List<SS>();
             locks.Add(Instr.DAQ.GetID());
@@ -558,7 +561,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     lockName += "," + ss.ToString().Substring(2);
                 };
                 lockName = lockName.Trim(new char[] { ',' });
-                Logger.Instance.Log((int)Errors.ErrorCodes.FAILED_OBTAIN_LOCK_FOR_ACTIVITY_fmt, actyName, lockName);
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.FailedToLockResources, actyName, lockName);
                 return ActivityResult.ResultCodes.FailedToLockResources;
             }
             
@@ -567,7 +570,7 @@ namespace Agilent.MicroArrayScanner.UILib
             try
             {
                 // The PMT switch is set first, before either channel voltage.
-                Instr.DAQ.SetPMTSwitchPos(DAQ.PMTSwitchPositions.PositionSymmetric);
+                Instr.DAQ.SetPMTSwitchPos(DAQ.PMTSwitchPositions.PMTSwitchOn);
 
                 // Set Red Channel
                 double voltage = Instr.RedChannel.LastGoodVoltage;
@@ -593,7 +596,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 // other exception gives SubroutineFailed. Neither one escapes the method.
                 Instr.LastErrorByteCode = se.ByteCode;
                 result = ActivityResult.ResultCodes.ActivityError;
-                Logger.Instance.Log((int)Errors.ErrorCodes.ACTIVITY_FAILED_fmt, actyName);
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.ActivityError, actyName);
             }
             catch (Exception e)
             {
@@ -609,7 +612,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     Instr.UnlockSubsys(locks, actyName);
                 }
                 Logger.Instance.Log((int)result, actyName);
-                Logger.Instance.Log((int)Debug.DebugLogEvents.dlogEvGenericEventLeave, actyName);
+                Logger.Instance.Log((int)ActGeneral.Info.EndActivity, actyName);
             }
             return result;
         }
@@ -618,7 +621,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             ActivityResult.ResultCodes result;
             string actyName = "EnableLasersAndSetPower";
-            Logger.Instance.Log((int)Debug.DebugLogEvents.dlogEvGenericMessage, actyName);
+            Logger.Instance.Log((int)ActGeneral.Info.BeginActivity, actyName);
 
             List<SS> locks = new List<SS>();
             locks.Add(Instr.RedLaser.GetID());
@@ -633,7 +636,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     lockName += "," + ss.ToString().Substring(2);
                 };
                 lockName = lockName.Trim(new char[] { ',' });
-                Logger.Instance.Log((int)Errors.ErrorCodes.FAILED_OBTAIN_LOCK_FOR_ACTIVITY_fmt, actyName, lockName);
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.FailedToLockResources, actyName, lockName);
                 return ActivityResult.ResultCodes.FailedToLockResources;
             }
             
@@ -650,7 +653,7 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 Instr.LastErrorByteCode = se.ByteCode;
                 result = ActivityResult.ResultCodes.ActivityError;
-                Logger.Instance.Log((int)Errors.ErrorCodes.ACTIVITY_FAILED_fmt, actyName);
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.ActivityError, actyName);
             }
             catch (Exception e)
             {
@@ -664,7 +667,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     Instr.UnlockSubsys(locks, actyName);
                 }
                 Logger.Instance.Log((int)result, actyName);
-                Logger.Instance.Log((int)Debug.DebugLogEvents.dlogEvGenericEventLeave, actyName);
+                Logger.Instance.Log((int)ActGeneral.Info.EndActivity, actyName);
             }
             return result;
         }
@@ -681,8 +684,8 @@ namespace Agilent.MicroArrayScanner.UILib
             this.ScannerMgr.ConfigMgr.TryFtpService();
 
             // Tcp
-            string hostname = ScannerMgr.AppConfig.GetString((int)ME.IpAddressModBusTCP);
-            int port = ScannerMgr.AppConfig.GetInt((int)ME.ModBusTCPPort);
+            string hostname = ScannerMgr.AppConfig.GetString((int)ME.IPAddress);
+            int port = ScannerMgr.AppConfig.GetInt((int)ME.TCPPort);
             ScanServerVersionHash = CommLayer.Instance.TryTcpConnection(hostname, port);
         }
 
@@ -691,9 +694,9 @@ namespace Agilent.MicroArrayScanner.UILib
             CurConnectActyTitle = "Check firmware version";
 
             FirmwareVersionCompare.CompareResult upgradeResult = ScannerMgr.ConfigMgr.CheckScannerFWVersion();
-            if (upgradeResult.ResultCode == FirmwareVersionCompare.CompareResult.ResultType.NOT_UP_TO_DATE)
+            if (upgradeResult.ResultCode == FirmwareVersionCompare.CompareResult.ResultType.Same)
             {
-                // An out-of-date result whose installed manifest hash differs from the running
+                // A matching result whose installed manifest hash differs from the running
                 // server's hash means an upgrade is waiting for a restart, so the connect is
                 // refused. If NeedTestConnect is false the hash is still null and never matches.
                 if (ScanServerVersionHash != upgradeResult.InstalledManifestFileHash)
@@ -704,10 +707,10 @@ namespace Agilent.MicroArrayScanner.UILib
                     return false; // Cancel connection
                 }
             }
-            else if (upgradeResult.ResultCode == FirmwareVersionCompare.CompareResult.ResultType.ALL_FW_NOT_UP_TO_DATE)
+            else if (upgradeResult.ResultCode == FirmwareVersionCompare.CompareResult.ResultType.HostNewer)
             {
                 FirmwareUpgradeDialog.UpgradeOptionType fwUpgradeRequest = ShowFWUpgradeRequestDlg(upgradeResult.PackedFirmwareInfo);
-                if (fwUpgradeRequest == FirmwareUpgradeDialog.UpgradeOptionType.CancelConnect)
+                if (fwUpgradeRequest == FirmwareUpgradeDialog.UpgradeOptionType.No)
                 {
                     return false; // Cancel connection
                 }
@@ -902,7 +905,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 dlg.ShowDialog();
                 if (dlg.IsIPAddrUpdated)
                 {
-                    int configItemID = (int)ME.IpAddressModBusTCP;
+                    int configItemID = (int)ME.IPAddress;
                     // The address is reloaded if it is missing, differs from config, or differs
                     // from the text box.
                     if (AppConfig.ContainsItem(configItemID) == "" || 
@@ -947,7 +950,7 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 // The text box is filled from config here. The connect click writes any edit back
                 // through LoadIPAddress.
-                txIpAddr.Text = ScannerMgr.AppConfig.GetString((int)ME.IpAddressModBusTCP);
+                txIpAddr.Text = ScannerMgr.AppConfig.GetString((int)ME.IPAddress);
             }
             catch (Exception ee)
             {

@@ -410,7 +410,7 @@ namespace Agilent.MicroArrayScanner.UILib {
         public static void  CalibWizardBaseBuildLogMsgs() {
             // Setup log messages for this class.
             LogMsg.LogScope lc = LogMsg.LogScope.UI;
-            LogMsg.LogLevel ll = LogMsg.LogLevel.HIGH;
+            LogMsg.LogLevel ll = LogMsg.LogLevel.Info;
 
             LogMsgs.Add(new LogMsg(ll, lc, 184615169, "Begin scripted testing '{0}'."));
             LogMsgs.Add(new LogMsg(ll, lc, 184615170, "Scripted testing '{0}' is being canceled."));

@@ -17,7 +17,7 @@ namespace Agilent.MicroArrayScanner.UILib
         public event PropertyChangedEventHandler PropertyChanged;
         public ScannerMgrClass ScannerMgr { get; set; }
         public JTagPlayerCtrl JTagPlayingCtrl { get; set; }
-        protected JTagDevice m_TargetJTagDevice = JTagDevice.AlteraEpm7032AE;
+        protected JTagDevice m_TargetJTagDevice = JTagDevice.DevNone;
 
         public JTAGPlayerDlg(ScannerMgrClass scannerMgr)
             : base()

@@ -17,7 +17,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
     public partial class JTagPlayerCtrl : ExtendedUICtrlBase
     {
-        protected JTagDevice m_TargetJTagDevice = JTagDevice.None;
+        protected JTagDevice m_TargetJTagDevice = JTagDevice.DevNone;
         protected bool m_IsJTagExecBusy;
         protected int m_UpgradeFWRevision = -1;
 
@@ -27,7 +27,7 @@ namespace Agilent.MicroArrayScanner.UILib
             this.InitializeComponent();
             this.IsJTagExecBusy = false;
             this.XSVFFilePath = "";
-            this.TargetJTagDevice = JTagDevice.None;
+            this.TargetJTagDevice = JTagDevice.DevNone;
             this.CurrentXSVFUsercode = "";
         }
 
@@ -47,25 +47,25 @@ namespace Agilent.MicroArrayScanner.UILib
             if (userCode.Length != 4)
             {
                 verNumber = -1;
-                return JTagDevice.None;
+                return JTagDevice.DevNone;
             }
             switch ((str = userCode.ToUpper()))
             {
                 case "AUTO":
                     verNumber = 5;
-                    return JTagDevice.AffyUtilCPLD;
+                    return JTagDevice.DevAutoloader;
 
                 case "DRIV":
                     verNumber = 0;
-                    return JTagDevice.DataCollectCPLD;
+                    return JTagDevice.DevDriver;
 
                 case "LASE":
                     verNumber = 2;
-                    return JTagDevice.LaserCPLD;
+                    return JTagDevice.DevLaser;
 
                 case "PSD":
                     verNumber = 10;
-                    return JTagDevice.PSDCPLD;
+                    return JTagDevice.DevPSD;
             }
             try
             {
@@ -85,7 +85,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     // device.
                     if (verNumber >= 0)
                     {
-                        none = JTagDevice.AffyUtilCPLD;
+                        none = JTagDevice.DevAutoloader;
                         return none;
                     }
                     break;
@@ -94,7 +94,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 case 'D':
                     if (verNumber >= 0)
                     {
-                        none = JTagDevice.DataCollectCPLD;
+                        none = JTagDevice.DevDriver;
                         return none;
                     }
                     break;
@@ -103,7 +103,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 case 'L':
                     if (verNumber >= 0)
                     {
-                        none = JTagDevice.LaserCPLD;
+                        none = JTagDevice.DevLaser;
                         return none;
                     }
                     break;
@@ -112,13 +112,13 @@ namespace Agilent.MicroArrayScanner.UILib
                 case 'P':
                     if (verNumber >= 0)
                     {
-                        none = JTagDevice.PSDCPLD;
+                        none = JTagDevice.DevPSD;
                         return none;
                     }
                     break;
             }
             verNumber = -1;
-            return JTagDevice.None;
+            return JTagDevice.DevNone;
         }
 
         protected WorkflowResult.ResultCodes DoGetCPLDUsercodeWF()
@@ -172,7 +172,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!this.HasTargetDevice)
             {
-                base.ShowMessageBox(UICtrlBase.MsgBoxType.MsgBoxErr, "Please select a target device");
+                base.ShowMessageBox(MsgBoxType.MsgBoxErr, "Please select a target device");
             }
             else
             {
@@ -203,7 +203,7 @@ namespace Agilent.MicroArrayScanner.UILib
             this.IsJTagExecBusy = false;
             base.OnPropertyChanged("CurSelDeviceFWVersion");
             string message = "";
-            if ((this.DSPInstr.JTagMode == JTagMode.JTagMode_BadRevisionNumber) || this.DSPInstr.IsJTageXferError)
+            if ((this.DSPInstr.JTagMode == JTagModes.ModeError) || this.DSPInstr.IsJTageXferError)
             {
                 message = "Upgrading failed, please check the system log for details.";
             }
@@ -272,7 +272,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 }
                 catch (Exception exception2)
                 {
-                    base.ShowMessageBox(UICtrlBase.MsgBoxType.MsgBoxErr, string.Format("Failed to upgrade: {0}", exception2.Message));
+                    base.ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Failed to upgrade: {0}", exception2.Message));
                     this.IsJTagExecBusy = false;
                 }
             }
@@ -464,7 +464,7 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 // This relies on the declared order of JTagDevice: None is below every device, and
                 // LaserCPLD is the last one counted as a valid target.
-                return ((this.m_TargetJTagDevice > JTagDevice.None) && (this.m_TargetJTagDevice <= JTagDevice.LaserCPLD));
+                return ((this.m_TargetJTagDevice > JTagDevice.DevNone) && (this.m_TargetJTagDevice <= JTagDevice.DevLaser));
             }
         }
 

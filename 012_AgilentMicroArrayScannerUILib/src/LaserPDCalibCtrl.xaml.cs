@@ -1209,12 +1209,12 @@ namespace Agilent.MicroArrayScanner.UILib
             bool laserEnabled = true;
             if (CurLaser == ScannerMgr.Instrument.RedLaser)
             {
-                if (ScannerMgr.Instrument.RedLaser.Mode != LaserModes.RedEnabled)
+                if (ScannerMgr.Instrument.RedLaser.Mode != Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser.Modes.ModeEnabled)
                     laserEnabled = false;
             }
             else
             {
-                if (ScannerMgr.Instrument.GreenLaser.Mode != LaserModes.GreenEnabled)
+                if (ScannerMgr.Instrument.GreenLaser.Mode != Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.Modes.ModeEnabled)
                     laserEnabled = false;
             }
 
@@ -1230,7 +1230,7 @@ namespace Agilent.MicroArrayScanner.UILib
         [ScannerMethod(LogMsgBuilder = true)]
         public static new void BuildLogMsgs()
         {
-            LogMsg.LogScope testScope = LogMsg.LogScope.FileSink;
+            LogMsg.LogScope testScope = LogMsg.LogScope.Local;
             LogMsg.LogLevel info = LogMsg.LogLevel.Info;
 
             LogMsgs.Add(new LogMsg(info, testScope, 167903489,

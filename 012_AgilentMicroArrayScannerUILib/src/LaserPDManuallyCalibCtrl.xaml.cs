@@ -557,13 +557,13 @@ namespace Agilent.MicroArrayScanner.UILib
                         // Every name other than "Red" is treated as the green laser.
                         if (CurLaser.LaserName == "Red")
                         {
-                            CurPowerDACFullScale = instrConfig.GetDouble(DatumKey.RedLaserPowerDACFullScale);
-                            CurPowerDACOffset = instrConfig.GetDouble(DatumKey.RedLaserPowerDACOffset);
+                            CurPowerDACFullScale = instrConfig.GetDouble((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser.FlashValues.PowerDACFullScale);
+                            CurPowerDACOffset = instrConfig.GetDouble((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser.FlashValues.PowerDACOffset);
                         }
                         else
                         {
-                            CurPowerDACFullScale = instrConfig.GetDouble(DatumKey.GreenLaserPowerDACFullScale);
-                            CurPowerDACOffset = instrConfig.GetDouble(DatumKey.GreenLaserPowerDACOffset);
+                            CurPowerDACFullScale = instrConfig.GetDouble((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.FlashValues.PowerDACFullScale);
+                            CurPowerDACOffset = instrConfig.GetDouble((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.FlashValues.PowerDACOffset);
                         }
                     }
                 }

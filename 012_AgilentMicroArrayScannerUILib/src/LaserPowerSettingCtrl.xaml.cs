@@ -283,7 +283,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
           // Standby is checked first, so a laser in standby reports "Standby" even if its variance
           // would also be unstable.
-          if (((RedLaserClass)targetLaser).Mode == RedLaserClass.LaserMode.Standby)
+          if (((RedLaserClass)targetLaser).Mode == Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser.Modes.ModeStandby)
           {
             strStatus = "Standby";
           }
@@ -295,7 +295,7 @@ namespace Agilent.MicroArrayScanner.UILib
         }
         else
         {
-          if (((GreenLaserClass)targetLaser).Mode == GreenLaserClass.LaserMode.Standby)
+          if (((GreenLaserClass)targetLaser).Mode == Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.Modes.ModeStandby)
           {
             strStatus = "Standby";
           }

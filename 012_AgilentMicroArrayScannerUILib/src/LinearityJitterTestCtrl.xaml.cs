@@ -53,7 +53,7 @@ namespace Agilent.MicroArrayScanner.UILib
             IsShowResults = true;
 
             LPSettingCtrl = new LaserPowerSettingCtrl(scannerMgr);
-            ScanTestCtrl = new DiagScanTestCtrl(scannerMgr, ScanType.FocalPointTestScan);
+            ScanTestCtrl = new DiagScanTestCtrl(scannerMgr, ScanType.SCANTYPE_LINEARITYJITTER);
             ScriptResultsDir = Globals.TestOutputDir;
             CurScriptFilePath = ScriptFilesRootPath + @"\CheckOut\CO4-LinearityJitter\A2-LinearityJitter_Analysis.cs";
             CurSessionOutputDir = "";

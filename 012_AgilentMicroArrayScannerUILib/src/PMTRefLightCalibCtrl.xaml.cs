@@ -13,6 +13,8 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
+using DAQ = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
+using WizardInfo = Agilent.MicroArrayScanner.UtilLib.Lexicon.CalibWizard.General.Info;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.LogLib;
@@ -680,8 +682,8 @@ namespace Agilent.MicroArrayScanner.UILib
 				// step.
 				List<int> calOrder = new List<int>();
 				ScannerMgr.Instrument.CalibrateADC(calOrder);
-				ScannerMgr.Instrument.DAQ.SetReferenceLight(DAQ.RefLightStates.DAQReferenceLightEnabled);
-				ScannerMgr.Instrument.DAQ.SetInputSwitch(DAQ.InputSwitchPositions.DAQInputSwitchReferenceLight);
+				ScannerMgr.Instrument.DAQ.SetReferenceLight(DAQ.RefLightStates.RLSLightOn);
+				ScannerMgr.Instrument.DAQ.SetInputSwitch(DAQ.InputSwitchPositions.ISPReference);
 			}
 			catch (System.Exception ex)
 			{
@@ -745,7 +747,7 @@ namespace Agilent.MicroArrayScanner.UILib
 		{
 			LastCalibratedVoltRed = (ScannerMgr.Instrument.RedChannel as AnalogChannelClass).LastCalibratedVoltage;
 			Step3Page.NextButtonEnabled = false;				// Disable til signal reaches considerable level
-			CalibPMTCtrlRed.ResetCtrl(DAQClass.AnalogChannel.AC_Red, InputPower, -1);
+			CalibPMTCtrlRed.ResetCtrl(DAQClass.AnalogChannel.Red, InputPower, -1);
 		}
 
 		private void Step3Page_Unselected(object sender, WizardSelectedPageChangeEventArgs e)
@@ -772,8 +774,8 @@ namespace Agilent.MicroArrayScanner.UILib
 			{
 				List<int> calOrder = new List<int>();
 				ScannerMgr.Instrument.CalibrateADC(calOrder);
-				ScannerMgr.Instrument.DAQ.SetReferenceLight(DAQ.RefLightStates.DAQReferenceLightEnabled);
-				ScannerMgr.Instrument.DAQ.SetInputSwitch(DAQ.InputSwitchPositions.DAQInputSwitchReferenceLight);
+				ScannerMgr.Instrument.DAQ.SetReferenceLight(DAQ.RefLightStates.RLSLightOn);
+				ScannerMgr.Instrument.DAQ.SetInputSwitch(DAQ.InputSwitchPositions.ISPReference);
 			}
 			catch (System.Exception ex)
 			{
@@ -809,7 +811,7 @@ namespace Agilent.MicroArrayScanner.UILib
 				}
 			}
 			Step5Page.NextButtonEnabled = false;				// Disable til signal reaches considerable level
-			CalibPMTCtrlGrn.ResetCtrl(DAQClass.AnalogChannel.AC_Green, InputPower, nTimedoutLimit);
+			CalibPMTCtrlGrn.ResetCtrl(DAQClass.AnalogChannel.Green, InputPower, nTimedoutLimit);
 		}
 
 		/// <summary>
@@ -892,9 +894,9 @@ namespace Agilent.MicroArrayScanner.UILib
 
 					// The PMTs must be switched on before the calibrated voltages are applied. The
 					// switch is changed only when it is not already on.
-					if (ScannerMgr.Instrument.DAQ.EnablePMT != (int)(DAQ.PMTSwitchPositions.PMTOn))
+					if (ScannerMgr.Instrument.DAQ.EnablePMT != (int)(DAQ.PMTSwitchPositions.PMTSwitchOn))
 					{
-						ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(DAQ.PMTSwitchPositions.PMTOn);
+						ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(DAQ.PMTSwitchPositions.PMTSwitchOn);
 					}
 					(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).SetPMTVoltage(NewCalibratedVoltRed);
 					(ScannerMgr.Instrument.GreenChannel as AnalogChannelClass).SetPMTVoltage(NewCalibratedVoltGrn);
@@ -957,14 +959,14 @@ namespace Agilent.MicroArrayScanner.UILib
 					// This goes through the clamping setter, so a set point outside 0-1 is pinned
 					// to the range before it is scaled below.
 					NewRefIntensity = m_RefLightCalibParams.SelectedIntensitySetPt;
-					ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(DAQ.PMTSwitchPositions.PMTOn);
+					ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(DAQ.PMTSwitchPositions.PMTSwitchOn);
 					(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).SetPMTVoltage(NewCalibratedVoltRed);
 					(ScannerMgr.Instrument.GreenChannel as AnalogChannelClass).SetPMTVoltage(NewCalibratedVoltGrn);
 
 					// For example, a set point of 0.25 gives (int)16383.75 = 16383 sent to the
 					// DAQ.
 					int intValue = (int)(NewRefIntensity * 65535);
-					ScannerMgr.Instrument.DAQ.SetReferenceLight(DAQ.RefLightStates.DAQReferenceLightCalibRun, intValue);
+					ScannerMgr.Instrument.DAQ.SetReferenceLight(DAQ.RefLightStates.RLSLightOn, intValue);
 					// Gives the reference light time to settle at the new level before the
 					// acquisition.
 					Thread.Sleep(2000);
@@ -975,15 +977,15 @@ namespace Agilent.MicroArrayScanner.UILib
 					// Both calls share one saturation flag, and each call resets it first. After
 					// the green call, the flag reflects only green, and both log lines below use
 					// that value.
-					NewCalibLEDSignalRed = (int)GetNetPMTSignal(dmgData, DAQClass.AnalogChannel.AC_Red, ref bSaturated);
-					NewCalibLEDSignalGrn = (int)GetNetPMTSignal(dmgData, DAQClass.AnalogChannel.AC_Green, ref bSaturated);
+					NewCalibLEDSignalRed = (int)GetNetPMTSignal(dmgData, DAQClass.AnalogChannel.Red, ref bSaturated);
+					NewCalibLEDSignalGrn = (int)GetNetPMTSignal(dmgData, DAQClass.AnalogChannel.Green, ref bSaturated);
 
-					Logger.Instance.Log(EventLogClass.EventLogCodes.Evl_RefLightSetAndMeasured,
-						ScannerMgr.Instrument.DAQ.ReferenceLight.ToString(), DAQClass.AnalogChannel.AC_Red, 
+					Logger.Instance.Log((int)WizardInfo.RefLightSetAndMeasured,
+						ScannerMgr.Instrument.DAQ.ReferenceLight.ToString(), DAQClass.AnalogChannel.Red, 
 						NewCalibLEDSignalRed, bSaturated ? " [High gain channel saturated]" : "");
 
-					Logger.Instance.Log(EventLogClass.EventLogCodes.Evl_RefLightSetAndMeasured,
-						ScannerMgr.Instrument.DAQ.ReferenceLight.ToString(), DAQClass.AnalogChannel.AC_Green, 
+					Logger.Instance.Log((int)WizardInfo.RefLightSetAndMeasured,
+						ScannerMgr.Instrument.DAQ.ReferenceLight.ToString(), DAQClass.AnalogChannel.Green, 
 						NewCalibLEDSignalGrn, bSaturated ? " [High gain channel saturated]" : "");
 
 					// Divides by the multiplier factor, which is in the range 0-1, so the stored
@@ -997,7 +999,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
 					// Returns the reference light to its normal enabled state from the
 					// calibration-run state.
-					ScannerMgr.Instrument.DAQ.SetReferenceLight(DAQ.RefLightStates.DAQReferenceLightEnabled);
+					ScannerMgr.Instrument.DAQ.SetReferenceLight(DAQ.RefLightStates.RLSLightOn);
 
 					IsRefLEDCalibrated = true;
 					CalibLEDStatusInfo = "PMT Reference light calibrated!";
@@ -1029,7 +1031,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			double value = 0;
 			saturated = false;
 			SubSysLib.ScanCalibParamsClass calibParams = ScannerMgr.Instrument.CurScanCalibParams;
-			if (acType == DAQClass.AnalogChannel.AC_Red)
+			if (acType == DAQClass.AnalogChannel.Red)
 			{
 				if (!data.RedHigh.IsSaturated)	//20bit Saturated=1048575
 				{
@@ -1041,7 +1043,7 @@ namespace Agilent.MicroArrayScanner.UILib
 					value = (data.RedLow.Mean - calibParams.RedLowOffset) * calibParams.RedGainRatio;
 				}
 			}
-			else if (acType == DAQClass.AnalogChannel.AC_Green)
+			else if (acType == DAQClass.AnalogChannel.Green)
 			{
 				if (!data.GreenHigh.IsSaturated)	//20bit Saturated=1048575
 				{

@@ -12,6 +12,7 @@ using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
+using Workflow = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 
 namespace Agilent.MicroArrayScanner.UILib
 {
@@ -32,10 +33,10 @@ namespace Agilent.MicroArrayScanner.UILib
                 if (!ScannerMgr.Instrument.IsConnected)
                     return false;
 
-                if (SubSysLib.FastStageSS.Modes.Uninitialized == ScannerMgr.Instrument.FastStage.Mode)
+                if (Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage.Modes.ModeUninitialized == ScannerMgr.Instrument.FastStage.Mode)
                     return false;
 
-                if (SubSysLib.SlowStageSS.Modes.Uninitialized == ScannerMgr.Instrument.SlowStage.Mode)
+                if (Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage.Modes.ModeUninitialized == ScannerMgr.Instrument.SlowStage.Mode)
                     return false;
 
                 // Ready only when both stages have left Uninitialized and the slow stage sits at
@@ -646,14 +647,14 @@ namespace Agilent.MicroArrayScanner.UILib
             try
             {
                 // datum the slow stage and move it to position 0
-                if (ScannerMgr.Instrument.SlowStage.Mode == SubSysLib.SlowStageSS.Modes.Uninitialized)
+                if (ScannerMgr.Instrument.SlowStage.Mode == Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage.Modes.ModeUninitialized)
                     ScannerMgr.Instrument.SlowStage.Home();
 
                 ScannerMgr.Instrument.SlowStage.Hold();
                 ScannerMgr.Instrument.SlowStage.Move(0);
 
                 // datum the fast stage and switch it to open loop.
-                if (ScannerMgr.Instrument.FastStage.Mode == SubSysLib.FastStageSS.Modes.Uninitialized)
+                if (ScannerMgr.Instrument.FastStage.Mode == Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage.Modes.ModeUninitialized)
                     ScannerMgr.Instrument.FastStage.Home();
 
                 // The fast stage is left in open loop for the alignment. Any later homing through

@@ -144,7 +144,7 @@ namespace Agilent.MicroArrayScanner.UILib
       get
       {
         InputSwitchPositions posType = this.GetISPosTypeByName(this.SelectedISPosTypeName);
-        return (posType == InputSwitchPositions.RGPMT);
+        return (posType == InputSwitchPositions.ISPPMT);
       }
     }
 
@@ -425,37 +425,37 @@ namespace Agilent.MicroArrayScanner.UILib
 
         switch (posType)
         {
-          case InputSwitchPositions.RGReference: 
+          case InputSwitchPositions.ISPReference: 
             typeName = "R&G Reference";
             break;
-          case InputSwitchPositions.RGOffset:
+          case InputSwitchPositions.ISPOffset:
             typeName = "R&G Offset";
             break;
-          case InputSwitchPositions.RGPMT:
+          case InputSwitchPositions.ISPPMT:
             typeName = "R&G PMT";
             break;
 
-          case InputSwitchPositions.GOffset100kHzR:
+          case InputSwitchPositions.ISPSwitchedGreen:
             typeName = "R=Offset, G=100kHz switch";
             break;
-          case InputSwitchPositions.ROffset100kHzG:
+          case InputSwitchPositions.ISPSwitchedRed:
             typeName = "G=Offset, R=100kHz switch";
             break;
-          case InputSwitchPositions.AllOnes:
+          case InputSwitchPositions.ISPADCFullScale:
             typeName = "ADC output all 1's";
             break;
-          case InputSwitchPositions.AllZeros:
+          case InputSwitchPositions.ISPADCZeroScale:
             typeName = "ADC output all 0's";
             break;
-          case InputSwitchPositions.Word10Bit:
+          case InputSwitchPositions.ISPADCBitToggle:
             typeName = "ADC output 10 BIT pattern";
             break;
-          case InputSwitchPositions.Word1010:
+          case InputSwitchPositions.ISPADCWordToggle:
             typeName = "ADC output 1010 WORD pattern";
             break;
         }
 
-        // Enum values without a display name, such as Unknown, are left out of the dictionary and
+        // Enum values without a display name, such as ISPBase, are left out of the dictionary and
         // never offered in the list.
         if (typeName != string.Empty)
         {
@@ -484,14 +484,14 @@ namespace Agilent.MicroArrayScanner.UILib
       try
       {
         // ContainsKey throws on a null name. That exception is caught here, so a null also yields
-        // Unknown.
+        // ISPBase.
         if (this.m_ISPositionDict.ContainsKey(typeName))
           return this.m_ISPositionDict[typeName];
       }
       catch
       {
       }
-      return InputSwitchPositions.Unknown;
+      return InputSwitchPositions.ISPBase;
     }
 
     protected void RunSetISPositionWf()
@@ -499,9 +499,9 @@ namespace Agilent.MicroArrayScanner.UILib
       try
       {
         InputSwitchPositions posType = this.GetISPosTypeByName(this.SelectedISPosTypeName);
-        // Names missing from the dictionary map to Unknown, as does an empty selection. Unknown
+        // Names missing from the dictionary map to ISPBase, as does an empty selection. ISPBase
         // and any value at or below it are refused before a workflow is started.
-        if ((int)posType <= (int)InputSwitchPositions.Unknown)
+        if ((int)posType <= (int)InputSwitchPositions.ISPBase)
         {
           MessageBox.Show( string.Format("Specfied Electrometer Input Switch position '{0}' is not supported this time.", posType.ToString()));
           return;
@@ -520,7 +520,7 @@ namespace Agilent.MicroArrayScanner.UILib
     }
     private void SetISPosition_Click(object sender, System.Windows.RoutedEventArgs e)
     {
-      // An empty name means nothing is selected, and it would otherwise map to Unknown.
+      // An empty name means nothing is selected, and it would otherwise map to ISPBase.
       if (this.SelectedISPosTypeName == string.Empty)
       {
         MessageBox.Show("Please select a valid Electrometer Input Switch position.");
@@ -715,11 +715,11 @@ namespace Agilent.MicroArrayScanner.UILib
         ScannerMgr.Instrument.DAQ.SetInputSwitch(posType);
         // For RGPMT, the PMT is enabled after the switch is set, and the code waits one second
         // before reading EnablePMT back.
-        if (posType == InputSwitchPositions.RGPMT)
+        if (posType == InputSwitchPositions.ISPPMT)
         {
-          ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(PMTSwitchPositions.eEnabled);
+          ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMTSwitchOn);
           System.Threading.Thread.Sleep(1000);
-          if (ScannerMgr.Instrument.DAQ.EnablePMT != (int)PMTSwitchPositions.eEnabled)
+          if (ScannerMgr.Instrument.DAQ.EnablePMT != (int)PMTSwitchPositions.PMTSwitchOn)
           {
             // The status is set from the workflow task. It reaches tbWfTaskStatus through the
             // OneWay binding and the property change notice.
@@ -730,16 +730,16 @@ namespace Agilent.MicroArrayScanner.UILib
             // still fails, the user is told and the task ends normally.
             for (int i = 0; i < 20; i++)
             {
-              ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(PMTSwitchPositions.eEnabled);
+              ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMTSwitchOn);
               System.Threading.Thread.Sleep(1000);
-              if (ScannerMgr.Instrument.DAQ.EnablePMT == (int)PMTSwitchPositions.eEnabled)
+              if (ScannerMgr.Instrument.DAQ.EnablePMT == (int)PMTSwitchPositions.PMTSwitchOn)
               {
                 break;
               }
               WfTaskStatus += ".";
               OnPropertyChanged("WfTaskStatus");
             }
-            if (ScannerMgr.Instrument.DAQ.EnablePMT != (int)PMTSwitchPositions.eEnabled)
+            if (ScannerMgr.Instrument.DAQ.EnablePMT != (int)PMTSwitchPositions.PMTSwitchOn)
             {
               MessageBox.Show("Waiting for PMT safety reset timed out, you can try to enable the PMT later.");
             }
@@ -771,11 +771,11 @@ namespace Agilent.MicroArrayScanner.UILib
       {
         // Intensity in 0..1 is scaled to the 16-bit range and truncated. For example, 0.5 * 65535
         // = 32767.5, which becomes 32767. The Off call passes the same value.
-        ScannerMgr.Instrument.DAQ.SetReferenceLight(RefLightStates.On, (int)(this.NewLightIntensity * 65535));
+        ScannerMgr.Instrument.DAQ.SetReferenceLight(RefLightStates.RLSLightOn, (int)(this.NewLightIntensity * 65535));
       }
       else
       {
-        ScannerMgr.Instrument.DAQ.SetReferenceLight(RefLightStates.Off, (int)(this.NewLightIntensity * 65535));
+        ScannerMgr.Instrument.DAQ.SetReferenceLight(RefLightStates.RLSLightOff, (int)(this.NewLightIntensity * 65535));
       }
     }
     protected Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes DoSetRefLightOn()

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
+using Lexicon = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 
 
 
@@ -106,7 +107,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     return false;
                 }
 
-                return CurrentScan.State == ScanStateType.Collating;
+                return CurrentScan.State == ScanStateType.SCAN_COLLATING;
             }
         }
 
@@ -119,7 +120,7 @@ namespace Agilent.MicroArrayScanner.UILib
                     return false;
                 }
 
-                return CurrentScan.State == ScanStateType.Collated;
+                return CurrentScan.State == ScanStateType.SCAN_COLLATED;
             }
         }
 
@@ -181,7 +182,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             get
             {
-                if (IsIdle && (Slot.CurScanType == ScanType.Normal)) return true;
+                if (IsIdle && (Slot.CurScanType == ScanType.SCANTYPE_NORMAL)) return true;
                 else return false;
             }
         }
@@ -547,7 +548,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 // one loaded and focused.
                 Slot.SetSlotNumber(SlideSlotNum);
 
-                Slot.CurState = SlotStateType.Scanning;
+                Slot.CurState = SlotStateType.SLOT_SCANNING;
 
                 //update the barcodes to the slot.The following two barcode fields can be invalid but not null,
                 //unless this is the first time this slot got scanned, in which case, the fields will be null.
@@ -653,12 +654,12 @@ namespace Agilent.MicroArrayScanner.UILib
                 CollatedFileName = CurrentScan.ImageFileName;
 
                 // Mark current scan state and collate scan
-                CurrentScan.State = ScanStateType.Collating;
+                CurrentScan.State = ScanStateType.SCAN_COLLATING;
 
                 ScannerMgr.Instrument.CollateScan(CurrentScan, waitForgo);
 
                 // Mark current scan state and submit scan results BEFORE end of collation task
-                CurrentScan.State = ScanStateType.Collated;
+                CurrentScan.State = ScanStateType.SCAN_COLLATED;
 
                 ScannerMgr.Instrument.SubmitResults(ScannerMgr, CurrentScan, waitForgo);
 
@@ -701,7 +702,7 @@ namespace Agilent.MicroArrayScanner.UILib
                      sender == CurrentScan && data.PropertyName == "State")
             {
                 // Start collating when Slot is set to Scanned
-                if (sender == Slot && Slot.ScanState == ScanStateType.Scanned && DoCollateWf == null)
+                if (sender == Slot && Slot.ScanState == ScanStateType.SCAN_SCANNED && DoCollateWf == null)
                 {
                     // Launch Collate workflow
                     try
@@ -825,7 +826,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 {
                     // On a failed collate, the scan is marked as Error so that ScanStatusInfo
                     // reflects the failure.
-                    CurrentScan.State = ScanStateType.Error;
+                    CurrentScan.State = ScanStateType.SCAN_ERROR;
                 }
 
                 DoCollateWf = null;

@@ -7,6 +7,7 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument;
+using Workflow = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 
 namespace Agilent.MicroArrayScanner.UILib
 {
@@ -77,9 +78,9 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (Exception exp) {
                 // Every exception maps to the same result code; the detail is kept only in
                 // LastErrorMsg and the log.
-                WfResult = (Workflow.WorkflowResult.ResultCodes)  User.USER_INPUT_ERROR;
+                WfResult = Workflow.WorkflowResult.ResultCodes.UnexpectedError;
                 LastErrorMsg = exp.Message;
-                Logger.Instance.Log(Name,LogMsg.LogScope.UI,LogMsg.LogLevel.HIGH,LastErrorMsg);
+                Logger.Instance.Log(Name,LogMsg.LogScope.UI,LogMsg.LogLevel.Error,LastErrorMsg);
             }
             finally {
                 // EndWorkflow always runs, even after a failure, so the workflow is never left

@@ -50,7 +50,7 @@ namespace Agilent.MicroArrayScanner.UILib
             LPSettingCtrl = new LaserPowerSettingCtrl(scannerMgr);
             // The scan control is created for the uniformity scan type; the wizard only hosts it
             // and listens to its property changes.
-            ScanTestCtrl = new DiagScanTestCtrl(scannerMgr, ScanType.UNIFORMITY);
+            ScanTestCtrl = new DiagScanTestCtrl(scannerMgr, ScanType.SCANTYPE_UNIFORMITY);
 
             // get this test session script
             CurScriptFilePath = ScriptFilesRootPath + "\\CheckOut\\CO3-Uniformity\\A2-Uniformity_Analysis.cs";
@@ -379,11 +379,10 @@ namespace Agilent.MicroArrayScanner.UILib
                 // we bypass the test pages and go to the last test page.
                 if (e.OldSelectedPage == InfoPage)
                 {
-                    // With "Analysis only" checked, Next or Finish on the info page jumps straight
-                    // to the analysis page, skipping laser power setting and the test scan. Any
-                    // other action, or clearing the check box, leaves the normal page order alone.
-                    if ((e.SelectionFlags & WizardControlAction.NextButton) == WizardControlAction.NextButton ||
-                        (e.SelectionFlags & WizardControlAction.FinishButton) == WizardControlAction.FinishButton)
+                    // With "Analysis only" checked, Next on the info page jumps straight to the
+                    // analysis page, skipping laser power setting and the test scan. Any other
+                    // action, or clearing the check box, leaves the normal page order alone.
+                    if ((e.SelectionFlags & WizardPageSelectionFlags.NextPageCommand) == WizardPageSelectionFlags.NextPageCommand)
                     {
                         e.NewSelectedPage = Step3Page;
                     }
@@ -393,12 +392,9 @@ namespace Agilent.MicroArrayScanner.UILib
                 // user navigates back and forth between pages..
                 if (e.OldSelectedPage == Step3Page)
                 {
-                    // Back or Cancel from the analysis page returns to the info page in
-                    // analysis-only mode, so the user never lands on the skipped setup pages.
-                    // Cancel is redirected here before wizard_Cancel can send the wizard to the
-                    // report page.
-                    if ((e.SelectionFlags & WizardControlAction.BackButton) == WizardControlAction.BackButton ||
-                        (e.SelectionFlags & WizardControlAction.CancelButton) == WizardControlAction.CancelButton)
+                    // Back from the analysis page returns to the info page in analysis-only mode,
+                    // so the user never lands on the skipped setup pages.
+                    if ((e.SelectionFlags & WizardPageSelectionFlags.PreviousPageCommand) == WizardPageSelectionFlags.PreviousPageCommand)
                     {
                         e.NewSelectedPage = InfoPage;
                     }

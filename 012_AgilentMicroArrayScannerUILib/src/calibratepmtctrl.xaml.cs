@@ -2,6 +2,7 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
+using DataAcquisition = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -573,8 +574,8 @@ namespace Agilent.MicroArrayScanner.UILib
                 {
                     // The input and PMT switches are set before the voltage is applied, so the
                     // live readout is taken through the rear input in range1.
-                    ScannerMgr.Instrument.DAQ.SetInputSwitch(DataAcquisition.DAQ.InputSwitchPositions.rear);
-                    ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(DataAcquisition.DAQ.PMTSwitchPositions.range1);
+                    ScannerMgr.Instrument.DAQ.SetInputSwitch(DataAcquisition.DAQ.InputSwitchPositions.ISPPMT);
+                    ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(DataAcquisition.DAQ.PMTSwitchPositions.PMTSwitchOn);
                     CurPMTChannel.SetPMTVoltage(StartVolt);
                     // The other PMT is set to 0 V so only the channel under calibration
                     // contributes to the reading.
@@ -641,8 +642,8 @@ namespace Agilent.MicroArrayScanner.UILib
                 {
                     if (ScannerMgr.Instrument.DAQ.IsPMTEnabled == false)
                     {
-                        ScannerMgr.Instrument.DAQ.SetInputSwitch(DataAcquisition.DAQ.InputSwitchPositions.rear);
-                        ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(DataAcquisition.DAQ.PMTSwitchPositions.range1);
+                        ScannerMgr.Instrument.DAQ.SetInputSwitch(DataAcquisition.DAQ.InputSwitchPositions.ISPPMT);
+                        ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(DataAcquisition.DAQ.PMTSwitchPositions.PMTSwitchOn);
                     }
 
                     int tryCount = 0;

@@ -12,6 +12,12 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.CalibWizard.General
         [Lexicon(Info = true)]
         WizardCanceled,
         [Lexicon(Info = true)]
-        EndWizard
+        EndWizard,
+        /// <summary>
+        /// Reference light level and the PMT signal measured on one channel (PMT reference light
+        /// calibration).
+        /// </summary>
+        [Lexicon(Info = true)]
+        RefLightSetAndMeasured
     }
 }
