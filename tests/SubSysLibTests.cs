@@ -43,6 +43,7 @@ public class SubSysFixture : IDisposable
 
     public SubSysFixture()
     {
+        UtilLibSetup.Init();
         foreach (string lib in new[] { "UtilLib", "CommLib", "SubSysLib" })
             foreach (Type type in LoadableTypes(Assembly.Load(lib)))
                 foreach (MethodInfo m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly))
