@@ -16,11 +16,12 @@ namespace Agilent.MicroArrayScanner.UtilLib
 
         /// <summary>
         /// The kinds of system a test level stands for: the scanner with its slide loader, an
-        /// extension system, or the scanner alone (no loader).
+        /// extension system, or the scanner alone (no loader). Numbered as the test levels
+        /// (Env.TestLevel 1, 2, 3) that select them.
         /// </summary>
         public enum SystemTypes
         {
-            Standard,
+            Standard = 1,
             Extension,
             ScannerOnly,
         }

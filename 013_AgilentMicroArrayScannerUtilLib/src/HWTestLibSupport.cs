@@ -755,15 +755,6 @@ namespace Agilent.MicroArrayScanner.UtilLib
         public static string HWDutPnEntryKey { get { return "PartNumber:"; } }
         public static string ScannerPartNumber { get { return "G4900-64101"; } }
 
-        // Result words of the test scripts; WriteReportResult fails a test on "Fail".
-        public static string Pass { get { return "Pass"; } }
-        public static string Fail { get { return "Fail"; } }
-        public string PASSED { get { return Pass; } }
-        public string FAILED { get { return Fail; } }
-
-        /// <summary>System set-ups, numbered as the test level (Env.TestLevel) that selects them.</summary>
-        public enum SystemTypes { Standard = 1, Extension, ScannerOnly }
-
 #endregion
 
 #region IME Support
