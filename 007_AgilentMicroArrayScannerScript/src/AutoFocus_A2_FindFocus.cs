@@ -124,7 +124,7 @@ namespace Agilent.MicroArrayScanner.Script
                 {
                     // Find focus needs the red laser, so the test stops before any stage motion if
                     // it is not enabled.
-                    if (Instr.RedLaser.Mode != CommMessage.SymbolValue.AddionalInfo.LaserMode.Enable)
+                    if (Instr.RedLaser.Mode != UtilLib.Lexicon.Laser.RedLaser.Modes.ModeEnabled)
                     {
                         string msg = "Test failed: Red laser is not enabled.";
                         HTLS.WriteReportResult(msg);
@@ -147,7 +147,7 @@ namespace Agilent.MicroArrayScanner.Script
                             return;
                         }
 
-                        if (Instr.LoadSlide(zone, source, false, timeoutMS) != CommMessage.SymbolValue.InstrumentError.Success)
+                        if (Instr.LoadSlide(zone, source, false, timeoutMS) != UtilLib.Lexicon.Activity.ActivityResult.ResultCodes.Success)
                         {
                             string msg = "Test failed: LoadSlide function was unsuccessful.";
                             HTLS.WriteReportResult(msg);

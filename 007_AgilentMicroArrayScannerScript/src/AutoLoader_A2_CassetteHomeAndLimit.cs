@@ -226,7 +226,7 @@ namespace Agilent.MicroArrayScanner.Script
       finally
       {
         // Make sure the Dump Buffer is in idle
-        if (DSPTrace.Mode != TraceMode.IDLE)
+        if (DSPTrace.Mode != UtilLib.Lexicon.DSP.Trace.TraceModes.ModeIdle)
         {
           DSPTrace.Stop();
           WaitForTraceCompletion();
@@ -424,7 +424,7 @@ namespace Agilent.MicroArrayScanner.Script
         // The mode is logged on every poll to leave a record of how long the trace took to settle.
         string msg = string.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
         Env.Report.WriteLine(msg);
-        if (DSPTrace.Mode == TraceMode.IDLE)
+        if (DSPTrace.Mode == UtilLib.Lexicon.DSP.Trace.TraceModes.ModeComplete)
         {
           break;
         }

@@ -135,7 +135,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // The note is italic and then wrapped again in bold, so it appears in both styles.
                 string tmpStr = HTLS.FormatHTMLFontStyle("NOTE: All slide holders must be removed from cassette for the test to pass",
-                    HWTestLibSupport.HTMLFontStyles.Italic);
+                    HWTestLibSupport.HTMLFontStyles.Italics);
                 HTLS.WriteSummaryLine(HTLS.FormatHTMLFontStyle(tmpStr, HWTestLibSupport.HTMLFontStyles.Bold));
                 HTLS.WriteLine(HTLS.FormatHTMLFontStyle(tmpStr, HWTestLibSupport.HTMLFontStyles.Bold));
 

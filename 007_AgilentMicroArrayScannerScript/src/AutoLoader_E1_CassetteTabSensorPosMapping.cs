@@ -278,7 +278,7 @@ namespace Agilent.MicroArrayScanner.Script
         /// </summary>
         public void WaitForTraceCompletion()
         {
-            while (DSPTrace.Mode != (uint)DSPTraceClass.Modes.eIdle)
+            while (DSPTrace.Mode != UtilLib.Lexicon.DSP.Trace.TraceModes.ModeComplete)
             {
                 Env.Sleep(1000);
             }

@@ -229,7 +229,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 // If an exception was thrown before the normal Stop, the trace is still running.
                 // It is stopped and dumped here so the captured data is still written.
-                if ((int)DSPTrace.Mode != (int)DSPTraceMode.Idle)
+                if (DSPTrace.Mode != UtilLib.Lexicon.DSP.Trace.TraceModes.ModeIdle)
                 {
                     DSPTrace.Stop();
                     WaitForTraceCompletion();
@@ -487,7 +487,7 @@ namespace Agilent.MicroArrayScanner.Script
                 string traceProcessStatus = string.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode);
                 Env.Report.WriteLine(traceProcessStatus);
 
-                if ((int)DSPTrace.Mode == (int)DSPTraceMode.Idle)
+                if (DSPTrace.Mode == UtilLib.Lexicon.DSP.Trace.TraceModes.ModeComplete)
                     break;
 
                 Env.Sleep(1000);

@@ -251,7 +251,7 @@ namespace Agilent.MicroArrayScanner.Script
             finally
             {
                 //Check to see if we need to stop trace
-                if (DSPTrace.Mode != TraceMode.Idle)
+                if (DSPTrace.Mode != UtilLib.Lexicon.DSP.Trace.TraceModes.ModeIdle)
                 {
                     DSPTrace.Stop();
                     WaitForTraceCompletion();
@@ -457,7 +457,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 string commands = string.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(commands);
-                if (DSPTrace.Mode == TraceMode.Idle)
+                if (DSPTrace.Mode == UtilLib.Lexicon.DSP.Trace.TraceModes.ModeComplete)
                 {
                     break;
                 }

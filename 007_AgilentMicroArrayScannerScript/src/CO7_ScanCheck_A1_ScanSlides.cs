@@ -238,7 +238,7 @@ namespace Agilent.MicroArrayScanner.Script
                 string resultString = wf.WfResult.ToString();
                 Env.Report.WriteLine(string.Format("TestScanSlot workflow completed.  Activity result code = {0}", resultString));
 
-                if (wf.WfResult != Lex.WorkflowResult.ResultCodes.Generic.Normal)
+                if (wf.WfResult != UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Success)
                     {
                     Env.ScriptResult = "Fail";
                     }

@@ -72,8 +72,8 @@ namespace Agilent.MicroArrayScanner.Script
                 Instr.RedLaser.Standby();
                 // Both lasers are put in standby so that the PMT output is dark noise only.
                 Instr.GreenLaser.Standby();
-                DAQ.SetPMTSwitchPos(D.PMTSwitchPositions.NORMAL);
-                DAQ.SetInputSwitch(D.InputSwitchPositions.PMT);
+                DAQ.SetPMTSwitchPos(D.PMTSwitchPositions.PMTSwitchOn);
+                DAQ.SetInputSwitch(D.InputSwitchPositions.ISPPMT);
 
                 Instr.GreenChannel.SetPMTVoltage(GreenPower);
                 Instr.RedChannel.SetPMTVoltage(RedPower);

@@ -112,7 +112,7 @@ namespace Agilent.MicroArrayScanner.Script
                 // acquire the voltage monitors
                 DAQ.CalibBufferParams.BufferSize = 10000;
                 DAQ.CalibBufferParams.DecimationRate = 0;
-                DAQ.SetInputSwitch(D.InputSwitchPositions.NONE);
+                DAQ.SetInputSwitch(D.InputSwitchPositions.ISPMonitor);
 
                 DAQMonitorData data = new DAQMonitorData();
                 DAQ.AcquireCalibration(data);

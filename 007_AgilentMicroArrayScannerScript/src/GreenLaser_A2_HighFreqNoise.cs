@@ -99,7 +99,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             DAQ.CalibBufferParams.BufferSize = numMonitorPoints;
             DAQ.CalibBufferParams.DecimationRate = 0;
-            DAQ.SetInputSwitch(Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.InputGreen);
+            DAQ.SetInputSwitch(Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor);
 
             DAQMonitorData monitorData = new DAQMonitorData();
 

@@ -43,7 +43,7 @@ namespace Agilent.MicroArrayScanner.Script
         /// </summary>
         private void SetTestParams()
         {
-            GreenMonitor = (int)UtilLib.Lexicon.DataAcquisition.DAQ.ByteCodes.Green_PMT;
+            GreenMonitor = 0x7F030182;
             // 262144 samples per level.
             numMonitorPoints = 1024 * 256;
 
@@ -172,7 +172,7 @@ namespace Agilent.MicroArrayScanner.Script
             // Acquisition settings are set once, before the loop, and apply to every level.
             DAQ.CalibBufferParams.DecimationRate = 0;
 
-            DAQ.SetInputSwitch( UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.Calibration );
+            DAQ.SetInputSwitch( UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor );
 
             foreach (double powerLevel in PowerLevels)
             {

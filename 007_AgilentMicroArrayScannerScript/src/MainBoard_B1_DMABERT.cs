@@ -76,7 +76,7 @@ namespace Agilent.MicroArrayScanner.Script
                 Env.Report.WriteLine("-");
                 Env.Report.WriteLine("- Main Board Test B1: DMABERT.");
                 Env.Report.WriteLine("-");
-                HTLS.SetupReport(out outputFolder, "MainBoard", @"DMABERT", "Main Board DMA Bit Error Rate");
+                HTLS.SetupReport(ref outputFolder, "MainBoard", @"DMABERT", "Main Board DMA Bit Error Rate");
                 SetTestParams();
                 SetTestLimits();
 
@@ -93,10 +93,9 @@ namespace Agilent.MicroArrayScanner.Script
                     DAQ.CalibBufferParams.DecimationRate = 0;
                     DAQ.SetCalibrationBufferParams();
 
-                    // The BERT input is the relay base address plus the BERT relay value. The same
-                    // value is later passed to MatchPattern so it checks the pattern this input
-                    // produces.
-                    UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions testInput = (UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions)((int)UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.relay_base_address + (int)UtilLib.Lexicon.DataAcquisition.DAQ.RelayControlValues.BERT);
+                    // The BERT input is the DMA counter pattern. The same value is later passed to
+                    // MatchPattern so it checks the pattern this input produces.
+                    UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions testInput = UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPDMACounter;
                     DAQ.SetInputSwitch(testInput);
 
                     DAQTestData calibTestData = new DAQTestData();

@@ -82,7 +82,7 @@ namespace Agilent.MicroArrayScanner.Script
                 Env.Report.WriteLine("-");
                 Env.Report.WriteLine("- Main Board Test C1: SDRAMDCM.");
                 Env.Report.WriteLine("-");
-                HTLS.SetupReport(out outputFolder, "MainBoard", @"SDRAMDCM", "Main Board SDRAM DCM");
+                HTLS.SetupReport(ref outputFolder, "MainBoard", @"SDRAMDCM", "Main Board SDRAM DCM");
                 SetTestParams();
                 SetTestLimits();
                 try
@@ -98,7 +98,7 @@ namespace Agilent.MicroArrayScanner.Script
                     // only after calibrating.
                     SDRamDCM.CalibrateDCM();
                     SDRamDCM.OutputResults(filePath);
-                    DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.hardwiredConstant3);
+                    DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPSDPattern);
 
                     // Get eye width (length)
                     bool eyewidthTest = SDRamDCM.RunLength[SDRamDCM.LongestRunIndex] * SDRamDCM.IncDecCounter > reqEyeWidth;
@@ -118,7 +118,7 @@ namespace Agilent.MicroArrayScanner.Script
                     // Stability is the spread of the final offsets times IncDecCounter, and it
                     // passes at 15 or less. For example, offsets 10 to 13 with IncDecCounter 4
                     // give 12, which passes.
-                    int count = ((Stats.Max(finalOffsets) - Stats.Min(finalOffsets)) * SDRamDCM.IncDecCounter);
+                    int count = (int)((Stats.Max(finalOffsets) - Stats.Min(finalOffsets)) * SDRamDCM.IncDecCounter);
                     bool checkerTest = count <= reqStability;
                     HTLS.WriteReportResult(string.Format("SDRAMStability: {0} [<{1}] [{2}]", count, reqStability, checkerTest ? "Pass" : "Fail"));
                     HTLS.WriteSummaryResult(string.Format("SDRAMStability: {0} [<{1}] [{2}]", count, reqStability, checkerTest ? "Pass" : "Fail"));

@@ -115,7 +115,7 @@ namespace Agilent.MicroArrayScanner.Script
                 DAQ.SetCalibrationBufferParams();
 
                 // Redirect input to the 22-bit PRBS.
-                DAQ.InputSwitchPositions prbs = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ToSDRAM;
+                UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions prbs = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPPRBS;
                 // From here on, every acquired buffer is read from the SDRAM source, and
                 // MatchPattern below is checked against this same switch position.
                 DAQ.SetInputSwitch(prbs  );
@@ -152,7 +152,7 @@ namespace Agilent.MicroArrayScanner.Script
                 // set input switch back to normal setting too, because these
                 // input sample buffers are  expensive to collect and we can still
                 // continue to aquire data for serial number, etc.
-                DAQ.SetInputSwitch(Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ToSDRAMORCompare);	
+                DAQ.SetInputSwitch(Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPPMT);	
 
 
                 // Return our outcome 

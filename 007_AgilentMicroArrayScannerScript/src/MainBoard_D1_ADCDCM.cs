@@ -151,7 +151,7 @@ namespace Agilent.MicroArrayScanner.Script
                 HTLS.OpenSummaryCommentBlock();
                 Env.Report.WriteLine("Running eyewidth test...");
                 HTLS.ReportSectionHeader("Eyewidth Test");
-                DAQ.SetInputSwitch(InputSwitchPositions.TEST_ANALOG_INPUTS);
+                DAQ.SetInputSwitch(InputSwitchPositions.ISPADCWordToggle);
                 Env.Sleep(1000);
                 DCM.CalibrateDCM();
                 DCM.OutputResults(outputFolder + "ADCDCMEyeWidthReport.csv");
@@ -232,7 +232,7 @@ namespace Agilent.MicroArrayScanner.Script
                 HTLS.WriteSummaryResult(string.Format("ADCEyewidth: {0} [> {1}] [{2}]", eyeWidth, reqEyeWidth, pass ? "Pass" : "Fail"));
 
                 // Puts the analog inputs back on the user path and allows 1 s to settle.
-                DAQ.SetInputSwitch(InputSwitchPositions.USER_ANALOG_INPUT);
+                DAQ.SetInputSwitch(InputSwitchPositions.ISPPMT);
                 Env.Sleep(1000);
                 HTLS.CloseSummaryCommentBlock();
                 // The script result comes from the helper's overall flag, not only from this

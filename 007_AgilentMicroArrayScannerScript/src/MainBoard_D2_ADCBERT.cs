@@ -109,7 +109,7 @@ namespace Agilent.MicroArrayScanner.Script
                 DCM.CalibrateDCM();
 
                 // Redirect input to ADC data inputs.
-                DAQ.InputSwitchPositions adc = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ToADCDCM;
+                UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions adc = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPPRBS;
                 DAQ.SetInputSwitch(adc);
 
                 // Wait for switch settle and DCM to sync() again.

@@ -74,15 +74,15 @@ namespace Agilent.MicroArrayScanner.Script
         HTLS.ReportSectionHeader("Reference Light Test");
 
         // Both PMT paths are switched in before flashing.
-        DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMT_SWITCH_BOTH);
+        DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMTSwitchOn);
 
         // Each cycle is one second on and one second off, so the default five cycles flash for
         // about ten seconds.
         for (int i = 0; i < numCycles; i++)
         {
-          DAQ.SetReferenceLight(RefLightStates.LED_REFLIGHT_SWITCH_ON);
+          DAQ.SetReferenceLight(RefLightStates.RLSLightOn);
 	        Env.Sleep(1000);
-          DAQ.SetReferenceLight(RefLightStates.LED_REFLIGHT_SWITCH_OFF);
+          DAQ.SetReferenceLight(RefLightStates.RLSLightOff);
 	        Env.Sleep(1000);
         }
 

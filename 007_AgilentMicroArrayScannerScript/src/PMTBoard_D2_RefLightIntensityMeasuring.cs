@@ -258,8 +258,8 @@ namespace Agilent.MicroArrayScanner.Script
         // Returns without setting ScriptResult when the instrument is not connected.
         if (!ScannerMgr.Instrument.IsConnected) return;
 
-        // PMT_SWITCH_2 is selected before the current channel voltages are read.
-        if (ScannerMgr.Instrument.DAQ.EnablePMT != (int)PMTSwitchPositions.PMT_SWITCH_2) ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMT_SWITCH_2);
+        // PMTSwitchOn is selected before the current channel voltages are read.
+        if (ScannerMgr.Instrument.DAQ.EnablePMT != (int)PMTSwitchPositions.PMTSwitchOn) ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMTSwitchOn);
 
         startPMTVoltGreen = ((AnalogChannelClass)ScannerMgr.Instrument.GreenChannel).PMTVoltage;
         startPMTVoltRed = ((AnalogChannelClass)ScannerMgr.Instrument.RedChannel).PMTVoltage;
@@ -301,7 +301,7 @@ namespace Agilent.MicroArrayScanner.Script
         // Env.StopEvent lets the operator cancel. A stopped run returns without a result, and any
         // other non-success code is thrown as a ScannerException.
         ActivityResult.ResultCodes res = ScannerMgr.Instrument.CalibPMTRefLightIntensitySetPt(refLightVolts, calibParams, Env.StopEvent);
-        if (res == ActivityResult.ResultCodes.SetExecuteSuccess)
+        if (res == ActivityResult.ResultCodes.Success)
         {
           PlotData();
           // Success of the activity alone is not a pass: a setting must also have been selected.
@@ -317,7 +317,7 @@ namespace Agilent.MicroArrayScanner.Script
           }
           else Env.ScriptResult = "Fail";
         }
-        else if (res == ActivityResult.ResultCodes.SetExecuteStopped) return;
+        else if (res == ActivityResult.ResultCodes.UserAbort) return;
         else throw new ScannerException("Calibrate PMT RefLight Intensity SetPt Failure: " + res.ToString());
         #endregion
       }

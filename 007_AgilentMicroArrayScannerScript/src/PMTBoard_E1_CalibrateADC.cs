@@ -82,14 +82,14 @@ namespace Agilent.MicroArrayScanner.Script
         // CalibrateADC is reached through a cast to InstrumentBase.
         res = ((InstrumentBase)Instr).CalibrateADC(refLightVolts);
 
-        // Only SetExecuteSuccess counts as a pass. A warning result still reports the values below
+        // Only Success counts as a pass. A warning result still reports the values below
         // but fails.
-        bool passOrFail = (res == ActivityResult.ResultCodes.SetExecuteSuccess);
+        bool passOrFail = (res == ActivityResult.ResultCodes.Success);
 
         //analyze the results
         Env.Report.WriteLine(string.Format("Activity result: {0}", res.ToString()));
-        if (res == ActivityResult.ResultCodes.SetExecuteSuccess ||
-            res == ActivityResult.ResultCodes.SetExecuteWarning)
+        if (res == ActivityResult.ResultCodes.Success ||
+            res == ActivityResult.ResultCodes.ActivityWarning)
         {
           #region report the test result
           // Every other value goes to both the report and the summary; each gain ratio goes to

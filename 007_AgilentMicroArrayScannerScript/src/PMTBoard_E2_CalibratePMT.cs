@@ -125,9 +125,9 @@ namespace Agilent.MicroArrayScanner.Script
 
                     HTLS.WriteReportResult(string.Format("    Green PMT voltage: {0:0.00} V", GC.PMTVoltage));
 
-                    // Only PMT_CALIBRATION_SUCCESSFUL counts as a pass; any other activity result
+                    // Only Success counts as a pass; any other activity result
                     // is logged as Fail.
-                    passed = ((int)result == (int)ActivityResultType.PMT_CALIBRATION_SUCCESSFUL);
+                    passed = ((int)result == (int)UtilLib.Lexicon.Activity.ActivityResult.ResultCodes.Success);
             
                     // The result tag takes the integer percentage, giving lines like
                     // CalibrateGreenPMT50.
@@ -146,7 +146,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                     HTLS.WriteReportResult(string.Format("    Red PMT voltage: {0:0.00} V", RC.PMTVoltage));
 
-                    passed = ((int)result == (int)ActivityResultType.PMT_CALIBRATION_SUCCESSFUL);
+                    passed = ((int)result == (int)UtilLib.Lexicon.Activity.ActivityResult.ResultCodes.Success);
             
                     HTLS.WriteSummaryResult(string.Format("CalibrateRedPMT{0}: {1} [= Success] [{2}]", (int)value, result, passed ? "Pass" : "Fail"));
                     HTLS.WriteReportResult(string.Format("CalibrateRedPMT{0}: {1} [= Success] [{2}]", (int)value, result, passed ? "Pass" : "Fail"));
@@ -178,7 +178,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                     HTLS.WriteReportResult(string.Format("    Green PMT voltage: {0:0.00} V", GC.PMTVoltage));
 
-                    passed = ((int)result == (int)ActivityResultType.PMT_CALIBRATION_SUCCESSFUL);
+                    passed = ((int)result == (int)UtilLib.Lexicon.Activity.ActivityResult.ResultCodes.Success);
 
                     // The tag is the starting voltage in this ladder, for example
                     // CalibrateGreenPMT350. This differs from the percentage tags used in the
@@ -199,7 +199,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                     HTLS.WriteReportResult(string.Format("    Red PMT voltage: {0:0.00} V", RC.PMTVoltage));
 
-                    passed = ((int)result == (int)ActivityResultType.PMT_CALIBRATION_SUCCESSFUL);
+                    passed = ((int)result == (int)UtilLib.Lexicon.Activity.ActivityResult.ResultCodes.Success);
 
                     HTLS.WriteSummaryResult(string.Format("CalibrateRedPMT{0}: {1} [= Success] [{2}]", (int)startVoltage, result, passed ? "Pass" : "Fail"));
                     HTLS.WriteReportResult(string.Format("CalibrateRedPMT{0}: {1} [= Success] [{2}]", (int)startVoltage, result, passed ? "Pass" : "Fail"));

@@ -106,7 +106,7 @@ namespace Agilent.MicroArrayScanner.Script
             DAQ.CalibBufferParams.DecimationRate = 0x00;                        /* OUT */
             // The input switch must be set before AcquireCalibration so the buffer captures the
             // power monitor path.
-            DAQ.SetInputSwitch(InputSwitchPositions.PARTIAL_REFLECTION_CALIBRATION);
+            DAQ.SetInputSwitch(InputSwitchPositions.ISPMonitor);
 
             DAQMonitorData dData = new DAQMonitorData();
             DAQ.AcquireCalibration((DAQDataClass)dData);

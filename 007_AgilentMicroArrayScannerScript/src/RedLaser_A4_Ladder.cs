@@ -166,7 +166,7 @@ namespace Agilent.MicroArrayScanner.Script
             // With a decimation rate of 0, every sample is kept.
             DAQ.CalibBufferParams.DecimationRate = 0x0;        // No decimation
 
-            DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.CALIBRATION);
+            DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor);
             foreach (double power in PowerLevels)
             {
                 Env.Report.WriteLine("Ladder test @ " + (power * 1000) + " mw");

@@ -183,7 +183,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 // A trace still running after an error or stop is stopped and drained before the
                 // buffer is cleared.
-                if (DSPTrace.Mode != DSPTraceStateClass.Idle)
+                if (DSPTrace.Mode != UtilLib.Lexicon.DSP.Trace.TraceModes.ModeIdle)
                 {
                     DSPTrace.Stop();
                     WaitForTraceCompletion();
@@ -886,7 +886,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 string message = string.Format("WaitForScanCompletion Mode: {0}", FS.Mode.ToString());
                 Env.Report.WriteLine(message);
-                if (FS.Mode == FState.Hold)
+                if (FS.Mode == UtilLib.Lexicon.Motor.FastStage.Modes.ModeHold)
                 {
                     break;
                 }
@@ -901,7 +901,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 string message = string.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(message);
-                if (DSPTrace.Mode == DSPTraceStateClass.Idle)
+                if (DSPTrace.Mode == UtilLib.Lexicon.DSP.Trace.TraceModes.ModeComplete)
                 {
                     break;
                 }
