@@ -97,7 +97,7 @@ namespace Agilent.MicroArrayScanner.Script
       if (Instr.Loader.LoadSensorInCassette)
       {
         Env.Report.WriteLine(string.Format("Failed to run this test: Loader arm is in cassette path!"));
-        Logger.Instance.Log((int)LogCode.GeneralDataAccessFailure, new object[] { });
+        Logger.Instance.Log((int)UtilLib.Lexicon.Activity.InitLoader.Info.LoaderInCassette, new object[] { });
         return;
       }
 

@@ -313,18 +313,18 @@ namespace Agilent.MicroArrayScanner.Script
                 HTLS.WriteSummaryLine("");
                 HTLS.WriteLine("");
                 string msg = HTLS.FormatHTMLFontStyle("NOTE: All slide holders must be removed from cassette for the Slot Sensors test to pass", HWTestLibSupport.HTMLFontStyles.Bold);
-                HTLS.WriteSummaryLine(HTLS.FormatHTMLFontStyle(msg, HWTestLibSupport.HTMLFontStyles.Italic));
+                HTLS.WriteSummaryLine(HTLS.FormatHTMLFontStyle(msg, HWTestLibSupport.HTMLFontStyles.Italics));
                 
                 msg = HTLS.FormatHTMLFontStyle("NOTE: All slide holders must be removed from cassette for the test to pass", HWTestLibSupport.HTMLFontStyles.Bold);
-                HTLS.WriteLine(HTLS.FormatHTMLFontStyle(msg, HWTestLibSupport.HTMLFontStyles.Italic));
+                HTLS.WriteLine(HTLS.FormatHTMLFontStyle(msg, HWTestLibSupport.HTMLFontStyles.Italics));
 
-                msg = HTLS.FormatHTMLFontStyle("Key: '-' = sensor beam detected (path not blocked) , 'X' = sensor beam blocked", HWTestLibSupport.HTMLFontStyles.Italic);
+                msg = HTLS.FormatHTMLFontStyle("Key: '-' = sensor beam detected (path not blocked) , 'X' = sensor beam blocked", HWTestLibSupport.HTMLFontStyles.Italics);
                 HTLS.WriteSummaryLine(msg);
                 HTLS.WriteLine(msg);
-                msg = HTLS.FormatHTMLFontStyle("Any 'X' in the AllEmpty test indicates a slide holder present or a sensor or control circuit failure", HWTestLibSupport.HTMLFontStyles.Italic);
+                msg = HTLS.FormatHTMLFontStyle("Any 'X' in the AllEmpty test indicates a slide holder present or a sensor or control circuit failure", HWTestLibSupport.HTMLFontStyles.Italics);
                 HTLS.WriteSummaryLine(msg);
                 HTLS.WriteLine(msg);
-                msg = HTLS.FormatHTMLFontStyle("Any '-' in the AllFilled test indicates a sensor or control circuit failure", HWTestLibSupport.HTMLFontStyles.Italic);
+                msg = HTLS.FormatHTMLFontStyle("Any '-' in the AllFilled test indicates a sensor or control circuit failure", HWTestLibSupport.HTMLFontStyles.Italics);
                 HTLS.WriteSummaryLine(msg);
                 HTLS.WriteLine(msg);
                 HTLS.WriteSummaryLine("");

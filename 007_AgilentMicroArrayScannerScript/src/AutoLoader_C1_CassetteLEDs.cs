@@ -80,13 +80,13 @@ namespace Agilent.MicroArrayScanner.Script
         public void AcquireData()
         {
             // Each mode is held for 200 ms so the operator can see it change.
-            Cas.SetLedMode(LEDModes.TimedPalette);
+            Cas.SetLedMode(LEDModes.LEDModeActive);
             Env.Sleep(200);
-            Cas.SetLedMode(LEDModes.Off);
+            Cas.SetLedMode(LEDModes.LEDModeIdle);
             Env.Sleep(200);
-            Cas.SetLedMode(LEDModes.TimedPalette);
+            Cas.SetLedMode(LEDModes.LEDModeActive);
             Env.Sleep(200);
-            Cas.SetLedMode(LEDModes.Parked);
+            Cas.SetLedMode(LEDModes.LEDModePending);
             Env.Sleep(200);
             Intensity();
         }

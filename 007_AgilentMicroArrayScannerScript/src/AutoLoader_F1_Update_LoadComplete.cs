@@ -47,7 +47,7 @@ namespace Agilent.MicroArrayScanner.Script
             try
             {
                 HTLS.ReportSectionHeader("Result");
-                double oldLoadCompletePos = ((AutoLoaderMotors)Instr.Loader).Position(AutoLoaderMotors.E_Register.LoadCompletePos);
+                double oldLoadCompletePos = ((AutoLoaderMotors)Instr.Loader).Position((int)UtilLib.Lexicon.AutoLoader.Loader.Positions.LoadComplete);
                 HTLS.WriteReportResult(String.Format("Old_LoadComplete_Position: {0}", oldLoadCompletePos));
                 // The input is in metres. A non-numeric entry makes double.Parse throw, which
                 // lands in the catch below.
@@ -66,15 +66,15 @@ namespace Agilent.MicroArrayScanner.Script
                     throw new Exception(exceptionMsg);
 
                 }
-                Env.Report.WriteLine(((AutoLoaderMotors)Instr.Loader).Position(AutoLoaderMotors.E_Register.LoadCompletePos));
-                ((AutoLoaderMotors)Instr.Loader).SetPosition(AutoLoaderMotors.E_Register.LoadCompletePos,
+                Env.Report.WriteLine(((AutoLoaderMotors)Instr.Loader).Position((int)UtilLib.Lexicon.AutoLoader.Loader.Positions.LoadComplete));
+                ((AutoLoaderMotors)Instr.Loader).SetPosition((int)UtilLib.Lexicon.AutoLoader.Loader.Positions.LoadComplete,
                                                         newLoadCompletePos);
                 // The new register value is copied into the config before saving; otherwise the
                 // saved file keeps the old position.
                 Config configParams = ScannerMgr.ConfigMgr.InstrumentConfig;
                 Instr.Loader.UpdateConfigParams(configParams);
                 ScannerMgr.ConfigMgr.SaveInstrumentConfig();
-                Env.Report.WriteLine(((AutoLoaderMotors)Instr.Loader).Position(AutoLoaderMotors.E_Register.LoadCompletePos));
+                Env.Report.WriteLine(((AutoLoaderMotors)Instr.Loader).Position((int)UtilLib.Lexicon.AutoLoader.Loader.Positions.LoadComplete));
 
                 Env.ScriptResult = HTLS.testPassed ? "Pass" : "Fail";
             }

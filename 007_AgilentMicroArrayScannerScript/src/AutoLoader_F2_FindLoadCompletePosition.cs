@@ -73,7 +73,7 @@ namespace Agilent.MicroArrayScanner.Script
                     return;
                 }
 
-                if (!Cass.IsSlidePresent((int)ECassette.Slot1))
+                if (!Cass.IsSlidePresent(0))
                 {
                     Env.InputYn.ShowYnDialog("No slide has been deteced in slot 1", false);
                     HTLS.WriteLine("Detected no slide in slot 1!");
@@ -110,7 +110,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                 //Use slow stage to pull the slide to its CassetteLoad position
                 Env.Report.WriteLine("Move SlowStage to CassetteLoad position.");
-                SS.Move(SS.Position(ESlowStage.CassetteLoad));
+                SS.Move(SS.Position((int)UtilLib.Lexicon.Motor.SlowStage.Positions.CassetteLoad));
 
                 double initErrorAvg = 0;
                 // The baseline is the average following error over five 0.1 mm steps, taken before
@@ -181,7 +181,7 @@ namespace Agilent.MicroArrayScanner.Script
                 Env.Report.WriteLine("Move SlowStage to the CassetteClear position.");
                 // The stage is cleared and the loader homed before the eject, whether or not the
                 // result is accepted.
-                SS.Move(SS.Position(ESlowStage.CassetteClear));
+                SS.Move(SS.Position((int)UtilLib.Lexicon.Motor.SlowStage.Positions.CassetteClear));
 
 
                 Env.Report.WriteLine("Home the Loader and set to Hold mode");
@@ -197,12 +197,12 @@ namespace Agilent.MicroArrayScanner.Script
                 if (isLoadComplPosOk)
                 {
                     Env.Report.WriteLine(String.Format("Updating the current Loader's LoadComplete flash value ({0}) with the new value ({1})",
-                    Loader.Position(AutoLoaderMotors.E_Register.LoadCompletePos) * 1e3, loadCompletePos));
+                    Loader.Position((int)UtilLib.Lexicon.AutoLoader.Loader.Positions.LoadComplete) * 1e3, loadCompletePos));
 
 
                     // The value is converted back to metres for the register, then copied into the
                     // config and saved.
-                    Loader.SetPosition(AutoLoaderMotors.E_Register.LoadCompletePos, loadCompletePos / 1000);
+                    Loader.SetPosition((int)UtilLib.Lexicon.AutoLoader.Loader.Positions.LoadComplete, loadCompletePos / 1000);
                     Config configParams = ScannerMgr.ConfigMgr.InstrumentConfig;
                     Loader.UpdateConfigParams(configParams);
                     ScannerMgr.ConfigMgr.SaveInstrumentConfig();

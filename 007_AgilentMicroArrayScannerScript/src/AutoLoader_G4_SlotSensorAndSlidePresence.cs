@@ -78,12 +78,12 @@ namespace Agilent.MicroArrayScanner.Script
                 Env.Report.WriteLine("Open Door...");
                 // Homes the door only if it is not already homed, so the open move uses a known
                 // reference.
-                if ((int)Door.Mode != (int)AutoLoaderModeNames.ModeHomed)
+                if (Door.Mode != UtilLib.Lexicon.AutoLoader.Door.Modes.ModeHold)
                 {
                     ((AutoLoaderMotors)Door).Home();
                     ((AutoLoaderMotors)Door).Hold();
                 }
-                ((AutoLoaderMotors)Door).Move(((AutoLoaderMotors)Door).Position((int)AutoLoaderMotorIndices.DoorOpened));
+                ((AutoLoaderMotors)Door).Move(((AutoLoaderMotors)Door).Position((int)UtilLib.Lexicon.AutoLoader.Door.Positions.Opened));
 
                 List<bool> slotOn = new List<bool>();
                 List<bool> slotOnThenOff = new List<bool>();
@@ -163,7 +163,7 @@ namespace Agilent.MicroArrayScanner.Script
                         break;
                     // When every slot lands in one category the list is not printed and "None" is
                     // shown instead.
-                    case CassetteClass.NumSlots:
+                    case 24: // CassetteClass.NumSlots
                         slotText = "slot";
                         slotValues = "None";
                         break;
@@ -196,7 +196,7 @@ namespace Agilent.MicroArrayScanner.Script
                         slotText = "slot";
                         slotValues = String.Format("{0}", slidePresentOnThenStaySlotNumbers[0]);
                         break;
-                    case CassetteClass.NumSlots:
+                    case 24: // CassetteClass.NumSlots
                         slotText = "slot";
                         slotValues = "None";
                         break;
@@ -227,7 +227,7 @@ namespace Agilent.MicroArrayScanner.Script
                         slotText = "slot";
                         slotValues = String.Format("{0}", slidePresentAlwaysSlotNumbers[0]);
                         break;
-                    case CassetteClass.NumSlots:
+                    case 24: // CassetteClass.NumSlots
                         slotText = "slot";
                         slotValues = "None";
                         break;

@@ -74,7 +74,7 @@ namespace Agilent.MicroArrayScanner.Script
             SlotClass locSlot = new SlotClass(DepthScanParams.SlotNum);
 
             locSlot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol(DepthScanParams.Protocol);
-            locSlot.CurScanType = ScanType.FocusScan;
+            locSlot.CurScanType = ScanType.SCANTYPE_DEPTHSCAN;
             Instr.RedLaser.Enable();
             // The default power is multiplied by 0.001; for example, a default of 10 becomes 0.01.
             Instr.RedLaser.SetPower(DepthScanParams.RedLaser.Default * 0.001);
@@ -101,20 +101,20 @@ namespace Agilent.MicroArrayScanner.Script
             
 
             // Start the collate slot workflow
-            locSlot.ScanState = ScanStateType.Collating;
+            locSlot.ScanState = ScanStateType.SCAN_COLLATING;
             Env.Report.WriteLine("Starting collate slot workflow...");
             ScanClass locScan = locSlot.GetCurrentScanForCollating();
             wfCollateScan = new CollateScanWf(locScan, ScannerMgr);
             wfCollateScan.Start(OnCollateSlotExit);
 
             // Wait for collate slot completion
-            locSlot.ScanState = ScanStateType.Collated;
+            locSlot.ScanState = ScanStateType.SCAN_COLLATED;
             Env.Report.WriteLine("Waiting for collate slot to finish...");
             // Waits up to 2400000 ms, which is 40 minutes, for the collate workflow.
             wfCollateScan.WaitForCompletion(2400000);
             Env.Report.WriteLine("Finished wait on colalte slot exit.");
 
-            locSlot.ScanState = ScanStateType.Submitting;
+            locSlot.ScanState = ScanStateType.SCAN_SUBMITTED;
 
             // Start the submit scan workflow
             wfSubmit = new SubmitToAGWWf (locScan, ScannerMgr);
@@ -127,7 +127,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             Env.Report.WriteLine(locScan.ImageFileName);
 
-            locSlot.CurState = SlotStateType.ScanCompleted;
+            locSlot.CurState = SlotStateType.SLOT_COMPLETE;
 
             DepthScanParams.TiffFile = locScan.ImageFileName;
             Env.Report.WriteLine(string.Format("DepthScan Image: {0}",locScan.ImageFileName ));

@@ -84,7 +84,7 @@ namespace Agilent.MicroArrayScanner.Script
 			// The protocol is looked up by the name held in the uniformity params, and the scan
 			// type is forced to a depth scan.
 			Slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol(UniformityParams.Protocol);
-			Slot.CurScanType = ScanType.Depth;
+			Slot.CurScanType = ScanType.SCANTYPE_DEPTHSCAN;
 			//assign the laser power value to the default ones
 			( (Lasers)Instr.RedLaser ).Enable();
 			( (Lasers)Instr.RedLaser ).SetPower(UniformityParams.RedLaser.Default * 0.001);
@@ -110,7 +110,7 @@ namespace Agilent.MicroArrayScanner.Script
 			Env.Report.WriteLine(s);
 			//second part of the test, collate the scans
 			//complete scanning
-			Slot.ScanState = ScanStateType.Collating;
+			Slot.ScanState = ScanStateType.SCAN_COLLATING;
 
 			Env.Report.WriteLine("Starting collate slot workflow...");
 			// Collate and submit run even when the scan failed or was cancelled; only the final
@@ -118,13 +118,13 @@ namespace Agilent.MicroArrayScanner.Script
 			ScanClass MyScan = Slot.GetCurrentScanForCollating();
 			wfCollateScan = new CollateScanWf(MyScan, ScannerMgr);
 			wfCollateScan.Start(new ScannerWorkflow.WfExitCallback(OnCollateSlotExit));
-			Slot.ScanState = ScanStateType.Scanned;
+			Slot.ScanState = ScanStateType.SCAN_SCANNED;
 			Env.Report.WriteLine("Waiting for collate slot to finish...");
 			// Waits up to 2400000 ms (40 minutes) for collation; the next lines run whether the
 			// wait ended by completion or by timeout.
 			wfCollateScan.WaitForCompletion(2400000 );
 			Env.Report.WriteLine("Finished wait on colalte slot exit.");
-			Slot.ScanState	= ScanStateType.Collated;
+			Slot.ScanState	= ScanStateType.SCAN_COLLATED;
 			//submit scan
 			wfSubmit = new SubmitToAGWWf(MyScan, ScannerMgr);
 			wfSubmit.Start(new ScannerWorkflow.WfExitCallback(OnSubmitScanExit));
@@ -133,7 +133,7 @@ namespace Agilent.MicroArrayScanner.Script
 			wfSubmit.WaitForCompletion(600000);
 			Env.Report.WriteLine("Finished wait on submit scan exit.");
 			Env.Report.WriteLine(MyScan.ImageFileName);
-			Slot.CurState	= SlotStateType.DataTransferred;
+			Slot.CurState	= SlotStateType.SLOT_COMPLETE;
 
 			//get the tiff image file name (depth scan)
 			UniformityParams.TiffFile	= MyScan.ImageFileName;

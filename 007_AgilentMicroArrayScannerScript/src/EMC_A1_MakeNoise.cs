@@ -104,7 +104,7 @@ namespace Agilent.MicroArrayScanner.Script
 
 		    // The PMT switch is set before any voltage change so the PMT pass drives the expected
 		    // input.
-		    DAQ.SetPMTSwitchPos((Lexicon.DataAcquisition.DAQ.PMTSwitchPositions)Lexicon.DataAcquisition.State_PMTSwitch.InputA);
+		    DAQ.SetPMTSwitchPos(UtilLib.Lexicon.DataAcquisition.DAQ.PMTSwitchPositions.PMTSwitchOn);
             DoPMTTest();
 
             HTLS.ReportSectionHeader("Test Params");
@@ -170,7 +170,7 @@ namespace Agilent.MicroArrayScanner.Script
             do
             {
                 Env.Sleep(1000);
-            } while ((int)FS.Mode != (int)Lexicon.FastStage.Mode.Scanning);
+            } while (FS.Mode != UtilLib.Lexicon.Motor.FastStage.Modes.ModeScanPositionControl);
         }
 
         private void DoSSTest()
@@ -204,8 +204,8 @@ namespace Agilent.MicroArrayScanner.Script
 
         private void DoDrTest()
         {
-            Dr.Move(Dr.Position((int)Lexicon.Loader.State_Door.Closed));
-            Dr.Move(Dr.Position((int)Lexicon.Loader.State_Door.Open));
+            Dr.Move(Dr.Position((int)UtilLib.Lexicon.AutoLoader.Door.Positions.Closed));
+            Dr.Move(Dr.Position((int)UtilLib.Lexicon.AutoLoader.Door.Positions.Opened));
         }
 
         private void DoPMTTest()

@@ -222,8 +222,8 @@ namespace Agilent.MicroArrayScanner.Script
                                         (uint)(StartY + SizeY),
                                         (uint)StartX,
                                         (uint)(StartX + NSquaresX * SizeX),
-                                        CrossSectionType.Output,
-                                        CrossSectionRows.Mean, ref all_channels, ref backgroundCrossSection);
+                                        CrossSectionType.eColumn,
+                                        CrossSectionRows.eAll, ref all_channels, ref backgroundCrossSection);
 
                 for (i = 0; i < NSquaresX; i++)
                 {
