@@ -7,6 +7,11 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
+using FSTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage.TraceChannels;
+using SSTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage.TraceChannels;
+using AFTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.TraceChannels;
+using ActivityResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult;
 
 namespace Agilent.MicroArrayScanner.Script
 {
@@ -117,7 +122,7 @@ namespace Agilent.MicroArrayScanner.Script
             Env.Report.WriteLine("- AutoFocus Test A3: Autofocus Surface Slope Test.");
             Env.Report.WriteLine("-");
 
-            HTLS.SetupReport(ref outputFolder, TestModuleTypes.AutoFocus, "Surface Slope Test", "AutoFocus Surface Slope Test");
+            HTLS.SetupReport(ref outputFolder, "AutoFocus", "Surface Slope Test", "AutoFocus Surface Slope Test");
             HTLS.ReportSectionHeader("AutoFocus Surface Slope Test");
 
             DumpFile = outputFolder + "AF_SurfaceSlopeTest_Trace.txt";
@@ -156,7 +161,7 @@ namespace Agilent.MicroArrayScanner.Script
                     }
 
                     // Generate an error if the load is unsuccessful
-                    if (Instr.LoadSlide(ArmResults, slideSlot, false, LoaderTimeOut) != ErrorCodes.NOERROR)
+                    if (Instr.LoadSlide(ArmResults, slideSlot, false, LoaderTimeOut) != ActivityResult.ResultCodes.Success)
                     {
                         string LoadSlideError = "Test failed: LoadSlide function was unsuccessful.";
                         HTLS.WriteReportResult(LoadSlideError);
@@ -170,7 +175,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                 FS.SetScanParams(slideSlot);
 
-                if (Instr.FindFocus(ArmResults, slideSlot) != ErrorCodes.NOERROR)
+                if (Instr.FindFocus(ArmResults, slideSlot) != ActivityResult.ResultCodes.Success)
                 {
                     string FindFocusError = "Test failed: FindFocus function was unsuccessful.";
                     HTLS.WriteReportResult(FindFocusError);
@@ -323,10 +328,10 @@ namespace Agilent.MicroArrayScanner.Script
             AFPos.Clear();
             PSDPos.Clear();
 
-            FSPos = DSPTrace.GetChannelAsDouble(m_Lex.FSPOSUMID);
-            SSPos = DSPTrace.GetChannelAsDouble(m_Lex.SSPOSUMID);
-            AFPos = DSPTrace.GetChannelAsDouble(m_Lex.FSACTUALPOSITIONUM);
-            PSDPos = DSPTrace.GetChannelAsDouble(m_Lex.PSDPOSUMID);
+            FSPos = DSPTrace.GetChannelAsDouble((int)FSTrace.TCActualPosition);
+            SSPos = DSPTrace.GetChannelAsDouble((int)SSTrace.TCActualPosition);
+            AFPos = DSPTrace.GetChannelAsDouble((int)AFTrace.TCActualPosition);
+            PSDPos = DSPTrace.GetChannelAsDouble((int)AFTrace.TCActualPSDPosition);
 
             // StartIndex ends as the last sample before the window and StopIndex as the last
             // sample inside it; the fit range is inclusive of both.
@@ -377,10 +382,10 @@ namespace Agilent.MicroArrayScanner.Script
             AFPos.Clear();
             PSDPos.Clear();
 
-            FSPos = DSPTrace.GetChannelAsDouble(m_Lex.FSPOSUMID);
-            SSPos = DSPTrace.GetChannelAsDouble(m_Lex.SSPOSUMID);
-            AFPos = DSPTrace.GetChannelAsDouble(m_Lex.FSACTUALPOSITIONUM);
-            PSDPos = DSPTrace.GetChannelAsDouble(m_Lex.PSDPOSUMID);
+            FSPos = DSPTrace.GetChannelAsDouble((int)FSTrace.TCActualPosition);
+            SSPos = DSPTrace.GetChannelAsDouble((int)SSTrace.TCActualPosition);
+            AFPos = DSPTrace.GetChannelAsDouble((int)AFTrace.TCActualPosition);
+            PSDPos = DSPTrace.GetChannelAsDouble((int)AFTrace.TCActualPSDPosition);
 
             for (int i = 0; i < SSPos.Count; i++)
             {
@@ -452,11 +457,11 @@ namespace Agilent.MicroArrayScanner.Script
 
             DSPTrace.Clear();
 
-            DSPTrace.SetTraceChannel(m_Lex.ILAXISLATENCYID); //Latency ID
-            DSPTrace.SetTraceChannel(m_Lex.SSPOSUMID);       //SS Position
-            DSPTrace.SetTraceChannel(m_Lex.FSPOSUMID);       //FS Position
-            DSPTrace.SetTraceChannel(m_Lex.FSACTUALPOSITIONUM);       //AF position
-            DSPTrace.SetTraceChannel(m_Lex.PSDPOSUMID);       //PSD position
+            DSPTrace.SetTraceChannel((int)DSPTraceNS.TraceChannels.TCTimeStamp); //Latency ID
+            DSPTrace.SetTraceChannel((int)SSTrace.TCActualPosition);       //SS Position
+            DSPTrace.SetTraceChannel((int)FSTrace.TCActualPosition);       //FS Position
+            DSPTrace.SetTraceChannel((int)AFTrace.TCActualPosition);       //AF position
+            DSPTrace.SetTraceChannel((int)AFTrace.TCActualPSDPosition);       //PSD position
 
             // 400000 pre-trigger samples at rate 10 hold a whole stage move before Stop.
             DSPTrace.DSPTraceParams.PreTriggerSize = 400000;
@@ -465,7 +470,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             DSPTrace.SetTraceParams();
 
-            int[] m_Channels = new int[] { m_Lex.ILAXISLATENCYID, m_Lex.SSPOSUMID, m_Lex.FSPOSUMID, m_Lex.PSDPOSUMID, m_Lex.FSACTUALPOSITIONUM };
+            int[] m_Channels = new int[] { (int)DSPTraceNS.TraceChannels.TCTimeStamp, (int)SSTrace.TCActualPosition, (int)FSTrace.TCActualPosition, (int)AFTrace.TCActualPSDPosition, (int)AFTrace.TCActualPosition };
             string[] m_ColNames = new string[] { "TimeStamp", "SS", "FS", "PSD", "AF" };
             // The dump file column order is set here and differs from the order channels were
             // added.
@@ -481,7 +486,7 @@ namespace Agilent.MicroArrayScanner.Script
         {
             while (true)
             {
-                if (DSPTrace.Mode == TraceModes.ModeOffline)
+                if (DSPTrace.Mode == DSPTraceNS.TraceModes.ModeComplete)
                 {
                     break;
                 }

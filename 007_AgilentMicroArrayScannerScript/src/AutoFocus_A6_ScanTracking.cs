@@ -7,6 +7,9 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
+using AFTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.TraceChannels;
+using AFModes = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.Modes;
 
 namespace Agilent.MicroArrayScanner.Script
 {
@@ -104,7 +107,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             // SetupReport fills outputFolder, which the dump file path below depends on, so it
             // must run first.
-            HTLS.SetupReport(ref outputFolder, TestModuleTypes.AutoFocus, "Tracking Test", "AutoFocus Tracking Test");
+            HTLS.SetupReport(ref outputFolder, "AutoFocus", "Tracking Test", "AutoFocus Tracking Test");
             HTLS.ReportSectionHeader("AutoFocus Tracking Test");
 
             DumpFile = outputFolder + "AF_ScanTrackingTest_Trace.txt";
@@ -142,7 +145,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // Tracking is only meaningful from a focused state; any other mode aborts the test
                 // through the catch block.
-                if (Instr.AutoFocus.Mode != AutoFocusModes.ModeFocused)
+                if (Instr.AutoFocus.Mode != AFModes.ModeFocus)
                 {
                     Env.Report.WriteLine("FindFocus failed");
                     throw new Exception("FindFocus Failed");
@@ -168,7 +171,7 @@ namespace Agilent.MicroArrayScanner.Script
                 // focused state as the first.
                 Instr.FindFocus(ArmResults, slideSlot);
 
-                if (Instr.AutoFocus.Mode != AutoFocusModes.ModeFocused)
+                if (Instr.AutoFocus.Mode != AFModes.ModeFocus)
                 {
                     Env.Report.WriteLine("FindFocus failed");
                     throw new Exception("FindFocus Failed");
@@ -180,14 +183,14 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // FeedForward may leave the autofocus in ModeFocused instead of ModeFeedForward;
                 // that is treated as a skip, not a failure.
-                if (Instr.AutoFocus.Mode != AutoFocusModes.ModeFeedForward && 
-                    Instr.AutoFocus.Mode != AutoFocusModes.ModeFocused)
+                if (Instr.AutoFocus.Mode != AFModes.ModeFeedForward && 
+                    Instr.AutoFocus.Mode != AFModes.ModeFocus)
                 {
                     Env.Report.WriteLine("FeedForward failed");
                     throw new Exception("FeedFoward Failed");
                 }
 
-                if (Instr.AutoFocus.Mode == AutoFocusModes.ModeFocused)
+                if (Instr.AutoFocus.Mode == AFModes.ModeFocus)
                 {
                     Env.Report.WriteLine("Skipped FeedForward");
                     SkipFeedForward = true;
@@ -382,10 +385,10 @@ namespace Agilent.MicroArrayScanner.Script
 
             // The channel lists are replaced by fresh ones from the trace, so all four come from
             // the same capture and share indices.
-            m_FSMode = DSPTrace.GetChannelAsString(m_Lex.FSSUBSTATEENUMID);
-            m_ActualPosition = DSPTrace.GetChannelAsDouble(m_Lex.FSACTUALPOSITIONUM);
-            m_ActualPSDPosition = DSPTrace.GetChannelAsDouble(m_Lex.PSDPOSUMID);
-            m_CommandedPosition = DSPTrace.GetChannelAsDouble(m_Lex.FSCOMMANDEDPOSUMID);
+            m_FSMode = DSPTrace.GetChannelAsString((int)AFTrace.TCSubState);
+            m_ActualPosition = DSPTrace.GetChannelAsDouble((int)AFTrace.TCActualPosition);
+            m_ActualPSDPosition = DSPTrace.GetChannelAsDouble((int)AFTrace.TCActualPSDPosition);
+            m_CommandedPosition = DSPTrace.GetChannelAsDouble((int)AFTrace.TCCommandedPosition);
 
             m_ComputedError = SubtractArray(m_ActualPosition, m_CommandedPosition);
             // Makes the PSD reading an error relative to the focus target, so 0 means perfectly in
@@ -421,7 +424,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 string OutputString = String.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(OutputString);
-                if (DSPTrace.Mode == TraceModes.ModeOffline)
+                if (DSPTrace.Mode == DSPTraceNS.TraceModes.ModeComplete)
                 {
                     break;
                 }
@@ -432,10 +435,10 @@ namespace Agilent.MicroArrayScanner.Script
         private void SetupTrace()
         {
             DSPTrace.Clear();
-            DSPTrace.SetTraceChannel(m_Lex.FSSUBSTATEENUMID); //AF substate channel
-            DSPTrace.SetTraceChannel(m_Lex.PSDPOSUMID);
-            DSPTrace.SetTraceChannel(m_Lex.FSACTUALPOSITIONUM);
-            DSPTrace.SetTraceChannel(m_Lex.FSCOMMANDEDPOSUMID);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCSubState); //AF substate channel
+            DSPTrace.SetTraceChannel((int)AFTrace.TCActualPSDPosition);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCActualPosition);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCCommandedPosition);
 
             // All 25000 samples are pre-trigger, so the buffer holds the samples leading up to
             // Stop.
@@ -445,7 +448,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             DSPTrace.SetTraceParams();
 
-            int[] m_Channels = new int[] { m_Lex.FSSUBSTATEENUMID, m_Lex.FSCOMMANDEDPOSUMID, m_Lex.FSACTUALPOSITIONUM, m_Lex.PSDPOSUMID };
+            int[] m_Channels = new int[] { (int)AFTrace.TCSubState, (int)AFTrace.TCCommandedPosition, (int)AFTrace.TCActualPosition, (int)AFTrace.TCActualPSDPosition };
             string[] m_ColNames = new string[] { "FSSubState", "CommandedPos", "ActualPos", "PSDPosition" };
         }
 

@@ -5,6 +5,8 @@ using System.IO;
 using System.Windows;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
+using AFTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.TraceChannels;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.SubSysLib;
@@ -250,7 +252,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             HTLS.WriteReportResult(""); //For Plot making
             string[] Header = new string[] { "AF Hold Error with FS scanning", "AF hold Error without FS scanning", " ", " ", " " };
-            Stats.Plot(xData, GetX(xData[0]), outputFolder + "\\" + ScanPlot, "Time (ms)", "Tracking Error(m)", Header);
+            Stats.Plot(xData, GetX(xData[0]), outputFolder + "\\" + ScanPlot, "Time (ms)", "Tracking Error(m)", Header, false, false);
             HTLS.InsertLink(ScanPlot, "[Scanner AutoFocus - Coupling Error Plot]");
         }
 
@@ -313,10 +315,10 @@ namespace Agilent.MicroArrayScanner.Script
 
             // The lists are reassigned from the trace channels, so the Clear calls above only
             // empty the old list objects.
-            m_FSMode = DSPTrace.GetChannelAsString((int)DSPTraceClass.ETraceChannel.efsSubState);
-            m_ActualPosition = DSPTrace.GetChannelAsDouble((int)DSPTraceClass.ETraceChannel.efsActualPos);
-            m_Error = DSPTrace.GetChannelAsDouble((int)DSPTraceClass.ETraceChannel.efsError);
-            m_CommandedPosition = DSPTrace.GetChannelAsDouble((int)DSPTraceClass.ETraceChannel.efsPosition);
+            m_FSMode = DSPTrace.GetChannelAsString((int)AFTrace.TCSubState);
+            m_ActualPosition = DSPTrace.GetChannelAsDouble((int)AFTrace.TCActualPosition);
+            m_Error = DSPTrace.GetChannelAsDouble((int)AFTrace.TCPositionError);
+            m_CommandedPosition = DSPTrace.GetChannelAsDouble((int)AFTrace.TCCommandedPosition);
         }
 
         private void OffsetSubtract(ref List<double> Positions, double OffsetValue)
@@ -334,7 +336,7 @@ namespace Agilent.MicroArrayScanner.Script
                 string msg = string.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(msg);
                 // This loop has no timeout, so it waits until the trace mode reports a stop.
-                if (DSPTrace.Mode == TModes.klStop)
+                if (DSPTrace.Mode == DSPTraceNS.TraceModes.ModeComplete)
                 {
                     break;
                 }
@@ -346,10 +348,10 @@ namespace Agilent.MicroArrayScanner.Script
         private void SetupTrace()
         {
             DSPTrace.Clear();
-            DSPTrace.SetTraceChannel((int)DSPTraceClass.ETraceChannel.efsSubState);
-            DSPTrace.SetTraceChannel((int)DSPTraceClass.ETraceChannel.efsError);
-            DSPTrace.SetTraceChannel((int)DSPTraceClass.ETraceChannel.efsActualPos);
-            DSPTrace.SetTraceChannel((int)DSPTraceClass.ETraceChannel.efsPosition);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCSubState);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCPositionError);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCActualPosition);
+            DSPTrace.SetTraceChannel((int)AFTrace.TCCommandedPosition);
 
             // Every captured sample is taken before the trigger. 25000 samples at the 0.08 spacing
             // used by GetX gives 2000 ms.
@@ -657,7 +659,7 @@ namespace Agilent.MicroArrayScanner.Script
             xData.Add(List2Array(PSDLow, true));
             xData.Add(List2Array(PSDHigh, true));
             string[] Header = new string[] { "Combined PSD Signal", "Fitted PSD Signal", "PSD-A", "PSD-B", " " };
-            Stats.Plot(xData, List2Array(ActualPosition, false), outputFolder + "\\" + ScanPlotName, "AutoFocus Actual Position (m)", "Scaled PSD Signals", Header);
+            Stats.Plot(xData, List2Array(ActualPosition, false), outputFolder + "\\" + ScanPlotName, "AutoFocus Actual Position (m)", "Scaled PSD Signals", Header, false, false);
             HTLS.InsertLink(ScanPlotName, "[Scanner AutoFocus - FindFocus Plot]");
 
             if(FittedPSD.Count>0)
@@ -716,7 +718,7 @@ namespace Agilent.MicroArrayScanner.Script
                 xData.Add(List2Array(PSDLow, MinIndex, MaxIndex, true));
                 xData.Add(List2Array(PSDHigh, MinIndex, MaxIndex, true));
                 
-                Stats.Plot(xData, List2Array(ActualPosition, MinIndex, MaxIndex, false), outputFolder + "\\" + ScanPlotName2, "AutoFocus Actual Position (m)", "Scaled PSD Signals", Header);
+                Stats.Plot(xData, List2Array(ActualPosition, MinIndex, MaxIndex, false), outputFolder + "\\" + ScanPlotName2, "AutoFocus Actual Position (m)", "Scaled PSD Signals", Header, false, false);
                 HTLS.InsertLink(ScanPlotName2, "[Scanner AutoFocus - FindFocus Plot(Near back surface)]");
             }
         }

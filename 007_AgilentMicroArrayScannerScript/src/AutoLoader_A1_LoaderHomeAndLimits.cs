@@ -6,6 +6,8 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
+using LoaderTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Loader.TraceChannels;
 
 namespace Agilent.MicroArrayScanner.Script
 {
@@ -86,11 +88,11 @@ namespace Agilent.MicroArrayScanner.Script
 
             // Clear the DSPTrace Buffer, and prepare tracing
             DSPTrace.Clear();
-            DSPTrace.SetTraceChannel(m_Lex["commandState"]       .Id);
-            DSPTrace.SetTraceChannel(m_Lex["commandedPos"]       .Id);
-            DSPTrace.SetTraceChannel(m_Lex["encoderPos"]         .Id);
-            DSPTrace.SetTraceChannel(m_Lex["commandedVelocity"]  .Id);
-            DSPTrace.SetTraceChannel(m_Lex["velocity"]           .Id);
+            DSPTrace.SetTraceChannel((int)DSPTraceNS.TraceChannels.TCTimeStamp);
+            DSPTrace.SetTraceChannel((int)LoaderTrace.TCMode);
+            DSPTrace.SetTraceChannel((int)LoaderTrace.TCCommandedPosition);
+            DSPTrace.SetTraceChannel((int)LoaderTrace.TCActualPosition);
+            DSPTrace.SetTraceChannel((int)LoaderTrace.TCPositionError);
             // The trace keeps the last 100000 samples before the trigger, with none after it.
             DSPTrace.DSPTraceParams.PreTriggerSize = 100000;
             DSPTrace.DSPTraceParams.PostTriggerSize = 0;
@@ -98,7 +100,7 @@ namespace Agilent.MicroArrayScanner.Script
             DSPTrace.SetTraceParams();
 
             // Set the dump file variable maps
-            int[] TraceCodes = new int[] { m_Lex["commandState"].Id, m_Lex["commandedPos"].Id, m_Lex["encoderPos"].Id, m_Lex["commandedVelocity"].Id, m_Lex["velocity"].Id };
+            int[] TraceCodes = new int[] { (int)DSPTraceNS.TraceChannels.TCTimeStamp, (int)LoaderTrace.TCMode, (int)LoaderTrace.TCCommandedPosition, (int)LoaderTrace.TCActualPosition, (int)LoaderTrace.TCPositionError };
             // Names map one-to-one onto the trace codes; ProcessMoveRegion relies on index 1 being
             // Mode, 2 CommandedPos and 4 PositionError.
             string[] TraceNames = new string[] { "TimeStamp", "Mode", "CommandedPos", "ActualPos", "PositionError" };
@@ -114,7 +116,7 @@ namespace Agilent.MicroArrayScanner.Script
                 Env.Report.WriteLine("Running homing and limits test...");
 
                 //Get the hold position parameter
-                double holdPosition = Ldr.Position(m_Lex["safePosition"].Id);
+                double holdPosition = Ldr.Position((int)UtilLib.Lexicon.AutoLoader.Loader.Positions.Park);
 
                 // Create position error statistics container
                 List<double> PositionErrorAtReadyPosition = new List<double>();
@@ -212,7 +214,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 // Stops and dumps the trace only if it was not already finished, for example when
                 // an exception interrupted the run.
-                if (DSPTrace.Mode != DSPTraceClass.Mode_t.MODE_USED)
+                if (DSPTrace.Mode != DSPTraceNS.TraceModes.ModeIdle)
                 {   // Stop and Dump DSP Trace
                     DSPTrace.Stop();
                     WaitForTraceCompletion();
@@ -398,7 +400,7 @@ namespace Agilent.MicroArrayScanner.Script
                 string dbgMsg = String.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(dbgMsg);
 
-                if (DSPTrace.Mode == DSPTraceClass.Mode_t.MODE_USED)
+                if (DSPTrace.Mode == DSPTraceNS.TraceModes.ModeComplete)
                     break;
                 else
                     Env.Sleep(1000); // keep all thread-sleep statements inside script

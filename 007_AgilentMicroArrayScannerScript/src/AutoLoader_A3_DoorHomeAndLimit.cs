@@ -9,6 +9,8 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
+using DoorTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Door.TraceChannels;
 
 using System.IO;
 
@@ -114,14 +116,14 @@ namespace Agilent.MicroArrayScanner.Script
             DSPTrace.Clear();
 
             // Set the Trace Parameters
-            DSPTrace.SetTraceChannel((int)DSPAddress.Autoloader);
+            DSPTrace.SetTraceChannel((int)DSPTraceNS.TraceChannels.TCTimeStamp);
             // Channels are set in the same order as ServoAddresses and ServoAddressNames below, so
             // each dump column lines up with its name. Reordering one list without the others
             // mislabels the trace columns.
-            DSPTrace.SetTraceChannel((int)DSPAddress.CurrentServoMode);
-            DSPTrace.SetTraceChannel((int)DSPAddress.CmdPosition);
-            DSPTrace.SetTraceChannel((int)DSPAddress.ActPosition);
-            DSPTrace.SetTraceChannel((int)DSPAddress.PositionError);
+            DSPTrace.SetTraceChannel((int)DoorTrace.TCMode);
+            DSPTrace.SetTraceChannel((int)DoorTrace.TCCommandedPosition);
+            DSPTrace.SetTraceChannel((int)DoorTrace.TCActualPosition);
+            DSPTrace.SetTraceChannel((int)DoorTrace.TCPositionError);
 
             // All samples are taken before the trigger and none after, so the buffer records the
             // cycles run between Start and Stop.
@@ -132,8 +134,8 @@ namespace Agilent.MicroArrayScanner.Script
 
             DSPTrace.SetTraceParams();
 
-            int[] ServoAddresses = new int[] { (int)DSPAddress.Autoloader, (int)DSPAddress.CurrentServoMode, (int)DSPAddress.CmdPosition, 
-                                                       ( int )DSPAddress.ActPosition, ( int )DSPAddress.PositionError }; 
+            int[] ServoAddresses = new int[] { (int)DSPTraceNS.TraceChannels.TCTimeStamp, (int)DoorTrace.TCMode, (int)DoorTrace.TCCommandedPosition, 
+                                                       ( int )DoorTrace.TCActualPosition, ( int )DoorTrace.TCPositionError }; 
 
             string[] ServoAddressNames = new string[] { "TimeStamp", "Mode", "CommandedPos", "ActualPos", "PositionError" };
 
@@ -271,7 +273,7 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // The trace may still be running if an exception or stop left the loop early;
                 // stopping and dumping here keeps the buffer from staying armed.
-                if (DSPTrace.Mode != DSPTraceControllerMode.DSPTrace_Done)
+                if (DSPTrace.Mode != DSPTraceNS.TraceModes.ModeIdle)
                 {
                     DSPTrace.Stop();
 
@@ -485,7 +487,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 string info = string.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(info);
-                if (DSPTrace.Mode == DSPTraceControllerMode.DSPTrace_Done) break;
+                if (DSPTrace.Mode == DSPTraceNS.TraceModes.ModeComplete) break;
                 Env.Sleep(1000);
             }
         }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
+using LoaderTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Loader.TraceChannels;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 
@@ -122,10 +124,10 @@ namespace Agilent.MicroArrayScanner.Script
             SetTestParams();
 
             DSPTrace.Clear();
-            DSPTrace.SetTraceChannel((uint)enDSPTraceDefault.DSPTRACE_LDR_TIME_TRACK_GLITCH);  //echo time stamp
-            DSPTrace.SetTraceChannel((uint)enDSPTraceDefault.DSPTRACE_LDR_STATE);              //echo current state
-            DSPTrace.SetTraceChannel((uint)enDSPTraceDefault.DSPTRACE_LDR_TRACKING_ERR);    // display motor position  
-            DSPTrace.SetTraceChannel((uint)enDSPTraceDefault.DSPTRACE_LDR_INPUTS);
+            DSPTrace.SetTraceChannel((int)DSPTraceNS.TraceChannels.TCTimeStamp);  //echo time stamp
+            DSPTrace.SetTraceChannel((int)LoaderTrace.TCMode);              //echo current state
+            DSPTrace.SetTraceChannel((int)LoaderTrace.TCCommandedPosition);    // display motor position  
+            DSPTrace.SetTraceChannel((int)LoaderTrace.TCSensorStates);
             // All samples are captured before the trigger; nothing is kept after it.
             DSPTrace.DSPTraceParams.PreTriggerSize = 25000;
             DSPTrace.DSPTraceParams.PostTriggerSize = 0;
@@ -135,10 +137,10 @@ namespace Agilent.MicroArrayScanner.Script
             // Channel order must match LDR_Traces; ProcessSensorPositions reads names by index, 2
             // for position and 3 for sensor states.
             int[] LDR_Channels =
-                new int[] {  (int)enDSPTraceDefault.DSPTRACE_LDR_TIME_TRACK_GLITCH, 
-                             (int)enDSPTraceDefault.DSPTRACE_LDR_STATE,
-                             (int)enDSPTraceDefault.DSPTRACE_LDR_TRACKING_ERR, 
-                             (int)enDSPTraceDefault.DSPTRACE_LDR_INPUTS };
+                new int[] {  (int)DSPTraceNS.TraceChannels.TCTimeStamp, 
+                             (int)LoaderTrace.TCMode,
+                             (int)LoaderTrace.TCCommandedPosition, 
+                             (int)LoaderTrace.TCSensorStates };
             string[] LDR_Traces = new string[] { "TimeStamp", "Mode", "CommandedPos", "SensorStates" };
 
             bool caughtExceptionFlag = false;
@@ -172,7 +174,7 @@ namespace Agilent.MicroArrayScanner.Script
                     }
 
                     Env.Report.WriteLine("Loader sensors : Loop = " + count.ToString());
-                    Ldr.Move(Ldr.Position(enDSPParamDefault.DSPPARAM_LDR_POS_INCASSETTE));
+                    Ldr.Move(Ldr.Position((int)UtilLib.Lexicon.AutoLoader.Loader.Positions.ReadyToLoad));
                     Ldr.Move(Ldr.GeneralParams.LowMotionLimit);
                 }
                 DSPTrace.Stop();
@@ -200,7 +202,7 @@ namespace Agilent.MicroArrayScanner.Script
             finally
             {
                 // Stop the trace if it is started
-                if (DSPTrace.Mode != enDSPTraceMode.DSPTRACE_IDLE)
+                if (DSPTrace.Mode != DSPTraceNS.TraceModes.ModeIdle)
                 {
                     DSPTrace.Stop();
                     WaitForTraceCompletion();
@@ -463,7 +465,7 @@ namespace Agilent.MicroArrayScanner.Script
                 tmmpStr = String.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(tmmpStr);
 
-                if (DSPTrace.Mode == enDSPTraceMode.DSPTRACE_IDLE)
+                if (DSPTrace.Mode == DSPTraceNS.TraceModes.ModeComplete)
                     break;
 
                 Env.Sleep(1000);

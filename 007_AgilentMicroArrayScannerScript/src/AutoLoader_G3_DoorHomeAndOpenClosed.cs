@@ -9,6 +9,8 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.DataProcLib;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
+using DoorTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Door.TraceChannels;
 
 namespace Agilent.MicroArrayScanner.Script
 {
@@ -96,11 +98,11 @@ namespace Agilent.MicroArrayScanner.Script
             DSPTrace.Clear();
 
             // Motion error
-            DSPTrace.SetTraceChannel((int)DSPTraceParameterType.TimeStamp);
-            DSPTrace.SetTraceChannel((int)DSPTraceParameterType.DoorMode);
-            DSPTrace.SetTraceChannel((int)DSPTraceParameterType.DoorFilteredCmdPos);
-            DSPTrace.SetTraceChannel((int)DSPTraceParameterType.DoorPosition);
-            DSPTrace.SetTraceChannel((int)DSPTraceParameterType.DoorPosErr);
+            DSPTrace.SetTraceChannel((int)DSPTraceNS.TraceChannels.TCTimeStamp);
+            DSPTrace.SetTraceChannel((int)DoorTrace.TCMode);
+            DSPTrace.SetTraceChannel((int)DoorTrace.TCCommandedPosition);
+            DSPTrace.SetTraceChannel((int)DoorTrace.TCActualPosition);
+            DSPTrace.SetTraceChannel((int)DoorTrace.TCPositionError);
             // A trace of 25000 pre-trigger samples and no post-trigger samples, so the buffer
             // holds the most recent samples up to Stop rather than samples after a trigger.
             DSPTrace.DSPTraceParams.PreTriggerSize = 25000;
@@ -111,7 +113,7 @@ namespace Agilent.MicroArrayScanner.Script
             DSPTrace.SetTraceParams();
 
             // Collect, convert and display data
-            int[] dataMap = new int[] { (int)DSPTraceParameterType.TimeStamp, (int)DSPTraceParameterType.DoorMode, (int)DSPTraceParameterType.DoorFilteredCmdPos, (int)DSPTraceParameterType.DoorPosition, (int)DSPTraceParameterType.DoorPosErr };
+            int[] dataMap = new int[] { (int)DSPTraceNS.TraceChannels.TCTimeStamp, (int)DoorTrace.TCMode, (int)DoorTrace.TCCommandedPosition, (int)DoorTrace.TCActualPosition, (int)DoorTrace.TCPositionError };
             String[] legends = new String[] { "TimeStamp", "Mode", "CommandedPos", "ActualPos", "PositionError" };
 
             bool TestAborted = false;
@@ -125,8 +127,8 @@ namespace Agilent.MicroArrayScanner.Script
                 // ProcessMoveRegion reads the loaded columns by legends[1], [2] and [4].
                 DSPTrace.SetDumpFileMap(dataMap, legends);
 
-                double openedPos = ((AutoLoaderMotors)Door).Position((int)AutoLoaderMotorIndices.DoorOpened);
-                double closedPos = ((AutoLoaderMotors)Door).Position((int)AutoLoaderMotorIndices.DoorClosed);
+                double openedPos = ((AutoLoaderMotors)Door).Position((int)UtilLib.Lexicon.AutoLoader.Door.Positions.Opened);
+                double closedPos = ((AutoLoaderMotors)Door).Position((int)UtilLib.Lexicon.AutoLoader.Door.Positions.Closed);
 
                 Env.Report.WriteLine("Running Open/Close Motion test...");
                 Env.Report.WriteLine("Homing...");
@@ -217,7 +219,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 // Stops and dumps again only when the trace is still running, which happens when
                 // an exception skipped the Stop in the try block.
-                if(DSPTrace.Mode != TraceStatus.TraceReady)
+                if(DSPTrace.Mode != DSPTraceNS.TraceModes.ModeIdle)
 	            {
                     DSPTrace.Stop();
                     WaitForTraceCompletion();
@@ -432,7 +434,7 @@ namespace Agilent.MicroArrayScanner.Script
                 string RunLogStr = string.Format("WaitForTraceCompletion Mode: {0}", DSPTrace.Mode.ToString());
                 Env.Report.WriteLine(RunLogStr);
 
-                if (DSPTrace.Mode == TraceStatus.TraceReady)
+                if (DSPTrace.Mode == DSPTraceNS.TraceModes.ModeComplete)
                 {
                     break;
                 }

@@ -69,21 +69,21 @@ namespace Agilent.MicroArrayScanner.Script
 		SlotClass slot = new SlotClass(DatumParams.SlotNum);
 		
 		slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol(DatumParams.LeftProtocol);
-		slot.CurScanType = ScanType.COL_SCAN;
+		slot.CurScanType = ScanType.SCANTYPE_DATUMFINDING;
 		DatumParams.LeftTiffFile = ScanAndCollate(slot, true);
 		Env.Report.WriteLine(string.Format("Datum Left Image: {0}",DatumParams.LeftTiffFile));
 		
 		slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol(DatumParams.RightProtocol);
-		slot.CurScanType = ScanType.COL_SCAN;
+		slot.CurScanType = ScanType.SCANTYPE_DATUMFINDING;
 		DatumParams.RightTiffFile = ScanAndCollate(slot, false);
 		Env.Report.WriteLine(string.Format("Datum Right Image: {0}",DatumParams.RightTiffFile));
 
 		Env.ScriptResult = "Fail";
-		if (wfResult == WorkflowResult.ResultCodes.OK)
+		if (wfResult == WorkflowResult.ResultCodes.Success)
 		{
 			Env.ScriptResult = "Pass";
 		}
-		else if (wfResult == WorkflowResult.ResultCodes.CANCELLED)
+		else if (wfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
 		{
 			Env.ScriptResult = "Cancelled";
 		}
@@ -94,7 +94,7 @@ namespace Agilent.MicroArrayScanner.Script
 		// Reset so that a failure recorded by the previous scan cannot carry over; Run reads only
 		// the value left by the last call, so the right scan alone decides Pass, Fail or
 		// Cancelled.
-		wfResult = WorkflowResult.ResultCodes.OK;
+		wfResult = WorkflowResult.ResultCodes.Success;
 		try
 		{
 			// The two flags swap between left and right: the left scan passes SkipLoader first and
@@ -108,25 +108,25 @@ namespace Agilent.MicroArrayScanner.Script
 		{
 			// A thrown exception is recorded as RuntimeError and collating still goes ahead, so a
 			// file name is returned even after a failed scan.
-			wfResult = WorkflowResult.ResultCodes.RuntimeError;
+			wfResult = WorkflowResult.ResultCodes.UnexpectedError;
 			Env.Report.WriteLine(e.Message);
 		}
 		string result = m_Lex[(int)wfResult].FQName;
 		Env.Report.WriteLine(string.Format("Scan slot workflows completed.  Result code = {0}", result));
 		
 		// Start a collate
-		slot.ScanState = ScanStateType.SCANNED;
+		slot.ScanState = ScanStateType.SCAN_SCANNED;
 		Env.Report.WriteLine("Starting collate slot workflow...");
 		ScanClass currentScan = slot.GetCurrentScanForCollating();
 		wfCollateScan = new CollateScanWf(currentScan, ScannerMgr);
 		wfCollateScan.Start (new ScannerWorkflow.WfExitCallback (OnCollateSlotExit));
-		slot.ScanState = ScanStateType.COLLATING;
+		slot.ScanState = ScanStateType.SCAN_COLLATING;
 		Env.Report.WriteLine("Waiting for collate slot to finish...");
 		// Waits up to 40 minutes (40 * 60 * 1000 ms); the state is set to COLLATED after the wait
 		// whether or not the collate finished in time.
 		wfCollateScan.WaitForCompletion(40 * 60 * 1000);
 		Env.Report.WriteLine("Finished wait on colalte slot exit.");
-		slot.ScanState = ScanStateType.COLLATED;
+		slot.ScanState = ScanStateType.SCAN_COLLATED;
 		
 		// Submit the scan for data processing
 		wfSubmit = new SubmitToAGWWf(currentScan, ScannerMgr);
@@ -137,7 +137,7 @@ namespace Agilent.MicroArrayScanner.Script
 		Env.Report.WriteLine("Finished wait on submit scan exit.");
 		Env.Report.WriteLine( currentScan.ImageFileName);
 
-		slot.CurState = SlotStateType.COLLATED;
+		slot.CurState = SlotStateType.SLOT_COMPLETE;
 		return currentScan.ImageFileName;
 	}
 
@@ -150,7 +150,7 @@ namespace Agilent.MicroArrayScanner.Script
 			Env.ScriptResult = "Fail";
 			string result = m_Lex[(int)wfResult].FQName;
 			Env.Report.WriteLine(string.Format("TestScanSlot workflow completed.  Activity result code = {0}", result));
-			if (wfResult == WorkflowResult.ResultCodes.CANCELLED)
+			if (wfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
 			{
 				Env.ScriptResult = "Pass";
 			}
@@ -170,7 +170,7 @@ namespace Agilent.MicroArrayScanner.Script
 			Env.ScriptResult = "Fail";
 			string result = m_Lex[(int)wfSubmit.WfResult].FQName;
 			Env.Report.WriteLine(string.Format("Submit Scan workflow completed.  Activity result code = {0}", result));
-			if ((int)wfSubmit.WfResult == (int)WorkflowResult.ResultCodes.OK)
+			if ((int)wfSubmit.WfResult == (int)WorkflowResult.ResultCodes.Success)
 			{
 				Env.ScriptResult = "Pass";
 			}

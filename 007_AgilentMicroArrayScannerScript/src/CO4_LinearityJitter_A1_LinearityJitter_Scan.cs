@@ -76,7 +76,7 @@ namespace Agilent.MicroArrayScanner.Script
 			// The slot is built only for this test, with the slot number and protocol taken from
 			// the linearity jitter parameters.
 			tmpSlot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol(LinearityJitterParams.Protocol);
-			tmpSlot.CurScanType = ScanType.ProductionScan;
+			tmpSlot.CurScanType = ScanType.SCANTYPE_LINEARITYJITTER;
 
 			// Enable lasers (assume they have enough warm-up time since they were turned off).
 			((Lasers)Instr.RedLaser).Enable();
@@ -85,7 +85,7 @@ namespace Agilent.MicroArrayScanner.Script
 			((Lasers)Instr.GreenLaser).SetPower(LinearityJitterParams.GreenLaser.Default * 0.001);
 
 			// Use workflows for loading, loader unloading is optional.
-			wfResult = WorkflowResult.ResultCodes.ScanSlotWf_oResultNormal_LoadSlot; // default to success
+			wfResult = WorkflowResult.ResultCodes.Success; // default to success
 
 			// Scan slot workflow test.
 			try 
@@ -97,7 +97,7 @@ namespace Agilent.MicroArrayScanner.Script
 			catch(Exception exc) 
 			{
 				// Indicate harware failure and save a message.
-				wfResult = WorkflowResult.ResultCodes.AbortOther;
+				wfResult = WorkflowResult.ResultCodes.WorkflowFailed;
 				Env.Report.WriteLine(exc.Message);
 			}
 
@@ -106,7 +106,7 @@ namespace Agilent.MicroArrayScanner.Script
 			Env.Report.WriteLine(string.Format("Scan slot workflows completed.  Result code = {0}", wfExitCode));
 			// The slot is marked Scanned even when the scan workflow aborted, so collating and
 			// submitting always go ahead.
-			tmpSlot.ScanState = ScanStateType.Scanned;
+			tmpSlot.ScanState = ScanStateType.SCAN_SCANNED;
 
 			// Collate the image.
 			Env.Report.WriteLine("Starting collate slot workflow...");
@@ -114,7 +114,7 @@ namespace Agilent.MicroArrayScanner.Script
 			wfCollateScan = new CollateScanWf(CurrentScan, ScannerMgr);
 			wfCollateScan.Start(new ScannerWorkflow.WfExitCallback(OnCollateSlotExit));
 
-			tmpSlot.ScanState = ScanStateType.ReadyToCollate;
+			tmpSlot.ScanState = ScanStateType.SCAN_SCANNED;
 
 			// Wait for the collate slot workflow to signal us, or timeout.
 			Env.Report.WriteLine("Waiting for collate slot to finish...");
@@ -124,7 +124,7 @@ namespace Agilent.MicroArrayScanner.Script
 			Env.Report.WriteLine("Finished wait on colalte slot exit.");
 
 			// Transfer the scan to Agilent.
-			tmpSlot.ScanState = ScanStateType.ReadyToSubmitToAGW;
+			tmpSlot.ScanState = ScanStateType.SCAN_COLLATED;
 			wfSubmit = new SubmitToAGWWf(CurrentScan, ScannerMgr);
 			wfSubmit.Start(new ScannerWorkflow.WfExitCallback(OnSubmitScanExit));
 
@@ -135,7 +135,7 @@ namespace Agilent.MicroArrayScanner.Script
 			Env.Report.WriteLine("Finished wait on submit scan exit.");
 
 			Env.Report.WriteLine(CurrentScan.ImageFileName);
-			tmpSlot.CurState = SlotStateType.ScanSucceeded;
+			tmpSlot.CurState = SlotStateType.SLOT_COMPLETE;
 			// The image file name is stored in the parameters whatever the outcome of the scan.
 			LinearityJitterParams.TiffFile = CurrentScan.ImageFileName;
 			Env.Report.WriteLine(string.Format("LinearityJitter Image: {0}", CurrentScan.ImageFileName));
@@ -143,9 +143,9 @@ namespace Agilent.MicroArrayScanner.Script
 			// The final result depends only on the scan workflow code. The callbacks may have set
 			// ScriptResult earlier, but that value is replaced here.
 			Env.ScriptResult = "Fail";
-			if(wfResult == WorkflowResult.ResultCodes.ScanSlotWf_oResultNormal_LoadSlot)
+			if(wfResult == WorkflowResult.ResultCodes.Success)
 				Env.ScriptResult = "Pass";
-			if(wfResult == WorkflowResult.ResultCodes.AbortOperatorCancelledScan)
+			if(wfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
 				Env.ScriptResult = "Cancelled";
 
 		}
@@ -161,7 +161,7 @@ namespace Agilent.MicroArrayScanner.Script
 				Env.Report.WriteLine(string.Format("TestScanSlot workflow completed.  Activity result code = {0}", wfExitCode));
 				// An operator-cancelled scan is marked Pass here, whereas Run marks the same code
 				// as Cancelled.
-				if(wfResult == WorkflowResult.ResultCodes.AbortOperatorCancelledScan)
+				if(wfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
 					Env.ScriptResult = "Pass";
 			} 
 			catch(Exception exc) 
@@ -179,7 +179,7 @@ namespace Agilent.MicroArrayScanner.Script
 				string wfExitCode = m_Lex[(int)wfSubmit.WfResult].FQName;
 				Env.Report.WriteLine(string.Format("Submit Scan workflow completed.  Activity result code = {0}", wfExitCode));
 				// Did the activity suceed?
-				if(wfSubmit.WfResult == WorkflowResult.ResultCodes.SubmitToAGWWf_oResultNormal) 
+				if(wfSubmit.WfResult == WorkflowResult.ResultCodes.Success) 
 				{
 					Env.ScriptResult = "Pass";
 				}

@@ -80,8 +80,8 @@ namespace Agilent.MicroArrayScanner.Script
             HTLS.Make = Instr.Make;
             HTLS.Model = Instr.Model;
 
-            eRowColumn = CrossSectionType.X_AXIS;
-            eEvenOdd = CrossSectionRows.EVEN_ONLY;
+            eRowColumn = CrossSectionType.eRow;
+            eEvenOdd = CrossSectionRows.eEven;
 
             // Test level 2 sets SkipLoader, which is passed for both skip flags of
             // DoScanSlotWorkflows; level 1 and any other level leave it false.
@@ -116,7 +116,7 @@ namespace Agilent.MicroArrayScanner.Script
             theSlot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol("Devel-CalibrationReference");
 
             // set the type. The default is ScanType.PROTOCOLBASED
-            theSlot.CurScanType = ScanType.CALIBRATION;
+            theSlot.CurScanType = ScanType.SCANTYPE_NORMAL;
 
             // Both lasers are enabled and powered here, before the workflow starts, so the
             // calibration scan sees both channels.
@@ -138,7 +138,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 // An exception is turned into a result code rather than rethrown, so collating and
                 // submitting still run after a failed scan.
-                wfResult = WorkflowResult.ResultCodes.ScannerException;
+                wfResult = WorkflowResult.ResultCodes.UnexpectedError;
                 Env.Report.WriteLine(ex.Message);
             }
 
@@ -146,7 +146,7 @@ namespace Agilent.MicroArrayScanner.Script
             string str = (m_Lex[(int)wfResult]).FQName;
 
             Env.Report.WriteLine(string.Format("Scan slot workflows completed.  Result code = {0}", str));
-            theSlot.ScanState = ScanStateType.POST_SCANNING;
+            theSlot.ScanState = ScanStateType.SCAN_SCANNED;
 
             // Call the workflows to do all the advanced work.
             Env.Report.WriteLine("Starting collate slot workflow...");
@@ -156,7 +156,7 @@ namespace Agilent.MicroArrayScanner.Script
             // below blocks this thread.
             wfCollateScan.Start(OnCollateSlotExit);
 
-            theSlot.ScanState = ScanStateType.COLLATING;
+            theSlot.ScanState = ScanStateType.SCAN_COLLATING;
 
             Env.Report.WriteLine("Waiting for collate slot to finish...");
             // 2400 * 1000 ms is 2,400 s, 40 minutes; the return value is not checked, so a timeout
@@ -164,7 +164,7 @@ namespace Agilent.MicroArrayScanner.Script
             wfCollateScan.WaitForCompletion(2400 * 1000);           // Up to 40 min
             Env.Report.WriteLine("Finished wait on colalte slot exit.");
 
-            theSlot.ScanState = ScanStateType.POST_COLLATING;
+            theSlot.ScanState = ScanStateType.SCAN_COLLATED;
             // Setup the Submit to AGW here as well
             wfSubmit = new SubmitToAGWWf(scan, ScannerMgr);
             wfSubmit.Start(OnSubmitScanExit);
@@ -176,7 +176,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             Env.Report.WriteLine(scan.ImageFileName);
 
-            theSlot.CurState = SlotStateType.COMPLETED;
+            theSlot.CurState = SlotStateType.SLOT_COMPLETE;
 
             // Compute results and return
             if (scan.ImageFileName != "")
@@ -232,7 +232,7 @@ namespace Agilent.MicroArrayScanner.Script
             Env.ScriptResult = "Fail";
             if (wfResult == WorkflowResult.ResultCodes.Success)
                 Env.ScriptResult = "Pass";
-            else if (wfResult == WorkflowResult.ResultCodes.Cancelled)
+            else if (wfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
                 Env.ScriptResult = "Cancelled";
 
 
@@ -286,7 +286,7 @@ namespace Agilent.MicroArrayScanner.Script
                 Env.Report.WriteLine(String.Format("TestScanSlot workflow completed.  Activity result code = {0}", str));
 
                 // A cancelled scan counts as Pass here; Run overwrites ScriptResult later anyway.
-                if (wfResult == WorkflowResult.ResultCodes.Cancelled)
+                if (wfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
                     Env.ScriptResult = "Pass";
             }
             catch (Exception e)

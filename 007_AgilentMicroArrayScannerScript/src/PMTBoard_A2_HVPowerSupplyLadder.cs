@@ -6,6 +6,7 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using PMTMon = Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor.PMTBoardMonitor.PMTBoard;
 
 
 namespace Agilent.MicroArrayScanner.Script
@@ -149,18 +150,18 @@ namespace Agilent.MicroArrayScanner.Script
         public void AcquireData()
         {
             List<int> byteCodes = new List<int>();
-            byteCodes.Add(Lex[ParameterName.GreenPMTLaserSignal].OpCode);
-            byteCodes.Add(Lex[ParameterName.RedPMTLaserSignal].OpCode);
+            byteCodes.Add((int)PMTMon.PMT_PMTFeedbackGreen);
+            byteCodes.Add((int)PMTMon.PMT_PMTFeedbackRed);
 
             // Decimation 0 and Park positions are set before the sweep, so every step is captured
             // under the same DAQ settings.
             DAQ.CalibBufferParams.BufferSize = numMonitorPoints;
             DAQ.CalibBufferParams.DecimationRate = 0;
-            DAQ.SetPMTSwitchPos(UtilLib.Lexicon.DataAcquisition.DAQ.PMTSwitchPositions.Park);
-            DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.Park);
+            DAQ.SetPMTSwitchPos(UtilLib.Lexicon.DataAcquisition.DAQ.PMTSwitchPositions.PMTSwitchOff);
+            DAQ.SetInputSwitch(UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor);
 
             double laserVoltage = voltageMin;
-            DAQ.SetPMTSwitchPos(UtilLib.Lexicon.DataAcquisition.DAQ.PMTSwitchPositions.Park);
+            DAQ.SetPMTSwitchPos(UtilLib.Lexicon.DataAcquisition.DAQ.PMTSwitchPositions.PMTSwitchOff);
             // The steps are 250, 275, ..., 500, eleven in all. They accumulate by addition; 25 is
             // exact in binary, so 500 is reached without any drift.
             while (laserVoltage <= voltageMax)
@@ -186,13 +187,13 @@ namespace Agilent.MicroArrayScanner.Script
                 DAQData.byteCodes = byteCodes;
 
                 List<double> data = new List<double>();
-                data.AddRange(DAQData.GetMonitorChannel(Lex[ParameterName.GreenPMTLaserSignal].OpCode));
+                data.AddRange(DAQData.GetMonitorChannel((int)PMTMon.PMT_PMTFeedbackGreen));
                 // The key is the voltage as text, and PresentStats parses it back. Calling Run
                 // twice on one instance throws on the duplicate key.
                 GreenLaserData.Add(laserVoltage.ToString(), data);
 
                 data = new List<double>();
-                data.AddRange(DAQData.GetMonitorChannel(Lex[ParameterName.RedPMTLaserSignal].OpCode));
+                data.AddRange(DAQData.GetMonitorChannel((int)PMTMon.PMT_PMTFeedbackRed));
                 RedLaserData.Add(laserVoltage.ToString(), data);
 
                 laserVoltage += voltageIncrement;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
+using PMTMon = Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor.PMTBoardMonitor.PMTBoard;
 
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
@@ -219,8 +220,8 @@ namespace Agilent.MicroArrayScanner.Script
         {
             // Scan through input channels
             List<int> MonitorChannels = new List<int>();
-            MonitorChannels.Add((int)MotorChannelVariables.Photo_ProF);
-            MonitorChannels.Add((int)MotorChannelVariables.Photo_ProD);
+            MonitorChannels.Add((int)PMTMon.PMT_PMTFeedbackGreen);
+            MonitorChannels.Add((int)PMTMon.PMT_PMTFeedbackRed);
 
             // Each AcquireCalibration returns numMonitorPoints samples per channel. This is 65536
             // with the values from SetTestParams.
@@ -228,9 +229,9 @@ namespace Agilent.MicroArrayScanner.Script
 
             DAQ.CalibBufferParams.DecimationRate = 0;
 
-            DAQ.SetPMTSwitchPos(PMTSwitchPositions.ConnectMonitor);
+            DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMTSwitchOff);
 
-            DAQ.SetInputSwitch(InputSwitchPositions.TemperatureSetPoint);
+            DAQ.SetInputSwitch(InputSwitchPositions.ISPMonitor);
 
             // Only two passes are made. i == 2 is the wide range and i == 3 is the narrow range.
             // Adding a range means extending both this bound and the branches.
@@ -249,7 +250,7 @@ namespace Agilent.MicroArrayScanner.Script
                     voltMax = voltageNarrowMax;
                     voltIncrement = voltageNarrowIncrement;
                 }
-                DAQ.SetPMTSwitchPos(PMTSwitchPositions.ConnectMonitor);
+                DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMTSwitchOff);
 
                 // Scan through voltage
                 for (double voltVal = voltMin; voltVal <= voltMax; voltVal += voltIncrement)
@@ -272,11 +273,11 @@ namespace Agilent.MicroArrayScanner.Script
                     DAQ.AcquireCalibration(data);
 
                     // byteCodes is set after acquisition and before GetMonitorChannel. Only
-                    // Photo_ProF and Photo_ProD can be read from this buffer.
+                    // the two PMT feedback channels can be read from this buffer.
                     data.byteCodes = MonitorChannels;
                     List<double> tempData = new List<double>();
 
-                    tempData.AddRange(data.GetMonitorChannel((int)MotorChannelVariables.Photo_ProF));
+                    tempData.AddRange(data.GetMonitorChannel((int)PMTMon.PMT_PMTFeedbackGreen));
                     if (i == 2)
                     {
                         // Dictionary.Add throws on a duplicate key. Every step within one range
@@ -289,7 +290,7 @@ namespace Agilent.MicroArrayScanner.Script
                     }
 
                     tempData = new List<double>();
-                    tempData.AddRange(data.GetMonitorChannel((int)MotorChannelVariables.Photo_ProD));
+                    tempData.AddRange(data.GetMonitorChannel((int)PMTMon.PMT_PMTFeedbackRed));
                     if (i == 2)
                     {
                         RedWideData.Add(voltVal.ToString(), tempData);

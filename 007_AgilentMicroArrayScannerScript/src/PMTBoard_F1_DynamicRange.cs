@@ -7,6 +7,8 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser;
+using RedLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser;
+using GreenLaser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser;
 using Agilent.MicroArrayScanner.SubSysLib;
 
 namespace Agilent.MicroArrayScanner.Script
@@ -350,7 +352,7 @@ namespace Agilent.MicroArrayScanner.Script
             string testName = "NominalPMT";
 
             // Darks the PMTs so that only detector noise and offset are measured.
-            DAQ.SetPMTSwitchPos(PMTSwitchPositions.Darked);
+            DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMTSwitchOff);
 
             // The laser modes are read before anything changes, so the original state can be
             // restored afterwards.
@@ -358,12 +360,12 @@ namespace Agilent.MicroArrayScanner.Script
             GreenLaser.Modes greenMode = Instr.GreenLaser.Mode;
 
             // set lasers to standby (if needed)
-            if (redMode != RedLaser.Modes.Standby)
+            if (redMode != RedLaser.Modes.ModeStandby)
             {
                 Instr.RedLaser.Standby();
             }
 
-            if (greenMode != GreenLaser.Modes.Standby)
+            if (greenMode != GreenLaser.Modes.ModeStandby)
             {
                 Instr.GreenLaser.Standby();
             }
@@ -378,7 +380,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             // reset lasers and power up state to match earlier state
 
-            if (redMode != RedLaser.Modes.Standby)
+            if (redMode != RedLaser.Modes.ModeStandby)
             {
                 // Only lasers that were active on entry are re-enabled, and they are returned to
                 // their target power.
@@ -386,7 +388,7 @@ namespace Agilent.MicroArrayScanner.Script
                 Instr.RedLaser.SetPower(Instr.RedLaser.TargetPower);
             }
 
-            if (greenMode != GreenLaser.Modes.Standby)
+            if (greenMode != GreenLaser.Modes.ModeStandby)
             {
                 Instr.GreenLaser.Enable();
                 Instr.GreenLaser.SetPower(Instr.GreenLaser.TargetPower);
