@@ -14,6 +14,9 @@ using Door = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Door;
 using LDP = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataCollection.LineDataProcessor;
 using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 using Trace = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
+using Collator = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataCollection.ScanCollator;
+using Instr = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument;
+using Laser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser;
 using Xunit;
 
 /// <summary>An instrument configuration held in memory: one main file, items added by code.</summary>
@@ -177,5 +180,127 @@ public class SubSysLibTests : IClassFixture<SubSysFixture>
         new ManageScanParams().DeSerializeObject(read, file);
         Assert.Equal(written.ToString(), read.ToString());
         Assert.Contains("RatioGG,11.5", File.ReadAllLines(file));
+    }
+
+    private const int Lines = 20, Pixels = 20;
+
+    /// <summary>
+    /// Scans Lines x Pixels with the DAQ and the line data processor as the instrument's scan does;
+    /// the stand-in draws a spot centred on (10, 10) in red and on (3, 3) in green.
+    /// </summary>
+    private LineDataProcessorClass ScanRawImages(string dir)
+    {
+        MemoryConfig cfg = new MemoryConfig()
+            .Set(DAQ.Flash.CalibratedSensitivity, 1.0).Set(DAQ.CalibrationModeParams.NumCalibSamples, 1024)
+            .Set(DAQ.CalibrationModeParams.DecimationRate, 1).Set(DAQ.RefLightControl.RLSLightIntensity, 32767)
+            .Set(DAQ.ConversionFactors.DACFullScaleVoltage, 5.0).Set(DAQ.ConversionFactors.ADCFullScaleVoltage, 5.0)
+            .Set(DAQ.Flash.PMTSafety, false).Set(DAQ.Flash.PMTMaxSignal, 1.0).Set(DAQ.Flash.PMTMaxSignalTimeConstant, 1.0)
+            .Set(DAQ.Flash.PMTMaxMaxSignal, 1.0).Set(DAQ.Flash.PMTMaxMaxSignalTimeConstant, 1.0)
+            .Set(LDP.Params.StoreDataToDisk, false).Set(LDP.Params.ReadDataFromDisk, false).Set(LDP.Params.NoOfScanLinesForLaserCorrection, 4)
+            .Set(LDP.Params.GreenLaserPowerCorrectionOption, (int)ScanConfig.eLaserCorrectionOptions.eNoCorrection)
+            .Set(LDP.Params.RedLaserPowerCorrectionOption, (int)ScanConfig.eLaserCorrectionOptions.eNoCorrection)
+            .Set(Instr.Identification.ScannerMake, "Make").Set(Instr.Identification.ScannerModel, "Model")
+            .Set(Laser.GeneralLaser.FlashValues.ExternalPowerToleranceWarning, 0.15).Set(Laser.GeneralLaser.FlashValues.ExternalPowerToleranceLimit, 0.3);
+        foreach (Type laser in new[] { typeof(Laser.RedLaser.FlashValues), typeof(Laser.GreenLaser.FlashValues) })
+            foreach (string name in new[] { "CalibratedPower", "PowerADCFullScaleCounts", "ExternalPowerADCFullScale", "ExternalPowerADCOffset" })
+                cfg.Set(Enum.Parse(laser, name), 1.0);
+
+        DAQClass daq = (DAQClass)SubSystemFactory.Instance(SS.SSDAQ);
+        daq.Configure(cfg);
+        daq.Init();
+        daq.DAQScanParams.NumPixelsPerLine = Pixels;
+        daq.DAQScanParams.NumScanLines = Lines;
+        daq.SetScanParams();
+
+        LineDataProcessorClass ldp = (LineDataProcessorClass)SubSystemFactory.Instance(SS.SSLineDataProcessor);
+        ldp.Configure(cfg);
+        ldp.Init();
+        LDScanParamsClass sp = ldp.ScanParams;
+        sp.CurTargetPowerRed = sp.CurTargetPowerGreen = 0;   // the lasers are off
+        sp.NumDataLines = Lines;
+        sp.NumPixelsY = Pixels;
+        sp.NumScanPasses = sp.PixelBinning = sp.LineBinning = 1;
+        sp.ChannelsToScan = ScanConfig.DyeChannelType.RedGreen;
+        sp.TiffDynamicRange = ScanConfig.TiffDynamicRangeType.Tiff16bits;
+        sp.ScanResolution = 5;
+        sp.ImagePixelSizeX = sp.ImagePixelSizeY = 5e-6;
+        sp.TopLeft = new PointClass(0, 0);
+        ldp.m_NumImageLines = Lines;
+        ldp.m_NumImagePixels = Pixels;
+        ldp.RedScanFilePath = Path.Combine(dir, "Red.tif");
+        ldp.GreenScanFilePath = Path.Combine(dir, "Green.tif");
+
+        ldp.BeginScan();
+        daq.BeginScan();
+        while (ldp.ExpectMoreScanLines() == 1)
+            if (ldp.ScanLinesAvailable())
+                ldp.GetNextLines();
+        daq.EndScan();
+        ldp.EndScan();
+        Assert.Equal(Lines, ldp.LinesProcessed);
+        return ldp;
+    }
+
+    private static uint[] Row(ScanDocument doc, uint page, uint row)
+    {
+        uint[] line = null;
+        doc.GetScanline(page, row, ref line);
+        return line;
+    }
+
+    [Fact]
+    public void LineDataProcessorWritesRawImagesFromLineAtoms()
+    {
+        string dir = Directory.CreateDirectory(Path.Combine(m_Fixture.OutputDir, "raw")).FullName;
+        LineDataProcessorClass ldp = ScanRawImages(dir);
+
+        ScanDocument red = new ScanDocument(ldp.RedScanFilePath), green = new ScanDocument(ldp.GreenScanFilePath);
+        Assert.Equal((uint)Pixels, red.ImageHeader.ImageWidth);
+        Assert.Equal((uint)Lines, red.ImageHeader.ImageLength);
+        // odd lines come back reversed, so the spots are checked on even lines
+        Assert.True(Row(red, 0, 10)[10] > 10 * Row(red, 0, 0)[0]);
+        Assert.True(Row(green, 0, 4)[3] > 10 * Row(green, 0, 0)[12]);
+        Assert.Equal(Row(red, 0, 0)[0], Row(red, 0, 4)[3]);
+        red.Close();
+        green.Close();
+    }
+
+    [Fact]
+    public void CollatorProducesTheOutputImageFromTheRawImages()
+    {
+        string dir = Directory.CreateDirectory(Path.Combine(m_Fixture.OutputDir, "collate")).FullName;
+        LineDataProcessorClass ldp = ScanRawImages(Directory.CreateDirectory(Path.Combine(dir, "raw")).FullName);
+
+        ScanCollatorClass collator = (ScanCollatorClass)SubSystemFactory.Instance(SS.SSScanCollator);
+        collator.Configure(new MemoryConfig()
+            .Set(Instr.Identification.ScannerMake, "Make").Set(Instr.Identification.ScannerModel, "Model")
+            .Set(Instr.Identification.SerialNumber, "SN1").Set(Collator.ScanCollationConfig.CollationCacheSize, 4)
+            .Set(Collator.ScanCollationConfig.MaxAFHoldPercent, 5.0).Set(LDP.Params.StoreDataToDisk, false)
+            .Set(LDP.Params.ReadDataFromDisk, false)
+            .Set(Laser.RedLaser.FlashValues.CalibratedPower, 0.01).Set(Laser.GreenLaser.FlashValues.CalibratedPower, 0.02));
+        collator.Init();
+        SCollatorParamsClass cp = collator.SCollatorParams;
+        cp.RedChannelFileName = ldp.RedScanFilePath;
+        cp.GreenChannelFileName = ldp.GreenScanFilePath;
+        cp.CollatedFileName = Path.Combine(dir, "Collated.tif");
+        cp.ChannelsToScan = ScanConfig.DyeChannelType.RedGreen;
+        cp.Transform = ScanConfig.TransformType.TFNone;
+        cp.NumScanLines = cp.NumDataLines = Lines;
+        cp.NumPixelsPerLine = Pixels;
+        cp.NumScanPasses = 1;
+        cp.ImagePixelSizeX = cp.ImagePixelSizeY = 5e-6;
+        cp.TopLeft = new PointClass(0, 0);
+        cp.ResType = ScanConfig.ScanResPassType.Res5umSingle;
+        cp.CompressTiff = cp.SplitImage = ScanConfig.BoolExtType.False;
+        collator.PerformCollation();
+
+        Assert.False(File.Exists(ldp.RedScanFilePath));   // the raw images are removed once collated
+        ScanDocument output = new ScanDocument(cp.CollatedFileName);
+        Assert.Equal((uint)Pixels, output.ImageHeader.ImageWidth);
+        Assert.Equal((uint)Lines, output.ImageHeader.ImageLength);
+        Assert.Equal(0.01, output.ImageHeader.CalibratedLaserValues[0]);
+        Assert.True(Row(output, 0, 10)[10] > 10 * Row(output, 0, 0)[0]);   // red page
+        Assert.True(Row(output, 1, 4)[3] > 10 * Row(output, 1, 0)[12]);     // green page
+        output.Close();
     }
 }

@@ -2457,6 +2457,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.LineNotAvailable, "Didn't find the line available '{0}' -- retrying."));
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.TooManyScanLines, "Warning: Recevied too many Scanlines only expecting '{0}'."));
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.LaserPowerAdjusted, "{0} Laser is misaligned: {1}", LogMsg.LogRendering.UserView));
+            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.ExternalPowerAtBeginScan, "{0} laser power at begin of scan: {1}."));
 
             const LogMsg.LogLevel LDP_ERROR = LogMsg.LogLevel.Error;
             LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.DSPErrorReceivedWhileScanning, "LineDataProcessor received DSP error: {0}"));
@@ -2472,6 +2473,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.InvalidScanLineHeaderIncorrectLineNumber, "Get scan line '{0}' failed: Expected line number '{0}' did not match header value '{1}'."));
             LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.LaserPowerCorrectionError, "Laser power correction option '{0}' failed: No of lines used for correction {1}. Details:{2}"));
             LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.UnknownError, "Unknown Error in DataCollection. ErrorDetails:{0}"));
+            LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.LasersMisaligned, "Begin scan failed: {0} laser external power is below the target power by more than the tolerance limit (laser misaligned)."));
             LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.LaserExternalPowerError, "Laser power error detected before starting scan.", LogMsg.LogRendering.StatusBar));
         }
 
