@@ -273,15 +273,18 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader
 		};
 
 		/// <summary>
-		/// The loader's own door word (PCStageDoorSensors): bit 31 is set while the door is closed.
+		/// The loader's own door word (PCStageDoorSensors): bit 30 is set while the door is closed
+		/// (as in the Door's own sensor word).
 		/// </summary>
 		public enum StageDoorSensors
 		{
 			StageDoorSensorsBase = 0x3021380,
+				[Lexicon(Packing = Packing.Null, Bits = "31")]
+				SensorRegister,
 				[Lexicon(Status = true,
-					  Packing = LexiconAttribute.PackingType.Bit, Bits = "31")]
+					  Packing = LexiconAttribute.PackingType.Bit, Bits = "30", StartingBit = 30)]
 				DoorClosedSensor,
-				[Lexicon(Packing = Packing.Null, Bits = "30:0")]
+				[Lexicon(Packing = Packing.Null, Bits = "29:0")]
 				DoorSensorNull
 		};
 

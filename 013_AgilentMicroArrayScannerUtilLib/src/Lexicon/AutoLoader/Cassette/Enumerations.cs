@@ -735,14 +735,17 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette
 	#endregion
 
 	/// <summary>
-	/// The Cassette IO word (PC.PCCassetteIO): bit 31 is set while the door is closed.
+	/// The Cassette IO word (PC.PCCassetteIO): bit 30 is set while the door is closed (as in the
+	/// Door's own sensor word).
 	/// </summary>
 	public enum CassetteIO : int
 	{
 		CassetteIOBase = 0x03011E80,
-		[Lexicon(Status=true,Packing=LexiconAttribute.PackingType.Bit,Bits="31")]
-		DoorClosedSensor = CassetteIOBase+1,
-		[Lexicon(Packing=LexiconAttribute.PackingType.Null,Bits="30:0")]
-		CassetteIONull = CassetteIOBase+2,
+		[Lexicon(Packing=LexiconAttribute.PackingType.Null,Bits="31")]
+		SensorRegister = CassetteIOBase+1,
+		[Lexicon(Status=true,Packing=LexiconAttribute.PackingType.Bit,Bits="30",StartingBit=30)]
+		DoorClosedSensor = CassetteIOBase+2,
+		[Lexicon(Packing=LexiconAttribute.PackingType.Null,Bits="29:0")]
+		CassetteIONull = CassetteIOBase+3,
 	}
 }
