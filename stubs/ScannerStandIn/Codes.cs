@@ -74,11 +74,12 @@ namespace ScannerStandIn
         public const uint DoorClosedBit = 1u << 30;
 
         /// <summary>
-        /// Not in the lexicon yet: the loader's and the cassette's own door-closed words (host
-        /// names Lxc.SnStage.StageDoorSensors and Lexicon.Comm.Sensors.Sensors, bit 30), reported
+        /// The loader's and the cassette's own door-closed words (bit 30, as the Door's), reported
         /// closed always, as the host moves those axes with the door open.
         /// </summary>
-        public static readonly int[] LoaderCassetteDoorWords = { 0x03021286, 0x03011F87 };
+        public static readonly int[] LoaderCassetteDoorWords = {
+            (int)Lex.AutoLoader.Loader.StageDoorSensors.DoorClosedSensor,
+            (int)Cas.CassetteIO.DoorClosedSensor };
 
         // slot sensors: bits 23..0 = slots 1..24, bits 31..24 = the 0xAA validity pattern
         public const int SlotSensors = (int)Cas.CassetteSensors.SlotSensors;
