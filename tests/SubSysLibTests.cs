@@ -131,6 +131,15 @@ public class SubSysLibTests : IClassFixture<SubSysFixture>
         long atoms = HWStatus.Instance.NumAtomsReceived;
         System.Threading.Thread.Sleep(500);
         Assert.True(HWStatus.Instance.NumAtomsReceived > atoms + 1);
+
+        // the loader's and the cassette's own door words read closed (they move with the door open)
+        foreach (int word in new[] { (int)Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Loader.StageDoorSensors.DoorClosedSensor,
+            (int)Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette.CassetteIO.DoorClosedSensor })
+        {
+            Status status = new Status();
+            Assert.True(HWStatus.Instance.GetStatus(status));
+            Assert.True(Status.GetBit(status.GetUInt32Value(word), ScannerLexicon.Instance[word].Attr.HighBitPos));
+        }
     }
 
     [Fact]
