@@ -9,6 +9,7 @@ using Agilent.MicroArrayScanner.LogLib;
 
 
 using WfGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.General;
+using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
     /// <summary>
@@ -75,7 +76,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 double PMTCalValue = 1.0;
                 // Red is calibrated unless the protocol is green only; a red failure returns
                 // before green.
-                if (Slot.ScanProtocol.DyeChannel != E_ParameterNames.DYECHAN_GREEN) // if red dye or both dyes 
+                if (Slot.ScanProtocol.DyeChannel != ScanConfig.DyeChannelType.Green) // if red dye or both dyes 
                 {
                     if (Slot.IsSecondScan)
                     {/* If its the second scan then use the adjusted PMT Value */
@@ -95,7 +96,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 PMTCalValue = 1.0;
                 // Green is calibrated unless the protocol is red only; its result is left in
                 // WfResult.
-                if (Slot.ScanProtocol.DyeChannel != E_ParameterNames.DYECHAN_RED) // if green dye or both dyes 
+                if (Slot.ScanProtocol.DyeChannel != ScanConfig.DyeChannelType.Red) // if green dye or both dyes 
                 {
                     if (Slot.IsSecondScan)
                     {/* If its the second scan then use the adjusted PMT Value */

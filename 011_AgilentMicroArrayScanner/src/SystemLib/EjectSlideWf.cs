@@ -55,7 +55,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		/// </summary>
 		protected override void WfRun()
 		{
-			uint timeoutEjectSlide = (AlwaysZeroTimeouts ? 0 : 10 * 1000);
+			uint timeoutEjectSlide = (uint)(AlwaysZeroTimeouts ? 0 : 10 * 1000);
             List<Lex.SS> lockList = new List<Lex.SS>();
 
 			#region Try to start workflow

@@ -6,10 +6,14 @@ using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.CommLib;
-using Agilent.MicroArrayScanner.CommLib.AtomControllers;
-using Agilent.MicroArrayScanner.UtilLib.LogMsg;
+using static Agilent.MicroArrayScanner.UtilLib.LogMsg;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Status;
+using InstrInfo = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Info;
+using InstrErrs = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Errs;
+using InstrIdent = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Identification;
+using ActGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.General;
+using COLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.CheckOutParams;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -44,126 +48,126 @@ namespace Agilent.MicroArrayScanner.SystemLib
         private void ConfigureCheckOutParams(Config cfg)
         {
             #region COP1 CODepthScanParams
-            COP.CODepthScanParams.SlotNum = cfg.GetInt((int)ConfigKeys.CODepth_SlotNum);
-            COP.CODepthScanParams.EdgeX = cfg.GetInt((int)ConfigKeys.CODepth_EdgeX);
-            COP.CODepthScanParams.EdgeY = cfg.GetInt((int)ConfigKeys.CODepth_EdgeY);
-            COP.CODepthScanParams.WidthSpec = cfg.GetDouble((int)ConfigKeys.CODepth_WidthSpecKey);
-            COP.CODepthScanParams.ThicknessSpec = cfg.GetDouble((int)ConfigKeys.CODepth_ThicknessSpecKey);
-            COP.CODepthScanParams.CutOffPercentage = cfg.GetDouble((int)ConfigKeys.CODepth_CutOffPercentageKey);
-            COP.CODepthScanParams.FocusOffsetSpec = cfg.GetDouble((int)ConfigKeys.CODepth_FocusOffsetSpecKey);
-            COP.CODepthScanParams.Protocol = cfg.GetString((int)ConfigKeys.CODepth_ProtocolNameKey);
+            COP.CODepthScanParams.SlotNum = cfg.GetInt((int)COLex.CODepthScanParams.SlotNum);
+            COP.CODepthScanParams.EdgeX = cfg.GetInt((int)COLex.CODepthScanParams.EdgeX);
+            COP.CODepthScanParams.EdgeY = cfg.GetInt((int)COLex.CODepthScanParams.EdgeY);
+            COP.CODepthScanParams.WidthSpec = cfg.GetDouble((int)COLex.CODepthScanParams.WidthSpec);
+            COP.CODepthScanParams.ThicknessSpec = cfg.GetDouble((int)COLex.CODepthScanParams.ThicknessSpec);
+            COP.CODepthScanParams.CutOffPercentage = cfg.GetDouble((int)COLex.CODepthScanParams.CutOffPercentage);
+            COP.CODepthScanParams.FocusOffsetSpec = cfg.GetDouble((int)COLex.CODepthScanParams.FocusOffsetSpec);
+            COP.CODepthScanParams.Protocol = cfg.GetString((int)COLex.CODepthScanParams.Protocol);
             COP.CODepthScanParams.RedLaser = new LaserPowerClass();
-            COP.CODepthScanParams.RedLaser.Default = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedDefaultPowerStrengthInUWKey);
-            COP.CODepthScanParams.RedLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedLowerPowerLimitInUWKey);
-            COP.CODepthScanParams.RedLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedUpperPowerLimitInUWKey);
+            COP.CODepthScanParams.RedLaser.Default = cfg.GetDouble((int)COLex.COGeneralParams.rLaserDefault);
+            COP.CODepthScanParams.RedLaser.LowLimit = cfg.GetDouble((int)COLex.COGeneralParams.rLaserLowLimit);
+            COP.CODepthScanParams.RedLaser.HighLimit = cfg.GetDouble((int)COLex.COGeneralParams.rLaserHighLimit);
             COP.CODepthScanParams.GreenLaser = new LaserPowerClass();
-            COP.CODepthScanParams.GreenLaser.Default = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenDefaultPowerStrengthInUWKey);
-            COP.CODepthScanParams.GreenLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenLowerPowerLimitInUWKey);
-            COP.CODepthScanParams.GreenLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenUpperPowerLimitInUWKey);
+            COP.CODepthScanParams.GreenLaser.Default = cfg.GetDouble((int)COLex.COGeneralParams.gLaserDefault);
+            COP.CODepthScanParams.GreenLaser.LowLimit = cfg.GetDouble((int)COLex.COGeneralParams.gLaserLowLimit);
+            COP.CODepthScanParams.GreenLaser.HighLimit = cfg.GetDouble((int)COLex.COGeneralParams.gLaserHighLimit);
             #endregion
 
             #region COP2 CODatumParams            
-            COP.CODatumParams.SlotNum = cfg.GetInt((int)ConfigKeys.CODatumSlotNum);
-            COP.CODatumParams.hStartRow = cfg.GetInt((int)ConfigKeys.CODatumHStartRow);
-            COP.CODatumParams.vStartRow = cfg.GetInt((int)ConfigKeys.CODatumVStartRow);
-            COP.CODatumParams.hEndRow = cfg.GetInt((int)ConfigKeys.CODatumHEndRow);
-            COP.CODatumParams.vEndRow = cfg.GetInt((int)ConfigKeys.CODatumVEndRow);
-            COP.CODatumParams.hStartCol = cfg.GetInt((int)ConfigKeys.CODatumHStartCol);
-            COP.CODatumParams.vStartCol = cfg.GetInt((int)ConfigKeys.CODatumVStartCol);
-            COP.CODatumParams.hEndCol = cfg.GetInt((int)ConfigKeys.CODatumHEndCol);
-            COP.CODatumParams.vEndCol = cfg.GetInt((int)ConfigKeys.CODatumVEndCol);
-            COP.CODatumParams.DatumTemplateSize = cfg.GetDouble((int)ConfigKeys.CODatumTemplateSize);
-            COP.CODatumParams.DesiredDatumX = cfg.GetDouble((int)ConfigKeys.CODatumDesiredDatumX);
-            COP.CODatumParams.DesiredDatumY = cfg.GetDouble((int)ConfigKeys.CODatumDesiredDatumY);
-            COP.CODatumParams.DatumFeatureX = cfg.GetDouble((int)ConfigKeys.CODatumFeatureX);
-            COP.CODatumParams.DatumFeatureY = cfg.GetDouble((int)ConfigKeys.CODatumFeatureY);
-            COP.CODatumParams.GapX = cfg.GetDouble((int)ConfigKeys.CODatumHGap);
-            COP.CODatumParams.GapY = cfg.GetDouble((int)ConfigKeys.CODatumVGap);
-            COP.CODatumParams.DatumXOffsetSpec = cfg.GetDouble((int)ConfigKeys.CODatumXOffsetSpec);
-            COP.CODatumParams.DatumYOffsetSpec = cfg.GetDouble((int)ConfigKeys.CODatumYOffsetSpec);
-            COP.CODatumParams.RotationSpec = cfg.GetDouble((int)ConfigKeys.CODatumRotSpecKey);
-            COP.CODatumParams.SkewSpec = cfg.GetDouble((int)ConfigKeys.CODatumSkewSpec);
-            COP.CODatumParams.EvenOddShiftSpec = cfg.GetDouble((int)ConfigKeys.CODatumEvenOddShiftSpec);
-            COP.CODatumParams.LaserOffsetSpec = cfg.GetDouble((int)ConfigKeys.CODatumLaserOffsetSpec);
-            COP.CODatumParams.DesiredLaserOffsetX = cfg.GetDouble((int)ConfigKeys.CODatumLaserOffsetX);
-            COP.CODatumParams.DesiredLaserOffsetY = cfg.GetDouble((int)ConfigKeys.CODatumLaserOffsetY);
-            COP.CODatumParams.LeftProtocol = cfg.GetString((int)ConfigKeys.CODatum_LeftProtocolNameKey);
-            COP.CODatumParams.RightProtocol = cfg.GetString((int)ConfigKeys.CODatum_RightProtocolNameKey);
+            COP.CODatumParams.SlotNum = cfg.GetInt((int)COLex.CODatumParams.SlotNum);
+            COP.CODatumParams.hStartRow = cfg.GetInt((int)COLex.CODatumParams.hStartRow);
+            COP.CODatumParams.vStartRow = cfg.GetInt((int)COLex.CODatumParams.vStartRow);
+            COP.CODatumParams.hEndRow = cfg.GetInt((int)COLex.CODatumParams.hEndRow);
+            COP.CODatumParams.vEndRow = cfg.GetInt((int)COLex.CODatumParams.vEndRow);
+            COP.CODatumParams.hStartCol = cfg.GetInt((int)COLex.CODatumParams.hStartCol);
+            COP.CODatumParams.vStartCol = cfg.GetInt((int)COLex.CODatumParams.vStartCol);
+            COP.CODatumParams.hEndCol = cfg.GetInt((int)COLex.CODatumParams.hEndCol);
+            COP.CODatumParams.vEndCol = cfg.GetInt((int)COLex.CODatumParams.vEndCol);
+            COP.CODatumParams.DatumTemplateSize = cfg.GetDouble((int)COLex.CODatumParams.DatumTemplateSize);
+            COP.CODatumParams.DesiredDatumX = cfg.GetDouble((int)COLex.CODatumParams.DesiredDatumX);
+            COP.CODatumParams.DesiredDatumY = cfg.GetDouble((int)COLex.CODatumParams.DesiredDatumY);
+            COP.CODatumParams.DatumFeatureX = cfg.GetDouble((int)COLex.CODatumParams.DatumFeatureX);
+            COP.CODatumParams.DatumFeatureY = cfg.GetDouble((int)COLex.CODatumParams.DatumFeatureY);
+            COP.CODatumParams.GapX = cfg.GetDouble((int)COLex.CODatumParams.GapX);
+            COP.CODatumParams.GapY = cfg.GetDouble((int)COLex.CODatumParams.GapY);
+            COP.CODatumParams.DatumXOffsetSpec = cfg.GetDouble((int)COLex.CODatumParams.DatumXOffsetSpec);
+            COP.CODatumParams.DatumYOffsetSpec = cfg.GetDouble((int)COLex.CODatumParams.DatumYOffsetSpec);
+            COP.CODatumParams.RotationSpec = cfg.GetDouble((int)COLex.CODatumParams.RotationSpec);
+            COP.CODatumParams.SkewSpec = cfg.GetDouble((int)COLex.CODatumParams.SkewSpec);
+            COP.CODatumParams.EvenOddShiftSpec = cfg.GetDouble((int)COLex.CODatumParams.EvenOddShiftSpec);
+            COP.CODatumParams.LaserOffsetSpec = cfg.GetDouble((int)COLex.CODatumParams.LaserOffsetSpec);
+            COP.CODatumParams.DesiredLaserOffsetX = cfg.GetDouble((int)COLex.CODatumParams.DesiredLaserOffsetX);
+            COP.CODatumParams.DesiredLaserOffsetY = cfg.GetDouble((int)COLex.CODatumParams.DesiredLaserOffsetY);
+            COP.CODatumParams.LeftProtocol = cfg.GetString((int)COLex.CODatumParams.LeftProtocol);
+            COP.CODatumParams.RightProtocol = cfg.GetString((int)COLex.CODatumParams.RightProtocol);
             COP.CODatumParams.RedLaser = new LaserPowerClass();
             COP.CODatumParams.GreenLaser = new LaserPowerClass();
-            COP.CODatumParams.RedLaser.Default = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedDefaultPowerStrengthInUWKey);
-            COP.CODatumParams.RedLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedLowerPowerLimitInUWKey);
-            COP.CODatumParams.RedLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedUpperPowerLimitInUWKey);
-            COP.CODatumParams.GreenLaser.Default = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenDefaultPowerStrengthInUWKey);
-            COP.CODatumParams.GreenLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenLowerPowerLimitInUWKey);
-            COP.CODatumParams.GreenLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenUpperPowerLimitInUWKey);
+            COP.CODatumParams.RedLaser.Default = cfg.GetDouble((int)COLex.COGeneralParams.rLaserDefault);
+            COP.CODatumParams.RedLaser.LowLimit = cfg.GetDouble((int)COLex.COGeneralParams.rLaserLowLimit);
+            COP.CODatumParams.RedLaser.HighLimit = cfg.GetDouble((int)COLex.COGeneralParams.rLaserHighLimit);
+            COP.CODatumParams.GreenLaser.Default = cfg.GetDouble((int)COLex.COGeneralParams.gLaserDefault);
+            COP.CODatumParams.GreenLaser.LowLimit = cfg.GetDouble((int)COLex.COGeneralParams.gLaserLowLimit);
+            COP.CODatumParams.GreenLaser.HighLimit = cfg.GetDouble((int)COLex.COGeneralParams.gLaserHighLimit);
             #endregion
 
             #region COP3
-            COP.COUniformityParams.SlotNum = cfg.GetInt((int)ConfigKeys.COUniformity_SlotNum);
-            COP.COUniformityParams.SizeX = cfg.GetDouble((int)ConfigKeys.COUniformity_SizeX);
-            COP.COUniformityParams.SizeY = cfg.GetDouble((int)ConfigKeys.COUniformity_SizeY);
-            COP.COUniformityParams.EdgeX = cfg.GetDouble((int)ConfigKeys.COUniformity_EdgeX);
-            COP.COUniformityParams.EdgeY = cfg.GetDouble((int)ConfigKeys.COUniformity_EdgeY);
-            COP.COUniformityParams.OutlierPercentage = cfg.GetDouble((int)ConfigKeys.COUniformity_OutlierPercnt);
-            COP.COUniformityParams.GlobalSpec = cfg.GetDouble((int)ConfigKeys.COUniformity_GlobalP2PSpec);
-            COP.COUniformityParams.LocalSpec = cfg.GetDouble((int)ConfigKeys.COUniformity_LocalP2PSpec);
-            COP.COUniformityParams.Protocol = cfg.GetString((int)ConfigKeys.COUniformity_ProtocolKey);
+            COP.COUniformityParams.SlotNum = cfg.GetInt((int)COLex.COUniformityParams.SlotNum);
+            COP.COUniformityParams.SizeX = cfg.GetDouble((int)COLex.COUniformityParams.SizeX);
+            COP.COUniformityParams.SizeY = cfg.GetDouble((int)COLex.COUniformityParams.SizeY);
+            COP.COUniformityParams.EdgeX = cfg.GetDouble((int)COLex.COUniformityParams.EdgeX);
+            COP.COUniformityParams.EdgeY = cfg.GetDouble((int)COLex.COUniformityParams.EdgeY);
+            COP.COUniformityParams.OutlierPercentage = cfg.GetDouble((int)COLex.COUniformityParams.OutlierPercentage);
+            COP.COUniformityParams.GlobalSpec = cfg.GetDouble((int)COLex.COUniformityParams.GlobalSpec);
+            COP.COUniformityParams.LocalSpec = cfg.GetDouble((int)COLex.COUniformityParams.LocalSpec);
+            COP.COUniformityParams.Protocol = cfg.GetString((int)COLex.COUniformityParams.Protocol);
             COP.COUniformityParams.RedLaser = new LaserPowerClass();
             COP.COUniformityParams.GreenLaser = new LaserPowerClass();
-            COP.COUniformityParams.RedLaser.Default = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedDefaultPowerStrengthInUWKey);
-            COP.COUniformityParams.RedLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedLowerPowerLimitInUWKey);
-            COP.COUniformityParams.RedLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedUpperPowerLimitInUWKey);
-            COP.COUniformityParams.GreenLaser.Default = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenDefaultPowerStrengthInUWKey);
-            COP.COUniformityParams.GreenLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenLowerPowerLimitInUWKey);
-            COP.COUniformityParams.GreenLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenUpperPowerLimitInUWKey);
+            COP.COUniformityParams.RedLaser.Default = cfg.GetDouble((int)COLex.COGeneralParams.rLaserDefault);
+            COP.COUniformityParams.RedLaser.LowLimit = cfg.GetDouble((int)COLex.COGeneralParams.rLaserLowLimit);
+            COP.COUniformityParams.RedLaser.HighLimit = cfg.GetDouble((int)COLex.COGeneralParams.rLaserHighLimit);
+            COP.COUniformityParams.GreenLaser.Default = cfg.GetDouble((int)COLex.COGeneralParams.gLaserDefault);
+            COP.COUniformityParams.GreenLaser.LowLimit = cfg.GetDouble((int)COLex.COGeneralParams.gLaserLowLimit);
+            COP.COUniformityParams.GreenLaser.HighLimit = cfg.GetDouble((int)COLex.COGeneralParams.gLaserHighLimit);
             #endregion
 
             #region COP4
-            COP.COLinearityJitterParams.Protocol = cfg.GetString((int)ConfigKeys.COLinearityJitter_ProtocolKey);
-            COP.COLinearityJitterParams.SlotNum = cfg.GetInt((int)ConfigKeys.COLinearityJitter_SlotNum);
-            COP.COLinearityJitterParams.vlSizeX = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_vlSizeX);
-            COP.COLinearityJitterParams.vlSizeY = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_vlSizeY);
-            COP.COLinearityJitterParams.vlStartX = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_vlStartX);
-            COP.COLinearityJitterParams.vlStartY = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_vlStartY);
-            COP.COLinearityJitterParams.hlSizeX = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_hlSizeX);
-            COP.COLinearityJitterParams.hlSizeY = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_hlSizeY);
-            COP.COLinearityJitterParams.hlStartX = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_hlStartX);
-            COP.COLinearityJitterParams.hlStartY = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_hlStartY);
-            COP.COLinearityJitterParams.LinearitySpec = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_LinearitySpec);
-            COP.COLinearityJitterParams.HLSlopeRemovedSpec = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_HLSlopeRemovedSpec);
-            COP.COLinearityJitterParams.JitterSpec = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_JitterSpec);
-            COP.COLinearityJitterParams.BarSize = cfg.GetDouble((int)ConfigKeys.COLinearityJitter_BarSize);
+            COP.COLinearityJitterParams.Protocol = cfg.GetString((int)COLex.COLinearityJitterParams.Protocol);
+            COP.COLinearityJitterParams.SlotNum = cfg.GetInt((int)COLex.COLinearityJitterParams.SlotNum);
+            COP.COLinearityJitterParams.vlSizeX = cfg.GetDouble((int)COLex.COLinearityJitterParams.vlSizeX);
+            COP.COLinearityJitterParams.vlSizeY = cfg.GetDouble((int)COLex.COLinearityJitterParams.vlSizeY);
+            COP.COLinearityJitterParams.vlStartX = cfg.GetDouble((int)COLex.COLinearityJitterParams.vlStartX);
+            COP.COLinearityJitterParams.vlStartY = cfg.GetDouble((int)COLex.COLinearityJitterParams.vlStartY);
+            COP.COLinearityJitterParams.hlSizeX = cfg.GetDouble((int)COLex.COLinearityJitterParams.hlSizeX);
+            COP.COLinearityJitterParams.hlSizeY = cfg.GetDouble((int)COLex.COLinearityJitterParams.hlSizeY);
+            COP.COLinearityJitterParams.hlStartX = cfg.GetDouble((int)COLex.COLinearityJitterParams.hlStartX);
+            COP.COLinearityJitterParams.hlStartY = cfg.GetDouble((int)COLex.COLinearityJitterParams.hlStartY);
+            COP.COLinearityJitterParams.LinearitySpec = cfg.GetDouble((int)COLex.COLinearityJitterParams.LinearitySpec);
+            COP.COLinearityJitterParams.HLSlopeRemovedSpec = cfg.GetDouble((int)COLex.COLinearityJitterParams.HLSlopeRemovedSpec);
+            COP.COLinearityJitterParams.JitterSpec = cfg.GetDouble((int)COLex.COLinearityJitterParams.JitterSpec);
+            COP.COLinearityJitterParams.BarSize = cfg.GetDouble((int)COLex.COLinearityJitterParams.BarSize);
             COP.COLinearityJitterParams.RedLaser = new LaserPowerClass();
             COP.COLinearityJitterParams.GreenLaser = new LaserPowerClass();
-            COP.COLinearityJitterParams.RedLaser.Default = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedDefaultPowerStrengthInUWKey);
-            COP.COLinearityJitterParams.RedLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedLowerPowerLimitInUWKey);
-            COP.COLinearityJitterParams.RedLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerRedUpperPowerLimitInUWKey);
-            COP.COLinearityJitterParams.GreenLaser.Default = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenDefaultPowerStrengthInUWKey);
-            COP.COLinearityJitterParams.GreenLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenLowerPowerLimitInUWKey);
-            COP.COLinearityJitterParams.GreenLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CircularLaserPowerGreenUpperPowerLimitInUWKey);
+            COP.COLinearityJitterParams.RedLaser.Default = cfg.GetDouble((int)COLex.COGeneralParams.rLaserDefault);
+            COP.COLinearityJitterParams.RedLaser.LowLimit = cfg.GetDouble((int)COLex.COGeneralParams.rLaserLowLimit);
+            COP.COLinearityJitterParams.RedLaser.HighLimit = cfg.GetDouble((int)COLex.COGeneralParams.rLaserHighLimit);
+            COP.COLinearityJitterParams.GreenLaser.Default = cfg.GetDouble((int)COLex.COGeneralParams.gLaserDefault);
+            COP.COLinearityJitterParams.GreenLaser.LowLimit = cfg.GetDouble((int)COLex.COGeneralParams.gLaserLowLimit);
+            COP.COLinearityJitterParams.GreenLaser.HighLimit = cfg.GetDouble((int)COLex.COGeneralParams.gLaserHighLimit);
             #endregion
 
             #region COP5
             // The detection-limit test uses its own red and green power keys instead of the shared
             // circular-laser keys.
-            COP.CODetLimParams.Protocol = cfg.GetString((int)ConfigKeys.CODetLim_ProtocolKey);
-            COP.CODetLimParams.SlotNum = cfg.GetInt((int)ConfigKeys.CODetLim_SlotNum);
-            COP.CODetLimParams.SizeX = cfg.GetDouble((int)ConfigKeys.CODetLim_SizeX);
-            COP.CODetLimParams.SizeY = cfg.GetDouble((int)ConfigKeys.CODetLim_SizeY);
-            COP.CODetLimParams.EdgeX = cfg.GetDouble((int)ConfigKeys.CODetLim_EdgeX);
-            COP.CODetLimParams.EdgeY = cfg.GetDouble((int)ConfigKeys.CODetLim_EdgeY);
-            COP.CODetLimParams.NSquaresY = cfg.GetInt((int)ConfigKeys.CODetLim_SquareNumY);
-            COP.CODetLimParams.NSquaresX = cfg.GetInt((int)ConfigKeys.CODetLim_SquareNumX);
-            COP.CODetLimParams.DetLimSpec = cfg.GetDouble((int)ConfigKeys.CODetLim_DetLimSpec);
+            COP.CODetLimParams.Protocol = cfg.GetString((int)COLex.CODetLimParams.Protocol);
+            COP.CODetLimParams.SlotNum = cfg.GetInt((int)COLex.CODetLimParams.SlotNum);
+            COP.CODetLimParams.SizeX = cfg.GetDouble((int)COLex.CODetLimParams.SizeX);
+            COP.CODetLimParams.SizeY = cfg.GetDouble((int)COLex.CODetLimParams.SizeY);
+            COP.CODetLimParams.EdgeX = cfg.GetDouble((int)COLex.CODetLimParams.EdgeX);
+            COP.CODetLimParams.EdgeY = cfg.GetDouble((int)COLex.CODetLimParams.EdgeY);
+            COP.CODetLimParams.NSquaresY = cfg.GetInt((int)COLex.CODetLimParams.NSquaresY);
+            COP.CODetLimParams.NSquaresX = cfg.GetInt((int)COLex.CODetLimParams.NSquaresX);
+            COP.CODetLimParams.DetLimSpec = cfg.GetDouble((int)COLex.CODetLimParams.DetLimSpec);
             COP.CODetLimParams.RedLaser = new LaserPowerClass();
             COP.CODetLimParams.GreenLaser = new LaserPowerClass();
-            COP.CODetLimParams.RedLaser.Default = cfg.GetDouble((int)ConfigKeys.CODetLim_StdPowerStrengthRed);
-            COP.CODetLimParams.RedLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CODetLim_MinPowerStrengthRed);
-            COP.CODetLimParams.RedLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CODetLim_MaxPowerStrengthRed);
-            COP.CODetLimParams.GreenLaser.Default = cfg.GetDouble((int)ConfigKeys.CODetLim_StdPowerStrengthGreen);
-            COP.CODetLimParams.GreenLaser.LowLimit = cfg.GetDouble((int)ConfigKeys.CODetLim_MinPowerStrengthGreen);
-            COP.CODetLimParams.GreenLaser.HighLimit = cfg.GetDouble((int)ConfigKeys.CODetLim_MaxPowerStrengthGreen);
+            COP.CODetLimParams.RedLaser.Default = cfg.GetDouble((int)COLex.CODetLimParams.rLaserDefault);
+            COP.CODetLimParams.RedLaser.LowLimit = cfg.GetDouble((int)COLex.CODetLimParams.rLaserLowLimit);
+            COP.CODetLimParams.RedLaser.HighLimit = cfg.GetDouble((int)COLex.CODetLimParams.rLaserHighLimit);
+            COP.CODetLimParams.GreenLaser.Default = cfg.GetDouble((int)COLex.CODetLimParams.gLaserDefault);
+            COP.CODetLimParams.GreenLaser.LowLimit = cfg.GetDouble((int)COLex.CODetLimParams.gLaserLowLimit);
+            COP.CODetLimParams.GreenLaser.HighLimit = cfg.GetDouble((int)COLex.CODetLimParams.gLaserHighLimit);
             #endregion
         }
         #endregion
@@ -241,10 +245,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// </summary>
         public void Configure(Config cfg)
         {
-            SerialNumber = cfg.GetString((int)ConfigKeys.ScannerSerialNumberKey);
-            Make = cfg.GetString((int)ConfigKeys.ScannerMakeKey);
-            Model = cfg.GetString((int)ConfigKeys.ScannerModelKey);
-            ScanSlotOverheadTime = cfg.GetInt((int)ConfigKeys.ScanSlotOverheadTime);
+            SerialNumber = cfg.GetString((int)InstrIdent.SerialNumber);
+            Make = cfg.GetString((int)InstrIdent.ScannerMake);
+            Model = cfg.GetString((int)InstrIdent.ScannerModel);
+            ScanSlotOverheadTime = cfg.GetInt((int)ActGeneral.Nominals.ScanSlotOverheadTime);
 
             /* Sub-systems */
             FastStage.Configure(cfg);
@@ -296,20 +300,21 @@ namespace Agilent.MicroArrayScanner.SystemLib
         {
             try
             {
+                IpAddress = tcpIpAddr;
                 CmdMgr.Init(tcpIpAddr, tcpIpPort);
 
                 // update connection status
                 IsConnected = true;
 
                 Logger.Instance.UpdateSerialNumber(SerialNumber);
-                Logger.Instance.Log(EventID.Instrument__ConnectedToTcpIpAddr, tcpIpAddr, tcpIpPort);
-                Logger.Instance.Log(EventID.Instrument__InstrumentMakeModel, SerialNumber, Make, Model);
+                Logger.Instance.Log((int)InstrInfo.ConnectedToInstrument, tcpIpAddr, tcpIpPort);
+                Logger.Instance.Log((int)InstrInfo.InstrumentIdentity, SerialNumber, Make, Model);
             }
             catch (Exception e)
             {
                 // Any failure from CmdMgr.Init or from the log calls is wrapped with the
                 // connect-failed event id.
-                throw new ScannerException(EventID.Instrument__InstrumentConnectFailed, e);
+                throw new ScannerException((int)InstrErrs.ConnectFailed, e);
             }
         }
 
@@ -321,36 +326,36 @@ namespace Agilent.MicroArrayScanner.SystemLib
         public static void BuildInstrumentLogInfoTable()
         {
             // LogScope.All is used here for messages that need no narrower scope.
-            LogScope logScopeIgnore = LogScope.All;
+            LogScope logScopeIgnore = LogScope.Instrument;
 
             LogLevel logLevel = LogLevel.Debug;
 
-            LogMsgs.Add(new LogMsg(logLevel, logScopeIgnore, EventID.Instrument__ConnectedToTcpIpAddr,
+            LogMsgs.Add(new LogMsg(logLevel, logScopeIgnore, (int)InstrInfo.ConnectedToInstrument,
                 "Instrument connected to IP address '{0}' port '{1}'."));
-            LogMsgs.Add(new LogMsg(logLevel, logScopeIgnore, EventID.Instrument__InstrumentMakeModel,
+            LogMsgs.Add(new LogMsg(logLevel, logScopeIgnore, (int)InstrInfo.InstrumentIdentity,
                 "Instrument Serial Number '{0}'; Make '{1}'; Model '{2}'."));
-            LogMsgs.Add(new LogMsg(logLevel, logScopeIgnore, EventID.Instrument__SavedStateSnapshotToFile,
+            LogMsgs.Add(new LogMsg(logLevel, logScopeIgnore, (int)InstrInfo.SaveStateSnapshot,
                 "Saving instrument state snapshot to '{0}'."));
             // The PMT calibration messages also render a stack trace.
-            LogMsgs.Add(new LogMsg(logLevel, logScopeIgnore, EventID.Instrument__ResetPMTCalibWarningFlag,
-                "Reset {0} PMT calibration warning flag.", LogRendering.StackTrace));
+            LogMsgs.Add(new LogMsg(logLevel, logScopeIgnore, (int)InstrInfo.ResetPMTCalibErrFlag,
+                "Reset {0} PMT calibration warning flag.", LogRendering.SysLog));
 
             // Only the revision-number message is limited to the scanner I/O scope.
-            LogMsgs.Add(new LogMsg(logLevel, LogScope.Scanner_IO, EventID.Instrument__RevisionNumber,
+            LogMsgs.Add(new LogMsg(logLevel, LogScope.Comm, (int)InstrInfo.DriverBoardHWRevInfo,
                 "Instrument Driver Board HW revision number: {0}."));
 
             LogLevel logLevelError = LogLevel.Error;
 
-            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, EventID.Instrument__InstrumentShutDownFailed,
+            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, (int)InstrErrs.ShutDownFailed,
                 "Instrument shutdown failed."));
-            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, EventID.Instrument__LockSubSystemFailed,
+            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, (int)InstrErrs.LockUnloadedSubSysFailed,
                 "Lock subsystem '{0}' failed: Subsystem not loaded"));
-            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, EventID.Instrument__InstrumentConnectFailed,
+            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, (int)InstrErrs.ConnectFailed,
                 "Instrument connect failed."));
-            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, EventID.Instrument__SaveInstrumentSnapshotFailed,
+            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, (int)InstrErrs.SaveStateSnapshotFailed,
                 "Save instrument state snapshot '{0}' failed."));
-            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, EventID.Instrument__ResetPMTCalibFailed,
-                "Reset PMT calibration error flag failed.", LogRendering.StackTrace));
+            LogMsgs.Add(new LogMsg(logLevelError, logScopeIgnore, (int)InstrErrs.ResetPMTCalibErrFlagFailed,
+                "Reset PMT calibration error flag failed.", LogRendering.SysLog));
         }
 
         public bool ShutDownInstrument()
@@ -367,7 +372,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             catch (Exception e)
             {
-                throw new ScannerException(EventID.Instrument__InstrumentShutDownFailed, e);
+                throw new ScannerException((int)InstrErrs.ShutDownFailed, e);
             }
             // This returns true both when subsystems were shut down and when shutdown was skipped.
             // Failures surface only as a ScannerException.
@@ -385,7 +390,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             catch (Exception e)
             {
-                throw new ScannerException(EventID.Instrument__InstrumentShutDownFailed, e);
+                throw new ScannerException((int)InstrErrs.ShutDownFailed, e);
             }
             return true;
         }

@@ -11,6 +11,9 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor;
+using InstrInfo = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Info;
+using InstrErrs = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Errs;
+using BoardInfo = Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor.BoardInfo;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -28,8 +31,6 @@ namespace Agilent.MicroArrayScanner.SystemLib
         private const int AFElmoErrorWordAddress = 0x7F86028B;
         private const int XYElmoErrorWordAddress = 0x7F86028D;
         private const int InitDoneAddress = 0x7E010601;
-
-        public delegate void ConnectCallback();
 
         public struct FeedForwardParams
         {
@@ -195,7 +196,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 // The path is logged before the write, so it appears in the log even when opening
                 // the file fails.
-                LogLib.Logger.Instance.Log(LogEvent.Snapshot, fileName);
+                LogLib.Logger.Instance.Log((int)InstrInfo.SaveStateSnapshot, fileName);
                 using (StreamWriter sw = new StreamWriter(fileName))
                 {
                     sw.Write(ToString());
@@ -206,7 +207,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 // Any failure, including one during the write, is reported as a file-open error
                 // that carries the path.
-                throw new ScannerException(LogEvent.FileOpenErr, e, fileName);
+                throw new ScannerException((int)InstrErrs.SaveStateSnapshotFailed, e, fileName);
             }
         }
 
@@ -221,7 +222,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // clear leaves cfg unchanged.
                 if (RedChannel.CalibrationError)
                 {
-                    LogLib.Logger.Instance.Log(LogEvent.CalibrationErrorReset, RedChannel.ChannelName);
+                    LogLib.Logger.Instance.Log((int)InstrInfo.ResetPMTCalibErrFlag, RedChannel.ChannelName);
                     // The flag is cleared before UpdateUserConfigParams, so the cleared value is
                     // the one copied into cfg.
                     RedChannel.CalibrationError = false;
@@ -230,7 +231,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 }
                 if (GreenChannel.CalibrationError)
                 {
-                    LogLib.Logger.Instance.Log(LogEvent.CalibrationErrorReset, GreenChannel.ChannelName);
+                    LogLib.Logger.Instance.Log((int)InstrInfo.ResetPMTCalibErrFlag, GreenChannel.ChannelName);
                     GreenChannel.CalibrationError = false;
                     GreenChannel.UpdateUserConfigParams(cfg);
                 }
@@ -239,7 +240,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 // A failure on the green channel arrives after the red channel may already have
                 // been reset and saved.
-                throw new ScannerException(LogEvent.ResetCalibWarningErr, e);
+                throw new ScannerException((int)InstrErrs.ResetPMTCalibErrFlagFailed, e);
             }
         }
 
@@ -274,7 +275,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                                                                     driverRevEntry.Attr.LowBitPos);
                 }
             }
-            LogLib.Logger.Instance.Log(LogEvent.DriverBoardRev, driverHwRevNum);
+            LogLib.Logger.Instance.Log((int)InstrInfo.DriverBoardHWRevInfo, driverHwRevNum);
             return driverHwRevNum;
         }
 
@@ -314,7 +315,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             int statusAdrs = RevNumAddress;
             UInt32 statusReg = MyStatus.GetUInt32Value(statusAdrs);
             UInt16 ErrWord = Status.GetUInt16Value(statusReg, ErrorWordEntry.Attr.HighBitPos, ErrorWordEntry.Attr.LowBitPos);
-            bool[] bits = Status.GetBitFieldValue(statusReg, ErrorWordEntry.Attr.HighBitPos, ErrorWordEntry.Attr.LowBitPos);
+            System.Collections.BitArray bits = Status.GetBitFieldValue(statusReg, ErrorWordEntry.Attr.HighBitPos, ErrorWordEntry.Attr.LowBitPos);
 
             return bits[bitPos];
         }
@@ -525,42 +526,42 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
             // The factory supplies each subsystem by ID. Every cast assumes the factory returns
             // that exact class for its ID, and a mismatch throws here.
-            this.FastStage = (FastStageClass)SubSystemFactory.Instance(SS.FastStage);
-            this.SlowStage = (SlowStageClass)SubSystemFactory.Instance(SS.SlowStage);
-            this.AutoFocus = (AutoFocusClass)SubSystemFactory.Instance(SS.AutoFocus);
-            this.Cassette = (CassetteClass)SubSystemFactory.Instance(SS.Cassette);
-            this.Loader = (LoaderClass)SubSystemFactory.Instance(SS.Loader);
-            this.Door = (DoorClass)SubSystemFactory.Instance(SS.Door);
-            this.RedLaser = (RedLaserClass)SubSystemFactory.Instance(SS.RedLaser);
-            this.GreenLaser = (GreenLaserClass)SubSystemFactory.Instance(SS.GreenLaser);
-            this.DAQ = (DAQClass)SubSystemFactory.Instance(SS.DAQ);
-            this.RedChannel = (RedChannelClass)SubSystemFactory.Instance(SS.RedChannel);
-            this.GreenChannel = (GreenChannelClass)SubSystemFactory.Instance(SS.GreenChannel);
+            this.FastStage = (FastStageClass)SubSystemFactory.Instance(SS.SSFastStage);
+            this.SlowStage = (SlowStageClass)SubSystemFactory.Instance(SS.SSSlowStage);
+            this.AutoFocus = (AutoFocusClass)SubSystemFactory.Instance(SS.SSAutoFocus);
+            this.Cassette = (CassetteClass)SubSystemFactory.Instance(SS.SSCassette);
+            this.Loader = (LoaderClass)SubSystemFactory.Instance(SS.SSLoader);
+            this.Door = (DoorClass)SubSystemFactory.Instance(SS.SSDoor);
+            this.RedLaser = (RedLaserClass)SubSystemFactory.Instance(SS.SSRedLaser);
+            this.GreenLaser = (GreenLaserClass)SubSystemFactory.Instance(SS.SSGreenLaser);
+            this.DAQ = (DAQClass)SubSystemFactory.Instance(SS.SSDAQ);
+            this.RedChannel = (RedChannelClass)SubSystemFactory.Instance(SS.SSRedChannel);
+            this.GreenChannel = (GreenChannelClass)SubSystemFactory.Instance(SS.SSGreenChannel);
             
-            this.LineDataProcessor = (LineDataProcessorClass)SubSystemFactory.Instance(SS.LineDataProcessor);
+            this.LineDataProcessor = (LineDataProcessorClass)SubSystemFactory.Instance(SS.SSLineDataProcessor);
             
-            this.ScanCollator = (ScanCollatorClass)SubSystemFactory.Instance(SS.ScanCollator);
+            this.ScanCollator = (ScanCollatorClass)SubSystemFactory.Instance(SS.SSScanCollator);
 
             #region initialize DCM subSystems
-            this.ADCDCM = (ADCDCMClass)SubSystemFactory.Instance(SS.ADCDCM);
+            this.ADCDCM = (ADCDCMClass)SubSystemFactory.Instance(SS.SSAdcDCM);
             
-            this.SDRamDCM = (SDRamDCMClass)SubSystemFactory.Instance(SS.SDRamDCM);           
+            this.SDRamDCM = (SDRamDCMClass)SubSystemFactory.Instance(SS.SSSDRamDCM);           
             #endregion
 
             #region DSP Subsystems
-            this.DSPTrace = (DSPTraceClass)SubSystemFactory.Instance(SS.DSPTrace);
+            this.DSPTrace = (DSPTraceClass)SubSystemFactory.Instance(SS.SSDSPTrace);
            
-            this.DSPInstr = (DSPInstrClass)SubSystemFactory.Instance(SS.DSPInstr);
+            this.DSPInstr = (DSPInstrClass)SubSystemFactory.Instance(SS.SSDSPInstr);
             #endregion
 
 
             
-            Sim = (SimClass)SubSystemFactory.Instance(SS.Sim);
-            StatusMonitor = (StatusMonitorClass)SubSystemFactory.Instance(SS.StatusMonitor);
+            Sim = (SimClass)SubSystemFactory.Instance(SS.SSSimHostInterop);
+            StatusMonitor = (StatusMonitorClass)SubSystemFactory.Instance(SS.SSStatusMonitor);
 
             // Status updates are delivered to GetStatusUpdate from the moment of this
             // subscription.
-            m_StatusUpdEvt = HWStatus.Subscribe(SS.Instr, GetStatusUpdate);
+            m_StatusUpdEvt = HWStatus.Subscribe(SS.SSInstrument, GetStatusUpdate);
             m_MyStatus = new Status();
             m_StatusLock = new object();
             // A new instance starts disconnected and unconfigured, with no serial number and no

@@ -5,6 +5,14 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
+using EjectSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.EjectSlide;
+using LoadSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.LoadSlide;
+using ReadBarcodesLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ReadBarcodes;
+using SlowStageLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage;
+using CassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette;
+using LoaderLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Loader;
+using AutoFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
+using SimCassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoaderSim.CassetteSettings;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -25,10 +33,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <returns></returns>
         public override ActivityResult.ResultCodes EjectSlide(List<int> WfMessages, SlotClass slot, uint lockTimeOut)
         {
-            SS ss = SS.EjectSlide;
+            SS ss = SS.SSEjectSlide;
             ActivityResult.ResultCodes res = ActivityResult.ResultCodes.Success;
 
-            Logger.Instance.Log((int)ErrLogCode.LOG_EjectSlideStart);
+            Logger.Instance.Log((int)EjectSlideLex.Info.EjectingSlide);
 
             if (!SAP.DoEjectSlide)
             {
@@ -69,17 +77,17 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // are there any slides stuck in a slot
                 if (Cassette.IsSlidePresent(slot.SlotNum - 1))
                 {
-                    throw new ScannerException((int)EcSs2041.SS41C01, slot.SlotNum.ToString());
+                    throw new ScannerException((int)EjectSlideLex.Errs.EjectSlideSlotNotEmpty, slot.SlotNum.ToString());
                 }
 
                 // update simulator's information so it knows (from the loader's perspective) where it is
                 if (IsSimulator)
                 {
-                    Sim.SetIntParam((int)MSG.SetSlot, slot.SlotNum-1);
+                    Sim.SetIntParam((int)SimCassetteLex.Params.SlotNumberOn, slot.SlotNum-1);
                 }
 
                 // remove the influence of AF
-                if (AutoFocus.Mode != MOTION_MODE.Free)
+                if (AutoFocus.Mode != AutoFocusLex.Modes.ModeOpenLoop)
                     AutoFocus.OpenLoop();
                 StartEject(slot);
 
@@ -87,7 +95,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 if (!Cassette.IsSlidePresent(slot.SlotNum - 1) && SlowStage.SlowStageSensorSlidePosition)
                 {
 
-                    Logger.Instance.Log((int)ErrLogCode.LOG_SlowStageSensorStart);
+                    Logger.Instance.Log((int)EjectSlideLex.Info.RetryEjectingSlide);
 
                     // insert the slide back into the cassette
                     MoveSlideToLoaded(slot,false);
@@ -95,7 +103,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     // to increase reliability, check the cassette for the presence of the slide again
                     if (Cassette.IsSlidePresent(slot.SlotNum - 1))
                     {
-                        throw new ScannerException((int)EcSs00A1.SS00A51);
+                        throw new ScannerException((int)LoadSlideLex.Errs.LoadSlideFailedToLoad);
                     }
                     // retract the slide to allow the loader to move freely
                     MoveToRdyToEject();
@@ -106,7 +114,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     // check that the cassette is still present, stop if it isn't
                     if (!Cassette.IsSlidePresent(slot.SlotNum - 1))
                     {
-                        throw new ScannerException((int)EcSs2041.SS41C05);
+                        throw new ScannerException((int)EjectSlideLex.Errs.EjectSlideNotReturned);
                     }
                 }
 
@@ -126,9 +134,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 // finish this both moves in sequence to ensure it doesn't happen in 
                 // parallel, creating a certificial timeout error
-                Loader.Move(Loader.Position((int)PN.XDirectionPositionOut));
+                Loader.Move(Loader.Position((int)LoaderLex.Positions.ReadyToEject));
                 CheckStageErrors(false);
-                SlowStage.Move(SlowStage.Position((int)PN.SSXDirectionClearPosition));
+                SlowStage.Move(SlowStage.Position((int)SlowStageLex.Positions.CassetteClear));
                 // Parks 0.0005 below the high limit so the move is not rejected as out of range.
                 Cassette.Move(Cassette.GeneralParams.HighMotionLimit - 0.0005);
             }
@@ -136,7 +144,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = ex.ByteCode;
                 res = ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log((int)ErrLogCode.ERR_GeneralActivityError1, GetFullName(ss));
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(ss));
             }
             catch (Exception ex)
             {
@@ -151,7 +159,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     || res == ActivityResult.ResultCodes.SubSystemError)
                 {
                     // instrument wide error in scanning, it might need to be recovered from the handhold
-                    WfMessages.Add((int)WfMessage.WAIT_FOR_USER_HH_INPUT);
+                    WfMessages.Add((int)EjectSlideLex.Errs.Error);
                 }
                 EndActivity(ss, res, rsList);
             }
@@ -167,7 +175,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // while the stage follows it.
                 Loader.SetTempTrajectory(SlowStage.TrajectoryParams.MaxVelocity, SlowStage.TrajectoryParams.MaxAcceleration);
                 SlowStage.FollowLoader();
-                Loader.Move(Loader.Position((int)PN.XDirectionPositionOut));
+                Loader.Move(Loader.Position((int)LoaderLex.Positions.ReadyToEject));
             }
             catch (ScannerException ex)
             {
@@ -195,9 +203,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
         {
 
             CheckStageErrors(true);
-            SlowStage.Move(SlowStage.Position((int)PN.SSXDirectionLoadPosition));
+            SlowStage.Move(SlowStage.Position((int)SlowStageLex.Positions.CassetteLoad));
             CheckStageErrors(true);
-            Loader.Move(Loader.Position((int)PN.XDirectionPositionIn));
+            Loader.Move(Loader.Position((int)LoaderLex.Positions.ReadyToLoad));
             CheckStageErrors(true);
             Cassette.MoveToSlotLoad(slot);
 
@@ -212,18 +220,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 }
                 catch (ScannerException ex)
                 {
-                    Logger.Instance.Log((int)ErrLogCode.ERR_1D_Barcode_Read,
+                    Logger.Instance.Log((int)ReadBarcodesLex.Errs.ReadCurrentBarcodeFailed,
                         ex.Message,
-                        GetFullName(SS.CassetteAPI));
+                        GetFullName(SS.SSCassette));
                 }
                 catch (Exception ex)
                 {
-                    ScannerException.Log((int)ErrLogCode.ERR_1D_Barcode_Read, ex,
-                        GetFullName(SS.CassetteAPI));
+                    ScannerException.Log((int)ReadBarcodesLex.Errs.ReadCurrentBarcodeFailed, ex,
+                        GetFullName(SS.SSCassette));
                 }
             }
             CheckStageErrors(true);
-            Loader.Move(Loader.Position((int)PN.XDirectionPositionLoad));
+            Loader.Move(Loader.Position((int)LoaderLex.Positions.LoadComplete));
             CheckStageErrors(true);
 
             // snaps back the carriage of the loader, allow it to move independtly
@@ -235,11 +243,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
             CheckStageErrors(false);
             Cassette.MoveToSlotLoad(slot);
             CheckStageErrors(false);
-            Loader.Move(Loader.Position((int)PN.XDirectionPositionOut));
+            Loader.Move(Loader.Position((int)LoaderLex.Positions.ReadyToEject));
             CheckStageErrors(false);
-            SlowStage.Move(SlowStage.Position((int)PN.SSXDirectionLoadPosition));
+            SlowStage.Move(SlowStage.Position((int)SlowStageLex.Positions.CassetteLoad));
             CheckStageErrors(false);
-            Loader.Move(Loader.Position((int)PN.XDirectionPositionEject));
+            Loader.Move(Loader.Position((int)LoaderLex.Positions.EjectComplete));
             CheckStageErrors(false);
 
             // snaps back the carriage of the loader, allow it to move independtly
@@ -258,7 +266,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         {
             if (SlowStage.SlowStageSensorSlidePosition)
             {
-                throw new ScannerException((int)EcSs00A1.SS00A31);
+                throw new ScannerException((int)LoadSlideLex.Errs.LoadSlideObstructedPathSlidePosition);
             }
         }
 
@@ -273,13 +281,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // If several motors report errors at once, the last check wins, so the loader is named
             // over the cassette and the cassette over the slow stage.
             string sMessage = "";
-            if (SlowStage.DSPExecError == ERROR.E026A06)
+            if (SlowStage.DSPExecError == SlowStageLex.DSPExecErrorCodes.AverageCurrentLimitExceeded)
                 sMessage = "SlowStage";
 
-            if (Cassette.DSPExecError == ERROR.E032A03)
+            if (Cassette.DSPExecError == CassetteLex.DSPExecErrorCodes.FollowingErrorTooLarge)
                 sMessage = "Cassette";
 
-            if (Loader.DSPExecError == ERROR.E032C03)
+            if (Loader.DSPExecError == LoaderLex.DSPExecErrorCodes.FollowingErrorTooLarge)
                 sMessage = "Loader";
 
             if(!string.IsNullOrEmpty(sMessage))
@@ -288,11 +296,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // tell which direction failed.
                 if (bLoading)
                 {
-                    throw new ScannerException((int)EcSs00A1.SS00A41, sMessage);
+                    throw new ScannerException((int)LoadSlideLex.Errs.LoadSlideFollowingError, sMessage);
                 }
                 else
                 {
-                    throw new ScannerException((int)EcSs2041.SS41C04, sMessage);
+                    throw new ScannerException((int)EjectSlideLex.Errs.EjectSlideFollowingError, sMessage);
                 }
             }
         }
@@ -304,7 +312,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <returns></returns>
         public override ActivityResult.ResultCodes CassetteFindHighLimit(List<int> WfMessages)
         {
-            SS ss = SS.GetCassetteProperties;
+            SS ss = SS.SSCassetteFindHighLimit;
             ActivityResult.ResultCodes res = ActivityResult.ResultCodes.Success;
 
             List<SS> rsList = new List<SS>();
@@ -344,7 +352,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     {
                         // Only the cassette exec error counts as reaching the end of travel. Any
                         // other ScannerException is rethrown and reported as a subsystem error.
-                        if (Cassette.DSPExecError == ERROR.E032A03)
+                        if (Cassette.DSPExecError == CassetteLex.DSPExecErrorCodes.FollowingErrorTooLarge)
                         {
                             // set the new limit to stop the cassette at its current position
                             Cassette.GeneralParams.HighMotionLimit = Cassette.CurrentPosition - Cassette.MaxFollowingError;
@@ -368,7 +376,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = ex.ByteCode;
                 res = ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log((int)ErrLogCode.ERR_GeneralActivityError1, GetFullName(ss));
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(ss));
             }
             catch (Exception ex)
             {
@@ -390,7 +398,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
         public override ActivityResult.ResultCodes SlowStageLowerLimit(List<int> WfMessages)
         {
-            SS ss = SS.GetSlowStageProperties;
+            SS ss = SS.SSSlowStageLowerLimit;
             ActivityResult.ResultCodes res = ActivityResult.ResultCodes.Success;
 
             List<SS> rsList = new List<SS>();
@@ -401,7 +409,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 return res;
             try
             {
-                double dNewLowerLimit = SlowStage.Position((int)PN.SSXDirectionLoadPosition);
+                double dNewLowerLimit = SlowStage.Position((int)SlowStageLex.Positions.CassetteLoad);
                 double dFE = SlowStage.GeneralParams.FollowingErrorTolerance;
                 double dResetPosition = SlowStage.GeneralParams.LowMotionLimit;
                 // The tolerance is tightened to 5e-05 so the search stops on a small following
@@ -430,7 +438,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     {
                         // Exceptions with any other exec error are swallowed and the loop keeps
                         // stepping down.
-                        if (SlowStage.DSPExecError == ERROR.E026A06)
+                        if (SlowStage.DSPExecError == SlowStageLex.DSPExecErrorCodes.AverageCurrentLimitExceeded)
                         {
                             // set the new limit that is just outside a range within which fatal E026A03 
                             // will not be thrown until the next uninitialize.
@@ -440,14 +448,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
                             // Example: an old low limit of 0.0100 and dNewMoveTo of 0.0080 give a
                             // delta of 0.0020, so a clear position of 0.0500 becomes 0.0480.
                             double dResetDelta = dResetPosition - dNewMoveTo;
-                            double dSLowStagePosition = SlowStage.Position((int)PN.SSXDirectionClearPosition);
+                            double dSLowStagePosition = SlowStage.Position((int)SlowStageLex.Positions.CassetteClear);
                             double dResetOffsetPos = dSLowStagePosition - dResetDelta;
                             // The new low limit sits 0.00025 past the stop point. The load
                             // position is placed 0.001 past it, so a later load stays inside the
                             // limit.
                             SlowStage.GeneralParams.LowMotionLimit = dNewMoveTo + 0.00025;
-                            SlowStage.SetPosition((int)PN.SSXDirectionLoadPosition, dNewMoveTo + 0.001);
-                            SlowStage.SetPosition((int)PN.SSXDirectionClearPosition, dResetOffsetPos);
+                            SlowStage.SetPosition((int)SlowStageLex.Positions.CassetteLoad, dNewMoveTo + 0.001);
+                            SlowStage.SetPosition((int)SlowStageLex.Positions.CassetteClear, dResetOffsetPos);
                             SlowStage.GeneralParams.FollowingErrorTolerance = dFE;
                             SlowStage.Uninitialize();
                             SlowStage.SetGeneralParams();
@@ -462,7 +470,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = ex.ByteCode;
                 res = ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log((int)ErrLogCode.ERR_GeneralActivityError1, GetFullName(ss));
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(ss));
             }
             catch (Exception ex)
             {
@@ -488,7 +496,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <returns></returns>
         public override ActivityResult.ResultCodes LoaderArmSetZero(List<int> WfMessages)
         {
-            SS ss = SS.LoaderSetZero;
+            SS ss = SS.SSLoaderArmZeroPosition;
             ActivityResult.ResultCodes res = ActivityResult.ResultCodes.Success;
 
             List<SS> rsList = new List<SS>();
@@ -542,7 +550,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = ex.ByteCode;
                 res = ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log((int)ErrLogCode.ERR_GeneralActivityError1, GetFullName(ss));
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(ss));
             }
             catch (Exception ex)
             {
@@ -579,7 +587,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <returns></returns>
         public override ActivityResult.ResultCodes CalibrateCassettePositions(List<int> WfMessages)
         {
-            SS ss = SS.CalibrateCassettePositions;
+            SS ss = SS.SSCalibrateCassettePositions;
             ActivityResult.ResultCodes res = ActivityResult.ResultCodes.Success;
 
             List<SS> rsList = new List<SS>();
@@ -601,7 +609,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 // There is no timeout, so this loop waits as long as the controller stays in
                 // determination mode.
-                while (Cassette.Mode == MOTION_MODE.CasettePositionDetermination)
+                while (Cassette.Mode == CassetteLex.Modes.ModeMoveToSensor)
                 {
                     System.Threading.Thread.Sleep(100);
                 }
@@ -618,7 +626,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = ex.ByteCode;
                 res = ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log((int)ErrLogCode.ERR_GeneralActivityError1, GetFullName(ss));
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(ss));
             }
             catch (Exception ex)
             {
@@ -641,7 +649,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
     /// <returns></returns>
     public override ActivityResult.ResultCodes ValidateCassettePositions(List<int> WfMessages)
     {
-        SS ss = SS.ValidateCassettePositions;
+        SS ss = SS.SSValidateCassettePositions;
         ActivityResult.ResultCodes res = ActivityResult.ResultCodes.Success;
 
         List<SS> rsList = new List<SS>();
@@ -661,7 +669,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 Cassette.MoveToSlotLoad(i);
             }
             // back to top
-            Cassette.Move(Cassette.Position((int)PN.CasetteTopPosition));
+            Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Park));
             Cassette.Home();
             Cassette.Hold();
         }
@@ -669,7 +677,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         {
             LastErrorByteCode = ex.ByteCode;
             res = ActivityResult.ResultCodes.SubSystemError;
-            Logger.Instance.Log((int)ErrLogCode.ERR_GeneralActivityError1, GetFullName(ss));
+            Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(ss));
         }
         catch (Exception ex)
         {

@@ -4,7 +4,6 @@ namespace Agilent.MicroArrayScanner.SystemLib
 	using Agilent.MicroArrayScanner.LogLib;
 	using Agilent.MicroArrayScanner.SubSysLib;
 	using Agilent.MicroArrayScanner.CommLib;
-	using Agilent.MicroArrayScanner.DataLib;
 	using System.Collections.Generic;
 	using System;
 
@@ -12,6 +11,16 @@ namespace Agilent.MicroArrayScanner.SystemLib
 	using LexSS = Agilent.MicroArrayScanner.UtilLib.Lexicon.SS;
 	using LexDAQ = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 	using LexActRslt = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult.ResultCodes;
+	using CloseDoorLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.CloseDoor;
+	using OpenDoorLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.OpenDoor;
+	using InitDoorLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.InitDoor;
+	using InitCassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.InitCassette;
+	using LoadSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.LoadSlide;
+	using EjectSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.EjectSlide;
+	using ReadBarcodesLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ReadBarcodes;
+	using CalibCassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.CalibrateCassettePositions;
+	using UpdateSlotLedLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.UpdateDSPSlotLed;
+	using CassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette;
 
 	// Class to setup and run the Instrument
 	public partial class Instrument : InstrumentBase, IConfigurable
@@ -27,10 +36,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // Every exit after BeginActivity succeeds, including the early ActivityError returns
             // below, passes through the finally block, so EndActivity always pairs with
             // BeginActivity for the door, loader and cassette.
-            LexSS ssLexVal = LexSS.AutoloaderAct;
+            LexSS ssLexVal = LexSS.SSReadBarcodes;
             LexActRslt ret = LexActRslt.Success;
 
-            Logger.Instance.Log(LogMsgs.ReadingBarcodes);
+            Logger.Instance.Log((int)ReadBarcodesLex.Info.ReadingBarcodes);
 
             // When barcode reading is turned off in the configuration, the activity is only marked
             // skipped and Success is returned without touching the hardware.
@@ -56,21 +65,21 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     {
                         // A load sensor reading inside the cassette means the arm or a slide would
                         // block the cassette move, so nothing is moved.
-                        Logger.Instance.Log(LogMsgs.IllegalLoaderArmPositionBarcodeReader);
+                        Logger.Instance.Log((int)ReadBarcodesLex.Errs.IllegalLoaderArmPos);
                         return LexActRslt.ActivityError;
                     }
 
                     // check for closed door
                     if (!Door.IsDoorClosed)
                     {
-                        Logger.Instance.Log(LogMsgs.IllegalDoorPositionBarcodeReader);
+                        Logger.Instance.Log((int)ReadBarcodesLex.Errs.IllegalDoorPos);
                         return LexActRslt.ActivityError;
                     }
 
                     // move to barcode read position
-                    if (Math.Abs(Cassette.CurrentPosition - Cassette.Position(CassettePos.BarcodeReader)) > 1.0 / 2000)
+                    if (Math.Abs(Cassette.CurrentPosition - Cassette.Position((int)CassetteLex.Positions.Park)) > 1.0 / 2000)
                     {
-                        Cassette.Move(Cassette.Position(CassettePos.BarcodeReader));
+                        Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Park));
                     }
 
                     // Mode and power are set before ReadBarcodes, and the reader is switched off
@@ -91,7 +100,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     LastErrorByteCode = ex.ByteCode;
                     ret = LexActRslt.SubSystemError;
 
-                    Logger.Instance.Log(LogMsgs.SubsysScannerEx, GetFullName(ssLexVal));
+                    Logger.Instance.Log((int)LexActRslt.SubSystemError, GetFullName(ssLexVal));
                 }
                 catch (Exception ex)
                 {
@@ -123,7 +132,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
             // This call is not wrapped in BeginActivity or EndActivity. It only reports failure
             // through the log and the returned code.
-            LexSS ssLexVal = LexSS.UpdateDSPSlotLed;
+            LexSS ssLexVal = LexSS.SSUpdateDSPSlotLED;
             LexActRslt ret = LexActRslt.Success;
 
             try
@@ -136,7 +145,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 LastErrorByteCode = ex.ByteCode;
                 ret = LexActRslt.SubSystemError;
 
-                Logger.Instance.Log(LogMsgs.SubsysScannerEx, GetFullName(ssLexVal));
+                Logger.Instance.Log((int)LexActRslt.SubSystemError, GetFullName(ssLexVal));
             }
             catch (Exception ex)
             {
@@ -149,7 +158,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 if (ret != LexActRslt.Success)
                 {
                     // The slot number is logged only on failure. Success logs nothing here.
-                    Logger.Instance.Log(LogMsgs.UpdateDspCassetteSlotStatusLedFail, slot.SlotNum);
+                    Logger.Instance.Log((int)UpdateSlotLedLex.Errs.UpdateFailed, slot.SlotNum);
                 }
             }
 
@@ -162,7 +171,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         public override LexActRslt ResyncDSPSlotLeds(SlotsClass slots)
         {
 
-            LexSS ssLexVal = LexSS.ResyncDSPSlotLeds;
+            LexSS ssLexVal = LexSS.SSResyncDSPSlotLEDs;
             LexActRslt ret = LexActRslt.Success;
 
             ret = BeginActivity(ssLexVal);
@@ -185,7 +194,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 LastErrorByteCode = ex.ByteCode;
                 ret = LexActRslt.SubSystemError;
 
-                Logger.Instance.Log(LogMsgs.SubsysScannerEx, GetFullName(ssLexVal));
+                Logger.Instance.Log((int)LexActRslt.SubSystemError, GetFullName(ssLexVal));
             }
             catch (Exception ex)
             {
@@ -197,7 +206,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 if (ret != LexActRslt.Success)
                 {
-                    Logger.Instance.Log(LogMsgs.UpdateDspCassetteSlotStatusLedFail, slotnum);
+                    Logger.Instance.Log((int)UpdateSlotLedLex.Errs.UpdateFailed, slotnum);
                 }
                 // EndActivity runs whatever the outcome, and it receives the last value of ret.
                 EndActivity(ssLexVal, ret);
@@ -214,52 +223,52 @@ namespace Agilent.MicroArrayScanner.SystemLib
         {
             // Every message below is registered with the Always scope. The status messages use
             // Debug level and the failure messages use Status level.
-            LogMsg.LogScope scope = LogMsg.LogScope.Always;
+            LogMsg.LogScope scope = LogMsg.LogScope.Activity;
             LogMsg.LogLevel level = LogMsg.LogLevel.Debug;
 
-            LogMsgs.Add(new LogMsg(level, scope, LogMsgs.ClosingDoor, "Closing door.", LogMsg.LogRendering.StatusBar));
-            LogMsgs.Add(new LogMsg(level, scope, LogMsgs.InitializingDoor, "Initializing door."));
-            LogMsgs.Add(new LogMsg(level, scope, LogMsgs.InitializingCassette, "Initializing cassette."));
-            LogMsgs.Add(new LogMsg(level, scope, LogMsgs.OpeningDoor, "Opening door.", LogMsg.LogRendering.StatusBar));
-            LogMsgs.Add(new LogMsg(level, scope, LogMsgs.LoadingSlide, "Loading slide from slot {0}.", LogMsg.LogRendering.StatusBar));
-            LogMsgs.Add(new LogMsg(level, scope, LogMsgs.LoadingSlideRetrying, "Retry:loading slide.", LogMsg.LogRendering.StatusBar));
-            LogMsgs.Add(new LogMsg(level, scope, LogMsgs.EjectingSlide, "Ejecting slide.", LogMsg.LogRendering.StatusBar));
-            LogMsgs.Add(new LogMsg(level, scope, LogMsgs.EjectingSlideRetrying, "Retry: Ejecting slide.", LogMsg.LogRendering.StatusBar));
-            LogMsgs.Add(new LogMsg(level, scope, LogMsgs.ReadingBarcodes, "Reading barcodes.", LogMsg.LogRendering.StatusBar));
+            LogMsgs.Add(new LogMsg(level, scope, (int)CloseDoorLex.Info.ClosingDoor, "Closing door.", LogMsg.LogRendering.StatusBar));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InitDoorLex.Info.InitDoor, "Initializing door."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InitCassetteLex.Info.InitCassette, "Initializing cassette."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)OpenDoorLex.Info.OpeningDoor, "Opening door.", LogMsg.LogRendering.StatusBar));
+            LogMsgs.Add(new LogMsg(level, scope, (int)LoadSlideLex.Info.LoadingSlide, "Loading slide from slot {0}.", LogMsg.LogRendering.StatusBar));
+            LogMsgs.Add(new LogMsg(level, scope, (int)LoadSlideLex.Info.RetryLoadingSlide, "Retry:loading slide.", LogMsg.LogRendering.StatusBar));
+            LogMsgs.Add(new LogMsg(level, scope, (int)EjectSlideLex.Info.EjectingSlide, "Ejecting slide.", LogMsg.LogRendering.StatusBar));
+            LogMsgs.Add(new LogMsg(level, scope, (int)EjectSlideLex.Info.RetryEjectingSlide, "Retry: Ejecting slide.", LogMsg.LogRendering.StatusBar));
+            LogMsgs.Add(new LogMsg(level, scope, (int)ReadBarcodesLex.Info.ReadingBarcodes, "Reading barcodes.", LogMsg.LogRendering.StatusBar));
 
             // Failure message definitions
-            LogMsg.LogLevel failLevel = LogMsg.LogLevel.Status;
+            LogMsg.LogLevel failLevel = LogMsg.LogLevel.Error;
 
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.IllegalLoaderArmPositionCloseDoor, "Door close failed: Illegal loader arm position (arm in cassette)."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.IllegalCassettePositionCloseDoor, "Door close failed: Illegal cassette position."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.IllegalDoorPositionCloseDoor, "Door close failed: Illegal door position."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.IllegalLoaderArmPositionOpenDoor, "Door open failed: Illegal loader arm position (arm in cassette)."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.IllegalCassettePositionOpenDoor, "Door open failed: Illegal cassette position."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.OpenDoorFail, "Door open failed."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.IllegalLoaderArmPositionBarcodeReader, "Barcode read failed: Illegal loader arm position."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.IllegalCassettePositionBarcodeReader, "Barcode read failed: Illegal cassette position."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.IllegalDoorPositionBarcodeReader, "Barcode read failed: Illegal door position."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.DoorOpenSensorStillActivated, "Door open failed: Door closed sensor still activated."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.DoorCloseSensorNotActivated, "Door close failed: Door sensor not activated."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)CloseDoorLex.Errs.IllegalLoaderArmPos, "Door close failed: Illegal loader arm position (arm in cassette)."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)CloseDoorLex.Errs.IllegalCassettePos, "Door close failed: Illegal cassette position."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)CloseDoorLex.Errs.IllegalDoorPos, "Door close failed: Illegal door position."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)OpenDoorLex.Errs.IllegalLoaderArmPos, "Door open failed: Illegal loader arm position (arm in cassette)."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)OpenDoorLex.Errs.IllegalCassettePos, "Door open failed: Illegal cassette position."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)OpenDoorLex.Errs.Error, "Door open failed."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.IllegalLoaderArmPos, "Barcode read failed: Illegal loader arm position."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.IllegalCassettePos, "Barcode read failed: Illegal cassette position."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.IllegalDoorPos, "Barcode read failed: Illegal door position."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)OpenDoorLex.Errs.FailedToDeactivateSensor, "Door open failed: Door closed sensor still activated."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)CloseDoorLex.Errs.FailedToActivateSensor, "Door close failed: Door sensor not activated."));
 
             // Placeholders {0}, {1} and {2} must be matched by the arguments passed when this
             // message is logged. The same applies to the single {0} placeholders below.
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.CassetteCalibrationFail, "Cassette calibration failed: Slot '{0}' failed to calibrate; Front Tab = '{1}'; Rear Tab = '{2}'."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.LoadFailObstruction, "Load failed: A slide is obstructing the cassette."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.LoadFailCSPosError, "Load failed: Following error on stage '{0}' during slide load."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)CalibCassetteLex.Errs.SlotCalibrationFailed, "Cassette calibration failed: Slot '{0}' failed to calibrate; Front Tab = '{1}'; Rear Tab = '{2}'."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideObstructedPathSlidePosition, "Load failed: A slide is obstructing the cassette."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideFollowingError, "Load failed: Following error on stage '{0}' during slide load."));
             // Only the overall LoadFail and EjectFail messages render as a dialog. The detailed
             // causes only go to the log.
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.LoadFail, "Activity LoadSlide failed.", LogMsg.LogRendering.Dialog));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.LoadSlideEmptySetNull, "Load failed: Slot '{0}' is empty."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.LoadSlideCassettePositionInvalid, "Load failed: Cassette not at correct position to load slide from slot '{0}'."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.LoadInstFail, "Load failed: unable to retrieve slide from cassette."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.EjectFailObstruction, "Eject failed: A slide is obstructing the cassette."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.EjectFailCSPosError, "Eject failed: Following error on stage '{0}' during slide eject."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.EjectFail, "Activity EjectSlide failed.", LogMsg.LogRendering.Dialog));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.EjectSlideSlotOccupied, "Eject failed: Slot '{0}' occupied before slide eject."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.EjectSlideCassettePositionInvalid, "Eject failed: Cassette not at correct position to eject slide to slot '{0}'."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.EjectInstFail, "Eject failed: unable to move slide into cassette."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, LogMsgs.UpdateDspCassetteSlotStatusLedFail, "Update the DSP cassette slot '{0}' status LED color state failed."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.Error, "Activity LoadSlide failed.", LogMsg.LogRendering.UserLog));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideEmptySlot, "Load failed: Slot '{0}' is empty."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideBadPosition, "Load failed: Cassette not at correct position to load slide from slot '{0}'."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideFailedToLoad, "Load failed: unable to retrieve slide from cassette."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideObstructedPath, "Eject failed: A slide is obstructing the cassette."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideFollowingError, "Eject failed: Following error on stage '{0}' during slide eject."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.Error, "Activity EjectSlide failed.", LogMsg.LogRendering.UserLog));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideSlotNotEmpty, "Eject failed: Slot '{0}' occupied before slide eject."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideBadPosition, "Eject failed: Cassette not at correct position to eject slide to slot '{0}'."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideNotReturned, "Eject failed: unable to move slide into cassette."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)UpdateSlotLedLex.Errs.UpdateFailed, "Update the DSP cassette slot '{0}' status LED color state failed."));
         }
 
         /// <summary>
@@ -268,9 +277,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
         private void ConfigureAutoloaderAct(Config cfg)
         {
             // These flags decide whether the autoloader activities run or are skipped.
-            DoReadBarcodes = cfg.GetBool(_Cfg.AutoloaderAct.doReadBarcodes);
-            DoOpenDoor = cfg.GetBool(_Cfg.AutoloaderAct.doOpenDoor);
-            DoCloseDoor = cfg.GetBool(_Cfg.AutoloaderAct.doCloseDoor);
+            DoReadBarcodes = cfg.GetBool((int)ReadBarcodesLex.Nominals.DoReadBarcodes);
+            DoOpenDoor = cfg.GetBool((int)OpenDoorLex.Nominals.DoOpenDoor);
+            DoCloseDoor = cfg.GetBool((int)CloseDoorLex.Nominals.DoCloseDoor);
         }
 
         #endregion AutoloaderAct
@@ -283,11 +292,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
         public override LexActRslt CalibrateADC(List<int> WfMessages)
         {
             LexActRslt ret = LexActRslt.Success;
-            LexSS ssLexVal = LexSS.ADCAct;
+            LexSS ssLexVal = LexSS.SSCalibADC;
             bool bWarning = false;
             bool bError = false;
 
-            Logger.Instance.Log(LogMsgs.ADCCalibrating);
+            Logger.Instance.Log(152109319);
 
             // The new parameters are built apart from CurScanCalibParams, so a failed calibration
             // leaves the current calibration untouched.
@@ -310,7 +319,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
             try
             {
-                DAQ.SetInputSwitch(LexDAQ.InputSwitchPositions.HighRefCal);
+                DAQ.SetInputSwitch(LexDAQ.InputSwitchPositions.ISPOffset);
 
                 // acquire high pmt and high ref channel
                 DAQADCData Data = new DAQADCData();
@@ -342,7 +351,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 newParams.RedNoOfPts = (uint)Data.RedHigh.Data.Count;
 
                 // get offsets with pmt disconnected and gain ratios
-                DAQ.SetInputSwitch(LexDAQ.InputSwitchPositions.LowRefCal);
+                DAQ.SetInputSwitch(LexDAQ.InputSwitchPositions.ISPReference);
                 DAQ.AcquireCalibration(Data);
 
                 // Each reading at LowRefCal has the offset from the first pass subtracted. For
@@ -353,18 +362,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 double greenHigh = Data.GreenHigh.Mean - newParams.GreenHighOffset;
                 double greenLow = Data.GreenLow.Mean - newParams.GreenLowOffset;
 
-                Logger.Instance.Log(LogMsgs.ADCCalibrationOffsetsAquired, redHigh, redLow, greenHigh, greenLow);
+                Logger.Instance.Log(152109315, redHigh, redLow, greenHigh, greenLow);
 
                 // The gain ratio is the offset-corrected high reading over the low one. For
                 // example, 1000 / 250 gives 4.0.
                 newParams.RedGainRatio = redHigh / redLow;
                 newParams.GreenGainRatio = greenHigh / greenLow;
-                Logger.Instance.Log(LogMsgs.ADCGainsAquired, newParams.RedGainRatio, newParams.GreenGainRatio);
+                Logger.Instance.Log(152109316, newParams.RedGainRatio, newParams.GreenGainRatio);
 
                 CheckGainRatios(newParams, ref bWarning, ref bError);
 
                 // disconnect from reference voltages
-                DAQ.SetInputSwitch(LexDAQ.InputSwitchPositions.NoRefCal);
+                DAQ.SetInputSwitch(LexDAQ.InputSwitchPositions.ISPPMT);
                 DAQ.AcquireCalibration(Data);
 
             }
@@ -373,7 +382,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 LastErrorByteCode = ex.ByteCode;
                 ret = LexActRslt.SubSystemError;
 
-                Logger.Instance.Log(LogMsgs.SubsysScannerEx, GetFullName(ssLexVal));
+                Logger.Instance.Log((int)LexActRslt.SubSystemError, GetFullName(ssLexVal));
             }
             catch (Exception ex)
             {
@@ -404,19 +413,19 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 if (ret == LexActRslt.ActivityWarning)
                 {
                     //activity was executed with warnings; set scan warning message
-                    WfMessages.Add(LogMsgs.ADCCalibrationFailedScanBtnWarning);
+                    WfMessages.Add(152109058);
                 }
 
                 if (ret == LexActRslt.ActivityError || ret == LexActRslt.SubSystemError
                     || ret == LexActRslt.UnexpectedError)
                 {
                     //scan cal activity failed; set scan warning message
-                    WfMessages.Add(LogMsgs.ADCCalibrationFailedScanBtnError);
+                    WfMessages.Add(152109057);
                 }
 
                 // EndActivity is always reached after a successful BeginActivity, with the final
                 // result after the flag override.
-                EndActivity(LexSS.ADCAct, ret, allActSubSystems);
+                EndActivity(LexSS.SSCalibADC, ret, allActSubSystems);
             }
 
             return ret;

@@ -9,10 +9,12 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Optics;
 using PMTSwitchPositions = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.PMTSwitchPositions;
 using InputSwitchPositions = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions;
 using RefLightStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.RefLightStates;
+using DAQLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
+using RedLaserLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser;
+using GreenLaserLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser;
 namespace Agilent.MicroArrayScanner.SystemLib
 {
 	/// <summary>
@@ -35,10 +37,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		public override ActivityResult.ResultCodes CalibratePMT(List<Int32> WfMessages, AnalogChannelClass analogChannel, double sensitivity, ConfigMgrClass configMgr)
 		{
 			ActivityResult.ResultCodes overallResult = ActivityResult.ResultCodes.Success;
-			SS ssID = SS.ActPMTCalib;
+			SS ssID = SS.SSCalibPMT;
 
 			// Starting PMT Calibration for channel {0}...
-			Logger.Instance.Log(MessageCodes.STARTING_PMT_CAL, analogChannel.ChannelName);
+			Logger.Instance.Log(152044043, analogChannel.ChannelName);
 
 			if (!CAP.DoPMTCal)
 			{
@@ -49,7 +51,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			if ((CurScanCalibParams == null) || (!CurScanCalibParams.IsValid))
 			{
 				// Error setting PMT. ScanCalibParams are not set .
-				Logger.Instance.Log(MessageCodes.ERR_SETTING_PMT_SCPRM_NOT_VALID);
+				Logger.Instance.Log(152043780);
 				overallResult = ActivityResult.ResultCodes.ActivityError;
 				return overallResult;
 			}
@@ -63,10 +65,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			try
 			{
 				// Setting {0} PMT to {1}%...
-				Logger.Instance.Log(MessageCodes.SET_PMT_TO_PCT, analogChannel.ChannelName, (int)(sensitivity * 100));
+				Logger.Instance.Log(152044033, analogChannel.ChannelName, (int)(sensitivity * 100));
 
 				// First select the mux for the eight channels.
-				DAQ.SetPMTSwitchPos(PMTSwitchPositions.ScannerMode);
+				DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMTSwitchOn);
 
 				// increment isteps until you build up to the new signal
 				double lastVoltage = analogChannel.LastGoodVoltage;
@@ -76,25 +78,25 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					lastVoltage = analogChannel.MfgDefaultVoltage;
 
 				// Last good voltage for this channel is {0}. Using {1} as the initial {0} PMT voltage...
-				Logger.Instance.Log(MessageCodes.LAST_GOOD_VOLTAGE, analogChannel.ChannelName, lastVoltage);
+				Logger.Instance.Log(152044038, analogChannel.ChannelName, lastVoltage);
 
 				double pmt_v = lastVoltage;
 				// Minimum PMT signal expected at the requested sensitivity
 				double sigLinear = analogChannel.ReferenceLightSignal * sensitivity * analogChannel.PMTMultiplierFactor;
 
 				// Scanner reference light signal = {0}. Minimum PMT signal = {1}...
-				Logger.Instance.Log(MessageCodes.SCNR_RL_SIGNAL, analogChannel.ReferenceLightSignal, sigLinear);
+				Logger.Instance.Log(152044035, analogChannel.ReferenceLightSignal, sigLinear);
 
 				// A channel already flagged is not iterated again. It gets the computed voltage
 				// and a warning until a caller clears the flag.
 				if (analogChannel.CalibrationError)
 				{
 					// Channel has CalibrationError...
-					Logger.Instance.Log(MessageCodes.CHANNEL_CAL_ERROR);
+					Logger.Instance.Log(152043786);
 					pmt_v = analogChannel.CalculatePMTVoltage(sensitivity, lastVoltage);
 
 					// Calculated {0} PMT voltage = {1} v...
-					Logger.Instance.Log(MessageCodes.CALC_PMT_VOLTAGE, analogChannel.ChannelName, pmt_v);
+					Logger.Instance.Log(152044034, analogChannel.ChannelName, pmt_v);
 					analogChannel.SetPMTVoltage(pmt_v);
 					overallResult = ActivityResult.ResultCodes.ActivityWarning;
 					return overallResult;
@@ -120,26 +122,26 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					// Calculated PMT voltage exceeds {0} volts. Cannot calibrate the {0} PMT.
 					if (pmt_v > analogChannel.DACFullScaleVoltage)
 					{
-						Logger.Instance.Log(MessageCodes.PMT_EXCEEDS_VOLTAGE, analogChannel.ChannelName);
+						Logger.Instance.Log(152043784, analogChannel.ChannelName);
 						analogChannel.CalibrationError = true;
 						pmt_v = analogChannel.CalculatePMTVoltage(sensitivity, lastVoltage);
 
 						// Setting {0} PMT to calculated voltage {1} v...
-						Logger.Instance.Log(MessageCodes.SET_PMT_TO_CALC_VOLTAGE, analogChannel.ChannelName, pmt_v);
+						Logger.Instance.Log(152044037, analogChannel.ChannelName, pmt_v);
 						analogChannel.SetPMTVoltage(pmt_v);
 						overallResult = ActivityResult.ResultCodes.ActivityWarning;
 						return overallResult;
 					}
 
 					// Calculated {0} PMT voltage = {1} v...
-					Logger.Instance.Log(MessageCodes.CALC_PMT_VOLTAGE, analogChannel.ChannelName, pmt_v);
+					Logger.Instance.Log(152044034, analogChannel.ChannelName, pmt_v);
 					analogChannel.SetPMTVoltage(pmt_v);
 
 					// The input is at the pmt mux.
-					DAQ.SetInputSwitch(InputSwitchPositions.PmtMux);
+					DAQ.SetInputSwitch(InputSwitchPositions.ISPPMT);
 
 					// The reference light is at high intensity.
-					DAQ.SetReferenceLight(RefLightStates.HighIntensity);
+					DAQ.SetReferenceLight(RefLightStates.RLSLightOn);
 
 					// DAQ data to hold the calibration outputs
 					DAQADCData daqOut = new DAQADCData();
@@ -153,14 +155,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					pmt_high_sig = GetNetPMTSignal(daqOut, analogChannel.AnalogChannel, ref is_saturated);
 
 					// {0} light. {1} PMT - signal = [{2}]""
-					Logger.Instance.Log(MessageCodes.HIGHINT_PMT_SIG, DAQ.ReferenceLight, analogChannel.ChannelName,
+					Logger.Instance.Log(152044039, DAQ.ReferenceLight, analogChannel.ChannelName,
 						pmt_high_sig, (is_saturated) ? " [High gain channel saturated]" : "");
 
 					// The input is at the pmt mux.
-					DAQ.SetInputSwitch(InputSwitchPositions.PmtMux);
+					DAQ.SetInputSwitch(InputSwitchPositions.ISPPMT);
 
 					// The reference light is at low intensity.
-					DAQ.SetReferenceLight(RefLightStates.LowIntensity);
+					DAQ.SetReferenceLight(RefLightStates.RLSLightOff);
 
 					DAQ.AcquireCalibration(daqOut);
 
@@ -170,14 +172,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					pmt_v_adj = GetNetPMTSignal(daqOut, analogChannel.AnalogChannel, ref is_saturated);
 
 					// {0} light. {1} PMT - signal = [{2}]""
-					Logger.Instance.Log(MessageCodes.HIGHINT_PMT_SIG, DAQ.ReferenceLight, analogChannel.ChannelName,
+					Logger.Instance.Log(152044039, DAQ.ReferenceLight, analogChannel.ChannelName,
 						pmt_v_adj, (is_saturated) ? " [High gain channel saturated]" : "");
 
 					// calculate the current minimum PMT signal.
 					pmt_signal = pmt_high_sig - pmt_v_adj;
 
 					// Minimum PMT Signal = {0}...
-					Logger.Instance.Log(MessageCodes.MIN_PMT_SIG, pmt_signal);
+					Logger.Instance.Log(152044040, pmt_signal);
 
 					// A net signal below 25 counts is too small to divide by at the next step, so
 					// the loop ends here with the fallback voltage instead of iterating on noise.
@@ -185,14 +187,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					{
 
 						// Insufficient PMT signal reported from Scanner...
-						Logger.Instance.Log(MessageCodes.INSUFF_PMT_FROM_SCNR);
+						Logger.Instance.Log(152043781);
 						// Flag it and set it to calculated default and return warning
 						analogChannel.CalibrationError = true;
 
 						pmt_v = analogChannel.CalculatePMTVoltage(sensitivity, lastVoltage);
 
 						// Setting {0} PMT to calculated voltage {1} v...
-						Logger.Instance.Log(MessageCodes.SET_PMT_TO_CALC_VOLTAGE, analogChannel.ChannelName, pmt_v);
+						Logger.Instance.Log(152044037, analogChannel.ChannelName, pmt_v);
 						analogChannel.SetPMTVoltage(pmt_v);
 						overallResult = ActivityResult.ResultCodes.ActivityWarning;
 						return overallResult;
@@ -211,7 +213,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					sensitivity_delta = sigLinear / pmt_signal;
 
 					// Sensitivity adjustment {0}. Calibration iteration {1}...
-					Logger.Instance.Log(MessageCodes.SENS_ADJ_ITER, sensitivity_delta, iter + 1);
+					Logger.Instance.Log(152044041, sensitivity_delta, iter + 1);
 
 					// Below 2% sensitivity the wanted signal is small and noisy, so the tolerance
 					// is widened to ±5%; otherwise the loop stops only within ±1%.
@@ -229,11 +231,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				// Exhausted {0} iterations. Unable to retain original {1} PMT signal.
 				if (iter >= CAP.MaxPMTIterations)
 				{
-					Logger.Instance.Log(MessageCodes.EXHAUSTED_PMT_ITERATION, iter);
+					Logger.Instance.Log(152043782, iter);
 					pmt_v = analogChannel.CalculatePMTVoltage(sensitivity, lastVoltage);
 
 					// Setting {0} PMT to calculated voltage {1} v...
-					Logger.Instance.Log(MessageCodes.SET_PMT_TO_CALC_VOLTAGE, analogChannel.ChannelName, pmt_v);
+					Logger.Instance.Log(152044037, analogChannel.ChannelName, pmt_v);
 					analogChannel.SetPMTVoltage(pmt_v);
 					overallResult = ActivityResult.ResultCodes.ActivityWarning;
 					return overallResult;
@@ -250,18 +252,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					// flags a calibration error.
 					double rel_diff = pmt_sig1_adj / pmt_signal;
 					// {0} PMT Sensitivity adjustment = {1}%...
-					Logger.Instance.Log(MessageCodes.PMT_SENS_ADJ, Math.Abs(rel_diff) * 100);
+					Logger.Instance.Log(152044042, Math.Abs(rel_diff) * 100);
 					if (Math.Abs(rel_diff - 1) > CAP.MaxPMTDelta)
 					{
 						analogChannel.CalibrationError = true;
 						// Sensitivity adjustment = {0}% which exceeds maximum of {1}%...
-						Logger.Instance.Log(MessageCodes.PMT_SENS_ADJ_EXCEEDS, Math.Abs(rel_diff - 1) * 100, CAP.MaxPMTDelta * 100);
+						Logger.Instance.Log(152043783, Math.Abs(rel_diff - 1) * 100, CAP.MaxPMTDelta * 100);
 						// Condition may involve dirty light path, or photoreceptor..
-						Logger.Instance.Log(MessageCodes.PMT_CAL_FAIL_COND_EXIST);
+						Logger.Instance.Log(152043785);
 						pmt_v = analogChannel.CalculatePMTVoltage(sensitivity, lastVoltage);
 
 						// Setting {0} PMT to calculated voltage {1} v...
-						Logger.Instance.Log(MessageCodes.SET_PMT_TO_CALC_VOLTAGE, analogChannel.ChannelName, pmt_v);
+						Logger.Instance.Log(152044037, analogChannel.ChannelName, pmt_v);
 						analogChannel.SetPMTVoltage(pmt_v);
 						overallResult = ActivityResult.ResultCodes.ActivityWarning;
 					}
@@ -287,7 +289,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			{
 				LastErrorByteCode = se.ByteCode;
 				overallResult = ActivityResult.ResultCodes.SubSystemError;
-				Logger.Instance.Log(MessageCodes.COMPONENT_CAUSED_ERR, GetFullName(ssID));
+				Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(ssID));
 			}
 			catch (Exception e)
 			{
@@ -300,7 +302,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				// EndActivity below it.
 				try
 				{
-					DAQ.SetReferenceLight(RefLightStates.LowIntensity);
+					DAQ.SetReferenceLight(RefLightStates.RLSLightOff);
 				}
 				catch
 				{
@@ -313,18 +315,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					// Any channel name other than "Green" reports the red warning code.
 					if (analogChannel.ChannelName == "Green")
 					{
-						WfMessages.Add(MessageCodes.WARNING_GRN_PMT_CAL);
+						WfMessages.Add(152043778);
 					}
 					else
 					{
-						WfMessages.Add(MessageCodes.WARNING_RED_PMT_CAL);
+						WfMessages.Add(152043779);
 					}
 				}
 				if (overallResult == ActivityResult.ResultCodes.ActivityError ||
 					overallResult == ActivityResult.ResultCodes.UnexpectedError ||
 					overallResult == ActivityResult.ResultCodes.SubSystemError)
 				{
-					WfMessages.Add(MessageCodes.ERROR_PMT_CAL);
+					WfMessages.Add(152043777);
 				}
 
 				EndActivity(ssID, overallResult, inParams);
@@ -345,13 +347,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			ManualResetEvent stopEvent)
 		{
 			ActivityResult.ResultCodes overallResult = ActivityResult.ResultCodes.Success;
-			SS ssID = SS.ActPMTRefLightSetPointCalib;
+			SS ssID = SS.SSCalibPMTRefLight;
 
 			// These flags are never set in this method, so the result comes only from the activity
 			// and the exceptions.
 			Boolean isWarn = false, isError = false;
 
-			Logger.Instance.Log(MessageCodes.STARTING_PMT_REF_LIGHT_CAL);
+			Logger.Instance.Log(153485825);
 
 			List<SS> inParams = new List<SS>();
 			inParams.Add(DAQ.GetID());
@@ -360,15 +362,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			if (overallResult != ActivityResult.ResultCodes.Success)
 				return overallResult;
 
-			RefLightStates refLightState = RefLightStates.LowIntensity;
+			RefLightStates refLightState = RefLightStates.RLSLightOff;
 			try
 			{
 				calibParams.Reset();
 
-				DAQ.SetInputSwitch(InputSwitchPositions.PmtMux);
+				DAQ.SetInputSwitch(InputSwitchPositions.ISPPMT);
 
 				// Current red/green PMT gain = {0}v, {1}v.
-				Logger.Instance.Log(MessageCodes.CUR_PMT_GAIN, RedChannel.PMTVoltage,
+				Logger.Instance.Log(153485826, RedChannel.PMTVoltage,
 					GreenChannel.PMTVoltage);
 
 				// read the current ref. light state to revert to back later.
@@ -388,7 +390,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					{
 						calibParams.CalibStatusInfo = "Test stopped by user!";
 						// Test stopped by user
-						Logger.Instance.Log(MessageCodes.TEST_STOPPED_BY_USER);
+						Logger.Instance.Log(153486081);
 
 						return ActivityResult.ResultCodes.UserAbort;
 					}
@@ -407,21 +409,21 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					if (IsConnected)
 					{
 						calibParams.CalibStatusInfo = "Set Reference Light intensity level to " + refLightSetting + " ct...";
-						DAQ.SetReferenceLight(RefLightStates.HighIntensity, refLightSetting);
+						DAQ.SetReferenceLight(RefLightStates.RLSLightOn, refLightSetting);
 						// pause for some time to make sure scanner has reacted on ref light intensity change.
 						Thread.Sleep(2000);
 					}
 
 					// A maxed-out alarm is only logged and shown in the status text. The sweep
 					// goes on, and neither isWarn nor isError is set.
-					if ((DAQ.DSPExecError == DAQAlarms.RedHighMaxedOut) || (DAQ.DSPExecError == DAQAlarms.RedLowMaxedOut))
+					if ((DAQ.DSPExecError == DAQLex.ErrorCodes.MaxSignalExceeded) || (DAQ.DSPExecError == DAQLex.ErrorCodes.MaxMaxSignalExceeded))
 					{
-						Logger.Instance.Log(MessageCodes.MAXSIGEXCEED_AT_CAL_REF_LT_INT_NO,
-							DAQ.DSPExecError == DAQAlarms.RedHighMaxedOut ? "MaxSignalExceeded" : "MaxMaxSignalExceeded",
+						Logger.Instance.Log(153486082,
+							DAQ.DSPExecError == DAQLex.ErrorCodes.MaxSignalExceeded ? "MaxSignalExceeded" : "MaxMaxSignalExceeded",
 							calibParams.RefLightIntensityLevels[refLightStep], refLightSetting);
 						string errMsg = string.Format("The PMT rearched it's {0} error at Ref Light intensity level " +
 							"{1} [count = {2}]",
-							DAQ.DSPExecError == DAQAlarms.RedHighMaxedOut ? "MaxSignalExceeded" : "MaxMaxSignalExceeded",
+							DAQ.DSPExecError == DAQLex.ErrorCodes.MaxSignalExceeded ? "MaxSignalExceeded" : "MaxMaxSignalExceeded",
 							calibParams.RefLightIntensityLevels[refLightStep], refLightSetting);
 						calibParams.CalibStatusInfo = errMsg;
 					}
@@ -430,7 +432,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					{
 						if (stopEvent != null && stopEvent.WaitOne(10))
 						{
-							Logger.Instance.Log(MessageCodes.TEST_STOPPED_BY_USER);
+							Logger.Instance.Log(153486081);
 							calibParams.CalibStatusInfo = "Test stopped by user!";
 							return ActivityResult.ResultCodes.UserAbort;
 						}
@@ -464,7 +466,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			{
 				LastErrorByteCode = se.ByteCode;
 				overallResult = ActivityResult.ResultCodes.SubSystemError;
-				Logger.Instance.Log(MessageCodes.COMPONENT_CAUSED_ERR, GetFullName(ssID));
+				Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(ssID));
 			}
 			catch (Exception e)
 			{
@@ -491,14 +493,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
 				if (overallResult == ActivityResult.ResultCodes.ActivityWarning)
 				{
-					WfMessages.Add(MessageCodes.WARNING_PMT_REF_LIGHT_CAL);
+					WfMessages.Add(153486083);
 				}
 
 				if (overallResult == ActivityResult.ResultCodes.ActivityError ||
 					overallResult == ActivityResult.ResultCodes.SubSystemError ||
 					overallResult == ActivityResult.ResultCodes.UnexpectedError)
 				{
-					WfMessages.Add(MessageCodes.ERROR_PMT_REF_LIGHT_CAL);
+					WfMessages.Add(153485569);
 				}
 				EndActivity(ssID, overallResult, inParams);
 			}
@@ -513,7 +515,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		public ActivityResult.ResultCodes CheckDarkNoise(List<Int32> WfMessages)
 		{
 			ActivityResult.ResultCodes overallResult = ActivityResult.ResultCodes.Success;
-			SS ssID = SS.ActDarkNoiseCheck;
+			SS ssID = SS.SSCheckDarkNoise;
 			if (!CAP.DoADCCal)
 			{
 				SkipActivity(ssID);
@@ -544,7 +546,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
 			try
 			{
-				DAQ.SetPMTSwitchPos(PMTSwitchPositions.ScannerMode);
+				DAQ.SetPMTSwitchPos(PMTSwitchPositions.PMTSwitchOn);
 
 				// We need to make sure that the PMT voltages are the same as the previous ones
 				// It has been observed that sometimes the LastGoodVoltage is the same as the current
@@ -565,12 +567,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					
 				DAQADCData daqOut = new DAQADCData();
 				string redLaserPower = "Off";
-				if (RedLaser.Mode == SourceOptoMode.External)
+				if (RedLaser.Mode == RedLaserLex.Modes.ModeEnabled)
 				{
 					redLaserPower = string.Format("{0:F2} mW (External)", RedLaser.ExternalPower * 1000);
 				}
 				string grnLaserPower = "Off";
-				if (GreenLaser.Mode == SourceOptoMode.External)
+				if (GreenLaser.Mode == GreenLaserLex.Modes.ModeEnabled)
 				{
 					grnLaserPower = string.Format("{0:F2} mW (External)", GreenLaser.ExternalPower * 1000);
 				}
@@ -583,7 +585,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				DAQ.AcquireCalibration(daqOut);
 				
 				// Dark noise std/mean, Red high = {0}, Red low = {1}, Green high = {2}, Green low = {3}. {4}.
-				Logger.Instance.Log(MessageCodes.DARK_NOISE_RESULT_2, daqOut.RedHigh.StdDev, daqOut.RedLow.StdDev,
+				Logger.Instance.Log(152109318, daqOut.RedHigh.StdDev, daqOut.RedLow.StdDev,
 					daqOut.GreenHigh.StdDev, daqOut.GreenLow.StdDev, daqInfoLog);
 
 				// The mean is 0 because dark noise is judged as the distance of the standard
@@ -596,7 +598,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				if (!Stats.InRange(sample, mean, range))
 				{
 					// The last argument is how far the sample lies beyond the tolerance.
-					Logger.Instance.Log(MessageCodes.DARK_NOISE_RESULT, "Red High", sample, range, sample - range);
+					Logger.Instance.Log(152109063, "Red High", sample, range, sample - range);
 					isError = true;
 				}
 				else
@@ -605,7 +607,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
 					if (!Stats.InRange(sample, mean, range))
 					{
-						Logger.Instance.Log(MessageCodes.DARK_NOISE_RESULT_3, "Red High", sample, range, sample - range);
+						Logger.Instance.Log(152109064, "Red High", sample, range, sample - range);
 						isWarn = true;
 					}
 				}
@@ -616,7 +618,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				if (!Stats.InRange(sample, mean, range))
 				{
 					isError = true;
-					Logger.Instance.Log(MessageCodes.DARK_NOISE_RESULT, "Red Low", sample, range, sample - range);
+					Logger.Instance.Log(152109063, "Red Low", sample, range, sample - range);
 				}
 				else
 				{
@@ -625,7 +627,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					if (!Stats.InRange(sample, mean, range))
 					{
 						isWarn = true;
-						Logger.Instance.Log(MessageCodes.DARK_NOISE_RESULT_3, "Red Low", sample, range, sample - range);
+						Logger.Instance.Log(152109064, "Red Low", sample, range, sample - range);
 					}
 				}
 				// Take a sample of the Green High Signal
@@ -636,7 +638,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				{
 
 					isError = true;
-					Logger.Instance.Log(MessageCodes.DARK_NOISE_RESULT, "Green High", sample, range, sample - range);
+					Logger.Instance.Log(152109063, "Green High", sample, range, sample - range);
 				}
 				else
 				{
@@ -645,7 +647,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					if (!Stats.InRange(sample, mean, range))
 					{
 						isWarn = true;
-						Logger.Instance.Log(MessageCodes.DARK_NOISE_RESULT_3, "Green High", sample, range, sample - range);
+						Logger.Instance.Log(152109064, "Green High", sample, range, sample - range);
 					}
 				}
 
@@ -656,7 +658,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				{
 
 					isError = true;
-					Logger.Instance.Log(MessageCodes.DARK_NOISE_RESULT, "Green Low", sample, range, sample - range);
+					Logger.Instance.Log(152109063, "Green Low", sample, range, sample - range);
 				}
 				else
 				{
@@ -665,7 +667,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					if (!Stats.InRange(sample, mean, range))
 					{
 						isWarn = true;
-						Logger.Instance.Log(MessageCodes.DARK_NOISE_RESULT_3, "Green Low",  sample, range, sample - range);
+						Logger.Instance.Log(152109064, "Green Low",  sample, range, sample - range);
 					}
 				}
 			
@@ -674,7 +676,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			{
 				LastErrorByteCode = se.ByteCode;
 				overallResult = ActivityResult.ResultCodes.SubSystemError;
-				Logger.Instance.Log(MessageCodes.COMPONENT_CAUSED_ERR, GetFullName(ssID));
+				Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(ssID));
 			}
 			catch (Exception e)
 			{
@@ -716,13 +718,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				if (overallResult == ActivityResult.ResultCodes.ActivityWarning)
 				{
 					// The dark-noise log codes are reused as the workflow warning and error codes.
-					WfMessages.Add(MessageCodes.DARK_NOISE_RESULT_3);
+					WfMessages.Add(152109064);
 				}
 				if (overallResult == ActivityResult.ResultCodes.ActivityError ||
 					overallResult == ActivityResult.ResultCodes.SubSystemError ||
 					overallResult == ActivityResult.ResultCodes.UnexpectedError)
 				{
-					WfMessages.Add(MessageCodes.DARK_NOISE_RESULT);
+					WfMessages.Add(152109063);
 				}
 
 				EndActivity(ssID, overallResult, inParams);

@@ -20,8 +20,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
     [ScannerMethod(LogMsgBuilder = true)]
     public static void BuildCalibActTable()
     {
-      const LogMsg.LogScope scope = LogMsg.LogScope.APPLICATION;
-      const LogMsg.LogLevel info = LogMsg.LogLevel.ACTIVITY;
+      const LogMsg.LogScope scope = LogMsg.LogScope.Activity;
+      const LogMsg.LogLevel info = LogMsg.LogLevel.Info;
 
       #region 152109313-
       LogMsgs.Add(new LogMsg(info, scope, 152109313,
@@ -45,7 +45,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
       // Messages marked for localisation or UI rendering have no placeholders.
       LogMsgs.Add(new LogMsg(info, scope, 152109319,
         "Calibrating ADC.",
-        LogMsg.LogRendering.LocalizationRequired
+        LogMsg.LogRendering.UserLog
         ));
       #endregion
 
@@ -55,7 +55,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
       
       LogMsgs.Add(new LogMsg(info, scope, 152044043,
         "Calibrating '{0}' channel PMT.",
-        LogMsg.LogRendering.LocalizationRequired
+        LogMsg.LogRendering.UserLog
         ));
 
       // This format uses only placeholder {1}, so callers must pass a first argument that is not
@@ -122,7 +122,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
       #region 152109066-
 
       // Warnings share the application scope with the activity messages. Only the level differs.
-      const LogMsg.LogLevel warning = LogMsg.LogLevel.WARNING;
+      const LogMsg.LogLevel warning = LogMsg.LogLevel.Warning;
 
       // {0}{1} joins the colour and gain names, for example "RedHigh", matching the separate "Red"
       // and "High" arguments passed by CheckOffsets.
@@ -140,15 +140,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
         "PMT calibration warning: PMTWarning flag is set; PMT voltage set to last known good value."));
       LogMsgs.Add(new LogMsg(warning, scope, 152109058,
         "Data system calibration completed with warnings.",
-        LogMsg.LogRendering.UILocalized
+        LogMsg.LogRendering.UserLog
         ));
       LogMsgs.Add(new LogMsg(warning, scope, 152043779,
         "Red PMT calibration completed with warnings.",
-        LogMsg.LogRendering.UILocalized
+        LogMsg.LogRendering.UserLog
         ));
       LogMsgs.Add(new LogMsg(warning, scope, 152043778,
         "Green PMT calibration completed with warnings.",
-        LogMsg.LogRendering.UILocalized
+        LogMsg.LogRendering.UserLog
         ));
 
       LogMsgs.Add(new LogMsg(warning, scope, 153486081,
@@ -163,7 +163,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
       #region 152043777-
       //error*
-      const LogMsg.LogLevel error = LogMsg.LogLevel.ERROR;
+      const LogMsg.LogLevel error = LogMsg.LogLevel.Error;
 
       LogMsgs.Add(new LogMsg(error, scope, 152043780,
         "Calibrate PMT failed: ADC has not been calibrated."));
@@ -192,11 +192,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
         "'{0}{1}' channel offset is out of allowed range: Measured value '{2:F2}' FU differs from nominal value '{3:F2}' FU by more than '{4:F2}%'."));
       LogMsgs.Add(new LogMsg(error, scope, 152043777,
         "PMT calibration failed.",
-        LogMsg.LogRendering.UILocalized
+        LogMsg.LogRendering.UserLog
         ));
       LogMsgs.Add(new LogMsg(error, scope, 152109057,
         "Data system calibration failed.",
-        LogMsg.LogRendering.UILocalized
+        LogMsg.LogRendering.UserLog
         ));
 
       LogMsgs.Add(new LogMsg(error, scope, 153485569,
@@ -462,7 +462,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
       saturated = false;
 
       // Compute net signal for the current type of PMT
-      if (acType == DAQClass.AnalogChannel.RED)
+      if (acType == DAQClass.AnalogChannel.Red)
       {
         if (!data.RedHigh.IsSaturated)
           sig = data.RedHigh.Mean - CurScanCalibParams.RedHighOffset;
@@ -477,7 +477,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
           sig = (data.RedLow.Mean - CurScanCalibParams.RedLowOffset) * CurScanCalibParams.RedGainRatio;
         }
       }
-      else if (acType == DAQClass.AnalogChannel.GREEN)
+      else if (acType == DAQClass.AnalogChannel.Green)
       {
         if (!data.GreenHigh.IsSaturated)
           sig = data.GreenHigh.Mean - CurScanCalibParams.GreenHighOffset;

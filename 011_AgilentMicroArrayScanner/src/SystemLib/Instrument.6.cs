@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Agilent.MicroArrayScanner.DSP;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib;
-using DSPComm = Agilent.MicroArrayScanner.DSP.Comm;
-using Agilent.MicroArrayScanner.UtilNative;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Host;
@@ -14,6 +11,15 @@ using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using System.Security.Principal;
 using System.Diagnostics;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display;
+using SS = Agilent.MicroArrayScanner.UtilLib.Lexicon.SS;
+using InstrErrs = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Errs;
+using StatusLedLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.UpdateDSPStatusLed;
+using InitLoaderLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.InitLoader;
+using ClearLoaderLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ClearLoader;
+using DoorLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Door;
+using LoaderLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Loader;
+using CassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette;
+using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -37,7 +43,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // only for the CSV output.
             int kneePointRedIdx = GetRefLightControlSettingKneePointIdx(calibParams.MeanRedHighStepAve);
             int kneePointGrnIdx = GetRefLightControlSettingKneePointIdx(calibParams.MeanGrnHighStepAve);
-            Logger.Instance.Log(LogMsg.PMT_CAL_KNEE_POINT_TEMP, kneePointRedIdx, kneePointGrnIdx);
+            Logger.Instance.Log(153485827, kneePointRedIdx, kneePointGrnIdx);
             // CalibStatusInfo is assigned many times in a row. Each assignment replaces the
             // previous text, so a reader sees only one message at a time.
             calibParams.CalibStatusInfo = string.Format("DiagInfo: kneePointRedIdx = {0}, kneePointGrnIdc = {1}", kneePointRedIdx, kneePointGrnIdx);
@@ -45,7 +51,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // leaving the set point and outputs unchanged and writing no CSV files.
             if ((kneePointRedIdx < 0) || (kneePointGrnIdx < 0))
             {
-                Logger.Instance.Log(LogMsg.PMT_CAL_KNEEPT_ERROR);
+                Logger.Instance.Log(153485571);
                 return;
             }
             // The smaller knee index is used so that both channels are still on their linear,
@@ -54,7 +60,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             if (calibParams.SelectedkneePointIdx > kneePointGrnIdx)
                 calibParams.SelectedkneePointIdx = kneePointGrnIdx;
 
-            Logger.Instance.Log(LogMsg.PMT_CAL_KNEE_POINT_INFO,
+            Logger.Instance.Log(153485828,
                 calibParams.RefLightIntensityLevels[calibParams.SelectedkneePointIdx],
                 calibParams.MeanRedHighStepAve[calibParams.SelectedkneePointIdx],
                 calibParams.MeanGrnHighStepAve[calibParams.SelectedkneePointIdx],
@@ -74,8 +80,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
             double InterceptB1 = 0;
             double GreenPMT_HiGain_Rising = Stats.SlopeAndIntercept(RL_Rising_C1, RD_Rising_B1, ref InterceptB1);
-            Logger.Instance.Log(LogMsg.PMT_CAL_INTERCEPT, "Red", RedPMT_HiGain_Rising, InterceptA1);
-            Logger.Instance.Log(LogMsg.PMT_CAL_INTERCEPT, "Green", GreenPMT_HiGain_Rising, InterceptB1);
+            Logger.Instance.Log(153485832, "Red", RedPMT_HiGain_Rising, InterceptA1);
+            Logger.Instance.Log(153485832, "Green", GreenPMT_HiGain_Rising, InterceptB1);
             calibParams.CalibStatusInfo = string.Format("DiagInfo: RedPMT_HiGain_Rising: Slope = {0:F2}, Intercept = {1:F2} ", RedPMT_HiGain_Rising, InterceptA1);
             calibParams.CalibStatusInfo = string.Format("DiagInfo: GreenPMT_HiGain_Rising: Slope = {0:F2}, Intercept = {1:F2} ", GreenPMT_HiGain_Rising, InterceptB1);
 
@@ -110,7 +116,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             double higherOutput = calibParams.SelectedIntensitySetPt * pmt1HighGain_Rising + pmt1Intercept;
             if (higherOutput > 30000)
             {
-                Logger.Instance.Log(LogMsg.PMT_CAL_CROSSOVER, redPMTHigher ? "Red" : "Green", higherOutput);
+                Logger.Instance.Log(153485831, redPMTHigher ? "Red" : "Green", higherOutput);
                 higherOutput = 30000;
                 // A zero slope cannot be inverted, so the set point drops to 0 rather than
                 // dividing by zero.
@@ -134,7 +140,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // outputs or ratio.
             if (((int)lowerOutput) < 2000)
             {
-                Logger.Instance.Log(LogMsg.PMT_CAL_LOW_OUTPUT, redPMTHigher ? "Green" : "Red", lowerOutput);
+                Logger.Instance.Log(153485570, redPMTHigher ? "Green" : "Red", lowerOutput);
                 calibParams.SelectedIntensitySetPt = -1;
             }
 
@@ -142,7 +148,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
             if (calibParams.SelectedIntensitySetPt >= 0)
             {
-                Logger.Instance.Log(LogMsg.PMT_CAL_GAIN_SETTINGS, calibParams.SelectedIntensitySetPt,
+                Logger.Instance.Log(153485829, calibParams.SelectedIntensitySetPt,
                     (int)(calibParams.SelectedIntensitySetPt * (ushort.MaxValue)));
                 // The ratio divides the higher channel by the lower one. Values outside 0.25 to 4
                 // mean the channels differ by more than a factor of four; this is only logged and
@@ -150,12 +156,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 calibParams.HiLoPMTOutputRatio = higherOutput / lowerOutput;
                 calibParams.PMTOutputAtSelSetPtRed = redPMTHigher ? higherOutput : lowerOutput;
                 calibParams.PMTOutputAtSelSetPtGreen = redPMTHigher ? lowerOutput : higherOutput;
-                Logger.Instance.Log(LogMsg.PMT_CAL_PMT_OUTPUT_SS, calibParams.PMTOutputAtSelSetPtRed,
+                Logger.Instance.Log(153485830, calibParams.PMTOutputAtSelSetPtRed,
                     calibParams.PMTOutputAtSelSetPtGreen, calibParams.HiLoPMTOutputRatio);
                 calibParams.CalibStatusInfo = string.Format("DiagInfo: highPMTOutput = {0:F2}, lowPMTOutput = {1:F2}, HigherLowerPMTOutputRatio = {2:F2} ", higherOutput, lowerOutput, calibParams.HiLoPMTOutputRatio);
                 if ((calibParams.HiLoPMTOutputRatio < 0.25) || (calibParams.HiLoPMTOutputRatio > 4.0))
                 {
-                    Logger.Instance.Log(LogMsg.PMT_CAL_LOOSE_OUTPUT_BALANCE);
+                    Logger.Instance.Log(153486083);
                 }
             }
             // Only an exactly empty string turns off the file output. A null folder still takes
@@ -205,9 +211,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// </summary>
         public override ActEvt.ActivityResult.ResultCodes CollateScan(ScanClass scan, uint lockTimeOut)
         {
-            Lex.SS actID = Lex.SS.ScanCollator;
+            SS actID = SS.SSCollateSlot;
             ActEvt.ActivityResult.ResultCodes result = ActEvt.ActivityResult.ResultCodes.Success;
-            List<Lex.SS> mutexes = new List<Lex.SS>();
+            List<SS> mutexes = new List<SS>();
             mutexes.Add(ScanCollator.GetID());
 
             Logger.Instance.Log(152961537);
@@ -230,8 +236,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 // For a split dual-channel scan, the single collated name is replaced by separate
                 // _Red and _Green files.
-                if ((scan.ScanProtocol.SplitImage == ScanConfig.BoolExtType.valTrue) &&
-                    (scan.ScanProtocol.DyeChannel == DyeChannelIdEx.DualCh))
+                if ((scan.ScanProtocol.SplitImage == ScanConfig.BoolExtType.True) &&
+                    (scan.ScanProtocol.DyeChannel == ScanConfig.DyeChannelType.RedGreen))
                 {
                     ScanCollator.SCollatorParams.CollatedFileName = Globals.CollatedImageDir + @"\" + scan.RawImageBaseFileName + "_Red.tif";
                     ScanCollator.SCollatorParams.CollatedFileNameGreen = Globals.CollatedImageDir + @"\" + scan.RawImageBaseFileName + "_Green.tif";
@@ -256,7 +262,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = se.ByteCode;
                 result = ActEvt.ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log(LogMsg.ACT_FAIL_ABORT, GetFullName(actID));
+                Logger.Instance.Log((int)ActEvt.ActivityResult.ResultCodes.SubSystemError, GetFullName(actID));
             }
 
             catch (Exception e)
@@ -319,7 +325,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <param name="WfMessages"> maintains outcome of the Activity.</param>
         public override ActEvt.ActivityResult.ResultCodes ConnectToInstrument(List<int> WfMessages, HostConfigClass appConfig)
         {
-            Lex.SS actID = Lex.SS.ConnectToInstrument;
+            SS actID = SS.SSConnect;
             ActEvt.ActivityResult.ResultCodes result = ActEvt.ActivityResult.ResultCodes.Success;
 
             // Host Configuration params
@@ -343,7 +349,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = se.ByteCode;
                 result = ActEvt.ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log(LogMsg.ACT_FAIL_ABORT, GetFullName(actID));
+                Logger.Instance.Log((int)ActEvt.ActivityResult.ResultCodes.SubSystemError, GetFullName(actID));
             }
 
             catch (Exception e)
@@ -357,11 +363,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // Connect errors only produce SubSystemError or UnexpectedError here. A warning or
                 // activity error would have to come from other changes to result.
                 if (result == ActEvt.ActivityResult.ResultCodes.ActivityWarning)
-                    WfMessages.Add(LogMsg.GEN_INIT_FAIL_RETRY);
+                    WfMessages.Add((int)InstrErrs.ConnectFailed);
                 if ((result == ActEvt.ActivityResult.ResultCodes.ActivityError)
                     || (result == ActEvt.ActivityResult.ResultCodes.SubSystemError)
                     || (result == ActEvt.ActivityResult.ResultCodes.UnexpectedError))
-                    WfMessages.Add(LogMsg.GEN_INIT_FAIL);
+                    WfMessages.Add((int)InstrErrs.ConnectFailed);
 
                 EndActivity(actID, result);
             }
@@ -378,7 +384,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         {
             // This runs without BeginActivity or locks, yet EndActivity is still called in
             // finally.
-            Lex.SS actID = Lex.SS.Instrument;
+            SS actID = SS.SSInstrument;
             ActEvt.ActivityResult.ResultCodes result = ActEvt.ActivityResult.ResultCodes.Success;
 
             try
@@ -389,7 +395,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // only on real hardware.
                 if (!AllBoardDetected && (!IsSimulator)) // if there is no board detected
                 {
-                    Logger.Instance.Log(LogMsg.ACT_LED_NODSP);
+                    Logger.Instance.Log((int)StatusLedLex.Errs.UpdateFailed);
                     result = ActEvt.ActivityResult.ResultCodes.ActivityError;
                 }
             }
@@ -398,7 +404,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = se.ByteCode;
                 result = ActEvt.ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log(LogMsg.ACT_FAIL_ABORT, GetFullName(actID));
+                Logger.Instance.Log((int)ActEvt.ActivityResult.ResultCodes.SubSystemError, GetFullName(actID));
             }
 
             catch (Exception e)
@@ -424,14 +430,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// </summary>
         public override ActEvt.ActivityResult.ResultCodes TurnOnLasers(List<int> WfMessages)
         {
-            Lex.SS actID = Lex.SS.TurnOnLasers;
+            SS actID = SS.SSStartLasers;
             ActEvt.ActivityResult.ResultCodes result = ActEvt.ActivityResult.ResultCodes.Success;
 
             Logger.Instance.Log(151585289);
 
             // Both laser locks are taken together, so no other activity can drive either laser
             // while they are being enabled.
-            List<Lex.SS> mutexes = new List<Lex.SS>();
+            List<SS> mutexes = new List<SS>();
             mutexes.Add(RedLaser.GetID());
             mutexes.Add(GreenLaser.GetID());
 
@@ -458,7 +464,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = se.ByteCode;
                 result = ActEvt.ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log(LogMsg.ACT_FAIL_ABORT, GetFullName(actID));
+                Logger.Instance.Log((int)ActEvt.ActivityResult.ResultCodes.SubSystemError, GetFullName(actID));
             }
 
             catch (Exception e)
@@ -481,7 +487,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         // This implementation handles initialization of loader and stages.
         public override ActEvt.ActivityResult.ResultCodes InitLoader(List<int> WfMessages, bool isInDiagMode)
         {
-            Lex.SS actID = Lex.SS.Loader;
+            SS actID = SS.SSInitLoader;
             ActEvt.ActivityResult.ResultCodes result = ActEvt.ActivityResult.ResultCodes.Success;
 
             Logger.Instance.Log(151585288);
@@ -494,7 +500,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 return result;
             }
 
-            List<Lex.SS> mutexes = new List<Lex.SS>();
+            List<SS> mutexes = new List<SS>();
             mutexes.Add(Door.GetID());
             mutexes.Add(Cassette.GetID());
             mutexes.Add(Loader.GetID());
@@ -515,7 +521,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 {
                     Door.Home();
                     Door.Hold();
-                    Door.Move(Door.Position(ActEvt.DoorId.OpenCassette));
+                    Door.Move(Door.Position((int)DoorLex.Positions.Opened));
 
                     SlowStage.Home();
                     SlowStage.Hold();
@@ -564,7 +570,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // depends on it, so initialization stops here.
                 if (!Cassette.SlotSensorsValid)
                 {
-                    throw new ScannerException(LogMsg.CASSETTE_INDET_SENSORS_INVALID);
+                    throw new ScannerException((int)InitLoaderLex.Errs.UnknownScenario);
                 }
 
                 ActEvt.InitLoader.Info condition = DetermineStartupCondition(true);	// reinitLoader= true
@@ -600,16 +606,16 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 // The final order parks the loader, moves the slow stage, and then sets the
                 // cassette to slot 1.
-                Loader.Move(Loader.Position(ActEvt.LoaderId.EjectSlide));
+                Loader.Move(Loader.Position((int)LoaderLex.Positions.EjectComplete));
                 SlowStage.Move(SlowStage.Position(33688898));
-                Cassette.Move(Cassette.Position(ActEvt.CassetteId.Slot1));
+                Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Slot1Load));
             }
 
             catch (ScannerException se)
             {
                 LastErrorByteCode = se.ByteCode;
                 result = ActEvt.ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log(LogMsg.ACT_FAIL_ABORT, GetFullName(actID));
+                Logger.Instance.Log((int)ActEvt.ActivityResult.ResultCodes.SubSystemError, GetFullName(actID));
             }
 
             catch (Exception e)
@@ -622,14 +628,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 if (result == ActEvt.ActivityResult.ResultCodes.ActivityWarning)
                 {
-                    WfMessages.Add(LogMsg.LOADER_INIT_FAIL_RETRY);
+                    WfMessages.Add((int)InitLoaderLex.Errs.Warning);
                 }
 
                 if ((result == ActEvt.ActivityResult.ResultCodes.ActivityError)
                     || (result == ActEvt.ActivityResult.ResultCodes.SubSystemError)
                     || (result == ActEvt.ActivityResult.ResultCodes.UnexpectedError))
                 {
-                    WfMessages.Add(LogMsg.LOADER_INIT_FAIL);
+                    WfMessages.Add((int)InitLoaderLex.Errs.Error);
                 }
 
                 EndActivity(actID, result, mutexes);
@@ -646,10 +652,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// </summary>
         public override ActEvt.ActivityResult.ResultCodes ClearLoader(List<int> WfMessages)
         {
-            Lex.SS actID = Lex.SS.ClearLoader;
+            SS actID = SS.SSClearLoader;
             ActEvt.ActivityResult.ResultCodes result = ActEvt.ActivityResult.ResultCodes.Success;
 
-            List<Lex.SS> mutexes = new List<Lex.SS>();
+            List<SS> mutexes = new List<SS>();
             mutexes.Add(Door.GetID());
             mutexes.Add(Cassette.GetID());
             mutexes.Add(Loader.GetID());
@@ -677,7 +683,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 if (firstEmptySlot == -1) // if no slots are empty
                 {
                     IsNoSlotForEject = true;
-                    throw new ScannerException(LogMsg.LOADER_CLEAR_NORMAL_NO_EMPTY_SLOT);
+                    throw new ScannerException((int)ClearLoaderLex.Errs.NoEmptySlot);
                 }
 
 				// eject any slide in the loader into the first empty slot
@@ -689,7 +695,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 ActEvt.ActivityResult.ResultCodes err = EjectSlide(WfMessages, SlotForEject, timeout);
                 if (ActEvt.ActivityResult.ResultCodes.Success != err )
 				{		
-					throw new ScannerException(LogMsg.LOADER_CLEAR_NORMAL_FAIL,"Slide may be in pathway.");	
+					throw new ScannerException((int)ClearLoaderLex.Errs.ClearFailed,"Slide may be in pathway.");	
 				}
             }
 
@@ -697,7 +703,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = se.ByteCode;
                 result = ActEvt.ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log(LogMsg.ACT_FAIL_ABORT, GetFullName(actID));
+                Logger.Instance.Log((int)ActEvt.ActivityResult.ResultCodes.SubSystemError, GetFullName(actID));
             }
 
             catch (Exception e)

@@ -7,6 +7,10 @@ using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.LogLib;
+using AFLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
+using FSLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
+using FindFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FindFocus;
+using FeedForwardLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -67,7 +71,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     //move fast stage to position
                     FastStage.Move(fastStagePos);
                     //hold autofocus
-                    if (AutoFocus.Mode != AFMode.Mode_Servo)
+                    if (AutoFocus.Mode != AFLex.Modes.ModeHold)
                     {
                         AutoFocus.Hold();
                     }
@@ -148,14 +152,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             // Only high-resolution scans use feed-forward. Other scan types skip it and still
             // count as a success.
-            if (slot.CurScanType != ScanType.HighRes)
+            if (!slot.ScanProtocol.IsHiResScan)
             {
                 SkipActivity(me);
                 return rc;
             }
             // Feed-forward needs linear autofocus mode. Any other mode is reported as an error
             // even though the activity is skipped.
-            if (AutoFocus.Mode != AFMode.Mode_Linear)
+            if (AutoFocus.Mode != AFLex.Modes.ModeFocus)
             {
                 SkipActivity(me);
                 rc = ActivityResult.ResultCodes.ActivityError;

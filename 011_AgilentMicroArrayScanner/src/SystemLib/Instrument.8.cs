@@ -11,15 +11,16 @@ using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.ExtDataLib;
 using Agilent.MicroArrayScanner.LogLib;
 
-using AC = Agilent.MicroArrayScanner.UtilLib.Config.AttrCode;
-using LQ = Agilent.MicroArrayScanner.UtilLib.Config.LookupQuery;
+using LoadSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.LoadSlide;
+using FindFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FindFocus;
+using ScanSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ScanSlide;
+using EjectSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.EjectSlide;
+using FeedForwardLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward;
 using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using SS = Agilent.MicroArrayScanner.UtilLib.Lexicon.SS;
 using DAQ = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
-using Analog = Agilent.MicroArrayScanner.UtilLib.Lexicon.Analog.Analog;
-using SStg = Agilent.MicroArrayScanner.UtilLib.Lexicon.SStg.SStg;
-using FStg = Agilent.MicroArrayScanner.UtilLib.Lexicon.FStg.FStg;
-using PO = Agilent.MicroArrayScanner.UtilLib.Lexicon.PiezoObjective.PO;
+using AFLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
+using FSLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
 	
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -37,7 +38,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			
 			LogMsg.LogLevel info = LogMsg.LogLevel.Info;
 
-			LogMsgs.Add(new LogMsg(info, scope, 152306198, "Finding focus", LogMsg.LogRendering.Header));
+			LogMsgs.Add(new LogMsg(info, scope, 152306198, "Finding focus", LogMsg.LogRendering.StatusBar));
 			LogMsgs.Add(new LogMsg(info, scope, 152306177, "Begin activity 'FindFocus'."));
 			LogMsgs.Add(new LogMsg(info, scope, 152306178, "End activity 'FindFocus'."));
 			LogMsgs.Add(new LogMsg(info, scope, 152306179, "Measured glass thickness: Thickness = '{0:F1}' um."));
@@ -61,7 +62,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			LogMsgs.Add(new LogMsg(info, scope, 152896007, "Failed to collect scan data before all scan lines were read. Image files will be deleted."));
 
 			LogMsgs.Add(new LogMsg(info, scope, 152896003, "Setting scan parameters of all subsystems."));
-			LogMsgs.Add(new LogMsg(info, scope, 152896008, "Scanning slide.", LogMsg.LogRendering.Header));
+			LogMsgs.Add(new LogMsg(info, scope, 152896008, "Scanning slide.", LogMsg.LogRendering.StatusBar));
 			LogMsgs.Add(new LogMsg(info, scope, 152896002, "Begin scan in all subsystems."));
 			LogMsgs.Add(new LogMsg(info, scope, 152896004, "Begin reading scan data."));
 			LogMsgs.Add(new LogMsg(info, scope, 152896001, "Slow stage edge of scan region at X='{0:F4}' mm."));
@@ -89,7 +90,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			LogMsg.LogLevel warning = LogMsg.LogLevel.Warning;
 
 			LogMsgs.Add(new LogMsg(warning, scope, 152371457, "FeedForward failed: Number of points used to fit surface slope '{0}' is smaller than the minimum points allowed '{1}'."));
-			LogMsgs.Add(new LogMsg(warning, scope, 152371458, "FeedForward failed: Calculated surface slope '{0:F2}' mrad is larger than the maximum allowed surface slope '{1:F2}' mrad.", LogMsg.LogRendering.Header));
+			LogMsgs.Add(new LogMsg(warning, scope, 152371458, "FeedForward failed: Calculated surface slope '{0:F2}' mrad is larger than the maximum allowed surface slope '{1:F2}' mrad.", LogMsg.LogRendering.StatusBar));
 			LogMsgs.Add(new LogMsg(warning, scope, 152371459, "FeedForward failed: Wrong feedforward index range for feedforward drive calculation: FFIndex start at '{0}'; length of FFIndex is '{1}'; number of points per scan lines is '{2}'."));
 			// This message has id 0, unlike every other entry.
 			LogMsgs.Add(new LogMsg(warning, scope, 0, "FindFocus warning: Autofocus following error exceeded limit. MaxError = '{0:F4}' um; Limit = '{1:F4}' um."));
@@ -99,7 +100,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			LogMsg.LogLevel error = LogMsg.LogLevel.Error;
 			
 			LogMsgs.Add(new LogMsg(error, scope, 152305938, "No Autofocus Position defined in scan protocol."));
-			LogMsgs.Add(new LogMsg(error, scope, 152305939, "Find focus failed.", LogMsg.LogRendering.HeaderRed));
+			LogMsgs.Add(new LogMsg(error, scope, 152305939, "Find focus failed.", LogMsg.LogRendering.UserLog));
 			LogMsgs.Add(new LogMsg(error, scope, 152305925, "FindFocus failed: Maximum PSD '{0}' signal '{1:F4}' did not reach limit '{2:F4}'."));
 			LogMsgs.Add(new LogMsg(error, scope, 152305926, "FindFocus failed: Minimum PSD '{0}' signal '{1:F4}' exceeded limit '{2:F4}'."));
 			LogMsgs.Add(new LogMsg(error, scope, 152305927, "FindFocus failed: PSD '{0}' signal range too small; '{1:F4}'-'{2:F4}'='{3:F4}' below limit '{4}'."));
@@ -288,7 +289,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		{
 			// The DAQ input is switched before SetScanParams so the DAQ records the autofocus
 			// residual during the scan.
-			DAQ.SetInputSwitch((DAQ.InputSwitchPositions)(int)Analog.a_InjectInt1);	// connect AF residual output to DAQ input
+			DAQ.SetInputSwitch(Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.InputSwitchPositions.ISPMonitor);	// connect AF residual output to DAQ input
 
 			((SubSystem)DAQ).SetScanParams(slotInfo);
 			((SubSystem)FastStage).SetScanParams(slotInfo);
@@ -316,41 +317,41 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
 		void ConfigureScanAct(Config cfg)
 		{
-			SAP.DoLoadSlide = cfg.GetBool(AC.DoLoadSlide);
-			SAP.DoFindFocus = cfg.GetBool(AC.DoFindFocus);
-			SAP.DoScanSlide = cfg.GetBool(AC.DoScanSlide);
-			SAP.DoEjectSlide = cfg.GetBool(AC.DoEjectSlide);
-			SAP.DoFeedForward = cfg.GetBool(AC.DoFeedForward);
-			SAP.FrontSurfaceMinPos = cfg.GetDouble(AC.FrontSurfaceMinPos);
-			SAP.PercentMaxPeakOne = cfg.GetDouble(AC.PercentMaxPeakOne);
-			SAP.PercentMaxPeakTwo = cfg.GetDouble(AC.PercentMaxPeakTwo);
-			SAP.PercentMaxAFPosition = cfg.GetDouble(AC.PercentMaxAFPosition);
-			SAP.SlideThicknessLowerLimit = cfg.GetDouble(AC.SlideThicknessLowerLimit);
-			SAP.SlideThicknessUpperLimit = cfg.GetDouble(AC.SlideThicknessUpperLimit);
-			SAP.GlassReflectionIndex = cfg.GetDouble(AC.GlassReflectionIndex);
-			SAP.MinNumPointsLinearFit = cfg.GetInt(AC.MinNumPointsLinearFit);
-			SAP.FrontSideExpectedAFValue = cfg.GetDouble(AC.FrontSideExpectedAFValue);
-			SAP.FrontSideAFPositionErrorTolerance = cfg.GetDouble(AC.FrontSideAFPositionErrorTolerance);
-			SAP.FrontSideAFPositionWarningTolerance = cfg.GetDouble(AC.FrontSideAFPositionWarningTolerance);
-			SAP.BackSideExpectedAFValue = cfg.GetDouble(AC.BackSideExpectedAFValue);
-			SAP.BackSideAFPositionErrorTolerance = cfg.GetDouble(AC.BackSideAFPositionErrorTolerance);
-			SAP.BackSideAFPositionWarningTolerance = cfg.GetDouble(AC.BackSideAFPositionWarningTolerance);
+			SAP.DoLoadSlide = cfg.GetBool((int)LoadSlideLex.Nominals.DoLoadSlide);
+			SAP.DoFindFocus = cfg.GetBool((int)FindFocusLex.Nominals.DoFindFocus);
+			SAP.DoScanSlide = cfg.GetBool((int)ScanSlideLex.Nominals.DoScanSlide);
+			SAP.DoEjectSlide = cfg.GetBool((int)EjectSlideLex.Nominals.DoEjectSlide);
+			SAP.DoFeedForward = cfg.GetBool((int)FeedForwardLex.Nominals.DoFeedForward);
+			SAP.FrontSurfaceMinPos = cfg.GetDouble((int)FindFocusLex.Nominals.FrontSurfaceMinPos);
+			SAP.PercentMaxPeakOne = cfg.GetDouble((int)FindFocusLex.LinearFitParams.PercentMaxPeakOne);
+			SAP.PercentMaxPeakTwo = cfg.GetDouble((int)FindFocusLex.LinearFitParams.PercentMaxPeakTwo);
+			SAP.PercentMaxAFPosition = cfg.GetDouble((int)FindFocusLex.LinearFitParams.PercentMaxAFPosition);
+			SAP.SlideThicknessLowerLimit = cfg.GetDouble((int)FindFocusLex.SlideThicknessLimits.LowerLimit);
+			SAP.SlideThicknessUpperLimit = cfg.GetDouble((int)FindFocusLex.SlideThicknessLimits.UpperLimit);
+			SAP.GlassReflectionIndex = cfg.GetDouble((int)FindFocusLex.Nominals.GlassReflectionIndex);
+			SAP.MinNumPointsLinearFit = cfg.GetInt((int)FindFocusLex.LinearFitParams.MinNumPointsLinearFit);
+			SAP.FrontSideExpectedAFValue = cfg.GetDouble((int)FindFocusLex.LinearFitParams.FrontSideExpectedAFValue);
+			SAP.FrontSideAFPositionErrorTolerance = cfg.GetDouble((int)FindFocusLex.LinearFitParams.FrontSideAFPositionErrorTolerance);
+			SAP.FrontSideAFPositionWarningTolerance = cfg.GetDouble((int)FindFocusLex.LinearFitParams.FrontSideAFPositionWarningTolerance);
+			SAP.BackSideExpectedAFValue = cfg.GetDouble((int)FindFocusLex.LinearFitParams.BackSideExpectedAFValue);
+			SAP.BackSideAFPositionErrorTolerance = cfg.GetDouble((int)FindFocusLex.LinearFitParams.BackSideAFPositionErrorTolerance);
+			SAP.BackSideAFPositionWarningTolerance = cfg.GetDouble((int)FindFocusLex.LinearFitParams.BackSideAFPositionWarningTolerance);
 			// The expected slope is the reciprocal of the standard PSD slope rather than a config
 			// value, so it follows the autofocus calibration.
 			SAP.SlopeExpectedValue = 1.0 / AutoFocus.PSDStandardSlope; // "AFGain"
-			SAP.SlopeErrorTolerance = cfg.GetDouble(AC.SlopeErrorTolerance);
-			SAP.SlopeWarningTolerance = cfg.GetDouble(AC.SlopeWarningTolerance);
-			SAP.MaxPositionError = cfg.GetDouble(AC.MaxPositionError);
-			SAP.MaxValueOffset = cfg.GetDouble(AC.MaxValueOffset);
-			SAP.MaxValueStdDevOffset = cfg.GetDouble(AC.MaxValueStdDevOffset);
-			SAP.MaxValuePSDMin = cfg.GetDouble(AC.MaxValuePSDMin);
-			SAP.MinValuePSDMax = cfg.GetDouble(AC.MinValuePSDMax);
+			SAP.SlopeErrorTolerance = cfg.GetDouble((int)FindFocusLex.LinearFitParams.SlopeErrorTolerance);
+			SAP.SlopeWarningTolerance = cfg.GetDouble((int)FindFocusLex.LinearFitParams.SlopeWarningTolerance);
+			SAP.MaxPositionError = cfg.GetDouble((int)FindFocusLex.DataQuality.MaxPositionError);
+			SAP.MaxValueOffset = cfg.GetDouble((int)FindFocusLex.DataQuality.MaxValueOffset);
+			SAP.MaxValueStdDevOffset = cfg.GetDouble((int)FindFocusLex.DataQuality.MaxValueStdDevOffset);
+			SAP.MaxValuePSDMin = cfg.GetDouble((int)FindFocusLex.DataQuality.MaxValuePSDMin);
+			SAP.MinValuePSDMax = cfg.GetDouble((int)FindFocusLex.DataQuality.MinValuePSDMax);
 			// The config holds the exponent; e.g. 10 gives 1024 points.
-			SAP.fftN = 1 << cfg.GetInt(AC.fftN); // convert exponent to power of 2;
-			SAP.MaxSlideSlope = cfg.GetDouble(AC.MaxSlideSlope);
-			SAP.MinSlideSlope = cfg.GetDouble(AC.MinSlideSlope);
-			SAP.MinNumPointsSlopeFit = cfg.GetDouble(AC.MinNumPointsSlopeFit);
-			SAP.NumSkippedCycles = cfg.GetInt(AC.NumSkippedCycles);
+			SAP.fftN = 1 << cfg.GetInt((int)FeedForwardLex.Nominals.fftN); // convert exponent to power of 2;
+			SAP.MaxSlideSlope = cfg.GetDouble((int)FeedForwardLex.SlopeQuality.MaxSlideSlope);
+			SAP.MinSlideSlope = cfg.GetDouble((int)FeedForwardLex.SlopeQuality.MinSlideSlope);
+			SAP.MinNumPointsSlopeFit = cfg.GetDouble((int)FeedForwardLex.SlopeQuality.MinNumPointsSlopeFit);
+			SAP.NumSkippedCycles = cfg.GetInt((int)FeedForwardLex.Nominals.NumSkippedCycles);
 		}
 
 		void ReadScanData(SlotClass slot, ManualResetEvent abortEvt)
@@ -416,7 +417,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			}
 
 
-			slot.ScanState = ScanStateType.Finished;
+			slot.ScanState = ScanStateType.SCAN_SCANNED;
 			Logger.Instance.Log(152896005, LineDataProcessor.LinesProcessed);
 		}
 
@@ -451,7 +452,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			sulist.Add(((SubSystem)DSPTrace).GetID());
 			// All five units are locked as one request, so find focus either gets every one of
 			// them or fails with FailedToLockResources.
-			if (!LockSubsys(sulist, GetFullName(SS.FindFocus), lockTimeOut))
+			if (!LockSubsys(sulist, GetFullName(SS.SSFindFocus), lockTimeOut))
 			{
 				resultLockFindItems = ActivityResult.ResultCodes.FailedToLockResources;
 			}

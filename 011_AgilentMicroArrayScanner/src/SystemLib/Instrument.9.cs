@@ -5,11 +5,16 @@ using System.Collections.Generic;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using Activity = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.ExtDataLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using SubSystem = Agilent.MicroArrayScanner.SubSysLib.SubSystem;
 using MotionStage = Agilent.MicroArrayScanner.SubSysLib.MotionStage;
+using AFLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
+using FSLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
+using FindFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FindFocus;
+using FeedForwardLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward;
 
 /// <summary>
 /// Class for SystemLib Instrument
@@ -33,7 +38,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			SSList.Add(AutoFocus.GetID());
 			SSList.Add(DAQ.GetID());
 			SSList.Add(DSPTrace.GetID());
-			UnlockSubsys(SSList, GetFullName(SharedConstantsClass.FIND_FOCUS));
+			UnlockSubsys(SSList, GetFullName(SS.SSFindFocus));
 		}
 		#endregion
 
@@ -50,7 +55,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			AutoFocus.SetFocusParams();
 			// Hold is only valid when the mode is not LISTENING. Otherwise the autofocus is
 			// treated as uninitialised and the method throws.
-			if (AutoFocus.Mode != SharedConstantsClass.LISTENING)
+			if (AutoFocus.Mode != AFLex.Modes.ModeUninitialized)
 			{
 				AutoFocus.Hold();
 				return;
@@ -86,15 +91,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void ExtractTraceData()
 		{
-			Logger.Instance.Log(SharedConstantsClass.GET_TRACE_DATA);
+			Logger.Instance.Log((int)FindFocusLex.Info.ExtractingTraceData);
 			m_PSDHigh.Clear();
 			m_PSDLow.Clear();
 			m_ActualPosition.Clear();
 			m_TargetPosition.Clear();
-			m_PSDLow = DSPTrace.GetChannelAsDouble(SharedConstantsClass.PSD_LOW);
-			m_PSDHigh = DSPTrace.GetChannelAsDouble(SharedConstantsClass.PSD_HIGH);
-			m_ActualPosition = DSPTrace.GetChannelAsDouble(SharedConstantsClass.ACTUAL_POSITION_VALUE);
-			m_TargetPosition = DSPTrace.GetChannelAsDouble(SharedConstantsClass.TARGET_POSITION_VALUE);
+			m_PSDLow = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCPSDLowSignal);
+			m_PSDHigh = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCPSDHighSignal);
+			m_ActualPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCActualPosition);
+			m_TargetPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCCommandedPosition);
 
 		}
 		#endregion
@@ -113,11 +118,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				// in the other direction is never flagged.
 				maxAbsoluteError = Math.Max(maxAbsoluteError, (m_TargetPosition[i] - m_ActualPosition[i]));
 			}
-			Logger.Instance.Log(SharedConstantsClass.MAX_ABSOLUTE_ERROR, maxAbsoluteError * 1e6);
+			Logger.Instance.Log((int)FindFocusLex.Info.StageLinearity, maxAbsoluteError * 1e6);
 			if (maxAbsoluteError > SAP.MaxPositionError)
 			{
 				ffq.AFLinearityError = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.AF_TRACE_OVERSHOOT, maxAbsoluteError * 1e6, SAP.MaxPositionError * 1e6);
+				throw new UnwindException((int)FindFocusLex.Warning.StageLinearity, maxAbsoluteError * 1e6, SAP.MaxPositionError * 1e6);
 			}
 		}
 
@@ -134,7 +139,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				// The target is derived from the measured thickness minus a 0.001 offset, scaled
 				// by the glass thickness slope.
 				AutoFocus.AFFocusParams.PSDTargetPosition = (ffq.SlideThickness - 0.001) * AutoFocus.GlassThicknessSlope;
-				Logger.Instance.Log(SharedConstantsClass.STARTING_AFPOS, ffq.SlideThickness * 1e6, AutoFocus.AFFocusParams.PSDTargetPosition * 1e6);
+				Logger.Instance.Log((int)FindFocusLex.Info.PSDTargetPosition, ffq.SlideThickness * 1e6, AutoFocus.AFFocusParams.PSDTargetPosition * 1e6);
 				AutoFocus.Hold();
 				AutoFocus.Move(ffq.FirstXIntercept);
 				AutoFocus.Focus();
@@ -349,9 +354,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			// rejected here as "no linear region".
 			if ((SAP.StopIndex <= SAP.StartIndex) || (SAP.StartIndex < 0))
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.NO_LINEAR_PSD_REGION_FRONT);
+				throw new UnwindException((int)FindFocusLex.Errs.NoFrontSurface);
 			}
-			Logger.Instance.Log(SharedConstantsClass.FIRST_AF_START_END_X, m_ActualPosition[SAP.StartIndex] * 1e6, m_ActualPosition[SAP.StopIndex] * 1e6);
+			Logger.Instance.Log((int)FindFocusLex.Info.FirstLinearPSDRegionIndices, m_ActualPosition[SAP.StartIndex] * 1e6, m_ActualPosition[SAP.StopIndex] * 1e6);
 		}
 		#endregion
 
@@ -447,9 +452,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			SAP.StopIndex = stopBIndex + SAP.FirstArraySize;
 			if ((SAP.StopIndex <= SAP.StartIndex))
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.NO_LINEAR_PSD_REGION_BACK);
+				throw new UnwindException((int)FindFocusLex.Errs.NoBackSurface);
 			}
-			Logger.Instance.Log(SharedConstantsClass.SECOND_AF_START_END_X, m_ActualPosition[SAP.StartIndex] * 1e6, m_ActualPosition[SAP.StopIndex] * 1e6);
+			Logger.Instance.Log((int)FindFocusLex.Info.SecondLinearPSDRegionIndices, m_ActualPosition[SAP.StartIndex] * 1e6, m_ActualPosition[SAP.StopIndex] * 1e6);
 		}
 		#endregion
 
@@ -461,11 +466,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///<param name="IsSecondRegion"></param>
 		private void CheckLinearPSDRegion(ref FindFocusQuality ffq, bool IsSecondRegion)
 		{
-			Logger.Instance.Log(SharedConstantsClass.LENGTH_OF_PSD, SAP.StopIndex - SAP.StartIndex);
+			Logger.Instance.Log((int)FindFocusLex.Info.LinearPSDRegionNumPts, SAP.StopIndex - SAP.StartIndex);
 			if (SAP.StopIndex - SAP.StartIndex < SAP.MinNumPointsLinearFit)
 			{
 				ffq.LinearFitError++;
-				throw new UnwindException((int)UnwindException.IndexCodes.LINEAR_PSD_RANGE_TOO_SMALL,
+				throw new UnwindException((int)FindFocusLex.Errs.FitWindowTooNarrow,
 																	SAP.StopIndex - SAP.StartIndex,
 																	SAP.MinNumPointsLinearFit);
 			}
@@ -475,13 +480,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				variation = Math.Abs(ffq.SecondXIntercept - SAP.FrontSideExpectedAFValue);
 				if ((variation > SAP.FrontSideAFPositionWarningTolerance) && (variation < SAP.FrontSideAFPositionErrorTolerance))
 				{
-					Logger.Instance.Log(SharedConstantsClass.INTERCEPT_VARIATION, "frontside", ffq.SecondXIntercept,
+					Logger.Instance.Log((int)FindFocusLex.Info.AFPositionWarning, "frontside", ffq.SecondXIntercept,
 															SAP.FrontSideExpectedAFValue, SAP.FrontSideAFPositionWarningTolerance);
 				}
 				else if (variation > SAP.FrontSideAFPositionErrorTolerance)
 				{
 					ffq.LinearFitError++;
-					throw new UnwindException((int)UnwindException.IndexCodes.INTERCEPT_VARIATION,
+					throw new UnwindException((int)FindFocusLex.Errs.AFPositionError,
 								"frontside",
 								ffq.SecondXIntercept,
 								SAP.FrontSideExpectedAFValue,
@@ -494,13 +499,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				variation = Math.Abs(ffq.FirstXIntercept - SAP.BackSideExpectedAFValue);
 				if ((variation > SAP.BackSideAFPositionWarningTolerance) && (variation < SAP.BackSideAFPositionErrorTolerance))
 				{
-					Logger.Instance.Log(SharedConstantsClass.INTERCEPT_VARIATION, "backside", ffq.FirstXIntercept,
+					Logger.Instance.Log((int)FindFocusLex.Info.AFPositionWarning, "backside", ffq.FirstXIntercept,
 															SAP.BackSideExpectedAFValue, SAP.BackSideAFPositionWarningTolerance);
 				}
 				else if (variation > SAP.BackSideAFPositionErrorTolerance)
 				{
 					ffq.LinearFitError++;
-					throw new UnwindException((int)UnwindException.IndexCodes.INTERCEPT_VARIATION,
+					throw new UnwindException((int)FindFocusLex.Errs.AFPositionError,
 								"backside",
 								ffq.FirstXIntercept,
 								SAP.BackSideExpectedAFValue,
@@ -508,18 +513,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				}
 				if (ffq.Intercept > 0)
 				{
-					throw new UnwindException((int)UnwindException.IndexCodes.PSD_INTERCEPT_OUTSIDE_OFFSET);
+					throw new UnwindException((int)FindFocusLex.Errs.InterceptNotInTolerance);
 				}
 				SAP.SlopeExpectedValue = 1 / AutoFocus.PSDStandardSlope;
 				variation = Math.Abs(ffq.Slope - SAP.SlopeExpectedValue);  //only do this once on the Back side linear fit
 				if ((variation > SAP.SlopeWarningTolerance) && (variation < SAP.SlopeErrorTolerance))
 				{
-					Logger.Instance.Log(SharedConstantsClass.LINEAR_PSD_SLOPE_CHANGE, ffq.Slope, SAP.SlopeExpectedValue, SAP.SlopeWarningTolerance);
+					Logger.Instance.Log((int)FindFocusLex.Info.SlopeWarning, ffq.Slope, SAP.SlopeExpectedValue, SAP.SlopeWarningTolerance);
 				}
 				else if (variation > SAP.SlopeErrorTolerance)
 				{
 					ffq.LinearFitError++;
-					throw new UnwindException((int)UnwindException.IndexCodes.LINEAR_PSD_SLOPE_OUT_OF_TOLERANCE,
+					throw new UnwindException((int)FindFocusLex.Errs.SlopeError,
 																		ffq.Slope,
 																		SAP.SlopeExpectedValue,
 																		SAP.SlopeErrorTolerance);
@@ -546,11 +551,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			m_CombinedSignal.CopyTo(SAP.StartIndex, yData, 0, SAP.StopIndex - SAP.StartIndex + 1);
 
 			reducedSlope = Stats.SlopeAndIntercept(xData, yData, ref presetInt);
-			Logger.Instance.Log(SharedConstantsClass.LINEAR_FIT_SLOP_INTERCEPT, reducedSlope, presetInt);
+			Logger.Instance.Log((int)FindFocusLex.Info.SlopeAndIntercept, reducedSlope, presetInt);
 			// The x intercept is the stage position where the fitted combined signal crosses zero.
 			// Example: slope 2000 and intercept -0.4 give 200e-6.
 			double reducedXIntercept = -presetInt / reducedSlope;
-			Logger.Instance.Log(SharedConstantsClass.LINEAR_FIT_XINTERCEPT, reducedXIntercept);
+			Logger.Instance.Log((int)FindFocusLex.Info.XIntercept, reducedXIntercept);
 
 			// The loop stops before StopIndex, so the last point used in the fit gets no fitted
 			// value written.
@@ -584,11 +589,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			// thickness. Example: index 1.5 and a 700e-6 separation give 1.05e-3. The limits are
 			// compared after multiplying by 1000.
 			ffq.SlideThickness = SAP.GlassReflectionIndex * (ffq.SecondXIntercept - ffq.FirstXIntercept);
-			Logger.Instance.Log(SharedConstantsClass.SLIDE_THICKNESS_FIRST_AF, ffq.SlideThickness * 1e6);
+			Logger.Instance.Log((int)FindFocusLex.Info.GlassThickness, ffq.SlideThickness * 1e6);
 			if ((ffq.SlideThickness * 1000.0 < SAP.SlideThicknessLowerLimit) || (ffq.SlideThickness * 1000.0 > SAP.SlideThicknessUpperLimit))
 			{
 				ffq.SlideThicknessError = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.SLIDE_THICKNESS_OOR,
+				throw new UnwindException((int)FindFocusLex.Errs.GlassThicknessNotInLimits,
 																	ffq.SlideThickness,
 																	SAP.SlideThicknessLowerLimit,
 																	SAP.SlideThicknessUpperLimit);
@@ -605,18 +610,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			// The large pre-trigger count keeps samples before the fixed-delay focus trigger, so
 			// the start of the sweep is captured.
 			int preTriggerCount = 100000;
-			DSPTrace.SetTraceChannel(SharedConstantsClass.ACTUAL_POSITION_VALUE);
-			DSPTrace.SetTraceChannel(SharedConstantsClass.TARGET_POSITION_VALUE);
-			DSPTrace.SetTraceChannel(SharedConstantsClass.PSD_LOW);
-			DSPTrace.SetTraceChannel(SharedConstantsClass.PSD_HIGH);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCActualPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCCommandedPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCPSDLowSignal);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCPSDHighSignal);
 			DSPTrace.DSPTraceParams.PreTriggerSize = preTriggerCount;
 			DSPTrace.DSPTraceParams.TraceRate = 1;
-			DSPTrace.SetTraceTrigger(SharedConstantsClass.FOCUS_FIXED_DELAY_TRIGGER);
+			DSPTrace.SetTraceTrigger((int)AFLex.TraceTriggers.TTHold);
 
-			DSPTrace.SetDumpFileMap(new int[] {SharedConstantsClass.ACTUAL_POSITION_VALUE,
-                SharedConstantsClass.TARGET_POSITION_VALUE,
-                SharedConstantsClass.PSD_LOW,
-                SharedConstantsClass.PSD_HIGH
+			DSPTrace.SetDumpFileMap(new int[] {(int)AFLex.TraceChannels.TCActualPosition,
+                (int)AFLex.TraceChannels.TCCommandedPosition,
+                (int)AFLex.TraceChannels.TCPSDLowSignal,
+                (int)AFLex.TraceChannels.TCPSDHighSignal
             },
 																			new string[] {  "ActualPosition",
                 "TargetPosition",
@@ -632,10 +637,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void FrontSurfaceTrace()
 		{
-			Logger.Instance.Log(SharedConstantsClass.TAKING_FRONT_SURFACE_TRACE);
+			Logger.Instance.Log((int)FindFocusLex.Info.BeginFrontSurfaceTrace);
 			string fileName = Globals.TraceDataDir + "\\FrontSurface.txt";
 			DSPTrace.SetTraceParams();
-			AutoFocus.Move(AutoFocus.Position(SharedConstantsClass.FOCUS_FRONT_REFLECTION));
+			AutoFocus.Move(AutoFocus.Position((int)AFLex.Positions.Neutral));
 			AutoFocus.OpenLoop();
 			// The stage is let settle open-loop before holding and starting the trace.
 			Thread.Sleep(100); // wait 100 ms for vibration damping
@@ -656,7 +661,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void DoFindFocusTrace()
 		{
-			Logger.Instance.Log(SharedConstantsClass.TAKING_FINDFOCUS_TRACE);
+			Logger.Instance.Log((int)FindFocusLex.Info.BeginFindFocusTrace);
 			string fileName = Globals.TraceDataDir + "\\FindFocus.txt";
 			DSPTrace.SetTraceParams();
 			// The sweep goes from LowPosition to HighPosition. Increasing position order is what
@@ -723,7 +728,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			double maxMinima = Stats.Max(minima);
 			double meanMinima = Stats.Mean(minima);
 
-			Logger.Instance.Log(SharedConstantsClass.AVERAGING_BASELINE, IsLowData ? "A" : "B", meanMinima, minima.Length);
+			Logger.Instance.Log((int)FindFocusLex.Info.PSDBaseline, IsLowData ? "A" : "B", meanMinima, minima.Length);
 			if (maxMinima > SAP.MaxValueOffset)
 			{
 				ffq.TotalErrors++;
@@ -731,7 +736,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				baselineOK = false;
 				// CheckPSDBaseline throws on every failure, so its false return is never reached
 				// and the scaled lists are always assigned on return.
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_MINIMA_TOO_LARGE,
+				throw new UnwindException((int)FindFocusLex.Errs.PSDBaselineTooHigh,
 						IsLowData ? "A" : "B", maxMinima, SAP.MaxValueOffset);
 			}
 			if (Stats.StdDev(minima) > SAP.MaxValueStdDevOffset)
@@ -739,7 +744,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				ffq.TotalErrors++;
 				ffq.BaselineStdDevErrors = true;
 				baselineOK = false;
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_STDDEV_TOO_LARGE,
+				throw new UnwindException((int)FindFocusLex.Errs.PSDBaselineStdDevTooHigh,
 								IsLowData ? "A" : "B",
 								Stats.StdDev(minima),
 								SAP.MaxValueStdDevOffset);
@@ -762,31 +767,31 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
 			if (low_A_min > SAP.MaxValuePSDMin)
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_LOW_VALUE_TOO_HIGH, "A", low_A_min, SAP.MaxValuePSDMin);
+				throw new UnwindException((int)FindFocusLex.Errs.MinPSDTooLarge, "A", low_A_min, SAP.MaxValuePSDMin);
 			}
 			if (low_B_min > SAP.MaxValuePSDMin)
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_LOW_VALUE_TOO_HIGH, "B", low_B_min, SAP.MaxValuePSDMin);
+				throw new UnwindException((int)FindFocusLex.Errs.MinPSDTooLarge, "B", low_B_min, SAP.MaxValuePSDMin);
 			}
 			// A peak-to-peak span below the focus threshold is reported as lasers off.
 			if ((low_A_max - low_A_min) < AutoFocus.AFFocusParams.PSDThreshold)
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.LASERS_OFF, "A", low_A_max, low_A_min, low_A_max - low_A_min, AutoFocus.AFFocusParams.PSDThreshold);
+				throw new UnwindException((int)FindFocusLex.Errs.PSDRangeTooSmall, "A", low_A_max, low_A_min, low_A_max - low_A_min, AutoFocus.AFFocusParams.PSDThreshold);
 			}
 			if (low_A_max < SAP.MinValuePSDMax)
 			{
 				ffq.PSDLowMaxTooSmall = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_MAX_TOO_SMALL, "A", low_A_max, SAP.MinValuePSDMax);
+				throw new UnwindException((int)FindFocusLex.Errs.MaxPSDTooSmall, "A", low_A_max, SAP.MinValuePSDMax);
 			}
 			if (low_B_max < SAP.MinValuePSDMax)
 			{
 				ffq.PSDHighMaxTooSmall = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_MAX_TOO_SMALL, "B", low_B_max, SAP.MinValuePSDMax);
+				throw new UnwindException((int)FindFocusLex.Errs.MaxPSDTooSmall, "B", low_B_max, SAP.MinValuePSDMax);
 			}
 			if ((low_B_max - low_B_min) < AutoFocus.AFFocusParams.PSDThreshold)
 			{
 				ffq.PSDHighMinTooHigh = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.LASERS_OFF, "B", low_B_max, low_B_min, low_B_max - low_B_min, AutoFocus.AFFocusParams.PSDThreshold);
+				throw new UnwindException((int)FindFocusLex.Errs.PSDRangeTooSmall, "B", low_B_max, low_B_min, low_B_max - low_B_min, AutoFocus.AFFocusParams.PSDThreshold);
 			}
 		}
 		#endregion
@@ -809,11 +814,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			FastStage.Hold();
 			// The fast stage is moved to its feed-forward position under hold before FeedForward
 			// runs. It is left open-loop afterwards.
-			FastStage.Move(FastStage.Position(SharedConstantsClass.FASTSTAGE_FF_POS));
-			Logger.Instance.Log(SharedConstantsClass.CALCULATING_FASTSTAGE_FF);
+			FastStage.Move(FastStage.Position((int)FSLex.Positions.FOVCenter));
+			Logger.Instance.Log((int)FeedForwardLex.Info.BeginFSTrajectory);
 			FastStage.FeedForward();
 			WaitForFSFFCompletion(m_ScannerTimeOut.FSFF);
-			Logger.Instance.Log(SharedConstantsClass.EXTRACT_FASTSTAGE_FF);
+			Logger.Instance.Log((int)FeedForwardLex.Info.FinishedFSTrajectory);
 			ModelBasedFFatCurrentFrequency();
 			FastStage.OpenLoop();
 		}
@@ -846,7 +851,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void DoFFTrace()
 		{
-			Logger.Instance.Log(SharedConstantsClass.SYSID_FF_TRACE);
+			Logger.Instance.Log((int)FeedForwardLex.Info.BeginFFSysIDTrace);
 			string fileName = Globals.TraceDataDir + "\\FeedForward.txt";
 			DSPTrace.SetTraceParams();
 			DSPTrace.Start();
@@ -855,7 +860,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			DSPTrace.Stop();
 			WaitForTraceCompletion(m_ScannerTimeOut.TraceCompletion);
 			DSPTrace.Dump(fileName, false);
-			Logger.Instance.Log(SharedConstantsClass.SYSID_FF_TRACE_COMPLETE);
+			Logger.Instance.Log((int)FeedForwardLex.Info.FinishedFFSysIDTrace);
 		}
 		#endregion
 		#region ExtractFFData
@@ -864,15 +869,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void ExtractFFData()
 		{
-			Logger.Instance.Log(SharedConstantsClass.GET_TRACE_COMPLETE);
+			Logger.Instance.Log((int)FeedForwardLex.Info.ExtractingFFSysIDTrace);
 			m_CommandedPosition.Clear();
 			m_DriveSignal.Clear();
 			m_ActualPosition.Clear();
 			m_FFIndex.Clear();
-			m_CommandedPosition = DSPTrace.GetChannelAsDouble(SharedConstantsClass.TARGET_POSITION_VALUE);
-			m_ActualPosition = DSPTrace.GetChannelAsDouble(SharedConstantsClass.ACTUAL_POSITION_VALUE);
-			m_DriveSignal = DSPTrace.GetChannelAsDouble(SharedConstantsClass.DRIVE_VALUE);
-			m_FFIndex = DSPTrace.GetChannelAsDouble(SharedConstantsClass.FF_INDEX);
+			m_CommandedPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCCommandedPosition);
+			m_ActualPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCActualPosition);
+			m_DriveSignal = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCCurrent);
+			m_FFIndex = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCFFIndex);
 		}
 		#endregion
 
@@ -900,7 +905,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		private void ExtractCurrentData()
 		{
 			m_DriveSignal.Clear();
-			m_DriveSignal = DSPTrace.GetChannelAsDouble(SharedConstantsClass.DRIVE_VALUE);
+			m_DriveSignal = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCCurrent);
 		}
 		#endregion
 	}

@@ -8,11 +8,18 @@ using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.LogLib;
 
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using InitLoaderLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.InitLoader;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader;
-using Agilent.MicroArrayScanner.UtilLib.Lexicon.Boards;
 
 using SubSys = Agilent.MicroArrayScanner.SubSysLib;
+using WarmupLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.WarmupLasers;
+using InitStagesLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.InitStages;
+using ShutdownLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.Shutdown;
+using InstrErrs = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Errs;
+using StatusLedLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.UpdateDSPStatusLed;
+using CassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette;
+using LoaderLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Loader;
 using Comm   = Agilent.MicroArrayScanner.CommLib;
 
 namespace Agilent.MicroArrayScanner.SystemLib
@@ -23,7 +30,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
         public override ActivityResult.ResultCodes InitStages(List<int> WfMessages)
         {
-            SS SSiD = SS.InitStages;
+            SS SSiD = SS.SSHomeStages;
             ActivityResult.ResultCodes eActResult = ActivityResult.ResultCodes.Success;
             // Create the activity effected sub-systems list
             List<SS> SubSysIDs = new List<SS>();
@@ -60,7 +67,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // leaves LastErrorByteCode unchanged.
                 LastErrorByteCode = ex.ByteCode;
                 eActResult = ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log((int)LogID.SUB_6032_SubSyst_Error, GetFullName(SSiD));
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(SSiD));
             }
             catch (Exception ex)
             {
@@ -73,11 +80,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // SubSystemError or UnexpectedError from a caught exception leads to a work-flow
                 // message.
                 if (eActResult == ActivityResult.ResultCodes.ActivityWarning)
-                    WfMessages.Add((int)LogID.ACT_003_InitStages_Warning);
+                    WfMessages.Add((int)InitStagesLex.Errs.Warning);
                 if ((eActResult == ActivityResult.ResultCodes.ActivityError) ||
                     (eActResult == ActivityResult.ResultCodes.UnexpectedError) ||
                     (eActResult == ActivityResult.ResultCodes.SubSystemError))
-                    WfMessages.Add((int)LogID.ACT_003_InitStages_Error);
+                    WfMessages.Add((int)InitStagesLex.Errs.Error);
                 
                 EndActivity(SSiD, eActResult, SubSysIDs);
             }
@@ -90,7 +97,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
         public override ActivityResult.ResultCodes WarmupLasers(List<int> WfMessages)
         {
-            SS SSiD = SS.WarmupLasers;
+            SS SSiD = SS.SSWarmupLasers;
             bool reduceRedLaserPower = false;
             bool EPFailureRedLaser = false;
 
@@ -111,7 +118,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             try
             {
                 // Check preconditions
-                Logger.Instance.Log((int)LogID.ACT_007_WarmupLasers_Start);
+                Logger.Instance.Log((int)WarmupLex.Info.WarmingUpLasers);
 
                 // Wait until TEC temperature is stable
                 (GreenLaser as SubSys.Lasers).WaitForTEC();
@@ -135,7 +142,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 if (bNoErr == false)
                 {
-                    Logger.Instance.Log((int)LogID.ACT_007_StabilizeLaser_Diagnostic, "Red", "Reducing power");
+                    Logger.Instance.Log((int)WarmupLex.Info.StabilizingLaser, "Red", "Reducing power");
                     reduceRedLaserPower = true;
 
                     (RedLaser as SubSys.Lasers).SetReducedPower();
@@ -145,7 +152,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     if (bNoErr == false)
                     {
                         EPFailureRedLaser = true;
-                        Logger.Instance.Log((int)LogID.ACT_007_StabilizeLaser_Diagnostic, "Red", "Could not stabilize red laser power");
+                        Logger.Instance.Log((int)WarmupLex.Info.StabilizingLaser, "Red", "Could not stabilize red laser power");
                     }
                 }
 
@@ -155,7 +162,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
                 if (bNoErrG == false)
                 {
-                    Logger.Instance.Log((int)LogID.ACT_007_StabilizeLaser_Diagnostic, "Green", "Reducing power");
+                    Logger.Instance.Log((int)WarmupLex.Info.StabilizingLaser, "Green", "Reducing power");
                     // This sets the same flag the red path uses, so a green fallback to reduced
                     // power also ends the activity with a warning. The EP failure flag set below
                     // is shared in the same way.
@@ -168,7 +175,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     if (bNoErrG == false)
                     {
                         EPFailureRedLaser = true;
-                        Logger.Instance.Log((int)LogID.ACT_007_StabilizeLaser_Diagnostic, "Green", "Could not stabilize green laser power");
+                        Logger.Instance.Log((int)WarmupLex.Info.StabilizingLaser, "Green", "Could not stabilize green laser power");
                     }
                 }
 
@@ -176,21 +183,21 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // at full or reduced power.
                 if ((bNoErr == true) && (bNoErrG == true))
                 {
-                    Logger.Instance.Log((int)LogID.ACT_007_StabilizeLaser_Done);
+                    Logger.Instance.Log((int)WarmupLex.Info.LaserStabilized);
                 }
 
                 // The power check uses TargetPower and ExternalPower, which are in watts and are
                 // multiplied by 1000 for the mW log text.
                 if (DoLaserEPCheckAfterWarmup)
                 {
-                    Logger.Instance.Log((int)LogID.ACT_007_LdAfterWarmup_Info, "Red",
+                    Logger.Instance.Log((int)WarmupLex.Info.LaserPowerAfterWarmup, "Red",
                         String.Format("Target power = '{0:0.00}' mW, External power = '{1:0.00}' mW, Internal power = '{2:0.00}' mW",
                         (RedLaser as SubSys.Lasers).TargetPower * 1000,
                         (RedLaser as SubSys.Lasers).ExternalPower * 1000,
                         (RedLaser as SubSys.Lasers).InternalPower * 1000
                         ));
 
-                    Logger.Instance.Log((int)LogID.ACT_007_LdAfterWarmup_Info, "Green",
+                    Logger.Instance.Log((int)WarmupLex.Info.LaserPowerAfterWarmup, "Green",
                         String.Format("Target power is '{0:0.00}' mW, External power is '{1:0.00}' mW, Internal power = '{2:0.00}' mW",
                         (GreenLaser as SubSys.Lasers).TargetPower * 1000,
                         (GreenLaser as SubSys.Lasers).ExternalPower * 1000,
@@ -242,7 +249,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                         // An external-power error ends the activity as ActivityError through the
                         // shared failure flag, even when both lasers stabilized.
                         EPFailureRedLaser = true;
-                        Logger.Instance.Log((int)LogID.ACT_007_LdInternalPowerMax_Error, colorString);
+                        Logger.Instance.Log((int)WarmupLex.Errs.InternalPowerMaxError, colorString);
                     }
                     else if (bWarnGreen || bWarnRed)
                     {
@@ -262,7 +269,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                         // A tolerance warning on either laser is reported through the same flag as
                         // a power reduction.
                         reduceRedLaserPower = true;
-                        Logger.Instance.Log((int)LogID.ACT_007_LdInternalPowerMax_Warning_1, colorString);
+                        Logger.Instance.Log((int)WarmupLex.Errs.InternalPowerMaxWarning, colorString);
                     }
                 }
 
@@ -271,7 +278,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = ex.ByteCode;
                 eActResult = ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log((int)LogID.SUB_6032_SubSyst_Error, GetFullName(SSiD));
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(SSiD));
             }
             catch (Exception ex)
             {
@@ -291,11 +298,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
 
                 if (eActResult == ActivityResult.ResultCodes.ActivityWarning)
-                    WfMessages.Add((int)LogID.ACT_007_WarmupLasers_Warning);
+                    WfMessages.Add((int)WarmupLex.Errs.Warning);
                 if ((eActResult == ActivityResult.ResultCodes.ActivityError) ||
                     (eActResult == ActivityResult.ResultCodes.SubSystemError) ||
                     (eActResult == ActivityResult.ResultCodes.UnexpectedError))
-                    WfMessages.Add((int)LogID.ACT_007_WarmupLasers_Error);
+                    WfMessages.Add((int)WarmupLex.Errs.Error);
                 
                 EndActivity(SSiD, eActResult, SubSysIDs);
             }
@@ -312,7 +319,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <returns>activity completion result</returns>
         public override ActivityResult.ResultCodes ShutdownSystem(List<int> WfMessages, ScannerMgrClass ScannerMgr)
         {
-            SS SSiD = SS.Shutdown;
+            SS SSiD = SS.SSShutdown;
             ActivityResult.ResultCodes eActResult = ActivityResult.ResultCodes.Success;
             eActResult = BeginActivity(SSiD);
             if (eActResult != ActivityResult.ResultCodes.Success)
@@ -332,7 +339,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = ex.ByteCode;
                 eActResult = ActivityResult.ResultCodes.SubSystemError;
-                Logger.Instance.Log((int)LogID.SUB_6032_SubSyst_Error, GetFullName(SSiD));
+                Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(SSiD));
             }
             catch (Exception ex)
             {
@@ -345,7 +352,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 if ((eActResult == ActivityResult.ResultCodes.ActivityError) ||
                     (eActResult == ActivityResult.ResultCodes.UnexpectedError) ||
                     (eActResult == ActivityResult.ResultCodes.SubSystemError))
-                    WfMessages.Add((int)LogID.ACT_010_ShutdownError);
+                    WfMessages.Add((int)ShutdownLex.Errs.Error);
                 EndActivity(SSiD, eActResult);
             }
             return eActResult;
@@ -368,34 +375,34 @@ namespace Agilent.MicroArrayScanner.SystemLib
             level = LogMsg.LogLevel.Debug;
 
             // InitLoader DIAGNOSTICS
-            LogMsgs.Add(new LogMsg(level, scope, (int)LogID.ACT_001_Scenario_OKToHome, "Initialization scenario OKToHome."));
-            LogMsgs.Add(new LogMsg(level, scope, (int)LogID.ACT_001_Scenario_SlowStageNotAtLoad, "Initialization scenario SlowStageNotAtLoad."));
-            LogMsgs.Add(new LogMsg(level, scope, (int)LogID.ACT_001_Scenario_CassetteNotAtSlot, "Initialization scenario CassetteNotAtSlot."));
-            LogMsgs.Add(new LogMsg(level, scope, (int)LogID.ACT_001_Scenario_LoaderInCassette, "Initialization scenario LoaderInCassette."));
-            LogMsgs.Add(new LogMsg(level, scope, (int)LogID.ACT_001_Scenario_LoaderNotInCassette, "Initialization scenario LoaderNotInCassette."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InitLoaderLex.Info.OKToHome, "Initialization scenario OKToHome."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InitLoaderLex.Info.SlowStageNotAtLoad, "Initialization scenario SlowStageNotAtLoad."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InitLoaderLex.Info.CassetteNotAtSlot, "Initialization scenario CassetteNotAtSlot."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InitLoaderLex.Info.LoaderInCassette, "Initialization scenario LoaderInCassette."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InitLoaderLex.Info.LoaderNotInCassette, "Initialization scenario LoaderNotInCassette."));
             // The placeholders follow the order of the values passed to the log call, which passes
             // cassBack into the CassFront slot.
-            LogMsgs.Add(new LogMsg(level, scope, (int)LogID.ACT_001_DetermineStartupCondition_Info, "Loader position Sensors: SSAtLoad='{0}' CassFront='{1}' CassBack='{2}' LdrRdyEject='{3}' LdrLoadComplete='{4}' LdrAtPark='{5}' LdrInCassette='{6}'."));
-            LogMsgs.Add(new LogMsg(level, scope, (int)LogID.ACT_001_Scenario_IndeterminateScenario, "Initialization scenario IndeterminateScenario."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InitLoaderLex.Info.SensorStates, "Loader position Sensors: SSAtLoad='{0}' CassFront='{1}' CassBack='{2}' LdrRdyEject='{3}' LdrLoadComplete='{4}' LdrAtPark='{5}' LdrInCassette='{6}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InitLoaderLex.Info.IndeterminateScenario, "Initialization scenario IndeterminateScenario."));
 
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_001_InitializingLoader, "Initializing loader.", LogMsg.LogRendering.CondensedMultilineText));
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_001_TurnOnLaser_Info, "Turning on lasers."));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitLoaderLex.Info.InitializingLoader, "Initializing loader.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitLoaderLex.Info.TurnOnLasers, "Turning on lasers."));
             // WarmupLasers DIAGNOSTICS
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_007_WarmupLasers_Start, "Warming up Lasers.", LogMsg.LogRendering.CondensedMultilineText));
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_007_WarmupLasers_Done, "Lasers ready.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Info.WarmingUpLasers, "Warming up Lasers.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Info.LasersWarmedUp, "Lasers ready.", LogMsg.LogRendering.CondensedMultilineText));
             #endregion
 
             #region Warning LogMsgs
             level = LogMsg.LogLevel.Warning;
             // WarmupLasers
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_007_WarmupLasers_Warning, "Activity WarmupLasers finished with warning.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Errs.Warning, "Activity WarmupLasers finished with warning.", LogMsg.LogRendering.CondensedMultilineText));
 
             // InitLoader WARNING
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_001_InitLoader_Warning, "Activity InitLoader finished with warning.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitLoaderLex.Errs.Warning, "Activity InitLoader finished with warning.", LogMsg.LogRendering.CondensedMultilineText));
             // This assignment repeats the level that is already set above.
             level = LogMsg.LogLevel.Warning;
             // InitStages
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_003_InitStages_Warning, "Activity InitStages finished with warning.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitStagesLex.Errs.Warning, "Activity InitStages finished with warning.", LogMsg.LogRendering.CondensedMultilineText));
 
             #endregion
 
@@ -403,26 +410,26 @@ namespace Agilent.MicroArrayScanner.SystemLib
             level = LogMsg.LogLevel.Error;
 
             // Board checking
-            LogMsgs.Add(new LogMsg(level, scope, (int)LogID.ACT_001_CheckBoards_Error, "One or more boards (DSP, Driver, AutoLoader, Laser) are not connected."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)InstrErrs.BoardsNotDetected, "One or more boards (DSP, Driver, AutoLoader, Laser) are not connected."));
             // Lasers
-            LogMsgs.Add(new LogMsg(level, scope, (int)LogID.ACT_007_LaserWarmup_Error, "'{0}' laser warmup failed: {1}."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)WarmupLex.Errs.WarmupFailed, "'{0}' laser warmup failed: {1}."));
             
             // InitLoader ERROR
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_001_InitLoader_Error, "Activity InitLoader failed.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitLoaderLex.Errs.Error, "Activity InitLoader failed.", LogMsg.LogRendering.CondensedMultilineText));
 
             // InitStages ERROR
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_003_InitStages_Error, "Activity InitStages failed.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitStagesLex.Errs.Error, "Activity InitStages failed.", LogMsg.LogRendering.CondensedMultilineText));
 
             // WarmupLasers ERROR
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_007_WarmupLasers_Error, "Activity WarmupLasers failed.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Errs.Error, "Activity WarmupLasers failed.", LogMsg.LogRendering.CondensedMultilineText));
 
             // ShutdownSystem ERROR
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_010_ShutdownError, "Activity Shutdown failed.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)ShutdownLex.Errs.Error, "Activity Shutdown failed.", LogMsg.LogRendering.CondensedMultilineText));
             // InitLoader
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_001_Indeterminate_Scenario, "Autoloader initialization failed: Autoloader is in an illegal position Sensors: SSAtLoad='{0}' CassFront='{1}' CassBack='{2}' LdrRdyEject='{3}' LdrLoadComplete='{4}' LdrAtPark='{5}' LdrInCassette='{6}'."));
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_001_EjectSlideNoSlot_Error, "Autoloader initialization failed: No open slots for slide ejection."));
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.ACT_001_EjectSlide_Error, "Autoloader initialization failed: Failed to eject slide: {0}."));
-            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)LogID.SUB_6007_SystemStatusDriverBoard_Error, "Update the DSP system status LED color state failed."));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitLoaderLex.Errs.UnknownScenario, "Autoloader initialization failed: Autoloader is in an illegal position Sensors: SSAtLoad='{0}' CassFront='{1}' CassBack='{2}' LdrRdyEject='{3}' LdrLoadComplete='{4}' LdrAtPark='{5}' LdrInCassette='{6}'."));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitLoaderLex.Errs.NoSlotForEject, "Autoloader initialization failed: No open slots for slide ejection."));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitLoaderLex.Errs.EjectSlideFailed, "Autoloader initialization failed: Failed to eject slide: {0}."));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)StatusLedLex.Errs.UpdateFailed, "Update the DSP system status LED color state failed."));
             #endregion
         }
         #endregion
@@ -434,9 +441,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// </summary>
         /// <param name="bThrow">If true the method will throw, if the starting scenario is indeterminate, otherwise it'll log the debug message that describes the scenario</param>
         /// <returns>Initialization.Info</returns>
-        public InitLoader.Info DetermineStartupCondition(bool bThrow)
+        public InitLoaderLex.Info DetermineStartupCondition(bool bThrow)
         {
-            InitLoader.Info eInfo = InitLoader.Info.IndeterminateScenario;
+            InitLoaderLex.Info eInfo = InitLoaderLex.Info.IndeterminateScenario;
 
             bool slideInSensor = SlowStage.SlowStageSensorAtLoad;
             bool ldrRdyForEject = Loader.LoadSensorEject;
@@ -453,7 +460,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // CassetteNotAtSlot rule below tests for that case.
             bool cassPresence = cassFront && cassBack;
 
-            Logger.Instance.Log((int)LogID.ACT_001_DetermineStartupCondition_Info
+            Logger.Instance.Log((int)InitLoaderLex.Info.SensorStates
                 , slideInSensor
                 , cassBack
                 , cassFront
@@ -467,50 +474,50 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // stays IndeterminateScenario.
             if ((slideInSensor == false) && (ldrRdyForEject))
             {
-                eInfo = InitLoader.Info.OKToHome;
+                eInfo = InitLoaderLex.Info.OKToHome;
             }
             else if ((slideInSensor == false) && (ldrLoadSlide))
             {
-                eInfo = InitLoader.Info.SlowStageNotAtLoad;
+                eInfo = InitLoaderLex.Info.SlowStageNotAtLoad;
             }
             else if ((slideInSensor == false) && (!ldrAtCass) && (!ldrAtPark) && cassPresence)
             {
-                eInfo = InitLoader.Info.SlowStageNotAtLoad;
+                eInfo = InitLoaderLex.Info.SlowStageNotAtLoad;
             }
             else if ((slideInSensor == true) && (!cassPresence) && (!ldrAtCass))
             {
-                eInfo = InitLoader.Info.OKToHome;
+                eInfo = InitLoaderLex.Info.OKToHome;
             }
             else if ((slideInSensor == true) && (!cassFront) && (cassBack) && (ldrAtCass))
             {
-                eInfo = InitLoader.Info.CassetteNotAtSlot;
+                eInfo = InitLoaderLex.Info.CassetteNotAtSlot;
             }
             else if ((slideInSensor == true) && (cassPresence) && (ldrAtCass))
             {
-                eInfo = InitLoader.Info.LoaderInCassette;
+                eInfo = InitLoaderLex.Info.LoaderInCassette;
             }
             else if ((slideInSensor == true) && (!cassFront) && (!cassBack))
             {
-                eInfo = InitLoader.Info.OKToHome;
+                eInfo = InitLoaderLex.Info.OKToHome;
             }
             else if ((slideInSensor == true) && cassPresence && ldrRdyForEject)
             {
-                eInfo = InitLoader.Info.OKToHome;
+                eInfo = InitLoaderLex.Info.OKToHome;
             }
             else if ((slideInSensor == true) && cassPresence && (!ldrAtCass) && ldrAtPark)
             {
-                eInfo = InitLoader.Info.LoaderInCassette;
+                eInfo = InitLoaderLex.Info.LoaderInCassette;
             }
             else if ((slideInSensor == true) && cassPresence && (!ldrAtCass) && (!ldrAtPark) && (!ldrRdyForEject))
             {
-                eInfo = InitLoader.Info.LoaderNotInCassette;
+                eInfo = InitLoaderLex.Info.LoaderNotInCassette;
             }
 
             // With bThrow false, an indeterminate state is only logged and returned, so the caller
             // must handle IndeterminateScenario itself.
-            if (bThrow && (eInfo == InitLoader.Info.IndeterminateScenario))
+            if (bThrow && (eInfo == InitLoaderLex.Info.IndeterminateScenario))
             {
-                throw new ScannerException((int)LogID.ACT_001_Indeterminate_Scenario
+                throw new ScannerException((int)InitLoaderLex.Errs.UnknownScenario
                     , slideInSensor
                     , cassBack
                     , cassFront
@@ -528,27 +535,27 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// Executes the scenario
         /// </summary>
         /// <param name="scenario">desired scenario</param>
-        protected void StartupScenario(InitLoader.Info scenario)
+        protected void StartupScenario(InitLoaderLex.Info scenario)
         {
             // OKToHome and IndeterminateScenario fall to default and need no loader motion here.
             switch (scenario)
             {
-                case InitLoader.Info.SlowStageNotAtLoad:	// Slide is inserted AND load sensor is not asserted
+                case InitLoaderLex.Info.SlowStageNotAtLoad:	// Slide is inserted AND load sensor is not asserted
                     ScenarioSlowStageNotAtLoad();
                     break;
-                case InitLoader.Info.CassetteNotAtSlot:		// Cassette is inserted but not at slot
+                case InitLoaderLex.Info.CassetteNotAtSlot:		// Cassette is inserted but not at slot
                     {
                         // Moves toward the back sensor in the negative direction.
-                        Cassette.MoveToSensorPosition(Cassette.CassetteSensors.BackSensor, -1, false);
+                        Cassette.MoveToSensorPosition(CassetteLex.CassetteSensors.BackTabSensor, -1, false);
                     }
                     break;
-                case InitLoader.Info.LoaderInCassette:		// Ready for cassette-in-slide ejection.
+                case InitLoaderLex.Info.LoaderInCassette:		// Ready for cassette-in-slide ejection.
                     ScenarioArmInCassette();
                     break;
-                case InitLoader.Info.LoaderNotInCassette:	// Ready for cassette ejection.
+                case InitLoaderLex.Info.LoaderNotInCassette:	// Ready for cassette ejection.
                     {
                         // Move loader to park position
-                        Loader.MoveToSensorPosition(Loader.LoaderSensors.LoadSensorPark, +1, false);
+                        Loader.MoveToSensorPosition(LoaderLex.LoaderSensors.LoaderParkSensor, +1, false);
                         ScenarioArmInCassette();
                     }
                     break;
@@ -569,7 +576,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // Engage slow stage charging behavior
                 SlowStage.FollowLoader();
                 // Approach tip to physical stop size, minimize latency during initialization
-                Loader.MoveToSensorPosition(Loader.LoaderSensors.AtParkSensor, +1, true);
+                Loader.MoveToSensorPosition(LoaderLex.LoaderSensors.LoaderParkSensor, +1, true);
             }
             catch (Exception ex)
             {
@@ -595,18 +602,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
         private void ScenarioArmInCassette()
         {
             // Move the loader to park
-            Loader.MoveToSensorPosition(Loader.LoaderSensors.LoadSensorPark, +1, false);
+            Loader.MoveToSensorPosition(LoaderLex.LoaderSensors.LoaderParkSensor, +1, false);
 
             // Move the loader back to cassette until tip sensor is de-asserted
-            Loader.MoveToSensorPosition(Loader.LoaderSensors.LoadSensorPark, 0, true);
+            Loader.MoveToSensorPosition(LoaderLex.LoaderSensors.LoaderParkSensor, 0, true);
             // Holds the loader so the two positional moves below start from a stopped axis.
             Loader.Hold();
 
             // Move loader away from cassette to be 100% sure that cassette sensor is de-asserted
-            Loader.Move(Loader.Position((int)AxisAutoLoader.AutoLoaderPositions.DeEngageCassette));
+            Loader.Move(Loader.Position((int)LoaderLex.Positions.Park));
 
             // Move loader to finger-in-cassette
-            Loader.Move(Loader.Position((int)AxisAutoLoader.AutoLoaderPositions.LoadCassette));
+            Loader.Move(Loader.Position((int)LoaderLex.Positions.ReadyToLoad));
 
             // After the arm is out of the cassette, this finishes with the same loader-follow
             // sequence used when the slow stage is not at load.
@@ -623,11 +630,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
         {
             // Settings are read once here; the Do flags decide whether each activity runs or is
             // skipped.
-            DoInitLoader = cfg.GetBool((int)Config.ConfigLocID.ACT_001_DoStartupLoaderInit);
-            DoInitStages = cfg.GetBool((int)Config.ConfigLocID.ACT_003_DoInitStages);
+            DoInitLoader = cfg.GetBool((int)InitLoaderLex.Nominals.DoInitLoader);
+            DoInitStages = cfg.GetBool((int)InitStagesLex.Nominals.DoInitStages);
 
-            DoWarmupLasers = cfg.GetBool((int)Config.ConfigLocID.ACT_007_DoLaserWarmup);
-            DoLaserEPCheckAfterWarmup = cfg.GetBool((int)Config.ConfigLocID.ACT_007_DoLaserCheckAfterWarmup);
+            DoWarmupLasers = cfg.GetBool((int)WarmupLex.Nominals.DoWarmupLasers);
+            DoLaserEPCheckAfterWarmup = cfg.GetBool((int)WarmupLex.Nominals.DoExtPowerCheckAfterWarmup);
             // Tolerances are fractions of target power that are applied in WarmupLasers. The limit
             // should be larger than the warning, otherwise the warning branch can never be
             // reached.

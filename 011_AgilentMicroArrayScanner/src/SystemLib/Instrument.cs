@@ -9,6 +9,17 @@ using CommLib = Agilent.MicroArrayScanner.CommLib;
 using ActivityResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult;
 using LEDModes = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette.LEDModes;
 using System.IO;
+using DSP = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP;
+using DoorLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Door;
+using CassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Cassette;
+using AutoFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
+using SimCassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoaderSim.CassetteSettings;
+using ActGeneral = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.General;
+using OpenDoorLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.OpenDoor;
+using CloseDoorLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.CloseDoor;
+using InitCassetteLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.InitCassette;
+using InitDoorLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.InitDoor;
+using LoadSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.LoadSlide;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -39,22 +50,22 @@ namespace Agilent.MicroArrayScanner.SystemLib
         [LogLib.ScannerMethod(LogMsgBuilder = true)]
         public static void ActivityBaseBuildLogMsgs()
         {
-            LogMsg.LogScope scope = LogMsg.LogScope.SCANNER_STATE;
-            LogMsg.LogLevel lvl = LogMsg.LogLevel.ERROR;
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_ACTIVITY_LOCK_RESOURCES_FAILED, "Activity '{0}' failed: Required resources '{1}' could not be locked."));
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_ACTIVITY_STATUS_SUBSYSTEM_ERROR, "Activity '{0}' failed: A subsystem error occurred."));
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_ACTIVITY_FAILED, "Activity '{0}' failed."));
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_ACTIVITY_UNEXPECTED_ERROR, "Activity '{0}' failed: An unexpected error occurred."));
+            LogMsg.LogScope scope = LogMsg.LogScope.Activity;
+            LogMsg.LogLevel lvl = LogMsg.LogLevel.Error;
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActivityResult.ResultCodes.FailedToLockResources, "Activity '{0}' failed: Required resources '{1}' could not be locked."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActivityResult.ResultCodes.SubSystemError, "Activity '{0}' failed: A subsystem error occurred."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActivityResult.ResultCodes.ActivityError, "Activity '{0}' failed."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActivityResult.ResultCodes.UnexpectedError, "Activity '{0}' failed: An unexpected error occurred."));
 
-            lvl = LogMsg.LogLevel.WARNING;
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_ACTIVITY_STATUS_WARNING, "Activity '{0}' logged at least one warning."));
+            lvl = LogMsg.LogLevel.Warning;
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActivityResult.ResultCodes.ActivityWarning, "Activity '{0}' logged at least one warning."));
           
-            lvl = LogMsg.LogLevel.TRACE;
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_BEGIN_ACTIVITY, "Begin activity '{0}'."));
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_SKIP_ACTIVITY, "Skip activity '{0}'."));
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_END_ACTIVITY, "End activity '{0}'."));
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_ACTIVITY_COMPLETED, "Activity '{0}' completed successfully."));
-            LogMsgs.Add(new LogMsg(lvl, scope, (int)LogId.LOGMSG_ACTIVITY_CANCELLED, "Activity '{0}' cancelled by user."));
+            lvl = LogMsg.LogLevel.Trace;
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActGeneral.Info.BeginActivity, "Begin activity '{0}'."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActGeneral.Info.SkipActivity, "Skip activity '{0}'."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActGeneral.Info.EndActivity, "End activity '{0}'."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActivityResult.ResultCodes.Success, "Activity '{0}' completed successfully."));
+            LogMsgs.Add(new LogMsg(lvl, scope, (int)ActivityResult.ResultCodes.UserAbort, "Activity '{0}' cancelled by user."));
         }
         #endregion
 
@@ -74,8 +85,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// Before the first successful call of get_state, these variables
         /// keep the initial values.
         /// </summary>
-        private DSP.Status.CommandSync m_CmdSync = DSP.Status.CommandSync.COMMAND_SYNC_COMPLETED;
-        private DSP.Status.ErrorCodes m_DSPErrCode = DSP.Status.ErrorCodes.ERR_NO_ERROR;
+        private DSP.Status.CommandSync m_CmdSync = DSP.Status.CommandSync.CommandSyncBase;
+        private DSP.Status.ErrorCodes m_DSPErrCode = DSP.Status.ErrorCodes.NoError;
 
         #region Activity methods
 
@@ -83,11 +94,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// Logs the begin of an activity and locks its subsystems. It returns Success, or
         /// FailedToLockResources after the activity has already been ended and its locks released.
         /// </summary>
-        protected ActivityResult.ResultCodes BeginActivity(SS actyByteCode, List<SS> SSList, uint lockTimeOut)
+        protected ActivityResult.ResultCodes BeginActivity(SS actyByteCode, List<SS> SSList = null, uint lockTimeOut = 0)
         {
             ActivityResult.ResultCodes result = ActivityResult.ResultCodes.Success;
             string fullActivityName = GetFullName(actyByteCode);
-            LogLib.Logger.Instance.Log((int)LogId.LOGMSG_BEGIN_ACTIVITY, fullActivityName);
+            LogLib.Logger.Instance.Log((int)ActGeneral.Info.BeginActivity, fullActivityName);
             
             // Lock all resources before attempting the new activity
             if (SSList != null && !LockSubsys(SSList, fullActivityName, lockTimeOut))
@@ -101,7 +112,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     msg = msg + "," + SS.ToString().Substring(2);
                 }
                 msg = msg.Trim(new char[] { ',' });
-                LogLib.Logger.Instance.Log((int)LogId.LOGMSG_ACTIVITY_LOCK_RESOURCES_FAILED, fullActivityName, msg);
+                LogLib.Logger.Instance.Log((int)ActivityResult.ResultCodes.FailedToLockResources, fullActivityName, msg);
                 result = ActivityResult.ResultCodes.FailedToLockResources;
                 // A failed lock still goes through EndActivity, which unlocks every listed
                 // subsystem and logs the result and end. Callers must therefore return straight
@@ -123,14 +134,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
         protected void SkipActivity(SS activityNameByteCode)
         {
             string fullActivityName = GetFullName(activityNameByteCode);
-            LogLib.Logger.Instance.Log((int)LogId.LOGMSG_SKIP_ACTIVITY, fullActivityName);
+            LogLib.Logger.Instance.Log((int)ActGeneral.Info.SkipActivity, fullActivityName);
         }
 
         /// <summary>
         /// The result code is logged as a log id, so every ActivityResult.ResultCodes value passed
         /// here must also be a registered log message id.
         /// </summary>
-        protected void EndActivity(SS activityNameByteCode, ActivityResult.ResultCodes actyResult, List<SS> SSList)
+        protected void EndActivity(SS activityNameByteCode, ActivityResult.ResultCodes actyResult, List<SS> SSList = null)
         {
             string fullActivityName = GetFullName(activityNameByteCode);
             if (SSList != null)
@@ -139,7 +150,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             // Logged after unlocking, so the result entry follows the release of the subsystems.
             LogLib.Logger.Instance.Log((int)actyResult, fullActivityName);
-            LogLib.Logger.Instance.Log((int)LogId.LOGMSG_END_ACTIVITY, fullActivityName);
+            LogLib.Logger.Instance.Log((int)ActGeneral.Info.EndActivity, fullActivityName);
         }
         #endregion
 
@@ -163,9 +174,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <returns></returns>
         public override ActivityResult.ResultCodes OpenDoor(List<int> WfMessages,uint lockTimeOut)
         {
-            SS activityNameByteCode = SS.ACTIVITY_OPENDOOR; 
+            SS activityNameByteCode = SS.SSOpenDoor; 
             ActivityResult.ResultCodes result = ActivityResult.ResultCodes.Success;
-            LogLib.Logger.Instance.Log((int)LogId.LOGMSG_OPEN_DOOR);
+            LogLib.Logger.Instance.Log((int)OpenDoorLex.Info.OpeningDoor);
 
             //Skipping activity
             if (!DoOpenDoor)
@@ -192,26 +203,26 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 if (Loader.LoadSensorInCassette)
                 {
-                    LogLib.Logger.Instance.Log((int)LogId.ACTIVITY_OPENDOOR_J1193_BLOCKED_ERR);
+                    LogLib.Logger.Instance.Log((int)OpenDoorLex.Errs.IllegalLoaderArmPos);
                     return ActivityResult.ResultCodes.ActivityError;                
                 }
                 
                 // The cassette goes to its open-door position before the door moves, and the
                 // removal LEDs are set before opening.
-                Cassette.Move(Cassette.Position(SS.POS4CASSETTE_OPENDOOR_LEVELLINGAID_OPENLOOP));
+                Cassette.Move(Cassette.Position((int)CassetteLex.Positions.OpenDoorPos));
                 
-                Cassette.SetLedMode(LEDModes.RemovalLEDShow);
+                Cassette.SetLedMode(LEDModes.LEDModePending);
 
                 // Cleared before every move so that only a failure in this attempt leaves the jam
                 // flag set.
                 IsDoorJammed = false;
                 // Open the Door.
-                Door.Move(Door.Position(SS.POS4DOOR_OPEN));
+                Door.Move(Door.Position((int)DoorLex.Positions.Opened));
                 // The move can return without throwing while the door sensor still reads closed,
                 // so the sensor is checked as well.
                 if (Door.IsDoorClosed)
                 {
-                    LogLib.Logger.Instance.Log((int)LogId.ACTIVITY_OPENDOOR_DOORCLOSED_ERR);
+                    LogLib.Logger.Instance.Log((int)OpenDoorLex.Errs.FailedToDeactivateSensor);
                     return ActivityResult.ResultCodes.ActivityError;
                 }
             }
@@ -221,12 +232,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 
                 // An illegal state-machine transition here is treated as a door jam. Any other
                 // subsystem error leaves IsDoorJammed false.
-                if (ex.ByteCode == (int)SS.LOGMSG_FSM_ILLEGAL_TRANSITION)//OpenDoor -> Cassette loaded
+                if (ex.ByteCode == (int)DoorLex.Errs.IllegalModeChange)//OpenDoor -> Cassette loaded
                 {
                     IsDoorJammed = true;
                 }
                 result = ActivityResult.ResultCodes.SubSystemError;
-                LogLib.Logger.Instance.Log((int)LogId.LOGMSG_ACTIVITY_STATUS_SUBSYSTEM_ERROR, GetFullName(activityNameByteCode));
+                LogLib.Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(activityNameByteCode));
             }
             catch (System.Exception ex)
             {
@@ -253,9 +264,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <returns></returns>
         public override ActivityResult.ResultCodes CloseDoor(List<int> WfMessages, bool bMoveCassetteBack)
         {
-            SS activityNameByteCode = SS.ACTIVITY_CLOSEDOOR;
+            SS activityNameByteCode = SS.SSCloseDoor;
             ActivityResult.ResultCodes result = ActivityResult.ResultCodes.Success;
-            LogLib.Logger.Instance.Log((int)LogId.LOGMSG_CLOSE_DOOR);
+            LogLib.Logger.Instance.Log((int)CloseDoorLex.Info.ClosingDoor);
 
             //Skipping activity
             if (!DoCloseDoor)
@@ -283,21 +294,21 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 if (Loader.LoadSensorInCassette)
                 {
-                    LogLib.Logger.Instance.Log((int)LogId.ACTIVITY_CLOSEDOOR_J1193_BLOCKED_ERR);
+                    LogLib.Logger.Instance.Log((int)CloseDoorLex.Errs.IllegalLoaderArmPos);
                     return ActivityResult.ResultCodes.ActivityError;
                 }
                 
                 IsDoorJammed = false;
                 // Close the Door
-                Door.Move(Door.Position(SS.POS4DOOR_CLOSE));
+                Door.Move(Door.Position((int)DoorLex.Positions.Closed));
                 if (!Door.IsDoorClosed)
                 {
-                    LogLib.Logger.Instance.Log((int)LogId.ACTIVITY_CLOSEDOOR_DOOROPEN_ERR);
+                    LogLib.Logger.Instance.Log((int)CloseDoorLex.Errs.FailedToActivateSensor);
                     // A door that is still open does not stop the activity. The LEDs are still set
                     // and the cassette may still move, and ActivityError is returned at the end.
                     result = ActivityResult.ResultCodes.ActivityError;                
                 }
-                Cassette.SetLedMode(LEDModes.SlideDetectMode);
+                Cassette.SetLedMode(LEDModes.LEDModeActive);
 
                 if (bMoveCassetteBack)
                 {
@@ -310,12 +321,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
             catch (ScannerException ex)
             {
                 LastErrorByteCode = ex.ByteCode;
-                if (ex.ByteCode == (int)SS.LOGMSG_FSM_ILLEGAL_TRANSITION)//Close door -> cassette loaded
+                if (ex.ByteCode == (int)DoorLex.Errs.IllegalModeChange)//Close door -> cassette loaded
                 {
                     IsDoorJammed = true;
                 }
                 result = ActivityResult.ResultCodes.SubSystemError;
-                LogLib.Logger.Instance.Log((int)LogId.LOGMSG_ACTIVITY_STATUS_SUBSYSTEM_ERROR, GetFullName(activityNameByteCode));
+                LogLib.Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(activityNameByteCode));
             }
             catch (System.Exception ex)
             {
@@ -342,7 +353,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         public override ActivityResult.ResultCodes InitializeCassetteLeds()
         {
             ActivityResult.ResultCodes result = ActivityResult.ResultCodes.Success;
-            SS activityNameByteCode = SS.MOC_INITCASSETTELED;
+            SS activityNameByteCode = SS.SSInitCassetteLeds;
             result = BeginActivity(activityNameByteCode,null, 0);
             if (result != ActivityResult.ResultCodes.Success)
             {
@@ -356,8 +367,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
                // because the post-increment check passes only once timer has gone past 50.
                int timer = 0;
 
-               Cassette.SetLedMode(LEDModes.SlideDetectMode);       // yellow
-               while (Cassette.LEDMode != LEDModes.SlideDetectMode)
+               Cassette.SetLedMode(LEDModes.LEDModeActive);       // yellow
+               while (Cassette.LEDMode != LEDModes.LEDModeActive)
                {
                    Thread.Sleep(10);
                    if (timer++ > 50)
@@ -367,8 +378,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
                }
 
                timer = 0;
-               Cassette.SetLedMode(LEDModes.AlignmentBoardLEDMode); // red
-               while (Cassette.LEDMode != LEDModes.AlignmentBoardLEDMode)
+               Cassette.SetLedMode(LEDModes.LEDModeInit); // red
+               while (Cassette.LEDMode != LEDModes.LEDModeInit)
                {
                    Thread.Sleep(10);
                    if (timer++ > 50)
@@ -379,8 +390,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
          
                timer = 0;
                // should end with the Yellow (sldie detect mode) on:
-               Cassette.SetLedMode(LEDModes.SlideDetectMode);   // yellow
-               while (Cassette.LEDMode != LEDModes.SlideDetectMode)
+               Cassette.SetLedMode(LEDModes.LEDModeActive);   // yellow
+               while (Cassette.LEDMode != LEDModes.LEDModeActive)
                {
                    Thread.Sleep(10);
                    if (timer++ > 50)
@@ -389,13 +400,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
                    }
                }
                // and the green should be on :
-                Cassette.SetLedMode(LEDModes.RemovalLEDShow);    //green
+                Cassette.SetLedMode(LEDModes.LEDModePending);    //green
             }
             catch (ScannerException ex)
             {
                 LastErrorByteCode = ex.ByteCode;
                 result = ActivityResult.ResultCodes.SubSystemError;
-                LogLib.Logger.Instance.Log((int)LogId.LOGMSG_ACTIVITY_STATUS_SUBSYSTEM_ERROR, GetFullName(activityNameByteCode));
+                LogLib.Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(activityNameByteCode));
             }
             catch (System.Exception ex)
             {
@@ -412,9 +423,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
         public override ActivityResult.ResultCodes InitCassette(List<int> WfMessages)
         {
-            SS activityNameByteCode = SS.MOC_INITCASSETTE;
+            SS activityNameByteCode = SS.SSInitCassette;
             ActivityResult.ResultCodes result = ActivityResult.ResultCodes.Success;
-            LogLib.Logger.Instance.Log((int)LogId.LOGMSG_INITIALIZE_CASSETTE);            
+            LogLib.Logger.Instance.Log((int)InitCassetteLex.Info.InitCassette);            
             // define the list of subsystems to be locked
             List<SS> SSList = new List<SS>();
             SSList.Add(Cassette.GetID());
@@ -430,20 +441,20 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 if (Loader.LoadSensorInCassette)
                 {
-                    LogLib.Logger.Instance.Log((int)LogId.ACTIVITY_INITCASSETTE_J1193_BLOCKED_ERR);
+                    LogLib.Logger.Instance.Log((int)InitCassetteLex.Errs.IllegalLoaderArmPos);
                     return ActivityResult.ResultCodes.ActivityError;
                 }
                 // reinitialize cassette axis upon every Scan, if needed
                 Cassette.Home();
                 Cassette.Hold();
 
-                Cassette.Move(Cassette.Position(SS.POS4CASSETTE_OPENDOOR_LEVELLINGAID_OPENLOOP));
+                Cassette.Move(Cassette.Position((int)CassetteLex.Positions.OpenDoorPos));
             }
             catch (ScannerException ex)
             {
                 LastErrorByteCode = ex.ByteCode;
                 result = ActivityResult.ResultCodes.SubSystemError;
-                LogLib.Logger.Instance.Log((int)LogId.LOGMSG_ACTIVITY_STATUS_SUBSYSTEM_ERROR, GetFullName(activityNameByteCode));
+                LogLib.Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(activityNameByteCode));
             }
             catch (System.Exception ex)
             {
@@ -461,9 +472,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
         public override ActivityResult.ResultCodes InitDoor(List<int> WfMessages)
         {
             // This logs under the close-door activity name, not a separate init-door name.
-            SS activityNameByteCode = SS.ACTIVITY_CLOSEDOOR;
+            SS activityNameByteCode = SS.SSCloseDoor;
             ActivityResult.ResultCodes result = ActivityResult.ResultCodes.Success;
-            LogLib.Logger.Instance.Log((int)LogId.LOGMSG_INITIALIZE_DOOR);            
+            LogLib.Logger.Instance.Log((int)InitDoorLex.Info.InitDoor);            
             // define the list of subsystems to be locked
             List<SS> SSList = new List<SS>();
             SSList.Add(Door.GetID());
@@ -482,13 +493,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 Door.Uninitialize();
                 Door.Home();
                 Door.Hold();
-                Door.Move(Door.Position(SS.POS4DOOR_CLOSE));
+                Door.Move(Door.Position((int)DoorLex.Positions.Closed));
             }
             catch (ScannerException ex)
             {
                 LastErrorByteCode = ex.ByteCode;
                 result = ActivityResult.ResultCodes.SubSystemError;
-                LogLib.Logger.Instance.Log((int)LogId.LOGMSG_ACTIVITY_STATUS_SUBSYSTEM_ERROR, GetFullName(activityNameByteCode));
+                LogLib.Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(activityNameByteCode));
             }
             catch (System.Exception ex)
             {
@@ -539,11 +550,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // which is always needed will not rehome the cassette upon each activity.
 
 
-            SS activityNameByteCode = SS.ACTIVITY_LOADSLIDE;
+            SS activityNameByteCode = SS.SSLoadSlide;
             ActivityResult.ResultCodes result = ActivityResult.ResultCodes.Success;
             // Dereferences slot before any check, so a null slot throws here, outside the try
             // block and before anything is locked.
-            LogLib.Logger.Instance.Log((int)LogId.LOGMSG_LOADING_SLIDE, slot.SlotNum);            
+            LogLib.Logger.Instance.Log((int)LoadSlideLex.Info.LoadingSlide, slot.SlotNum);            
             // define the list of subsystems to be locked
             List<SS> SSList = new List<SS>();
             SSList.Add(SlowStage.GetID());
@@ -573,16 +584,16 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 // index 0.
                 if (!Cassette.IsSlidePresent(slot.SlotNum - 1))
                 {
-                    throw new ScannerException((int)LogId.SCALOGMSG_EMPTYSLOT_ERR, slot.SlotNum.ToString());
+                    throw new ScannerException((int)LoadSlideLex.Errs.LoadSlideEmptySlot, slot.SlotNum.ToString());
                 }
 
                 if (IsSimulator)
                 {
                     // Set the slot number
-                    Sim.SetIntParam(TextCommand.SET_AVAILABLE_SLIDES, slot.SlotNum - 1);
+                    Sim.SetIntParam((int)SimCassetteLex.Params.SlotNumberOff, slot.SlotNum - 1);
                 }
                 // Legacy support
-                if (AutoFocus.Mode != FocusMode.CLOSED_LOOP_DEFAULT)
+                if (AutoFocus.Mode != AutoFocusLex.Modes.ModeHold)
                     AutoFocus.OpenLoop();
 
                 MoveToSlideToLoadedPos(slot, needReadBarcode);
@@ -592,11 +603,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 if (Cassette.IsSlidePresent(slot.SlotNum - 1))
                 {
                     //we went too far, the slide slipped
-                    LogLib.Logger.Instance.Log((int)LogId.LOGMSG_LOAD_SLIPPED_SLIDE);
+                    LogLib.Logger.Instance.Log((int)LoadSlideLex.Info.RetryLoadingSlide);
                     MoveToSlideToLoadedPos(slot, needReadBarcode);
                     if (Cassette.IsSlidePresent(slot.SlotNum - 1))
                     {
-                        throw new ScannerException((int)LogId.SAALOGMSG_LOADSLIDE_CASSETTESENSOR_FAILED);
+                        throw new ScannerException((int)LoadSlideLex.Errs.LoadSlideFailedToLoad);
                     }
                 }
 
@@ -612,17 +623,17 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 //Move to RDY to EJECT
                 if (SlowStage.SlowStageSensorSlidePosition)
                 {
-                    LogLib.Logger.Instance.Log((int)LogId.LOGMSG_LOAD_SLIPPED_SLIDE);
+                    LogLib.Logger.Instance.Log((int)LoadSlideLex.Info.RetryLoadingSlide);
                     StartEject(slot);
                     MoveToSlideToLoadedPos(slot, needReadBarcode);
                     if (Cassette.IsSlidePresent(slot.SlotNum - 1))
                     {
-                        throw new ScannerException((int)LogId.SAALOGMSG_LOADSLIDE_CASSETTESENSOR_FAILED);
+                        throw new ScannerException((int)LoadSlideLex.Errs.LoadSlideFailedToLoad);
                     }
                     MoveToRdyToEject();
                     if (SlowStage.SlowStageSensorSlidePosition)
                     {
-                        throw new ScannerException((int)LogId.SAALOGMSG_LOADSLIDE_CASSETTESENSOR_FAILED);
+                        throw new ScannerException((int)LoadSlideLex.Errs.LoadSlideFailedToLoad);
                     }
                 }
                 // if none of these cases happen, the slide will be in
@@ -644,7 +655,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 LastErrorByteCode = ex.ByteCode;
                 result = ActivityResult.ResultCodes.SubSystemError;
-                LogLib.Logger.Instance.Log((int)LogId.LOGMSG_ACTIVITY_STATUS_SUBSYSTEM_ERROR, GetFullName(activityNameByteCode));
+                LogLib.Logger.Instance.Log((int)ActivityResult.ResultCodes.SubSystemError, GetFullName(activityNameByteCode));
             }
             catch (System.Exception ex)
             {
@@ -660,7 +671,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     result == ActivityResult.ResultCodes.UnexpectedError ||
                     result == ActivityResult.ResultCodes.SubSystemError)
                 {
-                    WfMessages.Add((int)LogId.SAALOGMSG_SAA_LOADSLIDE_WARN);
+                    WfMessages.Add((int)LoadSlideLex.Errs.Error);
                 }
               
                 EndActivity(activityNameByteCode, result, SSList);

@@ -67,7 +67,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		public static void BuildLogMsgs()
 		{
 			LogMsg.LogScope scopeUI = LogMsg.LogScope.UI;
-			LogMsg.LogLevel level = LogMsg.LogLevel.Status;
+			LogMsg.LogLevel level = LogMsg.LogLevel.Info;
 
 			// Add our log messages.
 			LogMsgs.Add(new LogMsg(level, scopeUI, LogIdxBlank, " "));
@@ -88,7 +88,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		{
 			// Zero when AlwaysZeroTimeouts is set, otherwise 10 * 1000 = 10000; the same value
 			// bounds both acquiring the stage lock and the LoadSlide activity.
-			uint timeoutLoadSlide = (AlwaysZeroTimeouts ? 0 : 10 * 1000);
+			uint timeoutLoadSlide = (uint)(AlwaysZeroTimeouts ? 0 : 10 * 1000);
 			List<Lex.SS> lockList = new List<Lex.SS>();
 
 			// Log starting scan.

@@ -103,7 +103,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		{
 			// Zero when AlwaysZeroTimeouts is set, otherwise 10000 ms, used for acquiring the
 			// stage lock.
-			uint timeoutScanSlide = (AlwaysZeroTimeouts ? 0 : 10 * 1000);
+			uint timeoutScanSlide = (uint)(AlwaysZeroTimeouts ? 0 : 10 * 1000);
             List<Lex.SS> lockList = new List<Lex.SS>();
 
 			#region Try to start workflow
@@ -164,10 +164,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				{
 					// Only SpeedMode and SpeedHiresMode are accepted; any other mode throws and is
 					// caught below as a failed workflow.
-					if (((int)Instr.FastStage.Mode != (int)Lex.Motor.FastStage.Modes.SpeedMode) &&
-						((int)Instr.FastStage.Mode != (int)Lex.Motor.FastStage.Modes.SpeedHiresMode))
+					if (((int)Instr.FastStage.Mode != (int)Lex.Motor.FastStage.Modes.ModeHold) &&
+						((int)Instr.FastStage.Mode != (int)Lex.Motor.FastStage.Modes.ModeScanVelocityControl))
 						throw new ScannerException(ErrFastStageInvalidMode,
-									Instr.FastStage.Mode, Lex.Motor.FastStage.Modes.SpeedMode);
+									Instr.FastStage.Mode, Lex.Motor.FastStage.Modes.ModeHold);
 					Instr.FastStage.SetScanParams(Slot);
 				}
 				catch (ScannerException scanEx)

@@ -24,6 +24,7 @@ using StateErrs = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.StateI
 using StateInfo = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.StateInfo.Info;
 using SafetyLimits = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.SafetyLimits;
 using UsageParams = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.UsageTracking.UsageParams;
+using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using AppCfgLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.AppConfig;
 using Monitor = Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor;
 using Tachometers = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Status.Tachometers;
@@ -1183,6 +1184,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
             return (raw - entry.Attr.DisplayOffset) * entry.Attr.DisplayScale;
         }
 
+        private int GetStatusInt(int byteCode)
+        {
+            Status status = new Status();
+            if (!Instrument.IsConnected || !HWStatus.Instance.GetStatus(status))
+                return 0;
+            return status.GetIntValue(byteCode);
+        }
+
         /// <summary>
         /// "Alarm", "Warning" or "OK". A warning limit above the alarm limit means low values are
         /// bad (fans), else high values (temperatures). A missing limit (NaN) never trips.
@@ -1263,16 +1272,16 @@ namespace Agilent.MicroArrayScanner.SystemLib
         public double SystemFanWarningLimit { get; private set; }
         public double SystemFanAlarmLimit { get; private set; }
 
-        public Lexicon.Motor.AutoFocus.DSPExecErrorCodes AutoFocusDSPError { get { return Instrument.AutoFocus.DSPExecError; } }
-        public Lexicon.Motor.FastStage.DSPExecErrorCodes FastStageDSPError { get { return Instrument.FastStage.DSPExecError; } }
-        public Lexicon.Motor.SlowStage.DSPExecErrorCodes SlowStageDSPError { get { return Instrument.SlowStage.DSPExecError; } }
-        public Lexicon.AutoLoader.Loader.DSPExecErrorCodes LoaderDSPError { get { return Instrument.Loader.DSPExecError; } }
-        public Lexicon.AutoLoader.Cassette.DSPExecErrorCodes CassetteDSPError { get { return Instrument.Cassette.DSPExecError; } }
-        public Lexicon.AutoLoader.Door.DSPExecErrorCodes DoorDSPError { get { return Instrument.Door.DSPExecError; } }
-        public Lexicon.DSP.Trace.DSPExecErrorCodes TraceDSPError { get { return Instrument.DSPTrace.DSPExecError; } }
-        public Lexicon.Laser.GreenLaser.DSPExecErrorCodes GreenLaserDSPError { get { return Instrument.GreenLaser.DSPExecError; } }
-        public Lexicon.Laser.RedLaser.DSPExecErrorCodes RedLaserDSPError { get { return Instrument.RedLaser.DSPExecError; } }
-        public Lexicon.DataAcquisition.DAQ.ErrorCodes DAQDSPError { get { return Instrument.DAQ.DSPExecError; } }
+        public Lex.Motor.AutoFocus.DSPExecErrorCodes AutoFocusDSPError { get { return Instrument.AutoFocus.DSPExecError; } }
+        public Lex.Motor.FastStage.DSPExecErrorCodes FastStageDSPError { get { return Instrument.FastStage.DSPExecError; } }
+        public Lex.Motor.SlowStage.DSPExecErrorCodes SlowStageDSPError { get { return Instrument.SlowStage.DSPExecError; } }
+        public Lex.AutoLoader.Loader.DSPExecErrorCodes LoaderDSPError { get { return Instrument.Loader.DSPExecError; } }
+        public Lex.AutoLoader.Cassette.DSPExecErrorCodes CassetteDSPError { get { return Instrument.Cassette.DSPExecError; } }
+        public Lex.AutoLoader.Door.DSPExecErrorCodes DoorDSPError { get { return Instrument.Door.DSPExecError; } }
+        public Lex.DSP.Trace.DSPExecErrorCodes TraceDSPError { get { return (Lex.DSP.Trace.DSPExecErrorCodes)GetStatusInt((int)Lex.DSP.Trace.DSPExecErrors.LastErrorCode); } }
+        public Lex.Laser.GreenLaser.DSPExecErrorCodes GreenLaserDSPError { get { return Instrument.GreenLaser.DSPExecError; } }
+        public Lex.Laser.RedLaser.DSPExecErrorCodes RedLaserDSPError { get { return Instrument.RedLaser.DSPExecError; } }
+        public Lex.DataAcquisition.DAQ.ErrorCodes DAQDSPError { get { return Instrument.DAQ.DSPExecError; } }
         #endregion
 
         #region Service counters

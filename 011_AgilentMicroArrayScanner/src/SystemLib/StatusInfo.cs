@@ -22,7 +22,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// </summary>
         public StatusColl()
         {
-            List<int> codes = ScannerLexicon.Instance.ByteCodes(ScannerLexicon.LexiconEntryGroup.SubsystemStatus);
+            List<int> codes = ScannerLexicon.Instance.ByteCodes(ScannerLexicon.LexiconEntryGroup.Status);
             string lastClassName = "";
             StatusClassItem item = null;
             StatusSubsysItem subItem = null;

@@ -24,7 +24,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
         private Status m_Status = new Status();
         private HWStatus m_HWStatus = HWStatus.Instance;
-        private List<int> m_StatusEntries = ScannerLexicon.Instance.ByteCodes(ScannerLexicon.LexiconEntryGroup.InstrumentStatusParameter);              // do not alias
+        private List<int> m_StatusEntries = ScannerLexicon.Instance.ByteCodes(ScannerLexicon.LexiconEntryGroup.Status);              // do not alias
 
         public StatusInfoMgrClass(ScannerMgrClass scanMgr)
         {
@@ -208,7 +208,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                             for (int offset = 0; ; offset++)
                             {
                                 LexiconEntry subStatusLexEntry = ScannerLexicon.Instance[statusEntry + offset];
-                                if (subStatusLexEntry.Attr.Packing == LexiconAttribute.PackingType.Misc)
+                                if (subStatusLexEntry.Attr.Packing == LexiconAttribute.PackingType.UInt16)
                                 {
                                     double dVal = 0.0;
                                     if (subStatusLexEntry.Name.Contains("AFCurrent") 
@@ -232,7 +232,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                                     statusCollection.m_statusParamsForUpd[statusEntry + offset].Value 
                                         = string.Format(subStatusLexEntry.Attr.DisplayFormat, dVal);
                                 }
-                                else if (subStatusLexEntry.Attr.Packing == LexiconAttribute.PackingType.Boolean)
+                                else if (subStatusLexEntry.Attr.Packing == LexiconAttribute.PackingType.Bit)
                                 {
                                     bool bVal = Status.GetBit(packedStatusVal, subStatusLexEntry.Attr.HighBitPos);
                                     statusCollection.m_statusParamsForUpd[statusEntry + offset].Value = bVal.ToString();

@@ -40,7 +40,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         protected override void WfRun()
         {
             // Zero when AlwaysZeroTimeouts is set, otherwise 10000 ms, passed to SubmitResults.
-            uint timeoutSubmitToAGW = (AlwaysZeroTimeouts ? 0 : 10 * 1000);
+            uint timeoutSubmitToAGW = (uint)(AlwaysZeroTimeouts ? 0 : 10 * 1000);
 
             // Start the workflow.
             BeginWorkflow(null, 0);

@@ -84,6 +84,8 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward
         NominalsIntBase = 0x9150400,
         [LexiconAttribute(Flash = LexiconAttribute.FlashLevel.VeryHigh)]
         fftN = 0x9150401,
+        [LexiconAttribute(Flash = LexiconAttribute.FlashLevel.VeryHigh)]
+        NumSkippedCycles = 0x9150402,
 
         /// <summary>
         /// This is the float half of the same PCNominals line, 0x91504 shifted left by 8 plus 0x40.

@@ -31,7 +31,11 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.InitLoader
         [LexiconAttribute(HostError = true)]
         Warning             = 0x9090002,
         [LexiconAttribute(HostError = true)]
-        UnknownScenario     = 0x9090003
+        UnknownScenario     = 0x9090003,
+        [LexiconAttribute(HostError = true)]
+        NoSlotForEject      = 0x9090004,
+        [LexiconAttribute(HostError = true)]
+        EjectSlideFailed    = 0x9090005
         }
 
     /// <summary>

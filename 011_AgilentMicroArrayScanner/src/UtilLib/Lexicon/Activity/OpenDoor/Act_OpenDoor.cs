@@ -32,7 +32,9 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.OpenDoor
         [LexiconAttribute(HostError = true)]
         IllegalDoorPos = 0x90E0003,
         [LexiconAttribute(HostError = true)]
-        FailedToDeactivateSensor = 0x90E0004
+        FailedToDeactivateSensor = 0x90E0004,
+        [LexiconAttribute(HostError = true)]
+        Error = 0x90E0005
         }
 
     /// <summary>

@@ -28,7 +28,9 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ReadBarcodes
         [LexiconAttribute(HostError = true)]
         IllegalCassettePos = 0x9160002,
         [LexiconAttribute(HostError = true)]
-        IllegalDoorPos = 0x9160003
+        IllegalDoorPos = 0x9160003,
+        [LexiconAttribute(HostError = true)]
+        ReadCurrentBarcodeFailed = 0x9160004
         }
 
     /// <summary>

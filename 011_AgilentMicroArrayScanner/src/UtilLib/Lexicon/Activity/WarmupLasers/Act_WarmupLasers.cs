@@ -28,7 +28,11 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.WarmupLasers
         [LexiconAttribute(HostError = true)]
         Warning             = 0x90C0002,
         [LexiconAttribute(HostError = true)]
-        WarmupFailed        = 0x90C0003
+        WarmupFailed        = 0x90C0003,
+        [LexiconAttribute(HostError = true)]
+        InternalPowerMaxError = 0x90C0004,
+        [LexiconAttribute(HostError = true)]
+        InternalPowerMaxWarning = 0x90C0005
         }
 
     /// <summary>
@@ -40,7 +44,13 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.WarmupLasers
         [LexiconAttribute(Info = true)]
         WarmingUpLasers = 0x90C0201,
         [LexiconAttribute(Info = true)]
-        LasersWarmedUp = 0x90C0202
+        LasersWarmedUp = 0x90C0202,
+        [LexiconAttribute(Info = true)]
+        LaserPowerAfterWarmup = 0x90C0203,
+        [LexiconAttribute(Info = true)]
+        StabilizingLaser = 0x90C0204,
+        [LexiconAttribute(Info = true)]
+        LaserStabilized = 0x90C0205
         }
 
     /// <summary>

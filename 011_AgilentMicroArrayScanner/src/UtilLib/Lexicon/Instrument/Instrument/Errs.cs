@@ -21,5 +21,7 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument //Errs
         /// </summary>
         [Lexicon(HostError = true)]
         ResetPMTCalibErrFlagFailed = HostErrorCodesBase + 0x05,
+        [Lexicon(HostError = true)]
+        BoardsNotDetected = HostErrorCodesBase + 0x06,
     };
 }
