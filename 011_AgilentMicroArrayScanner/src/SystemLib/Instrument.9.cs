@@ -15,6 +15,7 @@ using AFLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
 using FSLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
 using FindFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FindFocus;
 using FeedForwardLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward;
+using TraceModes = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace.TraceModes;
 
 /// <summary>
 /// Class for SystemLib Instrument
@@ -908,5 +909,206 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			m_DriveSignal = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCCurrent);
 		}
 		#endregion
-	}
+	
+		#region FeedForward internals
+		///<summary>
+		/// Waits until the running trace has completed (or has been brought to the host); throws
+		/// after timeOut seconds.
+		///</summary>
+		private void WaitForTraceCompletion(double timeOut)
+		{
+			WaitUntil(() => DSPTrace.Mode == TraceModes.ModeComplete || DSPTrace.Mode == TraceModes.ModeIdle,
+				timeOut, (int)FeedForwardLex.Errs.TraceTimedOut);
+		}
+
+		///<summary>
+		/// Waits until the autofocus has left its system identification mode.
+		///</summary>
+		private void WaitForSysIDCompletion(double timeOut)
+		{
+			WaitUntil(() => AutoFocus.Mode != AFLex.Modes.ModeSysID, timeOut, (int)FeedForwardLex.Errs.SysIDTimedOut);
+		}
+
+		///<summary>
+		/// Waits until the fast stage has left its feed-forward mode.
+		///</summary>
+		private void WaitForFSFFCompletion(double timeOut)
+		{
+			WaitUntil(() => FastStage.Mode != FSLex.Modes.ModeFeedForward, timeOut, (int)FeedForwardLex.Errs.FastStageFFTimedOut);
+		}
+
+		private void WaitUntil(Func<bool> done, double timeOut, int timeOutByteCode)
+		{
+			DateTime deadline = DateTime.Now.AddSeconds(timeOut);
+			while (!done())
+			{
+				if (DateTime.Now > deadline)
+					throw new ScannerException(timeOutByteCode);
+				Thread.Sleep(10);
+			}
+		}
+
+		///<summary>
+		/// Traces the fast stage and autofocus positions while the autofocus follows the surface.
+		///</summary>
+		private void SetupSlideSlopeTrace()
+		{
+			DSPTrace.SetTraceChannel((int)FSLex.TraceChannels.TCActualPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCActualPosition);
+			DSPTrace.DSPTraceParams.TraceRate = 1;
+			DSPTrace.SetTraceTrigger((int)AFLex.TraceTriggers.TTHold);
+			DSPTrace.SetDumpFileMap(new int[] { (int)FSLex.TraceChannels.TCActualPosition, (int)AFLex.TraceChannels.TCActualPosition },
+				new string[] { "FSPosition", "AFPosition" });
+		}
+
+		///<summary>
+		/// Sweeps the fast stage over the scan line (its half length on each side of the focus
+		/// position) with the autofocus focusing, and records the trace.
+		///</summary>
+		private void DoSlideSlopeTrace(SlotClass slotInfo)
+		{
+			Logger.Instance.Log(152371971);
+			string fileName = Globals.TraceDataDir + "\\SlideSlope.txt";
+			double center = FastStage.CurrentPosition;
+			FastStage.SetScanParams(slotInfo);
+			DSPTrace.SetTraceParams();
+			AutoFocus.Focus();
+			FastStage.Move(center - FastStage.FSHalfLength);
+			DSPTrace.Start();
+			FastStage.Move(center + FastStage.FSHalfLength);
+			DSPTrace.Stop();
+			WaitForTraceCompletion(m_ScannerTimeOut.TraceCompletion);
+			DSPTrace.Dump(fileName, false);
+			FastStage.Move(center);
+			AutoFocus.Hold();
+			Logger.Instance.Log(152371972);
+		}
+
+		private void ExtractSlideSlope()
+		{
+			Logger.Instance.Log(152371973);
+			m_FSPosition = DSPTrace.GetChannelAsDouble((int)FSLex.TraceChannels.TCActualPosition);
+			m_ActualPSDPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCActualPosition);
+		}
+
+		///<summary>
+		/// Fits the surface slope from the slope trace. Returns true (and the activity result)
+		/// when no feed-forward is to be done: too few points or too steep a surface (warning), or
+		/// a surface too flat to need it (success).
+		///</summary>
+		private bool FindSlideSlope(SlotClass slotInfo, SS actyByteCode, out Activity.ActivityResult.ResultCodes actyResult)
+		{
+			Logger.Instance.Log(152371974);
+			int numPoints = Math.Min(m_FSPosition.Count, m_ActualPSDPosition.Count);
+			if (numPoints < SAP.MinNumPointsSlopeFit)
+			{
+				Logger.Instance.Log(152371457, numPoints, SAP.MinNumPointsSlopeFit);
+				actyResult = Activity.ActivityResult.ResultCodes.ActivityWarning;
+				return true;
+			}
+			double intercept = 0.0;
+			// rad -> mrad
+			double slope = Stats.SlopeAndIntercept(m_FSPosition.GetRange(0, numPoints), m_ActualPSDPosition.GetRange(0, numPoints), ref intercept) * 1000.0;
+			Logger.Instance.Log(152371975, slope);
+			m_FFParams.SlideSlope = slope;
+			if (Math.Abs(slope) > SAP.MaxSlideSlope)
+			{
+				Logger.Instance.Log(152371458, slope, SAP.MaxSlideSlope);
+				actyResult = Activity.ActivityResult.ResultCodes.ActivityWarning;
+				return true;
+			}
+			if (Math.Abs(slope) < SAP.MinSlideSlope)
+			{
+				Logger.Instance.Log(152371984, slope, SAP.MinSlideSlope);
+				actyResult = Activity.ActivityResult.ResultCodes.Success;
+				return true;
+			}
+			AutoFocus.FFParams.SurfaceSlope = slope / 1000.0;
+			actyResult = Activity.ActivityResult.ResultCodes.Success;
+			return false;
+		}
+
+		///<summary>
+		/// The system identification runs from a held autofocus.
+		///</summary>
+		private void SetupFFSysIDParams()
+		{
+			AutoFocus.Hold();
+		}
+
+		///<summary>
+		/// Traces the commanded and actual autofocus positions, its drive and the feed-forward
+		/// index.
+		///</summary>
+		private void SetupFFTrace()
+		{
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCCommandedPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCActualPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCCurrent);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCFFIndex);
+			DSPTrace.DSPTraceParams.TraceRate = 1;
+			DSPTrace.SetTraceTrigger((int)AFLex.TraceTriggers.TTHold);
+			DSPTrace.SetDumpFileMap(new int[] { (int)AFLex.TraceChannels.TCCommandedPosition, (int)AFLex.TraceChannels.TCActualPosition,
+				(int)AFLex.TraceChannels.TCCurrent, (int)AFLex.TraceChannels.TCFFIndex },
+				new string[] { "CommandedPosition", "ActualPosition", "Drive", "FFIndex" });
+		}
+
+		///<summary>
+		/// Builds the feed-forward drive table - the mean identified drive at each feed-forward
+		/// index of the scan line (fftN points) - and downloads it to the autofocus. Returns true
+		/// when the trace does not cover a whole line (no feed-forward).
+		///</summary>
+		private bool ProcessFFData()
+		{
+			Logger.Instance.Log(152371981);
+			int numPoints = SAP.fftN;
+			int count = Math.Min(m_DriveSignal.Count, m_FFIndex.Count);
+			int start = 0;
+			while (start < count && m_FFIndex[start] != 0.0)
+				start++;
+			if (count == 0 || start >= count || count - start < numPoints)
+			{
+				Logger.Instance.Log(152371459, start, count, numPoints);
+				return true;
+			}
+			double[] sum = new double[numPoints];
+			int[] n = new int[numPoints];
+			for (int i = start; i < count; i++)
+			{
+				int k = (int)m_FFIndex[i];
+				if (k >= 0 && k < numPoints)
+				{
+					sum[k] += m_DriveSignal[i];
+					n[k]++;
+				}
+			}
+			AutoFocus.FFDriveTable = new List<double>(numPoints);
+			for (int k = 0; k < numPoints; k++)
+				AutoFocus.FFDriveTable.Add(n[k] > 0 ? sum[k] / n[k] : 0.0);
+			Logger.Instance.Log(152371982);
+
+			Logger.Instance.Log(152371983);
+			// The table goes down in blocks of commands of a sensible size.
+			const int blockSize = 64;
+			for (int i = 0; i < numPoints; i += blockSize)
+				AutoFocus.SetFFDriveParams(i, Math.Min(blockSize, numPoints - i));
+			AutoFocus.SetFFParams();
+			return false;
+		}
+
+		///<summary>
+		/// Ends the feed-forward activity: the autofocus goes back to the focus position found
+		/// before it, and runs in feed-forward mode unless the feed-forward was given up.
+		///</summary>
+		private void MoveToFocusPositionAndFeedForward(bool goToFindFocusPosition)
+		{
+			AutoFocus.Move(m_FFParams.FocusPosition);
+			if (goToFindFocusPosition)
+				AutoFocus.Hold();
+			else
+				AutoFocus.FeedForward();
+			Logger.Instance.Log(152371970);
+		}
+		#endregion
+}
 }

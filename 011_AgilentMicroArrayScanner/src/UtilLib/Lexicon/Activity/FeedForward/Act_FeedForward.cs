@@ -134,6 +134,22 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward
         }
 
     /// <summary>
+    /// Enum for host error codes of Activity.FeedForward (PCHostErrorCodes)
+    /// </summary>
+    public enum Errs
+    {
+        ErrorCodesBase = 0x9150200,
+        [LexiconAttribute(HostError = true)]
+        UnexpectedActivityError = 0x9150201,
+        [LexiconAttribute(HostError = true)]
+        FastStageFFTimedOut = 0x9150202,
+        [LexiconAttribute(HostError = true)]
+        TraceTimedOut = 0x9150203,
+        [LexiconAttribute(HostError = true)]
+        SysIDTimedOut = 0x9150204
+        }
+
+    /// <summary>
     /// Enum for warning codes for Activity.FeedForward
     /// </summary>
     public enum Warnings
