@@ -11,6 +11,7 @@ using AFLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
 using FSLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
 using FindFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FindFocus;
 using FeedForwardLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward;
+using DAQErrorCodes = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.ErrorCodes;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -275,7 +276,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     ReadScanData(slot, abortEvent);
                     Logger.Instance.Log(152896010, (1 - slot.PercentAutoFocusHold) * 100.0);
                     //Check for normal termination of scan
-                    if (LineDataProcessor.Error != Acquisition.ExceededMemory || LineDataProcessor.Error != Acquisition.ExceededMemory) //See RX-1725
+                    if (LineDataProcessor.Error != DAQErrorCodes.NoError && LineDataProcessor.Error != DAQErrorCodes.LineDataBufferFailure) //See RX-1725
                     {
                         rc = ActivityResult.ResultCodes.ActivityError;
                     }

@@ -408,7 +408,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			// The error is checked only after all lines arrived; a failure mid-scan ends the wait
 			// loop the same way as success, so ScanState is set to Finished only if the processor
 			// reports success.
-			if ((int)LineDataProcessor.Error != (int)Behavior.Success)
+			if ((int)LineDataProcessor.Error != (int)Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.ErrorCodes.NoError)
 			{
 				// scan failed
 				LineDataProcessor.AbortScan();
