@@ -7,6 +7,11 @@ using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.LogLib;
+using AFLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
+using FSLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
+using FindFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FindFocus;
+using FeedForwardLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward;
+using DAQErrorCodes = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ.ErrorCodes;
 
 namespace Agilent.MicroArrayScanner.SystemLib
 {
@@ -67,7 +72,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     //move fast stage to position
                     FastStage.Move(fastStagePos);
                     //hold autofocus
-                    if (AutoFocus.Mode != AFMode.Mode_Servo)
+                    if (AutoFocus.Mode != AFLex.Modes.ModeHold)
                     {
                         AutoFocus.Hold();
                     }
@@ -148,14 +153,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             // Only high-resolution scans use feed-forward. Other scan types skip it and still
             // count as a success.
-            if (slot.CurScanType != ScanType.HighRes)
+            if (!slot.ScanProtocol.IsHiResScan)
             {
                 SkipActivity(me);
                 return rc;
             }
             // Feed-forward needs linear autofocus mode. Any other mode is reported as an error
             // even though the activity is skipped.
-            if (AutoFocus.Mode != AFMode.Mode_Linear)
+            if (AutoFocus.Mode != AFLex.Modes.ModeFocus)
             {
                 SkipActivity(me);
                 rc = ActivityResult.ResultCodes.ActivityError;
@@ -271,7 +276,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     ReadScanData(slot, abortEvent);
                     Logger.Instance.Log(152896010, (1 - slot.PercentAutoFocusHold) * 100.0);
                     //Check for normal termination of scan
-                    if (LineDataProcessor.Error != Acquisition.ExceededMemory || LineDataProcessor.Error != Acquisition.ExceededMemory) //See RX-1725
+                    if (LineDataProcessor.Error != DAQErrorCodes.NoError && LineDataProcessor.Error != DAQErrorCodes.LineDataBufferFailure) //See RX-1725
                     {
                         rc = ActivityResult.ResultCodes.ActivityError;
                     }

@@ -84,6 +84,8 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward
         NominalsIntBase = 0x9150400,
         [LexiconAttribute(Flash = LexiconAttribute.FlashLevel.VeryHigh)]
         fftN = 0x9150401,
+        [LexiconAttribute(Flash = LexiconAttribute.FlashLevel.VeryHigh)]
+        NumSkippedCycles = 0x9150402,
 
         /// <summary>
         /// This is the float half of the same PCNominals line, 0x91504 shifted left by 8 plus 0x40.
@@ -129,6 +131,22 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward
         TraceTimeOutConstant = 0x9150502,
         [LexiconAttribute(Flash = LexiconAttribute.FlashLevel.VeryHigh)]
         SysIDTimeOutConstant = 0x9150503,
+        }
+
+    /// <summary>
+    /// Enum for host error codes of Activity.FeedForward (PCHostErrorCodes)
+    /// </summary>
+    public enum Errs
+    {
+        ErrorCodesBase = 0x9150200,
+        [LexiconAttribute(HostError = true)]
+        UnexpectedActivityError = 0x9150201,
+        [LexiconAttribute(HostError = true)]
+        FastStageFFTimedOut = 0x9150202,
+        [LexiconAttribute(HostError = true)]
+        TraceTimedOut = 0x9150203,
+        [LexiconAttribute(HostError = true)]
+        SysIDTimedOut = 0x9150204
         }
 
     /// <summary>
