@@ -5,11 +5,17 @@ using System.Collections.Generic;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using Activity = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.ExtDataLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using SubSystem = Agilent.MicroArrayScanner.SubSysLib.SubSystem;
 using MotionStage = Agilent.MicroArrayScanner.SubSysLib.MotionStage;
+using AFLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
+using FSLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
+using FindFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FindFocus;
+using FeedForwardLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward;
+using TraceModes = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace.TraceModes;
 
 /// <summary>
 /// Class for SystemLib Instrument
@@ -33,7 +39,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			SSList.Add(AutoFocus.GetID());
 			SSList.Add(DAQ.GetID());
 			SSList.Add(DSPTrace.GetID());
-			UnlockSubsys(SSList, GetFullName(SharedConstantsClass.FIND_FOCUS));
+			UnlockSubsys(SSList, GetFullName(SS.SSFindFocus));
 		}
 		#endregion
 
@@ -50,7 +56,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			AutoFocus.SetFocusParams();
 			// Hold is only valid when the mode is not LISTENING. Otherwise the autofocus is
 			// treated as uninitialised and the method throws.
-			if (AutoFocus.Mode != SharedConstantsClass.LISTENING)
+			if (AutoFocus.Mode != AFLex.Modes.ModeUninitialized)
 			{
 				AutoFocus.Hold();
 				return;
@@ -86,15 +92,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void ExtractTraceData()
 		{
-			Logger.Instance.Log(SharedConstantsClass.GET_TRACE_DATA);
+			Logger.Instance.Log((int)FindFocusLex.Info.ExtractingTraceData);
 			m_PSDHigh.Clear();
 			m_PSDLow.Clear();
 			m_ActualPosition.Clear();
 			m_TargetPosition.Clear();
-			m_PSDLow = DSPTrace.GetChannelAsDouble(SharedConstantsClass.PSD_LOW);
-			m_PSDHigh = DSPTrace.GetChannelAsDouble(SharedConstantsClass.PSD_HIGH);
-			m_ActualPosition = DSPTrace.GetChannelAsDouble(SharedConstantsClass.ACTUAL_POSITION_VALUE);
-			m_TargetPosition = DSPTrace.GetChannelAsDouble(SharedConstantsClass.TARGET_POSITION_VALUE);
+			m_PSDLow = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCPSDLowSignal);
+			m_PSDHigh = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCPSDHighSignal);
+			m_ActualPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCActualPosition);
+			m_TargetPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCCommandedPosition);
 
 		}
 		#endregion
@@ -113,11 +119,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				// in the other direction is never flagged.
 				maxAbsoluteError = Math.Max(maxAbsoluteError, (m_TargetPosition[i] - m_ActualPosition[i]));
 			}
-			Logger.Instance.Log(SharedConstantsClass.MAX_ABSOLUTE_ERROR, maxAbsoluteError * 1e6);
+			Logger.Instance.Log((int)FindFocusLex.Info.StageLinearity, maxAbsoluteError * 1e6);
 			if (maxAbsoluteError > SAP.MaxPositionError)
 			{
 				ffq.AFLinearityError = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.AF_TRACE_OVERSHOOT, maxAbsoluteError * 1e6, SAP.MaxPositionError * 1e6);
+				throw new UnwindException((int)FindFocusLex.Warning.StageLinearity, maxAbsoluteError * 1e6, SAP.MaxPositionError * 1e6);
 			}
 		}
 
@@ -134,7 +140,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				// The target is derived from the measured thickness minus a 0.001 offset, scaled
 				// by the glass thickness slope.
 				AutoFocus.AFFocusParams.PSDTargetPosition = (ffq.SlideThickness - 0.001) * AutoFocus.GlassThicknessSlope;
-				Logger.Instance.Log(SharedConstantsClass.STARTING_AFPOS, ffq.SlideThickness * 1e6, AutoFocus.AFFocusParams.PSDTargetPosition * 1e6);
+				Logger.Instance.Log((int)FindFocusLex.Info.PSDTargetPosition, ffq.SlideThickness * 1e6, AutoFocus.AFFocusParams.PSDTargetPosition * 1e6);
 				AutoFocus.Hold();
 				AutoFocus.Move(ffq.FirstXIntercept);
 				AutoFocus.Focus();
@@ -349,9 +355,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			// rejected here as "no linear region".
 			if ((SAP.StopIndex <= SAP.StartIndex) || (SAP.StartIndex < 0))
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.NO_LINEAR_PSD_REGION_FRONT);
+				throw new UnwindException((int)FindFocusLex.Errs.NoFrontSurface);
 			}
-			Logger.Instance.Log(SharedConstantsClass.FIRST_AF_START_END_X, m_ActualPosition[SAP.StartIndex] * 1e6, m_ActualPosition[SAP.StopIndex] * 1e6);
+			Logger.Instance.Log((int)FindFocusLex.Info.FirstLinearPSDRegionIndices, m_ActualPosition[SAP.StartIndex] * 1e6, m_ActualPosition[SAP.StopIndex] * 1e6);
 		}
 		#endregion
 
@@ -447,9 +453,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			SAP.StopIndex = stopBIndex + SAP.FirstArraySize;
 			if ((SAP.StopIndex <= SAP.StartIndex))
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.NO_LINEAR_PSD_REGION_BACK);
+				throw new UnwindException((int)FindFocusLex.Errs.NoBackSurface);
 			}
-			Logger.Instance.Log(SharedConstantsClass.SECOND_AF_START_END_X, m_ActualPosition[SAP.StartIndex] * 1e6, m_ActualPosition[SAP.StopIndex] * 1e6);
+			Logger.Instance.Log((int)FindFocusLex.Info.SecondLinearPSDRegionIndices, m_ActualPosition[SAP.StartIndex] * 1e6, m_ActualPosition[SAP.StopIndex] * 1e6);
 		}
 		#endregion
 
@@ -461,11 +467,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///<param name="IsSecondRegion"></param>
 		private void CheckLinearPSDRegion(ref FindFocusQuality ffq, bool IsSecondRegion)
 		{
-			Logger.Instance.Log(SharedConstantsClass.LENGTH_OF_PSD, SAP.StopIndex - SAP.StartIndex);
+			Logger.Instance.Log((int)FindFocusLex.Info.LinearPSDRegionNumPts, SAP.StopIndex - SAP.StartIndex);
 			if (SAP.StopIndex - SAP.StartIndex < SAP.MinNumPointsLinearFit)
 			{
 				ffq.LinearFitError++;
-				throw new UnwindException((int)UnwindException.IndexCodes.LINEAR_PSD_RANGE_TOO_SMALL,
+				throw new UnwindException((int)FindFocusLex.Errs.FitWindowTooNarrow,
 																	SAP.StopIndex - SAP.StartIndex,
 																	SAP.MinNumPointsLinearFit);
 			}
@@ -475,13 +481,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				variation = Math.Abs(ffq.SecondXIntercept - SAP.FrontSideExpectedAFValue);
 				if ((variation > SAP.FrontSideAFPositionWarningTolerance) && (variation < SAP.FrontSideAFPositionErrorTolerance))
 				{
-					Logger.Instance.Log(SharedConstantsClass.INTERCEPT_VARIATION, "frontside", ffq.SecondXIntercept,
+					Logger.Instance.Log((int)FindFocusLex.Info.AFPositionWarning, "frontside", ffq.SecondXIntercept,
 															SAP.FrontSideExpectedAFValue, SAP.FrontSideAFPositionWarningTolerance);
 				}
 				else if (variation > SAP.FrontSideAFPositionErrorTolerance)
 				{
 					ffq.LinearFitError++;
-					throw new UnwindException((int)UnwindException.IndexCodes.INTERCEPT_VARIATION,
+					throw new UnwindException((int)FindFocusLex.Errs.AFPositionError,
 								"frontside",
 								ffq.SecondXIntercept,
 								SAP.FrontSideExpectedAFValue,
@@ -494,13 +500,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				variation = Math.Abs(ffq.FirstXIntercept - SAP.BackSideExpectedAFValue);
 				if ((variation > SAP.BackSideAFPositionWarningTolerance) && (variation < SAP.BackSideAFPositionErrorTolerance))
 				{
-					Logger.Instance.Log(SharedConstantsClass.INTERCEPT_VARIATION, "backside", ffq.FirstXIntercept,
+					Logger.Instance.Log((int)FindFocusLex.Info.AFPositionWarning, "backside", ffq.FirstXIntercept,
 															SAP.BackSideExpectedAFValue, SAP.BackSideAFPositionWarningTolerance);
 				}
 				else if (variation > SAP.BackSideAFPositionErrorTolerance)
 				{
 					ffq.LinearFitError++;
-					throw new UnwindException((int)UnwindException.IndexCodes.INTERCEPT_VARIATION,
+					throw new UnwindException((int)FindFocusLex.Errs.AFPositionError,
 								"backside",
 								ffq.FirstXIntercept,
 								SAP.BackSideExpectedAFValue,
@@ -508,18 +514,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				}
 				if (ffq.Intercept > 0)
 				{
-					throw new UnwindException((int)UnwindException.IndexCodes.PSD_INTERCEPT_OUTSIDE_OFFSET);
+					throw new UnwindException((int)FindFocusLex.Errs.InterceptNotInTolerance);
 				}
 				SAP.SlopeExpectedValue = 1 / AutoFocus.PSDStandardSlope;
 				variation = Math.Abs(ffq.Slope - SAP.SlopeExpectedValue);  //only do this once on the Back side linear fit
 				if ((variation > SAP.SlopeWarningTolerance) && (variation < SAP.SlopeErrorTolerance))
 				{
-					Logger.Instance.Log(SharedConstantsClass.LINEAR_PSD_SLOPE_CHANGE, ffq.Slope, SAP.SlopeExpectedValue, SAP.SlopeWarningTolerance);
+					Logger.Instance.Log((int)FindFocusLex.Info.SlopeWarning, ffq.Slope, SAP.SlopeExpectedValue, SAP.SlopeWarningTolerance);
 				}
 				else if (variation > SAP.SlopeErrorTolerance)
 				{
 					ffq.LinearFitError++;
-					throw new UnwindException((int)UnwindException.IndexCodes.LINEAR_PSD_SLOPE_OUT_OF_TOLERANCE,
+					throw new UnwindException((int)FindFocusLex.Errs.SlopeError,
 																		ffq.Slope,
 																		SAP.SlopeExpectedValue,
 																		SAP.SlopeErrorTolerance);
@@ -546,11 +552,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			m_CombinedSignal.CopyTo(SAP.StartIndex, yData, 0, SAP.StopIndex - SAP.StartIndex + 1);
 
 			reducedSlope = Stats.SlopeAndIntercept(xData, yData, ref presetInt);
-			Logger.Instance.Log(SharedConstantsClass.LINEAR_FIT_SLOP_INTERCEPT, reducedSlope, presetInt);
+			Logger.Instance.Log((int)FindFocusLex.Info.SlopeAndIntercept, reducedSlope, presetInt);
 			// The x intercept is the stage position where the fitted combined signal crosses zero.
 			// Example: slope 2000 and intercept -0.4 give 200e-6.
 			double reducedXIntercept = -presetInt / reducedSlope;
-			Logger.Instance.Log(SharedConstantsClass.LINEAR_FIT_XINTERCEPT, reducedXIntercept);
+			Logger.Instance.Log((int)FindFocusLex.Info.XIntercept, reducedXIntercept);
 
 			// The loop stops before StopIndex, so the last point used in the fit gets no fitted
 			// value written.
@@ -584,11 +590,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			// thickness. Example: index 1.5 and a 700e-6 separation give 1.05e-3. The limits are
 			// compared after multiplying by 1000.
 			ffq.SlideThickness = SAP.GlassReflectionIndex * (ffq.SecondXIntercept - ffq.FirstXIntercept);
-			Logger.Instance.Log(SharedConstantsClass.SLIDE_THICKNESS_FIRST_AF, ffq.SlideThickness * 1e6);
+			Logger.Instance.Log((int)FindFocusLex.Info.GlassThickness, ffq.SlideThickness * 1e6);
 			if ((ffq.SlideThickness * 1000.0 < SAP.SlideThicknessLowerLimit) || (ffq.SlideThickness * 1000.0 > SAP.SlideThicknessUpperLimit))
 			{
 				ffq.SlideThicknessError = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.SLIDE_THICKNESS_OOR,
+				throw new UnwindException((int)FindFocusLex.Errs.GlassThicknessNotInLimits,
 																	ffq.SlideThickness,
 																	SAP.SlideThicknessLowerLimit,
 																	SAP.SlideThicknessUpperLimit);
@@ -605,18 +611,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			// The large pre-trigger count keeps samples before the fixed-delay focus trigger, so
 			// the start of the sweep is captured.
 			int preTriggerCount = 100000;
-			DSPTrace.SetTraceChannel(SharedConstantsClass.ACTUAL_POSITION_VALUE);
-			DSPTrace.SetTraceChannel(SharedConstantsClass.TARGET_POSITION_VALUE);
-			DSPTrace.SetTraceChannel(SharedConstantsClass.PSD_LOW);
-			DSPTrace.SetTraceChannel(SharedConstantsClass.PSD_HIGH);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCActualPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCCommandedPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCPSDLowSignal);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCPSDHighSignal);
 			DSPTrace.DSPTraceParams.PreTriggerSize = preTriggerCount;
 			DSPTrace.DSPTraceParams.TraceRate = 1;
-			DSPTrace.SetTraceTrigger(SharedConstantsClass.FOCUS_FIXED_DELAY_TRIGGER);
+			DSPTrace.SetTraceTrigger((int)AFLex.TraceTriggers.TTHold);
 
-			DSPTrace.SetDumpFileMap(new int[] {SharedConstantsClass.ACTUAL_POSITION_VALUE,
-                SharedConstantsClass.TARGET_POSITION_VALUE,
-                SharedConstantsClass.PSD_LOW,
-                SharedConstantsClass.PSD_HIGH
+			DSPTrace.SetDumpFileMap(new int[] {(int)AFLex.TraceChannels.TCActualPosition,
+                (int)AFLex.TraceChannels.TCCommandedPosition,
+                (int)AFLex.TraceChannels.TCPSDLowSignal,
+                (int)AFLex.TraceChannels.TCPSDHighSignal
             },
 																			new string[] {  "ActualPosition",
                 "TargetPosition",
@@ -632,10 +638,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void FrontSurfaceTrace()
 		{
-			Logger.Instance.Log(SharedConstantsClass.TAKING_FRONT_SURFACE_TRACE);
+			Logger.Instance.Log((int)FindFocusLex.Info.BeginFrontSurfaceTrace);
 			string fileName = Globals.TraceDataDir + "\\FrontSurface.txt";
 			DSPTrace.SetTraceParams();
-			AutoFocus.Move(AutoFocus.Position(SharedConstantsClass.FOCUS_FRONT_REFLECTION));
+			AutoFocus.Move(AutoFocus.Position((int)AFLex.Positions.Neutral));
 			AutoFocus.OpenLoop();
 			// The stage is let settle open-loop before holding and starting the trace.
 			Thread.Sleep(100); // wait 100 ms for vibration damping
@@ -656,7 +662,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void DoFindFocusTrace()
 		{
-			Logger.Instance.Log(SharedConstantsClass.TAKING_FINDFOCUS_TRACE);
+			Logger.Instance.Log((int)FindFocusLex.Info.BeginFindFocusTrace);
 			string fileName = Globals.TraceDataDir + "\\FindFocus.txt";
 			DSPTrace.SetTraceParams();
 			// The sweep goes from LowPosition to HighPosition. Increasing position order is what
@@ -723,7 +729,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			double maxMinima = Stats.Max(minima);
 			double meanMinima = Stats.Mean(minima);
 
-			Logger.Instance.Log(SharedConstantsClass.AVERAGING_BASELINE, IsLowData ? "A" : "B", meanMinima, minima.Length);
+			Logger.Instance.Log((int)FindFocusLex.Info.PSDBaseline, IsLowData ? "A" : "B", meanMinima, minima.Length);
 			if (maxMinima > SAP.MaxValueOffset)
 			{
 				ffq.TotalErrors++;
@@ -731,7 +737,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				baselineOK = false;
 				// CheckPSDBaseline throws on every failure, so its false return is never reached
 				// and the scaled lists are always assigned on return.
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_MINIMA_TOO_LARGE,
+				throw new UnwindException((int)FindFocusLex.Errs.PSDBaselineTooHigh,
 						IsLowData ? "A" : "B", maxMinima, SAP.MaxValueOffset);
 			}
 			if (Stats.StdDev(minima) > SAP.MaxValueStdDevOffset)
@@ -739,7 +745,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				ffq.TotalErrors++;
 				ffq.BaselineStdDevErrors = true;
 				baselineOK = false;
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_STDDEV_TOO_LARGE,
+				throw new UnwindException((int)FindFocusLex.Errs.PSDBaselineStdDevTooHigh,
 								IsLowData ? "A" : "B",
 								Stats.StdDev(minima),
 								SAP.MaxValueStdDevOffset);
@@ -762,31 +768,31 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
 			if (low_A_min > SAP.MaxValuePSDMin)
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_LOW_VALUE_TOO_HIGH, "A", low_A_min, SAP.MaxValuePSDMin);
+				throw new UnwindException((int)FindFocusLex.Errs.MinPSDTooLarge, "A", low_A_min, SAP.MaxValuePSDMin);
 			}
 			if (low_B_min > SAP.MaxValuePSDMin)
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_LOW_VALUE_TOO_HIGH, "B", low_B_min, SAP.MaxValuePSDMin);
+				throw new UnwindException((int)FindFocusLex.Errs.MinPSDTooLarge, "B", low_B_min, SAP.MaxValuePSDMin);
 			}
 			// A peak-to-peak span below the focus threshold is reported as lasers off.
 			if ((low_A_max - low_A_min) < AutoFocus.AFFocusParams.PSDThreshold)
 			{
-				throw new UnwindException((int)UnwindException.IndexCodes.LASERS_OFF, "A", low_A_max, low_A_min, low_A_max - low_A_min, AutoFocus.AFFocusParams.PSDThreshold);
+				throw new UnwindException((int)FindFocusLex.Errs.PSDRangeTooSmall, "A", low_A_max, low_A_min, low_A_max - low_A_min, AutoFocus.AFFocusParams.PSDThreshold);
 			}
 			if (low_A_max < SAP.MinValuePSDMax)
 			{
 				ffq.PSDLowMaxTooSmall = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_MAX_TOO_SMALL, "A", low_A_max, SAP.MinValuePSDMax);
+				throw new UnwindException((int)FindFocusLex.Errs.MaxPSDTooSmall, "A", low_A_max, SAP.MinValuePSDMax);
 			}
 			if (low_B_max < SAP.MinValuePSDMax)
 			{
 				ffq.PSDHighMaxTooSmall = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.PSD_MAX_TOO_SMALL, "B", low_B_max, SAP.MinValuePSDMax);
+				throw new UnwindException((int)FindFocusLex.Errs.MaxPSDTooSmall, "B", low_B_max, SAP.MinValuePSDMax);
 			}
 			if ((low_B_max - low_B_min) < AutoFocus.AFFocusParams.PSDThreshold)
 			{
 				ffq.PSDHighMinTooHigh = true;
-				throw new UnwindException((int)UnwindException.IndexCodes.LASERS_OFF, "B", low_B_max, low_B_min, low_B_max - low_B_min, AutoFocus.AFFocusParams.PSDThreshold);
+				throw new UnwindException((int)FindFocusLex.Errs.PSDRangeTooSmall, "B", low_B_max, low_B_min, low_B_max - low_B_min, AutoFocus.AFFocusParams.PSDThreshold);
 			}
 		}
 		#endregion
@@ -809,11 +815,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			FastStage.Hold();
 			// The fast stage is moved to its feed-forward position under hold before FeedForward
 			// runs. It is left open-loop afterwards.
-			FastStage.Move(FastStage.Position(SharedConstantsClass.FASTSTAGE_FF_POS));
-			Logger.Instance.Log(SharedConstantsClass.CALCULATING_FASTSTAGE_FF);
+			FastStage.Move(FastStage.Position((int)FSLex.Positions.FOVCenter));
+			Logger.Instance.Log((int)FeedForwardLex.Info.BeginFSTrajectory);
 			FastStage.FeedForward();
 			WaitForFSFFCompletion(m_ScannerTimeOut.FSFF);
-			Logger.Instance.Log(SharedConstantsClass.EXTRACT_FASTSTAGE_FF);
+			Logger.Instance.Log((int)FeedForwardLex.Info.FinishedFSTrajectory);
 			ModelBasedFFatCurrentFrequency();
 			FastStage.OpenLoop();
 		}
@@ -846,7 +852,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void DoFFTrace()
 		{
-			Logger.Instance.Log(SharedConstantsClass.SYSID_FF_TRACE);
+			Logger.Instance.Log((int)FeedForwardLex.Info.BeginFFSysIDTrace);
 			string fileName = Globals.TraceDataDir + "\\FeedForward.txt";
 			DSPTrace.SetTraceParams();
 			DSPTrace.Start();
@@ -855,7 +861,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			DSPTrace.Stop();
 			WaitForTraceCompletion(m_ScannerTimeOut.TraceCompletion);
 			DSPTrace.Dump(fileName, false);
-			Logger.Instance.Log(SharedConstantsClass.SYSID_FF_TRACE_COMPLETE);
+			Logger.Instance.Log((int)FeedForwardLex.Info.FinishedFFSysIDTrace);
 		}
 		#endregion
 		#region ExtractFFData
@@ -864,15 +870,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void ExtractFFData()
 		{
-			Logger.Instance.Log(SharedConstantsClass.GET_TRACE_COMPLETE);
+			Logger.Instance.Log((int)FeedForwardLex.Info.ExtractingFFSysIDTrace);
 			m_CommandedPosition.Clear();
 			m_DriveSignal.Clear();
 			m_ActualPosition.Clear();
 			m_FFIndex.Clear();
-			m_CommandedPosition = DSPTrace.GetChannelAsDouble(SharedConstantsClass.TARGET_POSITION_VALUE);
-			m_ActualPosition = DSPTrace.GetChannelAsDouble(SharedConstantsClass.ACTUAL_POSITION_VALUE);
-			m_DriveSignal = DSPTrace.GetChannelAsDouble(SharedConstantsClass.DRIVE_VALUE);
-			m_FFIndex = DSPTrace.GetChannelAsDouble(SharedConstantsClass.FF_INDEX);
+			m_CommandedPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCCommandedPosition);
+			m_ActualPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCActualPosition);
+			m_DriveSignal = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCCurrent);
+			m_FFIndex = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCFFIndex);
 		}
 		#endregion
 
@@ -900,8 +906,209 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		private void ExtractCurrentData()
 		{
 			m_DriveSignal.Clear();
-			m_DriveSignal = DSPTrace.GetChannelAsDouble(SharedConstantsClass.DRIVE_VALUE);
+			m_DriveSignal = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCCurrent);
 		}
 		#endregion
-	}
+	
+		#region FeedForward internals
+		///<summary>
+		/// Waits until the running trace has completed (or has been brought to the host); throws
+		/// after timeOut seconds.
+		///</summary>
+		private void WaitForTraceCompletion(double timeOut)
+		{
+			WaitUntil(() => DSPTrace.Mode == TraceModes.ModeComplete || DSPTrace.Mode == TraceModes.ModeIdle,
+				timeOut, (int)FeedForwardLex.Errs.TraceTimedOut);
+		}
+
+		///<summary>
+		/// Waits until the autofocus has left its system identification mode.
+		///</summary>
+		private void WaitForSysIDCompletion(double timeOut)
+		{
+			WaitUntil(() => AutoFocus.Mode != AFLex.Modes.ModeSysID, timeOut, (int)FeedForwardLex.Errs.SysIDTimedOut);
+		}
+
+		///<summary>
+		/// Waits until the fast stage has left its feed-forward mode.
+		///</summary>
+		private void WaitForFSFFCompletion(double timeOut)
+		{
+			WaitUntil(() => FastStage.Mode != FSLex.Modes.ModeFeedForward, timeOut, (int)FeedForwardLex.Errs.FastStageFFTimedOut);
+		}
+
+		private void WaitUntil(Func<bool> done, double timeOut, int timeOutByteCode)
+		{
+			DateTime deadline = DateTime.Now.AddSeconds(timeOut);
+			while (!done())
+			{
+				if (DateTime.Now > deadline)
+					throw new ScannerException(timeOutByteCode);
+				Thread.Sleep(10);
+			}
+		}
+
+		///<summary>
+		/// Traces the fast stage and autofocus positions while the autofocus follows the surface.
+		///</summary>
+		private void SetupSlideSlopeTrace()
+		{
+			DSPTrace.SetTraceChannel((int)FSLex.TraceChannels.TCActualPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCActualPosition);
+			DSPTrace.DSPTraceParams.TraceRate = 1;
+			DSPTrace.SetTraceTrigger((int)AFLex.TraceTriggers.TTHold);
+			DSPTrace.SetDumpFileMap(new int[] { (int)FSLex.TraceChannels.TCActualPosition, (int)AFLex.TraceChannels.TCActualPosition },
+				new string[] { "FSPosition", "AFPosition" });
+		}
+
+		///<summary>
+		/// Sweeps the fast stage over the scan line (its half length on each side of the focus
+		/// position) with the autofocus focusing, and records the trace.
+		///</summary>
+		private void DoSlideSlopeTrace(SlotClass slotInfo)
+		{
+			Logger.Instance.Log(152371971);
+			string fileName = Globals.TraceDataDir + "\\SlideSlope.txt";
+			double center = FastStage.CurrentPosition;
+			FastStage.SetScanParams(slotInfo);
+			DSPTrace.SetTraceParams();
+			AutoFocus.Focus();
+			FastStage.Move(center - FastStage.FSHalfLength);
+			DSPTrace.Start();
+			FastStage.Move(center + FastStage.FSHalfLength);
+			DSPTrace.Stop();
+			WaitForTraceCompletion(m_ScannerTimeOut.TraceCompletion);
+			DSPTrace.Dump(fileName, false);
+			FastStage.Move(center);
+			AutoFocus.Hold();
+			Logger.Instance.Log(152371972);
+		}
+
+		private void ExtractSlideSlope()
+		{
+			Logger.Instance.Log(152371973);
+			m_FSPosition = DSPTrace.GetChannelAsDouble((int)FSLex.TraceChannels.TCActualPosition);
+			m_ActualPSDPosition = DSPTrace.GetChannelAsDouble((int)AFLex.TraceChannels.TCActualPosition);
+		}
+
+		///<summary>
+		/// Fits the surface slope from the slope trace. Returns true (and the activity result)
+		/// when no feed-forward is to be done: too few points or too steep a surface (warning), or
+		/// a surface too flat to need it (success).
+		///</summary>
+		private bool FindSlideSlope(SlotClass slotInfo, SS actyByteCode, out Activity.ActivityResult.ResultCodes actyResult)
+		{
+			Logger.Instance.Log(152371974);
+			int numPoints = Math.Min(m_FSPosition.Count, m_ActualPSDPosition.Count);
+			if (numPoints < SAP.MinNumPointsSlopeFit)
+			{
+				Logger.Instance.Log(152371457, numPoints, SAP.MinNumPointsSlopeFit);
+				actyResult = Activity.ActivityResult.ResultCodes.ActivityWarning;
+				return true;
+			}
+			double intercept = 0.0;
+			// rad -> mrad
+			double slope = Stats.SlopeAndIntercept(m_FSPosition.GetRange(0, numPoints), m_ActualPSDPosition.GetRange(0, numPoints), ref intercept) * 1000.0;
+			Logger.Instance.Log(152371975, slope);
+			m_FFParams.SlideSlope = slope;
+			if (Math.Abs(slope) > SAP.MaxSlideSlope)
+			{
+				Logger.Instance.Log(152371458, slope, SAP.MaxSlideSlope);
+				actyResult = Activity.ActivityResult.ResultCodes.ActivityWarning;
+				return true;
+			}
+			if (Math.Abs(slope) < SAP.MinSlideSlope)
+			{
+				Logger.Instance.Log(152371984, slope, SAP.MinSlideSlope);
+				actyResult = Activity.ActivityResult.ResultCodes.Success;
+				return true;
+			}
+			AutoFocus.FFParams.SurfaceSlope = slope / 1000.0;
+			actyResult = Activity.ActivityResult.ResultCodes.Success;
+			return false;
+		}
+
+		///<summary>
+		/// The system identification runs from a held autofocus.
+		///</summary>
+		private void SetupFFSysIDParams()
+		{
+			AutoFocus.Hold();
+		}
+
+		///<summary>
+		/// Traces the commanded and actual autofocus positions, its drive and the feed-forward
+		/// index.
+		///</summary>
+		private void SetupFFTrace()
+		{
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCCommandedPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCActualPosition);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCCurrent);
+			DSPTrace.SetTraceChannel((int)AFLex.TraceChannels.TCFFIndex);
+			DSPTrace.DSPTraceParams.TraceRate = 1;
+			DSPTrace.SetTraceTrigger((int)AFLex.TraceTriggers.TTHold);
+			DSPTrace.SetDumpFileMap(new int[] { (int)AFLex.TraceChannels.TCCommandedPosition, (int)AFLex.TraceChannels.TCActualPosition,
+				(int)AFLex.TraceChannels.TCCurrent, (int)AFLex.TraceChannels.TCFFIndex },
+				new string[] { "CommandedPosition", "ActualPosition", "Drive", "FFIndex" });
+		}
+
+		///<summary>
+		/// Builds the feed-forward drive table - the mean identified drive at each feed-forward
+		/// index of the scan line (fftN points) - and downloads it to the autofocus. Returns true
+		/// when the trace does not cover a whole line (no feed-forward).
+		///</summary>
+		private bool ProcessFFData()
+		{
+			Logger.Instance.Log(152371981);
+			int numPoints = SAP.fftN;
+			int count = Math.Min(m_DriveSignal.Count, m_FFIndex.Count);
+			int start = 0;
+			while (start < count && m_FFIndex[start] != 0.0)
+				start++;
+			if (count == 0 || start >= count || count - start < numPoints)
+			{
+				Logger.Instance.Log(152371459, start, count, numPoints);
+				return true;
+			}
+			double[] sum = new double[numPoints];
+			int[] n = new int[numPoints];
+			for (int i = start; i < count; i++)
+			{
+				int k = (int)m_FFIndex[i];
+				if (k >= 0 && k < numPoints)
+				{
+					sum[k] += m_DriveSignal[i];
+					n[k]++;
+				}
+			}
+			AutoFocus.FFDriveTable = new List<double>(numPoints);
+			for (int k = 0; k < numPoints; k++)
+				AutoFocus.FFDriveTable.Add(n[k] > 0 ? sum[k] / n[k] : 0.0);
+			Logger.Instance.Log(152371982);
+
+			Logger.Instance.Log(152371983);
+			// The table goes down in blocks of commands of a sensible size.
+			const int blockSize = 64;
+			for (int i = 0; i < numPoints; i += blockSize)
+				AutoFocus.SetFFDriveParams(i, Math.Min(blockSize, numPoints - i));
+			AutoFocus.SetFFParams();
+			return false;
+		}
+
+		///<summary>
+		/// Ends the feed-forward activity: the autofocus goes back to the focus position found
+		/// before it, and runs in feed-forward mode unless the feed-forward was given up.
+		///</summary>
+		private void MoveToFocusPositionAndFeedForward(bool goToFindFocusPosition)
+		{
+			AutoFocus.Move(m_FFParams.FocusPosition);
+			if (goToFindFocusPosition)
+				AutoFocus.Hold();
+			else
+				AutoFocus.FeedForward();
+			Logger.Instance.Log(152371970);
+		}
+		#endregion
+}
 }
