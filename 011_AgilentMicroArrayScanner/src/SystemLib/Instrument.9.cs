@@ -934,7 +934,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		///</summary>
 		private void WaitForFSFFCompletion(double timeOut)
 		{
-			WaitUntil(() => FastStage.Mode != FSLex.Modes.ModeFeedForward, timeOut, (int)FeedForwardLex.Errs.FastStageFFTimedOut);
+			WaitUntil(() => FastStage.Mode != FSLex.Modes.ModeFeedForward, timeOut, (int)FeedForwardLex.Errs.FastStageMoveTimedOut);
 		}
 
 		private void WaitUntil(Func<bool> done, double timeOut, int timeOutByteCode)

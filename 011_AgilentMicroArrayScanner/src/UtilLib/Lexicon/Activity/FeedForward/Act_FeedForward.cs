@@ -142,11 +142,13 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.FeedForward
         [LexiconAttribute(HostError = true)]
         UnexpectedActivityError = 0x9150201,
         [LexiconAttribute(HostError = true)]
-        FastStageFFTimedOut = 0x9150202,
-        [LexiconAttribute(HostError = true)]
         TraceTimedOut = 0x9150203,
         [LexiconAttribute(HostError = true)]
-        SysIDTimedOut = 0x9150204
+        SysIDTimedOut = 0x9150204,
+        [LexiconAttribute(HostError = true)]
+        FastStageMoveTimedOut = 0x9150205,
+        [LexiconAttribute(HostError = true)]
+        FeedForwardFailed = 0x9150206
         }
 
     /// <summary>
