@@ -77,9 +77,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     }
 
                     // move to barcode read position
-                    if (Math.Abs(Cassette.CurrentPosition - Cassette.Position((int)CassetteLex.Positions.Park)) > 1.0 / 2000)
+                    if (Math.Abs(Cassette.CurrentPosition - Cassette.Position((int)CassetteLex.Positions.Slot1Load)) > 1.0 / 2000)
                     {
-                        Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Park));
+                        Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Slot1Load));
                     }
 
                     // Mode and power are set before ReadBarcodes, and the reader is switched off

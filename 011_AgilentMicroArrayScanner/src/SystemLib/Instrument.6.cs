@@ -521,7 +521,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 {
                     Door.Home();
                     Door.Hold();
-                    Door.Move(Door.Position((int)DoorLex.Positions.Opened));
+                    Door.Move(Door.Position((int)DoorLex.Positions.Closed));
 
                     SlowStage.Home();
                     SlowStage.Hold();
