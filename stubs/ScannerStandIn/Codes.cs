@@ -68,6 +68,9 @@ namespace ScannerStandIn
         public const int FSHighMotionLimit = (int)Lex.Motor.FastStage.GeneralParams.HighMotionLimit;
         public const int FSLowMotionLimit = (int)Lex.Motor.FastStage.GeneralParams.LowMotionLimit;
         public const int FSTravelRange = (int)Lex.Motor.FastStage.GeneralParams.TravelRange;
+        public const int AFHighMotionLimit = (int)Lex.Motor.AutoFocus.GeneralParams.HighMotionLimit;
+        public const int AFLowMotionLimit = (int)Lex.Motor.AutoFocus.GeneralParams.LowMotionLimit;
+        public const int AFTravelRange = (int)Lex.Motor.AutoFocus.GeneralParams.TravelRange;
 
         public const int DoorLowMotionLimit = (int)Lex.AutoLoader.Door.GeneralParams.LowMotionLimit;
         public const int DoorSensors = (int)Lex.AutoLoader.Door.DoorSensors.DoorClosedSensor;

@@ -160,6 +160,23 @@ namespace ScannerStandIn
             return atoms;
         }
 
+        /// <summary>
+        /// After homing, the fast stage and the autofocus report the motion limits they found:
+        /// at least the travel range the host sent, else the travel of a typical stage (the host
+        /// sends no travel range with its general parameters).
+        /// </summary>
+        private void ReportTravel(int low, int high, int travelRange, float typicalTravel)
+        {
+            float travel = GetFloat(travelRange);
+            if (travel <= 0f)
+                travel = typicalTravel;
+            if (GetFloat(high) - GetFloat(low) < travel)
+            {
+                SetFloat(low, 0f);
+                SetFloat(high, travel);
+            }
+        }
+
         private void SetAxisMode(Axis axis, int mode)
         {
             if (mode == axis.Home)
@@ -168,14 +185,9 @@ namespace ScannerStandIn
                 Set(axis.Mode, (uint)axis.OpenLoop);
                 SetPosition(axis, 0f);
                 if (axis == Codes.FastStage)
-                {
-                    float travel = GetFloat(Codes.FSTravelRange);
-                    if (GetFloat(Codes.FSHighMotionLimit) - GetFloat(Codes.FSLowMotionLimit) < travel)
-                    {
-                        SetFloat(Codes.FSLowMotionLimit, 0f);
-                        SetFloat(Codes.FSHighMotionLimit, travel);
-                    }
-                }
+                    ReportTravel(Codes.FSLowMotionLimit, Codes.FSHighMotionLimit, Codes.FSTravelRange, 0.1f);
+                else if (axis == Codes.AutoFocus)
+                    ReportTravel(Codes.AFLowMotionLimit, Codes.AFHighMotionLimit, Codes.AFTravelRange, 0.002f);
             }
             else if (mode == axis.Move)
             {
