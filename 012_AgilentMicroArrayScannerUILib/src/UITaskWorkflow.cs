@@ -72,7 +72,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 // Reset before every run, so a stale message from an earlier run is never
                 // reported.
                 LastErrorMsg = "Unknown";
-                BeginWorkflow();
+                BeginWorkflow(null, 0);
                 WfResult = m_UITaskDelegate();
             }
             catch (Exception exp) {
@@ -85,7 +85,7 @@ namespace Agilent.MicroArrayScanner.UILib
             finally {
                 // EndWorkflow always runs, even after a failure, so the workflow is never left
                 // open.
-                EndWorkflow();
+                EndWorkflow(null);
             }
         }
     }
