@@ -248,6 +248,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.IllegalLoaderArmPos, "Barcode read failed: Illegal loader arm position."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.IllegalCassettePos, "Barcode read failed: Illegal cassette position."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.IllegalDoorPos, "Barcode read failed: Illegal door position."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.ReadCurrentBarcodeFailed, "Reading the barcode of the loaded slide failed: {0} ({1})."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)InitCassetteLex.Errs.IllegalLoaderArmPos, "Cassette initialization failed: Illegal loader arm position (arm in cassette)."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)OpenDoorLex.Errs.FailedToDeactivateSensor, "Door open failed: Door closed sensor still activated."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)CloseDoorLex.Errs.FailedToActivateSensor, "Door close failed: Door sensor not activated."));
 

@@ -287,7 +287,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// This implementation builds the list of resources used by the collate scan activity.
         /// </summary>
 		[ScannerMethod(LogMsgBuilder = true)]
-        public static void BuildCollateActTable() { }
+        public static void BuildCollateActTable()
+        {
+            LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Debug, LogMsg.LogScope.Activity, (int)ActEvt.CollateSlot.Info.CollatingScan, "Collating scan.", LogMsg.LogRendering.StatusBar));
+            LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Activity, (int)ClearLoaderLex.Errs.NoEmptySlot, "Clear loader failed: No empty slot to eject the slide into."));
+            LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Activity, (int)ClearLoaderLex.Errs.ClearFailed, "Clear loader failed: {0}"));
+        }
         #endregion
 
         #region Config

@@ -390,12 +390,16 @@ namespace Agilent.MicroArrayScanner.SystemLib
             // WarmupLasers DIAGNOSTICS
             LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Info.WarmingUpLasers, "Warming up Lasers.", LogMsg.LogRendering.CondensedMultilineText));
             LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Info.LasersWarmedUp, "Lasers ready.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Info.StabilizingLaser, "Stabilizing {0} laser: {1}."));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Info.LaserStabilized, "Laser power is stable."));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Info.LaserPowerAfterWarmup, "{0} laser after warm-up: {1}."));
             #endregion
 
             #region Warning LogMsgs
             level = LogMsg.LogLevel.Warning;
             // WarmupLasers
             LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Errs.Warning, "Activity WarmupLasers finished with warning.", LogMsg.LogRendering.CondensedMultilineText));
+            LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)WarmupLex.Errs.InternalPowerMaxWarning, "{0} laser external power is below its target by more than the warning tolerance.", LogMsg.LogRendering.UserLog));
 
             // InitLoader WARNING
             LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitLoaderLex.Errs.Warning, "Activity InitLoader finished with warning.", LogMsg.LogRendering.CondensedMultilineText));
@@ -413,6 +417,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             LogMsgs.Add(new LogMsg(level, scope, (int)InstrErrs.BoardsNotDetected, "One or more boards (DSP, Driver, AutoLoader, Laser) are not connected."));
             // Lasers
             LogMsgs.Add(new LogMsg(level, scope, (int)WarmupLex.Errs.WarmupFailed, "'{0}' laser warmup failed: {1}."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)WarmupLex.Errs.InternalPowerMaxError, "{0} laser external power is below its target by more than the allowed tolerance.", LogMsg.LogRendering.UserLog));
             
             // InitLoader ERROR
             LogMsgs.Add(new LogMsg(level, LogMsg.LogScope.MethodScope, (int)InitLoaderLex.Errs.Error, "Activity InitLoader failed.", LogMsg.LogRendering.CondensedMultilineText));

@@ -89,6 +89,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
 		[ScannerMethod(LogMsgBuilder = true)]
 		public static void BuildLogMsgs()
 		{
+			LogMsg.LogLevel level = LogMsg.LogLevel.Info;
+			LogMsg.LogScope scope = LogMsg.LogScope.Workflow;
+			LogMsg.LogRendering scan = LogMsg.LogRendering.ScanLog;
+			LogMsgs.Add(new LogMsg(level, scope, LogIdxSlideID, "Slide ID: {0}", scan));
+			LogMsgs.Add(new LogMsg(level, scope, LogIdxScanProtocolName, "Scan protocol: {0}", scan));
+			LogMsgs.Add(new LogMsg(level, scope, LogIdxImageFileName, "Image file: {0}", scan));
+			LogMsgs.Add(new LogMsg(level, scope, LogIdxScanProtocolSettings, "Scan protocol settings: {0}", scan));
+			LogMsgs.Add(new LogMsg(level, scope, LogIdxRedLaserReduced, "Red laser power is reduced.", scan));
+			LogMsgs.Add(new LogMsg(level, scope, LogIdxGreenLaserReduced, "Green laser power is reduced.", scan));
 		}
         #pragma warning restore 169
 		#endregion
