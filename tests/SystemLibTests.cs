@@ -10,6 +10,7 @@ using Agilent.MicroArrayScanner.UtilLib;
 using SystemStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.System.States;
 using CassetteStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Cassette.States;
 using ScanStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Scan.States;
+using CollateStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Collate.States;
 using WorkflowResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult;
 using Xunit;
 
@@ -92,13 +93,97 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
         m_Fixture = fixture;
     }
 
+    private SlotClass ReadySlot(int index, string protocol, string outputPath)
+    {
+        SlotClass slot = ScannerMgr.SlotMgr.Slots[index];
+        slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol(protocol);
+        slot.OutputPath = outputPath;
+        Assert.Equal(SlotStateType.SLOT_READY, slot.CurState);
+        return slot;
+    }
+
+    private void WaitForScanQueueDone(int seconds)
+    {
+        ScannerFixture.WaitFor(() => ScannerMgr.SlotMgr.ScanQueue.Count == 0 && ScannerMgr.SlotMgr.ScanningSlot == null
+            && ScannerMgr.MainState == SystemStates.Idle, seconds);
+    }
+
     [Fact]
     public void StartsConnectsInitializesAndWarmsUp()
     {
         Assert.Equal(SystemStates.Idle, ScannerMgr.MainState);
         Assert.True(ScannerMgr.Connected);
         Assert.Equal("StandIn-0001", ScannerMgr.SerialNumber);
-        Assert.Equal(SlotStateType.SLOT_NO_PROTOCOL, ScannerMgr.SlotMgr.Slots[0].CurState);
+        Assert.Equal(CassetteStates.Ready, ScannerMgr.CassetteState);
+        // slides found in slots 1 and 2, none in slot 3
+        Assert.NotEqual(SlotStateType.SLOT_AVAILABLE, ScannerMgr.SlotMgr.Slots[0].CurState);
         Assert.Equal(SlotStateType.SLOT_AVAILABLE, ScannerMgr.SlotMgr.Slots[2].CurState);
+    }
+
+    [Fact]
+    public void DoorOpensAndClosesAndTheBarcodesAreRead()
+    {
+        ScannerMgr.DoorClick = true;
+        ScannerFixture.WaitFor(() => ScannerMgr.CassetteState == CassetteStates.Open, 60);
+        Assert.True(ScannerMgr.IsDoorOpen);
+
+        ScannerMgr.DoorClick = true;
+        ScannerFixture.WaitFor(() => ScannerMgr.CassetteState == CassetteStates.Ready, 60);
+        Assert.True(ScannerMgr.IsDoorClosed);
+        Assert.Equal(SystemStates.Idle, ScannerMgr.MainState);
+    }
+
+    [Fact]
+    public void QueuedSlotIsLoadedScannedEjectedAndCollatedIntoTheOutputFolder()
+    {
+        string output = Path.Combine(Path.GetTempPath(), "SystemLibScan-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            SlotClass slot = ReadySlot(0, "Standard_Green_10um", output);
+            ScannerMgr.SlotMgr.UpdateScanQueue(slot, ScanQueueAction.EnQueue, 0);
+            WaitForScanQueueDone(600);
+            Assert.Equal(SlotStateType.SLOT_COMPLETE, slot.CurState);
+            ScannerFixture.WaitFor(() => Directory.Exists(output) && Directory.GetFiles(output, "*.tif").Length > 0
+                && ScannerMgr.CollateState == CollateStates.Ready, 300);
+            string tif = Directory.GetFiles(output, "*.tif").Single();
+            Assert.True(new FileInfo(tif).Length > 1000);
+        }
+        finally
+        {
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
+        }
+    }
+
+    [Fact]
+    public void StopImmediatelyAbortsTheRunningScan()
+    {
+        string output = Path.Combine(Path.GetTempPath(), "SystemLibStop-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            SlotClass slot = ReadySlot(1, "Standard_Green_10um", output);
+            ScannerMgr.SlotMgr.UpdateScanQueue(slot, ScanQueueAction.EnQueue, 0);
+            ScannerFixture.WaitFor(() => ScannerMgr.ScanState == ScanStates.Scanning || ScannerMgr.MainState == SystemStates.Idle && ScannerMgr.SlotMgr.ScanQueue.Count == 0, 300);
+            Assert.Equal(ScanStates.Scanning, ScannerMgr.ScanState);
+            ScannerMgr.StopImmediateClick = true;
+            WaitForScanQueueDone(300);
+            Assert.Equal(SlotStateType.SLOT_CANCELLED, slot.CurState);
+            Assert.Empty(ScannerMgr.SlotMgr.ScanQueue);
+        }
+        finally
+        {
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
+        }
+    }
+
+    [Fact]
+    public void LasersGoOffWhenIdleAndWarmUpOnRequest()
+    {
+        ScannerMgr.m_LaserOffTimeout = 1;
+        ScannerFixture.WaitFor(() => ScannerMgr.MainState == SystemStates.LasersOff, 60);
+        ScannerMgr.m_LaserOffTimeout = 0;
+        ScannerMgr.m_bSwitchOnLasersManually = true;
+        ScannerFixture.WaitFor(() => ScannerMgr.MainState == SystemStates.Idle, 120);
     }
 }

@@ -66,6 +66,10 @@ namespace Agilent.MicroArrayScanner.SystemLib
         public virtual void SubmitResults(ScannerMgrClass scannerMgr, ScanClass scan, uint timeOut)
         {
             string collated = Globals.CollatedImageDir + @"\" + scan.RawImageBaseFileName;
+            // A scan that has no output name yet gets the next free one of its protocol's naming
+            // in its output folder.
+            if (string.IsNullOrEmpty(scan.ImageFileName))
+                scan.LockOutputFileName();
             List<KeyValuePair<string, string>> copies = new List<KeyValuePair<string, string>>();
             if (File.Exists(collated + ".tif"))
             {
