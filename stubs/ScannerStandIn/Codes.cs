@@ -41,6 +41,7 @@ namespace ScannerStandIn
             OpenLoop = (int)Lex.Motor.SlowStage.Modes.ModeOpenLoop,
             CurPos = (int)Lex.Motor.SlowStage.MoveParams.MotorCurrentPosition, EncPos = (int)Lex.Motor.SlowStage.MoveParams.EncoderPosition,
             TargetPos = (int)Lex.Motor.SlowStage.MoveParams.TargetPosition };
+        public const int SlowStageFollowLoader = (int)Lex.Motor.SlowStage.Modes.ModeFollowLoader;
         public static readonly Axis AutoFocus = new Axis { Mode = (int)Lex.Motor.AutoFocus.Mode.Mode,
             Uninit = (int)Lex.Motor.AutoFocus.Modes.ModeUninitialized, Home = (int)Lex.Motor.AutoFocus.Modes.ModeHome,
             Move = (int)Lex.Motor.AutoFocus.Modes.ModeMove, Hold = (int)Lex.Motor.AutoFocus.Modes.ModeHold,
@@ -87,6 +88,11 @@ namespace ScannerStandIn
         // slot sensors: bits 23..0 = slots 1..24, bits 31..24 = the 0xAA validity pattern
         public const int SlotSensors = (int)Cas.CassetteSensors.SlotSensors;
         public const uint SlotPattern = 0xAA000000;
+        // cassette tab word (bit 31 back tab, bit 30 front tab) and the slot geometry of the shipped
+        // instrument configuration (Cassette Positions Slot1Load, SlideToSlide)
+        public const int CassetteTabs = (int)Cas.CassetteSensors.BackTabSensor;
+        public const uint BackTabBit = 1u << 31, FrontTabBit = 1u << 30;
+        public const float Slot1Load = 0.02f, SlideToSlide = 0.005f;
         public const int AuxiliaryMode = (int)Cas.AuxiliaryMode.AuxiliaryMode;
         public const int AuxiliaryModeIdle = (int)Cas.AuxiliaryModes.AuxiliaryModeIdle;
         public const int AuxiliaryModeCalibration = (int)Cas.AuxiliaryModes.AuxiliaryModeCalibration;

@@ -194,6 +194,9 @@ namespace ScannerStandIn
                 // moves complete at once: holding at the target
                 SetPosition(axis, GetFloat(axis.TargetPos));
                 Set(axis.Mode, (uint)axis.Hold);
+                // a slow stage that follows the loader holds where the loader stops
+                if (axis == Codes.Loader && Get(Codes.SlowStage.Mode) == (uint)Codes.SlowStageFollowLoader)
+                    Set(Codes.SlowStage.Mode, (uint)Codes.SlowStage.Hold);
                 if (axis == Codes.Loader && m_SlotHint >= 0 && m_SlotHint < m_Slots.Length)
                 {
                     // the loader carries the slide between the hinted slot and the stage
@@ -221,6 +224,20 @@ namespace ScannerStandIn
             float closed = m_DoorClosedPosition ?? GetFloat(Codes.DoorLowMotionLimit);
             bool doorClosed = Math.Abs(GetFloat(Codes.Door.CurPos) - closed) < 1e-4;
             Set(Codes.DoorSensors, doorClosed ? Codes.DoorClosedBit : 0);
+
+            // a slot's tab is seen by the front sensor from 2 mm before its load position, by the
+            // back sensor at the load position (0.1 mm), both up to 0.5 mm past it
+            float cassette = GetFloat(Codes.Cassette.CurPos);
+            uint tabs = 0;
+            for (int i = 0; i < m_Slots.Length; i++)
+            {
+                float d = cassette - (Codes.Slot1Load + i * Codes.SlideToSlide);
+                if (d > -2e-3f && d < 0.5e-3f)
+                    tabs |= Codes.FrontTabBit;
+                if (d > -0.1e-3f && d < 0.5e-3f)
+                    tabs |= Codes.BackTabBit;
+            }
+            Set(Codes.CassetteTabs, tabs);
         }
 
         private void SetDaqMode(int mode, List<DataAtom> atoms)
@@ -375,7 +392,7 @@ namespace ScannerStandIn
         {
             byte[] payload = new byte[8 * m_Slots.Length];
             for (int i = 0; i < m_Slots.Length; i++)
-                BitConverter.GetBytes(i + 1f).CopyTo(payload, 4 * i);
+                BitConverter.GetBytes(Codes.Slot1Load + i * Codes.SlideToSlide).CopyTo(payload, 4 * i);
             return new DataAtom { Type = ByteDataAtom, SubSequence = 0, Payload = payload };
         }
 
