@@ -67,9 +67,10 @@ public class ScannerFixture : IDisposable
     public static void WaitFor(Func<bool> done, int seconds)
     {
         DateTime end = DateTime.Now.AddSeconds(seconds);
-        while (!done() && DateTime.Now < end)
+        bool ok;
+        while (!(ok = done()) && DateTime.Now < end)
             Thread.Sleep(50);
-        Assert.True(done());
+        Assert.True(ok);
     }
 
     public void Dispose()
@@ -143,10 +144,9 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
             ScannerMgr.SlotMgr.UpdateScanQueue(slot, ScanQueueAction.EnQueue, 0);
             WaitForScanQueueDone(600);
             Assert.Equal(SlotStateType.SLOT_COMPLETE, slot.CurState);
-            ScannerFixture.WaitFor(() => Directory.Exists(output) && Directory.GetFiles(output, "*.tif").Length > 0
-                && ScannerMgr.CollateState == CollateStates.Ready, 300);
+            // the name is reserved before the scan; the collated image is put there at the end
             string tif = Directory.GetFiles(output, "*.tif").Single();
-            Assert.True(new FileInfo(tif).Length > 1000);
+            ScannerFixture.WaitFor(() => new FileInfo(tif).Length > 1000 && ScannerMgr.CollateState == CollateStates.Ready, 300);
         }
         finally
         {
@@ -169,6 +169,8 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
             WaitForScanQueueDone(300);
             Assert.Equal(SlotStateType.SLOT_CANCELLED, slot.CurState);
             Assert.Empty(ScannerMgr.SlotMgr.ScanQueue);
+            // the image file name reserved for the scan is given up again
+            Assert.Empty(Directory.GetFiles(output));
         }
         finally
         {

@@ -875,8 +875,21 @@ namespace Agilent.MicroArrayScanner.SystemLib
             while (!m_ExitSMEvt.WaitOne(0) && !m_StopImmediate && (slot = SlotMgr.DeQueueNext()) != null)
             {
                 DateTime start = DateTime.Now;
+                // the image file name is reserved in the output folder before the slide is scanned
+                try
+                {
+                    slot.LockOutputFileName();
+                }
+                catch (Exception e)
+                {
+                    ScannerException.Log((int)StateErrs.StateMachineFailure, e, "ScanSlot", slot.SlotNum, e.Message);
+                    slot.CurState = SlotStateType.SLOT_ERROR;
+                    continue;
+                }
                 WorkflowResult.ResultCodes result = DoScanSlotWorkflows(slot, false, false, null, null);
-                if (slot.ScanState == ScanStateType.SCAN_SCANNED)
+                if (slot.ScanState != ScanStateType.SCAN_SCANNED)
+                    ReleaseOutputFileName(slot);
+                else
                 {
                     UpdateScanUsage(DateTime.Now - start);
                     lock (m_CollateQueue)
@@ -896,6 +909,27 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             MainState = IsInDiagMode ? SystemStates.Diagnostic : SystemStates.Idle;
             m_LastActivityTime = DateTime.Now;
+        }
+
+        /// <summary>
+        /// Frees the output file name(s) reserved for a scan that produced no image: the empty
+        /// reserved files are removed.
+        /// </summary>
+        private static void ReleaseOutputFileName(SlotClass slot)
+        {
+            // the copy shares the reserved files with the slot's scan
+            ScanClass scan = slot.GetCurrentScanForCollating();
+            foreach (string name in new[] { scan.UnLockOutputFileName(), scan.UnLockOutputFileNameSecond() })
+            {
+                try
+                {
+                    if (!string.IsNullOrEmpty(name) && File.Exists(name) && new FileInfo(name).Length == 0)
+                        File.Delete(name);
+                }
+                catch (IOException)
+                {
+                }
+            }
         }
 
         /// <summary>
