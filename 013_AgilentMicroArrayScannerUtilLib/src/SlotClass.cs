@@ -373,6 +373,14 @@ namespace Agilent.MicroArrayScanner.UtilLib
             m_CurScan.OutputLogMessages();
         }
 
+        /// <summary>
+        /// Reserves the output file name(s) of the current scan (ScanClass.LockOutputFileName).
+        /// </summary>
+        public void LockOutputFileName()
+        {
+            m_CurScan.LockOutputFileName();
+        }
+
         #endregion
 
         private void AttachScan(ScanClass scan)
