@@ -188,4 +188,73 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
         ScannerMgr.m_bSwitchOnLasersManually = true;
         ScannerFixture.WaitFor(() => ScannerMgr.MainState == SystemStates.Idle, 120);
     }
+
+    [Fact]
+    public void ScriptEngineRunsAScriptThatMovesAnAxisAndReportsCompileErrors()
+    {
+        ScriptEngine engine = new ScriptEngine { ScannerMgr = ScannerMgr };
+        System.Text.StringBuilder report = new System.Text.StringBuilder();
+        engine.Env.Report.ConsoleWriter = text => { lock (report) report.AppendLine(text); };
+        AutoResetEvent done = engine.SetupEndOfRunCallback(null);
+
+        engine.Compile("FS.Move(0.012);\nPrint(string.Format(\"at {0:F4}\", FS.CurrentPosition));");
+        Assert.False(engine.CompileResults.Errors.HasErrors, string.Join("\n", engine.CompileResults.Output.Cast<string>()));
+        engine.Run();
+        Assert.True(done.WaitOne(60000));
+        Assert.True(engine.Env.ScriptResult == "Pass", report.ToString());
+        Assert.Contains("at 0.0120", report.ToString());
+        Assert.Equal(0.012, ScannerMgr.Instrument.FastStage.CurrentPosition, 4);
+
+        engine.Compile("FS.MoveNowhere();");
+        Assert.True(engine.CompileResults.Errors.HasErrors);
+        Assert.Contains(engine.CompileResults.Output.Cast<string>(), line => line.Contains("MoveNowhere"));
+    }
+
+    [Fact]
+    public void NoHighResolutionLicenseWithoutAValidLicenseFile()
+    {
+        Assert.False(ScannerMgr.HasHiResLicense);
+        string dir = Globals.CommonApplicationDataDir + "\\License";
+        string file = Path.Combine(dir, "ScannerLicense.lic");
+        bool existed = File.Exists(file);
+        string saved = existed ? File.ReadAllText(file) : null;
+        try
+        {
+            // a file that names this scanner and the high resolution licence but is not signed
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(file, "LicenseType=eTypeHiRes\nSerialNumber=" + ScannerMgr.SerialNumber
+                + "\nExpirationDate=2099-01-01\nSignature=" + Convert.ToBase64String(new byte[128]) + "\n");
+            File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddMinutes(1));
+            Assert.False(ScannerMgr.HasHiResLicense);
+        }
+        finally
+        {
+            if (existed)
+                File.WriteAllText(file, saved);
+            else
+                File.Delete(file);
+        }
+    }
+}
+
+[Collection("Instrument")]
+public class SystemLibExitTests
+{
+    [Fact]
+    public void ExitStopsTheStateMachinesAndShutsTheInstrumentDown()
+    {
+        ScannerFixture fixture = new ScannerFixture();
+        try
+        {
+            Assert.True(fixture.ScannerMgr.CanExit);
+            fixture.ScannerMgr.OnExit();
+            Assert.False(fixture.ScannerMgr.StateMachineExitStatus());
+            Assert.Equal(SystemStates.Exit, fixture.ScannerMgr.MainState);
+            Assert.False(fixture.ScannerMgr.Connected);
+        }
+        finally
+        {
+            fixture.Dispose();
+        }
+    }
 }

@@ -46,6 +46,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         private readonly Instrument m_Instrument;
         private readonly WfManager m_WfManager;
         private ScannerLicense m_License;
+        private DateTime m_LicenseStamp;
 
         // State machines
         private readonly object m_SMLock = new object();
@@ -406,11 +407,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
         {
             get
             {
+                // read again when the serial number or the license file changed
+                string file = Path.Combine(ScannerLicense.LicensePath, ScannerLicense.LicenseFileName);
+                DateTime stamp = File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue;
                 ScannerLicense license = m_License;
-                if (license == null || license.SerialNumber != Instrument.SerialNumber)
+                if (license == null || license.SerialNumber != Instrument.SerialNumber || stamp != m_LicenseStamp)
                 {
                     license = new ScannerLicense(Instrument.SerialNumber);
                     m_License = license;
+                    m_LicenseStamp = stamp;
                 }
                 return license.LicError == LicErrors.eErrorNone && license.LicType == LicTypes.eTypeHiRes;
             }
@@ -704,6 +709,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     MainState = SystemStates.Shutdown;
                     ShutdownWf shutdown = new ShutdownWf(this);
                     shutdown.Start(null).WaitOne();
+                    // the connection to the instrument is given up last
+                    Instrument.ShutDownCommandManager();
                 }
                 MainState = SystemStates.Exit;
                 SaveAppConfig();

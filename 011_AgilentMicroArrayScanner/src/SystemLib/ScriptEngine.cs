@@ -305,29 +305,30 @@ namespace Agilent.MicroArrayScanner.Script
             // don't generate an exe - we just need one of the user derived
             // classes and then we can create a real class of that type
             parms.GenerateExecutable = false;
-            parms.ReferencedAssemblies.Add(sLibFolder + "SubSysLib.dll");
-            parms.ReferencedAssemblies.Add(sLibFolder + "UtilLib.dll");
-            parms.ReferencedAssemblies.Add(sLibFolder + "CommLib.dll");
-            parms.ReferencedAssemblies.Add(sLibFolder + "SystemLib.dll");
-            parms.ReferencedAssemblies.Add(sLibFolder + "LogLib.dll");
-            parms.ReferencedAssemblies.Add(sLibFolder + "DataProcLib.dll");
-            parms.ReferencedAssemblies.Add(sLibFolder + "ExtDataLib.dll");
-            parms.ReferencedAssemblies.Add(sLibFolder + "UILib.dll");
-            parms.ReferencedAssemblies.Add(sLibFolder + "HWTestLib.dll");
+            parms.ReferencedAssemblies.Add(Path.Combine(sLibFolder, "SubSysLib.dll"));
+            parms.ReferencedAssemblies.Add(Path.Combine(sLibFolder, "UtilLib.dll"));
+            parms.ReferencedAssemblies.Add(Path.Combine(sLibFolder, "CommLib.dll"));
+            parms.ReferencedAssemblies.Add(Path.Combine(sLibFolder, "SystemLib.dll"));
+            parms.ReferencedAssemblies.Add(Path.Combine(sLibFolder, "LogLib.dll"));
+            parms.ReferencedAssemblies.Add(Path.Combine(sLibFolder, "DataProcLib.dll"));
+            parms.ReferencedAssemblies.Add(Path.Combine(sLibFolder, "ExtDataLib.dll"));
+            parms.ReferencedAssemblies.Add(Path.Combine(sLibFolder, "UILib.dll"));
+            parms.ReferencedAssemblies.Add(Path.Combine(sLibFolder, "HWTestLib.dll"));
             parms.ReferencedAssemblies.Add("System.dll");
             parms.ReferencedAssemblies.Add("System.Windows.Forms.dll");
             parms.ReferencedAssemblies.Add("System.Drawing.dll");
-            parms.ReferencedAssemblies.Add("System.XML.dll");
+            parms.ReferencedAssemblies.Add("System.Xml.dll");
             parms.ReferencedAssemblies.Add("System.Windows.Forms.dll");
 
             // This is cleared before compiling so that a failed compile cannot leave the previous
             // script's assembly in place to be run.
             m_CompiledAssembly = null;
             CompileResults = cscp.CompileAssemblyFromSource(parms, new string[] { script });
-            // Output is non-empty whenever the compiler printed anything. The method then returns
-            // with m_CompiledAssembly still null, and the caller must inspect CompileResults for
-            // the errors.
-            if (CompileResults.Output.Count != 0)
+            // A compile with errors returns with m_CompiledAssembly still null, and the caller
+            // must inspect CompileResults for the errors. Output is not the test: it also holds
+            // the compiler's warnings (the common header alone gives some) and, under Mono, the
+            // compiler command line.
+            if (CompileResults.Errors.HasErrors)
             {
                 return;
             }
