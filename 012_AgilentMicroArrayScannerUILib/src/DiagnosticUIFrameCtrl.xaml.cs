@@ -61,7 +61,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			m_AutoFocusCtrl = new DiagAFStageCtrl(m_ScannerMgr);
 			m_LaserCtrl = new DiagLaserCtrl(m_ScannerMgr);
 			m_PMTCtrl = new DiagPMTCtrl(m_ScannerMgr);
-			m_ScanTestCtrl = new DiagScanTestCtrl(m_ScannerMgr, ScanType.SCT_NONE);
+			m_ScanTestCtrl = new DiagScanTestCtrl(m_ScannerMgr, ScanType.SCANTYPE_NORMAL);
 			m_AutoloaderCtrl = new DiagAutoloaderCtrl(m_ScannerMgr);
 			m_CalibTasksCtrl = new DiagCalibTasksCtrl(m_ScannerMgr);
 			m_HWTestCtrl = new DiagHWTestCtrl(m_ScannerMgr);

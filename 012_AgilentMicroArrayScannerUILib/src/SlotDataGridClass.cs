@@ -153,7 +153,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             SelectedSlots = new ArrayList();
 
-            Loaded += new RoutedEventHandler(OnGridLoaded);
+            Loaded += new RoutedEventHandler(OnDataGridLoaded);
             LayoutUpdated += new EventHandler(OnLayoutUpdated);
         }
 
