@@ -1365,6 +1365,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
             level = LogMsg.LogLevel.Warning;
             LogMsgs.Add(new LogMsg(level, scope, (int)StateErrs.HighTempWarning, "{0} is {1:F2}, above its warning limit {2:F2}.", LogMsg.LogRendering.UserLog));
             LogMsgs.Add(new LogMsg(level, scope, (int)StateErrs.FanSpeedWarning, "{0} is {1:F0}, below its warning limit {2:F0}.", LogMsg.LogRendering.UserLog));
+            // Logged by the main window (Scanner.exe) during start-up and on system events.
+            LogMsgs.Add(new LogMsg(level, scope, (int)MgrWarnings.ReceivedOSPowerModeSuspendEvent, "The PC is suspending; the connection to the scanner is lost."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)MgrInfo.DefaultDataDirNotDefined, "No default scan data folder is set; scans go to the temporary data folder."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)MgrInfo.DefaultDataDirError, "The default scan data folder '{0}' cannot be used ({1}); scans go to the temporary data folder."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)MgrInfo.PreferredUserGuideNotMatchDx, "The preferred user guide does not match the scanner model."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)MgrInfo.PreferredUserGuideNotDefined, "No user guide of the scanner model was found."));
 
             level = LogMsg.LogLevel.Info;
             LogMsgs.Add(new LogMsg(level, scope, (int)StateErrs.HighTempWarningCleared, "{0} is back within its limits ({1:F2})."));
