@@ -299,7 +299,8 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 throw new ScannerException((int)ScriptLex.Errs.SetupFunctionMissing);
             }
-            sLibFolder = AppDomain.CurrentDomain.BaseDirectory;
+            // the program folder, ending in a separator (a test host's base folder has none)
+            sLibFolder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             parms.IncludeDebugInformation = true;
             parms.GenerateInMemory = true;
             // don't generate an exe - we just need one of the user derived
@@ -317,17 +318,17 @@ namespace Agilent.MicroArrayScanner.Script
             parms.ReferencedAssemblies.Add("System.dll");
             parms.ReferencedAssemblies.Add("System.Windows.Forms.dll");
             parms.ReferencedAssemblies.Add("System.Drawing.dll");
-            parms.ReferencedAssemblies.Add("System.XML.dll");
+            parms.ReferencedAssemblies.Add("System.Xml.dll");
             parms.ReferencedAssemblies.Add("System.Windows.Forms.dll");
 
             // This is cleared before compiling so that a failed compile cannot leave the previous
             // script's assembly in place to be run.
             m_CompiledAssembly = null;
             CompileResults = cscp.CompileAssemblyFromSource(parms, new string[] { script });
-            // Output is non-empty whenever the compiler printed anything. The method then returns
-            // with m_CompiledAssembly still null, and the caller must inspect CompileResults for
-            // the errors.
-            if (CompileResults.Output.Count != 0)
+            // On errors the method returns with m_CompiledAssembly still null, and the caller must
+            // inspect CompileResults for them. (Output also holds warnings, and under Mono the
+            // compiler's command line.)
+            if (CompileResults.Errors.HasErrors)
             {
                 return;
             }
