@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Agilent.MicroArrayScanner.SystemLib;
+using Agilent.MicroArrayScanner.UtilLib;
+using Xunit;
+
+/// <summary>
+/// The hardware test classes (HWTestLib) as the test screens reach them: ScriptEngine compiles the
+/// default script text that ExtendedUICtrlBase.StartRunScript makes from a script path.
+/// </summary>
+[Collection("Instrument")]
+public class HWTestLibTests
+{
+    static HWTestLibTests()
+    {
+        // ScriptEngine takes the libraries from the program folder, BaseDirectory + "X.dll": the
+        // program's BaseDirectory ends in a separator, the test host's does not
+        string dir = AppDomain.CurrentDomain.BaseDirectory;
+        if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            AppDomain.CurrentDomain.SetData("APPBASE", dir + Path.DirectorySeparatorChar);
+    }
+
+    /// <summary>StartRunScript's default text: class "folder_file" of the script path.</summary>
+    public static string DefaultScript(string scriptFile)
+    {
+        scriptFile = scriptFile.Replace('\\', Path.DirectorySeparatorChar);
+        string name = Path.GetFileNameWithoutExtension(scriptFile).Replace('-', '_');
+        string[] directories = Path.GetDirectoryName(scriptFile).Split(new char[] { '\\', '/' });
+        name = (directories[directories.Length - 1] + "_" + name).Replace('-', '_');
+        return string.Format("{0} obj = new {1}();\r\n obj.Setup(Env,ScannerMgr);\r\nobj.Run();", name, name);
+    }
+
+    public static string Errors(ScriptEngine engine)
+    {
+        return string.Join("\n", engine.CompileResults.Output.Cast<string>());
+    }
+
+    [Fact]
+    public void SelfTestSetOfScriptListCompiles()
+    {
+        // SelfTestCtrl: title row, then "<folder>\<file>.cs,<group>" rows; the test path is
+        // ScriptDir + set + "\" + group + "\" + file
+        string[] lines = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReadOnlyConfig", "ScriptList.csv"));
+        string[] title = lines[0].Split(',');
+        int set = Array.IndexOf(title, "SelfTest");
+        Assert.True(set > 0);
+        ScriptEngine engine = new ScriptEngine();
+        int tests = 0;
+        foreach (string line in lines.Skip(1).Where(l => !l.StartsWith("#")))
+        {
+            string[] cells = line.Split(',');
+            if (cells.Length != title.Length || cells[set].Length == 0)
+                continue;
+            string scriptPath = Globals.ScriptDir + title[set] + "\\" + cells[set] + "\\" + Path.GetFileName(cells[0].Replace('\\', '/'));
+            engine.Compile(DefaultScript(scriptPath));
+            Assert.False(engine.CompileResults.Errors.HasErrors, line + ": " + Errors(engine));
+            tests++;
+        }
+        Assert.True(tests > 0);
+    }
+}
