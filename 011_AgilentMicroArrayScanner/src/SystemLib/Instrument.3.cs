@@ -77,9 +77,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     }
 
                     // move to barcode read position
-                    if (Math.Abs(Cassette.CurrentPosition - Cassette.Position((int)CassetteLex.Positions.Park)) > 1.0 / 2000)
+                    if (Math.Abs(Cassette.CurrentPosition - Cassette.Position((int)CassetteLex.Positions.Slot1Load)) > 1.0 / 2000)
                     {
-                        Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Park));
+                        Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Slot1Load));
                     }
 
                     // Mode and power are set before ReadBarcodes, and the reader is switched off
@@ -248,6 +248,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.IllegalLoaderArmPos, "Barcode read failed: Illegal loader arm position."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.IllegalCassettePos, "Barcode read failed: Illegal cassette position."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.IllegalDoorPos, "Barcode read failed: Illegal door position."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)ReadBarcodesLex.Errs.ReadCurrentBarcodeFailed, "Reading the barcode of the loaded slide failed: {0} ({1})."));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)InitCassetteLex.Errs.IllegalLoaderArmPos, "Cassette initialization failed: Illegal loader arm position (arm in cassette)."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)OpenDoorLex.Errs.FailedToDeactivateSensor, "Door open failed: Door closed sensor still activated."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)CloseDoorLex.Errs.FailedToActivateSensor, "Door close failed: Door sensor not activated."));
 
