@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -61,5 +60,47 @@ public class HWTestLibTests
             tests++;
         }
         Assert.True(tests > 0);
+    }
+}
+
+/// <summary>A hardware test class run through ScriptEngine against the scanner stand-in.</summary>
+[Collection("Instrument")]
+public class HWTestLibRunTests : IClassFixture<ScannerFixture>
+{
+    private readonly ScannerFixture m_Fixture;
+
+    public HWTestLibRunTests(ScannerFixture fixture)
+    {
+        m_Fixture = fixture;
+    }
+
+    [Fact]
+    public void HardwareTestRunsThroughScriptEngineToItsReport()
+    {
+        // as SelfTestCtrl runs a test group: session, group summary, then the test's default script
+        ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
+        string resultsDir = Path.Combine(Path.GetTempPath(), "hwtest-results");
+        Directory.CreateDirectory(resultsDir);
+        HWTestLibSupport.UpdateSessionInfo(resultsDir, "Self Test", "");
+        HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
+        support.SetupSummary("SafetyChecks", "SafetyChecks Test Summary", 1);
+
+        ScriptEngine engine = new ScriptEngine();
+        engine.ScannerMgr = scannerMgr;
+        StringBuilder output = new StringBuilder();
+        engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
+        AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+        engine.Env.TestLevel = 1;
+        engine.Compile(HWTestLibTests.DefaultScript(Globals.ScriptDir + "SelfTest\\SafetyChecks\\A0_TempChecks.cs"));
+        Assert.False(engine.CompileResults.Errors.HasErrors, HWTestLibTests.Errors(engine));
+        engine.Run();
+        Assert.True(ended.WaitOne(60000));
+        HWTestLibSupport.CloseSummary();
+
+        Assert.Contains("- Temperatures Test", output.ToString());
+        Assert.Contains(engine.Env.ScriptResult, new[] { "Pass", "Fail" });
+        string report = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "SafetyChecks", "TemperaturesReport.html"));
+        Assert.Contains("Cassette: ", report);
+        Assert.Contains("Overall: Test [", report);
     }
 }
