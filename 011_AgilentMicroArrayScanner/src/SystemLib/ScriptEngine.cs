@@ -299,7 +299,8 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 throw new ScannerException((int)ScriptLex.Errs.SetupFunctionMissing);
             }
-            sLibFolder = AppDomain.CurrentDomain.BaseDirectory;
+            // the program folder, ending in a separator (a test host's base folder has none)
+            sLibFolder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             parms.IncludeDebugInformation = true;
             parms.GenerateInMemory = true;
             // don't generate an exe - we just need one of the user derived
