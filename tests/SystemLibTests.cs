@@ -50,6 +50,7 @@ public class ScannerFixture : IDisposable
         ScannerMgr = new ScannerMgrClass(false);
         Logger.Instance.Configure(false);
         ScannerMgr.Configure(Globals.ApplicationConfigPath);
+        int shippedPort = ScannerMgr.AppConfig.GetInt(202245058);
         ScannerMgr.AppConfig.SetInt(202245058, StandIn.Port);       // the stand-in's port on 127.0.0.1
         ScannerMgr.m_LaserOffTimeout = ScannerMgr.AppConfig.GetInt(202245572) * 60;
         ScannerMgr.LoadScanConfig(false);
@@ -62,6 +63,8 @@ public class ScannerFixture : IDisposable
         ScannerMgr.ConfigureInstrument();
         ScannerMgr.StartSMProc(SystemStates.StartUp);
         WaitFor(() => ScannerMgr.MainState == SystemStates.Idle || ScannerMgr.MainState == SystemStates.Error || ScannerMgr.MainState == SystemStates.Offline, 120);
+        // the application configuration saved at exit keeps the shipped port
+        ScannerMgr.AppConfig.SetInt(202245058, shippedPort);
     }
 
     public static void WaitFor(Func<bool> done, int seconds)
