@@ -29,9 +29,8 @@ public class ScannerFixture : IDisposable
     {
         // the instrument: its file storage (FTP at the shipped host configuration's address) and
         // the stand-in scan server with slides in slots 1 and 2
+        UtilLibSetup.Init();
         string testDir = AppDomain.CurrentDomain.BaseDirectory;
-        if (Globals.ExePath == null)
-            Globals.ExePath = Path.Combine(testDir, "Scanner.exe");
         ConfigMgrClass.Instance.LoadAppConfig(Globals.ApplicationConfigPath);
         string[] ftp = ConfigMgrClass.Instance.FtpUtils.ipAddress.Split(':');
         string port = ftp.Length > 1 ? ftp[1] : "21";

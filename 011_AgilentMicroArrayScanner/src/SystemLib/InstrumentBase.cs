@@ -4,6 +4,7 @@ using System.Threading;
 using System.Collections.Generic;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.SubSysLib;
+using Agilent.MicroArrayScanner.ExtDataLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display;
@@ -106,6 +107,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
                         throw new ScannerException((int)SubmitScan.Errs.ErrorAccessingOutputFolder, copy.Value, ex.Message);
                     }
                 }
+            }
+            // the scan's files go to the external data link
+            if (scannerMgr != null && scannerMgr.ExtDataLink != null)
+            {
+                ScanResults results = new ScanResults();
+                foreach (KeyValuePair<string, string> copy in copies)
+                    results.Files.Add(copy.Value);
+                scannerMgr.ExtDataLink.SendResults(scannerMgr.ExtDataLogin, scan.Barcode, results);
             }
             scan.State = ScanStateType.SCAN_SUBMITTED;
         }

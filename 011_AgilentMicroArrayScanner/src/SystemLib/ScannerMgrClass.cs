@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.SubSysLib;
+using Agilent.MicroArrayScanner.ExtDataLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
@@ -193,6 +194,32 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 throw new ScannerException((int)MgrErrs.LoadAppConfigFailed, appConfigPath, e.Message);
             }
+            OpenExtDataLink();
+        }
+
+        /// <summary>
+        /// The external data link (barcode information, scan results): the file data link on the
+        /// ExtData folder beside the program, logged on anonymously. Without that folder there is
+        /// no link.
+        /// </summary>
+        public iExtDataLink ExtDataLink { get; private set; }
+
+        public AuthenticationRecord ExtDataLogin { get; private set; }
+
+        private void OpenExtDataLink()
+        {
+            string dir = Globals.ExeDir + "\\ExtData";
+            if (!Directory.Exists(dir))
+                return;
+            FileDataLink link = new FileDataLink
+            {
+                SourceDirPath = dir,
+                ScanProtocolsSourceFilePath = dir + "\\ScanProtocols.xml",
+                ScanRegionsSourceFilePath = dir + "\\ScanRegions.xml",
+                ChipPackagesSourceFilePath = dir + "\\ChipPackages.xml",
+            };
+            ExtDataLogin = link.Authenticate(new AuthenticationRecord { UserName = "Anonymous", AGWServer = "local" });
+            ExtDataLink = link;
         }
 
         /// <summary>
@@ -379,6 +406,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// </summary>
         public void LoadAGWBarcodeInfo(bool forceUpdate)
         {
+            List<SlotClass> slots = new List<SlotClass>();
+            List<string> barcodes = new List<string>();
             for (int i = 0; i < SlotMgr.Slots.Count; i++)
             {
                 SlotClass slot = SlotMgr.Slots[i];
@@ -388,14 +417,41 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 if (string.IsNullOrEmpty(barcode))
                     continue;
                 slot.UpdateBarcode(barcode, false);
-                BarcodeInfo info;
-                string amadid = BarcodeInfoMgr.ResolveAMADID(barcode);
-                if (amadid != null && BarcodeInfoMgr.GetBarcodeInfo(amadid, out info)
-                    && ScanProtocolMgr.HasProtocol(info.PreferredProtocolName)
-                    && (forceUpdate || !slot.HasScanProtocol))
+                slots.Add(slot);
+                barcodes.Add(barcode);
+            }
+
+            // the data link's information on the barcodes (possible workflows, preferred protocol)
+            List<BarcodeInfo> linked = null;
+            if (ExtDataLink != null && barcodes.Count > 0)
+            {
+                try
                 {
-                    slot.ScanProtocol = ScanProtocolMgr.GetProtocol(info.PreferredProtocolName);
+                    linked = ExtDataLink.GetByBarcode(ExtDataLogin, barcodes);
                 }
+                catch (Exception e)
+                {
+                    ScannerException.Log((int)MgrErrs.LoadAmadidMapFailed, e, "ExtData", e.Message);
+                }
+            }
+
+            for (int i = 0; i < slots.Count; i++)
+            {
+                SlotClass slot = slots[i];
+                BarcodeInfo linkedInfo = linked != null && i < linked.Count ? linked[i] : null;
+                if (linkedInfo != null)
+                    slot.AgwBarcodeInfo.Copy(linkedInfo);
+
+                // the local AMADID map first, then the data link's preferred protocol
+                BarcodeInfo info;
+                string amadid = BarcodeInfoMgr.ResolveAMADID(barcodes[i]);
+                string protocol = null;
+                if (amadid != null && BarcodeInfoMgr.GetBarcodeInfo(amadid, out info))
+                    protocol = info.PreferredProtocolName;
+                if ((string.IsNullOrEmpty(protocol) || !ScanProtocolMgr.HasProtocol(protocol)) && linkedInfo != null)
+                    protocol = linkedInfo.PreferredProtocolName;
+                if (!string.IsNullOrEmpty(protocol) && ScanProtocolMgr.HasProtocol(protocol) && (forceUpdate || !slot.HasScanProtocol))
+                    slot.ScanProtocol = ScanProtocolMgr.GetProtocol(protocol);
             }
             OnPropertyChanged("UpdateSlotSlideStatus");
         }
