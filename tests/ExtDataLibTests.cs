@@ -10,6 +10,11 @@ using Xunit;
 /// </summary>
 public class ExtDataLibTests
 {
+    public ExtDataLibTests()
+    {
+        UtilLibSetup.Init();
+    }
+
     private static FileDataLink ShippedLink()
     {
         string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExtData");
