@@ -23,7 +23,7 @@ public class ScannerFixture : IDisposable
 {
     public ScannerStandIn.StandIn StandIn { get; private set; }
     public ScannerMgrClass ScannerMgr { get; private set; }
-    private readonly string m_FtpPidFile;
+    private readonly int m_FtpPid;
 
     public ScannerFixture()
     {
@@ -35,11 +35,11 @@ public class ScannerFixture : IDisposable
         string[] ftp = ConfigMgrClass.Instance.FtpUtils.ipAddress.Split(':');
         string port = ftp.Length > 1 ? ftp[1] : "21";
         string ftpRoot = Path.Combine(Path.GetTempPath(), "scanner-ftp-" + port);
-        m_FtpPidFile = ftpRoot + ".pid";
         string script = Path.GetFullPath(Path.Combine(testDir, "..", "..", "stubs", "InstrumentFtp", "start.sh"));
         Process start = Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" {1} \"{2}\" \"{3}\"", script, port, ftpRoot, testDir)) { UseShellExecute = false });
         start.WaitForExit();
         Assert.Equal(0, start.ExitCode);
+        m_FtpPid = int.Parse(File.ReadAllText(ftpRoot + ".pid").Trim());    // the FTP server this fixture started
         StandIn = ScannerStandIn.Program.Create(new[] { "0", "--slots=1,2" });
         StandIn.Start();
 
@@ -80,8 +80,14 @@ public class ScannerFixture : IDisposable
         if (ScannerMgr.StateMachineExitStatus())
             ScannerMgr.OnExit();
         StandIn.Stop();
-        if (File.Exists(m_FtpPidFile))
-            Process.GetProcessById(int.Parse(File.ReadAllText(m_FtpPidFile).Trim())).Kill();
+        try
+        {
+            Process.GetProcessById(m_FtpPid).Kill();
+        }
+        catch (ArgumentException)
+        {
+            // already gone
+        }
     }
 }
 
