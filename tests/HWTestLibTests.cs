@@ -54,7 +54,7 @@ public class HWTestLibTests
             string[] cells = line.Split(',');
             if (cells.Length != title.Length || cells[set].Length == 0)
                 continue;
-            string scriptPath = Globals.ScriptDir + title[set] + "\\" + cells[set] + "\\" + Path.GetFileName(cells[0].Replace('\\', '/'));
+            string scriptPath = Globals.ScriptDir + "\\" + title[set] + "\\" + cells[set] + "\\" + Path.GetFileName(cells[0].Replace('\\', '/'));
             engine.Compile(DefaultScript(scriptPath));
             Assert.False(engine.CompileResults.Errors.HasErrors, line + ": " + Errors(engine));
             tests++;
@@ -91,7 +91,7 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
         engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
         AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
         engine.Env.TestLevel = 1;
-        engine.Compile(HWTestLibTests.DefaultScript(Globals.ScriptDir + "SelfTest\\SafetyChecks\\A0_TempChecks.cs"));
+        engine.Compile(HWTestLibTests.DefaultScript(Globals.ScriptDir + "\\SelfTest\\SafetyChecks\\A0_TempChecks.cs"));
         Assert.False(engine.CompileResults.Errors.HasErrors, HWTestLibTests.Errors(engine));
         engine.Run();
         Assert.True(ended.WaitOne(60000));

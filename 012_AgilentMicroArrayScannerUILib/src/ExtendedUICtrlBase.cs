@@ -294,7 +294,7 @@ namespace Agilent.MicroArrayScanner.UILib {
                         }
                         // Compilation stops at the first failing sub-script, and none of the list
                         // is run.
-                        if (m_ScriptEngine.CompileResults.Output.Count != 0) {
+                        if (m_ScriptEngine.CompileResults.Errors.HasErrors) {
                             // This sub script list resulted compiling errors
                             EndRunScript();
                             return false;
@@ -312,7 +312,7 @@ namespace Agilent.MicroArrayScanner.UILib {
                     // On this path the list branch has already returned, so Run() below handles
                     // only single scripts.
                     CompileScript(str, true);
-                    if (m_ScriptEngine.CompileResults.Output.Count != 0) {
+                    if (m_ScriptEngine.CompileResults.Errors.HasErrors) {
                         // This script resulted compiling errors
                         EndRunScript();
                         return false;
@@ -331,7 +331,7 @@ namespace Agilent.MicroArrayScanner.UILib {
         // Compile the script text and report any compile errors to the console.
         protected void CompileScript(string scriptText, bool showText) {
             m_ScriptEngine.Compile(scriptText);
-            if (m_ScriptEngine.CompileResults.Output.Count != 0) {
+            if (m_ScriptEngine.CompileResults.Errors.HasErrors) {
                 ScriptOutput("Script compile failed.\n");
                 // Show output messages to console.
                 int i = 1;

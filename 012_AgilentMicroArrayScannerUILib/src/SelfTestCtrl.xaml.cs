@@ -250,7 +250,7 @@ namespace Agilent.MicroArrayScanner.UILib
 									// The file that runs is taken from the set/group folder under
 									// ScriptDir, not from the folder in column 0. Only the file
 									// name of column 0 is reused.
-									string sScriptPath = Globals.ScriptDir + title[i] + "\\" + lineInfo[i] + "\\" + Path.GetFileName(sVession);
+									string sScriptPath = Globals.ScriptDir + "\\" + title[i] + "\\" + lineInfo[i] + "\\" + Path.GetFileName(sVession);
 									string sPathKey = string.Empty;
 									// The extra key is only set when the group differs from the
 									// script's own folder. For example, "A\\t.cs" listed under

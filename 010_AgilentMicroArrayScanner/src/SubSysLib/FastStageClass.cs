@@ -239,6 +239,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			m_Positions.Add( (int)FastStage.Positions.Park, cfg.GetDouble( (int)FastStage.Positions.Park ) );
 			m_Positions.Add( (int)FastStage.Positions.SlideLoad, cfg.GetDouble( (int)FastStage.Positions.SlideLoad ) );
 			m_Positions.Add((int)FastStage.Positions.Datum, cfg.GetDouble((int)FastStage.Positions.Datum));
+			m_Positions.Add((int)FastStage.Positions.FOVCenter, cfg.GetDouble((int)FastStage.Positions.FOVCenter));
 
 			// The flag is set before the turnaround time is worked out. The mode checks in
 			// CheckStateTransition depend on it.
