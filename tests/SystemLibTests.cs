@@ -40,7 +40,7 @@ public class ScannerFixture : IDisposable
         start.WaitForExit();
         Assert.Equal(0, start.ExitCode);
         m_FtpPid = int.Parse(File.ReadAllText(ftpRoot + ".pid").Trim());    // the FTP server this fixture started
-        StandIn = ScannerStandIn.Program.Create(new[] { "0", "--slots=1,2" });
+        StandIn = ScannerStandIn.Program.Create(new[] { ConfigMgrClass.Instance.AppConfig.GetInt(202245058).ToString(), "--slots=1,2" });
         StandIn.Start();
 
         // MainWindow's order; the log message table starts empty as in a new process
@@ -49,8 +49,6 @@ public class ScannerFixture : IDisposable
         ScannerMgr = new ScannerMgrClass(false);
         Logger.Instance.Configure(false);
         ScannerMgr.Configure(Globals.ApplicationConfigPath);
-        int shippedPort = ScannerMgr.AppConfig.GetInt(202245058);
-        ScannerMgr.AppConfig.SetInt(202245058, StandIn.Port);       // the stand-in's port on 127.0.0.1
         ScannerMgr.m_LaserOffTimeout = ScannerMgr.AppConfig.GetInt(202245572) * 60;
         ScannerMgr.LoadScanConfig(false);
         ScannerMgr.LoadReadOnlyDeafultConfig();
@@ -62,8 +60,6 @@ public class ScannerFixture : IDisposable
         ScannerMgr.ConfigureInstrument();
         ScannerMgr.StartSMProc(SystemStates.StartUp);
         WaitFor(() => ScannerMgr.MainState == SystemStates.Idle || ScannerMgr.MainState == SystemStates.Error || ScannerMgr.MainState == SystemStates.Offline, 120);
-        // the application configuration saved at exit keeps the shipped port
-        ScannerMgr.AppConfig.SetInt(202245058, shippedPort);
     }
 
     public static void WaitFor(Func<bool> done, int seconds)

@@ -117,7 +117,7 @@ namespace Agilent.MicroArrayScanner.UILib
             public bool CompileText(string scriptText)
             {
                 CompileScript(scriptText, true);
-                return m_ScriptEngine.CompileResults.Output.Count == 0;
+                return !m_ScriptEngine.CompileResults.Errors.HasErrors;
             }
 
             public void Run()
