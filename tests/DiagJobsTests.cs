@@ -1,0 +1,375 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Agilent.MicroArrayScanner.SubSysLib;
+using Agilent.MicroArrayScanner.SystemLib;
+using Agilent.MicroArrayScanner.UtilLib;
+using Agilent.MicroArrayScanner.UtilLib.FirmwareManifest;
+using Xunit;
+using FastStageLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
+using SlowStageLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage;
+using AutoFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
+using GreenLaserLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser;
+using RedLaserLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser;
+using GeneralLaserLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GeneralLaser;
+using DAQLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
+using LoadSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.LoadSlide;
+using EjectSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.EjectSlide;
+using ActivityResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult;
+using CompareResult = Agilent.MicroArrayScanner.UtilLib.FirmwareManifest.FirmwareVersionCompare.CompareResult;
+
+/// <summary>
+/// The diagnostics screens (012 Diag*Ctrl) on the running program: each test calls the
+/// Instrument, subsystem and ConfigMgr members in the order the screen's handler and its task
+/// body call them (the tasks themselves are UI workflows of the WPF screens).
+/// </summary>
+[Collection("Instrument")]
+public class DiagJobsTests : IClassFixture<ScannerFixture>
+{
+    private readonly ScannerFixture m_Fixture;
+    private ScannerMgrClass ScannerMgr { get { return m_Fixture.ScannerMgr; } }
+    private Instrument Instr { get { return ScannerMgr.Instrument; } }
+
+    public DiagJobsTests(ScannerFixture fixture)
+    {
+        m_Fixture = fixture;
+    }
+
+    /// <summary>DiagMotionStageCtrlBase's task bodies: the stage lock around the stage call.</summary>
+    private static void Locked(MotionStage stage, Action action)
+    {
+        Assert.True(stage.SetLock());
+        try
+        {
+            action();
+        }
+        finally
+        {
+            stage.ReleaseLock();
+        }
+    }
+
+    [Fact]
+    public void StagePanelsHomeAndMoveEachStage()
+    {
+        // DiagFastStageCtrl, DiagSlowStageCtrl, DiagAFStageCtrl: Home (Home, Hold), MoveAbs and
+        // Move to Pos (Move(mm / 1000)), MoveRelInc/Dec (MoveRelative(+-mm / 1000))
+        FastStageClass fs = Instr.FastStage;
+        Locked(fs, () => { fs.Home(); fs.Hold(); });
+        Assert.Equal(FastStageLex.Modes.ModeHold, fs.Mode);
+        Locked(fs, () => fs.Move(12.5 / 1000));
+        Assert.Equal(0.0125, fs.CurrentPosition, 5);
+        Locked(fs, () => fs.MoveRelative(2.0 / 1000));
+        Locked(fs, () => fs.MoveRelative(-1 * (0.5 / 1000)));
+        Assert.Equal(0.014, fs.CurrentPosition, 5);
+        Locked(fs, () => fs.Move(fs.Position((int)FastStageLex.Positions.SlideLoad) * 1000 / 1000));
+        Assert.Equal(fs.Position((int)FastStageLex.Positions.SlideLoad), fs.CurrentPosition, 5);
+
+        SlowStageClass ss = Instr.SlowStage;
+        Locked(ss, () => { ss.Home(); ss.Hold(); });
+        Assert.Equal(SlowStageLex.Modes.ModeHold, ss.Mode);
+        Locked(ss, () => ss.Move(ss.Position((int)SlowStageLex.Positions.FOVCenter) * 1000 / 1000));
+        Locked(ss, () => ss.MoveRelative(-1 * (3.0 / 1000)));
+        Assert.Equal(ss.Position((int)SlowStageLex.Positions.FOVCenter) - 0.003, ss.CurrentPosition, 5);
+
+        AutoFocusClass af = Instr.AutoFocus;
+        Locked(af, () => { af.Home(); af.Hold(); });
+        Assert.Equal(AutoFocusLex.Modes.ModeHold, af.Mode);
+        Locked(af, () => af.Move(0.5 / 1000));
+        Locked(af, () => af.MoveRelative(0.25 / 1000));
+        Assert.Equal(0.00075, af.CurrentPosition, 6);
+        Assert.Equal(AutoFocusLex.Modes.ModeHold, af.Mode);
+    }
+
+    [Fact]
+    public void StageMovesOutsideTheMotionLimitsAreRefused()
+    {
+        // each stage checks the target against its motion limits before it moves
+        var stages = new[] {
+            Tuple.Create((MotionStage)Instr.FastStage, (int)FastStageLex.Errs.TargetPositionOutsideLimits),
+            Tuple.Create((MotionStage)Instr.SlowStage, (int)SlowStageLex.Errs.TargetPositionOutsideLimits),
+            Tuple.Create((MotionStage)Instr.AutoFocus, (int)AutoFocusLex.Errs.MoveTargetPositionOutsideMotionLimits) };
+        foreach (var s in stages)
+        {
+            MotionStage stage = s.Item1;
+            ScannerException e = Assert.Throws<ScannerException>(() => Locked(stage, () => stage.Move(stage.GeneralParams.HighMotionLimit + 0.001)));
+            Assert.Equal(s.Item2, e.ByteCode);
+            e = Assert.Throws<ScannerException>(() => Locked(stage, () => stage.Move(stage.GeneralParams.LowMotionLimit - 0.001)));
+            Assert.Equal(s.Item2, e.ByteCode);
+        }
+    }
+
+    [Fact]
+    public void AutoloaderPanelLoadsAndEjectsASlide()
+    {
+        // DiagAutoloaderCtrl: Load Slide on a slot that holds a slide, Eject Slide into the empty slot
+        Assert.True(Instr.Cassette.IsSlidePresent(1));
+        Assert.Equal(ActivityResult.ResultCodes.Success, Instr.LoadSlide(new List<int>(), new SlotClass(1 + 1), true, 10000));
+        Assert.False(Instr.Cassette.IsSlidePresent(1));
+        Assert.True(Instr.Cassette.IsSlidePresent(0));
+
+        Assert.False(Instr.Cassette.IsSlidePresent(1));
+        Assert.Equal(ActivityResult.ResultCodes.Success, Instr.EjectSlide(new List<int>(), new SlotClass(1 + 1), 10000));
+        Assert.True(Instr.Cassette.IsSlidePresent(1));
+    }
+
+    [Fact]
+    public void AutoloaderRefusesToLoadFromAnEmptySlotAndToEjectIntoAFullOne()
+    {
+        Assert.False(Instr.Cassette.IsSlidePresent(2));
+        Assert.Equal(ActivityResult.ResultCodes.SubSystemError, Instr.LoadSlide(new List<int>(), new SlotClass(3), true, 10000));
+        Assert.Equal((int)LoadSlideLex.Errs.LoadSlideEmptySlot, Instr.LastErrorByteCode);
+
+        Assert.True(Instr.Cassette.IsSlidePresent(0));
+        Assert.NotEqual(ActivityResult.ResultCodes.Success, Instr.EjectSlide(new List<int>(), new SlotClass(1), 10000));
+        Assert.Equal((int)EjectSlideLex.Errs.EjectSlideSlotNotEmpty, Instr.LastErrorByteCode);
+        Assert.True(Instr.Cassette.IsSlidePresent(0));
+        Assert.False(Instr.Cassette.IsSlidePresent(2));
+    }
+
+    [Fact]
+    public void LaserPanelSetsPowerAndSwitchesStandbyAndEnabled()
+    {
+        // DiagLaserCtrl per laser: Get Max (AllowedPowerRangeMax), Set Power (mW / 1000),
+        // Disable (Standby), Enable; the laser is left enabled at its calibrated power
+        GreenLaserClass green = Instr.GreenLaser;
+        double power = green.AllowedPowerRangeMax * 1000.0 / 2 / 1000.0;
+        green.SetPower(power);
+        ScannerFixture.WaitFor(() => Math.Abs(green.ExternalPower - power) < 1e-6, 10);
+        green.Standby();
+        Assert.Equal(GreenLaserLex.Modes.ModeStandby, green.Mode);
+        green.Enable();
+        Assert.Equal(GreenLaserLex.Modes.ModeEnabled, green.Mode);
+
+        RedLaserClass red = Instr.RedLaser;
+        power = red.AllowedPowerRangeMax * 1000.0 / 4 / 1000.0;
+        red.SetPower(power);
+        ScannerFixture.WaitFor(() => Math.Abs(red.ExternalPower - power) < 1e-6, 10);
+        red.Standby();
+        Assert.Equal(RedLaserLex.Modes.ModeStandby, red.Mode);
+        red.Enable();
+        Assert.Equal(RedLaserLex.Modes.ModeEnabled, red.Mode);
+
+        green.SetPower();
+        red.SetPower();
+        ScannerFixture.WaitFor(() => Math.Abs(green.ExternalPower - green.LaserParams.CalibratedPower) < 1e-6
+            && Math.Abs(red.ExternalPower - red.LaserParams.CalibratedPower) < 1e-6, 10);
+    }
+
+    [Fact]
+    public void LaserPowerIsRefusedAboveTheAllowedRangeAndInStandby()
+    {
+        GreenLaserClass green = Instr.GreenLaser;
+        double before = green.TargetPower;
+        ScannerException e = Assert.Throws<ScannerException>(() => green.SetPower(green.AllowedPowerRangeMax * 1.5));
+        Assert.Equal((int)GeneralLaserLex.Errs.LaserPowerInvalid, e.ByteCode);
+
+        green.Standby();
+        try
+        {
+            e = Assert.Throws<ScannerException>(() => green.SetPower(before));
+            Assert.Equal((int)GeneralLaserLex.Errs.ModeNotEnabled, e.ByteCode);
+        }
+        finally
+        {
+            green.Enable();
+        }
+        Assert.Equal(before, green.TargetPower);
+    }
+
+    [Fact]
+    public void PMTPanelSwitchesThePMTsAndTheDAQInputs()
+    {
+        // DiagPMTCtrl: PMT Off / PMT On (SetPMTSwitchPos), the input switch and the reference light
+        DAQClass daq = Instr.DAQ;
+        int input = daq.InputSwitchPosition;
+        DAQLex.RefLightStates light = daq.ReferenceLight;
+        try
+        {
+            daq.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOff);
+            ScannerFixture.WaitFor(() => Instr.GreenChannel.PMTSwitchStatus == (int)DAQLex.PMTSwitchPositions.PMTSwitchOff
+                && Instr.RedChannel.PMTSwitchStatus == (int)DAQLex.PMTSwitchPositions.PMTSwitchOff, 10);
+            daq.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
+            ScannerFixture.WaitFor(() => Instr.GreenChannel.PMTSwitchStatus == (int)DAQLex.PMTSwitchPositions.PMTSwitchOn
+                && Instr.RedChannel.PMTSwitchStatus == (int)DAQLex.PMTSwitchPositions.PMTSwitchOn, 10);
+
+            daq.SetInputSwitch(DAQLex.InputSwitchPositions.ISPReference);
+            ScannerFixture.WaitFor(() => daq.InputSwitchPosition == (int)DAQLex.InputSwitchPositions.ISPReference, 10);
+            daq.SetReferenceLight(DAQLex.RefLightStates.RLSLightOn);
+            ScannerFixture.WaitFor(() => daq.ReferenceLight == DAQLex.RefLightStates.RLSLightOn, 10);
+        }
+        finally
+        {
+            daq.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
+            if (input != 0)
+                daq.SetInputSwitch((DAQLex.InputSwitchPositions)input);
+            daq.SetReferenceLight(light == DAQLex.RefLightStates.RLSLightOn ? light : DAQLex.RefLightStates.RLSLightOff);
+        }
+    }
+
+    [Fact]
+    public void PMTVoltageIsRefusedWithTheSwitchOffAndOutsideTheLimits()
+    {
+        GreenChannelClass green = Instr.GreenChannel;
+        Instr.DAQ.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOff);
+        try
+        {
+            ScannerFixture.WaitFor(() => green.PMTSwitchStatus == (int)DAQLex.PMTSwitchPositions.PMTSwitchOff, 10);
+            ScannerException e = Assert.Throws<ScannerException>(() => green.SetPMTVoltage(green.MaxPMTVoltage));
+            Assert.Equal((int)DAQLex.Errs.PMTSwitchNotOn, e.ByteCode);
+        }
+        finally
+        {
+            Instr.DAQ.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
+        }
+        ScannerFixture.WaitFor(() => green.PMTSwitchStatus == (int)DAQLex.PMTSwitchPositions.PMTSwitchOn, 10);
+        foreach (double voltage in new[] { green.MaxPMTVoltage + 1, -1.0 })
+        {
+            ScannerException e = Assert.Throws<ScannerException>(() => green.SetPMTVoltage(voltage));
+            Assert.Equal((int)DAQLex.Errs.RequestedVoltageOutsideLimits, e.ByteCode);
+        }
+    }
+
+    /// <summary>The newest backup of a read-write configuration file in the dump folder.</summary>
+    private static string NewestDump(string name)
+    {
+        return new DirectoryInfo(Globals.FlashFileDumpDir.Replace('\\', '/')).GetFiles(name + "_*.xml")
+            .OrderBy(f => f.LastWriteTimeUtc).Last().FullName;
+    }
+
+    private static XElement Item(XDocument config, string subSys, string name)
+    {
+        return config.Root.Elements().First(e => (string)e.Attribute("SubSys") == subSys && (string)e.Attribute("ParamName") == name);
+    }
+
+    [Fact]
+    public void FlashConfigurationIsBackedUpAndRestoredOverFtp()
+    {
+        // DiagSystemCtrl: Backup (DumpFlashFiles into FlashFileDumpDir as <name>_<SN>_<time>.xml);
+        // Reset (the factory default Field file copied beside the backups as
+        // Field_FactoryDefault.xml, the file chosen there restored by RestoreFlashFile)
+        ScannerMgr.ConfigMgr.DumpFlashFiles();
+        string backup = NewestDump("Field");
+        Assert.StartsWith("Field_" + ScannerMgr.SerialNumber + "_", Path.GetFileName(backup));
+        Assert.StartsWith("Identity_" + ScannerMgr.SerialNumber + "_", Path.GetFileName(NewestDump("Identity")));
+
+        string factoryDefault = Path.Combine(Path.GetDirectoryName(backup), "Field_FactoryDefault.xml");
+        File.Copy(ScannerMgr.ConfigMgr.InstrumentConfig.GetReadWriteDefaultConfigFilePath("Field"), factoryDefault, true);
+        XDocument config = XDocument.Load(factoryDefault);
+        Item(config, "GreenChannel", "LastGoodVoltage").SetAttributeValue("ParamValue", "432.5");
+        config.Save(factoryDefault);
+        try
+        {
+            ScannerMgr.ConfigMgr.RestoreFlashFile(factoryDefault);
+            System.Threading.Thread.Sleep(1100);   // the next backup gets a name of its own (to the second)
+            ScannerMgr.ConfigMgr.DumpFlashFiles();
+            Assert.Equal("432.5", (string)Item(XDocument.Load(NewestDump("Field")), "GreenChannel", "LastGoodVoltage").Attribute("ParamValue"));
+        }
+        finally
+        {
+            ScannerMgr.ConfigMgr.RestoreFlashFile(backup);
+            File.Delete(factoryDefault);
+        }
+    }
+
+    [Fact]
+    public void OnlyReadWriteConfigurationFilesAreRestored()
+    {
+        string other = Path.Combine(Globals.FlashFileDumpDir.Replace('\\', '/'), "Unknown_Backup.xml");
+        File.Copy(NewestDumpOrDump("Field"), other, true);
+        try
+        {
+            ScannerException e = Assert.Throws<ScannerException>(() => ScannerMgr.ConfigMgr.RestoreFlashFile(other));
+            Assert.Equal(ScannerUtilLibErrors.Config_Restore_FROM_BACKUP, e.ByteCode);
+            Assert.Contains("not a valid instrument read-write config file", e.InnerException.Message);
+        }
+        finally
+        {
+            File.Delete(other);
+        }
+    }
+
+    private string NewestDumpOrDump(string name)
+    {
+        ScannerMgr.ConfigMgr.DumpFlashFiles();
+        return NewestDump(name);
+    }
+
+    /// <summary>A copy of the released firmware whose scan server is older (other bytes, earlier time).</summary>
+    private static string OlderFirmware()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "DiagJobsFirmware-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        string released = Globals.ReleasedFirmwareDir.Replace('\\', '/');
+        File.WriteAllText(Path.Combine(dir, "ScanServer"), "older scan server\n");
+        string hash = Crypt.MD5FileStreamHash(Path.Combine(dir, "ScanServer"));
+        IEnumerable<string> manifest = File.ReadAllLines(Path.Combine(released, "VersionManifest.csv"))
+            .Select(l => l.StartsWith("ScanServer,") ? "ScanServer,NA,2013-01-06 10:00:00,18," + hash : l);
+        File.WriteAllLines(Path.Combine(dir, "VersionManifest.csv"), manifest);
+        return dir;
+    }
+
+    /// <summary>
+    /// Load FW: the chosen files are uploaded; the files they replace go to a backup folder named
+    /// to the second, so one upload a second.
+    /// </summary>
+    private void UploadFirmware(params string[] files)
+    {
+        System.Threading.Thread.Sleep(1100);
+        ScannerMgr.ConfigMgr.UploadScannerFirmware(files);
+    }
+
+    [Fact]
+    public void FirmwareIsCheckedUploadedAndUpgradedOverFtp()
+    {
+        // DiagSystemCtrl: Load FW (UploadScannerFirmware of the chosen files), then Connect with
+        // the firmware check (CheckScannerFWVersion; HostNewer offers ScannerFirmwareUpgrade)
+        Assert.Equal(CompareResult.ResultType.Same, ScannerMgr.ConfigMgr.CheckScannerFWVersion().ResultCode);
+        string older = OlderFirmware();
+        try
+        {
+            UploadFirmware(Directory.GetFiles(older));
+            CompareResult result = ScannerMgr.ConfigMgr.CheckScannerFWVersion();
+            Assert.Equal(CompareResult.ResultType.HostNewer, result.ResultCode);
+            Assert.Equal(Crypt.MD5FileStreamHash(Path.Combine(older, "VersionManifest.csv")), result.InstalledManifestFileHash);
+        }
+        finally
+        {
+            System.Threading.Thread.Sleep(1100);
+            ScannerMgr.ConfigMgr.ScannerFirmwareUpgrade();
+            Directory.Delete(older, true);
+        }
+        CompareResult upgraded = ScannerMgr.ConfigMgr.CheckScannerFWVersion();
+        Assert.Equal(CompareResult.ResultType.Same, upgraded.ResultCode);
+        Assert.Equal(upgraded.ReleasedManifestFileHash, upgraded.InstalledManifestFileHash);
+    }
+
+    [Fact]
+    public void FirmwareThatDoesNotMatchItsManifestOrIsNoFirmwareFileIsRefused()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "DiagJobsFirmware-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            // a file the manifest does not name is not uploaded
+            File.WriteAllText(Path.Combine(dir, "Notes.txt"), "not firmware\n");
+            ScannerException e = Assert.Throws<ScannerException>(() => UploadFirmware(Path.Combine(dir, "Notes.txt")));
+            Assert.Equal(ScannerUtilLibErrors.Config_Upgrade_Scanner_Firmware, e.ByteCode);
+
+            // an installed DSP program other than the one its manifest names fails the check
+            File.WriteAllText(Path.Combine(dir, "DspProgram.ldr"), "another dsp program\n");
+            UploadFirmware(Path.Combine(dir, "DspProgram.ldr"));
+            e = Assert.Throws<ScannerException>(() => ScannerMgr.ConfigMgr.CheckScannerFWVersion());
+            Assert.Equal(ScannerUtilLibErrors.Config_Check_Scanner_Firmware, e.ByteCode);
+            Assert.Contains("Installed", e.InnerException.Message);
+        }
+        finally
+        {
+            UploadFirmware(Path.Combine(Globals.ReleasedFirmwareDir.Replace('\\', '/'), "DspProgram.ldr"));
+            Directory.Delete(dir, true);
+        }
+        Assert.Equal(CompareResult.ResultType.Same, ScannerMgr.ConfigMgr.CheckScannerFWVersion().ResultCode);
+    }
+}
