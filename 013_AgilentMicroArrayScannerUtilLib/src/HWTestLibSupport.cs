@@ -1419,6 +1419,8 @@ namespace Agilent.MicroArrayScanner.UtilLib
             Dictionary<string, List<string>> testCodes = null;
             if (File.Exists(testCodeFile))
                 testCodes = Stats.LoadCSVTable(testCodeFile);
+            else
+                return codesForFinalSummaryReport;   // no table of test codes: the record lists none
 
             int i = 0;
             foreach (string include in testCodes["IncludeInSelfTestReport"])
