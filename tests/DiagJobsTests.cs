@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using System.Xml.Linq;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
@@ -17,6 +19,7 @@ using GeneralLaserLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GeneralL
 using DAQLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 using LoadSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.LoadSlide;
 using EjectSlideLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.EjectSlide;
+using ScriptLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.Script;
 using ActivityResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult;
 using CompareResult = Agilent.MicroArrayScanner.UtilLib.FirmwareManifest.FirmwareVersionCompare.CompareResult;
 
@@ -104,15 +107,16 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
     [Fact]
     public void AutoloaderPanelLoadsAndEjectsASlide()
     {
-        // DiagAutoloaderCtrl: Load Slide on a slot that holds a slide, Eject Slide into the empty slot
-        Assert.True(Instr.Cassette.IsSlidePresent(1));
-        Assert.Equal(ActivityResult.ResultCodes.Success, Instr.LoadSlide(new List<int>(), new SlotClass(1 + 1), true, 10000));
-        Assert.False(Instr.Cassette.IsSlidePresent(1));
+        // DiagAutoloaderCtrl with "Slot 2" chosen (ActivitySlide 1): Load Slide when the slot holds
+        // a slide (LoadSlide of slot ActivitySlide + 1), Eject Slide when it is empty (EjectSlide)
+        int activitySlide = 1;
+        Assert.True(Instr.Cassette.IsSlidePresent(activitySlide));
+        Assert.Equal(ActivityResult.ResultCodes.Success, Instr.LoadSlide(new List<int>(), new SlotClass(activitySlide + 1), true, 10000));
+        Assert.False(Instr.Cassette.IsSlidePresent(activitySlide));
         Assert.True(Instr.Cassette.IsSlidePresent(0));
 
-        Assert.False(Instr.Cassette.IsSlidePresent(1));
-        Assert.Equal(ActivityResult.ResultCodes.Success, Instr.EjectSlide(new List<int>(), new SlotClass(1 + 1), 10000));
-        Assert.True(Instr.Cassette.IsSlidePresent(1));
+        Assert.Equal(ActivityResult.ResultCodes.Success, Instr.EjectSlide(new List<int>(), new SlotClass(activitySlide + 1), 10000));
+        Assert.True(Instr.Cassette.IsSlidePresent(activitySlide));
     }
 
     [Fact]
@@ -123,7 +127,7 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
         Assert.Equal((int)LoadSlideLex.Errs.LoadSlideEmptySlot, Instr.LastErrorByteCode);
 
         Assert.True(Instr.Cassette.IsSlidePresent(0));
-        Assert.NotEqual(ActivityResult.ResultCodes.Success, Instr.EjectSlide(new List<int>(), new SlotClass(1), 10000));
+        Assert.Equal(ActivityResult.ResultCodes.SubSystemError, Instr.EjectSlide(new List<int>(), new SlotClass(1), 10000));
         Assert.Equal((int)EjectSlideLex.Errs.EjectSlideSlotNotEmpty, Instr.LastErrorByteCode);
         Assert.True(Instr.Cassette.IsSlidePresent(0));
         Assert.False(Instr.Cassette.IsSlidePresent(2));
@@ -135,7 +139,7 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
         // DiagLaserCtrl per laser: Get Max (AllowedPowerRangeMax), Set Power (mW / 1000),
         // Disable (Standby), Enable; the laser is left enabled at its calibrated power
         GreenLaserClass green = Instr.GreenLaser;
-        double power = green.AllowedPowerRangeMax * 1000.0 / 2 / 1000.0;
+        double power = green.AllowedPowerRangeMax * 1000.0 / 2 / 1000.0;   // half the maximum typed in mW
         green.SetPower(power);
         ScannerFixture.WaitFor(() => Math.Abs(green.ExternalPower - power) < 1e-6, 10);
         green.Standby();
@@ -182,7 +186,8 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
     [Fact]
     public void PMTPanelSwitchesThePMTsAndTheDAQInputs()
     {
-        // DiagPMTCtrl: PMT Off / PMT On (SetPMTSwitchPos), the input switch and the reference light
+        // DiagPMTCtrl: PMT Off / PMT On (SetPMTSwitchPos); its input switch and reference light
+        // tasks (SetInputSwitch, SetReferenceLight)
         DAQClass daq = Instr.DAQ;
         int input = daq.InputSwitchPosition;
         DAQLex.RefLightStates light = daq.ReferenceLight;
@@ -263,7 +268,7 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
         try
         {
             ScannerMgr.ConfigMgr.RestoreFlashFile(factoryDefault);
-            System.Threading.Thread.Sleep(1100);   // the next backup gets a name of its own (to the second)
+            Thread.Sleep(1100);   // the next backup gets a name of its own (to the second)
             ScannerMgr.ConfigMgr.DumpFlashFiles();
             Assert.Equal("432.5", (string)Item(XDocument.Load(NewestDump("Field")), "GreenChannel", "LastGoodVoltage").Attribute("ParamValue"));
         }
@@ -278,7 +283,7 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
     public void OnlyReadWriteConfigurationFilesAreRestored()
     {
         string other = Path.Combine(Globals.FlashFileDumpDir.Replace('\\', '/'), "Unknown_Backup.xml");
-        File.Copy(NewestDumpOrDump("Field"), other, true);
+        File.Copy(ScannerMgr.ConfigMgr.InstrumentConfig.GetReadWriteDefaultConfigFilePath("Field"), other, true);
         try
         {
             ScannerException e = Assert.Throws<ScannerException>(() => ScannerMgr.ConfigMgr.RestoreFlashFile(other));
@@ -289,12 +294,6 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
         {
             File.Delete(other);
         }
-    }
-
-    private string NewestDumpOrDump(string name)
-    {
-        ScannerMgr.ConfigMgr.DumpFlashFiles();
-        return NewestDump(name);
     }
 
     /// <summary>A copy of the released firmware whose scan server is older (other bytes, earlier time).</summary>
@@ -317,7 +316,7 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
     /// </summary>
     private void UploadFirmware(params string[] files)
     {
-        System.Threading.Thread.Sleep(1100);
+        Thread.Sleep(1100);
         ScannerMgr.ConfigMgr.UploadScannerFirmware(files);
     }
 
@@ -337,7 +336,7 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
         }
         finally
         {
-            System.Threading.Thread.Sleep(1100);
+            Thread.Sleep(1100);
             ScannerMgr.ConfigMgr.ScannerFirmwareUpgrade();
             Directory.Delete(older, true);
         }
@@ -371,5 +370,97 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
             Directory.Delete(dir, true);
         }
         Assert.Equal(CompareResult.ResultType.Same, ScannerMgr.ConfigMgr.CheckScannerFWVersion().ResultCode);
+    }
+
+    [Fact]
+    public void SelfTestRunsAGroupOfTheScriptListSetToTheSessionSummary()
+    {
+        // SelfTestCtrl Start: a session, then per group of the ScriptList.csv set the test level,
+        // the instrument on the summary, the group summary, each test's default script compiled
+        // and run in list order, the summary closed; at the end the session summary and the self
+        // test record; MainWindow then loads and sends the instrument configuration again
+        string group = "SafetyChecks";
+        string[] tests = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReadOnlyConfig", "ScriptList.csv"))
+            .Skip(1).Where(l => !l.StartsWith("#") && l.EndsWith("," + group))
+            .Select(l => Globals.ScriptDir + "\\SelfTest\\" + group + "\\" + Path.GetFileName(l.Split(',')[0].Replace('\\', '/'))).ToArray();
+        Assert.Equal(2, tests.Length);
+
+        ScriptEngine engine = new ScriptEngine { ScannerMgr = ScannerMgr };
+        StringBuilder output = new StringBuilder();
+        engine.Env.Report.ConsoleWriter = text => { lock (output) output.Append(text); };
+        AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+        HWTestLibSupport support = new HWTestLibSupport(Instr.SerialNumber);
+        ScannerMgr.IsInSelfTest = true;
+        HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "Self Test", "");
+
+        engine.Env.TestLevel = 1;
+        support.SerialNumber = engine.Instr.SerialNumber;
+        support.Make = engine.Instr.Make;
+        support.Model = engine.Instr.Model;
+        support.SetupSummary(group, group + " Test Summary", engine.Env.TestLevel);
+        foreach (string test in tests)
+        {
+            engine.Compile(HWTestLibTests.DefaultScript(test));
+            Assert.False(engine.CompileResults.Errors.HasErrors, HWTestLibTests.Errors(engine));
+            engine.Run();
+            Assert.True(ended.WaitOne(60000));
+            Assert.True(engine.Env.ScriptResult == "Pass", output.ToString());
+        }
+        HWTestLibSupport.CloseSummary();
+        string record = support.GenerateSessionSummary(true);
+
+        string sessionDir = HWTestLibSupport.HWSessionTestDir.Replace('\\', '/');
+        string summary = File.ReadAllText(Path.Combine(sessionDir, group, "Summary.html"));
+        Assert.True(summary.IndexOf("Temperatures Test") < summary.IndexOf("FanSpeed Test"), summary);
+        string session = File.ReadAllText(Path.Combine(sessionDir, "TestSessionSummary.html")).Replace('\\', '/');
+        Assert.Contains(group + "/Summary.html\">", session);
+        Assert.Contains("[Pass]", session);
+        Assert.True(File.Exists(record.Replace('\\', '/')), record);
+
+        ScannerMgr.LoadReadWriteConfig();
+        ScannerMgr.ConfigureInstrument();
+        ScannerMgr.IsInSelfTest = false;
+        Assert.Equal(Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.System.States.Idle, ScannerMgr.MainState);
+    }
+
+    [Fact]
+    public void ScriptWindowTakesStandardAndListScriptsAndRefusesScriptsWithoutRunOrSetup()
+    {
+        // ScriptWin: "//standard" text brings its own Run to the script class, "//list" names
+        // script files whose bodies make one Run; a script without Run or Setup is refused
+        ScriptEngine engine = new ScriptEngine { ScannerMgr = ScannerMgr };
+        StringBuilder report = new StringBuilder();
+        engine.Env.Report.ConsoleWriter = text => { lock (report) report.Append(text); };
+        AutoResetEvent done = engine.SetupEndOfRunCallback(null);
+
+        engine.Compile("//standard\npublic void Run() { Print(\"standard \" + SS.GetBriefDisplayName()); }");
+        Assert.False(engine.CompileResults.Errors.HasErrors, HWTestLibTests.Errors(engine));
+        engine.Run();
+        Assert.True(done.WaitOne(60000));
+        Assert.Contains("standard SS", report.ToString());
+
+        string dir = Path.Combine(Path.GetTempPath(), "DiagJobsScripts-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            File.WriteAllText(Path.Combine(dir, "first.cs"), "Print(\"first part\");");
+            File.WriteAllText(Path.Combine(dir, "second.cs"), "Print(\"second part\");");
+            engine.Compile("//list\r\n" + Path.Combine(dir, "first.cs") + "\r\n" + Path.Combine(dir, "second.cs"));
+            Assert.False(engine.CompileResults.Errors.HasErrors, HWTestLibTests.Errors(engine));
+            engine.Run();
+            Assert.True(done.WaitOne(60000));
+            string text = report.ToString();
+            Assert.True(text.IndexOf("first part") >= 0 && text.IndexOf("first part") < text.IndexOf("second part"), text);
+            Assert.Equal("Pass", engine.Env.ScriptResult);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+
+        ScannerException e = Assert.Throws<ScannerException>(() => engine.Compile("//standard\npublic void Go() { }"));
+        Assert.Equal((int)ScriptLex.Errs.RunFunctionMissing, e.ByteCode);
+        e = Assert.Throws<ScannerException>(() => engine.Compile("//advanced\npublic class S { public void Run() { } }"));
+        Assert.Equal((int)ScriptLex.Errs.SetupFunctionMissing, e.ByteCode);
     }
 }

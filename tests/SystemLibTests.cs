@@ -211,7 +211,8 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
 
         engine.Compile("FS.MoveNowhere();");
         Assert.True(engine.CompileResults.Errors.HasErrors);
-        Assert.Contains(engine.CompileResults.Output.Cast<string>(), line => line.Contains("MoveNowhere"));
+        // the script window shows the compiler's "(line,col): error ..." lines
+        Assert.Contains(engine.CompileResults.Output.Cast<string>(), line => line.Contains("): error ") && line.Contains("MoveNowhere"));
     }
 
     [Fact]
