@@ -1198,7 +1198,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <summary>
         /// Reads the slot sensors of the cassette: an empty slot that holds a slide now becomes
         /// ready (with a protocol) or asks for one; a slot whose slide was taken out becomes
-        /// available again (and leaves the queue).
+        /// available again (leaves the queue and forgets the slide's barcodes).
         /// </summary>
         public void UpdateSlotSlideStatus()
         {
@@ -1216,6 +1216,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 {
                     if (slot.CurState == SlotStateType.SLOT_INQUEUE)
                         SlotMgr.UpdateScanQueue(slot, ScanQueueAction.DeQueue, 0);
+                    // the barcodes were the slide's
+                    slot.UpdateBarcode(string.Empty, true);
+                    slot.UpdateBarcode(string.Empty, false);
                     slot.CurState = SlotStateType.SLOT_AVAILABLE;
                 }
             }
