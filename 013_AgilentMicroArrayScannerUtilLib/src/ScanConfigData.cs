@@ -579,6 +579,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
             // raised together at the end.
             m_Name = ((ChipPackageClass)source).Name;
             m_Remark = ((ChipPackageClass)source).Remark;
+            m_Checksum = ((ChipPackageClass)source).Checksum;
 
             m_Datum.Copy(((ChipPackageClass)source).Datum);
             m_ScannableRegionTL.Copy(((ChipPackageClass)source).ScannableRegionTL);
