@@ -93,7 +93,7 @@ public class DataJobsTests : IDisposable
         addProtocol.Name = "JobProtocol";
         mgr.AddScanProtocol(addProtocol);
 
-        // Save (DoProtocolSave) of a change, then of the lock
+        // Save (DoProtocolSave) of a change
         selected = mgr.ScanProtocolMgr.GetProtocol("JobProtocol");
         Assert.False(selected.AgilentDefined || selected.IsLocked);
         grid = new ScanProtocolUIClass(selected);
@@ -321,13 +321,17 @@ public class DataJobsTests : IDisposable
     }
 
     [Fact]
-    public void ImportBringsTheProtocolsRegionAlongAndRefusesAChangedProtocol()
+    public void ImportOnAnotherScannerBringsTheProtocolsRegionAndPackageAlongAndRefusesAChangedProtocol()
     {
-        // exported where the protocol and its own region exist
+        // exported where the protocol, its own region and that region's own chip package exist
         ScannerMgrClass mgr = m_Config.Start();
+        ChipPackageClass package = mgr.ChipPackageMgr.GetPackage("AgilentSlide");
+        package.Name = "JobPackage";
+        mgr.ChipPackageMgr.AddPackage(package);
         ScanRegionClass region = mgr.ScanRegionMgr.GetRegion("Center10mm");
         region.Name = "JobRegion";
-        region.Size = new SizeClass { Width = 0.005, Height = 0.005 };
+        region.ChipPackage = mgr.ChipPackageMgr.GetPackage("JobPackage");
+        region.ChipPackageName = "JobPackage";
         mgr.AddScanRegion(region);
         ScanProtocolClass protocol = mgr.ScanProtocolMgr.GetProtocol("Standard_Green_10um");
         protocol.Name = "JobProtocol";
@@ -337,28 +341,35 @@ public class DataJobsTests : IDisposable
         ScanConfigDataExport export = new ScanConfigDataExport();
         export.AddProtocol(mgr.ScanProtocolMgr.GetProtocol("JobProtocol"));
         export.Serialize(exp);
-        mgr.RemoveScanProtocol("JobProtocol");
-        mgr.RemoveScanRegion("JobRegion");
 
-        // a changed copy of the file fails the protocol's checksum (OnImport_Click skips it)
-        string changed = TempFile(".exp");
-        File.WriteAllText(changed, File.ReadAllText(exp).Replace("<Resolution>10 um</Resolution>", "<Resolution>5 um</Resolution>"));
-        ScanProtocolClass read = ScanConfigDataExport.DeSerialize(changed).ScanProtocolList.Single();
-        Assert.Equal(ScanConfig.ScanResPassType.Res5umSingle, read.ScanResPassInfo);
-        Assert.NotEqual(read.Checksum, ScanConfigDataMgr.GetMd5Sum(read.ToStringForValidation()));
+        using (DataJobsConfig other = new DataJobsConfig())
+        {
+            mgr = other.Start();
 
-        // the file as exported: the region is not here, its checksum is right, its package is here
-        read = ScanConfigDataExport.DeSerialize(exp).ScanProtocolList.Single();
-        Assert.Equal(read.Checksum, ScanConfigDataMgr.GetMd5Sum(read.ToStringForValidation()));
-        Assert.False(mgr.ScanRegionMgr.HasRegion(read.ScanRegionName));
-        Assert.Equal(read.ScanRegion.Checksum, ScanConfigDataMgr.GetMd5Sum(read.ScanRegion.ToString()));
-        Assert.True(mgr.ChipPackageMgr.HasPackage(read.ScanRegion.ChipPackageName));
-        mgr.AddScanRegion(read.ScanRegion);
-        mgr.AddScanProtocol(read);
+            // a changed copy of the file fails the protocol's checksum (OnImport_Click skips it)
+            string changed = TempFile(".exp");
+            File.WriteAllText(changed, File.ReadAllText(exp).Replace("<Resolution>10 um</Resolution>", "<Resolution>5 um</Resolution>"));
+            ScanProtocolClass read = ScanConfigDataExport.DeSerialize(changed).ScanProtocolList.Single();
+            Assert.Equal(ScanConfig.ScanResPassType.Res5umSingle, read.ScanResPassInfo);
+            Assert.NotEqual(read.Checksum, ScanConfigDataMgr.GetMd5Sum(read.ToStringForValidation()));
 
-        mgr = m_Config.Start();
-        Assert.Equal(0.005, mgr.ScanRegionMgr.GetRegion("JobRegion").Size.Width, 6);
-        Assert.Equal("JobRegion", mgr.ScanProtocolMgr.GetRegionName("JobProtocol"));
+            // the file as exported: neither its region nor the region's package is here
+            read = ScanConfigDataExport.DeSerialize(exp).ScanProtocolList.Single();
+            Assert.False(mgr.ScanProtocolMgr.HasProtocol(read.Name));
+            Assert.Equal(read.Checksum, ScanConfigDataMgr.GetMd5Sum(read.ToStringForValidation()));
+            Assert.False(mgr.ScanRegionMgr.HasRegion(read.ScanRegionName));
+            Assert.Equal(read.ScanRegion.Checksum, ScanConfigDataMgr.GetMd5Sum(read.ScanRegion.ToString()));
+            Assert.False(mgr.ChipPackageMgr.HasPackage(read.ScanRegion.ChipPackageName));
+            Assert.Equal(read.ScanRegion.ChipPackage.Checksum, ScanConfigDataMgr.GetMd5Sum(read.ScanRegion.ChipPackage.ToString()));
+            mgr.ChipPackageMgr.AddPackage(read.ScanRegion.ChipPackage);
+            mgr.AddScanRegion(read.ScanRegion);
+            mgr.AddScanProtocol(read);
+
+            mgr = other.Start();
+            Assert.Equal("JobRegion", mgr.ScanProtocolMgr.GetRegionName("JobProtocol"));
+            Assert.Equal("JobPackage", mgr.ScanRegionMgr.GetChipPackageName("JobRegion"));
+            Assert.True(mgr.ChipPackageMgr.HasPackage("JobPackage"));
+        }
     }
 
     [Fact]
