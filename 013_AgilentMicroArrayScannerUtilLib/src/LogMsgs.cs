@@ -79,9 +79,9 @@ namespace Agilent.MicroArrayScanner.UtilLib
             {
                 if (lm.Rendering != LogMsg.LogRendering.SysLog)
                 {
-                    // The resource key is the lexicon's FQName for the byte code; a missing
-                    // resource gives null from GetString.
-                    lm.LocalizedMessage = rm.GetString(ScannerLexicon.Instance[lm.ByteCode].FQName);
+                    // The resource key is the lexicon's FQName for the byte code; a message
+                    // without a resource keeps its own text.
+                    lm.LocalizedMessage = rm.GetString(ScannerLexicon.Instance[lm.ByteCode].FQName) ?? lm.Message;
                 }
             }
         }
