@@ -422,10 +422,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
                 if (!m_ReadDataFromDisk)
                 {
-                    const LogMsg.LogScope LD_MAIN = LogMsg.LogScope.Subsystem;
-                    LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Info, LD_MAIN
-                                           , (int)LDP.Info.ImageSourceFileNotFound
-                                           , "Unable to find the requested image source file. Read data has been disabled."));
+                    Logger.Instance.Log((int)LDP.Info.ImageSourceFileNotFound);
                 }
             }
         }
@@ -474,10 +471,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 m_ReadDataFromDisk = false;
                 m_StoreDataToDisk = false;
-                const LogMsg.LogScope LD_MAIN = LogMsg.LogScope.Subsystem;
-                LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Info, LD_MAIN
-                                       , (int)LDP.Errors.ReadStoreDataFlagsConflict
-                                       , "LineDataProcessor.xml has read and store data enabled. Read and store data has been disabled."));
+                Logger.Instance.Log((int)LDP.Errors.ReadStoreDataFlagsConflict);
             }
 
             // System specific scanner information
@@ -2458,6 +2452,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.TooManyScanLines, "Warning: Recevied too many Scanlines only expecting '{0}'."));
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.LaserPowerAdjusted, "{0} Laser is misaligned: {1}", LogMsg.LogRendering.UserView));
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.ExternalPowerAtBeginScan, "{0} laser power at begin of scan: {1}."));
+            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.ImageSourceFileNotFound, "Unable to find the requested image source file. Read data has been disabled."));
+            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.ReadStoreDataFlagsConflict, "LineDataProcessor.xml has read and store data enabled. Read and store data has been disabled."));
 
             const LogMsg.LogLevel LDP_ERROR = LogMsg.LogLevel.Error;
             LogMsgs.Add(new LogMsg(LDP_ERROR, LDP_MAIN, (int)LDP.Errors.DSPErrorReceivedWhileScanning, "LineDataProcessor received DSP error: {0}"));
