@@ -97,7 +97,12 @@ namespace ScannerStandIn
         public const int AuxiliaryModeIdle = (int)Cas.AuxiliaryModes.AuxiliaryModeIdle;
         public const int AuxiliaryModeCalibration = (int)Cas.AuxiliaryModes.AuxiliaryModeCalibration;
         public const int ScannedBarcodes = (int)Cas.AuxiliaryMode.ScannedBarcodes;
-        public const int BarcodeCmdsClass = (int)Cas.PC.PCBarcodeCmds;
+        public const int AuxiliaryModeScanBarcodes = (int)Cas.AuxiliaryModes.AuxiliaryModeScanBarcodes;
+        public const int AuxiliaryModeReadOneBarcode = (int)Cas.AuxiliaryModes.AuxiliaryModeReadOneBarcode;
+        public const int GetScannedBarcode = (int)Cas.BarcodeCmds.GetScannedBarcode;
+        // barcode record: MaxBarcode character words, then the float position (shipped instrument
+        // configuration Cassette MiscParams MaxBarcodeString)
+        public const int MaxBarcode = 32;
 
         // the slot the host loads from / ejects to (0-based)
         public const int SimSlotNumberOn = (int)Lex.AutoLoaderSim.CassetteSettings.Params.SlotNumberOn;
@@ -129,6 +134,19 @@ namespace ScannerStandIn
               (int)Lex.Laser.RedLaser.DSPExecErrors.LastErrorCode, (int)Lex.Laser.RedLaser.DSPExecErrorCodes.NoError },
         };
         public const uint TecTemperatureOk = 1u << 31;
+
+        /// <summary>
+        /// The temperatures (deg C) and fan speeds (counts) the host watches against the safety
+        /// limits of the instrument configuration, and the nominal readings the stand-in reports.
+        /// </summary>
+        public static readonly System.Enum[] Temperatures = {
+            Mon.ALBoardsStatus.ALBoardsStatusMonitors.AL_CassTemp, Mon.ALBoardsStatus.ALBoardsStatusMonitors.AL_LoaderTemp,
+            Mon.ALBoardsStatus.ALBoardsStatusMonitors.AL_DoorTemp, Mon.LaserBoardStatus.LaserBoardStatusMonitors.Laser_Temperature,
+            Mon.DriverBoardStatus.DriverBoardStatusMonitors.Driver_Temp, Mon.PMTBoardStatus.PMTBoardStatusMonitors.PMT_Temperature };
+        public static readonly System.Enum[] Fans = {
+            Lex.DSP.Status.Tachometers.LaserFan, Lex.DSP.Status.Tachometers.EmodFan0, Lex.DSP.Status.Tachometers.EmodFan1,
+            Lex.DSP.Status.Tachometers.SystemFan, Lex.DSP.Status.Tachometers.DriverFan };
+        public const double NominalTemperature = 30, NominalFanSpeed = 100;
 
         // DSP.Trace: the trace mode word and its values, the trace size, channel on/off values
         // and the time-stamp result that starts every sample of the trace data.

@@ -26,16 +26,20 @@ namespace ScannerStandIn
         private readonly object m_Lock = new object();
         private readonly Dictionary<int, uint> m_Status = new Dictionary<int, uint>();
         private readonly bool[] m_Slots = new bool[24];
+        private readonly string[] m_Barcodes = new string[24];
+        private readonly Queue<DataAtom> m_BarcodeRecords = new Queue<DataAtom>();
         private int m_SlotHint = -1;
         private readonly float? m_DoorClosedPosition;
         private bool m_Scanning;
         private readonly List<int> m_TraceResults = new List<int>();
         private static Dictionary<int, int> s_TraceResultOfChannel;
 
-        public Machine(IEnumerable<int> occupiedSlots, float? doorClosedPosition)
+        public Machine(IEnumerable<int> occupiedSlots, IDictionary<int, string> barcodes, float? doorClosedPosition)
         {
             foreach (int slot in occupiedSlots)
                 m_Slots[slot - 1] = true;
+            foreach (KeyValuePair<int, string> barcode in barcodes)
+                m_Barcodes[barcode.Key - 1] = barcode.Value;
             m_DoorClosedPosition = doorClosedPosition;
 
             Set(Codes.LastCmdID, 0);
@@ -61,7 +65,31 @@ namespace ScannerStandIn
                 Set(Codes.Lasers[i, 3], Codes.TecTemperatureOk);
                 Set(Codes.Lasers[i, 4], (uint)Codes.Lasers[i, 5]);
             }
+            foreach (Enum temperature in Codes.Temperatures)
+                Set(Convert.ToInt32(temperature), Reading(temperature, Codes.NominalTemperature));
+            foreach (Enum fan in Codes.Fans)
+                Set(Convert.ToInt32(fan), Reading(fan, Codes.NominalFanSpeed));
             UpdateSensors();
+        }
+
+        /// <summary>The status word that reads as the given value (the code's display scale, offset and bit field).</summary>
+        private static uint Reading(Enum code, double value)
+        {
+            var attr = (Agilent.MicroArrayScanner.UtilLib.Lexicon.LexiconAttribute)code.GetType().GetField(code.ToString())
+                .GetCustomAttributes(typeof(Agilent.MicroArrayScanner.UtilLib.Lexicon.LexiconAttribute), false)[0];
+            uint raw = (uint)Math.Round(value / attr.DisplayScale + attr.DisplayOffset);
+            return attr.Bits == "" ? raw : raw << attr.LowBitPos;
+        }
+
+        /// <summary>A slide (with its barcode label, or none) put into an empty slot while the door is open.</summary>
+        public void InsertSlide(int slot, string barcode)
+        {
+            lock (m_Lock)
+            {
+                m_Slots[slot - 1] = true;
+                m_Barcodes[slot - 1] = barcode;
+                UpdateSensors();
+            }
         }
 
         /// <summary>Copies the whole status table as (code, value) pairs.</summary>
@@ -99,7 +127,6 @@ namespace ScannerStandIn
                 foreach (KeyValuePair<int, uint> p in parameters)
                     Set(p.Key, p.Value);
 
-                bool barcodeCommand = (paramClass == Codes.BarcodeCmdsClass);
                 foreach (KeyValuePair<int, uint> p in parameters)
                 {
                     int id = p.Key;
@@ -113,18 +140,20 @@ namespace ScannerStandIn
                     else if (id == Codes.AuxiliaryMode)
                     {
                         // auxiliary operations (LED init, cassette calibration, barcode reading)
-                        // complete at once: slot positions for a calibration, else an empty read
-                        foreach (int word in Codes.LoaderCassetteDoorWords)
-                Set(word, Codes.DoorClosedBit);
-            Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
+                        // complete at once: slot positions for a calibration; a barcode scan
+                        // passes the cassette's slides, whose records the host then fetches one
+                        // at a time; a single read gives the slide at the cassette position
+                        Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
                         Set(Codes.ScannedBarcodes, 0);
                         if (value == Codes.AuxiliaryModeCalibration)
                             atoms.Add(SlotPositions());
-                        else
-                            barcodeCommand = true;
+                        else if (value == Codes.AuxiliaryModeScanBarcodes)
+                            ScanBarcodes();
+                        else if (value == Codes.AuxiliaryModeReadOneBarcode)
+                            atoms.Add(BarcodeAtCassette());
                     }
-                    else if ((id & ~0xFF) == (Codes.BarcodeCmdsClass << 8))
-                        barcodeCommand = true;
+                    else if (id == Codes.GetScannedBarcode)
+                        atoms.Add(m_BarcodeRecords.Count > 0 ? m_BarcodeRecords.Dequeue() : BarcodeRecord(null, 0f, 0));
                     else if (id == Codes.ISCControl)
                         Set(Codes.ISCStatus, value);
                     else if (id == Codes.RLCControl)
@@ -153,8 +182,6 @@ namespace ScannerStandIn
                         }
                 }
 
-                if (barcodeCommand)
-                    atoms.Add(BarcodeEndRecord());
                 UpdateSensors();
             }
             return atoms;
@@ -396,11 +423,50 @@ namespace ScannerStandIn
             return new DataAtom { Type = ByteDataAtom, SubSequence = 0, Payload = payload };
         }
 
-        /// <summary>The record that ends a barcode read: no barcode, position 0, count 0 in word 0.</summary>
-        private static DataAtom BarcodeEndRecord()
+        /// <summary>
+        /// The barcode records of a scan of the cassette: one per slide with a readable label, at
+        /// its slot's load position, then the end record with the count.
+        /// </summary>
+        private void ScanBarcodes()
         {
-            // long enough for any configured barcode length (MaxBarcode words, then the position)
-            return new DataAtom { Type = ByteDataAtom, SubSequence = 0, Payload = new byte[8 + 256 * 4] };
+            m_BarcodeRecords.Clear();
+            for (int i = 0; i < m_Slots.Length; i++)
+                if (m_Slots[i] && !string.IsNullOrEmpty(m_Barcodes[i]))
+                    m_BarcodeRecords.Enqueue(BarcodeRecord(m_Barcodes[i], Codes.Slot1Load + i * Codes.SlideToSlide, 0));
+            Set(Codes.ScannedBarcodes, (uint)m_BarcodeRecords.Count);
+            m_BarcodeRecords.Enqueue(BarcodeRecord(null, 0f, m_BarcodeRecords.Count));
+        }
+
+        /// <summary>
+        /// The record of the slot at the cassette's position (its slide's label, also while the
+        /// loader takes the slide out; an empty record when there is none).
+        /// </summary>
+        private DataAtom BarcodeAtCassette()
+        {
+            float cassette = GetFloat(Codes.Cassette.CurPos);
+            for (int i = 0; i < m_Slots.Length; i++)
+            {
+                float load = Codes.Slot1Load + i * Codes.SlideToSlide;
+                if (!string.IsNullOrEmpty(m_Barcodes[i]) && Math.Abs(cassette - load) < 0.5e-3f)
+                    return BarcodeRecord(m_Barcodes[i], load, 0);
+            }
+            return BarcodeRecord(null, 0f, 0);
+        }
+
+        /// <summary>
+        /// A barcode record: MaxBarcode words, one character each (zero ends the text), then the
+        /// float position; the record that ends a read has position 0 and the count in word 0.
+        /// </summary>
+        private static DataAtom BarcodeRecord(string barcode, float position, int count)
+        {
+            byte[] payload = new byte[(Codes.MaxBarcode + 2) * 4];
+            if (barcode == null)
+                BitConverter.GetBytes(count).CopyTo(payload, 0);
+            else
+                for (int i = 0; i < barcode.Length && i < Codes.MaxBarcode; i++)
+                    BitConverter.GetBytes((int)barcode[i]).CopyTo(payload, 4 * i);
+            BitConverter.GetBytes(position).CopyTo(payload, 4 * Codes.MaxBarcode);
+            return new DataAtom { Type = ByteDataAtom, SubSequence = 0, Payload = payload };
         }
 
         private void Set(int code, uint value) { m_Status[code] = value; }

@@ -5,7 +5,10 @@
 // wire format in StandIn.cs. The instrument's file side (configuration, firmware) is served by
 // stubs/InstrumentFtp/start.sh.
 //
-//   mono bin/ScannerStandIn.exe <port> [--slots=1,2,3] [--version=<line>] [--door-closed=<position>]
+//   mono bin/ScannerStandIn.exe <port> [--slots=1,2,3] [--barcodes=1:<label>,2:<label>] [--version=<line>] [--door-closed=<position>]
+//
+// --barcodes gives the barcode labels of the slides in those slots (read when the host scans the
+// cassette's barcodes); slides without one give no barcode.
 //
 // The version line defaults to the MD5 of Firmware/VersionManifest.csv beside the program (the
 // manifest the stand-in instrument holds), as the host compares it with the installed manifest.
@@ -23,7 +26,7 @@ namespace ScannerStandIn
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: ScannerStandIn.exe <port> [--slots=1,2,3] [--version=<line>] [--door-closed=<position>]");
+                Console.Error.WriteLine("usage: ScannerStandIn.exe <port> [--slots=1,2,3] [--barcodes=1:<label>,...] [--version=<line>] [--door-closed=<position>]");
                 return 2;
             }
             StandIn standIn = Create(args);
@@ -38,6 +41,7 @@ namespace ScannerStandIn
         {
             int port = int.Parse(args[0]);
             List<int> slots = new List<int>();
+            Dictionary<int, string> barcodes = new Dictionary<int, string>();
             string version = null;
             float? doorClosed = null;
             foreach (string arg in args)
@@ -47,6 +51,11 @@ namespace ScannerStandIn
                     foreach (string s in arg.Substring(8).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                         slots.Add(int.Parse(s));
                 }
+                else if (arg.StartsWith("--barcodes="))
+                {
+                    foreach (string s in arg.Substring(11).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                        barcodes[int.Parse(s.Substring(0, s.IndexOf(':')))] = s.Substring(s.IndexOf(':') + 1);
+                }
                 else if (arg.StartsWith("--version="))
                     version = arg.Substring(10);
                 else if (arg.StartsWith("--door-closed="))
@@ -54,7 +63,7 @@ namespace ScannerStandIn
             }
             if (version == null)
                 version = ManifestHash();
-            return new StandIn(port, version, slots, doorClosed);
+            return new StandIn(port, version, slots, barcodes, doorClosed);
         }
 
         private static string ManifestHash()

@@ -29,14 +29,23 @@ namespace ScannerStandIn
         private TcpClient m_Client;
         private int m_Sequence;
 
-        public StandIn(int port, string versionLine, IEnumerable<int> occupiedSlots, float? doorClosedPosition)
+        public StandIn(int port, string versionLine, IEnumerable<int> occupiedSlots, IDictionary<int, string> barcodes, float? doorClosedPosition)
         {
-            m_Machine = new Machine(occupiedSlots, doorClosedPosition);
+            m_Machine = new Machine(occupiedSlots, barcodes, doorClosedPosition);
             m_VersionLine = versionLine;
             m_Listener = new TcpListener(IPAddress.Loopback, port);
         }
 
         public int Port { get { return ((IPEndPoint)m_Listener.LocalEndpoint).Port; } }
+
+        /// <summary>The host connections accepted so far (probes included).</summary>
+        public int Connections { get; private set; }
+
+        /// <summary>Someone puts a slide (barcode label or null) into an empty slot of the open cassette.</summary>
+        public void InsertSlide(int slot, string barcode)
+        {
+            m_Machine.InsertSlide(slot, barcode);
+        }
 
         public void Start()
         {
@@ -70,6 +79,7 @@ namespace ScannerStandIn
                     return;     // listener stopped
                 }
                 m_Client = client;
+                Connections++;
                 Thread status = null;
                 try
                 {

@@ -57,6 +57,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         private readonly ManualResetEvent m_ExitSMEvt = new ManualResetEvent(false);
         private SystemStates m_StartState;
         private bool m_RestartRequested;
+        private bool m_InstrReadWriteConfigLoaded;
         private SystemStates m_MainState = SystemStates.StartUp;
         private ErrorStates m_ErrorState = ErrorStates.Idle;
         private CassetteStates m_CassetteState = CassetteStates.Idle;
@@ -105,11 +106,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
 
         /// <summary>
         /// Runs every static method marked [ScannerMethod(LogMsgBuilder = true)] in the scanner
-        /// libraries, which fills the log message table.
+        /// libraries, which fills the log message table, then gives the messages shown to the
+        /// user their localized texts.
         /// </summary>
         public static void BuildAllLogMsgs()
         {
-            string[] libNames = { "UtilLib", "LogLib", "CommLib", "DataProcLib", "ExtDataLib", "SubSysLib", "SystemLib" };
+            string[] libNames = { "UtilLib", "LogLib", "CommLib", "DataProcLib", "ExtDataLib", "SubSysLib", "SystemLib", "UILib" };
             foreach (string libName in libNames)
             {
                 Assembly lib;
@@ -134,16 +136,40 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 {
                     if (type == null)
                         continue;
-                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    foreach (MethodInfo method in LogMsgBuilders(type))
                     {
-                        object[] attrs = method.GetCustomAttributes(typeof(ScannerMethodAttribute), false);
-                        if (attrs.Length > 0 && ((ScannerMethodAttribute)attrs[0]).LogMsgBuilder && method.GetParameters().Length == 0)
-                        {
-                            method.Invoke(null, null);
-                        }
+                        method.Invoke(null, null);
                     }
                 }
             }
+            LogMsgs.GetLocalizedStrings();
+        }
+
+        /// <summary>
+        /// The static methods of a type marked [ScannerMethod(LogMsgBuilder = true)]; none for a
+        /// type whose members need an assembly that is not here (WPF where WPF does not run).
+        /// </summary>
+        private static List<MethodInfo> LogMsgBuilders(Type type)
+        {
+            List<MethodInfo> builders = new List<MethodInfo>();
+            try
+            {
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    object[] attrs = method.GetCustomAttributes(typeof(ScannerMethodAttribute), false);
+                    if (attrs.Length > 0 && ((ScannerMethodAttribute)attrs[0]).LogMsgBuilder && method.GetParameters().Length == 0)
+                    {
+                        builders.Add(method);
+                    }
+                }
+            }
+            catch (TypeLoadException)
+            {
+            }
+            catch (FileNotFoundException)
+            {
+            }
+            return builders;
         }
 
         /// <summary>
@@ -316,6 +342,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             try
             {
                 ConfigMgr.UpdateInstrReadWriteConfig();
+                m_InstrReadWriteConfigLoaded = true;
             }
             catch (Exception e)
             {
@@ -823,7 +850,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                         Logger.Instance.Log((int)StateInfo.StopImmediateFlagReset);
                         continue;
                     }
-                    if (!IsInDiagMode && SlotMgr.ScanQueue.Count > 0 && CassetteState == CassetteStates.Ready)
+                    if (SlotMgr.ScanQueue.Count > 0 && CassetteState == CassetteStates.Ready)
                     {
                         ScanQueueStep();
                         continue;
@@ -844,7 +871,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
         }
 
         /// <summary>
-        /// Connect, initialize and warm up (from StartUp); Offline goes straight to Offline.
+        /// Connect, initialize and warm up (from StartUp); Offline goes straight to Offline. In
+        /// diagnostic mode started without the instrument's read-write configuration (the
+        /// diagnostic screen loads it and connects when the user asks) the machine only waits.
         /// </summary>
         private bool StartUpSequence()
         {
@@ -852,6 +881,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
             if (m_StartState == SystemStates.Offline)
             {
                 MainState = SystemStates.Offline;
+                return false;
+            }
+            if (IsInDiagMode && !m_InstrReadWriteConfigLoaded)
+            {
+                MainState = SystemStates.Diagnostic;
                 return false;
             }
 
