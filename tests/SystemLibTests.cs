@@ -11,21 +11,34 @@ using SystemStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Sys
 using CassetteStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Cassette.States;
 using ScanStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Scan.States;
 using CollateStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Collate.States;
+using ErrorStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Error.States;
 using WorkflowResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow.WorkflowResult;
+using LaserModes = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.RedLaser.Modes;
+using GreenLaserModes = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser.GreenLaser.Modes;
+using RedChannelFlash = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.RedChannel.Flash;
+using MgrErrs = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScannerMgr.Errs;
+using StateErrs = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.StateInfo.Errs;
 using Xunit;
 
 /// <summary>
 /// The program's start as MainWindow does it (log messages, scanner manager, configuration, scan
 /// configuration, instrument configuration from the stand-in instrument, state machines), against
-/// the scanner stand-in with slides in slots 1 and 2.
+/// the scanner stand-in with slides in slots 1 and 2 (slot 2's labelled with a barcode of a
+/// design the data link knows); in normal mode or, as the AllowDiag start mode does it, with
+/// diagnostics allowed.
 /// </summary>
 public class ScannerFixture : IDisposable
 {
+    public const string Slot2Barcode = "16543210000042";     // AMADID 654321: Standard_Green_10um
     public ScannerStandIn.StandIn StandIn { get; private set; }
     public ScannerMgrClass ScannerMgr { get; private set; }
     private readonly int m_FtpPid;
 
-    public ScannerFixture()
+    public ScannerFixture() : this(false)
+    {
+    }
+
+    internal ScannerFixture(bool allowDiag)
     {
         // the instrument: its file storage (FTP at the shipped host configuration's address) and
         // the stand-in scan server with slides in slots 1 and 2
@@ -40,13 +53,13 @@ public class ScannerFixture : IDisposable
         start.WaitForExit();
         Assert.Equal(0, start.ExitCode);
         m_FtpPid = int.Parse(File.ReadAllText(ftpRoot + ".pid").Trim());    // the FTP server this fixture started
-        StandIn = ScannerStandIn.Program.Create(new[] { ConfigMgrClass.Instance.AppConfig.GetInt(202245058).ToString(), "--slots=1,2" });
+        StandIn = ScannerStandIn.Program.Create(new[] { ConfigMgrClass.Instance.AppConfig.GetInt(202245058).ToString(), "--slots=1,2", "--barcodes=2:" + Slot2Barcode });
         StandIn.Start();
 
         // MainWindow's order; the log message table starts empty as in a new process
         LogMsgs.Msgs.Clear();
         ScannerMgrClass.BuildAllLogMsgs();
-        ScannerMgr = new ScannerMgrClass(false);
+        ScannerMgr = new ScannerMgrClass(allowDiag);
         Logger.Instance.Configure(false);
         ScannerMgr.Configure(Globals.ApplicationConfigPath);
         ScannerMgr.m_LaserOffTimeout = ScannerMgr.AppConfig.GetInt(202245572) * 60;
@@ -59,7 +72,8 @@ public class ScannerFixture : IDisposable
         ScannerMgr.LoadReadWriteConfig();
         ScannerMgr.ConfigureInstrument();
         ScannerMgr.StartSMProc(SystemStates.StartUp);
-        WaitFor(() => ScannerMgr.MainState == SystemStates.Idle || ScannerMgr.MainState == SystemStates.Error || ScannerMgr.MainState == SystemStates.Offline, 120);
+        WaitFor(() => ScannerMgr.MainState == SystemStates.Idle || ScannerMgr.MainState == SystemStates.Diagnostic
+            || ScannerMgr.MainState == SystemStates.Error || ScannerMgr.MainState == SystemStates.Offline, 120);
     }
 
     public static void WaitFor(Func<bool> done, int seconds)
@@ -123,6 +137,9 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
         // slides found in slots 1 and 2, none in slot 3
         Assert.NotEqual(SlotStateType.SLOT_AVAILABLE, ScannerMgr.SlotMgr.Slots[0].CurState);
         Assert.Equal(SlotStateType.SLOT_AVAILABLE, ScannerMgr.SlotMgr.Slots[2].CurState);
+        // the barcodes read at initialization give slot 2 its design's protocol
+        Assert.Equal(ScannerFixture.Slot2Barcode, ScannerMgr.SlotMgr.Slots[1].Barcode);
+        Assert.Equal("Standard_Green_10um", ScannerMgr.SlotMgr.Slots[1].ScanProtocolName);
     }
 
     [Fact]
@@ -132,10 +149,17 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
         ScannerFixture.WaitFor(() => ScannerMgr.CassetteState == CassetteStates.Open, 60);
         Assert.True(ScannerMgr.IsDoorOpen);
 
+        // a slide labelled with a barcode of a known design goes into slot 4 while the door is open
+        const string barcode = "25123450000007";     // AMADID 12345: Standard_RedGreen_5um
+        m_Fixture.StandIn.InsertSlide(4, barcode);
         ScannerMgr.DoorClick = true;
         ScannerFixture.WaitFor(() => ScannerMgr.CassetteState == CassetteStates.Ready, 60);
         Assert.True(ScannerMgr.IsDoorClosed);
         Assert.Equal(SystemStates.Idle, ScannerMgr.MainState);
+        SlotClass slot = ScannerMgr.SlotMgr.Slots[3];
+        Assert.Equal(barcode, slot.Barcode);
+        Assert.Equal("Standard_RedGreen_5um", slot.ScanProtocolName);
+        Assert.Equal(SlotStateType.SLOT_READY, slot.CurState);
     }
 
     [Fact]
@@ -145,11 +169,14 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
         try
         {
             SlotClass slot = ReadySlot(0, "Standard_Green_10um", output);
+            slot.SlideID = "JobSlide";
             ScannerMgr.SlotMgr.UpdateScanQueue(slot, ScanQueueAction.EnQueue, 0);
             WaitForScanQueueDone(600);
             Assert.Equal(SlotStateType.SLOT_COMPLETE, slot.CurState);
-            // the name is reserved before the scan; the collated image is put there at the end
+            // the name is reserved before the scan (the protocol's naming prefix: slide ID, scan
+            // date and time, then the sequence number); the collated image is put there at the end
             string tif = Directory.GetFiles(output, "*.tif").Single();
+            Assert.Matches(@"^JobSlide_\d{14}_S001\.tif$", Path.GetFileName(tif));
             ScannerFixture.WaitFor(() => new FileInfo(tif).Length > 1000 && ScannerMgr.CollateState == CollateStates.Ready, 300);
         }
         finally
@@ -184,13 +211,135 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
-    public void LasersGoOffWhenIdleAndWarmUpOnRequest()
+    public void LasersGoToStandbyAfterTheIdleTimeOutAndWarmUpOnRequest()
     {
         ScannerMgr.m_LaserOffTimeout = 1;
         ScannerFixture.WaitFor(() => ScannerMgr.MainState == SystemStates.LasersOff, 60);
+        Assert.Equal(LaserModes.ModeStandby, ScannerMgr.Instrument.RedLaser.Mode);
+        Assert.Equal(GreenLaserModes.ModeStandby, ScannerMgr.Instrument.GreenLaser.Mode);
         ScannerMgr.m_LaserOffTimeout = 0;
         ScannerMgr.m_bSwitchOnLasersManually = true;
         ScannerFixture.WaitFor(() => ScannerMgr.MainState == SystemStates.Idle, 120);
+        Assert.Equal(LaserModes.ModeEnabled, ScannerMgr.Instrument.RedLaser.Mode);
+    }
+
+    [Fact]
+    public void ScanSlotWorkflowsOfTheDiagnosticScanTestAndTheScanCheckScan()
+    {
+        string output = Path.Combine(Path.GetTempPath(), "SystemLibScanSlot-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            // the diagnostic Scan Test tab: a slot of its own for the slide in slot 1, loaded,
+            // scanned and ejected through DoScanSlotWorkflows
+            SlotClass slot = new SlotClass(1);
+            slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol("Standard_Green_10um");
+            slot.OutputPath = output;
+            slot.CurState = SlotStateType.SLOT_SCANNING;
+            Assert.Equal(WorkflowResult.ResultCodes.Success, ScannerMgr.DoScanSlotWorkflows(slot, false, false, null, null));
+            Assert.Equal(ScanStateType.SCAN_SCANNED, slot.ScanState);
+            Assert.True(ScannerMgr.Instrument.Cassette.IsSlidePresent(0));
+
+            // the scan check script (CO7): the scan slot workflow calibrates, loads, focuses (as
+            // the instrument configuration's DoFindFocus says), scans and ejects
+            SlotClass check = new SlotClass(1);
+            check.ScanProtocol = slot.ScanProtocol;
+            check.OutputPath = output;
+            ScanSlotWf wf = new ScanSlotWf(check, ScannerMgr);
+            wf.Start(null);
+            Assert.True(wf.WaitForCompletion(600000));
+            Assert.Equal(WorkflowResult.ResultCodes.Success, wf.WfResult);
+            Assert.Equal(ScanStateType.SCAN_SCANNED, check.ScanState);
+            Assert.True(ScannerMgr.Instrument.Cassette.IsSlidePresent(0));
+        }
+        finally
+        {
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
+        }
+    }
+
+    [Fact]
+    public void StateSnapshotCalibrationWarningsResetAndRecentErrors()
+    {
+        // the safety monitor reads the instrument's temperatures and fans against the limits of
+        // the instrument configuration
+        Assert.Equal(40d, ScannerMgr.LaserTempWarningLimit);
+        Assert.Equal(20d, ScannerMgr.SystemFanAlarmLimit);
+        Assert.Equal("OK", ScannerMgr.GetStatus(ScannerMgr.SystemFanSpeed, ScannerMgr.SystemFanWarningLimit, ScannerMgr.SystemFanAlarmLimit));
+        Assert.Equal(ErrorStates.Monitoring, ScannerMgr.ErrorState);
+
+        // State Snapshot: the machines' states, the instrument's own dump (a file of its own), the
+        // full status with the laser temperature and the configuration
+        string snapshot = File.ReadAllText(ScannerMgr.DumpSystemStateSnapshot());
+        Assert.Contains("ErrorState = Monitoring", snapshot);
+        Assert.Contains("OK [30.00]", snapshot);
+        string instrumentDump = snapshot.Split('\n').Select(l => l.Trim()).First(l => l.Contains("Snapshot-") && l.EndsWith(".csv"));
+        Assert.NotEqual(0, new FileInfo(instrumentDump).Length);
+
+        // Reset Calibration Warnings: a PMT calibration that failed leaves its flag in the
+        // instrument configuration; the reset clears both
+        ScannerMgr.Instrument.RedChannel.CalibrationError = true;
+        ScannerMgr.InstrumentConfig.SetInt((int)RedChannelFlash.CalibrationError, 1);
+        ScannerMgr.ResetCalibWarnings();
+        Assert.False(ScannerMgr.Instrument.RedChannel.CalibrationError);
+        Assert.Equal(0, ScannerMgr.InstrumentConfig.GetInt((int)RedChannelFlash.CalibrationError));
+
+        // Show Recent Errors writes the logger's error list: an error the program met is in it
+        string missing = Path.Combine(Path.GetTempPath(), "NoSuchConfig-" + Guid.NewGuid().ToString("N") + ".xml");
+        Assert.Throws<ScannerException>(() => ScannerMgr.Configure(missing));
+        ScannerFixture.WaitFor(() => Logger.Instance.ErrorList.ToArray().Any(e => e.Contains(Path.GetFileName(missing))), 10);
+    }
+
+    [Fact]
+    public void SystemUserAndScanLogsAreWrittenAndOldFilesRemoved()
+    {
+        // files past the retention period in the log and trace data folders, and a recent one
+        string oldLog = Path.Combine(Globals.LogDir, "SysLog-20000101-000000.csv");
+        string oldTrace = Path.Combine(Globals.TraceDataDir, "Old-" + Guid.NewGuid().ToString("N") + ".csv");
+        string recentTrace = Path.Combine(Globals.TraceDataDir, "Recent-" + Guid.NewGuid().ToString("N") + ".csv");
+        foreach (string file in new[] { oldLog, oldTrace, recentTrace })
+            File.WriteAllText(file, "x");
+        File.SetLastWriteTime(oldLog, DateTime.Now.AddDays(-400));
+        File.SetLastWriteTime(oldTrace, DateTime.Now.AddDays(-400));
+        System.Collections.Generic.List<string> userPane = new System.Collections.Generic.List<string>();
+        System.Collections.Generic.List<string> scanPane = new System.Collections.Generic.List<string>();
+        try
+        {
+            // MainWindow's InitLog
+            Logger.Instance.Configure(false);
+            Logger.Instance.RemoveOldFiles();
+            Logger.Instance.InitSysLogViewer((msg, level) => { }, header => { });
+            Logger.Instance.InitUserLogViewer((msg, level) => { lock (userPane) userPane.Add(msg); });
+            Logger.Instance.InitScanLogViewer((msg, level) => { lock (scanPane) scanPane.Add(msg); });
+            Assert.False(File.Exists(oldLog));
+            Assert.False(File.Exists(oldTrace));
+            Assert.True(File.Exists(recentTrace));
+
+            // a message for the user and a scan report line (the image file of a scan)
+            string marker = "Sensor" + Guid.NewGuid().ToString("N");
+            Logger.Instance.Log((int)StateErrs.HighTempWarning, marker, 50.0, 40.0);
+            Logger.Instance.Log(0x0C030004, marker + ".tif");
+            ScannerFixture.WaitFor(() => { lock (userPane) lock (scanPane) return userPane.Any(m => m.Contains(marker)) && scanPane.Any(m => m.Contains(marker + ".tif")); }, 10);
+            string sysLog = ReadShared(Logger.Instance.CurSysLogFilePath);
+            Assert.Contains(marker + " is 50.00", sysLog);
+            Assert.Contains(marker + ".tif", sysLog);
+            string scanLog = ReadShared(Path.Combine(Globals.LogDir, "ScanLog.csv"));
+            Assert.Contains(marker + ".tif", scanLog);
+            Assert.DoesNotContain(marker + " is 50.00", scanLog);
+        }
+        finally
+        {
+            Logger.Instance.InitUserLogViewer(null);
+            Logger.Instance.InitScanLogViewer(null);
+            File.Delete(recentTrace);
+        }
+    }
+
+    private static string ReadShared(string file)
+    {
+        using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        using (StreamReader sr = new StreamReader(fs))
+            return sr.ReadToEnd();
     }
 
     [Fact]
@@ -255,6 +404,9 @@ public class SystemLibExitTests
             Assert.False(fixture.ScannerMgr.StateMachineExitStatus());
             Assert.Equal(SystemStates.Exit, fixture.ScannerMgr.MainState);
             Assert.False(fixture.ScannerMgr.Connected);
+            // the shutdown left the lasers in standby
+            Assert.Equal(LaserModes.ModeStandby, fixture.ScannerMgr.Instrument.RedLaser.Mode);
+            Assert.Equal(GreenLaserModes.ModeStandby, fixture.ScannerMgr.Instrument.GreenLaser.Mode);
         }
         finally
         {

@@ -11,7 +11,7 @@ using Xunit;
 
 /// <summary>
 /// The program folder (Globals) on the test output folder, where the build copies the shipped
-/// configuration, and the log messages of UtilLib registered as the program registers them.
+/// configuration, and the log messages registered as the program registers them.
 /// </summary>
 public static class UtilLibSetup
 {
@@ -23,16 +23,9 @@ public static class UtilLibSetup
         {
             if (Globals.ExePath == null)
                 Globals.ExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scanner.exe");
+            // the program's whole log message table, as the main window builds it
             if (!LogMsgs.Msgs.ContainsKey(LogMsgId.CommonCFLoad))
-            {
-                Type[] types;
-                try { types = typeof(Config).Assembly.GetTypes(); }
-                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }   // WPF types do not load here
-                foreach (Type t in types)
-                    foreach (MethodInfo mi in t.GetMethods(BindingFlags.Public | BindingFlags.Static))
-                        if (mi.GetCustomAttributes(typeof(ScannerMethodAttribute), false).Length > 0)
-                            mi.Invoke(null, null);
-            }
+                Agilent.MicroArrayScanner.SystemLib.ScannerMgrClass.BuildAllLogMsgs();
         }
     }
 
