@@ -294,7 +294,7 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
     public void SystemUserAndScanLogsAreWrittenAndOldFilesRemoved()
     {
         // files past the retention period in the log and trace data folders, and a recent one
-        string oldLog = Path.Combine(Globals.LogDir, "SysLog-20000101-000000.csv");
+        string oldLog = Path.Combine(Globals.LogDir, "Old-" + Guid.NewGuid().ToString("N") + ".csv");
         string oldTrace = Path.Combine(Globals.TraceDataDir, "Old-" + Guid.NewGuid().ToString("N") + ".csv");
         string recentTrace = Path.Combine(Globals.TraceDataDir, "Recent-" + Guid.NewGuid().ToString("N") + ".csv");
         foreach (string file in new[] { oldLog, oldTrace, recentTrace })
