@@ -498,9 +498,9 @@ namespace Agilent.MicroArrayScanner.UILib
             WorkflowResult.ResultCodes rtnCode = WorkflowResult.ResultCodes.Success;
             try
             {
-                // A stage in Limbo mode is homed before Hold and Move. The slow stage is
+                // A stage not homed yet (uninitialized) is homed before Hold and Move. The slow stage is
                 // positioned completely before the fast stage starts.
-                if (SStage.Mode == SlowStageClass.Modes.Limbo)
+                if (SStage.Mode == Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage.Modes.ModeUninitialized)
                 {
                     SStage.Home();
                 }
@@ -509,7 +509,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 double newPos = SStage.Position(SStageFOVCenterChannel);
                 SStage.Move(newPos);
 
-                if (FStage.Mode == FastStageClass.Modes.Limbo)
+                if (FStage.Mode == Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage.Modes.ModeUninitialized)
                 {
                     FStage.Home();
                 }
