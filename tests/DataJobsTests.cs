@@ -81,7 +81,7 @@ public class DataJobsTests : IDisposable
     {
         ScannerMgrClass mgr = m_Config.Start();
 
-        // Save As (DoProtocolSaveAs) from the shipped Agilent-defined, locked protocol
+        // Save As (DoProtocolSaveAs) from a protocol shipped with the program and locked
         ScanProtocolClass selected = mgr.ScanProtocolMgr.GetProtocol("Standard_RedGreen_5um");
         Assert.True(selected.AgilentDefined && selected.IsLocked);          // Save and Remove refuse it
         ScanProtocolUIClass grid = new ScanProtocolUIClass(selected);

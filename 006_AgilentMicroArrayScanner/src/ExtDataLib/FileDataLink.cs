@@ -399,11 +399,11 @@ namespace Agilent.MicroArrayScanner.ExtDataLib
             LogMsgs.Add(new LogMsg(level, scope, (int)Errs.GetAllChipPackagesFailed, "Get all chip packages failed."));
             LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanProtocolNotFound, "{0} scan protocol '{1}' failed: Protocol not found."));
             LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanProtocolAlreadyExists, "Create scan protocol '{0}' failed: A protocol with the same name already exists."));
-            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.AgilentScanProtocol, "{0} scan protocol '{1}' failed: Agilent protocols cannot be changed."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.AgilentScanProtocol, "{0} scan protocol '{1}' failed: protocols shipped with the program cannot be changed."));
             LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanProtocolLocked, "{0} scan protocol '{1}' failed: Protocol is locked."));
             LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanRegionNotFound, "{0} scan region '{1}' failed: Region not found."));
             LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanRegionAlreadyExists, "Create scan region '{0}' failed: A region with the same name already exists."));
-            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.AgilentScanRegion, "{0} scan region '{1}' failed: Agilent regions cannot be changed."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Errs.AgilentScanRegion, "{0} scan region '{1}' failed: regions shipped with the program cannot be changed."));
             LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanRegionLocked, "{0} scan region '{1}' failed: Region is locked."));
             LogMsgs.Add(new LogMsg(level, scope, (int)Errs.ScanRegionUsedByProtocol, "Change scan region '{0}' failed: Region is used by protocol '{1}'."));
         }
