@@ -1,3 +1,5 @@
+// Part of ScannerStandIn, the stand-in for the scanner instrument's TCP scan server (see Program.cs):
+// the simulated machine state it reports and the rules that change it on each command.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,3 +1,5 @@
+// Part of ScannerStandIn, the stand-in for the scanner instrument's TCP scan server (see Program.cs):
+// the TCP server, its atom wire format and the status loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
