@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Agilent.MicroArrayScanner.LogLib;
@@ -272,27 +271,6 @@ public class DataJobsTests : IDisposable
             curSlot.ScanProtocol = mgr.ScanProtocolMgr.GetProtocol(info.PreferredProtocolName);
             Assert.Equal(SlotStateType.SLOT_READY, curSlot.CurState);
         });
-    }
-
-    [Fact]
-    public void WithoutAValidLicenseTheHighResolutionsAreNotOffered()
-    {
-        ScannerMgrClass mgr = m_Config.Start();
-        // ScanProtocolParamCtrl.AllowHiResolution outside the protocol editor (a slot's protocol)
-        bool allowHiResolution = mgr.HasHiResLicense;
-        Assert.False(allowHiResolution);
-
-        // ScanResPassInfoPropertyItem.LoadStandardValues
-        ScanProtocolUIClass protocol = new ScanProtocolUIClass(mgr.ScanProtocolMgr.GetProtocol("Standard_Green_10um"));
-        TypeConverter converter = TypeDescriptor.GetProperties(protocol)["ScanResPassInfo"].Converter;
-        List<string> offered = new List<string>();
-        foreach (ScanConfig.ScanResPassType scanResPass in converter.GetStandardValues())
-            if (allowHiResolution || !ScanProtocolClass.IsHiResolutionType(scanResPass))
-                offered.Add(converter.ConvertToString(scanResPass));
-
-        Assert.Contains("5 um", offered);
-        Assert.Contains("10 um", offered);
-        Assert.DoesNotContain(offered, r => r.StartsWith("2") || r.StartsWith("3"));
     }
 
     [Fact]

@@ -192,7 +192,7 @@ public class UtilLibServiceTests
     }
 
     [Fact]
-    public void CryptRoundTripsAndDecryptsTheShippedFtpPassword()
+    public void CryptRoundTripsUnderItsKeyOnlyAndHashesMd5()
     {
         string secret = Crypt.Encrypt("scan me", "DScanner");
         Assert.NotEqual("scan me", secret);
