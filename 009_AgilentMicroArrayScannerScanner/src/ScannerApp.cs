@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Windows;
+using Agilent.MicroArrayScanner.UtilLib;
 
 namespace Agilent.MicroArrayScanner.Scanner
 {
@@ -55,6 +57,10 @@ namespace Agilent.MicroArrayScanner.Scanner
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+
+            // Every path of the program (configuration, logs, scripts, data) is taken from the
+            // running program's own path.
+            Globals.ExePath = Assembly.GetExecutingAssembly().Location;
 
             Splasher.ShowSplash();
 
