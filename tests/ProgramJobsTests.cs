@@ -57,6 +57,8 @@ public class ProgramStartModeTests
         {
             ScannerMgrClass mgr = fixture.ScannerMgr;
             Assert.Equal(SystemStates.Diagnostic, mgr.MainState);
+            // Mode > Switch to Diagnostic Mode is enabled after the start-up
+            ScannerFixture.WaitFor(() => mgr.CanSwitchToDiagMode, 30);
             SlotClass slot = mgr.SlotMgr.Slots[1];
             Assert.Equal(SlotStateType.SLOT_READY, slot.CurState);
             slot.OutputPath = output;
@@ -66,6 +68,8 @@ public class ProgramStartModeTests
             Assert.Equal(SlotStateType.SLOT_COMPLETE, slot.CurState);
             // with diagnostics allowed the slide's barcode is read again as it is loaded
             Assert.Equal(ScannerFixture.Slot2Barcode, slot.Barcode);
+            // and again once the scan is done
+            ScannerFixture.WaitFor(() => mgr.CanSwitchToDiagMode, 30);
         }
         finally
         {

@@ -765,7 +765,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
         private static bool IsIdleState(SystemStates state)
         {
             return state == SystemStates.Idle || state == SystemStates.Ready || state == SystemStates.Offline
-                || state == SystemStates.LasersOff || state == SystemStates.Error;
+                || state == SystemStates.LasersOff || state == SystemStates.Error || state == SystemStates.Diagnostic;
         }
 
         /// <summary>
