@@ -20,7 +20,6 @@ namespace Agilent.MicroArrayScanner.UILib
             }
         }
 
-        StatusColl m_StatusCollection = new StatusColl();
         /// <summary>
         /// ApplicationIdle priority lets ticks wait until input and rendering are done, so
         /// refreshes never block the UI.
@@ -28,8 +27,8 @@ namespace Agilent.MicroArrayScanner.UILib
         DispatcherTimer m_UpdateTimer = new DispatcherTimer(DispatcherPriority.ApplicationIdle);
 
         /// <summary>
-        /// The timer is not started here; callers must call Start, and Loaded sets the 500 ms
-        /// interval and hooks Tick.
+        /// The timer is not started here: Loaded sets the 500 ms interval, hooks Tick and starts it
+        /// while the instrument is connected; the System tab starts and stops it as it connects.
         /// </summary>
         public FullStatus(ScannerMgrClass scanMgr)
         {
@@ -60,6 +59,10 @@ namespace Agilent.MicroArrayScanner.UILib
             // load.
             m_UpdateTimer.Tick += (c, d) => ScheduledUpdate();
             UpdateInterval = 500;
+            if (m_scannerMgr.Connected)
+            {
+                Start();
+            }
         }
 
         private void OnTreeViewItemExpanded(object sender, RoutedEventArgs e)
@@ -80,9 +83,8 @@ namespace Agilent.MicroArrayScanner.UILib
 
         private void ScheduledUpdate()
         {
-            // Refreshes into this control's private collection, while the tree is bound to the
-            // manager's own StatusCollection.
-            m_scannerMgr.StatusInfoMgr.GetStatusInfo(m_StatusCollection);
+            // Refreshes the manager's own StatusCollection, which the tree is bound to.
+            m_scannerMgr.StatusInfoMgr.UpdateFullStatusCollection();
         }
     }
 }
