@@ -951,6 +951,7 @@ namespace Agilent.MicroArrayScanner.Scanner
             // commit upgrade user preference viewer settings if necessary
             if (UIModeFrame != null && !UIModeFrame.CanClose())
             {
+                e.Cancel = true;
                 return;
             }
 
