@@ -139,7 +139,7 @@ namespace Agilent.MicroArrayScanner.UILib
 
         }
 
-        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        protected void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             BindUIParamItems();
         }
