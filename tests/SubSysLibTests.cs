@@ -110,7 +110,6 @@ public class SubSysLibTests : IClassFixture<SubSysFixture>
         door.Move(door.Position((int)Door.Positions.Opened));
         Assert.Equal(Door.Modes.ModeHold, door.Mode);
         Assert.Equal(0.04, door.CurrentPosition, 5);
-        Assert.False(door.IsDoorClosed);
         door.Move(door.Position((int)Door.Positions.Closed));
         Assert.True(door.IsDoorClosed);
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.LogLib;
@@ -168,7 +169,8 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
         string output = Path.Combine(Path.GetTempPath(), "SystemLibScan-" + Guid.NewGuid().ToString("N"));
         try
         {
-            SlotClass slot = ReadySlot(0, "Standard_Green_10um", output);
+            // the whole-slide protocol
+            SlotClass slot = ReadySlot(0, "Standard_RedGreen_5um", output);
             slot.SlideID = "JobSlide";
             ScannerMgr.SlotMgr.UpdateScanQueue(slot, ScanQueueAction.EnQueue, 0);
             WaitForScanQueueDone(600);
@@ -178,6 +180,9 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
             string tif = Directory.GetFiles(output, "*.tif").Single();
             Assert.Matches(@"^JobSlide_\d{14}_S001\.tif$", Path.GetFileName(tif));
             ScannerFixture.WaitFor(() => new FileInfo(tif).Length > 1000 && ScannerMgr.CollateState == CollateStates.Ready, 300);
+            // the scan's lines in the scan log, up to its finished line
+            string scanLog = ReadShared(Path.Combine(Globals.LogDir, "ScanLog.csv"));
+            Assert.Matches(Regex.Escape(Path.GetFileName(tif)) + "(.|\n)*Finished scan of slot 1", scanLog);
         }
         finally
         {

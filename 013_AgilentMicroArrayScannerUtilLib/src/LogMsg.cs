@@ -64,6 +64,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
             SysLog,     /// Logging for Syslog
             UserLog,    /// Logging for User Log
             UserView = UserLog,     /// Shown to the user (user log pane)
+            MessageBox = UserLog, ExceptionDialogNoRethrow = UserLog, Dialog = UserLog,    /// Shown to the user (user log pane)
             StatusBar,  /// Shown to the user and in the status bar
             CondensedMultilineText, /// Shown to the user as a condensed line of a multi-line text
             ScanLog     /// Logging for Scan Log

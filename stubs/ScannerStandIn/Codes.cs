@@ -89,10 +89,10 @@ namespace ScannerStandIn
         public const int SlotSensors = (int)Cas.CassetteSensors.SlotSensors;
         public const uint SlotPattern = 0xAA000000;
         // cassette tab word (bit 31 back tab, bit 30 front tab) and the slot geometry of the shipped
-        // instrument configuration (Cassette Positions Slot1Load, SlideToSlide)
+        // instrument configuration (Cassette Positions Slot1Load, SlideToSlide, OpenDoorPos)
         public const int CassetteTabs = (int)Cas.CassetteSensors.BackTabSensor;
         public const uint BackTabBit = 1u << 31, FrontTabBit = 1u << 30;
-        public const float Slot1Load = 0.02f, SlideToSlide = 0.005f;
+        public const float Slot1Load = 0.02f, SlideToSlide = 0.005f, OpenDoorPos = 0.18f;
         public const int AuxiliaryMode = (int)Cas.AuxiliaryMode.AuxiliaryMode;
         public const int AuxiliaryModeIdle = (int)Cas.AuxiliaryModes.AuxiliaryModeIdle;
         public const int AuxiliaryModeCalibration = (int)Cas.AuxiliaryModes.AuxiliaryModeCalibration;

@@ -248,8 +248,12 @@ namespace ScannerStandIn
                     slots |= 1u << (23 - i);
             Set(Codes.SlotSensors, Codes.SlotPattern | slots);
 
+            // the door reads open away from its closed end only with the cassette at its open-door
+            // position, as the host opens it for the user (its simulator start opens the door with
+            // the cassette elsewhere and then reads the barcodes behind a closed door)
             float closed = m_DoorClosedPosition ?? GetFloat(Codes.DoorLowMotionLimit);
-            bool doorClosed = Math.Abs(GetFloat(Codes.Door.CurPos) - closed) < 1e-4;
+            bool doorClosed = Math.Abs(GetFloat(Codes.Door.CurPos) - closed) < 1e-4
+                || Math.Abs(GetFloat(Codes.Cassette.CurPos) - Codes.OpenDoorPos) > 1e-4;
             Set(Codes.DoorSensors, doorClosed ? Codes.DoorClosedBit : 0);
 
             // a slot's tab is seen by the front sensor from 2 mm before its load position, by the

@@ -275,6 +275,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.BarcodeReadRelative, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.BarcodeReadRelative));
             m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.BarcodePositionTolerance, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.BarcodePositionTolerance));
             m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.Slot1Load, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.Slot1Load));
+            m_Positions.Add((int)Lexicon.AutoLoader.Cassette.Positions.Park, cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.Park));
             // The factory slot-1 position is also the base RestoreSlotPositions builds on and the
             // reference ValidateSlotPositions checks against.
             m_baseSlotPosition = cfg.GetDouble((int)Lexicon.AutoLoader.Cassette.Positions.Slot1Load);

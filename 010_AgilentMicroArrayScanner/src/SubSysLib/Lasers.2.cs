@@ -545,8 +545,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
       #region Warning
 
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, LogMsg.LogScope.Library, 67174657, "{0} laser nearing end of life [InitialCurrentDraw = {1} mA, CurrentDraw = {2} mA].", LogMsg.LogRendering.UserView));
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, LogMsg.LogScope.Library, 67174658, "{0} Laser is misaligned.", LogMsg.LogRendering.UserView));
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, LogMsg.LogScope.Library, 67174657, "{0} laser nearing end of life [InitialCurrentDraw = {1} mA, CurrentDraw = {2} mA].", LogMsg.LogRendering.MessageBox));
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Warning, LogMsg.LogScope.Library, 67174658, "{0} Laser is misaligned.", LogMsg.LogRendering.MessageBox));
 
       #endregion
 
@@ -561,10 +561,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
       LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174915, "Enable '{0}' laser failed: Illegal mode change. Current mode '{1}'; requested mode '{2}'"));
       LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174920, "Laser warmup failed: {0} laser TEC did not stabilize within the timeout period."));
       LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174921, "Set {0} laser power failed: power  '{1:0.00}' mW is outside the allowed range '{2:0.00}' mW to '{3:0.00}' mW."));
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174922, "{0} laser power error: Instrument operation halted.", LogMsg.LogRendering.UserView));    
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174922, "{0} laser power error: Instrument operation halted.", LogMsg.LogRendering.MessageBox));    
 
       LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Local, 67174923, "Detected {0} laser external power variation during scan exceeded the allowed limit."));
-      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174924, "{0} laser power drift error: scan data discarded, instrument operation halted.", LogMsg.LogRendering.UserView));
+      LogMsgs.Add(new LogMsg(LogMsg.LogLevel.Error, LogMsg.LogScope.Library, 67174924, "{0} laser power drift error: scan data discarded, instrument operation halted.", LogMsg.LogRendering.ExceptionDialogNoRethrow));
       #endregion
     }
     #endregion

@@ -2450,7 +2450,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.InvalidScanLineHeaderIncorrectDirection, "Direction Values for this scan are incorrect First line direction value is '{1}' and needs to be 1 or -1. Ignoring"));
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.LineNotAvailable, "Didn't find the line available '{0}' -- retrying."));
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.TooManyScanLines, "Warning: Recevied too many Scanlines only expecting '{0}'."));
-            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.LaserPowerAdjusted, "{0} Laser is misaligned: {1}", LogMsg.LogRendering.UserView));
+            LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.LaserPowerAdjusted, "{0} Laser is misaligned: {1}", LogMsg.LogRendering.Dialog));
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.ExternalPowerAtBeginScan, "{0} laser power at begin of scan: {1}."));
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Info.ImageSourceFileNotFound, "Unable to find the requested image source file. Read data has been disabled."));
             LogMsgs.Add(new LogMsg(LDP_INFORMATION, LDP_MAIN, (int)LDP.Errors.ReadStoreDataFlagsConflict, "LineDataProcessor.xml has read and store data enabled. Read and store data has been disabled."));

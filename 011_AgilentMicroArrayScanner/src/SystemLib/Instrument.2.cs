@@ -669,7 +669,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 Cassette.MoveToSlotLoad(i);
             }
             // back to top
-            Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Slot1Load));
+            Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Park));
             Cassette.Home();
             Cassette.Hold();
         }

@@ -77,9 +77,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     }
 
                     // move to barcode read position
-                    if (Math.Abs(Cassette.CurrentPosition - Cassette.Position((int)CassetteLex.Positions.Slot1Load)) > 1.0 / 2000)
+                    if (Math.Abs(Cassette.CurrentPosition - Cassette.Position((int)CassetteLex.Positions.Park)) > 1.0 / 2000)
                     {
-                        Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Slot1Load));
+                        Cassette.Move(Cassette.Position((int)CassetteLex.Positions.Park));
                     }
 
                     // Mode and power are set before ReadBarcodes, and the reader is switched off
@@ -258,15 +258,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)CalibCassetteLex.Errs.SlotCalibrationFailed, "Cassette calibration failed: Slot '{0}' failed to calibrate; Front Tab = '{1}'; Rear Tab = '{2}'."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideObstructedPathSlidePosition, "Load failed: A slide is obstructing the cassette."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideFollowingError, "Load failed: Following error on stage '{0}' during slide load."));
-            // Only the overall LoadFail and EjectFail messages render as a dialog. The detailed
-            // causes only go to the log.
-            LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.Error, "Activity LoadSlide failed.", LogMsg.LogRendering.UserLog));
+            // Only the overall LoadSlide and EjectSlide failures (Errs.Error) render as a dialog
+            // (shown to the user); the detailed causes only go to the log.
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.Error, "Activity LoadSlide failed.", LogMsg.LogRendering.Dialog));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideEmptySlot, "Load failed: Slot '{0}' is empty."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideBadPosition, "Load failed: Cassette not at correct position to load slide from slot '{0}'."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)LoadSlideLex.Errs.LoadSlideFailedToLoad, "Load failed: unable to retrieve slide from cassette."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideObstructedPath, "Eject failed: A slide is obstructing the cassette."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideFollowingError, "Eject failed: Following error on stage '{0}' during slide eject."));
-            LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.Error, "Activity EjectSlide failed.", LogMsg.LogRendering.UserLog));
+            LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.Error, "Activity EjectSlide failed.", LogMsg.LogRendering.Dialog));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideSlotNotEmpty, "Eject failed: Slot '{0}' occupied before slide eject."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideBadPosition, "Eject failed: Cassette not at correct position to eject slide to slot '{0}'."));
             LogMsgs.Add(new LogMsg(failLevel, scope, (int)EjectSlideLex.Errs.EjectSlideNotReturned, "Eject failed: unable to move slide into cassette."));

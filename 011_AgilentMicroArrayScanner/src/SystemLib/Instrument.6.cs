@@ -526,7 +526,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 {
                     Door.Home();
                     Door.Hold();
-                    Door.Move(Door.Position((int)DoorLex.Positions.Closed));
+                    Door.Move(Door.Position((int)DoorLex.Positions.Opened));
 
                     SlowStage.Home();
                     SlowStage.Hold();

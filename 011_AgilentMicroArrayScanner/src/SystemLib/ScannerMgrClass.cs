@@ -427,8 +427,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
         }
 
         /// <summary>
-        /// Gives each slot the barcode the cassette read for it and, when the barcode's AMADID is
-        /// mapped to a protocol, that protocol. A slot that has a protocol keeps it unless
+        /// Gives each slot the barcode the cassette read for it and, when the barcode's AMADID (or
+        /// that of the barcode the user entered) is mapped to a protocol, that protocol. A slot that has a protocol keeps it unless
         /// forceUpdate is set.
         /// </summary>
         public void LoadAGWBarcodeInfo(bool forceUpdate)
@@ -441,9 +441,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 if (!slot.CanProtocolModify && slot.CurState != SlotStateType.SLOT_AVAILABLE)
                     continue;
                 string barcode = Instrument.Cassette.GetBarcodeAtSlot(i);
+                if (!string.IsNullOrEmpty(barcode))
+                    slot.UpdateBarcode(barcode, false);
+                // a barcode the user entered comes before the one read
+                barcode = slot.Barcode;
                 if (string.IsNullOrEmpty(barcode))
                     continue;
-                slot.UpdateBarcode(barcode, false);
                 slots.Add(slot);
                 barcodes.Add(barcode);
             }
@@ -1100,6 +1103,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     {
                         scan.State = ScanStateType.SCAN_ERROR;
                     }
+                    // the scanned slide's scan-log lines (EjectSlideWf writes those of the others)
+                    scan.AddScanLogMessage(LoadSlideWf.LogIdxFinishedScan, scan.FromSlotNum, DateTime.Now.ToString(Logger.ScanLogPaneDateTimeFormat));
+                    scan.OutputLogMessages();
                     CollateState = CollateStates.Ready;
                 }
             }
