@@ -13,6 +13,7 @@ using Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.AppConfig;
 using Xunit;
 using ScanConfig = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScanConfig;
 using MgrErrs = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.ScannerMgr.Errs;
+using CassetteStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Cassette.States;
 
 /// <summary>
 /// The scanner manager on copies of the shipped configuration: the application configuration
@@ -62,6 +63,7 @@ public sealed class DataJobsConfig : IDisposable
     }
 }
 
+[Collection("Instrument")]
 public class DataJobsTests : IDisposable
 {
     private readonly DataJobsConfig m_Config = new DataJobsConfig();
@@ -243,35 +245,37 @@ public class DataJobsTests : IDisposable
     [Fact]
     public void EnteredBarcodeGoesToTheSlotTheSlideWasPutInAndResolvesItsProtocol()
     {
-        ScannerMgrClass mgr = m_Config.Start();
-        mgr.BarcodeInfoMgr.Clear();
-        Assert.True(mgr.BarcodeInfoMgr.AddNewBarcodeInfo("12345", "Standard_Green_10um", "", false));
-        WithClearSlotSensors(mgr, sensors =>
+        // the program started against the instrument (slides in slots 1 and 2); the door is opened
+        using (ScannerFixture instrument = new ScannerFixture())
         {
+            ScannerMgrClass mgr = instrument.ScannerMgr;
+            mgr.DoorClick = true;
+            ScannerFixture.WaitFor(() => mgr.CassetteState == CassetteStates.Open, 60);
+
             // InputBarcodeWnd: the slot a slide goes in next
             SlotClass curSlot = mgr.SlotMgr.GetNextAvailableSlot();
-            Assert.Equal(1, curSlot.SlotNum);
+            Assert.Equal(3, curSlot.SlotNum);
             // Set before the slide is in: the next available slot is still this one -> refused
             Assert.Same(curSlot, mgr.SlotMgr.GetNextAvailableSlot());
 
-            // the slide is put in: the cassette's slot sensor reports it
-            sensors[CassetteClass.NumSlots - curSlot.SlotNum] = true;
-            mgr.UpdateSlotSlideStatus();
-            Assert.Equal(SlotStateType.SLOT_NO_PROTOCOL, curSlot.CurState);
+            // a slide without a label is put in: the program sees it in its slot
+            instrument.StandIn.InsertSlide(curSlot.SlotNum, null);
+            ScannerFixture.WaitFor(() => curSlot.CurState == SlotStateType.SLOT_NO_PROTOCOL, 10);
 
             // btSet_Click
             SlotClass slot = mgr.SlotMgr.GetNextAvailableSlot();
             Assert.NotSame(curSlot, slot);
             curSlot.UpdateBarcode("251234510001", true);
-            Assert.Equal(2, slot.SlotNum);
-            Assert.Equal("251234510001", curSlot.Barcode);
+            Assert.Equal(4, slot.SlotNum);
 
-            // the design ID in the barcode and its protocol, as LoadAGWBarcodeInfo finds them
-            BarcodeInfo info;
-            Assert.True(mgr.BarcodeInfoMgr.GetBarcodeInfo(mgr.BarcodeInfoMgr.ResolveAMADID(curSlot.Barcode), out info));
-            curSlot.ScanProtocol = mgr.ScanProtocolMgr.GetProtocol(info.PreferredProtocolName);
+            // the door is closed: the design in the entered barcode (AMADID 12345) gives the
+            // slot its protocol
+            mgr.DoorClick = true;
+            ScannerFixture.WaitFor(() => mgr.CassetteState == CassetteStates.Ready, 60);
+            Assert.Equal("251234510001", curSlot.Barcode);
+            Assert.Equal("Standard_RedGreen_5um", curSlot.ScanProtocolName);
             Assert.Equal(SlotStateType.SLOT_READY, curSlot.CurState);
-        });
+        }
     }
 
     [Fact]

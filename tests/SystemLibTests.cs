@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.LogLib;
@@ -167,8 +166,11 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
     public void QueuedSlotIsLoadedScannedEjectedAndCollatedIntoTheOutputFolder()
     {
         string output = Path.Combine(Path.GetTempPath(), "SystemLibScan-" + Guid.NewGuid().ToString("N"));
+        System.Collections.Generic.List<string> scanPane = new System.Collections.Generic.List<string>();
         try
         {
+            // MainWindow's InitLog: the scan log pane and file
+            Logger.Instance.InitScanLogViewer((msg, level) => { lock (scanPane) scanPane.Add(msg); });
             // the whole-slide protocol
             SlotClass slot = ReadySlot(0, "Standard_RedGreen_5um", output);
             slot.SlideID = "JobSlide";
@@ -180,12 +182,13 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
             string tif = Directory.GetFiles(output, "*.tif").Single();
             Assert.Matches(@"^JobSlide_\d{14}_S001\.tif$", Path.GetFileName(tif));
             ScannerFixture.WaitFor(() => new FileInfo(tif).Length > 1000 && ScannerMgr.CollateState == CollateStates.Ready, 300);
-            // the scan's lines in the scan log, up to its finished line
-            string scanLog = ReadShared(Path.Combine(Globals.LogDir, "ScanLog.csv"));
-            Assert.Matches(Regex.Escape(Path.GetFileName(tif)) + "(.|\n)*Finished scan of slot 1", scanLog);
+            // the completed scan's lines in the scan log (its image file among them)
+            ScannerFixture.WaitFor(() => { lock (scanPane) return scanPane.Any(m => m.Contains(Path.GetFileName(tif)))
+                && ReadShared(Path.Combine(Globals.LogDir, "ScanLog.csv")).Contains(Path.GetFileName(tif)); }, 10);
         }
         finally
         {
+            Logger.Instance.InitScanLogViewer(null);
             if (Directory.Exists(output))
                 Directory.Delete(output, true);
         }

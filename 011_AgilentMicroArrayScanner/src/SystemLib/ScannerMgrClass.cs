@@ -358,6 +358,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
             try
             {
                 Instrument.Configure(InstrumentConfig);
+                // the scanner datum the stages place every scan region from
+                new Transform().Configure(InstrumentConfig);
             }
             catch (Exception e)
             {
@@ -858,6 +860,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
                         ScanQueueStep();
                         continue;
                     }
+                    // while the door is open the slides put in or taken out show at once
+                    if (CassetteState == CassetteStates.Open)
+                        UpdateSlotSlideStatus();
                     LaserSMStep();
                 }
             }
