@@ -429,9 +429,9 @@ namespace Agilent.MicroArrayScanner.SystemLib
         }
 
         /// <summary>
-        /// Gives each slot the barcode the cassette read for it and, when the barcode's AMADID (or
-        /// that of the barcode the user entered) is mapped to a protocol, that protocol. A slot that has a protocol keeps it unless
-        /// forceUpdate is set.
+        /// Gives each slot the barcode the cassette read for it and, when the AMADID of its
+        /// barcode (the one the user entered, else the one read) is mapped to a protocol, that
+        /// protocol. A slot that has a protocol keeps it unless forceUpdate is set.
         /// </summary>
         public void LoadAGWBarcodeInfo(bool forceUpdate)
         {
