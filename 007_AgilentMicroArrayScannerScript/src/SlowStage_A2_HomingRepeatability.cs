@@ -5,6 +5,8 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon;
 using Agilent.MicroArrayScanner.UtilLib;
+using SSTrace = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage.TraceChannels;
+using DSPTraceNS = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
 
 namespace Agilent.MicroArrayScanner.Script
 {
@@ -83,11 +85,11 @@ namespace Agilent.MicroArrayScanner.Script
             SetTestParams();
 
             DSPTrace.Clear();
-            DSPTrace.SetTraceChannel(0x7e080001);
-            DSPTrace.SetTraceChannel(0x02020001);
-            DSPTrace.SetTraceChannel(0x02020003);
-            DSPTrace.SetTraceChannel(0x02020004);
-            DSPTrace.SetTraceChannel(0x02020005);
+            DSPTrace.SetTraceChannel((int)DSPTraceNS.TraceChannels.TCTimeStamp);
+            DSPTrace.SetTraceChannel((int)SSTrace.TCMode);
+            DSPTrace.SetTraceChannel((int)SSTrace.TCCommandedPosition);
+            DSPTrace.SetTraceChannel((int)SSTrace.TCActualPosition);
+            DSPTrace.SetTraceChannel((int)SSTrace.TCPositionError);
             DSPTrace.DSPTraceParams.PreTriggerSize = 250000;
             DSPTrace.DSPTraceParams.PostTriggerSize = 0;
             DSPTrace.DSPTraceParams.TraceRate = 8;
@@ -95,7 +97,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             // Must list the same channels in the same order as the SetTraceChannel calls above;
             // ProcessRegions reads columns by position in namedTraces.
-            int[] traces = { 0x7e080001, 0x02020001, 0x02020003, 0x02020004, 0x02020005 };
+            int[] traces = { (int)DSPTraceNS.TraceChannels.TCTimeStamp, (int)SSTrace.TCMode, (int)SSTrace.TCCommandedPosition, (int)SSTrace.TCActualPosition, (int)SSTrace.TCPositionError };
             string[] namedTraces = { "TimeStamp", "Mode", "CommandedPos", "ActualPos", "PositionError" };
 
             try

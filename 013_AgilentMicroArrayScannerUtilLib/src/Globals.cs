@@ -85,7 +85,24 @@ namespace Agilent.MicroArrayScanner.UtilLib
 
                 FactoryDefaultFirmwareDir = ExeDir + "\\Firmware";
 
+                // the hardware test scripts shipped with the program (<set>\<group>\<test>.cs)
+                FactoryDefaultScriptDir = ExeDir + "\\Scripts";
+
                 ScriptDir = CommonApplicationDataDir + "\\Scripts";
+
+                // default the test scripts on startup: a shipped script that is not there yet is put in place
+                if (Directory.Exists(FactoryDefaultScriptDir))
+                {
+                    foreach (string fname in Directory.GetFiles(FactoryDefaultScriptDir, "*.cs", SearchOption.AllDirectories))
+                    {
+                        string destinationFile = ScriptDir + fname.Substring(FactoryDefaultScriptDir.Length);
+                        if (!File.Exists(destinationFile))
+                        {
+                            Directory.CreateDirectory(Path.GetDirectoryName(destinationFile));
+                            File.Copy(fname, destinationFile);
+                        }
+                    }
+                }
 
                 ReadWriteConfigDir = CommonApplicationDataDir + "\\ReadWriteConfig";
                 if (!Directory.Exists(ReadWriteConfigDir))
@@ -295,6 +312,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
         public static string FactoryDefaultHostConfigDir { private set; get; }
         public static string FactoryDefaultInstrumentConfigDir { private set; get; }
         public static string FactoryDefaultFirmwareDir { private set; get; }
+        public static string FactoryDefaultScriptDir { private set; get; }
         public static string ReadWriteConfigDir { private set; get; }
         public static string ReleasedFirmwareDir { private set; get; }
         public static string AGWCacheDir { private set; get; }

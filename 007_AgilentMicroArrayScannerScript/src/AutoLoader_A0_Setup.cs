@@ -11,7 +11,7 @@ namespace Agilent.MicroArrayScanner.Script
     /// <summary>
     /// First script of the autoloader run; opens the test summary that later scripts write into.
     /// </summary>
-    public class Autoloader_A0_Setup
+    public class AutoLoader_A0_Setup
     {
         
         // class objects
