@@ -69,13 +69,14 @@ namespace Agilent.MicroArrayScanner.Script
         private void SetTestLimits()
         {
             // Each noise limit is one tenth of its mean tolerance, e.g. 0.7 V mean window gives
-            // 0.07 V (70 mV) noise limit.
-            limits.Add(Lex["MotPwr"].Id, new double[] { 5.0, 0.7, 0.07 });
-            limits.Add(Lex["SysPowError"].Id, new double[] { 18.0, 1.8, 0.18 });
+            // 0.07 V (70 mV) noise limit. The rails are this lexicon's autoloader board monitors
+            // (another version named them MotPwr, SysPowError, PreAmpEn, CtrlPwr, PreAmpPwr).
+            limits.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_V5SensorLED"].ByteCode, new double[] { 5.0, 0.7, 0.07 });
+            limits.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_V18ss"].ByteCode, new double[] { 18.0, 1.8, 0.18 });
             // PreAmpEn expects 0 V, so only the ADC noise floor is checked here.
-            limits.Add(Lex["PreAmpEn"].Id, new double[] { 0.0, 0.1, 0.01 });
-            limits.Add(Lex["CtrlPwr"].Id, new double[] { 5.0, 0.2, 0.02 });
-            limits.Add(Lex["PreAmpPwr"].Id, new double[] { 3.3, 0.25, 0.025 });
+            limits.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_GndB4"].ByteCode, new double[] { 0.0, 0.1, 0.01 });
+            limits.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_V5"].ByteCode, new double[] { 5.0, 0.2, 0.02 });
+            limits.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_V3_3d"].ByteCode, new double[] { 3.3, 0.25, 0.025 });
         }
 
         public void Run()
@@ -96,12 +97,12 @@ namespace Agilent.MicroArrayScanner.Script
             HTLS.WriteReportResult(String.Format("    NumPoints: {0}", numMonitorPoints));
 
             // specify which DSPTrace channels to capture
-            monitors.Add(Lex["MotPwr"].Id);
-            monitors.Add(Lex["SysPowError"].Id); 
-            monitors.Add(Lex["PreAmpEn"].Id);  // ground - doesn't really test the board, since this channel is not actually used anywhere, 
+            monitors.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_V5SensorLED"].ByteCode);
+            monitors.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_V18ss"].ByteCode); 
+            monitors.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_GndB4"].ByteCode);  // ground - doesn't really test the board, since this channel is not actually used anywhere, 
                                                // it is simply looped back. ANy noise on this channel is due to ADC noise.
-            monitors.Add(Lex["CtrlPwr"].Id); 
-            monitors.Add(Lex["PreAmpPwr"].Id);
+            monitors.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_V5"].ByteCode); 
+            monitors.Add(Lex["Monitor.ALBoardsMonitor.ALBoards.AL_V3_3d"].ByteCode);
 
             try
             {
