@@ -103,4 +103,34 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
         Assert.Contains("Cassette: ", report);
         Assert.Contains("Overall: Test [", report);
     }
+    [Fact]
+    public void HWTestTabListsTheShippedScriptsAndRunsATestToItsVerdict()
+    {
+        // DiagHWTestCtrl.LoadTestSets: each folder of the scripts folder (put in place at start) is a
+        // test set, each of its folders a group of .cs tests; Start on one test: session, group
+        // summary, StartRunScript's default script, summary closed, session summary
+        string set = Directory.GetDirectories(Globals.ScriptDir).Single(d => Path.GetFileName(d) == "SelfTest");
+        string group = Directory.GetDirectories(set).Single(d => Path.GetFileName(d) == "SlowStage");
+        string test = Directory.GetFiles(group).Single(f => Path.GetFileName(f) == "A2_HomingRepeatability.cs");
+
+        ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
+        ScriptEngine engine = new ScriptEngine { ScannerMgr = scannerMgr };
+        StringBuilder output = new StringBuilder();
+        engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
+        AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+        HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
+        HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "HW Test", "SelfTest");
+        support.SetupSummary("SlowStage", "SlowStage Test Summary", engine.Env.TestLevel);
+        engine.Compile(HWTestLibTests.DefaultScript(test));
+        Assert.False(engine.CompileResults.Errors.HasErrors, HWTestLibTests.Errors(engine));
+        engine.Run();
+        Assert.True(ended.WaitOne(120000));
+        HWTestLibSupport.CloseSummary();
+        support.GenerateSessionSummary();
+
+        // its own verdict, not a stop on a code that the lexicon lacks
+        Assert.True(engine.Env.ScriptResult == "Pass" || engine.Env.ScriptResult == "Fail", output.ToString());
+        string report = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "SlowStage", "Homing Repeatability TestReport.html"));
+        Assert.Contains("50 mm Position Repeatability: ", report);
+    }
 }
