@@ -7,8 +7,10 @@ using System.Threading;
 using System.Xml.Linq;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
+using Agilent.MicroArrayScanner.UILib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.FirmwareManifest;
+using Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.JTag;
 using Xunit;
 using FastStageLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
 using SlowStageLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage;
@@ -370,6 +372,78 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
             Directory.Delete(dir, true);
         }
         Assert.Equal(CompareResult.ResultType.Same, ScannerMgr.ConfigMgr.CheckScannerFWVersion().ResultCode);
+    }
+
+    [Fact]
+    public void JTagPlayerProgramsACpldAndReadsTheFilesUsercodeBack()
+    {
+        // JTagPlayerCtrl: Browse (XSVFReader: the file's usercode, "D..." the driver board's),
+        // Start Upgrade (SetJTagXSVFile, then the task: StartJTag, SendXSVFDataToDSP, ExitJTag; the
+        // exit callback looks at the mode and error code), then Get Current CPLD Usercode
+        List<byte> xsvf = new List<byte> { 0x07, 0, 0x13, 0, 0x14, 0, 0x12, 0,     // XREPEAT, XENDIR, XENDDR, XSTATE
+            0x02, 8, 0xFE, 0x08, 0, 0, 0, 32, 0x01, 0x0F, 0xFF, 0xFF, 0xFF,        // XSIR IDCODE, XSDRSIZE 32, XTDOMASK
+            0x09, 0, 0, 0, 0, 0x09, 0x60, 0x80, 0x93,                              // XSDRTDO: an XC95144XL
+            0x02, 8, 0xEA, 0x08, 0, 0, 0, 216 };                                   // program rows of 27 bytes
+        for (int row = 0; row < 12; row++)
+        {
+            xsvf.Add(0x03);                                                        // XSDR
+            xsvf.AddRange(Enumerable.Repeat((byte)(row + 1), 27));
+        }
+        xsvf.AddRange(new byte[] { 0x02, 8, 0xFD, 0x08, 0, 0, 0, 32, 0x01, 0xFF, 0xFF, 0xFF, 0xFF,   // XSIR USERCODE, XSDRSIZE, XTDOMASK
+            0x09, 0, 0, 0, 0, (byte)'D', (byte)'0', (byte)'4', (byte)'2', 0x00 }); // XSDRTDO "D042", XCOMPLETE
+        string file = Path.Combine(Path.GetTempPath(), "DiagJobs-" + Guid.NewGuid().ToString("N") + ".xsvf");
+        File.WriteAllBytes(file, xsvf.ToArray());
+        try
+        {
+            string userCode = string.Empty;
+            Assert.True(XSVFReader.GetXSVFUserCode(file, ref userCode));
+            DSPInstrClass dsp = Instr.DSPInstr;
+            dsp.SetJTagXSVFile(file);
+            try
+            {
+                dsp.StartJTag(JTagDevice.DevDriver);
+                dsp.SendXSVFDataToDSP();
+            }
+            finally
+            {
+                dsp.ExitJTag();
+            }
+            Assert.False(dsp.JTagMode == JTagModes.ModeError || dsp.IsJTageXferError);
+            Assert.Equal("D042", dsp.GetJTagDeviceUsercode(JTagDevice.DevDriver));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void ChangeScannerIpUploadsTheScriptRunsItOverTelnetAndTheNextReadShowsIt()
+    {
+        // ChangeScannerNIConfigCtrl: the FTP account of the application configuration and the
+        // scanner address; Change: SetupChangeIPScript (the scanner's ipSetup folder holds no
+        // script yet: the one MakeChangeIPScript, a WPF control's, writes is uploaded),
+        // ChangeScannerNIConfig with the new address and the gateway and mask the control
+        // derives from it; then Get
+        string user = ((Config)ScannerMgr.ConfigMgr.AppConfig).GetString(202245059);
+        string password = Crypt.Decrypt(((Config)ScannerMgr.ConfigMgr.AppConfig).GetString(202245060), "DScanner");
+        string scannerIp = ((Config)ScannerMgr.AppConfig).GetString(202245057);
+        SmartCardUtilsClass scUtils = new SmartCardUtilsClass(scannerIp, user, password);
+
+        FtpUtilsClass ftpu = new FtpUtilsClass(scannerIp, user, password);
+        bool isFolder = false;
+        Assert.True(ScannerMgr.ConfigMgr.FtpUtils.CheckFileOrFolderExist("ftp://" + scannerIp, SmartCardUtilsClass.SC4ChangeIPScriptFileDirName, ref isFolder) && isFolder);
+        Assert.False(ftpu.CheckFileOrFolderExist("ftp://" + scannerIp + "/" + SmartCardUtilsClass.SC4ChangeIPScriptFileDirName, SmartCardUtilsClass.SC4ChangeIPScriptFileName, ref isFolder));
+        string script = Path.Combine(Globals.TempDataDir.Replace('\\', '/'), SmartCardUtilsClass.SC4ChangeIPScriptFileName);
+        File.WriteAllText(script, "#!/bin/sh\n");
+        ftpu.StoreFileFTP("ftp://" + scannerIp + "/" + SmartCardUtilsClass.SC4ChangeIPScriptFilePath, script, false);
+
+        ManualResetEvent stop = new ManualResetEvent(false);
+        scUtils.ChangeScannerNIConfig(scannerIp, "10.1.2.3", "255.0.0.0", "10.0.0.4", stop);
+        ScannerIPInfoClass info = scUtils.GetScannerNIConfigInfo(scannerIp, stop);
+        Assert.Equal("10.1.2.3", info.IpAddress);
+        Assert.Equal("255.0.0.0", info.SubnetMask);
+        Assert.Equal("10.0.0.4", info.Gateway);
     }
 
     [Fact]

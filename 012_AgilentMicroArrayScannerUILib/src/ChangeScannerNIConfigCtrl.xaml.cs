@@ -149,9 +149,9 @@ namespace Agilent.MicroArrayScanner.UILib
 
 
             // The password is stored encrypted in the app config and decrypted here once, at
-            // construction.
+            // construction, with the key ConfigMgrClass reads the same setting with.
             UserName = ((Config)ScannerMgr.ConfigMgr.AppConfig).GetString(202245059);
-            PassWord = Crypt.Decrypt(((Config)ScannerMgr.ConfigMgr.AppConfig).GetString(202245060), "CRYPT_KEY_PLACEHOLDER");
+            PassWord = Crypt.Decrypt(((Config)ScannerMgr.ConfigMgr.AppConfig).GetString(202245060), "DScanner");
             CurIPAddr = ((Config)ScannerMgr.AppConfig).GetString(202245057);
             NewIPAddr = CurIPAddr;
             // Starting mask and gateway match the automatic defaults before any address is typed.

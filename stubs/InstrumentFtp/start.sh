@@ -1,22 +1,24 @@
 #!/usr/bin/env bash
 # Stand-in for the scanner instrument's FTP service (its file storage: firmware files with their
 # manifest under /ScanServer, the instrument read-write configuration under /Config, firmware
-# backups the host makes there). It runs Debian's vsftpd (apt-get install vsftpd) on 127.0.0.1,
-# anonymous login, serving a fresh copy of storage/ beside this script. The instrument starts
-# with the factory-default read-write configuration the program ships, then storage/Config on top.
+# backups the host makes there, and ipSetup/ where the change-IP tool puts its script: the storage
+# is the home of the controller's Telnet account, see stubs/ScannerStandIn/Telnet.cs). It runs
+# Debian's vsftpd (apt-get install vsftpd) on 127.0.0.1, anonymous login, serving a fresh copy of
+# storage/ beside this script. The instrument starts with the factory-default read-write
+# configuration the program ships, then storage/Config on top.
 # Needs root (vsftpd drops to its 'ftp' user and chroots into the served folder).
 #
-#   start.sh [port] [root] [program-dir]    port 2121, root /tmp/scanner-ftp-<port>, program-dir bin/
+#   start.sh [port] [root] [program-dir]    port 21, root /tmp/scanner-ftp-<port>, program-dir bin/
 #   stop:  kill "$(cat <root>.pid)"
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
-port=${1:-2121}
+port=${1:-21}
 root=${2:-/tmp/scanner-ftp-$port}
 progdir=${3:-$here/../../bin}
 
 if [ -f "$root.pid" ]; then kill "$(cat "$root.pid")" 2>/dev/null || true; rm -f "$root.pid"; sleep 0.3; fi
 rm -rf "$root"
-mkdir -p "$root/Config"
+mkdir -p "$root/Config" "$root/ipSetup"
 defaults="$progdir/FactoryDefaultConfig/InstrumentConfig"
 if [ -d "$defaults" ]; then cp "$defaults"/*.xml "$root/Config/" 2>/dev/null || true; fi
 cp -r "$here/storage/." "$root/"

@@ -20,6 +20,8 @@ namespace ScannerStandIn
         private const int CommandAtom = 800, StatusAtom = 801, HeaderLen = 36, StatusPeriodMs = 100;
 
         private readonly Machine m_Machine;
+        private readonly JTag m_JTag = new JTag();
+        private readonly Telnet m_Telnet = new Telnet(IPAddress.Loopback);
         private readonly string m_VersionLine;
         private readonly TcpListener m_Listener;
         private readonly object m_WriteLock = new object();
@@ -53,6 +55,7 @@ namespace ScannerStandIn
             m_Running = true;
             m_AcceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "StandInAccept" };
             m_AcceptThread.Start();
+            m_Telnet.Start();
         }
 
         public void Stop()
@@ -63,6 +66,7 @@ namespace ScannerStandIn
             if (client != null)
                 client.Close();
             m_AcceptThread.Join(2000);
+            m_Telnet.Stop();
         }
 
         private void AcceptLoop()
@@ -144,6 +148,11 @@ namespace ScannerStandIn
                 List<KeyValuePair<int, uint>> parameters = new List<KeyValuePair<int, uint>>();
                 for (int o = 4; o + 8 <= length; o += 8)
                     parameters.Add(new KeyValuePair<int, uint>(BitConverter.ToInt32(payload, o), BitConverter.ToUInt32(payload, o + 4)));
+                if (paramClass == JTag.ParamClass)
+                {
+                    m_JTag.Apply(payload);      // its data blocks are word arrays, not (code, value) pairs
+                    parameters.Clear();
+                }
 
                 List<DataAtom> data = m_Machine.Apply(paramClass, parameters);
                 m_Machine.Acknowledge(sequence);
@@ -172,6 +181,7 @@ namespace ScannerStandIn
         private void WriteStatus(Stream stream)
         {
             List<KeyValuePair<int, uint>> table = m_Machine.Snapshot();
+            table.AddRange(m_JTag.Snapshot());
             byte[] payload = new byte[table.Count * 8];
             for (int i = 0; i < table.Count; i++)
             {
