@@ -421,14 +421,17 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
     public void ChangeScannerIpUploadsTheScriptRunsItOverTelnetAndTheNextReadShowsIt()
     {
         // ChangeScannerNIConfigCtrl: the FTP account of the application configuration and the
-        // scanner address; Change: SetupChangeIPScript (the scanner's ipSetup folder holds no
-        // script yet: the one MakeChangeIPScript, a WPF control's, writes is uploaded),
-        // ChangeScannerNIConfig with the new address and the gateway and mask the control
-        // derives from it; then Get
+        // scanner address; Get (GetScannerNIConfigInfo); Change: SetupChangeIPScript (the
+        // scanner's ipSetup folder holds no script yet: the one MakeChangeIPScript, a WPF
+        // control's, writes is uploaded), ChangeScannerNIConfig with the new address and the
+        // gateway and mask the control derives from it; then Get again
         string user = ((Config)ScannerMgr.ConfigMgr.AppConfig).GetString(202245059);
         string password = Crypt.Decrypt(((Config)ScannerMgr.ConfigMgr.AppConfig).GetString(202245060), "DScanner");
         string scannerIp = ((Config)ScannerMgr.AppConfig).GetString(202245057);
         SmartCardUtilsClass scUtils = new SmartCardUtilsClass(scannerIp, user, password);
+        ManualResetEvent stop = new ManualResetEvent(false);
+        ScannerIPInfoClass info = scUtils.GetScannerNIConfigInfo(scannerIp, stop);
+        Assert.Equal(scannerIp, info.IpAddress);
 
         FtpUtilsClass ftpu = new FtpUtilsClass(scannerIp, user, password);
         bool isFolder = false;
@@ -438,9 +441,8 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
         File.WriteAllText(script, "#!/bin/sh\n");
         ftpu.StoreFileFTP("ftp://" + scannerIp + "/" + SmartCardUtilsClass.SC4ChangeIPScriptFilePath, script, false);
 
-        ManualResetEvent stop = new ManualResetEvent(false);
         scUtils.ChangeScannerNIConfig(scannerIp, "10.1.2.3", "255.0.0.0", "10.0.0.4", stop);
-        ScannerIPInfoClass info = scUtils.GetScannerNIConfigInfo(scannerIp, stop);
+        info = scUtils.GetScannerNIConfigInfo(scannerIp, stop);
         Assert.Equal("10.1.2.3", info.IpAddress);
         Assert.Equal("255.0.0.0", info.SubnetMask);
         Assert.Equal("10.0.0.4", info.Gateway);

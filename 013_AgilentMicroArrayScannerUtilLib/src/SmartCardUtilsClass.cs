@@ -532,13 +532,21 @@ namespace Agilent.MicroArrayScanner.UtilLib
             {
                 SendCommand("cat /etc/rc.d/rc.inet1.conf");
 
-                TextReader reader = new StreamReader(m_clientStream);
+                // The reply is taken off the connection whole: a reader on the network stream reads
+                // ahead, so the lines it held were lost once the connection had no more data, and
+                // the prompt that ends the reply (no line end) could block it.
+                StringBuilder reply = new StringBuilder();
+                while (m_clientStream.DataAvailable)
+                {
+                    reply.Append(ReceiveData());
+                }
+                TextReader reader = new StringReader(reply.ToString());
 
                 string[] parts;
 
                 Dictionary<string, string> dictKeyValuePairs = new Dictionary<string, string>();
 
-                while (m_clientStream.DataAvailable)
+                while (reader.Peek() >= 0)
                 {
                     parts = reader.ReadLine().Split(new char[] { '=' });
                     if (parts.Length == 2)
