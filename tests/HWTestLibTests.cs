@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Xunit;
@@ -132,5 +134,20 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
         Assert.True(engine.Env.ScriptResult == "Pass" || engine.Env.ScriptResult == "Fail", output.ToString());
         string report = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "SlowStage", "Homing Repeatability TestReport.html"));
         Assert.Contains("50 mm Position Repeatability: ", report);
+    }
+
+    [Fact]
+    public void StatusMonitorWritesTheRowsOfAShortRunWhenClosed()
+    {
+        // the laser warm-up test logs a few seconds of laser status and reads the file back
+        StatusMonitorClass monitor = m_Fixture.ScannerMgr.Instrument.StatusMonitor;
+        string file = Path.Combine(Globals.TestOutputDir, "monitor.csv");
+        monitor.Configure(new List<int> { 0x04030442 }, file, 1);
+        Thread.Sleep(500);
+        monitor.CloseLogFile();
+
+        string[] rows = File.ReadAllLines(file);
+        Assert.Equal("TimeStamp," + Agilent.MicroArrayScanner.UtilLib.Lexicon.ScannerLexicon.Instance[0x04030442].FQName, rows[0]);
+        Assert.True(rows.Length > 2);
     }
 }

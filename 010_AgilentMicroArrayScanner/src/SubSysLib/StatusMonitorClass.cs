@@ -110,6 +110,10 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
         public void CloseLogFile()
         {
+            // Rows buffered since the last hand-over go to the file before it closes.
+            Logger.Instance.LogStatusMonitor(m_SB.ToString());
+            m_SB = new StringBuilder();
+            m_Lines = 0;
             Logger.Instance.CloseSMLogFile();
         }
 

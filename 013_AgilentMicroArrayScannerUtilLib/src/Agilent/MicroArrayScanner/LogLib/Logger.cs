@@ -477,6 +477,13 @@ namespace Agilent.MicroArrayScanner.LogLib
 
         public void CloseSMLogFile()
         {
+            // Text still queued is written before the file closes.
+            lock (m_SMQueueLock)
+            {
+                while (m_SMQueue.Count > 0)
+                    this.DoSMLog(m_SMQueue.Dequeue());
+                m_SMQueueNotEmpty.Reset();
+            }
             lock (m_SMLogFileLock)
             {
                 if (this.m_SMLogSW != null)
