@@ -215,7 +215,7 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
-    public void PMTVoltageIsRefusedWithTheSwitchOffAndOutsideTheLimits()
+    public void PMTVoltageIsSetAndRefusedWithTheSwitchOffAndOutsideTheLimits()
     {
         GreenChannelClass green = Instr.GreenChannel;
         Instr.DAQ.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOff);
@@ -230,6 +230,12 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
             Instr.DAQ.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
         }
         ScannerFixture.WaitFor(() => green.PMTSwitchStatus == (int)DAQLex.PMTSwitchPositions.PMTSwitchOn, 10);
+        // DiagPMTCtrl's Set Voltage tasks (DoGreen, DoRed) with the PMTs on: a voltage of the
+        // supply's range is set and read back as the channel's voltage
+        green.SetPMTVoltage(432.5);
+        Instr.RedChannel.SetPMTVoltage(505.25);
+        Assert.Equal(432.5, green.PMTVoltage, 2);
+        Assert.Equal(505.25, Instr.RedChannel.PMTVoltage, 2);
         foreach (double voltage in new[] { green.MaxPMTVoltage + 1, -1.0 })
         {
             ScannerException e = Assert.Throws<ScannerException>(() => green.SetPMTVoltage(voltage));

@@ -135,6 +135,13 @@ namespace ScannerStandIn
         };
         public const uint TecTemperatureOk = 1u << 31;
 
+        /// <summary>Per PMT (green, red): the voltage set (cmd) and the voltage its supply reports.</summary>
+        public static readonly int[,] PMTVoltages =
+        {
+            { (int)Lex.DataAcquisition.GreenChannel.PMTVoltages.TargetVoltage, (int)Lex.DataAcquisition.GreenChannel.PMTVoltages.ActualVoltage },
+            { (int)Lex.DataAcquisition.RedChannel.PMTVoltages.TargetVoltage, (int)Lex.DataAcquisition.RedChannel.PMTVoltages.ActualVoltage },
+        };
+
         /// <summary>
         /// The temperatures (deg C) and fan speeds (counts) the host watches against the safety
         /// limits of the instrument configuration, and the nominal readings the stand-in reports.

@@ -180,6 +180,9 @@ namespace ScannerStandIn
                             Set(Codes.Lasers[i, 1], value);
                             Set(Codes.Lasers[i, 2], value);
                         }
+                    for (int i = 0; i < Codes.PMTVoltages.GetLength(0); i++)
+                        if (id == Codes.PMTVoltages[i, 0])
+                            Set(Codes.PMTVoltages[i, 1], value);    // the supply settles at once on the set voltage
                 }
 
                 UpdateSensors();
