@@ -243,6 +243,30 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
         }
     }
 
+    [Fact]
+    public void DataAcquisitionTestCalibratesTheADCForTheNetPMTSignal()
+    {
+        // PmtCtrl (Test: Data Acquisition): 64k samples binned by 2^8, input switch at RGPMT
+        // with the PMTs on (DoSetISPosition), net PMT signal asked for: DoAcquireDACData
+        // calibrates the ADC offsets and gain ratios, then acquires
+        DAQClass daq = Instr.DAQ;
+        daq.CalibBufferParams.BufferSize = 1 << 16;
+        daq.CalibBufferParams.DecimationRate = 0;
+        daq.CalibBufferParams.BinningFactor = 1 << 8;
+        daq.SetInputSwitch(DAQLex.InputSwitchPositions.ISPPMT);
+        daq.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
+        ScanCalibParamsClass before = Instr.CurScanCalibParams;
+        Assert.Equal(Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult.ResultCodes.Success, Instr.CalibrateADC(new List<int>()));
+        ScanCalibParamsClass offsets = Instr.CurScanCalibParams;
+        Assert.NotSame(before, offsets);
+        Assert.True(offsets.IsValid);
+        Assert.Equal(200, offsets.GreenHighOffset, 0);
+        Assert.Equal(4, offsets.RedGainRatio, 1);
+        DAQADCData data = new DAQADCData();
+        daq.AcquireCalibration(data);
+        Assert.True(data.GreenHigh.Mean - offsets.GreenHighOffset > 0);
+    }
+
     /// <summary>The newest backup of a read-write configuration file in the dump folder.</summary>
     private static string NewestDump(string name)
     {

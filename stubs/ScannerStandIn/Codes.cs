@@ -119,6 +119,8 @@ namespace ScannerStandIn
         public const int LastLineNumber = (int)Daq.LineDataBufferControl.LastLineNumber;
         public const int SendLines = (int)Daq.LineDataBufferControl.SendLine;
         public const int NumCalibSamples = (int)Daq.CalibrationModeParams.NumCalibSamples;
+        // the ADCs' offset (counts) in the calibration samples
+        public const int AdcOffset = 50;
 
         /// <summary>
         /// Per laser (green, red): target power (cmd), external power, internal power, TEC status

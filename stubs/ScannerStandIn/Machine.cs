@@ -283,15 +283,18 @@ namespace ScannerStandIn
         }
 
         /// <summary>
-        /// Calibration samples (4 x 14-bit: red high/low gain, green high/low gain), levels set by
-        /// the input switch position and the reference light, with one count of noise.
+        /// Calibration samples (4 x 14-bit: red high/low gain, green high/low gain): every ADC
+        /// reads its offset plus the signal of the input switch position (none at the offset
+        /// position, the reference voltage at the reference position, else the PMT with the
+        /// reference light adding to it) at its gain (low gain a quarter of high), with one count
+        /// of noise.
         /// </summary>
         private IEnumerable<DataAtom> CalibrationData(int samples)
         {
             int position = (int)(Get(Codes.ISCStatus) & 0xFF);
-            int level = position == 1 ? 12000 : position == 2 ? 400 : 2000;
-            if ((Get(Codes.RLCStatus) & 0xFF) == 1)
-                level += 3000;
+            int signal = position == 1 ? 2500 : position == 2 ? 0 : 450;
+            if (position > 2 && (Get(Codes.RLCStatus) & 0xFF) == 1)
+                signal += 750;
             const int perAtom = 4096;
             int atomsLeft = (samples + perAtom - 1) / perAtom;
             for (int start = 0; start < samples; start += perAtom)
@@ -301,8 +304,8 @@ namespace ScannerStandIn
                 for (int s = 0; s < n; s++)
                 {
                     int noise = (start + s) % 3 - 1;
-                    ushort[] sample = { (ushort)(level + noise), (ushort)(level / 8 + noise),
-                                        (ushort)(level * 9 / 10 + noise), (ushort)(level * 9 / 80 + noise) };
+                    ushort[] sample = { (ushort)(Codes.AdcOffset + signal + noise), (ushort)(Codes.AdcOffset + signal / 4 + noise),
+                                        (ushort)(Codes.AdcOffset + signal * 9 / 10 + noise), (ushort)(Codes.AdcOffset + signal * 9 / 40 + noise) };
                     for (int k = 0; k < 4; k++)
                         BitConverter.GetBytes(sample[k]).CopyTo(payload, s * 8 + k * 2);
                 }
