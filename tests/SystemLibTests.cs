@@ -7,6 +7,7 @@ using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
+using Lasers = Agilent.MicroArrayScanner.SubSysLib.Lasers;
 using SystemStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.System.States;
 using CassetteStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Cassette.States;
 using ScanStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.Scan.States;
@@ -224,25 +225,15 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
-    public void ScanSlotWorkflowsOfTheDiagnosticScanTestAndTheScanCheckScan()
+    public void ScanSlotWorkflowOfTheScanCheckScan()
     {
         string output = Path.Combine(Path.GetTempPath(), "SystemLibScanSlot-" + Guid.NewGuid().ToString("N"));
         try
         {
-            // the diagnostic Scan Test tab: a slot of its own for the slide in slot 1, loaded,
-            // scanned and ejected through DoScanSlotWorkflows
-            SlotClass slot = new SlotClass(1);
-            slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol("Standard_Green_10um");
-            slot.OutputPath = output;
-            slot.CurState = SlotStateType.SLOT_SCANNING;
-            Assert.Equal(WorkflowResult.ResultCodes.Success, ScannerMgr.DoScanSlotWorkflows(slot, false, false, null, null));
-            Assert.Equal(ScanStateType.SCAN_SCANNED, slot.ScanState);
-            Assert.True(ScannerMgr.Instrument.Cassette.IsSlidePresent(0));
-
             // the scan check script (CO7): the scan slot workflow calibrates, loads, focuses (as
             // the instrument configuration's DoFindFocus says), scans and ejects
             SlotClass check = new SlotClass(1);
-            check.ScanProtocol = slot.ScanProtocol;
+            check.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol("Standard_Green_10um");
             check.OutputPath = output;
             ScanSlotWf wf = new ScanSlotWf(check, ScannerMgr);
             wf.Start(null);
@@ -412,6 +403,55 @@ public class SystemLibExitTests
         finally
         {
             fixture.Dispose();
+        }
+    }
+}
+
+[Collection("Instrument")]
+public class SystemLibDiagnosticModeTests
+{
+    [Fact]
+    public void ScanTestTabScansTheSlideOfSlot1AndCollatesItsImage()
+    {
+        ScannerFixture fixture = new ScannerFixture(true);
+        string output = Path.Combine(Path.GetTempPath(), "SystemLibScanTest-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            // DiagScanTestCtrl (Scan Test tab, diagnostic mode) OnStartScanClicked: a slot of its
+            // own for the slide in slot 1, the PMTs calibrated (Skip PMT calibration unticked),
+            // the lasers at the default 13 mW; DoScan runs DoScanSlotWorkflows, DoCollate collates
+            // and submits the scan
+            ScannerMgrClass mgr = fixture.ScannerMgr;
+            Assert.Equal(SystemStates.Diagnostic, mgr.MainState);
+            Directory.CreateDirectory(output);
+            SlotClass slot = new SlotClass(1);
+            slot.CurScanType = ScanType.SCANTYPE_NORMAL;
+            slot.SetSlotNumber(1);
+            slot.OutputPath = output;
+            slot.CurState = SlotStateType.SLOT_SCANNING;
+            slot.UpdateBarcode("", true);
+            slot.UpdateBarcode("", false);
+            mgr.Instrument.CAP.DoPMTCal = true;
+            foreach (Lasers laser in new[] { (Lasers)mgr.Instrument.RedLaser, (Lasers)mgr.Instrument.GreenLaser })
+            {
+                laser.Enable();
+                laser.SetPower(13 * 0.001);
+            }
+            slot.ScanProtocol = mgr.ScanProtocolMgr.GetProtocol("Standard_Green_10um");
+            Assert.Equal(WorkflowResult.ResultCodes.Success, mgr.DoScanSlotWorkflows(slot, false, false, null, null));
+            Assert.Equal(ScanStateType.SCAN_SCANNED, slot.ScanState);
+            Assert.True(mgr.Instrument.Cassette.IsSlidePresent(0));
+
+            ScanClass scan = slot.GetCurrentScanForCollating();
+            ((InstrumentBase)mgr.Instrument).CollateScan(scan, 10000);
+            ((InstrumentBase)mgr.Instrument).SubmitResults(mgr, scan, 10000);
+            Assert.True(new FileInfo(Directory.GetFiles(output, "*.tif").Single()).Length > 1000);
+        }
+        finally
+        {
+            fixture.Dispose();
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
         }
     }
 }
