@@ -217,7 +217,7 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
-    public void PMTVoltageIsRefusedWithTheSwitchOffAndOutsideTheLimits()
+    public void PMTVoltageIsSetAndRefusedWithTheSwitchOffAndOutsideTheLimits()
     {
         GreenChannelClass green = Instr.GreenChannel;
         Instr.DAQ.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOff);
@@ -232,11 +232,41 @@ public class DiagJobsTests : IClassFixture<ScannerFixture>
             Instr.DAQ.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
         }
         ScannerFixture.WaitFor(() => green.PMTSwitchStatus == (int)DAQLex.PMTSwitchPositions.PMTSwitchOn, 10);
+        // DiagPMTCtrl's Set Voltage tasks (DoGreen, DoRed) with the PMTs on: a voltage of the
+        // supply's range is set and read back as the channel's voltage
+        green.SetPMTVoltage(432.5);
+        Instr.RedChannel.SetPMTVoltage(505.25);
+        Assert.Equal(432.5, green.PMTVoltage, 2);
+        Assert.Equal(505.25, Instr.RedChannel.PMTVoltage, 2);
         foreach (double voltage in new[] { green.MaxPMTVoltage + 1, -1.0 })
         {
             ScannerException e = Assert.Throws<ScannerException>(() => green.SetPMTVoltage(voltage));
             Assert.Equal((int)DAQLex.Errs.RequestedVoltageOutsideLimits, e.ByteCode);
         }
+    }
+
+    [Fact]
+    public void DataAcquisitionTestCalibratesTheADCForTheNetPMTSignal()
+    {
+        // PmtCtrl (Test: Data Acquisition): 64k samples binned by 2^8, input switch at RGPMT
+        // with the PMTs on (DoSetISPosition), net PMT signal asked for: DoAcquireDACData
+        // calibrates the ADC offsets and gain ratios, then acquires
+        DAQClass daq = Instr.DAQ;
+        daq.CalibBufferParams.BufferSize = 1 << 16;
+        daq.CalibBufferParams.DecimationRate = 0;
+        daq.CalibBufferParams.BinningFactor = 1 << 8;
+        daq.SetInputSwitch(DAQLex.InputSwitchPositions.ISPPMT);
+        daq.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
+        ScanCalibParamsClass before = Instr.CurScanCalibParams;
+        Assert.Equal(Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult.ResultCodes.Success, Instr.CalibrateADC(new List<int>()));
+        ScanCalibParamsClass offsets = Instr.CurScanCalibParams;
+        Assert.NotSame(before, offsets);
+        Assert.True(offsets.IsValid);
+        Assert.Equal(200, offsets.GreenHighOffset, 0);
+        Assert.Equal(4, offsets.RedGainRatio, 1);
+        DAQADCData data = new DAQADCData();
+        daq.AcquireCalibration(data);
+        Assert.True(data.GreenHigh.Mean - offsets.GreenHighOffset > 0);
     }
 
     /// <summary>The newest backup of a read-write configuration file in the dump folder.</summary>

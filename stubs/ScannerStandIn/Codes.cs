@@ -119,6 +119,8 @@ namespace ScannerStandIn
         public const int LastLineNumber = (int)Daq.LineDataBufferControl.LastLineNumber;
         public const int SendLines = (int)Daq.LineDataBufferControl.SendLine;
         public const int NumCalibSamples = (int)Daq.CalibrationModeParams.NumCalibSamples;
+        // the ADCs' offset (counts) in the calibration samples
+        public const int AdcOffset = 50;
 
         /// <summary>
         /// Per laser (green, red): target power (cmd), external power, internal power, TEC status
@@ -134,6 +136,13 @@ namespace ScannerStandIn
               (int)Lex.Laser.RedLaser.DSPExecErrors.LastErrorCode, (int)Lex.Laser.RedLaser.DSPExecErrorCodes.NoError },
         };
         public const uint TecTemperatureOk = 1u << 31;
+
+        /// <summary>Per PMT (green, red): the voltage set (cmd) and the voltage its supply reports.</summary>
+        public static readonly int[,] PMTVoltages =
+        {
+            { (int)Lex.DataAcquisition.GreenChannel.PMTVoltages.TargetVoltage, (int)Lex.DataAcquisition.GreenChannel.PMTVoltages.ActualVoltage },
+            { (int)Lex.DataAcquisition.RedChannel.PMTVoltages.TargetVoltage, (int)Lex.DataAcquisition.RedChannel.PMTVoltages.ActualVoltage },
+        };
 
         /// <summary>
         /// The temperatures (deg C) and fan speeds (counts) the host watches against the safety
