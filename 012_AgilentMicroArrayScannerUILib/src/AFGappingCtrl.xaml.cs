@@ -286,9 +286,9 @@ namespace Agilent.MicroArrayScanner.UILib
 			try
 			{
 				// set the AF in closed loop mode so the gapping can be adjusted
-				if (ScannerMgr.Instrument.AutoFocus.Mode != Motor.AutoFocus.Modes.ModeHold)
+				if (ScannerMgr.Instrument.AutoFocus.Mode != Motor.AutoFocus.Modes.ModeUninitialized)
                 {
-					// in case the mode is not eClosedLoopHold, uninitialize the AF
+					// constant mode is entered from uninitialized only, so uninitialize the AF
 					ScannerMgr.Instrument.AutoFocus.Uninitialize();
 				}
 
@@ -506,10 +506,10 @@ namespace Agilent.MicroArrayScanner.UILib
 			try
 			{
 				FindFocusProgress = "Find focus...";
-				// Homes only when the AF is in closed loop hold. In every case it is put into hold
-				// before the search.
-				if (ScannerMgr.Instrument.AutoFocus.Mode == Motor.AutoFocus.Modes.ModeHold)
-				{	// in case the mode is eClosedLoopHold, set it to the stage default mode 
+				// Homes unless the AF is already in open loop (hold is entered from open loop, and
+				// step 1 leaves it uninitialized). In every case it is put into hold before the search.
+				if (ScannerMgr.Instrument.AutoFocus.Mode != Motor.AutoFocus.Modes.ModeOpenLoop)
+				{	// set it to the stage default mode 
 					ScannerMgr.Instrument.AutoFocus.Home();
 				}
 				ScannerMgr.Instrument.AutoFocus.Hold();
