@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using Agilent.MicroArrayScanner.SubSysLib;
+using Agilent.MicroArrayScanner.SystemLib;
+using Xunit;
+using AutoFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
+using ActivityResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult;
+using SS = Agilent.MicroArrayScanner.UtilLib.Lexicon.SS;
+
+/// <summary>
+/// The calibration wizards of DiagCalibTasksCtrl on the running program: each test calls the
+/// Instrument and subsystem members in the order the wizard's page handlers call them, on an
+/// instrument of its own (the wizards leave the stages and the autofocus where they put them).
+/// </summary>
+[Collection("Instrument")]
+public class CalibrationTests : IClassFixture<ScannerFixture>
+{
+    private readonly ScannerFixture m_Fixture;
+    private Instrument Instr { get { return m_Fixture.ScannerMgr.Instrument; } }
+
+    public CalibrationTests(ScannerFixture fixture)
+    {
+        m_Fixture = fixture;
+    }
+
+    [Fact]
+    public void AFGappingWizardHoldsTheAFInConstantModeThenFindsFocus()
+    {
+        // AFGappingCtrl, step 1: home and place the slow and fast stages (DoStageHoming,
+        // DoStagePositioning), then AF positioning (LockSubsys, StartAFConstantMode)
+        AutoFocusClass af = Instr.AutoFocus;
+        List<SS> afList = new List<SS> { af.GetID() };
+        foreach (MotionStage stage in new MotionStage[] { Instr.SlowStage, Instr.FastStage })
+        {
+            List<SS> list = new List<SS> { ((SubSystem)stage).GetID() };
+            Assert.True(Instr.LockSubsys(list, "Homing", 0));
+            stage.Uninitialize();
+            stage.Home();
+            stage.Hold();
+            Instr.UnlockSubsys(list, "Homing");
+        }
+        Instr.SlowStage.Move(50.0e-3);
+        Instr.FastStage.Move(25.0e-3);
+        Assert.True(Instr.LockSubsys(afList, "Autofocus positioning", 0));
+        Assert.True(af.SetLock());
+        if (af.Mode != AutoFocusLex.Modes.ModeUninitialized)
+            af.Uninitialize();
+        double kiLimit = af.PIDParams.KILimit, ki = af.PIDParams.KI;
+        af.PIDParams.KILimit = 100.0e-3;
+        af.PIDParams.KI = -1.0e-6;
+        af.SetPIDParams();
+        af.Constant();
+        af.ReleaseLock();
+        Instr.UnlockSubsys(afList, "InitPSDAlignment");
+        Assert.Equal(AutoFocusLex.Modes.ModeConstant, af.Mode);
+
+        // leaving step 1 (StopAFConstantMode), step 2 Find Focus (DoFindFocus): the shipped
+        // find-focus parameters give no fit, so the AF is parked in open loop at 0.3 mm
+        Assert.True(af.SetLock());
+        af.Uninitialize();
+        af.PIDParams.KILimit = kiLimit;
+        af.PIDParams.KI = ki;
+        af.SetPIDParams();
+        af.ReleaseLock();
+        if (af.Mode != AutoFocusLex.Modes.ModeOpenLoop)
+            af.Home();
+        af.Hold();
+        Instrument.FindFocusQuality quality = Instr.FindFocusAtCurrentLocation(10000);
+        Assert.Equal(ActivityResult.ResultCodes.ActivityError, quality.ActyResult);
+        af.Move(0.3e-3);
+        af.OpenLoop();
+        Assert.Equal(AutoFocusLex.Modes.ModeOpenLoop, af.Mode);
+        Assert.Equal(0.3e-3, af.CurrentPosition, 6);
+
+        // to the report page (ExitFindFocusAction)
+        Assert.True(Instr.LockSubsys(afList, "ExitFindFocusAction", 0));
+        af.OpenLoop();
+        Instr.UnlockSubsys(afList, "ExitFindFocusAction");
+        Assert.Equal(kiLimit, af.PIDParams.KILimit);
+    }
+}
