@@ -4,6 +4,7 @@ using Agilent.MicroArrayScanner.SystemLib;
 using Xunit;
 using AutoFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
 using ActivityResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult;
+using DAQLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
 using SS = Agilent.MicroArrayScanner.UtilLib.Lexicon.SS;
 
 /// <summary>
@@ -76,5 +77,26 @@ public class CalibrationTests : IClassFixture<ScannerFixture>
         af.OpenLoop();
         Instr.UnlockSubsys(afList, "ExitFindFocusAction");
         Assert.Equal(kiLimit, af.PIDParams.KILimit);
+    }
+
+    [Fact]
+    public void PMTRefLightWizardFindsTheReferenceLightSetPoint()
+    {
+        // PMTRefLightCalibCtrl, step 2: the ADC calibration, reference light on, input on it;
+        // step 6 (OnCalibRefLEDClick, after the user's dark check): PMTs on, then
+        // DoCalibRefLED's sweep and the measure at the selected set point
+        DAQClass daq = Instr.DAQ;
+        Instr.CalibrateADC(new List<int>());
+        daq.SetReferenceLight(DAQLex.RefLightStates.RLSLightOn);
+        daq.SetInputSwitch(DAQLex.InputSwitchPositions.ISPReference);
+        daq.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
+        PMTRefLightCalibParamsClass calib = new PMTRefLightCalibParamsClass(2, 20, "");
+        Assert.Equal(ActivityResult.ResultCodes.Success,
+            Instr.CalibPMTRefLightIntensitySetPt(new List<int>(), calib, new System.Threading.ManualResetEvent(false)));
+        Assert.InRange(calib.SelectedIntensitySetPt, 0.0, 1.0);
+        daq.SetReferenceLight(DAQLex.RefLightStates.RLSLightOn, (int)(calib.SelectedIntensitySetPt * 65535));
+        DAQADCData lit = new DAQADCData();
+        daq.AcquireCalibration(lit);
+        Assert.True(lit.GreenHigh.Mean > Instr.CurScanCalibParams.GreenHighOffset);
     }
 }
