@@ -1,6 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
+using Agilent.MicroArrayScanner.UtilLib;
+using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Xunit;
 using AutoFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
 using ActivityResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult;
@@ -98,5 +104,78 @@ public class CalibrationTests : IClassFixture<ScannerFixture>
         DAQADCData lit = new DAQADCData();
         daq.AcquireCalibration(lit);
         Assert.True(lit.GreenHigh.Mean > Instr.CurScanCalibParams.GreenHighOffset);
+    }
+}
+
+/// <summary>
+/// The check-out scan wizards (DepthScanCtrl, DatumFindingCtrl, UniformityTestCtrl,
+/// LinearityJitterTestCtrl) in diagnostic mode: step 2 is DiagScanTestCtrl of the wizard's scan
+/// type on the check-out protocol, step 3 the wizard's analysis script on the collated image.
+/// </summary>
+[Collection("Instrument")]
+public class CheckOutWizardTests
+{
+    [Fact]
+    public void UniformityWizardScansOnTheCheckOutProtocolAndAnalysesToAVerdict()
+    {
+        ScannerFixture fixture = new ScannerFixture(true);
+        string output = Path.Combine(Path.GetTempPath(), "CheckOut-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            ScannerMgrClass mgr = fixture.ScannerMgr;
+            Instrument instr = mgr.Instrument;
+            COUniformityParamsClass co = instr.COP.COUniformityParams;
+            string image = ScanAsTheWizard(mgr, ScanType.SCANTYPE_UNIFORMITY, co.Protocol, output);
+
+            // StartRunAnalysis: the session, the summary, the image, the default script
+            HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "CheckOut", "Uniformity");
+            HWTestLibSupport support = new HWTestLibSupport(instr.SerialNumber) { Make = instr.Make, Model = instr.Model };
+            ScriptEngine engine = new ScriptEngine { ScannerMgr = mgr };
+            support.SetupSummary("CO3-Uniformity", "Uniformity scan Analysis Summary", engine.Env.TestLevel);
+            co.TiffFile = image;
+            RunDefaultScript(engine, Globals.ScriptDir + @"\CheckOut\CO3-Uniformity\A2-Uniformity_Analysis.cs");
+            HWTestLibSupport.CloseSummary();
+
+            // the verdict of each spec is in the summary (the even/odd plot after it needs gnuplot)
+            string summary = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO3-Uniformity", "Summary.html"));
+            foreach (string spec in new[] { "Red_Global", "Red_Local", "Green_Global", "Green_Local" })
+                Assert.Matches(spec + @"_Uniformity_Ratio: [0-9.]+% \[(<|&lt;)=[25]\.0\]\[(Pass|Fail)\]", summary);
+        }
+        finally
+        {
+            fixture.Dispose();
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
+        }
+    }
+
+    /// <summary>DiagScanTestCtrl's OnStartScanClicked, DoScan and DoCollate for the slide in slot 1.</summary>
+    private static string ScanAsTheWizard(ScannerMgrClass mgr, ScanType type, string protocol, string output)
+    {
+        Directory.CreateDirectory(output);
+        SlotClass slot = new SlotClass(1);
+        slot.CurScanType = type;
+        slot.SetSlotNumber(1);
+        slot.OutputPath = output;
+        slot.CurState = SlotStateType.SLOT_SCANNING;
+        slot.UpdateBarcode("", true);
+        slot.UpdateBarcode("", false);
+        slot.ScanProtocol = mgr.ScanProtocolMgr.GetProtocol(protocol);
+        Assert.NotNull(slot.ScanProtocol);
+        Assert.Equal(WorkflowResult.ResultCodes.Success, mgr.DoScanSlotWorkflows(slot, false, false, null, null));
+        ScanClass scan = slot.GetCurrentScanForCollating();
+        ((InstrumentBase)mgr.Instrument).CollateScan(scan, 10000);
+        ((InstrumentBase)mgr.Instrument).SubmitResults(mgr, scan, 10000);
+        return scan.ImageFileName;
+    }
+
+    /// <summary>ExtendedUICtrlBase.StartRunScript with the default script, to its end.</summary>
+    private static void RunDefaultScript(ScriptEngine engine, string scriptFile)
+    {
+        AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+        engine.Compile(HWTestLibTests.DefaultScript(scriptFile));
+        Assert.False(engine.CompileResults.Errors.HasErrors, HWTestLibTests.Errors(engine));
+        engine.Run();
+        Assert.True(ended.WaitOne(600000));
     }
 }
