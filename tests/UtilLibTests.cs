@@ -172,6 +172,7 @@ public class UtilLibServiceTests
 
         // the message goes to the system log, the stack dump with its cause to the exception log
         string sysLog = WaitForText(Logger.Instance.CurSysLogFilePath, marker);
+        Assert.Contains(marker, sysLog);
         Assert.Contains("Host.Config.Errs.ParseError", sysLog);
         string exceptionLog = Directory.GetFiles(Globals.LogDir, "ExceptionLog*.txt")
             .Select(f => WaitForText(f, marker)).FirstOrDefault(t => t.Contains(marker));
@@ -181,7 +182,8 @@ public class UtilLibServiceTests
     private static string WaitForText(string file, string text)
     {
         string content = string.Empty;
-        for (int i = 0; i < 50 && !content.Contains(text); i++)
+        // the log thread may be behind a busy run's backlog
+        for (int i = 0; i < 300 && !content.Contains(text); i++)
         {
             Thread.Sleep(100);
             using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
