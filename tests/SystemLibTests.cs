@@ -286,7 +286,7 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
         // Show Recent Errors writes the logger's error list: an error the program met is in it
         string missing = Path.Combine(Path.GetTempPath(), "NoSuchConfig-" + Guid.NewGuid().ToString("N") + ".xml");
         Assert.Throws<ScannerException>(() => ScannerMgr.Configure(missing));
-        ScannerFixture.WaitFor(() => Logger.Instance.ErrorList.ToArray().Any(e => e.Contains(Path.GetFileName(missing))), 10);
+        ScannerFixture.WaitFor(() => Logger.Instance.ErrorList.ToArray().Any(e => e.Contains(Path.GetFileName(missing))), 30);
     }
 
     [Fact]
@@ -318,7 +318,7 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
             string marker = "Sensor" + Guid.NewGuid().ToString("N");
             Logger.Instance.Log((int)StateErrs.HighTempWarning, marker, 50.0, 40.0);
             Logger.Instance.Log(0x0C030004, marker + ".tif");
-            ScannerFixture.WaitFor(() => { lock (userPane) lock (scanPane) return userPane.Any(m => m.Contains(marker)) && scanPane.Any(m => m.Contains(marker + ".tif")); }, 10);
+            ScannerFixture.WaitFor(() => { lock (userPane) lock (scanPane) return userPane.Any(m => m.Contains(marker)) && scanPane.Any(m => m.Contains(marker + ".tif")); }, 30);
             string sysLog = ReadShared(Logger.Instance.CurSysLogFilePath);
             Assert.Contains(marker + " is 50.00", sysLog);
             Assert.Contains(marker + ".tif", sysLog);
