@@ -60,8 +60,8 @@ public class CalibrationTests : IClassFixture<ScannerFixture>
         Instr.UnlockSubsys(afList, "InitPSDAlignment");
         Assert.Equal(AutoFocusLex.Modes.ModeConstant, af.Mode);
 
-        // leaving step 1 (StopAFConstantMode), step 2 Find Focus (DoFindFocus): the shipped
-        // find-focus parameters give no fit, so the AF is parked in open loop at 0.3 mm
+        // leaving step 1 (StopAFConstantMode), step 2 Find Focus (DoFindFocus): the focus found
+        // on the slide's back surface, where the AF is held, within the wizard's 0.2 - 0.3 mm
         Assert.True(af.SetLock());
         af.Uninitialize();
         af.PIDParams.KILimit = kiLimit;
@@ -72,17 +72,44 @@ public class CalibrationTests : IClassFixture<ScannerFixture>
             af.Home();
         af.Hold();
         Instrument.FindFocusQuality quality = Instr.FindFocusAtCurrentLocation(10000);
-        Assert.Equal(ActivityResult.ResultCodes.ActivityError, quality.ActyResult);
-        af.Move(0.3e-3);
-        af.OpenLoop();
-        Assert.Equal(AutoFocusLex.Modes.ModeOpenLoop, af.Mode);
-        Assert.Equal(0.3e-3, af.CurrentPosition, 6);
+        Assert.Equal(ActivityResult.ResultCodes.Success, quality.ActyResult);
+        af.Hold();
+        af.Move(quality.FirstXIntercept);
+        af.Hold();
+        Assert.InRange(quality.FirstXIntercept, 0.2e-3, 0.3e-3);
+        Assert.Equal(quality.FirstXIntercept, af.CurrentPosition, 6);
 
         // to the report page (ExitFindFocusAction)
         Assert.True(Instr.LockSubsys(afList, "ExitFindFocusAction", 0));
         af.OpenLoop();
         Instr.UnlockSubsys(afList, "ExitFindFocusAction");
         Assert.Equal(kiLimit, af.PIDParams.KILimit);
+    }
+
+    [Fact]
+    public void RefractionIndexWizardMeasuresTheSlideAndCalibratesTheIndex()
+    {
+        // RefractionIndexCtrl, step 1 (OnStartFindFocusClicked, DoFindFocus): slot 1's slide on
+        // the first protocol is loaded, focused (find focus on for it) and ejected
+        SlotClass slot = new SlotClass(1);
+        slot.SetSlotNumber(1);
+        slot.CurState = SlotStateType.SLOT_SCANNING;
+        slot.UpdateBarcode("", true);
+        slot.UpdateBarcode("", false);
+        slot.ScanProtocol = m_Fixture.ScannerMgr.ScanProtocolMgr.GetProtocol(new List<string>(m_Fixture.ScannerMgr.ScanProtocolMgr.ProtocolNames)[0]);
+        List<int> messages = new List<int>();
+        Assert.Equal(ActivityResult.ResultCodes.Success, Instr.LoadSlide(messages, slot, false, 10000));
+        bool doFindFocus = Instr.SAP.DoFindFocus;
+        Instr.SAP.DoFindFocus = true;
+        Assert.Equal(ActivityResult.ResultCodes.Success, Instr.FindFocus(messages, slot));
+        Instr.SAP.DoFindFocus = doFindFocus;
+        Assert.Equal(ActivityResult.ResultCodes.Success, Instr.EjectSlide(messages, slot, 10000));
+
+        // OnDoFindFocusFinished: the new index from the slide's real thickness (1000 um) and the
+        // measured one; the test slide's glass is of index 1.52
+        double measured = slot.GlassThickness;
+        Assert.InRange(measured, 950.0, 1000.0);
+        Assert.Equal(1.52, Instr.SAP.GlassReflectionIndex * (1000.0 / measured), 2);
     }
 
     [Fact]

@@ -20,7 +20,7 @@ namespace ScannerStandIn
     /// connections. Every command parameter is echoed into the table first (mode words, limits and
     /// other Cmd+Status entries share one code), then the rules below act on it.
     /// </summary>
-    internal class Machine
+    internal partial class Machine
     {
         public const int RawDataAtom = 802, LineDataAtom = 803, TraceDataAtom = 804, ByteDataAtom = 805;
         private const int LinesPerTick = 16;
@@ -364,6 +364,7 @@ namespace ScannerStandIn
         /// </summary>
         private void SetTraceMode(int mode, List<DataAtom> atoms)
         {
+            AFTraceMode(mode);
             if (mode == Codes.TraceTriggered)
                 Set(Codes.TraceMode, (uint)Codes.TraceComplete);
             else if (mode == Codes.TraceDump)
@@ -375,7 +376,8 @@ namespace ScannerStandIn
 
         /// <summary>
         /// The trace data: per sample the pair (time-stamp result, sample number), then one pair
-        /// (result, value) per traced channel; every channel is a ramp of the sample number.
+        /// (result, value) per traced channel; the autofocus's position and PSD channels follow its
+        /// move (Focus.cs), every other channel is a ramp of the sample number.
         /// </summary>
         private DataAtom TraceData(int samples)
         {
@@ -390,7 +392,9 @@ namespace ScannerStandIn
                 {
                     int result = m_TraceResults[c];
                     BitConverter.GetBytes(result).CopyTo(payload, o + 8 * (c + 1));
-                    byte[] value = (result & 0xC0) == 0x40 ? BitConverter.GetBytes(s * 0.001f) : BitConverter.GetBytes(s);
+                    float af;
+                    byte[] value = AFTraceValue(result, s, out af) ? BitConverter.GetBytes(af)
+                        : (result & 0xC0) == 0x40 ? BitConverter.GetBytes(s * 0.001f) : BitConverter.GetBytes(s);
                     value.CopyTo(payload, o + 8 * (c + 1) + 4);
                 }
             }
