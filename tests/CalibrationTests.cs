@@ -86,24 +86,38 @@ public class CalibrationTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
-    public void PMTRefLightWizardFindsTheReferenceLightSetPoint()
+    public void PMTRefLightWizardPassesTheDarkCheckAndFindsTheReferenceLightSetPoint()
     {
-        // PMTRefLightCalibCtrl, step 2: the ADC calibration, reference light on, input on it;
-        // step 6 (OnCalibRefLEDClick, after the user's dark check): PMTs on, then
-        // DoCalibRefLED's sweep and the measure at the selected set point
+        // PMTRefLightCalibCtrl, step 2: the ADC calibration, reference light on (at the stored
+        // intensity), input on the reference; steps 3 and 5, Set Voltage (DoPMTSetVolt): input on
+        // the PMTs, PMTs on (their calibrate loop needs the user's light source on the optical axis)
         DAQClass daq = Instr.DAQ;
         Instr.CalibrateADC(new List<int>());
         daq.SetReferenceLight(DAQLex.RefLightStates.RLSLightOn);
         daq.SetInputSwitch(DAQLex.InputSwitchPositions.ISPReference);
+        daq.SetInputSwitch(DAQLex.InputSwitchPositions.ISPPMT);
         daq.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
+
+        // step 6, OnCalibRefLEDClick: the dark check (DoAcquireDACData, refused above 100 counts)
+        daq.CalibBufferParams.BufferSize = 131072;
+        daq.CalibBufferParams.DecimationRate = 0;
+        daq.CalibBufferParams.BinningFactor = 256;
+        DAQADCData dark = new DAQADCData();
+        daq.AcquireCalibration(dark);
+        ScanCalibParamsClass offsets = Instr.CurScanCalibParams;
+        Assert.True((int)dark.RedHigh.Mean - offsets.RedHighOffset <= 100 && (int)dark.GreenHigh.Mean - offsets.GreenHighOffset <= 100);
+
+        // DoCalibRefLED: the sweep to the set point, the measure at it, the light back on
         PMTRefLightCalibParamsClass calib = new PMTRefLightCalibParamsClass(2, 20, "");
         Assert.Equal(ActivityResult.ResultCodes.Success,
             Instr.CalibPMTRefLightIntensitySetPt(new List<int>(), calib, new System.Threading.ManualResetEvent(false)));
         Assert.InRange(calib.SelectedIntensitySetPt, 0.0, 1.0);
+        daq.SetPMTSwitchPos(DAQLex.PMTSwitchPositions.PMTSwitchOn);
         daq.SetReferenceLight(DAQLex.RefLightStates.RLSLightOn, (int)(calib.SelectedIntensitySetPt * 65535));
         DAQADCData lit = new DAQADCData();
         daq.AcquireCalibration(lit);
-        Assert.True(lit.GreenHigh.Mean > Instr.CurScanCalibParams.GreenHighOffset);
+        daq.SetReferenceLight(DAQLex.RefLightStates.RLSLightOn);
+        Assert.True(lit.RedHigh.Mean - offsets.RedHighOffset >= 2000 && lit.GreenHigh.Mean - offsets.GreenHighOffset >= 2000);
     }
 }
 

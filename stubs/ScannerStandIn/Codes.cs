@@ -113,6 +113,7 @@ namespace ScannerStandIn
         public const int DaqLastError = (int)Daq.Errors.LastErrorCode, DaqNoError = (int)Daq.ErrorCodes.NoError;
         public const int ISCControl = (int)Daq.InputSwitchControl.ISCControl, ISCStatus = (int)Daq.InputSwitchControl.ISCStatus;
         public const int RLCControl = (int)Daq.RefLightControl.RLCControl, RLCStatus = (int)Daq.RefLightControl.RLCStatus;
+        public const int RLSLightIntensity = (int)Daq.RefLightControl.RLSLightIntensity;
         public const int PMTSwitchControl = (int)Daq.PMTSwitch.PMTSwitchControl, PMTSwitchStatus = (int)Daq.PMTSwitch.PMTSwitchStatus;
         public const int NumScanLines = (int)Daq.ScanParams.NumScanLines, NumPixelsPerLine = (int)Daq.ScanParams.NumPixelsPerLine;
         public const int FirstLineNumber = (int)Daq.LineDataBufferControl.FirstLineNumber;

@@ -291,16 +291,17 @@ namespace ScannerStandIn
         /// <summary>
         /// Calibration samples (4 x 14-bit: red high/low gain, green high/low gain): every ADC
         /// reads its offset plus the signal of the input switch position (none at the offset
-        /// position, the reference voltage at the reference position, else the PMT with the
-        /// reference light adding to it) at its gain (low gain a quarter of high), with one count
-        /// of noise.
+        /// position, the reference voltage at the reference position, else the PMT: its dark
+        /// counts, plus the reference light while it is on, in proportion to the intensity it was
+        /// switched on with, 0..65535) at its gain (low gain a quarter of high), with one count of
+        /// noise.
         /// </summary>
         private IEnumerable<DataAtom> CalibrationData(int samples)
         {
             int position = (int)(Get(Codes.ISCStatus) & 0xFF);
-            int signal = position == 1 ? 2500 : position == 2 ? 0 : 450;
+            int signal = position == 1 ? 2500 : position == 2 ? 0 : 10;
             if (position > 2 && (Get(Codes.RLCStatus) & 0xFF) == 1)
-                signal += 750;
+                signal += (int)(10000L * Math.Min(Get(Codes.RLSLightIntensity), 65535u) / 65535);
             const int perAtom = 4096;
             int atomsLeft = (samples + perAtom - 1) / perAtom;
             for (int start = 0; start < samples; start += perAtom)
