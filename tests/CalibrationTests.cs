@@ -149,6 +149,40 @@ public class CheckOutWizardTests
         }
     }
 
+    [Fact]
+    public void DepthScanWizardScansThroughTheFocusRangeAndAnalysesToAVerdict()
+    {
+        ScannerFixture fixture = new ScannerFixture(true);
+        string output = Path.Combine(Path.GetTempPath(), "CheckOut-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            ScannerMgrClass mgr = fixture.ScannerMgr;
+            Instrument instr = mgr.Instrument;
+            CODepthScanParamsClass co = instr.COP.CODepthScanParams;
+            string image = ScanAsTheWizard(mgr, ScanType.SCANTYPE_DEPTHSCAN, co.Protocol, output);
+
+            // DepthScanCtrl.StartRunAnalysis
+            HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "CheckOut", "DepthScan");
+            HWTestLibSupport support = new HWTestLibSupport(instr.SerialNumber) { Make = instr.Make, Model = instr.Model };
+            ScriptEngine engine = new ScriptEngine { ScannerMgr = mgr };
+            support.SetupSummary("CO1-DepthScan", "DepthScan Analysis Summary", engine.Env.TestLevel);
+            co.TiffFile = image;
+            RunDefaultScript(engine, Globals.ScriptDir + @"\CheckOut\CO1-DepthScan\A2-DepthScan_Analysis.cs");
+            HWTestLibSupport.CloseSummary();
+
+            string summary = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO1-DepthScan", "Summary.html"));
+            foreach (string spec in new[] { "Red_Plateau_Size", "Green_Plateau_Size", "Plateau_Size" })
+                Assert.Matches(spec + @": [0-9]+\.0 um \[(>|&gt;)=[0-9.]+\] \[(Pass|Fail)\]", summary);
+            Assert.Matches(@"Best_Focus_Position: -?[0-9.]+ um \[0 (\+/-|&plusmn) [0-9.]+\] \[(Pass|Fail)\]", summary);
+        }
+        finally
+        {
+            fixture.Dispose();
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
+        }
+    }
+
     /// <summary>DiagScanTestCtrl's OnStartScanClicked, DoScan and DoCollate for the slide in slot 1.</summary>
     private static string ScanAsTheWizard(ScannerMgrClass mgr, ScanType type, string protocol, string output)
     {

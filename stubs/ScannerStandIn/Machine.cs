@@ -338,11 +338,12 @@ namespace ScannerStandIn
                 BitConverter.GetBytes((uint)line).CopyTo(payload, o + 4);
                 BitConverter.GetBytes(line % 2 == 0 ? 1 : -1).CopyTo(payload, o + 8);
                 BitConverter.GetBytes((uint)pixels).CopyTo(payload, o + 12);
+                float depth = DepthScanOffset(line);
                 for (int p = 0; p < pixels; p++)
                 {
                     int q = o + 16 + 12 * p;
-                    BitConverter.GetBytes(Pixel(line, p, 0)).CopyTo(payload, q + 4);
-                    BitConverter.GetBytes(Pixel(line, p, 7)).CopyTo(payload, q + 8);
+                    BitConverter.GetBytes(float.IsNaN(depth) ? Pixel(line, p, 0) : LayerPixel(depth)).CopyTo(payload, q + 4);
+                    BitConverter.GetBytes(float.IsNaN(depth) ? Pixel(line, p, 7) : LayerPixel(depth)).CopyTo(payload, q + 8);
                 }
             }
             Set(Codes.FirstLineNumber, (uint)(first + n));
@@ -356,6 +357,34 @@ namespace ScannerStandIn
             if (dx * dx + dy * dy < 36)
                 counts += 40000;
             return (1u << 24) | counts;
+        }
+
+        /// <summary>
+        /// In a depth scan (the autofocus scan parameter IsDepthScan set) the autofocus steps its
+        /// focus offset from DepthScanStart by DepthScanInc every DepthScanLines scan lines and
+        /// holds it at DepthScanStop: the offset (m) of the given line; NaN in an ordinary scan.
+        /// </summary>
+        private float DepthScanOffset(int line)
+        {
+            if (Get((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.ScanParams.IsDepthScan) != 1)
+                return float.NaN;
+            int lines = (int)Get((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.DepthScanParams.DepthScanLines);
+            float start = GetFloat((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.DepthScanParams.DepthScanStart);
+            float stop = GetFloat((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.DepthScanParams.DepthScanStop);
+            float inc = GetFloat((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus.DepthScanParams.DepthScanInc);
+            return Math.Min(stop, start + (lines > 0 ? line / lines : 0) * inc);
+        }
+
+        /// <summary>
+        /// The depth scan chip seen at a focus offset: a uniform fluorescent layer, LayerThickness
+        /// thick and centred on the focal plane the autofocus holds, lights the part of the focal
+        /// depth (FocalDepth) that lies inside it, over a background of 200 counts.
+        /// </summary>
+        private static uint LayerPixel(float offset)
+        {
+            const double LayerThickness = 50e-6, FocalDepth = 10e-6;
+            double inside = Math.Min(offset + FocalDepth / 2, LayerThickness / 2) - Math.Max(offset - FocalDepth / 2, -LayerThickness / 2);
+            return (1u << 24) | (uint)(200 + 20000 * Math.Max(0, inside) / FocalDepth);
         }
 
         /// <summary>
