@@ -171,9 +171,43 @@ public class CheckOutWizardTests
             HWTestLibSupport.CloseSummary();
 
             string summary = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO1-DepthScan", "Summary.html"));
+            // the stand-in's chip: a plateau of focus offsets within the spec, centred on the focus
             foreach (string spec in new[] { "Red_Plateau_Size", "Green_Plateau_Size", "Plateau_Size" })
-                Assert.Matches(spec + @": [0-9]+\.0 um \[(>|&gt;)=[0-9.]+\] \[(Pass|Fail)\]", summary);
-            Assert.Matches(@"Best_Focus_Position: -?[0-9.]+ um \[0 (\+/-|&plusmn) [0-9.]+\] \[(Pass|Fail)\]", summary);
+                Assert.Matches(spec + @": [0-9]+\.0 um \[(>|&gt;)=20\.0\] \[Pass\]", summary);
+            Assert.Matches(@"Best_Focus_Position: -?[0-9.]+ um \[0 (\+/-|&plusmn) 10\.0\] \[Pass\]", summary);
+        }
+        finally
+        {
+            fixture.Dispose();
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
+        }
+    }
+
+    [Fact]
+    public void LinearityJitterWizardScansOnTheCheckOutProtocolAndAnalysesToAVerdict()
+    {
+        ScannerFixture fixture = new ScannerFixture(true);
+        string output = Path.Combine(Path.GetTempPath(), "CheckOut-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            ScannerMgrClass mgr = fixture.ScannerMgr;
+            Instrument instr = mgr.Instrument;
+            COLinearityJitterParamsClass co = instr.COP.COLinearityJitterParams;
+            string image = ScanAsTheWizard(mgr, ScanType.SCANTYPE_LINEARITYJITTER, co.Protocol, output);
+
+            // LinearityJitterTestCtrl.StartRunAnalysis
+            HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "CheckOut", "LinearityJitter");
+            HWTestLibSupport support = new HWTestLibSupport(instr.SerialNumber) { Make = instr.Make, Model = instr.Model };
+            ScriptEngine engine = new ScriptEngine { ScannerMgr = mgr };
+            support.SetupSummary("CO4-LinearityJitter", "LinearityJitter scan Analysis Summary", engine.Env.TestLevel);
+            co.TiffFile = image;
+            RunDefaultScript(engine, Globals.ScriptDir + @"\CheckOut\CO4-LinearityJitter\A2-LinearityJitter_Analysis.cs");
+            HWTestLibSupport.CloseSummary();
+
+            // the vertical linearity verdict is in the summary (its plot after it needs gnuplot)
+            string summary = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO4-LinearityJitter", "Summary.html"));
+            Assert.Matches(@"Vertical_Linearity: [0-9.]+ um \[(<|&lt;)=5\.0\] \[(Pass|Fail)\]", summary);
         }
         finally
         {
