@@ -322,7 +322,8 @@ namespace ScannerStandIn
         /// <summary>
         /// The next n scan lines in one atom: per line magic, line number, direction, pixel count,
         /// then per pixel two laser power words and the red and green words (bit 31 clear = high
-        /// gain, bits 30..24 sample count, bits 23..0 counts). The counts draw a grid of spots.
+        /// gain, bits 30..24 sample count, bits 23..0 counts). The counts draw a grid of spots (in a depth
+        /// scan: the depth scan chip at the line's focus offset).
         /// </summary>
         private DataAtom SendLines(int n)
         {
