@@ -112,6 +112,11 @@ namespace ScannerStandIn
         public const int DaqIdle = (int)Daq.Modes.ModeIdle, DaqCalibration = (int)Daq.Modes.ModeCalibration, DaqScan = (int)Daq.Modes.ModeScan;
         public const int DaqLastError = (int)Daq.Errors.LastErrorCode, DaqNoError = (int)Daq.ErrorCodes.NoError;
         public const int ISCControl = (int)Daq.InputSwitchControl.ISCControl, ISCStatus = (int)Daq.InputSwitchControl.ISCStatus;
+        public const int ISPMonitor = (int)Daq.InputSwitchPositions.ISPMonitor;
+        /// <summary>The boards' monitor words the DAQ reads at its monitor input.</summary>
+        public static readonly System.Type[] MonitorBoards = {
+            typeof(Mon.ALBoardsMonitor.ALBoards), typeof(Mon.DriverBoardMonitor.DriverBoard), typeof(Mon.LaserBoardMonitor.LaserBoard),
+            typeof(Mon.MainBoardMonitor.MainBoard), typeof(Mon.PMTBoardMonitor.PMTBoard), typeof(Mon.PSDBoardMonitor.PSDBoard) };
         public const int RLCControl = (int)Daq.RefLightControl.RLCControl, RLCStatus = (int)Daq.RefLightControl.RLCStatus;
         public const int PMTSwitchControl = (int)Daq.PMTSwitch.PMTSwitchControl, PMTSwitchStatus = (int)Daq.PMTSwitch.PMTSwitchStatus;
         public const int NumScanLines = (int)Daq.ScanParams.NumScanLines, NumPixelsPerLine = (int)Daq.ScanParams.NumPixelsPerLine;

@@ -283,7 +283,8 @@ namespace ScannerStandIn
             Set(Codes.LastLineNumber, 0);
             if (mode == Codes.DaqCalibration)
             {
-                atoms.AddRange(CalibrationData((int)Get(Codes.NumCalibSamples)));
+                int samples = (int)Get(Codes.NumCalibSamples);
+                atoms.AddRange(Get(Codes.ISCStatus) == Codes.ISPMonitor ? MonitorData(samples) : CalibrationData(samples));
                 Set(Codes.DaqMode, (uint)Codes.DaqIdle);
             }
         }
@@ -317,6 +318,72 @@ namespace ScannerStandIn
                 }
                 yield return new DataAtom { Type = RawDataAtom, SubSequence = --atomsLeft, Payload = payload };
             }
+        }
+
+        /// <summary>
+        /// Monitor-mode samples: each sample is one (code, value) pair of a board monitor word, the
+        /// boards' words in turn over and over (one atom per 4096 samples).
+        /// </summary>
+        private IEnumerable<DataAtom> MonitorData(int samples)
+        {
+            List<KeyValuePair<int, uint>> words = new List<KeyValuePair<int, uint>>();
+            foreach (Type board in Codes.MonitorBoards)
+                foreach (string name in Enum.GetNames(board))
+                {
+                    var attrs = board.GetField(name).GetCustomAttributes(typeof(Agilent.MicroArrayScanner.UtilLib.Lexicon.LexiconAttribute), false);
+                    int code = (int)Enum.Parse(board, name);
+                    if (attrs.Length == 0 || (code & 0xC0) != 0x80 || ((Agilent.MicroArrayScanner.UtilLib.Lexicon.LexiconAttribute)attrs[0]).HighBitPos != 31)
+                        continue;
+                    uint word = 0;
+                    for (int field = code; ; field++)
+                    {
+                        string fieldName = Enum.GetName(board, field);
+                        var attr = (Agilent.MicroArrayScanner.UtilLib.Lexicon.LexiconAttribute)board.GetField(fieldName)
+                            .GetCustomAttributes(typeof(Agilent.MicroArrayScanner.UtilLib.Lexicon.LexiconAttribute), false)[0];
+                        int width = attr.HighBitPos - attr.LowBitPos + 1;
+                        if (attr.DisplayScale != 0 && attr.Packing != Agilent.MicroArrayScanner.UtilLib.Lexicon.LexiconAttribute.PackingType.BitField)
+                        {
+                            long raw = (long)Math.Round(MonitorReading(fieldName) / attr.DisplayScale + attr.DisplayOffset);
+                            word |= (uint)((raw & (width == 32 ? 0xFFFFFFFFL : (1L << width) - 1)) << attr.LowBitPos);
+                        }
+                        if (attr.LowBitPos == 0)
+                            break;
+                    }
+                    words.Add(new KeyValuePair<int, uint>(code, word));
+                }
+
+            const int perAtom = 4096;
+            int atomsLeft = (samples + perAtom - 1) / perAtom;
+            for (int start = 0; start < samples; start += perAtom)
+            {
+                int n = Math.Min(perAtom, samples - start);
+                byte[] payload = new byte[n * 8];
+                for (int s = 0; s < n; s++)
+                {
+                    KeyValuePair<int, uint> word = words[(start + s) % words.Count];
+                    BitConverter.GetBytes(word.Key).CopyTo(payload, s * 8);
+                    BitConverter.GetBytes(word.Value).CopyTo(payload, s * 8 + 4);
+                }
+                yield return new DataAtom { Type = RawDataAtom, SubSequence = --atomsLeft, Payload = payload };
+            }
+        }
+
+        /// <summary>
+        /// What a monitor channel reads: a supply rail its voltage as named (V5, V3_3, VN15, Ref2_5),
+        /// a PMT supply's feedback the voltage the supply follows, the driver temperature the
+        /// nominal temperature; grounds, drives and currents at rest and dark detectors 0.
+        /// </summary>
+        private double MonitorReading(string name)
+        {
+            if (name.EndsWith("PMTFeedbackGreen") || name.EndsWith("PMTFeedbackRed"))
+                return GetFloat(Codes.PMTVoltages[name.EndsWith("Green") ? 0 : 1, 1]);
+            if (name.EndsWith("_Temp"))
+                return Codes.NominalTemperature;
+            System.Text.RegularExpressions.Match rail = System.Text.RegularExpressions.Regex.Match(name, "_(V|Ref)([nN]?)([0-9]+)(?:_([0-9]+))?");
+            if (!rail.Success)
+                return 0;
+            double volts = double.Parse(rail.Groups[3].Value + (rail.Groups[4].Success ? "." + rail.Groups[4].Value : ""), System.Globalization.CultureInfo.InvariantCulture);
+            return rail.Groups[2].Value.Length > 0 ? -volts : volts;
         }
 
         /// <summary>
