@@ -137,6 +137,30 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
+    public void HWTestTabRunsAMonitorModeTestToItsVerdict()
+    {
+        // the green laser ladder reads the DAQ's monitor input (input switch at the monitor
+        // position, then a calibration acquisition of monitor words) at each laser power
+        string test = Directory.GetFiles(Path.Combine(Globals.ScriptDir, "SelfTest", "GreenLaser")).Single(f => Path.GetFileName(f) == "A4_Ladder.cs");
+        ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
+        ScriptEngine engine = new ScriptEngine { ScannerMgr = scannerMgr };
+        StringBuilder output = new StringBuilder();
+        engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
+        AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+        HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
+        HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "HW Test", "SelfTest");
+        support.SetupSummary("GreenLaser", "GreenLaser Test Summary", engine.Env.TestLevel);
+        engine.Compile(HWTestLibTests.DefaultScript(test));
+        engine.Run();
+        Assert.True(ended.WaitOne(180000));
+        HWTestLibSupport.CloseSummary();
+
+        Assert.True(engine.Env.ScriptResult == "Pass" || engine.Env.ScriptResult == "Fail", output.ToString());
+        string report = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "GreenLaser", "LadderReport.html"));
+        Assert.Contains("Green Laser @15 mw: ", report);
+    }
+
+    [Fact]
     public void StatusMonitorWritesTheRowsOfAShortRunWhenClosed()
     {
         // the laser warm-up test logs a few seconds of laser status and reads the file back
