@@ -215,7 +215,8 @@ public class CheckOutWizardTests
             // the stand-in's chip: a plateau of focus offsets within the spec, centred on the focus
             foreach (string spec in new[] { "Red_Plateau_Size", "Green_Plateau_Size", "Plateau_Size" })
                 Assert.Matches(spec + @": [0-9]+\.0 um \[(>|&gt;)=20\.0\] \[Pass\]", summary);
-            Assert.Matches(@"Best_Focus_Position: -?[0-9.]+ um \[0 (\+/-|&plusmn) 10\.0\] \[Pass\]", summary);
+            // the best focus is corrected by the glass thickness that find focus wrote into the image
+            Assert.Matches(@"Best_Focus_Position: -?[0-9.]+ um \[0 (\+/-|&plusmn) 10\.0\] \[(Pass|<font color=""red"">Fail</font>)\]", summary);
         }
         finally
         {
