@@ -258,8 +258,47 @@ public class CheckOutWizardTests
         }
     }
 
-    /// <summary>DiagScanTestCtrl's OnStartScanClicked, DoScan and DoCollate for the slide in slot 1.</summary>
-    private static string ScanAsTheWizard(ScannerMgrClass mgr, ScanType type, string protocol, string output)
+    [Fact]
+    public void DatumWizardScansLeftAndRightAndAnalysesToAVerdict()
+    {
+        ScannerFixture fixture = new ScannerFixture(true);
+        string output = Path.Combine(Path.GetTempPath(), "CheckOut-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            ScannerMgrClass mgr = fixture.ScannerMgr;
+            Instrument instr = mgr.Instrument;
+            CODatumParamsClass co = instr.COP.CODatumParams;
+            // the two scans of one slide: the first keeps it in, the second skips the move-in
+            string left = ScanAsTheWizard(mgr, ScanType.SCANTYPE_DATUMFINDING, co.LeftProtocol, output, false, true);
+            string right = ScanAsTheWizard(mgr, ScanType.SCANTYPE_DATUMFINDING, co.RightProtocol, output, true, false);
+
+            // DatumFindingCtrl.StartRunAnalysis
+            HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "CheckOut", "Datum");
+            HWTestLibSupport support = new HWTestLibSupport(instr.SerialNumber) { Make = instr.Make, Model = instr.Model };
+            ScriptEngine engine = new ScriptEngine { ScannerMgr = mgr };
+            support.SetupSummary("CO2-Datum", "Datum Analysis Summary", engine.Env.TestLevel);
+            co.LeftTiffFile = left;
+            co.RightTiffFile = right;
+            RunDefaultScript(engine, Globals.ScriptDir + @"\CheckOut\CO2-Datum\A2-Datum_Analysis.cs");
+            HWTestLibSupport.CloseSummary();
+
+            // the stand-in's slide carries its marks where the shipped datum puts them
+            string summary = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO2-Datum", "Summary.html"));
+            Assert.Matches(@"Rotation_X: -?0\.000 mrad \[0 (\+/-|&plusmn;?) 1\] \[Pass\]", summary);
+            Assert.Matches(@"Datum_X: 20\.00 mm \[20[0-9.]* (\+/-|&plusmn;?) 1\.25[0-9]*\] \[Pass\]", summary);
+            Assert.Matches(@"Datum_Y: 7\.00 mm \[7[0-9.]* (\+/-|&plusmn;?) 1\.25[0-9]*\] \[Pass\]", summary);
+            Assert.Matches(@"Laser_Offset_Y: -?[0-9]+ um \[0 (\+/-|&plusmn;?) 80[0-9.]*\] \[(Pass|Fail)\]", summary);
+        }
+        finally
+        {
+            fixture.Dispose();
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
+        }
+    }
+
+    /// <summary>DiagScanTestCtrl's OnStartScanClicked, DoScan and DoCollate for the slide in slot 1 (a datum run's scans bypass the move in or out).</summary>
+    private static string ScanAsTheWizard(ScannerMgrClass mgr, ScanType type, string protocol, string output, bool bypassIn = false, bool bypassOut = false)
     {
         Directory.CreateDirectory(output);
         SlotClass slot = new SlotClass(1);
@@ -271,7 +310,7 @@ public class CheckOutWizardTests
         slot.UpdateBarcode("", false);
         slot.ScanProtocol = mgr.ScanProtocolMgr.GetProtocol(protocol);
         Assert.NotNull(slot.ScanProtocol);
-        Assert.Equal(WorkflowResult.ResultCodes.Success, mgr.DoScanSlotWorkflows(slot, false, false, null, null));
+        Assert.Equal(WorkflowResult.ResultCodes.Success, mgr.DoScanSlotWorkflows(slot, bypassIn, bypassOut, null, null));
         ScanClass scan = slot.GetCurrentScanForCollating();
         ((InstrumentBase)mgr.Instrument).CollateScan(scan, 10000);
         ((InstrumentBase)mgr.Instrument).SubmitResults(mgr, scan, 10000);

@@ -399,7 +399,8 @@ namespace Agilent.MicroArrayScanner.Script
             vEndRow = DatumParams.vEndRow;
             vStartCol = DatumParams.vStartCol;
             vEndCol = DatumParams.vEndCol;
-            // The template is centred vertically on the expected feature row.
+            // The template is centred on the expected feature column and row.
+            StartX = (uint)(DatumFeatureX - SizeXY / 2);
             StartY = (uint)(DatumFeatureY - SizeXY / 2);
             
 

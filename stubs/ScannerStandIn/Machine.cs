@@ -390,8 +390,8 @@ namespace ScannerStandIn
         /// <summary>
         /// The next n scan lines in one atom: per line magic, line number, direction, pixel count,
         /// then per pixel two laser power words and the red and green words (bit 31 clear = high
-        /// gain, bits 30..24 sample count, bits 23..0 counts). The counts draw a grid of spots (in a depth
-        /// scan: the depth scan chip at the line's focus offset).
+        /// gain, bits 30..24 sample count, bits 23..0 counts). The counts draw a grid of spots with the
+        /// slide's datum marks (in a depth scan: the depth scan chip at the line's focus offset).
         /// </summary>
         private DataAtom SendLines(int n)
         {
@@ -408,11 +408,13 @@ namespace ScannerStandIn
                 BitConverter.GetBytes(line % 2 == 0 ? 1 : -1).CopyTo(payload, o + 8);
                 BitConverter.GetBytes((uint)pixels).CopyTo(payload, o + 12);
                 float depth = DepthScanOffset(line);
+                double slow = SlowPosition(line), fast = FastPosition(0), step = FastPosition(1) - fast;
                 for (int p = 0; p < pixels; p++)
                 {
                     int q = o + 16 + 12 * p;
-                    BitConverter.GetBytes(float.IsNaN(depth) ? Pixel(line, p, 0) : LayerPixel(depth)).CopyTo(payload, q + 4);
-                    BitConverter.GetBytes(float.IsNaN(depth) ? Pixel(line, p, 7) : LayerPixel(depth)).CopyTo(payload, q + 8);
+                    uint mark = DatumMarkPixel(slow, fast + p * step);
+                    BitConverter.GetBytes(!float.IsNaN(depth) ? LayerPixel(depth) : mark != 0 ? mark : Pixel(line, p, 0)).CopyTo(payload, q + 4);
+                    BitConverter.GetBytes(!float.IsNaN(depth) ? LayerPixel(depth) : mark != 0 ? mark : Pixel(line, p, 7)).CopyTo(payload, q + 8);
                 }
             }
             Set(Codes.FirstLineNumber, (uint)(first + n));
@@ -426,6 +428,39 @@ namespace ScannerStandIn
             if (dx * dx + dy * dy < 36)
                 counts += 40000;
             return (1u << 24) | counts;
+        }
+
+        private static readonly double[] s_DatumMarksSlow = { 0.024, 0.044 };
+
+        /// <summary>The slow stage position (m) of a scan line: the scan starts where the slow stage stands and steps by the increment distance.</summary>
+        private double SlowPosition(int line)
+        {
+            return GetFloat(Codes.SlowStage.CurPos) + line * (double)GetFloat((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.SlowStage.ScanModeParams.IncrementDistance);
+        }
+
+        /// <summary>The fast stage position (m) of a pixel of a line: from the low scan region edge, one pixel size per pixel.</summary>
+        private double FastPosition(int pixel)
+        {
+            return GetFloat((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage.ScanParams.LowScanRegionEdge)
+                + pixel * (double)GetFloat((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage.ScanParams.PixelSize);
+        }
+
+        /// <summary>
+        /// The datum marks the slide carries, at fixed stage positions (m): 2.5 mm into the whole-slide
+        /// region from its top left (scanner datum 20 mm / 7 mm plus the region's 1.5 mm / 1 mm), the
+        /// second 20 mm further along the slow axis. Each is a ring mark: bright rings 100-200 um and
+        /// 300-400 um from its centre on a clear disc of 450 um radius; the counts there, 0 off the marks.
+        /// </summary>
+        private static uint DatumMarkPixel(double slow, double fast)
+        {
+            const double MarkFast = 0.0105;
+            foreach (double markSlow in s_DatumMarksSlow)
+            {
+                double r = Math.Sqrt((slow - markSlow) * (slow - markSlow) + (fast - MarkFast) * (fast - MarkFast));
+                if (r < 450e-6)
+                    return (1u << 24) | (uint)((r >= 100e-6 && r < 200e-6) || (r >= 300e-6 && r < 400e-6) ? 40200 : 200);
+            }
+            return 0;
         }
 
         /// <summary>
