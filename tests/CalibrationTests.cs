@@ -287,7 +287,8 @@ public class CheckOutWizardTests
             Assert.Matches(@"Rotation_X: -?0\.000 mrad \[0 (\+/-|&plusmn;?) 1\] \[Pass\]", summary);
             Assert.Matches(@"Datum_X: 20\.00 mm \[20[0-9.]* (\+/-|&plusmn;?) 1\.25[0-9]*\] \[Pass\]", summary);
             Assert.Matches(@"Datum_Y: 7\.00 mm \[7[0-9.]* (\+/-|&plusmn;?) 1\.25[0-9]*\] \[Pass\]", summary);
-            Assert.Matches(@"Laser_Offset_Y: -?[0-9]+ um \[0 (\+/-|&plusmn;?) 80[0-9.]*\] \[(Pass|Fail)\]", summary);
+            // the even/odd plot after this verdict needs gnuplot, so the red/green offsets are not reached
+            Assert.Matches(@"Even_Odd_Shift: -?[0-9]+ \[0 (\+/-|&plusmn;?) 2\] \[(Pass|Fail)\]", summary);
         }
         finally
         {
