@@ -161,6 +161,51 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
+    public void OpticsAlignmentRunsWithTheInstalledViewerToItsReport()
+    {
+        // the user installs the bench's camera program as
+        // <common application data>\Agilent\MicroArrayScanner\Alignment\AlignmentViewer.exe
+        string alignDir = Path.Combine(Globals.CommonApplicationDataDir.Replace('\\', '/'), "Alignment");
+        Directory.CreateDirectory(alignDir);
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AlignmentViewer.exe"), Path.Combine(alignDir, "AlignmentViewer.exe"), true);
+
+        // HW Test tab, Mfg-Interactive set: Start on A1 alone, the operator aligns in the viewer
+        // and closes it, then Start on A2 alone; each as DiagHWTestCtrl runs one test
+        string group = Path.Combine(Globals.ScriptDir, "Mfg-Interactive", "Optics");
+        ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
+        StringBuilder output = new StringBuilder();
+        Func<string, ScriptEngine> start = file =>
+        {
+            ScriptEngine engine = new ScriptEngine { ScannerMgr = scannerMgr };
+            engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
+            AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+            HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
+            HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "HW Test", "Mfg-Interactive");
+            support.SetupSummary("Optics", "Optics Test Summary", engine.Env.TestLevel);
+            engine.Compile(HWTestLibTests.DefaultScript(Directory.GetFiles(group).Single(f => Path.GetFileName(f) == file)));
+            engine.Run();
+            Assert.True(ended.WaitOne(30000));
+            HWTestLibSupport.CloseSummary();
+            support.GenerateSessionSummary();
+            return engine;
+        };
+        Assert.Equal("Pass", start("A1_StartAlignment.cs").Env.ScriptResult);
+        ScannerFixture.WaitFor(() => File.Exists(Path.Combine(alignDir, "Output.txt")), 30);
+        Assert.Equal("Pass", start("A2_FinishAlignment.cs").Env.ScriptResult);
+
+        // the viewer's result lines and its spot images, moved into the report's folder
+        string optics = Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "Optics");
+        string report = File.ReadAllText(Path.Combine(optics, "AlignmentReport.html"));
+        Assert.Contains("LaserSpotImage: not measured", report);
+        foreach (string image in new[] { "LaserSpotImage.jpg", "PMTSpotImage.jpg", "CompositeSpotImage.jpg" })
+        {
+            Assert.Contains("<a href=\"Alignment\\" + image + "\">", report);
+            Assert.True(File.Exists(Path.Combine(optics, "Alignment", image)), output.ToString());
+            Assert.False(File.Exists(Path.Combine(alignDir, image)));
+        }
+    }
+
+    [Fact]
     public void StatusMonitorWritesTheRowsOfAShortRunWhenClosed()
     {
         // the laser warm-up test logs a few seconds of laser status and reads the file back
