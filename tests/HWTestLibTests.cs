@@ -161,6 +161,31 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
+    public void HWTestTabCalibratesTheSDRamClockToItsVerdict()
+    {
+        // the SDRAM clock calibration sweeps the clock's DCM phase both ways until it loses lock,
+        // reads the SDRAM test pattern at each step and takes the middle of the longest good run
+        string test = Directory.GetFiles(Path.Combine(Globals.ScriptDir, "SelfTest", "MainBoard")).Single(f => Path.GetFileName(f) == "C1_SDRamDCM.cs");
+        ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
+        ScriptEngine engine = new ScriptEngine { ScannerMgr = scannerMgr };
+        StringBuilder output = new StringBuilder();
+        engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
+        AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+        HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
+        HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "HW Test", "SelfTest");
+        support.SetupSummary("MainBoard", "MainBoard Test Summary", engine.Env.TestLevel);
+        engine.Compile(HWTestLibTests.DefaultScript(test));
+        engine.Run();
+        Assert.True(ended.WaitOne(120000));
+        HWTestLibSupport.CloseSummary();
+
+        Assert.True(engine.Env.ScriptResult == "Pass" || engine.Env.ScriptResult == "Fail", output.ToString());
+        string report = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "MainBoard", "SDRAMDCMReport.html"));
+        Assert.Contains("SDRAMEyewidth: ", report);
+        Assert.Contains("SDRAMStability: ", report);
+    }
+
+    [Fact]
     public void StatusMonitorWritesTheRowsOfAShortRunWhenClosed()
     {
         // the laser warm-up test logs a few seconds of laser status and reads the file back

@@ -113,6 +113,8 @@ namespace ScannerStandIn
         public const int DaqLastError = (int)Daq.Errors.LastErrorCode, DaqNoError = (int)Daq.ErrorCodes.NoError;
         public const int ISCControl = (int)Daq.InputSwitchControl.ISCControl, ISCStatus = (int)Daq.InputSwitchControl.ISCStatus;
         public const int ISPMonitor = (int)Daq.InputSwitchPositions.ISPMonitor;
+        public const int ISPSDPattern = (int)Daq.InputSwitchPositions.ISPSDPattern;
+        public const int SDRamDcmCalibrate = (int)Lex.DataAcquisition.SDRAM_DCM.PC.PCSDRamDcmCalibrate;
         /// <summary>The boards' monitor words the DAQ reads at its monitor input.</summary>
         public static readonly System.Type[] MonitorBoards = {
             typeof(Mon.ALBoardsMonitor.ALBoards), typeof(Mon.DriverBoardMonitor.DriverBoard), typeof(Mon.LaserBoardMonitor.LaserBoard),
@@ -167,7 +169,7 @@ namespace ScannerStandIn
         // and the time-stamp result that starts every sample of the trace data.
         public const int TraceMode = 0x7E020101;
         public const int TraceIdle = 0x7E020201, TraceTriggered = 0x7E020203, TraceComplete = 0x7E020204, TraceDump = 0x7E020205;
-        public const int TracePreTrigger = 0x7E020001, TracePostTrigger = 0x7E020002;
+        public const int TracePreTrigger = 0x7E020001, TracePostTrigger = 0x7E020002, TraceRate = 0x7E020003;
         public const int TraceChannelOn = 0x7E020601, TraceChannelOff = 0x7E020602;
         public const int TraceTimeStampResult = 0x7E020401;
     }

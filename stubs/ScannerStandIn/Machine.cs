@@ -62,6 +62,7 @@ namespace ScannerStandIn
             Set(Codes.DaqMode, (uint)Codes.DaqIdle);
             Set(Codes.DaqLastError, (uint)Codes.DaqNoError);
             Set(Codes.TraceMode, (uint)Codes.TraceIdle);
+            SetDcmPhase(0);
             for (int i = 0; i < Codes.Lasers.GetLength(0); i++)
             {
                 Set(Codes.Lasers[i, 3], Codes.TecTemperatureOk);
@@ -168,6 +169,8 @@ namespace ScannerStandIn
                         atoms.Add(SendLines((int)value));
                     else if (id == Codes.TraceMode)
                         SetTraceMode((int)value, atoms);
+                    else if (paramClass == Codes.SDRamDcmCalibrate)
+                        DcmCommand(id);
                     else if ((value == Codes.TraceChannelOn || value == Codes.TraceChannelOff) && TraceResultOf(id) != 0)
                     {
                         m_TraceResults.Remove(TraceResultOf(id));
@@ -224,6 +227,8 @@ namespace ScannerStandIn
             else if (mode == axis.Move)
             {
                 // moves complete at once: holding at the target
+                if (axis == Codes.Cassette)
+                    CassetteMove(GetFloat(axis.CurPos), GetFloat(axis.TargetPos));
                 SetPosition(axis, GetFloat(axis.TargetPos));
                 Set(axis.Mode, (uint)axis.Hold);
                 // a slow stage that follows the loader holds where the loader stops
@@ -260,20 +265,7 @@ namespace ScannerStandIn
             bool doorClosed = Math.Abs(GetFloat(Codes.Door.CurPos) - closed) < 1e-4
                 || Math.Abs(GetFloat(Codes.Cassette.CurPos) - Codes.OpenDoorPos) > 1e-4;
             Set(Codes.DoorSensors, doorClosed ? Codes.DoorClosedBit : 0);
-
-            // a slot's tab is seen by the front sensor from 2 mm before its load position, by the
-            // back sensor at the load position (0.1 mm), both up to 0.5 mm past it
-            float cassette = GetFloat(Codes.Cassette.CurPos);
-            uint tabs = 0;
-            for (int i = 0; i < m_Slots.Length; i++)
-            {
-                float d = cassette - (Codes.Slot1Load + i * Codes.SlideToSlide);
-                if (d > -2e-3f && d < 0.5e-3f)
-                    tabs |= Codes.FrontTabBit;
-                if (d > -0.1e-3f && d < 0.5e-3f)
-                    tabs |= Codes.BackTabBit;
-            }
-            Set(Codes.CassetteTabs, tabs);
+            Set(Codes.CassetteTabs, CassetteTabs(GetFloat(Codes.Cassette.CurPos)));
         }
 
         private void SetDaqMode(int mode, List<DataAtom> atoms)
@@ -284,7 +276,8 @@ namespace ScannerStandIn
             if (mode == Codes.DaqCalibration)
             {
                 int samples = (int)Get(Codes.NumCalibSamples);
-                atoms.AddRange(Get(Codes.ISCStatus) == Codes.ISPMonitor ? MonitorData(samples) : CalibrationData(samples));
+                atoms.AddRange(Get(Codes.ISCStatus) == Codes.ISPMonitor ? MonitorData(samples)
+                    : Get(Codes.ISCStatus) == Codes.ISPSDPattern ? SDPatternData(samples) : CalibrationData(samples));
                 Set(Codes.DaqMode, (uint)Codes.DaqIdle);
             }
         }
@@ -498,11 +491,12 @@ namespace ScannerStandIn
         private void SetTraceMode(int mode, List<DataAtom> atoms)
         {
             AFTraceMode(mode);
+            CassetteTraceMode(mode);
             if (mode == Codes.TraceTriggered)
                 Set(Codes.TraceMode, (uint)Codes.TraceComplete);
             else if (mode == Codes.TraceDump)
             {
-                atoms.Add(TraceData((int)(Get(Codes.TracePreTrigger) + Get(Codes.TracePostTrigger))));
+                atoms.Add(TraceData(CassetteTraceSamples() ?? (int)(Get(Codes.TracePreTrigger) + Get(Codes.TracePostTrigger))));
                 Set(Codes.TraceMode, (uint)Codes.TraceIdle);
             }
         }
@@ -510,7 +504,8 @@ namespace ScannerStandIn
         /// <summary>
         /// The trace data: per sample the pair (time-stamp result, sample number), then one pair
         /// (result, value) per traced channel; the autofocus's position and PSD channels follow its
-        /// move (Focus.cs), every other channel is a ramp of the sample number.
+        /// move (Focus.cs), the cassette's position and tab sensors its moves (Tabs.cs), every
+        /// other channel is a ramp of the sample number.
         /// </summary>
         private DataAtom TraceData(int samples)
         {
@@ -526,8 +521,11 @@ namespace ScannerStandIn
                     int result = m_TraceResults[c];
                     BitConverter.GetBytes(result).CopyTo(payload, o + 8 * (c + 1));
                     float af;
-                    byte[] value = AFTraceValue(result, s, out af) ? BitConverter.GetBytes(af)
-                        : (result & 0xC0) == 0x40 ? BitConverter.GetBytes(s * 0.001f) : BitConverter.GetBytes(s);
+                    byte[] value;
+                    if (AFTraceValue(result, s, out af))
+                        value = BitConverter.GetBytes(af);
+                    else if (!CassetteTraceValue(result, s, samples, out value))
+                        value = (result & 0xC0) == 0x40 ? BitConverter.GetBytes(s * 0.001f) : BitConverter.GetBytes(s);
                     value.CopyTo(payload, o + 8 * (c + 1) + 4);
                 }
             }
