@@ -160,12 +160,12 @@ namespace Agilent.MicroArrayScanner.Script
                             SlotLoadPos = (CurrPosValueCopy[i + 1] + CurrPosValueCopy[i]) / 2;//mid point b/w slot load and unload - hysterisis
 
                             // Truncation maps position to a slot index. For example, (0.0455 -
-                            // 0.04) / 0.012 = 0.46 gives slot 0. A position below the offset also
-                            // truncates toward zero, to slot 0.
+                            // 0.04) / 0.012 = 0.46 gives slot 0. A position less than one gap below
+                            // the offset also truncates toward zero, to slot 0.
                             int Slot = (int)((SlotLoadPos - m_Slot1LoadPosOffset) / m_SlotsGap);
-                            // Only the upper bound is checked. When two transitions fall in the
-                            // same slot, the later one overwrites the earlier.
-                            if (Slot < CassetteClass.NumSlots)
+                            // A position outside the slots maps to none. When two transitions fall
+                            // in the same slot, the later one overwrites the earlier.
+                            if (Slot >= 0 && Slot < CassetteClass.NumSlots)
                             {
                                 SlotsLoadPosCalib[Slot] = SlotLoadPos;
                             }
