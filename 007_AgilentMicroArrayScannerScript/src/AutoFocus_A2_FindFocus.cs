@@ -274,7 +274,7 @@ namespace Agilent.MicroArrayScanner.Script
             string InputFile = Globals.TraceDataDir + "\\FindFocus.txt";
 
             // find latest findfocus trace file
-            string[] fileArray = Directory.GetFiles(Globals.TraceDataDir, "FindFocus_*_withCombined.txt");
+            string[] fileArray = Directory.GetFiles(Globals.TraceDataDir, "FindFocus*_withCombined.txt");
             DateTime dtLatest;
             if (fileArray.Length == 0)  
             {
