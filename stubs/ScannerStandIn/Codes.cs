@@ -118,6 +118,7 @@ namespace ScannerStandIn
             typeof(Mon.ALBoardsMonitor.ALBoards), typeof(Mon.DriverBoardMonitor.DriverBoard), typeof(Mon.LaserBoardMonitor.LaserBoard),
             typeof(Mon.MainBoardMonitor.MainBoard), typeof(Mon.PMTBoardMonitor.PMTBoard), typeof(Mon.PSDBoardMonitor.PSDBoard) };
         public const int RLCControl = (int)Daq.RefLightControl.RLCControl, RLCStatus = (int)Daq.RefLightControl.RLCStatus;
+        public const int RLSLightOff = (int)Daq.RefLightStates.RLSLightOff;
         public const int RLSLightIntensity = (int)Daq.RefLightControl.RLSLightIntensity;
         public const int PMTSwitchControl = (int)Daq.PMTSwitch.PMTSwitchControl, PMTSwitchStatus = (int)Daq.PMTSwitch.PMTSwitchStatus;
         public const int NumScanLines = (int)Daq.ScanParams.NumScanLines, NumPixelsPerLine = (int)Daq.ScanParams.NumPixelsPerLine;

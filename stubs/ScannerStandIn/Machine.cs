@@ -61,6 +61,7 @@ namespace ScannerStandIn
             Set(Codes.AuxiliaryMode, (uint)Codes.AuxiliaryModeIdle);
             Set(Codes.DaqMode, (uint)Codes.DaqIdle);
             Set(Codes.DaqLastError, (uint)Codes.DaqNoError);
+            Set(Codes.RLCStatus, (uint)Codes.RLSLightOff);
             Set(Codes.TraceMode, (uint)Codes.TraceIdle);
             for (int i = 0; i < Codes.Lasers.GetLength(0); i++)
             {
@@ -292,10 +293,10 @@ namespace ScannerStandIn
         /// <summary>
         /// Calibration samples (4 x 14-bit: red high/low gain, green high/low gain): every ADC
         /// reads its offset plus the signal of the input switch position (none at the offset
-        /// position, the reference voltage at the reference position, else the PMT: its dark
-        /// counts, plus the reference light while it is on, in proportion to the intensity it was
-        /// switched on with, 0..65535) at its gain (low gain a quarter of high), with one count of
-        /// noise.
+        /// position, the reference voltage at the reference position, steps between the two at the
+        /// switched position, else the PMT: its dark counts, plus the reference light while it is
+        /// on, in proportion to the intensity it was switched on with, 0..65535) at its gain (low
+        /// gain a quarter of high), with one count of noise.
         /// </summary>
         private IEnumerable<DataAtom> CalibrationData(int samples)
         {
@@ -312,6 +313,14 @@ namespace ScannerStandIn
                 for (int s = 0; s < n; s++)
                 {
                     int noise = (start + s) % 3 - 1;
+                    if (position == 4)
+                    {
+                        // the switched position: the input toggles between the offset and the
+                        // reference every 512 samples, through the board's response (time constant
+                        // 10 samples: a 10-90% rise of 0.5 us at 45 MHz)
+                        int k = (start + s) % 1024;
+                        signal = (int)(2500 * (k < 512 ? 1 - Math.Exp(-k / 10.0) : Math.Exp(-(k - 512) / 10.0)));
+                    }
                     ushort[] sample = { (ushort)(Codes.AdcOffset + signal + noise), (ushort)(Codes.AdcOffset + signal / 4 + noise),
                                         (ushort)(Codes.AdcOffset + signal * 9 / 10 + noise), (ushort)(Codes.AdcOffset + signal * 9 / 40 + noise) };
                     for (int k = 0; k < 4; k++)
