@@ -161,6 +161,32 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
+    public void HWTestTabRunsATestThatPlotsToItsVerdictAndPlotFiles()
+    {
+        // the auto-loader board's power-supply test plots each rail's samples, histogram and
+        // spectrum with the program's GnuPlot\pgnuplot.exe (Stats.Plot waits for the EMF file)
+        string test = Directory.GetFiles(Path.Combine(Globals.ScriptDir, "SelfTest", "AutoLoaderBoard")).Single(f => Path.GetFileName(f) == "A1_PowerSupply.cs");
+        ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
+        ScriptEngine engine = new ScriptEngine { ScannerMgr = scannerMgr };
+        StringBuilder output = new StringBuilder();
+        engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
+        AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+        HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
+        HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "HW Test", "SelfTest");
+        support.SetupSummary("AutoLoaderBoard", "AutoLoaderBoard Test Summary", engine.Env.TestLevel);
+        engine.Compile(HWTestLibTests.DefaultScript(test));
+        engine.Run();
+        Assert.True(ended.WaitOne(120000));
+        HWTestLibSupport.CloseSummary();
+
+        Assert.True(engine.Env.ScriptResult == "Pass" || engine.Env.ScriptResult == "Fail", output.ToString());
+        string group = Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "AutoLoaderBoard");
+        Assert.Contains("AL_V5_Mean: ", File.ReadAllText(Path.Combine(group, "Summary.html")));
+        // the plot itself, not an empty file left by a failed plot command
+        Assert.True(new FileInfo(Directory.GetFiles(group, "AL_V5_Time.emf", SearchOption.AllDirectories).Single()).Length > 0);
+    }
+
+    [Fact]
     public void StatusMonitorWritesTheRowsOfAShortRunWhenClosed()
     {
         // the laser warm-up test logs a few seconds of laser status and reads the file back
