@@ -298,8 +298,8 @@ public class DataJobsTests : IDisposable
         Assert.Throws<ScannerException>(() => mgr.AddScanRegion(region));
 
         mgr = m_Config.Start();
-        Assert.Equal(new[] { "Standard_Green_10um", "Standard_RedGreen_5um" }, mgr.ScanProtocolMgr.ProtocolNames.OrderBy(n => n));
-        Assert.Equal(new[] { "Center10mm", "FullSlide" }, mgr.ScanRegionMgr.RegionNames.OrderBy(n => n));
+        Assert.Equal(new[] { "Devel-CalibrationReference", "Devel-SmallCenter_5um", "Standard_Green_10um", "Standard_RedGreen_5um" }, mgr.ScanProtocolMgr.ProtocolNames.OrderBy(n => n));
+        Assert.Equal(new[] { "Center10mm", "FullSlide", "SmallCenter" }, mgr.ScanRegionMgr.RegionNames.OrderBy(n => n));
     }
 
     [Fact]
@@ -361,8 +361,8 @@ public class DataJobsTests : IDisposable
         string regions = Path.Combine(m_Config.Dir, "ScanRegions.xml");
         File.WriteAllText(regions, File.ReadAllText(regions).Replace("<X>0.0325</X>", "<X>0.03</X>"));
         ScannerMgrClass mgr = m_Config.Start();
-        Assert.Equal(new[] { "FullSlide" }, mgr.ScanRegionMgr.RegionNames);
-        Assert.Equal(new[] { "Standard_RedGreen_5um" }, mgr.ScanProtocolMgr.ProtocolNames);
+        Assert.Equal(new[] { "FullSlide", "SmallCenter" }, mgr.ScanRegionMgr.RegionNames);
+        Assert.Equal(new[] { "Standard_RedGreen_5um", "Devel-SmallCenter_5um", "Devel-CalibrationReference" }, mgr.ScanProtocolMgr.ProtocolNames);
     }
 
     [Fact]

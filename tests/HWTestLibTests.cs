@@ -161,6 +161,37 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
+    public void HWTestTabRunsADevelProtocolTestToItsVerdict()
+    {
+        // the surface slope test takes the shipped Devel-SmallCenter_5um protocol, loads the slide,
+        // finds focus on it and traces the autofocus along both stage axes
+        string test = Directory.GetFiles(Path.Combine(Globals.ScriptDir, "SelfTest", "AutoFocus")).Single(f => Path.GetFileName(f) == "A3_SurfaceSlope.cs");
+        ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
+        // SlowStage A2 leaves the slow stage uninitialized: the diagnostic stage panel's Home
+        // (DoHome: lock, Home, Hold) makes it ready again
+        SlowStageClass slowStage = scannerMgr.Instrument.SlowStage;
+        Assert.True(slowStage.SetLock());
+        slowStage.Home();
+        slowStage.Hold();
+        slowStage.ReleaseLock();
+        ScriptEngine engine = new ScriptEngine { ScannerMgr = scannerMgr };
+        StringBuilder output = new StringBuilder();
+        engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
+        AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+        HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
+        HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "HW Test", "SelfTest");
+        support.SetupSummary("AutoFocus", "AutoFocus Test Summary", engine.Env.TestLevel);
+        engine.Compile(HWTestLibTests.DefaultScript(test));
+        engine.Run();
+        Assert.True(ended.WaitOne(180000));
+        HWTestLibSupport.CloseSummary();
+
+        Assert.True(engine.Env.ScriptResult == "Pass" || engine.Env.ScriptResult == "Fail", output.ToString());
+        string report = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "AutoFocus", "Surface Slope TestReport.html"));
+        Assert.True(report.Contains("Max_Combined_Slope: "), output.ToString());
+    }
+
+    [Fact]
     public void StatusMonitorWritesTheRowsOfAShortRunWhenClosed()
     {
         // the laser warm-up test logs a few seconds of laser status and reads the file back

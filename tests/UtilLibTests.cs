@@ -102,7 +102,7 @@ public class UtilLibConfigTests
             Path.Combine(Globals.FactoryDefaultHostConfigDir, "ScanProtocols.xml"));
 
         ScanProtocolDataMgr protocols = Load(dir);
-        Assert.Equal(2, protocols.Count);
+        Assert.Equal(4, protocols.Count);
         ScanProtocolClass p = protocols.GetProtocol("Standard_Green_10um");
         Assert.Equal("Center10mm", p.ScanRegion.Name);
         Assert.Equal("AgilentSlide", p.ScanRegion.ChipPackage.Name);
@@ -115,7 +115,7 @@ public class UtilLibConfigTests
         protocols.RemoveProtocol("Standard_RedGreen_5um");
 
         ScanProtocolDataMgr reloaded = Load(dir);
-        Assert.Equal(new[] { "Copy", "Standard_Green_10um" }, reloaded.ProtocolNames.OrderBy(n => n).ToArray());
+        Assert.Equal(new[] { "Copy", "Devel-CalibrationReference", "Devel-SmallCenter_5um", "Standard_Green_10um" }, reloaded.ProtocolNames.OrderBy(n => n).ToArray());
         Assert.Equal(55, reloaded.GetProtocol("Standard_Green_10um").PMTScaleGreen);
 
         // a protocol changed outside the program fails its checksum and is left out
