@@ -168,7 +168,8 @@ namespace ScannerStandIn
                         atoms.Add(SendLines((int)value));
                     else if (id == Codes.TraceMode)
                         SetTraceMode((int)value, atoms);
-                    else if ((value == Codes.TraceChannelOn || value == Codes.TraceChannelOff) && TraceResultOf(id) != 0)
+                    else if ((value == Codes.TraceChannelOn || value == Codes.TraceChannelOff) && TraceResultOf(id) != 0
+                        && TraceResultOf(id) != Codes.TraceTimeStampResult)     // every sample starts with its time stamp
                     {
                         m_TraceResults.Remove(TraceResultOf(id));
                         if (value == Codes.TraceChannelOn)
