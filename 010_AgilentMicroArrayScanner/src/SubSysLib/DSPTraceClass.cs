@@ -190,15 +190,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         }
 
         /// <summary>
-        /// Drops the samples held on the host and puts the trace back to idle.
+        /// Empties the DSP's trace buffer: the trace goes back to idle. The samples of the last
+        /// dump stay on the host (the scan tracking tests read them after this).
         /// </summary>
         public void ClearTraceBuffer()
         {
             CheckLock();
-            foreach (List<double> samples in m_Data.Values)
-            {
-                samples.Clear();
-            }
             ChangeMode(TraceModes.ModeIdle);
         }
 
@@ -276,7 +273,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 int byteCode;
                 if (m_ResultChannels.TryGetValue(resultCode, out byteCode))
                 {
-                    m_Data[byteCode].Add(IsFloat(resultCode) ? BitConverter.ToSingle(buffer, pos + 4) : BitConverter.ToInt32(buffer, pos + 4));
+                    m_Data[byteCode].Add(IsFloat(resultCode) ? (double)BitConverter.ToSingle(buffer, pos + 4) : BitConverter.ToInt32(buffer, pos + 4));
                 }
             }
 
@@ -338,10 +335,15 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         /// <summary>
         /// Plots columns of a tab-separated trace file (first line: column names) against its
         /// first column with the program's gnuplot plot (Stats.Plot): column yColumns[i] (1-based)
-        /// times yScales[i].
+        /// times yScales[i]. A bare file name is the file beside the last dump (the test's output
+        /// folder, where HWTestLibSupport.DumpTraceData writes).
         /// </summary>
         public void PlotTraceData(string dataFileName, int[] yColumns, double[] yScales, string yLabel, bool interactive, bool showFile)
         {
+            if (LastTraceFileName != null && Path.GetFileName(dataFileName) == dataFileName)
+            {
+                dataFileName = LastTraceFileName.Substring(0, LastTraceFileName.LastIndexOfAny(new char[] { '\\', '/' }) + 1) + dataFileName;
+            }
             string[] lines = File.ReadAllLines(dataFileName).Where(l => l.Trim().Length > 0).ToArray();
             string[] names = lines[0].Split('\t');
             List<double[]> rows = lines.Skip(1).Select(l => l.Split('\t').Select(c => double.Parse(c, CultureInfo.InvariantCulture)).ToArray()).ToList();
@@ -417,10 +419,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     writer.WriteLine(string.Join("\t", columns.Select(c => ColumnName(c))));
                 }
                 List<List<double>> data = columns.Select(c => Samples(c)).ToList();
+                // a mode or sub-state sample is written as its lexicon name, as the scripts read it
+                List<bool> named = columns.Select(c => c != (int)TraceChannels.TCTimeStamp && !IsFloat(ResultCode(c))).ToList();
                 int rows = data.Count > 0 ? data.Max(d => d.Count) : 0;
                 for (int row = 0; row < rows; row++)
                 {
-                    writer.WriteLine(string.Join("\t", data.Select(d => row < d.Count ? d[row].ToString("R", CultureInfo.InvariantCulture) : "")));
+                    writer.WriteLine(string.Join("\t", data.Select((d, i) => row >= d.Count ? ""
+                        : named[i] && m_Lex.ContainsByteCode((int)d[row]) ? m_Lex[(int)d[row]].FQName : d[row].ToString("R", CultureInfo.InvariantCulture))));
                 }
             }
         }
