@@ -42,6 +42,7 @@ namespace ScannerStandIn
             CurPos = (int)Lex.Motor.SlowStage.MoveParams.MotorCurrentPosition, EncPos = (int)Lex.Motor.SlowStage.MoveParams.EncoderPosition,
             TargetPos = (int)Lex.Motor.SlowStage.MoveParams.TargetPosition };
         public const int SlowStageFollowLoader = (int)Lex.Motor.SlowStage.Modes.ModeFollowLoader;
+        public const int FastStageScan = (int)Lex.Motor.FastStage.Modes.ModeScanPositionControl;
         public static readonly Axis AutoFocus = new Axis { Mode = (int)Lex.Motor.AutoFocus.Mode.Mode,
             Uninit = (int)Lex.Motor.AutoFocus.Modes.ModeUninitialized, Home = (int)Lex.Motor.AutoFocus.Modes.ModeHome,
             Move = (int)Lex.Motor.AutoFocus.Modes.ModeMove, Hold = (int)Lex.Motor.AutoFocus.Modes.ModeHold,

@@ -34,8 +34,8 @@ namespace ScannerStandIn
         /// <summary>
         /// The autofocus channels of trace sample s: the autofocus moves evenly over the pre-trigger
         /// samples from where the trace started to where it was triggered (its commanded position
-        /// is its actual one) and holds there after; the PSD ends read the surfaces at that position.
-        /// False for every other channel.
+        /// is its actual one, no position error) and holds there after; the PSD ends read the
+        /// surfaces at that position. False for every other channel.
         /// </summary>
         private bool AFTraceValue(int result, int s, out float value)
         {
@@ -47,6 +47,8 @@ namespace ScannerStandIn
                 value = (float)PSDEnd(x, -1);
             else if (result == (int)AFTrace.TRPSDHighSignal)
                 value = (float)PSDEnd(x, 1);
+            else if (result == (int)AFTrace.TRPositionError)
+                value = 0f;
             else
             {
                 value = 0f;

@@ -117,6 +117,7 @@ namespace ScannerStandIn
             {
                 if (m_Scanning)
                     Set(Codes.LastLineNumber, Math.Min(Get(Codes.NumScanLines), Get(Codes.LastLineNumber) + LinesPerTick));
+                FastScanTick();
             }
         }
 
@@ -212,6 +213,10 @@ namespace ScannerStandIn
 
         private void SetAxisMode(Axis axis, int mode)
         {
+            if (axis == Codes.FastStage && mode == Codes.FastStageScan)
+                BeginFastScan();
+            else if (axis == Codes.FastStage && m_FastScanning)
+                EndFastScan();
             if (mode == axis.Home)
             {
                 // homing completes at once: open loop at the home position
@@ -499,6 +504,7 @@ namespace ScannerStandIn
         private void SetTraceMode(int mode, List<DataAtom> atoms)
         {
             AFTraceMode(mode);
+            ScanTraceMode(mode);
             if (mode == Codes.TraceTriggered)
                 Set(Codes.TraceMode, (uint)Codes.TraceComplete);
             else if (mode == Codes.TraceDump)
@@ -511,7 +517,8 @@ namespace ScannerStandIn
         /// <summary>
         /// The trace data: per sample the pair (time-stamp result, sample number), then one pair
         /// (result, value) per traced channel; the autofocus's position and PSD channels follow its
-        /// move (Focus.cs), every other channel is a ramp of the sample number.
+        /// move (Focus.cs), the stages' channels a fast-stage scan (FastScan.cs), every other
+        /// channel is a ramp of the sample number.
         /// </summary>
         private DataAtom TraceData(int samples)
         {
@@ -527,7 +534,8 @@ namespace ScannerStandIn
                     int result = m_TraceResults[c];
                     BitConverter.GetBytes(result).CopyTo(payload, o + 8 * (c + 1));
                     float af;
-                    byte[] value = AFTraceValue(result, s, out af) ? BitConverter.GetBytes(af)
+                    byte[] scan;
+                    byte[] value = AFTraceValue(result, s, out af) ? BitConverter.GetBytes(af) : ScanTraceValue(result, s, out scan) ? scan
                         : (result & 0xC0) == 0x40 ? BitConverter.GetBytes(s * 0.001f) : BitConverter.GetBytes(s);
                     value.CopyTo(payload, o + 8 * (c + 1) + 4);
                 }
