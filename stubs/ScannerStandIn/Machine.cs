@@ -119,6 +119,7 @@ namespace ScannerStandIn
             {
                 if (m_Scanning)
                     Set(Codes.LastLineNumber, Math.Min(Get(Codes.NumScanLines), Get(Codes.LastLineNumber) + LinesPerTick));
+                FastScanTick();
             }
         }
 
@@ -172,7 +173,8 @@ namespace ScannerStandIn
                         SetTraceMode((int)value, atoms);
                     else if (paramClass == Codes.SDRamDcmCalibrate)
                         DcmCommand(id);
-                    else if ((value == Codes.TraceChannelOn || value == Codes.TraceChannelOff) && TraceResultOf(id) != 0)
+                    else if ((value == Codes.TraceChannelOn || value == Codes.TraceChannelOff) && TraceResultOf(id) != 0
+                        && TraceResultOf(id) != Codes.TraceTimeStampResult)     // every sample starts with its time stamp
                     {
                         m_TraceResults.Remove(TraceResultOf(id));
                         if (value == Codes.TraceChannelOn)
@@ -215,6 +217,10 @@ namespace ScannerStandIn
 
         private void SetAxisMode(Axis axis, int mode)
         {
+            if (axis == Codes.FastStage && mode == Codes.FastStageScan)
+                BeginFastScan();
+            else if (axis == Codes.FastStage && m_FastScanning)
+                EndFastScan();
             if (mode == axis.Home)
             {
                 // homing completes at once: open loop at the home position
@@ -501,6 +507,7 @@ namespace ScannerStandIn
         {
             AFTraceMode(mode);
             CassetteTraceMode(mode);
+            ScanTraceMode(mode);
             if (mode == Codes.TraceTriggered)
                 Set(Codes.TraceMode, (uint)Codes.TraceComplete);
             else if (mode == Codes.TraceDump)
@@ -513,8 +520,8 @@ namespace ScannerStandIn
         /// <summary>
         /// The trace data: per sample the pair (time-stamp result, sample number), then one pair
         /// (result, value) per traced channel; the autofocus's position and PSD channels follow its
-        /// move (Focus.cs), the cassette's position and tab sensors its moves (Tabs.cs), every
-        /// other channel is a ramp of the sample number.
+        /// move (Focus.cs), the cassette's position and tab sensors its moves (Tabs.cs), the stages'
+        /// channels a fast-stage scan (FastScan.cs), every other channel is a ramp of the sample number.
         /// </summary>
         private DataAtom TraceData(int samples)
         {
@@ -533,7 +540,7 @@ namespace ScannerStandIn
                     byte[] value;
                     if (AFTraceValue(result, s, out af))
                         value = BitConverter.GetBytes(af);
-                    else if (!CassetteTraceValue(result, s, samples, out value))
+                    else if (!CassetteTraceValue(result, s, samples, out value) && !ScanTraceValue(result, s, out value))
                         value = (result & 0xC0) == 0x40 ? BitConverter.GetBytes(s * 0.001f) : BitConverter.GetBytes(s);
                     value.CopyTo(payload, o + 8 * (c + 1) + 4);
                 }
