@@ -99,10 +99,7 @@ public class CalibrationTests : IClassFixture<ScannerFixture>
         slot.ScanProtocol = m_Fixture.ScannerMgr.ScanProtocolMgr.GetProtocol(new List<string>(m_Fixture.ScannerMgr.ScanProtocolMgr.ProtocolNames)[0]);
         List<int> messages = new List<int>();
         Assert.Equal(ActivityResult.ResultCodes.Success, Instr.LoadSlide(messages, slot, false, 10000));
-        bool doFindFocus = Instr.SAP.DoFindFocus;
-        Instr.SAP.DoFindFocus = true;
         Assert.Equal(ActivityResult.ResultCodes.Success, Instr.FindFocus(messages, slot));
-        Instr.SAP.DoFindFocus = doFindFocus;
         Assert.Equal(ActivityResult.ResultCodes.Success, Instr.EjectSlide(messages, slot, 10000));
 
         // OnDoFindFocusFinished: the new index from the slide's real thickness (1000 um) and the

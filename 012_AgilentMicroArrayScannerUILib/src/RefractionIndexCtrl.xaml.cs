@@ -621,11 +621,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 }
 
                 m_SlotStatus = "FindFocus.";
-                // the measure is the find focus itself, whether or not the scans find focus
-                bool doFindFocus = ScannerMgr.Instrument.SAP.DoFindFocus;
-                ScannerMgr.Instrument.SAP.DoFindFocus = true;
                 ScannerMgr.Instrument.FindFocus(slotIndexs, Slot);
-                ScannerMgr.Instrument.SAP.DoFindFocus = doFindFocus;
                 
                 if (!IsSkipEject)
                 {
