@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using Agilent.MicroArrayScanner.SubSysLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using Agilent.MicroArrayScanner.UtilLib.Lexicon.Workflow;
 using Xunit;
+using FastStageLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage;
 using AutoFocusLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.AutoFocus;
 using ActivityResult = Agilent.MicroArrayScanner.UtilLib.Lexicon.Activity.ActivityResult;
 using DAQLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataAcquisition.DAQ;
@@ -208,12 +211,23 @@ public class CheckOutWizardTests
             RunDefaultScript(engine, Globals.ScriptDir + @"\CheckOut\CO1-DepthScan\A2-DepthScan_Analysis.cs");
             HWTestLibSupport.CloseSummary();
 
-            string summary = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO1-DepthScan", "Summary.html"));
+            string dir = Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO1-DepthScan");
+            string summary = File.ReadAllText(Path.Combine(dir, "Summary.html"));
             // the stand-in's chip: a plateau of focus offsets within the spec, centred on the focus
             foreach (string spec in new[] { "Red_Plateau_Size", "Green_Plateau_Size", "Plateau_Size" })
                 Assert.Matches(spec + @": [0-9]+\.0 um \[(>|&gt;)=20\.0\] \[Pass\]", summary);
-            // the best focus is corrected by the glass thickness that find focus wrote into the image
-            Assert.Matches(@"Best_Focus_Position: -?[0-9.]+ um \[0 (\+/-|&plusmn) 10\.0\] \[(Pass|<font color=""red"">Fail</font>)\]", summary);
+            // the image carries no glass thickness: the scan slide workflow skips find focus on the
+            // simulator address the stand-in answers at, so the thickness correction (from 1 mm) and
+            // the best focus it corrects fail their specs
+            Assert.Matches(@"Thickness_correction: 666\.7 um \[(<|&lt;)= 6\.7\] \[<font color=""red"">Fail</font>\]", summary);
+            Assert.Matches(@"Best_Focus_Position: 666\.7 um \[0 (\+/-|&plusmn) 10\.0\] \[<font color=""red"">Fail</font>\]", summary);
+            // then the plot (gnuplot writes its EMF file) and the result
+            Assert.True(File.Exists(Path.Combine(dir, "DepthScanAnalysis", "CheckOut_Performance_Plot.txt.emf")));
+            Assert.Equal("Fail", engine.Env.ScriptResult);
+
+            // OnAnalysisFinished: the session summary; Save (UpdateFlashFile) is enabled only on a pass
+            Assert.EndsWith("TestSessionSummary.html", support.GenerateSessionSummary());
+            Assert.False(instr.COP.CODepthScanResult.Passed);
         }
         finally
         {
@@ -244,9 +258,16 @@ public class CheckOutWizardTests
             RunDefaultScript(engine, Globals.ScriptDir + @"\CheckOut\CO4-LinearityJitter\A2-LinearityJitter_Analysis.cs");
             HWTestLibSupport.CloseSummary();
 
-            // the vertical linearity verdict is in the summary (its plot after it needs gnuplot)
-            string summary = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO4-LinearityJitter", "Summary.html"));
-            Assert.Matches(@"Vertical_Linearity: [0-9.]+ um \[(<|&lt;)=5\.0\] \[(Pass|Fail)\]", summary);
+            // each step's verdict on the stand-in's bar target, each linearity step with its plot
+            string dir = Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO4-LinearityJitter");
+            string summary = File.ReadAllText(Path.Combine(dir, "Summary.html"));
+            foreach (string step in new[] { "Vertical", "Horizontal" })
+            {
+                Assert.Matches(step + @"_Linearity: [0-9.]+ um \[(<|&lt;)=5\.0\] \[Pass\]", summary);
+                Assert.True(File.Exists(Path.Combine(dir, "LinearityJitterAnalysis", step + "Linearity_Plot.txt.emf")));
+                Assert.Matches(step + @"_Jitter: [0-9.]+ Pixel \[(<|&lt;)=1\.0\] \[Pass\]", summary);
+            }
+            Assert.True(instr.COP.COLinearityJitterResult.Passed);
         }
         finally
         {
@@ -281,12 +302,56 @@ public class CheckOutWizardTests
             HWTestLibSupport.CloseSummary();
 
             // the stand-in's slide carries its marks where the shipped datum puts them
-            string summary = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO2-Datum", "Summary.html"));
+            string dir = Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "CO2-Datum");
+            string summary = File.ReadAllText(Path.Combine(dir, "Summary.html"));
             Assert.Matches(@"Rotation_X: -?0\.000 mrad \[0 (\+/-|&plusmn;?) 1\] \[Pass\]", summary);
             Assert.Matches(@"Datum_X: 20\.00 mm \[20[0-9.]* (\+/-|&plusmn;?) 1\.25[0-9]*\] \[Pass\]", summary);
             Assert.Matches(@"Datum_Y: 7\.00 mm \[7[0-9.]* (\+/-|&plusmn;?) 1\.25[0-9]*\] \[Pass\]", summary);
-            // the even/odd plot after this verdict needs gnuplot, so the red/green offsets are not reached
-            Assert.Matches(@"Even_Odd_Shift: -?[0-9]+ \[0 (\+/-|&plusmn;?) 2\] \[(Pass|Fail)\]", summary);
+            Assert.Matches(@"Even_Odd_Shift: -?[0-9]+ \[0 (\+/-|&plusmn;?) 2\] \[Pass\]", summary);
+            // after the even/odd plot, the red/green laser offsets, each with its plot
+            foreach (string axis in new[] { "X", "Y" })
+            {
+                Assert.Matches(@"Laser_Offset_" + axis + @": -?[0-9]+ um \[0 (\+/-|&plusmn;?) 80[0-9.]*\] \[Pass\]", summary);
+                Assert.True(File.Exists(Path.Combine(dir, "DatumAnalysis", "CheckOut_LaserOffset" + axis + "_Plot.txt.emf")));
+            }
+            Assert.True(File.Exists(Path.Combine(dir, "DatumAnalysis", "CheckOut_EvenOddShift_Plot.txt.emf")));
+
+            // OnAnalysisFinished: the session summary, Save enabled on a pass; OnSaveResults_Click
+            // (UpdateFlashFile) saves the datum, the green laser offsets and the even/odd offsets
+            support.GenerateSessionSummary();
+            CODatumResultClass result = instr.COP.CODatumResult;
+            Assert.True(result.Passed);
+            string config = SavedConfigFile(mgr, (int)FastStageLex.Positions.RedEvenOddOffset);
+            byte[] shipped = File.ReadAllBytes(config);
+            try
+            {
+                Transform trans = new Transform();
+                trans.SetDatum(result.DatumX, result.DatumY);
+                trans.UpdateConfigParams(mgr.ConfigMgr.InstrumentConfig);
+                ScanProtocolClass.GreenLaserOffsetX = result.GreenLaserOffsetX;
+                ScanProtocolClass.GreenLaserOffsetY = result.GreenLaserOffsetY;
+                ScanProtocolClass.RedEvenOddOffset = result.EvenOddOffset;
+                ScanProtocolClass.GreenEvenOddOffset = result.EvenOddOffset;
+                new ScanProtocolClass().UpdateConfigParams(mgr.ConfigMgr.InstrumentConfig);
+                mgr.ConfigMgr.SaveInstrumentConfig();
+                Assert.Equal(result.DatumX, SavedValue(config, "SlowStage", "Datum"), 6);
+                Assert.Equal(result.DatumY, SavedValue(config, "FastStage", "Datum"), 6);
+                Assert.Equal(result.GreenLaserOffsetX, SavedValue(config, "SlowStage", "GreenLaserOffset"), 9);
+                Assert.Equal(result.GreenLaserOffsetY, SavedValue(config, "FastStage", "GreenLaserOffset"), 9);
+                Assert.Equal(result.EvenOddOffset, SavedValue(config, "FastStage", "RedEvenOddOffset"), 9);
+                Assert.Equal(result.EvenOddOffset, SavedValue(config, "FastStage", "GreenEvenOddOffset"), 9);
+            }
+            finally
+            {
+                File.WriteAllBytes(config, shipped);
+            }
+            // the next start (MainWindow's order) takes the offsets from the configuration, here
+            // the shipped one again
+            mgr.LoadReadOnlyDeafultConfig();
+            mgr.LoadReadWriteConfig();
+            mgr.ConfigureInstrument();
+            Assert.Equal(0.0, ScanProtocolClass.GreenLaserOffsetX);
+            Assert.Equal(0.0, ScanProtocolClass.GreenLaserOffsetY);
         }
         finally
         {
@@ -314,6 +379,20 @@ public class CheckOutWizardTests
         ((InstrumentBase)mgr.Instrument).CollateScan(scan, 10000);
         ((InstrumentBase)mgr.Instrument).SubmitResults(mgr, scan, 10000);
         return scan.ImageFileName;
+    }
+
+    /// <summary>The instrument configuration file that holds the item (the wizards' saves rewrite it).</summary>
+    private static string SavedConfigFile(ScannerMgrClass mgr, int item)
+    {
+        return mgr.ConfigMgr.InstrumentConfig.ContainsItem(item).Replace('\\', '/');
+    }
+
+    /// <summary>The value of an item as the configuration file holds it.</summary>
+    private static double SavedValue(string file, string subSys, string name)
+    {
+        return double.Parse((string)XDocument.Load(file).Root.Elements()
+            .First(e => (string)e.Attribute("SubSys") == subSys && (string)e.Attribute("ParamName") == name)
+            .Attribute("ParamValue"), System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>ExtendedUICtrlBase.StartRunScript with the default script, to its end.</summary>

@@ -391,7 +391,9 @@ namespace ScannerStandIn
         /// The next n scan lines in one atom: per line magic, line number, direction, pixel count,
         /// then per pixel two laser power words and the red and green words (bit 31 clear = high
         /// gain, bits 30..24 sample count, bits 23..0 counts). The counts draw a grid of spots with the
-        /// slide's datum marks (in a depth scan: the depth scan chip at the line's focus offset).
+        /// slide's datum marks and bar target (in a depth scan: the depth scan chip at the line's focus
+        /// offset). A reverse line (odd, the host alternates from the first) comes in the order the fast
+        /// stage passes its pixels: from the last pixel to the first.
         /// </summary>
         private DataAtom SendLines(int n)
         {
@@ -411,8 +413,10 @@ namespace ScannerStandIn
                 double slow = SlowPosition(line), fast = FastPosition(0), step = FastPosition(1) - fast;
                 for (int p = 0; p < pixels; p++)
                 {
-                    int q = o + 16 + 12 * p;
+                    int q = o + 16 + 12 * (line % 2 == 0 ? p : pixels - 1 - p);
                     uint mark = DatumMarkPixel(slow, fast + p * step);
+                    if (mark == 0)
+                        mark = BarTargetPixel(slow, fast + p * step);
                     BitConverter.GetBytes(!float.IsNaN(depth) ? LayerPixel(depth) : mark != 0 ? mark : Pixel(line, p, 0)).CopyTo(payload, q + 4);
                     BitConverter.GetBytes(!float.IsNaN(depth) ? LayerPixel(depth) : mark != 0 ? mark : Pixel(line, p, 7)).CopyTo(payload, q + 8);
                 }
@@ -461,6 +465,20 @@ namespace ScannerStandIn
                     return (1u << 24) | (uint)((r >= 100e-6 && r < 200e-6) || (r >= 300e-6 && r < 400e-6) ? 40200 : 200);
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The bar target the slide carries at the top left corner of the whole-slide region (21.5 mm /
+        /// 8 mm, 2.5 mm before the first datum mark on each axis): bars 50 um wide at a 100 um pitch, the
+        /// first bright, in two arms 2.2 mm long and 0.6 mm wide, one along each stage axis (its bars
+        /// across it), meeting in L-shaped bars at the corner; the counts there, 0 off the target.
+        /// </summary>
+        private static uint BarTargetPixel(double slow, double fast)
+        {
+            double s = slow - 0.0215, f = fast - 0.008;
+            if (s < 0 || f < 0 || Math.Min(s, f) >= 0.6e-3 || Math.Max(s, f) >= 2.2e-3)
+                return 0;
+            return (1u << 24) | (uint)((int)(Math.Max(s, f) / 50e-6) % 2 == 0 ? 40200 : 200);
         }
 
         /// <summary>

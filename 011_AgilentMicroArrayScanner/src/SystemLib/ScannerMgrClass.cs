@@ -360,6 +360,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 Instrument.Configure(InstrumentConfig);
                 // the scanner datum the stages place every scan region from
                 new Transform().Configure(InstrumentConfig);
+                // the green laser and even/odd offsets the scans place their lines by
+                new ScanProtocolClass().Configure(InstrumentConfig);
             }
             catch (Exception e)
             {
