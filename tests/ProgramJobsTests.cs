@@ -17,7 +17,7 @@ public class ProgramStartModeTests
     {
         UtilLibSetup.Init();
         ConfigMgrClass.Instance.LoadAppConfig(Globals.ApplicationConfigPath);
-        ScannerStandIn.StandIn standIn = ScannerStandIn.Program.Create(new[] { ConfigMgrClass.Instance.AppConfig.GetInt(202245058).ToString(), "--slots=1" });
+        ScannerStandIn.StandIn standIn = ScannerStandIn.Program.Create(new[] { ConfigMgrClass.Instance.AppConfig.GetInt(202245058).ToString(), "--address=" + ConfigMgrClass.Instance.AppConfig.GetString(202245057), "--slots=1" });
         standIn.Start();
         ScannerMgrClass mgr = null;
         try

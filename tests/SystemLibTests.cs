@@ -54,7 +54,7 @@ public class ScannerFixture : IDisposable
         start.WaitForExit();
         Assert.Equal(0, start.ExitCode);
         m_FtpPid = int.Parse(File.ReadAllText(ftpRoot + ".pid").Trim());    // the FTP server this fixture started
-        StandIn = ScannerStandIn.Program.Create(new[] { ConfigMgrClass.Instance.AppConfig.GetInt(202245058).ToString(), "--slots=1,2", "--barcodes=2:" + Slot2Barcode });
+        StandIn = ScannerStandIn.Program.Create(new[] { ConfigMgrClass.Instance.AppConfig.GetInt(202245058).ToString(), "--address=" + ConfigMgrClass.Instance.AppConfig.GetString(202245057), "--slots=1,2", "--barcodes=2:" + Slot2Barcode });
         StandIn.Start();
 
         // MainWindow's order; the log message table starts empty as in a new process

@@ -53,7 +53,7 @@ public class UtilLibConfigTests
         ConfigMgrClass mgr = ConfigMgrClass.Instance;
         mgr.LoadAppConfig(Globals.ApplicationConfigPath);
 
-        Assert.Equal("127.0.0.1", mgr.AppConfig.GetString(HostConfigClass.HostConfigParams.DSP_HOST));
+        Assert.Equal("127.0.0.2", mgr.AppConfig.GetString(HostConfigClass.HostConfigParams.DSP_HOST));
         Assert.Equal(50000, mgr.AppConfig.GetInt(HostConfigClass.HostConfigParams.DSP_PORT));
         Assert.Equal("127.0.0.1", mgr.FtpUtils.ipAddress);
         // the user settings come from the read-write sub file

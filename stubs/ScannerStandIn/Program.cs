@@ -5,8 +5,9 @@
 // wire format in StandIn.cs. The instrument's file side (configuration, firmware) is served by
 // stubs/InstrumentFtp/start.sh.
 //
-//   mono bin/ScannerStandIn.exe <port> [--slots=1,2,3] [--barcodes=1:<label>,2:<label>] [--version=<line>] [--door-closed=<position>]
+//   mono bin/ScannerStandIn.exe <port> [--address=<loopback address>] [--slots=1,2,3] [--barcodes=1:<label>,2:<label>] [--version=<line>] [--door-closed=<position>]
 //
+// --address is where it listens (default 127.0.0.1; all of 127.0.0.0/8 is this machine).
 // --barcodes gives the barcode labels of the slides in those slots (read when the host scans the
 // cassette's barcodes); slides without one give no barcode.
 //
@@ -16,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Net;
 using System.Threading;
 
 namespace ScannerStandIn
@@ -26,12 +28,12 @@ namespace ScannerStandIn
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: ScannerStandIn.exe <port> [--slots=1,2,3] [--barcodes=1:<label>,...] [--version=<line>] [--door-closed=<position>]");
+                Console.Error.WriteLine("usage: ScannerStandIn.exe <port> [--address=<loopback address>] [--slots=1,2,3] [--barcodes=1:<label>,...] [--version=<line>] [--door-closed=<position>]");
                 return 2;
             }
             StandIn standIn = Create(args);
             standIn.Start();
-            Console.WriteLine("Scanner stand-in listening on 127.0.0.1:{0}", standIn.Port);
+            Console.WriteLine("Scanner stand-in listening on {0}:{1}", standIn.Address, standIn.Port);
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }
@@ -44,6 +46,7 @@ namespace ScannerStandIn
             Dictionary<int, string> barcodes = new Dictionary<int, string>();
             string version = null;
             float? doorClosed = null;
+            IPAddress address = IPAddress.Loopback;
             foreach (string arg in args)
             {
                 if (arg.StartsWith("--slots="))
@@ -58,12 +61,14 @@ namespace ScannerStandIn
                 }
                 else if (arg.StartsWith("--version="))
                     version = arg.Substring(10);
+                else if (arg.StartsWith("--address="))
+                    address = IPAddress.Parse(arg.Substring(10));
                 else if (arg.StartsWith("--door-closed="))
                     doorClosed = float.Parse(arg.Substring(14), CultureInfo.InvariantCulture);
             }
             if (version == null)
                 version = ManifestHash();
-            return new StandIn(port, version, slots, barcodes, doorClosed);
+            return new StandIn(address, port, version, slots, barcodes, doorClosed);
         }
 
         private static string ManifestHash()

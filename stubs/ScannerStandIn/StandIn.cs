@@ -11,7 +11,7 @@ using System.Threading;
 namespace ScannerStandIn
 {
     /// <summary>
-    /// The TCP side of the stand-in instrument: one host connection at a time on 127.0.0.1:port.
+    /// The TCP side of the stand-in instrument: one host connection at a time on a loopback address (127.0.0.1 unless given) and port.
     /// On connect it writes the version line, then status atoms every 100 ms; every command atom
     /// is applied to the machine and acknowledged at once by a status atom carrying its sequence.
     /// Atoms: 9 little-endian int32 header words (length in words, type, 0, sequence, seconds,
@@ -23,7 +23,7 @@ namespace ScannerStandIn
 
         private readonly Machine m_Machine;
         private readonly JTag m_JTag = new JTag();
-        private readonly Telnet m_Telnet = new Telnet(IPAddress.Loopback);
+        private readonly Telnet m_Telnet;
         private readonly string m_VersionLine;
         private readonly TcpListener m_Listener;
         private readonly object m_WriteLock = new object();
@@ -33,12 +33,15 @@ namespace ScannerStandIn
         private TcpClient m_Client;
         private int m_Sequence;
 
-        public StandIn(int port, string versionLine, IEnumerable<int> occupiedSlots, IDictionary<int, string> barcodes, float? doorClosedPosition)
+        public StandIn(IPAddress address, int port, string versionLine, IEnumerable<int> occupiedSlots, IDictionary<int, string> barcodes, float? doorClosedPosition)
         {
             m_Machine = new Machine(occupiedSlots, barcodes, doorClosedPosition);
             m_VersionLine = versionLine;
-            m_Listener = new TcpListener(IPAddress.Loopback, port);
+            m_Listener = new TcpListener(address, port);
+            m_Telnet = new Telnet(address);
         }
+
+        public IPAddress Address { get { return ((IPEndPoint)m_Listener.LocalEndpoint).Address; } }
 
         public int Port { get { return ((IPEndPoint)m_Listener.LocalEndpoint).Port; } }
 
