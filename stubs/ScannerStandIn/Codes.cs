@@ -115,7 +115,9 @@ namespace ScannerStandIn
         public const int ISCControl = (int)Daq.InputSwitchControl.ISCControl, ISCStatus = (int)Daq.InputSwitchControl.ISCStatus;
         public const int ISPMonitor = (int)Daq.InputSwitchPositions.ISPMonitor;
         public const int ISPSDPattern = (int)Daq.InputSwitchPositions.ISPSDPattern;
+        public const int ISPADCWordToggle = (int)Daq.InputSwitchPositions.ISPADCWordToggle;
         public const int SDRamDcmCalibrate = (int)Lex.DataAcquisition.SDRAM_DCM.PC.PCSDRamDcmCalibrate;
+        public const int AdcDcmCalibrate = (int)Lex.DataAcquisition.DAQ_ADC.PC.PCAdcDcmCalibrate;
         /// <summary>The boards' monitor words the DAQ reads at its monitor input.</summary>
         public static readonly System.Type[] MonitorBoards = {
             typeof(Mon.ALBoardsMonitor.ALBoards), typeof(Mon.DriverBoardMonitor.DriverBoard), typeof(Mon.LaserBoardMonitor.LaserBoard),

@@ -63,7 +63,7 @@ namespace ScannerStandIn
             Set(Codes.DaqLastError, (uint)Codes.DaqNoError);
             Set(Codes.RLCStatus, (uint)Codes.RLSLightOff);
             Set(Codes.TraceMode, (uint)Codes.TraceIdle);
-            SetDcmPhase(0);
+            UpdateDcms();
             for (int i = 0; i < Codes.Lasers.GetLength(0); i++)
             {
                 Set(Codes.Lasers[i, 3], Codes.TecTemperatureOk);
@@ -171,7 +171,7 @@ namespace ScannerStandIn
                         atoms.Add(SendLines((int)value));
                     else if (id == Codes.TraceMode)
                         SetTraceMode((int)value, atoms);
-                    else if (paramClass == Codes.SDRamDcmCalibrate)
+                    else if (paramClass == Codes.SDRamDcmCalibrate || paramClass == Codes.AdcDcmCalibrate)
                         DcmCommand(id);
                     else if ((value == Codes.TraceChannelOn || value == Codes.TraceChannelOff) && TraceResultOf(id) != 0
                         && TraceResultOf(id) != Codes.TraceTimeStampResult)     // every sample starts with its time stamp
