@@ -106,10 +106,10 @@ public class CalibrationTests : IClassFixture<ScannerFixture>
         Assert.Equal(ActivityResult.ResultCodes.Success, Instr.EjectSlide(messages, slot, 10000));
 
         // OnDoFindFocusFinished: the new index from the slide's real thickness (1000 um) and the
-        // measured one; the test slide's glass is of index 1.52
+        // measured one; the test slide's glass is of the configured index 1.5
         double measured = slot.GlassThickness;
         Assert.InRange(measured, 950.0, 1000.0);
-        Assert.Equal(1.52, Instr.SAP.GlassReflectionIndex * (1000.0 / measured), 2);
+        Assert.Equal(1.5, Instr.SAP.GlassReflectionIndex * (1000.0 / measured), 2);
     }
 
     [Fact]

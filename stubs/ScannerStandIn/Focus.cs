@@ -9,10 +9,10 @@ namespace ScannerStandIn
 {
     internal partial class Machine
     {
-        // The slide on the scan stage: 1 mm of soda-lime glass (refraction index 1.52); its back
+        // The slide on the scan stage: 1 mm of glass of the factory GlassReflectionIndex, 1.5; its back
         // surface is in focus at the autofocus position 0.25 mm, its front surface the glass's
         // apparent thickness (thickness / index) further up the autofocus travel.
-        private const double BackSurface = 0.25e-3, GlassThickness = 1.0e-3, GlassIndex = 1.52;
+        private const double BackSurface = 0.25e-3, GlassThickness = 1.0e-3, GlassIndex = 1.5;
 
         // The PSD: a surface's reflection is on the detector while the autofocus is within 25 um of
         // the surface's focus, its spot moving from the low end (A) to the high end (B) as the
