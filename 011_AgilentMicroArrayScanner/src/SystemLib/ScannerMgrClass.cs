@@ -26,6 +26,7 @@ using StateInfo = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.StateI
 using SafetyLimits = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.SafetyLimits;
 using UsageParams = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.UsageTracking.UsageParams;
 using Lex = Agilent.MicroArrayScanner.UtilLib.Lexicon;
+using LEDStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Display.StatusLEDStates;
 using AppCfgLex = Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.AppConfig;
 using Monitor = Agilent.MicroArrayScanner.UtilLib.Lexicon.Monitor;
 using Tachometers = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Status.Tachometers;
@@ -648,6 +649,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     Logger.Instance.Log((int)StateInfo.MainStateChange, m_MainState, value);
                     m_MainState = value;
                     OnPropertyChanged("MainState");
+                    // the instrument's status LED: red on error, yellow while it starts, off at shut
+                    // down, else the normal (green) colour
+                    if (Instrument.IsConnected)
+                        Instrument.UpdateDSPStatusLed(value == SystemStates.Error ? LEDStates.ErrorLedState
+                            : value == SystemStates.Initialize || value == SystemStates.WarmUp ? LEDStates.InitializingLedState
+                            : value == SystemStates.Shutdown ? LEDStates.OffLedState : LEDStates.ScanningLedState);
                 }
             }
         }
