@@ -9,8 +9,9 @@ namespace ScannerStandIn
     /// <summary>One motor axis: its mode word, the mode values the host sets and the position words.</summary>
     internal class Axis
     {
-        public int Mode, Uninit, Home, Move, Hold, OpenLoop;
+        public int Mode, Uninit, Home, Move, Hold, OpenLoop, ToSensor;
         public int CurPos, EncPos, TargetPos;
+        public int Sensor, High;    // move to sensor: the sensor code, then direction and state; the high motion limit, then the low
     }
 
     internal static class Codes
@@ -38,9 +39,10 @@ namespace ScannerStandIn
         public static readonly Axis SlowStage = new Axis { Mode = (int)Lex.Motor.SlowStage.Mode.Mode,
             Uninit = (int)Lex.Motor.SlowStage.Modes.ModeUninitialized, Home = (int)Lex.Motor.SlowStage.Modes.ModeHome,
             Move = (int)Lex.Motor.SlowStage.Modes.ModeMove, Hold = (int)Lex.Motor.SlowStage.Modes.ModeHold,
-            OpenLoop = (int)Lex.Motor.SlowStage.Modes.ModeOpenLoop,
+            OpenLoop = (int)Lex.Motor.SlowStage.Modes.ModeOpenLoop, ToSensor = (int)Lex.Motor.SlowStage.Modes.ModeMoveToSensor,
             CurPos = (int)Lex.Motor.SlowStage.MoveParams.MotorCurrentPosition, EncPos = (int)Lex.Motor.SlowStage.MoveParams.EncoderPosition,
-            TargetPos = (int)Lex.Motor.SlowStage.MoveParams.TargetPosition };
+            TargetPos = (int)Lex.Motor.SlowStage.MoveParams.TargetPosition, Sensor = (int)Lex.Motor.SlowStage.MoveParams.SensorByteCode,
+            High = (int)Lex.Motor.SlowStage.GeneralParams.HighMotionLimit };
         public const int SlowStageFollowLoader = (int)Lex.Motor.SlowStage.Modes.ModeFollowLoader;
         public const int FastStageScan = (int)Lex.Motor.FastStage.Modes.ModeScanPositionControl;
         public static readonly Axis AutoFocus = new Axis { Mode = (int)Lex.Motor.AutoFocus.Mode.Mode,
@@ -50,14 +52,16 @@ namespace ScannerStandIn
             CurPos = (int)Lex.Motor.AutoFocus.MoveParams.CurrentPosition, TargetPos = (int)Lex.Motor.AutoFocus.MoveParams.TargetPosition };
         public static readonly Axis Cassette = new Axis { Mode = (int)Cas.Mode.Mode,
             Uninit = (int)Cas.Modes.ModeUninitialized, Home = (int)Cas.Modes.ModeHome, Move = (int)Cas.Modes.ModeMove,
-            Hold = (int)Cas.Modes.ModeHold, OpenLoop = (int)Cas.Modes.ModeOpenLoop,
-            CurPos = (int)Cas.MoveParams.CurrentPosition, EncPos = (int)Cas.MoveParams.EncoderPosition, TargetPos = (int)Cas.MoveParams.TargetPosition };
+            Hold = (int)Cas.Modes.ModeHold, OpenLoop = (int)Cas.Modes.ModeOpenLoop, ToSensor = (int)Cas.Modes.ModeMoveToSensor,
+            CurPos = (int)Cas.MoveParams.CurrentPosition, EncPos = (int)Cas.MoveParams.EncoderPosition, TargetPos = (int)Cas.MoveParams.TargetPosition,
+            Sensor = (int)Cas.MoveParams.SensorByteCode, High = (int)Cas.GeneralParams.HighMotionLimit };
         public static readonly Axis Loader = new Axis { Mode = (int)Lex.AutoLoader.Loader.Mode.Mode,
             Uninit = (int)Lex.AutoLoader.Loader.Modes.ModeUninitialized, Home = (int)Lex.AutoLoader.Loader.Modes.ModeHome,
             Move = (int)Lex.AutoLoader.Loader.Modes.ModeMove, Hold = (int)Lex.AutoLoader.Loader.Modes.ModeHold,
-            OpenLoop = (int)Lex.AutoLoader.Loader.Modes.ModeOpenLoop,
+            OpenLoop = (int)Lex.AutoLoader.Loader.Modes.ModeOpenLoop, ToSensor = (int)Lex.AutoLoader.Loader.Modes.ModeMoveToSensor,
             CurPos = (int)Lex.AutoLoader.Loader.MoveParams.CurrentPosition, EncPos = (int)Lex.AutoLoader.Loader.MoveParams.EncoderPosition,
-            TargetPos = (int)Lex.AutoLoader.Loader.MoveParams.TargetPosition };
+            TargetPos = (int)Lex.AutoLoader.Loader.MoveParams.TargetPosition, Sensor = (int)Lex.AutoLoader.Loader.MoveParams.SensorByteCode,
+            High = (int)Lex.AutoLoader.Loader.GeneralParams.HighMotionLimit };
         public static readonly Axis Door = new Axis { Mode = (int)Lex.AutoLoader.Door.Mode.Mode,
             Uninit = (int)Lex.AutoLoader.Door.Modes.ModeUninitialized, Home = (int)Lex.AutoLoader.Door.Modes.ModeHome,
             Move = (int)Lex.AutoLoader.Door.Modes.ModeMove, Hold = (int)Lex.AutoLoader.Door.Modes.ModeHold,
@@ -105,9 +109,15 @@ namespace ScannerStandIn
         // configuration Cassette MiscParams MaxBarcodeString)
         public const int MaxBarcode = 32;
 
-        // the slot the host loads from / ejects to (0-based)
-        public const int SimSlotNumberOn = (int)Lex.AutoLoaderSim.CassetteSettings.Params.SlotNumberOn;
-        public const int SimSlotNumberOff = (int)Lex.AutoLoaderSim.CassetteSettings.Params.SlotNumberOff;
+        // the loader's sensor word (ready to eject, load complete, park, in cassette: bits 31..28), the
+        // slow stage's (at load: bit 31), the window of a position sensor, and the positions of the
+        // shipped instrument configuration (Loader Positions, SlowStage Positions CassetteLoad)
+        public const int LoaderSensorWord = (int)Lex.AutoLoader.Loader.LoaderSensors.ReadyToEjectSensor;
+        public const uint LoaderReadyToEjectBit = 1u << 31, LoaderLoadCompleteBit = 1u << 30, LoaderParkBit = 1u << 29, LoaderInCassetteBit = 1u << 28;
+        public const int SlowStageSensorWord = (int)Lex.Motor.SlowStage.SlowStageSensors.SSSensorAtLoad;
+        public const uint SSAtLoadBit = 1u << 31;
+        public const float SensorWindow = 0.003f, SlowStageCassetteLoad = 0f;
+        public const float LoaderPark = 0f, LoaderReadyToEject = 0.03f, LoaderLoadComplete = 0.05f, LoaderReadyToLoad = 0.08f;
 
         public const int DaqMode = (int)Daq.Mode.Mode;
         public const int DaqIdle = (int)Daq.Modes.ModeIdle, DaqCalibration = (int)Daq.Modes.ModeCalibration, DaqScan = (int)Daq.Modes.ModeScan;

@@ -30,7 +30,6 @@ namespace ScannerStandIn
         private readonly bool[] m_Slots = new bool[24];
         private readonly string[] m_Barcodes = new string[24];
         private readonly Queue<DataAtom> m_BarcodeRecords = new Queue<DataAtom>();
-        private int m_SlotHint = -1;
         private readonly float? m_DoorClosedPosition;
         private bool m_Scanning;
         private readonly List<int> m_TraceResults = new List<int>();
@@ -140,9 +139,7 @@ namespace ScannerStandIn
                         if (id == axis.Mode)
                             SetAxisMode(axis, (int)value);
 
-                    if (id == Codes.SimSlotNumberOn || id == Codes.SimSlotNumberOff)
-                        m_SlotHint = (int)value;
-                    else if (id == Codes.AuxiliaryMode)
+                    if (id == Codes.AuxiliaryMode)
                     {
                         // auxiliary operations (LED init, cassette calibration, barcode reading)
                         // complete at once: slot positions for a calibration; a barcode scan
@@ -221,7 +218,10 @@ namespace ScannerStandIn
                 BeginFastScan();
             else if (axis == Codes.FastStage && m_FastScanning)
                 EndFastScan();
-            if (mode == axis.Home)
+            float from = GetFloat(axis.CurPos);
+            if (mode == axis.ToSensor)
+                MoveToSensor(axis);
+            else if (mode == axis.Home)
             {
                 // homing completes at once: open loop at the home position
                 Set(axis.Mode, (uint)axis.OpenLoop);
@@ -241,13 +241,9 @@ namespace ScannerStandIn
                 // a slow stage that follows the loader holds where the loader stops
                 if (axis == Codes.Loader && Get(Codes.SlowStage.Mode) == (uint)Codes.SlowStageFollowLoader)
                     Set(Codes.SlowStage.Mode, (uint)Codes.SlowStage.Hold);
-                if (axis == Codes.Loader && m_SlotHint >= 0 && m_SlotHint < m_Slots.Length)
-                {
-                    // the loader carries the slide between the hinted slot and the stage
-                    m_Slots[m_SlotHint] = !m_Slots[m_SlotHint];
-                    m_SlotHint = -1;
-                }
             }
+            if (axis == Codes.Loader && (mode == axis.Home || mode == axis.Move))
+                LoaderMoved(from, GetFloat(axis.CurPos));
         }
 
         private void SetPosition(Axis axis, float position)
@@ -273,6 +269,8 @@ namespace ScannerStandIn
                 || Math.Abs(GetFloat(Codes.Cassette.CurPos) - Codes.OpenDoorPos) > 1e-4;
             Set(Codes.DoorSensors, doorClosed ? Codes.DoorClosedBit : 0);
             Set(Codes.CassetteTabs, CassetteTabs(GetFloat(Codes.Cassette.CurPos)));
+            Set(Codes.LoaderSensorWord, LoaderSensors(GetFloat(Codes.Loader.CurPos)));
+            Set(Codes.SlowStageSensorWord, SlowStageSensors(GetFloat(Codes.SlowStage.CurPos)));
         }
 
         private void SetDaqMode(int mode, List<DataAtom> atoms)

@@ -86,8 +86,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     Sim.SetIntParam((int)SimCassetteLex.Params.SlotNumberOn, slot.SlotNum-1);
                 }
 
-                // remove the influence of AF
-                if (AutoFocus.Mode != AutoFocusLex.Modes.ModeOpenLoop)
+                // remove the influence of AF (an uninitialized AF, before InitStages homes it, has none)
+                if (AutoFocus.Mode != AutoFocusLex.Modes.ModeOpenLoop && AutoFocus.Mode != AutoFocusLex.Modes.ModeUninitialized)
                     AutoFocus.OpenLoop();
                 StartEject(slot);
 
