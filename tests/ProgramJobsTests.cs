@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Agilent.MicroArrayScanner.LogLib;
 using Agilent.MicroArrayScanner.SystemLib;
 using Agilent.MicroArrayScanner.UtilLib;
 using SystemStates = Agilent.MicroArrayScanner.UtilLib.Lexicon.StateMachines.System.States;
@@ -28,6 +29,7 @@ public class ProgramStartModeTests
             LogMsgs.Msgs.Clear();
             ScannerMgrClass.BuildAllLogMsgs();
             mgr = new ScannerMgrClass(true);
+            Logger.Instance.Configure(true);
             mgr.Configure(Globals.ApplicationConfigPath);
             mgr.LoadScanConfig(false);
             mgr.LoadReadOnlyDeafultConfig();

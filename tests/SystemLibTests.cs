@@ -50,7 +50,7 @@ public class ScannerFixture : IDisposable
         string port = ftp.Length > 1 ? ftp[1] : "21";
         string ftpRoot = Path.Combine(Path.GetTempPath(), "scanner-ftp-" + port);
         string script = Path.GetFullPath(Path.Combine(testDir, "..", "..", "stubs", "InstrumentFtp", "start.sh"));
-        Process start = Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" {1} \"{2}\" \"{3}\"", script, port, ftpRoot, testDir)) { UseShellExecute = false });
+        Process start = Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" {1} \"{2}\" \"{3}\" {4}", script, port, ftpRoot, testDir, ftp[0])) { UseShellExecute = false });
         start.WaitForExit();
         Assert.Equal(0, start.ExitCode);
         m_FtpPid = int.Parse(File.ReadAllText(ftpRoot + ".pid").Trim());    // the FTP server this fixture started

@@ -55,7 +55,7 @@ public class UtilLibConfigTests
 
         Assert.Equal("127.0.0.2", mgr.AppConfig.GetString(HostConfigClass.HostConfigParams.DSP_HOST));
         Assert.Equal(50000, mgr.AppConfig.GetInt(HostConfigClass.HostConfigParams.DSP_PORT));
-        Assert.Equal("127.0.0.1", mgr.FtpUtils.ipAddress);
+        Assert.Equal("127.0.0.2", mgr.FtpUtils.ipAddress);
         // the user settings come from the read-write sub file
         Assert.Equal(60, mgr.AppConfig.GetInt((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.AppConfig.ApplicationSettings.AutoLaserTimeout));
 
