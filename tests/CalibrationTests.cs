@@ -216,18 +216,31 @@ public class CheckOutWizardTests
             // the stand-in's chip: a plateau of focus offsets within the spec, centred on the focus
             foreach (string spec in new[] { "Red_Plateau_Size", "Green_Plateau_Size", "Plateau_Size" })
                 Assert.Matches(spec + @": [0-9]+\.0 um \[(>|&gt;)=20\.0\] \[Pass\]", summary);
-            // the image carries no glass thickness: the scan slide workflow skips find focus on the
-            // simulator address the stand-in answers at, so the thickness correction (from 1 mm) and
-            // the best focus it corrects fail their specs
-            Assert.Matches(@"Thickness_correction: 666\.7 um \[(<|&lt;)= 6\.7\] \[<font color=""red"">Fail</font>\]", summary);
-            Assert.Matches(@"Best_Focus_Position: 666\.7 um \[0 (\+/-|&plusmn) 10\.0\] \[<font color=""red"">Fail</font>\]", summary);
+            // find focus in the scan wrote the slide's glass thickness (1 mm) into the image: the
+            // thickness correction and the best focus it corrects are within their specs
+            Assert.Matches(@"Thickness_correction: -?[0-9]\.[0-9] um \[(<|&lt;)= 6\.7\] \[Pass\]", summary);
+            Assert.Matches(@"Best_Focus_Position: -?[0-9]\.[0-9] um \[0 (\+/-|&plusmn;?) 10\.0\] \[Pass\]", summary);
             // then the plot (gnuplot writes its EMF file) and the result
             Assert.True(File.Exists(Path.Combine(dir, "DepthScanAnalysis", "CheckOut_Performance_Plot.txt.emf")));
-            Assert.Equal("Fail", engine.Env.ScriptResult);
+            Assert.Equal("Pass", engine.Env.ScriptResult);
 
-            // OnAnalysisFinished: the session summary; Save (UpdateFlashFile) is enabled only on a pass
+            // OnAnalysisFinished: the session summary; Save enabled on a pass; OnSaveResults_Click
+            // (UpdateFlashFile) saves the best focus PSD value
             Assert.EndsWith("TestSessionSummary.html", support.GenerateSessionSummary());
-            Assert.False(instr.COP.CODepthScanResult.Passed);
+            Assert.True(instr.COP.CODepthScanResult.Passed);
+            string config = SavedConfigFile(mgr, (int)AutoFocusLex.FocusParams.BestFocusPSDValue);
+            byte[] shipped = File.ReadAllBytes(config);
+            try
+            {
+                instr.AutoFocus.AFFocusParams.BestFocusPSDValue = instr.COP.CODepthScanResult.BestFocusValue;
+                instr.AutoFocus.UpdateServiceConfigParams(mgr.ConfigMgr.InstrumentConfig);
+                mgr.ConfigMgr.SaveInstrumentConfig();
+                Assert.Equal(instr.COP.CODepthScanResult.BestFocusValue, SavedValue(config, "AutoFocus", "BestFocusPSDValue"), 4);
+            }
+            finally
+            {
+                File.WriteAllBytes(config, shipped);
+            }
         }
         finally
         {
