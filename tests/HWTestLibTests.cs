@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -285,6 +286,53 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
         Assert.True(engine.Env.ScriptResult == "Pass" || engine.Env.ScriptResult == "Fail", output.ToString());
         string report = File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "AutoFocus", "Surface Slope TestReport.html"));
         Assert.True(report.Contains("Max_Combined_Slope: "), output.ToString());
+    }
+
+    /// <summary>Start on one test of the SelfTest set, as DiagHWTestCtrl runs it: session, group summary, default script.</summary>
+    private ScriptEngine RunSelfTest(string group, string file, StringBuilder output)
+    {
+        ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
+        ScriptEngine engine = new ScriptEngine { ScannerMgr = scannerMgr };
+        engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
+        AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
+        HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
+        HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "HW Test", "SelfTest");
+        support.SetupSummary(group, group + " Test Summary", engine.Env.TestLevel);
+        engine.Compile(HWTestLibTests.DefaultScript(Directory.GetFiles(Path.Combine(Globals.ScriptDir, "SelfTest", group)).Single(f => Path.GetFileName(f) == file)));
+        engine.Run();
+        Assert.True(ended.WaitOne(120000));
+        HWTestLibSupport.CloseSummary();
+        return engine;
+    }
+
+    [Fact]
+    public void HWTestTabRunsTheAutofocusStepResponseToItsVerdict()
+    {
+        // the step response asks for a 100,000,000-sample trace and takes the second or so that
+        // it ran, in which the closed-loop step rises; the slow stage is made ready as in A3's test
+        SlowStageClass slowStage = m_Fixture.ScannerMgr.Instrument.SlowStage;
+        Assert.True(slowStage.SetLock());
+        slowStage.Home();
+        slowStage.Hold();
+        slowStage.ReleaseLock();
+        StringBuilder output = new StringBuilder();
+        Assert.True(RunSelfTest("AutoFocus", "A5_StepResp.cs", output).Env.ScriptResult == "Pass", output.ToString());
+        string trace = Directory.GetFiles(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "AutoFocus"), "AF_StepResp_Trace.txt", SearchOption.AllDirectories).Single();
+        Assert.InRange(File.ReadAllLines(trace).Length, 12500, 100000);
+    }
+
+    [Fact]
+    public void HWTestTabRunsALoaderMotionTestToItsVerdictFromItsMoves()
+    {
+        // G1 traces the loader's moves between ReadyToLoad (80 mm) and LoadComplete (50 mm) and
+        // takes its position error statistics and plot from the trace's move regions
+        StringBuilder output = new StringBuilder();
+        Assert.True(RunSelfTest("AutoLoader", "G1_LoaderHomeAndLoadPositions.cs", output).Env.ScriptResult == "Passed", output.ToString());
+        string group = Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "AutoLoader");
+        double[] moving = File.ReadAllLines(Directory.GetFiles(group, "LoaderLoadingMotionTest.txt", SearchOption.AllDirectories).Single())
+            .Where(l => l.Contains(".ModeMove")).Select(l => double.Parse(l.Split('\t')[2], CultureInfo.InvariantCulture)).ToArray();
+        Assert.True(moving.Length > 100 && moving.Max() > 0.079 && moving.Any(p => p > 0.051 && p < 0.079));
+        Assert.Contains("Commanded/Actual Position Error: Max = 0.000 mm", File.ReadAllText(Directory.GetFiles(group, "LoaderMotionReport.html", SearchOption.AllDirectories).Single()));
     }
 
     [Fact]

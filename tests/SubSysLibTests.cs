@@ -169,10 +169,13 @@ public class SubSysLibTests : IClassFixture<SubSysFixture>
         Assert.Equal(Trace.TraceModes.ModeIdle, trace.Mode);
         Assert.Equal(file, trace.LastTraceFileName);
         string[] lines = File.ReadAllLines(file);
-        Assert.Equal(new[] { "Position\tTime", "0\t0", "0.0010000000474974513\t1" }, lines.Take(3));
+        // the door stands at 0 in its mode through the trace
+        Assert.Equal(new[] { "Position\tTime", "0\t0", "0\t1" }, lines.Take(3));
         Assert.Equal(13, lines.Length);
-        Assert.Equal(Enumerable.Range(0, 12), trace.GetChannelAsInt(mode));
-        Assert.Equal(0.011, trace.GetChannelAsDouble(position).Last(), 6);
+        Status status = new Status();
+        Assert.True(HWStatus.Instance.GetStatus(status));
+        Assert.Equal(Enumerable.Repeat(status.GetIntValue((int)Door.Mode.Mode), 12), trace.GetChannelAsInt(mode));
+        Assert.Equal(0, trace.GetChannelAsDouble(position).Last(), 6);
         Assert.Equal(trace.GetChannelAsDouble(position), trace.GetChannelAsDouble(position, file));
         ScannerException notInts = Assert.Throws<ScannerException>(() => trace.GetChannelAsInt(position));
         Assert.Equal((int)Trace.Errs.TCValuesNotInts, notInts.ByteCode);

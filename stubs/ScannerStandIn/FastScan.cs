@@ -173,7 +173,7 @@ namespace ScannerStandIn
             value = null;
             if (!(m_ScanStart < m_TraceTrigger && m_ScanEnd > m_TraceStart))
                 return false;
-            double t = m_TraceTrigger + (s - (double)Get(Codes.TracePreTrigger) + 1) * Math.Max(1u, Get((int)Trace.TraceParams.TraceRate)) * 80e-6;
+            double t = m_TraceStart + TraceTime(s);
             double position, velocity;
             int line;
             int state = FastStageAt(t, out position, out velocity, out line);

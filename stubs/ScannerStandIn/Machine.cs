@@ -217,6 +217,7 @@ namespace ScannerStandIn
 
         private void SetAxisMode(Axis axis, int mode)
         {
+            TraceAxisMode(axis, mode);
             if (axis == Codes.FastStage && mode == Codes.FastStageScan)
                 BeginFastScan();
             else if (axis == Codes.FastStage && m_FastScanning)
@@ -234,8 +235,6 @@ namespace ScannerStandIn
             else if (mode == axis.Move)
             {
                 // moves complete at once: holding at the target
-                if (axis == Codes.Cassette)
-                    CassetteMove(GetFloat(axis.CurPos), GetFloat(axis.TargetPos));
                 SetPosition(axis, GetFloat(axis.TargetPos));
                 Set(axis.Mode, (uint)axis.Hold);
                 // a slow stage that follows the loader holds where the loader stops
@@ -518,19 +517,19 @@ namespace ScannerStandIn
         }
 
         /// <summary>
-        /// The trace completes as soon as it is triggered; a dump sends the samples and returns the
-        /// trace to idle.
+        /// The trace completes as soon as it is triggered; a dump sends the samples it took and
+        /// returns the trace to idle.
         /// </summary>
         private void SetTraceMode(int mode, List<DataAtom> atoms)
         {
             AFTraceMode(mode);
-            CassetteTraceMode(mode);
             ScanTraceMode(mode);
+            AxisTraceMode(mode);
             if (mode == Codes.TraceTriggered)
                 Set(Codes.TraceMode, (uint)Codes.TraceComplete);
             else if (mode == Codes.TraceDump)
             {
-                atoms.Add(TraceData(CassetteTraceSamples() ?? (int)(Get(Codes.TracePreTrigger) + Get(Codes.TracePostTrigger))));
+                atoms.Add(TraceData(TracePre() + (int)Get(Codes.TracePostTrigger)));
                 Set(Codes.TraceMode, (uint)Codes.TraceIdle);
             }
         }
@@ -538,8 +537,9 @@ namespace ScannerStandIn
         /// <summary>
         /// The trace data: per sample the pair (time-stamp result, sample number), then one pair
         /// (result, value) per traced channel; the autofocus's position and PSD channels follow its
-        /// move (Focus.cs), the cassette's position and tab sensors its moves (Tabs.cs), the stages'
-        /// channels a fast-stage scan (FastScan.cs), every other channel is a ramp of the sample number.
+        /// move or system identification (Focus.cs), the auto-loader axes' channels their moves
+        /// (Moves.cs), the stages' channels a fast-stage scan (FastScan.cs), every other channel is a
+        /// ramp of the sample number.
         /// </summary>
         private DataAtom TraceData(int samples)
         {
@@ -558,7 +558,7 @@ namespace ScannerStandIn
                     byte[] value;
                     if (AFTraceValue(result, s, out af))
                         value = BitConverter.GetBytes(af);
-                    else if (!CassetteTraceValue(result, s, samples, out value) && !ScanTraceValue(result, s, out value))
+                    else if (!AxisTraceValue(result, s, out value) && !ScanTraceValue(result, s, out value))
                         value = (result & 0xC0) == 0x40 ? BitConverter.GetBytes(s * 0.001f) : BitConverter.GetBytes(s);
                     value.CopyTo(payload, o + 8 * (c + 1) + 4);
                 }

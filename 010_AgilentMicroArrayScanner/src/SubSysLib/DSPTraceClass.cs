@@ -28,6 +28,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     {
         #region data members
 
+        // the trace buffer: 2^21 samples (168 s at the full 12.5 kHz rate)
+        private const int TraceBufferSize = 1 << 21;
+
         private DSPTraceParamsClass m_DSPTraceParams = new DSPTraceParamsClass();
         private TraceModes m_Mode = TraceModes.ModeIdle;
         private AtomHandler m_TraceAtomHandler = AtomHandler.Instance;
@@ -116,7 +119,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         #region trace set-up
 
         /// <summary>
-        /// Sends PreTriggerSize, PostTriggerSize and TraceRate; only while the trace is idle.
+        /// Sends PreTriggerSize, PostTriggerSize and TraceRate; only while the trace is idle. Sizes
+        /// beyond the trace buffer are cut to it: the dump takes what the DSP sends, at most that.
         /// </summary>
         public void SetTraceParams()
         {
@@ -124,6 +128,16 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             if (Mode != TraceModes.ModeIdle)
             {
                 throw new ScannerException((int)Errs.CannotSetTraceParams, Mode);
+            }
+            if (DSPTraceParams.PreTriggerSize > TraceBufferSize)
+            {
+                Logger.Instance.Log((int)Info.PreTriggerSizeTooLarge, DSPTraceParams.PreTriggerSize, TraceBufferSize);
+                DSPTraceParams.PreTriggerSize = TraceBufferSize;
+            }
+            if (DSPTraceParams.PostTriggerSize > TraceBufferSize - DSPTraceParams.PreTriggerSize)
+            {
+                Logger.Instance.Log((int)Info.PostTriggerSizeTooLarge, DSPTraceParams.PostTriggerSize, TraceBufferSize - DSPTraceParams.PreTriggerSize);
+                DSPTraceParams.PostTriggerSize = TraceBufferSize - DSPTraceParams.PreTriggerSize;
             }
             Logger.Instance.Log((int)Info.SetDSPTraceParams, DSPTraceParams.PreTriggerSize, DSPTraceParams.PostTriggerSize, DSPTraceParams.TraceRate);
             Command cmd = new Command((int)PC.PCTraceParams);
@@ -487,6 +501,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             LogMsgs.Add(new LogMsg(level, scope, (int)Info.ClearTraceFileOutputMap, "Clearing the trace file output map."));
             LogMsgs.Add(new LogMsg(level, scope, (int)Info.SetTraceFileOutputMap, "Setting the trace file output map: '{0}'."));
             LogMsgs.Add(new LogMsg(level, scope, (int)Info.DumpingTrace, "Dumping trace to file '{0}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.PreTriggerSizeTooLarge, "PreTriggerSize '{0}' exceeds the trace buffer: using '{1}'."));
+            LogMsgs.Add(new LogMsg(level, scope, (int)Info.PostTriggerSizeTooLarge, "PostTriggerSize '{0}' exceeds the rest of the trace buffer: using '{1}'."));
 
             level = LogMsg.LogLevel.Error;
             LogMsgs.Add(new LogMsg(level, scope, (int)Errs.CannotSetTraceParams, "Set trace params failed: Trace mode '{0}' is not idle."));
