@@ -108,7 +108,7 @@ public class CalibrationTests : IClassFixture<ScannerFixture>
         // OnDoFindFocusFinished: the new index from the slide's real thickness (1000 um) and the
         // measured one; the test slide's glass is of the configured index 1.5
         double measured = slot.GlassThickness;
-        Assert.InRange(measured, 950.0, 1000.0);
+        Assert.InRange(measured, 990.0, 1010.0);
         Assert.Equal(1.5, Instr.SAP.GlassReflectionIndex * (1000.0 / measured), 2);
     }
 
