@@ -205,7 +205,7 @@ public class DataProcLibTests : IDisposable
         xform.Close();
         input.Close();
 
-        //RotateL ((0,-1), (1,0)) on (x = column, y = row): new column = -row, new row = column
+        //RotateL ((0,-1), (1,0)) on (x = row, y = column): new row = -column, new column = row
         var doc = new ScanDocument(dst);
         Assert.Equal(length, doc.ImageHeader.ImageWidth);
         Assert.Equal(width, doc.ImageHeader.ImageLength);
@@ -216,7 +216,7 @@ public class DataProcLibTests : IDisposable
             {
                 doc.GetScanline(page, r, ref line);
                 for (uint c = 0; c < length; c++)
-                    Assert.Equal((r == col && c == length - 1 - row) ? 50000u + page : 0u, line[c]);
+                    Assert.Equal((r == width - 1 - col && c == row) ? 50000u + page : 0u, line[c]);
             }
         }
         doc.Close();

@@ -74,9 +74,8 @@ namespace Agilent.MicroArrayScanner.DataProcLib
     }
 
     /// <summary>
-    /// The geometry of a transform: the matrix named by the TransformType applied to (x = column, y = row),
-    /// moved back into the image.  Rows run downwards, so a matrix that turns left in mathematical axes
-    /// turns the picture right on screen.
+    /// The geometry of a transform: the matrix named by the TransformType applied to (x = row, the scan
+    /// line and the scanner's X axis; y = column), moved back into the image.
     /// </summary>
     public class GeometryChange
     {
@@ -128,19 +127,19 @@ namespace Agilent.MicroArrayScanner.DataProcLib
         /// </summary>
         public PointIndex TransformPoint(uint oldRow, uint oldCol)
         {
-            long x = (long)oldCol - m_start.Col;
-            long y = (long)oldRow - m_start.Row;
+            long x = (long)oldRow - m_start.Row;
+            long y = (long)oldCol - m_start.Col;
             long newX = m_a * x + m_b * y;
             long newY = m_c * x + m_d * y;
             if (m_a + m_b < 0)
             {
-                newX += TransformSize.NumCols - 1;
+                newX += TransformSize.NumRows - 1;
             }
             if (m_c + m_d < 0)
             {
-                newY += TransformSize.NumRows - 1;
+                newY += TransformSize.NumCols - 1;
             }
-            return new PointIndex((uint)newY, (uint)newX);
+            return new PointIndex((uint)newX, (uint)newY);
         }
     }
 }
