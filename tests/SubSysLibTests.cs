@@ -147,6 +147,7 @@ public class SubSysLibTests : IClassFixture<SubSysFixture>
     {
         DSPTraceClass trace = (DSPTraceClass)SubSystemFactory.Instance(SS.SSDSPTrace);
         trace.Configure(new MemoryConfig());
+        trace.SetTraceChannel((int)Door.TraceChannels.TCCommandedPosition);    // left on by an earlier test
         trace.Init();
         trace.Clear();
         int position = (int)Door.TraceChannels.TCActualPosition, mode = (int)Door.TraceChannels.TCMode;

@@ -98,6 +98,18 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public override void Init()
         {
             base.Init();
+            // the DSP keeps the channels an earlier connection or test left on, and sends them in
+            // every dump: each channel of the lexicon goes off, a command per channel area
+            foreach (IGrouping<int, int> area in m_Lex.ByteCodes(ScannerLexicon.LexiconEntryGroup.TraceChannel)
+                .Where(c => c != (int)TraceChannels.TCTimeStamp).GroupBy(c => c >> 8))
+            {
+                Command cmd = new Command(area.Key);
+                foreach (int byteCode in area)
+                {
+                    cmd.AddParameter(byteCode, (int)ChannelModes.ChannelOff);
+                }
+                m_CmdManager.Send(cmd);
+            }
             ClearChannels();
             m_IsInitialized = true;
         }
