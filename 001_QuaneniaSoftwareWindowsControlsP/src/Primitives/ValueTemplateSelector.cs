@@ -102,7 +102,7 @@ namespace QuaneniaSoftware.Windows.Controls.PropertyGrid.Primitives
 			// template can find them by key.
 			if ((null != editor) && (null != editor.ValueStyles) && (null != feValue)) {
 				foreach (PropertyEditorStyle item2 in editor.ValueStyles)
-					feValue.Resources.Add(item2.Key, item2.Style);
+					feValue.Resources[item2.Key] = item2.Style;
 			}
 
 			// Return the template to be used
