@@ -32,7 +32,7 @@ namespace QuaneniaSoftware.Windows.Controls.PropertyGrid
 		/// <summary>Identifies the EditorTemplateKey dependency property.</summary>
 		public static readonly DependencyProperty EditorTemplateKeyProperty = DependencyProperty.Register(
 			"EditorTemplateKey",
-			typeof(ResourceKey),
+			typeof(object),
 			typeof(PropertyGridCategoryEditorItem),
             new FrameworkPropertyMetadata(null, OnEditorTemplateKeyPropertyValueChanged)
 		);
@@ -71,8 +71,8 @@ namespace QuaneniaSoftware.Windows.Controls.PropertyGrid
 		/// The default value is null.
 		/// </value>
 		public object EditorTemplateKey {
-			// Typed as object here even though the dependency property is registered as
-			// ResourceKey; a value that is not a ResourceKey fails when SetValue runs.
+			// Typed as object here, matching the dependency property registration, so any
+			// resource key value may be assigned.
 			get { return this.GetValue(EditorTemplateKeyProperty); }
 			set { this.SetValue(EditorTemplateKeyProperty, value); }
 		}
