@@ -440,7 +440,7 @@ namespace QuaneniaSoftware.Windows.Controls.Calendar
 			}
 
 			// This field may become null under a new template. Code that uses it checks for null
-			// first, apart from the places that copy SelectedDate.
+			// first, apart from the handler for a date committed in the calendar.
 			this.monthCalendar = this.MonthCalendar;
 		}
 
@@ -547,8 +547,7 @@ namespace QuaneniaSoftware.Windows.Controls.Calendar
 			}
 			catch (FormatException) {
 				// Only FormatException is caught; any other exception from the converter
-				// propagates. When parsing fails, the value stays null, so unreadable text also
-				// clears Value.
+				// propagates. When parsing fails, Value and the typed text are left as they are.
 				validText = false;
 			}
 
@@ -558,19 +557,20 @@ namespace QuaneniaSoftware.Windows.Controls.Calendar
 			try {
 				// Assign only on a real change, so that committing unchanged text raises no
 				// ValueChanged.
-				if (this.Value != text)
+				if (validText && this.Value != text)
 					this.Value = text;
 				// The text is rewritten from the coerced Value, so typed text is normalized. For
 				// example, with Minimum at 1 Jan 2020, typing "5 Mar 2019" stores 1 Jan 2020 and
 				// the box then shows that date.
-				ConvertFromValueToText();
+				if (validText)
+					ConvertFromValueToText();
 			}
 			finally {
 				flags.SetFlag(Flags.IsConvertingTextToValue, false);
 			}
 
-			// InvalidText is raised only after Value and the text have been updated, so handlers
-			// see the final state.
+			// InvalidText is raised with Value and the typed text left as they were, so handlers
+			// can still read or correct the text.
 			if (!validText)
 				this.RaiseEvent(new RoutedEventArgs(InvalidTextEvent, this));
 
@@ -705,7 +705,7 @@ namespace QuaneniaSoftware.Windows.Controls.Calendar
 						dateTimePicker.IsDropDownOpen = !dateTimePicker.IsDropDownOpen;
 						// On closing, the date selected in the calendar becomes the value unless
 						// the control is read-only.
-						if (!dateTimePicker.IsDropDownOpen & !dateTimePicker.IsReadOnly)
+						if (!dateTimePicker.IsDropDownOpen & !dateTimePicker.IsReadOnly && (dateTimePicker.monthCalendar != null))
 							dateTimePicker.Value = dateTimePicker.monthCalendar.SelectedDate;
 					}
 					break;
