@@ -367,7 +367,7 @@ namespace QuaneniaSoftware.Windows.Controls.Calendar {
 
 				// Add week numbers
 				for (int index = 0; index < weekCount; index++)
-					this.weekNumbersCore.Add(startingWeekOfYear + index == 54 ? 2 : startingWeekOfYear + index);
+					this.weekNumbersCore.Add(index == 0 ? startingWeekOfYear : calendar.GetWeekOfYear(firstVisibleDay.AddDays(index * 7), CultureInfo.CurrentCulture.DateTimeFormat.CalendarWeekRule, FirstDayOfWeek));
 
 			}
 			finally {
@@ -987,7 +987,7 @@ namespace QuaneniaSoftware.Windows.Controls.Calendar {
 					// Attempt to select that object, if it's present
 					for (int index = this.dayItemsPresenter.Items.Count - 1; index >= 0; index--) {
 						DayItemPresenter item = this.dayItemsPresenter.ItemContainerGenerator.ContainerFromIndex(index) as DayItemPresenter;
-						if ((item.Content != null) && (DateTimeHelper.GetDayDelta(((DayItem)item.Content).Date, this.SelectedDate.Value) == 0)) {
+						if ((item != null) && (item.Content != null) && (DateTimeHelper.GetDayDelta(((DayItem)item.Content).Date, this.SelectedDate.Value) == 0)) {
 							item.IsSelected = true;
 							if (this.IsKeyboardFocusWithin)
 								this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new DispatcherOperationCallback(delegate(object arg) { item.Focus(); return null; }), this);
@@ -1003,7 +1003,7 @@ namespace QuaneniaSoftware.Windows.Controls.Calendar {
 					// keeps a stale highlight.
 					for (int index = this.dayItemsPresenter.Items.Count - 1; index >= 0; index--) {
 						DayItemPresenter item = this.dayItemsPresenter.ItemContainerGenerator.ContainerFromIndex(index) as DayItemPresenter;
-						if (item.IsSelected)
+						if ((item != null) && item.IsSelected)
 							item.IsSelected = false;
 					}
 				}
