@@ -95,12 +95,11 @@ namespace QuaneniaSoftware.Windows.Interop
 				// Remove the icon and/or title
 				WTA_OPTIONS wtaOptions = new WTA_OPTIONS {
 					Flags = (UInt32)((isTitleVisible ? default(UInt32) : WTNCA_NODRAWCAPTION) | (!isIconVisible ? WTNCA_NODRAWICON : default(UInt32))),
-					Mask = (UInt32)((isTitleVisible ? default(UInt32) : WTNCA_NODRAWCAPTION) | (!isIconVisible ? WTNCA_NODRAWICON : default(UInt32)))
+					Mask = (UInt32)(WTNCA_NODRAWCAPTION | WTNCA_NODRAWICON)
 				};
-				// Flags and Mask are built from the same expression, so only the attributes being
-				// hidden are touched; a visible icon or title leaves its bit out of the mask and
-				// keeps whatever the theme last had. When both are visible, both are zero and the
-				// call changes nothing.
+				// The mask always covers both the icon and title bits, so a visible icon or title
+				// clears its bit and is drawn again. When both are visible, the flags are zero and
+				// both are shown.
 				NativeMethods.SetWindowThemeAttribute(windowHandle, WindowThemeAttributeType.WTA_NONCLIENT, ref wtaOptions,(UInt32)Marshal.SizeOf(typeof(WTA_OPTIONS)));
 			}
 		}
