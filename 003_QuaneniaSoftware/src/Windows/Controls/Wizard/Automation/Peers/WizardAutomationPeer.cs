@@ -106,6 +106,8 @@ namespace QuaneniaSoftware.Windows.Controls.Wizard.Automation.Peers {
 		[SuppressMessage("Microsoft.Design", "CA1002:DoNotExposeGenericLists")]
 		protected override List<AutomationPeer> GetChildrenCore() {
 			List<AutomationPeer> list = base.GetChildrenCore();
+			if (list == null)
+				list = new List<AutomationPeer>();
 			// The button container is not one of the items, so its peer is added after the page
 			// peers to make it reachable in the automation tree.
 			list.Add(UIElementAutomationPeer.CreatePeerForElement(Wizard.ButtonContainer));
