@@ -25,7 +25,7 @@ namespace QuaneniaSoftware.Windows.Controls.Wizard.Themes {
 			isRegistered = true;
 
 			// Register resource dictionaries
-			ThemeManager.Register(CommonThemeName.AeroNormalColor.ToString(), "Wizard", typeof(WizardOffice2007BlackDictionary));
+			ThemeManager.Register(CommonThemeName.AeroNormalColor.ToString(), "Wizard", typeof(WizardClassicDictionary));
 			ThemeManager.Register(CommonThemeName.Default.ToString(), "Wizard", typeof(WizardClassicDictionary));
 			ThemeManager.Register(CommonThemeName.ClassicColor.ToString(), "Wizard", typeof(WizardClassicDictionary));
 			ThemeManager.Register(CommonThemeName.LunaMetallic.ToString(), "Wizard", typeof(WizardClassicDictionary));
