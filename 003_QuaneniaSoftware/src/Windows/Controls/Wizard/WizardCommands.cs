@@ -370,12 +370,12 @@ namespace QuaneniaSoftware.Windows.Controls.Wizard {
 			Wizard wizard = sender as Wizard;
 			if (wizard != null) {
 				WizardPage page = null;
-				// This branch pops the current page and then reads the new top. If the stack was
-				// empty, or held only one entry, PageStack[0] is read from an empty list.
+				// This branch pops the current page and then reads the new top, if one remains.
 				if (wizard.PageSequenceType == WizardPageSequenceType.Stack) {
 					if (wizard.PageStack.Count > 0)
 						wizard.PageStack.RemoveAt(0);
-					page = wizard.FindWizardPage(wizard.PageStack[0]);
+					if (wizard.PageStack.Count > 0)
+						page = wizard.FindWizardPage(wizard.PageStack[0]);
 					// If the top entry's name no longer matches a page, the first item is used
 					// instead.
 					if ((page == null) && (wizard.Items.Count > 0))
