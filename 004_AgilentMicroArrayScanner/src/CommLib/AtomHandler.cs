@@ -104,6 +104,7 @@ namespace Agilent.MicroArrayScanner.CommLib
             // Start-up succeeds only when the atom count changes, meaning the reader thread has
             // consumed at least one atom.
             long initialAtomCount = HWStatus.Instance.NumAtomsReceived;
+            m_keepAlive = true;
             m_NetworkThread.Start();
             m_NetworkThreadWatchDog.Start();
 
@@ -306,8 +307,13 @@ namespace Agilent.MicroArrayScanner.CommLib
                         Thread.Sleep(1);
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    if (m_keepAlive)
+                    {
+                        Console.WriteLine("Atom Handler read failed: " + e.Message);
+                        StatusCommunicationFailure = true;
+                    }
                     break;
                 }
             }// end while m_keepAlive
