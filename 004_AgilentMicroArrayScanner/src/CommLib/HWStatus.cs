@@ -148,11 +148,12 @@ namespace Agilent.MicroArrayScanner.CommLib
                 // call Subscribe or Unsubscribe from another thread while it waits.
                 lock (m_DictionaryLock)
                 {
-                    foreach (SS ss in m_CallbackDictionary.Keys)
+                    foreach (SS ss in new List<SS>(m_CallbackDictionary.Keys))
                     {
-                        if (m_CallbackDictionary[ss] != null)
+                        StatusCallback cb;
+                        if (m_CallbackDictionary.TryGetValue(ss, out cb) && cb != null)
                         {
-                            m_CallbackDictionary[ss].Invoke();
+                            cb.Invoke();
                         }
                     }
 
