@@ -376,6 +376,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
         }
 
         private int lastscanlineread = -1;
+        private uint lastpageread = 0;
         /// <summary>
         /// A method to retrieve a scanline
         /// </summary>
@@ -398,7 +399,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
                     line = new uint[lsize];
                 }
                 //only seek and read new strips
-                if (lastscanlineread != (linenumber / m_Directories[page].RowsPerStrip))
+                if (lastscanlineread != (linenumber / m_Directories[page].RowsPerStrip) || lastpageread != page)
                 {
                     if (m_uncompressed == null)
                     {
@@ -415,6 +416,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
                     m_Directories[page].Compressor.Decode(m_bscanline, ref m_uncompressed);
                     //this will prevent the buffer from being read next time
                     lastscanlineread = (int)(linenumber / m_Directories[page].RowsPerStrip);
+                    lastpageread = page;
                 }
 
                 //get linenumber mod RowsPerStrip and start at that offset
@@ -465,9 +467,10 @@ namespace Agilent.MicroArrayScanner.DataProcLib
                 m_Directories[page].Compressor.Decode(m_bscanline, ref m_uncompressed);
                 //this will prevent the buffer from being read next time
                 lastscanlineread = (int)(linenumber / m_Directories[page].RowsPerStrip);
+                lastpageread = page;
 
                 //get linenumber mod RowsPerStrip and start at that offset
-                pos = (int)lsize * 2 * (int)(linenumber % m_Directories[page].RowsPerStrip);
+                pos = (int)lsize * 4 * (int)(linenumber % m_Directories[page].RowsPerStrip);
                 for (int i = 0; i < lsize; i++)
                 {
                     m_packedScanline[i] = BitConverter.ToUInt32(m_uncompressed, pos);
@@ -532,6 +535,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
             {
                 for (int k = 0; k < ImageHeader.NumChannels; k++)
                 {
+                    if (PIO[k] == null) { continue; }
                     for (uint i = region.m_Top; i < (region.m_Height + region.m_Top); i++)
                     {
                         GetScanline((uint)k, i, ref line);
@@ -590,6 +594,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
             {
                 for (int k = 0; k < NumChannels; k++)
                 {
+                    if (PIO[k] == null) { continue; }
                     for (uint i = region.m_Top; i < (region.m_Height + region.m_Top); i++)
                     {
                         GetScanline((uint)k, i, ref line);
