@@ -112,7 +112,14 @@ namespace Agilent.MicroArrayScanner.DataProcLib
                         if (IFD_TAG.Value.Tag == TiffDict.TIFFTAG_STRIPBYTECOUNTS)
                         {
                             tiffElement = ImageStripByteCounts;
-                            data = ReadTagData(stream, data, IFD_TAG.Value.Offset, (long)len * 4);
+                            if (len == 2)
+                                CopyData(IFD_TAG.Value.Offset, data, 0, 4); //two SHORTs fit into the 4 bytes.
+                            else
+                                data = ReadTagData(stream, data, IFD_TAG.Value.Offset, (long)len * 2);
+                            byte[] wide = new byte[(long)len * 4];
+                            for (int k = 0; k < len; k++)
+                                BitConverter.GetBytes((uint)BitConverter.ToUInt16(data, k * 2)).CopyTo(wide, k * 4);
+                            data = wide;
                         }
                     }
 
@@ -143,6 +150,9 @@ namespace Agilent.MicroArrayScanner.DataProcLib
 
                     readCustomTags = true;
                 }
+
+                if (tiffElement == null)
+                    continue;
 
                 //General action for all data types, now that they're central in the "data" buffer...
                 tiffElement.ToClass(data, 0, (uint)len);
@@ -259,7 +269,8 @@ namespace Agilent.MicroArrayScanner.DataProcLib
             SetString(TiffDict.TIFFTAG_DATETIME, header.ScanCreationDate);
             SetString(TiffDict.TIFFTAG_ARTIST, header.Operator);
             SetString(TiffDict.TIFFTAG_HOSTCOMPUTER, header.HostComputer);
-            SetString(TiffDict.TIFFTAG_AT_BSP_DESC, header.Description);
+            if (m_listOfElements.ContainsKey(TiffDict.TIFFTAG_AT_BSP_DESC))
+                SetString(TiffDict.TIFFTAG_AT_BSP_DESC, header.Description);
 
             //Computed values, that cannot be in the header object...
             SetByteCountsReserveOffsets(GetInt(TiffDict.TIFFTAG_IMAGEWIDTH), GetInt(TiffDict.TIFFTAG_IMAGELENGTH),
@@ -419,7 +430,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
             if (GetInt(TiffDict.TIFFTAG_COMPRESSION) == TiffDict.COMPRESSION_LZW)
             {
                 uint size = 0;
-                for (int i = 0; i < GetInt(TiffDict.TIFFTAG_IMAGELENGTH); i++)
+                for (int i = 0; i < ImageStripByteCounts.Value.Length; i++)
                     size += ImageStripByteCounts.Value[i];
                 return size; 
             }
@@ -590,8 +601,11 @@ namespace Agilent.MicroArrayScanner.DataProcLib
 
             SetInt(TiffDict.TIFFTAG_RESOLUTIONUNIT, TiffDict.RESUNIT_CENTIMETER);
 
-            SetInt(TiffDict.TIFFTAG_MDFILETAG, 128); //128 extended tags containing acquistion info for all channels.
-            SetRational(TiffDict.TIFFTAG_MDSCALEPIXEL, 1, 1);
+            if (m_listOfElements.ContainsKey(TiffDict.TIFFTAG_MDFILETAG))
+            {
+                SetInt(TiffDict.TIFFTAG_MDFILETAG, 128); //128 extended tags containing acquistion info for all channels.
+                SetRational(TiffDict.TIFFTAG_MDSCALEPIXEL, 1, 1);
+            }
         }
         private void SetByteCountsReserveOffsets(uint width, uint height, uint compress, uint rowsPerStrip, uint pixsize)
         {
