@@ -171,7 +171,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
                 cacheSize = ((uint)PercentOfOrSizeOfImageCached*1024*256); //special case, parameter indicates in MB.
             uint cachelines = cacheSize / NewGeometry.TransformSize.NumCols;
             //have 1 line "at a time" - but "at a time" is completely off from any other function in the scope...this isn't a tiled readout...sigh.
-            if ((cachelines > 0) && (cachelines < 100))
+            if (cachelines < 100)
                 cachelines = 100; //we really should have at least 100 lines for NO image memory write.
             
 
