@@ -295,9 +295,11 @@ namespace Agilent.MicroArrayScanner.Script
 
             HTLS.WriteSummaryResult(reportLine);
 
-            // StdDev is used as the RMS figure, so it measures spread about the mean rather than
-            // about zero.
-            double RMS = Stats.StdDev(PSDTemp);
+            // RMS is taken about zero, so a steady focus offset counts in full.
+            double SumSq = 0;
+            foreach (double v in PSDTemp)
+                SumSq += v * v;
+            double RMS = Math.Sqrt(SumSq / PSDTemp.Count);
             reportLine = String.Format("RMS_PSD_Error: {0:0.0} um  [<={1:0.0}] [{2}]",
                     RMS * 1E6, spec * 1E6, RMS < spec ? "Pass" : "Fail");
             HTLS.WriteReportResult(reportLine);
