@@ -610,6 +610,7 @@ namespace Agilent.MicroArrayScanner.Script
                     }
                 }
 
+                PSDCombined.Clear();
                 for(int i=0;i<ActualPosition.Count;i++)
                 {
                     double sum = PSDHigh[i] + PSDLow[i];
