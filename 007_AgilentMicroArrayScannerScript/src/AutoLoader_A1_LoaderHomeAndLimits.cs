@@ -30,8 +30,7 @@ namespace Agilent.MicroArrayScanner.Script
         string outputFolder = "";
         int NumberOfCycles = 10;
         /// <summary>
-        /// Never set false in the run, since EvaluateTest is not called, so a run without
-        /// exceptions always reports Pass.
+        /// Set false by EvaluateTest when a traced following error exceeds the limit.
         /// </summary>
         bool testPassed = true;
         Dictionary<string, List<double>> DoubleData = new Dictionary<string, List<double>>();
@@ -273,6 +272,9 @@ namespace Agilent.MicroArrayScanner.Script
 
             // get the move section
             ProcessMoveRegion(TraceNames);
+
+            // Evaluate the following error against the limit
+            EvaluateTest(MovePositionErrorData);
 
             // Present Stats
             PresentStats(MovePositionData, MovePositionErrorData);
