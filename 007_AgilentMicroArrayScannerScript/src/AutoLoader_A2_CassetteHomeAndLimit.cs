@@ -288,6 +288,7 @@ namespace Agilent.MicroArrayScanner.Script
       // The loaded tables replace any earlier data. The move lists, however, are only appended to.
       LoadData(dumpFile);
       ProcessMoveRegion(TraceNames);
+      EvaluateTest(MovePositionErrorData);
       // PresentStats reads MovePositionErrorData directly, so it needs ProcessMoveRegion to have
       // run first.
       PresentStats(MovePositionErrorData);
