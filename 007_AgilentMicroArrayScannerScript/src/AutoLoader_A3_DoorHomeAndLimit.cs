@@ -318,8 +318,8 @@ namespace Agilent.MicroArrayScanner.Script
                         HWTestLibSupport.TestAborted = true;
                     }
 
-                    // testPassed starts true and nothing in this script sets it false, since
-                    // EvaluateTest is never called here.
+                    // testPassed starts true and is set false by EvaluateTest, called from
+                    // ProcessData, when a following error exceeds the limit.
                     if (testPassed == true)
                         Env.ScriptResult = "Passed";
                     else
@@ -346,6 +346,7 @@ namespace Agilent.MicroArrayScanner.Script
             LoadData(dumpFile);
             ProcessMoveRegion(TraceNames);
             PresentStats(MovePositionErrorData);
+            EvaluateTest(MovePositionErrorData);
             PlotMotionErrorData(MovePositionData, MovePositionErrorData, Door.GeneralParams.FollowingErrorTolerance, DSPTrace.DSPTraceParams.TraceRate);
 
             AddCsvDataFileLink(dumpFile);
