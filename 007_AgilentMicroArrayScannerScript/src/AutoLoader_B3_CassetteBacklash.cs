@@ -110,8 +110,7 @@ namespace Agilent.MicroArrayScanner.Script
                 List<double> slotNo = new List<double>();
                 List<double> backlash = new List<double>();
                 // Starting at zero means max stays 0 when no measurements exist. A slot whose
-                // creep never crossed the edge also records 0 backlash, so such slots cannot raise
-                // the maximum.
+                // creep never crossed the edge records 0 backlash, but has already failed the test.
                 double max = 0;
 
                 foreach (Measurements m in meas)
@@ -190,7 +189,7 @@ namespace Agilent.MicroArrayScanner.Script
         /// <summary>
         /// Steps forward 0.025 mm at a time until the front sensor clears, for at most 200 steps (5
         /// mm). The distance is recorded before adding the current step, so clearing on the first
-        /// step records 0. If the sensor never clears, dropOut keeps its default of 0.
+        /// step records 0. If the sensor never clears, dropOut keeps its default of 0 and the test fails.
         /// </summary>
         private void CreepTilFalse(ref Measurements ms)
         {
@@ -209,13 +208,15 @@ namespace Agilent.MicroArrayScanner.Script
                 tot += step;
                 Env.Sleep(100);
             }
+            Env.Report.WriteLine("Front sensor did not clear.");
+            testPassed = false;
             
         }
 
         /// <summary>
         /// Steps back by the same 0.025 mm until the front sensor reads true again. The absolute
         /// travel is the backlash, for example a return on the 5th step gives 4 x 0.025 = 0.10 mm.
-        /// If the sensor never returns within 200 steps, backlash stays 0.
+        /// If the sensor never returns within 200 steps, backlash stays 0 and the test fails.
         /// </summary>
         private void CreepTilTrue(ref Measurements ms) 
         {
@@ -234,6 +235,8 @@ namespace Agilent.MicroArrayScanner.Script
                 tot += step;
                 Env.Sleep(100);
             }
+            Env.Report.WriteLine("Front sensor did not return.");
+            testPassed = false;
         }
 
         /// <summary>
