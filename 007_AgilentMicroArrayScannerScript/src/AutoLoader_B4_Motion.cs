@@ -81,11 +81,11 @@ namespace Agilent.MicroArrayScanner.Script
                 "Cassette and Loader Motion Test");
 
             // Both base speeds are captured before any change so each finally block can restore
-            // them. The loader base is read from TrajectoryHomeParams, but the doubled value is
-            // written into TrajectoryParams.
+            // them. The loader base is read from TrajectoryParams, where the doubled value is
+            // also written.
             double setSpeedCas = Cass.TrajectoryParams.MaxVelocity;
             double doubleSpeedCas = 2 * setSpeedCas;
-            double setSpeedLdr = Ldr.TrajectoryHomeParams.MaxVelocity;
+            double setSpeedLdr = Ldr.TrajectoryParams.MaxVelocity;
             double doubleSpeedLdr = 2 * setSpeedLdr;
             try
             {
