@@ -82,9 +82,9 @@ namespace Agilent.MicroArrayScanner.Script
                 "Door", 
                 "Door Motion Test");
 
-            // The base speed is read from TrajectoryHomeParams, while the doubled value is written
+            // The base speed is read from TrajectoryParams, and the doubled value is written
             // to TrajectoryParams.
-            double setSpeedDr = Dr.TrajectoryHomeParams.MaxVelocity;
+            double setSpeedDr = Dr.TrajectoryParams.MaxVelocity;
             double doubleSpeedDr = 2 * setSpeedDr;
             try
             {
