@@ -150,9 +150,9 @@ namespace Agilent.MicroArrayScanner.Script
                         tw.Write(String.Format("{0:F2}\t{1}\t{2}", CurrPosValueCopy[i] * 1e3, FTabCopy[i], BTabCopy[i]));
 
                         SlotLoadPos = 0;
-                        // The i < Count - 2 bound guarantees that i + 1 exists. It also means the
-                        // last two transitions are never used for a slot.
-                        if (FTabCopy[i] > 0 && BTabCopy[i] > 0 && i < CurrPosValueCopy.Count - 2)//calculate slot load pos
+                        // The i < Count - 1 bound guarantees that i + 1 exists. It also means the
+                        // last transition is never used for a slot.
+                        if (FTabCopy[i] > 0 && BTabCopy[i] > 0 && i < CurrPosValueCopy.Count - 1)//calculate slot load pos
                         {
                             // The midpoint between the transition into both-tabs-on and the next
                             // transition out cancels sensor hysteresis. For example, 45.0 mm and
