@@ -131,12 +131,18 @@ namespace Agilent.MicroArrayScanner.Script
 
                 Env.Report.WriteLine(String.Format("Left move Loader at {0}mm step utill MaxFollowingError rises above the test threshold {1} (twice the initial value)....", moveStepSize, testThreshold));
 
-                // There is no step limit, so this loops until the error reaches the threshold.
+                // This loops until the error reaches the threshold, and stops with a failure once
+                // the loader passes the allowed range.
                 while (Loader.MaxFollowingError < testThreshold)
                 {
                     Loader.MoveRelative(moveStepSize / 1000);
 
                     Env.Report.WriteLine(String.Format("Current Loader MaxFollowingError value: {0}", Loader.MaxFollowingError));
+
+                    if ((Loader.CurrentPosition * 1e3) - 0.1 > 109)
+                    {
+                        throw new Exception(String.Format("Loader passed the allowed range without MaxFollowingError reaching the test threshold {0}", testThreshold));
+                    }
                 }
 
                 readingSum = Loader.CurrentPosition;
