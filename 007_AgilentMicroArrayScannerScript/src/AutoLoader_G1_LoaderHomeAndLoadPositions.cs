@@ -211,6 +211,8 @@ namespace Agilent.MicroArrayScanner.Script
                     mean = UtilLib.Stats.Mean(LoadCompletePosError);
                     stdDev = UtilLib.Stats.StdDev(LoadCompletePosError) * conversionUnit;
                     HTLS.WriteReportResult(string.Format("Target Position Error: Max = {0:F3} mm, StdDev = {1:F3} mm", Math.Abs(Math.Max(Math.Abs(max), Math.Abs(min))), stdDev));
+                    if (!EvaluateTest(ReadyToLoadPosError, expectedPosErrRange / conversionUnit) || !EvaluateTest(LoadCompletePosError, expectedPosErrRange / conversionUnit))
+                        testPassed = false;
                     ProcessData(dumpFile, mapDataItems);
                 }
 
