@@ -236,6 +236,11 @@ namespace Agilent.MicroArrayScanner.Script
 
                     HTLS.WriteReportResult(string.Format("Target Position Error: Max = {0:F3} mm, StdDev = {1:F3} mm", Math.Abs(Math.Max(Math.Abs(max), Math.Abs(min))), stdDev));                    
 
+                    if (!EvaluateTest(Slot1PosErrors, expectedPosErrRange / 1000) || !EvaluateTest(Slot24PosErrors, expectedPosErrRange / 1000))
+                    {
+                        testPassed = false;
+                    }
+
                     ProcessData(outputFile, traceNames);
                 }
             }
