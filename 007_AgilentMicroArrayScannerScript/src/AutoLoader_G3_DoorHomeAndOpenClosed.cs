@@ -253,8 +253,8 @@ namespace Agilent.MicroArrayScanner.Script
                 }
                 else
                 {
-                    // A user stop still takes the pass branch below; it is only flagged through
-                    // HWTestLibSupport.TestAborted.
+                    // A user stop is still graded below from the errors measured so far; it is only
+                    // flagged through HWTestLibSupport.TestAborted.
                     if (Env.StopRequested)
                     {
                         Env.Report.WriteLine("USER STOPPED TEST!");
@@ -262,8 +262,9 @@ namespace Agilent.MicroArrayScanner.Script
                         HWTestLibSupport.TestAborted = true;
                     }
 
-                    // testPassed starts true and is never set false here, so ScriptResult is
-                    // always "Passed" on this branch.
+                    // testPassed is false when any opened or closed position error is outside
+                    // the expected range.
+                    testPassed = EvaluateTest(OpenedPosErrors, expectedPosErrRange / 1000) && EvaluateTest(ClosedPosErrors, expectedPosErrRange / 1000);
                     if(testPassed)
                     {
                         Env.ScriptResult = "Passed";
@@ -273,8 +274,8 @@ namespace Agilent.MicroArrayScanner.Script
                         Env.ScriptResult = "Failed";
                     }
 
-                    HTLS.WriteReportResult("Overall: Open/Close Motion Test [Pass]");
-                    HTLS.WriteSummaryResult("Overall: Open/Close Motion Test [Pass]");
+                    HTLS.WriteReportResult(String.Format("Overall: Open/Close Motion Test [{0}]", testPassed ? "Pass" : "Fail"));
+                    HTLS.WriteSummaryResult(String.Format("Overall: Open/Close Motion Test [{0}]", testPassed ? "Pass" : "Fail"));
                 }
 
                 // Helper library, cleanup
