@@ -71,12 +71,15 @@ namespace Agilent.MicroArrayScanner.Script
 		slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol(DatumParams.LeftProtocol);
 		slot.CurScanType = ScanType.SCANTYPE_DATUMFINDING;
 		DatumParams.LeftTiffFile = ScanAndCollate(slot, true);
+		WorkflowResult.ResultCodes leftResult = wfResult;
 		Env.Report.WriteLine(string.Format("Datum Left Image: {0}",DatumParams.LeftTiffFile));
 		
 		slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol(DatumParams.RightProtocol);
 		slot.CurScanType = ScanType.SCANTYPE_DATUMFINDING;
 		DatumParams.RightTiffFile = ScanAndCollate(slot, false);
 		Env.Report.WriteLine(string.Format("Datum Right Image: {0}",DatumParams.RightTiffFile));
+		if (leftResult != WorkflowResult.ResultCodes.Success)
+			wfResult = leftResult;
 
 		Env.ScriptResult = "Fail";
 		if (wfResult == WorkflowResult.ResultCodes.Success)
@@ -91,9 +94,9 @@ namespace Agilent.MicroArrayScanner.Script
 
 	protected string ScanAndCollate(SlotClass slot, bool Left)
 	{
-		// Reset so that a failure recorded by the previous scan cannot carry over; Run reads only
-		// the value left by the last call, so the right scan alone decides Pass, Fail or
-		// Cancelled.
+		// Reset so that a failure recorded by the previous scan cannot carry over; Run keeps the
+		// left scan's value and reports it if it was not OK, otherwise the right scan decides
+		// Pass, Fail or Cancelled.
 		wfResult = WorkflowResult.ResultCodes.Success;
 		try
 		{
