@@ -133,6 +133,14 @@ namespace Agilent.MicroArrayScanner.Script
                 //Recommend test be run with all cassette slots filled.
                 Env.InputYn.ShowYnDialog("Please ensure all 24 slots are filled with slides for this Scan Check Marathon.", true);
 
+                totalExpected = 0;
+                for (int iSlotNum = 0; iSlotNum <= 23; iSlotNum++)
+                    {
+                    if (Cass.IsSlidePresent(iSlotNum))
+                        totalExpected++;
+                    }
+                totalExpected = totalExpected * NumberOfCycles;
+
                 ScanResults.WriteLine (FIDO + " Report. " + DateTime.Now.ToString("MM.dd.yyyy hh:mm:ss") );
                 ScanResults.WriteLine("Time, Slide Number, Loop Number,Sequence Actions,,,,,,,,,,,,,Following Errors,Slow Stage, Cass, Loader");
                 bool abortTest = false;
@@ -164,9 +172,11 @@ namespace Agilent.MicroArrayScanner.Script
                                     wfScanSlot.Start(OnWFExit);
                                     Env.Report.WriteLine("Waiting for scan slot to finish...");
                                     // Waits up to 600000 ms, which is 10 minutes, per slide; the
-                                    // pass count goes up whenever this wait returns, whatever
-                                    // result the workflow reports.
+                                    // pass count goes up only when the workflow reports a normal
+                                    // result.
                                     wfScanSlot.WaitForCompletion(600000);
+                                    if (wfScanSlot.WfResult != UtilLib.Lexicon.Workflow.WorkflowResult.ResultCodes.Success)
+                                        throw new Exception("Scan slot workflow result: " + wfScanSlot.WfResult.ToString());
                                     Env.Report.WriteLine("Finished wait on scan slot exit.");
                                     totalPasses++;
                                     HTLS.WriteReportResult (String.Format ("Scan Slide {0} of cycle {1} [Pass]", slideNum, cycleNum));
@@ -234,7 +244,8 @@ namespace Agilent.MicroArrayScanner.Script
             {
             try
                 {
-                Env.ScriptResult = "Pass";
+                if (Env.ScriptResult != "Fail")
+                    Env.ScriptResult = "Pass";
                 string resultString = wf.WfResult.ToString();
                 Env.Report.WriteLine(string.Format("TestScanSlot workflow completed.  Activity result code = {0}", resultString));
 
