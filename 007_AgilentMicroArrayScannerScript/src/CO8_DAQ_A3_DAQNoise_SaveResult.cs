@@ -62,6 +62,7 @@ namespace Agilent.MicroArrayScanner.Script
             Env.Report.WriteLine("- PMT Noise Check Results.");
             Env.Report.WriteLine("-");
 
+            bool summaryOpen = false;
             try
             {
                 // The report is opened before the try's body does any work, so the finally block's
@@ -90,6 +91,7 @@ namespace Agilent.MicroArrayScanner.Script
                 DAQ.AcquireCalibration(data);
 
                 HTLS.OpenSummaryCommentBlock();
+                summaryOpen = true;
 
                 double val = GreenPower;
                 HTLS.WriteReportResult(String.Format("GreenCalVoltage: {0:F2} V  ", val));
@@ -132,13 +134,23 @@ namespace Agilent.MicroArrayScanner.Script
                 HTLS.WriteSummaryResult(String.Format("Red_High_Std_Dev: {0:0} FU [< 3 FU][{1}]", val, pass ? "Pass" : "Fail"));
 
                 HTLS.CloseSummaryCommentBlock();
+                summaryOpen = false;
             }
             catch (Exception ex)
             {
                 // The inner exception's message is reported when there is one, because it carries
-                // the underlying cause. The exception is not rethrown and no ScriptResult is set
-                // here.
-                Env.Report.WriteLine(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                // the underlying cause. A failed result is written to the report and the summary
+                // and the exception is rethrown.
+                string msg = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
+                Env.Report.WriteLine(msg);
+                if (!summaryOpen)
+                {
+                    HTLS.OpenSummaryCommentBlock();
+                }
+                HTLS.WriteReportResult(String.Format("DAQ_Noise: {0} [Fail]", msg));
+                HTLS.WriteSummaryResult(String.Format("DAQ_Noise: {0} [Fail]", msg));
+                HTLS.CloseSummaryCommentBlock();
+                throw;
             }
             finally
             {
