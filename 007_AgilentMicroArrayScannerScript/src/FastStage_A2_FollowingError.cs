@@ -364,12 +364,12 @@ namespace Agilent.MicroArrayScanner.Script
             // By this point PositionErrorData has been cut down to the extracted cycle, so this
             // covers the whole cycle and not only the constant-velocity runs.
             double MaxFollowingErrorInCvSections = Stats.Max(PositionErrorData);
-            double MaxFollowingErrorInPositiveCvSection = Stats.Max(FollowingErrorInPositiveCvSection);
-            double MaxFollowingErrorInNegativeCvSection = Stats.Max(FollowingErrorInNegativeCvSection);
+            double MaxFollowingErrorInPositiveCvSection = MaxMagnitude(FollowingErrorInPositiveCvSection);
+            double MaxFollowingErrorInNegativeCvSection = MaxMagnitude(FollowingErrorInNegativeCvSection);
             double MaxFollowingErrorInCvSectionsAbs = Stats.Max(FollowingErrorInCvSections); //this needs to be the combined list
 
-            double MaxVelocityErrorInPositiveCvSection = Stats.Max(VelocityErrorInPositiveCvSection);     
-            double MaxVelocityErrorInNegativeCvSection = Stats.Max(VelocityErrorInNegativeCvSection);    
+            double MaxVelocityErrorInPositiveCvSection = MaxMagnitude(VelocityErrorInPositiveCvSection);     
+            double MaxVelocityErrorInNegativeCvSection = MaxMagnitude(VelocityErrorInNegativeCvSection);    
             double MaxVelocityErrorInCvSectionsAbs = Stats.Max(VelocityErrorInCvSections);
 
             string message = string.Format("Max Overall: {0:F3} mm", MaxFollowingErrorInCvSections * 1000);
@@ -507,7 +507,7 @@ namespace Agilent.MicroArrayScanner.Script
             HTLS.WriteLine(message);
 
             //First section can be pos or negative so check for that
-            if (MaxCurrentInFirstCaSection > 0)
+            if (Stats.Mean(CurrentInFirstCaSection) > 0)
             {
                 if (Math.Abs(MaxCurrentInFirstCaSection) > Math.Abs(MinCurrentInFirstCaSection))
                 {
@@ -550,7 +550,7 @@ namespace Agilent.MicroArrayScanner.Script
 
 
             //Second section can be pos or negative so check for that
-            if (MaxCurrentInSecondCaSection > 0)
+            if (Stats.Mean(CurrentInSecondCaSection) > 0)
             {
                 if (Math.Abs(MaxCurrentInSecondCaSection) > Math.Abs(MinCurrentInSecondCaSection))
                 {
@@ -594,6 +594,16 @@ namespace Agilent.MicroArrayScanner.Script
 
             // This relies on the fields set above. They must all be assigned before this call.
             ReportPassFailResults();
+        }
+
+        /// <summary>
+        /// Returns the sample with the largest magnitude, keeping its sign.
+        /// </summary>
+        private static double MaxMagnitude(List<double> data)
+        {
+            double max = Stats.Max(data);
+            double min = Stats.Min(data);
+            return Math.Abs(min) > Math.Abs(max) ? min : max;
         }
 
 
@@ -781,7 +791,7 @@ namespace Agilent.MicroArrayScanner.Script
                 CycleLength = CycleEnd - CycleStart;
 
                 //set the local pos and neg substate borders
-                if (actualVelocityData[0] > 0) //starts in pos
+                if (actualVelocityData[StartSub[10]] > 0) //starts in pos
                 {
                     PosCoast[0] = StartSub[10] - CycleStart;
                     PosCoast[1] = EndSub[10] - CycleStart;
