@@ -298,9 +298,9 @@ namespace Agilent.MicroArrayScanner.Script
             PopulateMeanValues(ExternalLaserMeanIntervalData, externalLaserRangeData);
             PopulateMeanValues(InternalLaserMeanIntervalData, internalLaserRangeData);
 
-            // The mean of the per-bucket external power means, times 100, despite the name. The
-            // internal means are computed but not used here.
-            StdDevOfMeans = Stats.Mean(ExternalLaserMeanIntervalData.ToArray())*100;
+            // The standard deviation of the per-bucket external power means, as a percent of their
+            // mean. The internal means are computed but not used here.
+            StdDevOfMeans = Stats.StdDev(ExternalLaserMeanIntervalData) / Stats.Mean(ExternalLaserMeanIntervalData.ToArray()) * 100;
         }
 
         /// <summary>
@@ -316,9 +316,9 @@ namespace Agilent.MicroArrayScanner.Script
             for (int i = 0; i < start.Count; i++)
             {
                 dst.Add(new List<double>());
-                // The count is end - start, so the sample at the end index is left out. A bucket
-                // with start == end is empty and goes to Stats.Mean with no values.
-                dst[i].AddRange(src.GetRange(start[i], (end[i] - start[i])));
+                // The count is end - start + 1, so the sample at the end index is included and a
+                // bucket with start == end holds one value.
+                dst[i].AddRange(src.GetRange(start[i], (end[i] - start[i] + 1)));
             }
         }
 
