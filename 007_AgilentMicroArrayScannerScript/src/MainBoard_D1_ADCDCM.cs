@@ -184,11 +184,15 @@ namespace Agilent.MicroArrayScanner.Script
                         }
                         scanDone = (DCM.Frame != goodFrameSignal) && Signals[500 - negativeSteps].Inverted;
                     }
+                    else
+                    {
+                        negativeSteps--;
+                    }
                 }
                 while (!scanDone);
 
-                // Issues one increment for each decrement attempt, to bring the DCM back before
-                // the positive sweep.
+                // Issues one increment for each decrement the DCM accepted, to bring the DCM back
+                // before the positive sweep.
                 for (int i = 0; i < negativeSteps; i++)
                 {
                     DCM.IncrementDCM();
