@@ -49,7 +49,7 @@ namespace Agilent.MicroArrayScanner.Script
         void SetTestParams()
         {
             // 8192 samples must hold numCycles full step periods (rise and fall) for every
-            // channel. Otherwise the scan in ProcessChannel runs past the end of the data.
+            // channel. Otherwise the channel is reported as Fail.
             numMonitorPoints = 8192;
             decimation = 0;
             numCycles = 5;
@@ -213,6 +213,9 @@ namespace Agilent.MicroArrayScanner.Script
             int y2Index = 0;
 
             // Measure the bandwidth over numCycles.
+            bool dataExhausted = false;
+            try
+            {
             for (int cycleCount = 0; cycleCount < numCycles; ++cycleCount)
             {
                 // Scan to the top point of the trace.
@@ -237,9 +240,15 @@ namespace Agilent.MicroArrayScanner.Script
                 y2Index = scanningIndex;
                 bwPerCycle.Add((y2Index - y1Index) * samplePeriod);
             }
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                // The thresholds were not crossed numCycles times within the data.
+                dataExhausted = true;
+            }
 
-            // Output bandwidth.
-            double meanTransitionTime = Stats.Mean(bwPerCycle);
+            // Output bandwidth. If the data ran out, NaN makes the limit check fail.
+            double meanTransitionTime = dataExhausted ? double.NaN : Stats.Mean(bwPerCycle);
             // Uses the rise-time rule BW = 0.35 / t(10–90%). For example, a mean of 0.5 µs gives
             // 700 kHz, which passes. A mean of 0 (an instant edge) gives infinity and fails the
             // upper limit.
