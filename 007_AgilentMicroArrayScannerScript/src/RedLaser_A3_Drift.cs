@@ -270,9 +270,9 @@ namespace Agilent.MicroArrayScanner.Script
 
             PopulateMeanValues(ExternalLaserMeanIntervalData, extIntervalData);
             PopulateMeanValues(InternalLaserMeanIntervalData, intIntervalData);
-            // Only the external means feed this value, scaled by 100 for percent; the internal
-            // means are computed but not used here.
-            StdDevOfMeans = (Stats.Mean(ExternalLaserMeanIntervalData.ToArray()) * 100);
+            // Only the external means feed this value, their spread relative to their mean scaled
+            // by 100 for percent; the internal means are computed but not used here.
+            StdDevOfMeans = (Stats.StdDev(ExternalLaserMeanIntervalData) / Stats.Mean(ExternalLaserMeanIntervalData.ToArray()) * 100);
         }
 
         /// <summary>
