@@ -63,7 +63,8 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // The config is saved only when power becomes stable; otherwise the test still
                 // reports and leaves the config unchanged.
-                if (WaitForWarmup())
+                bool warmedUp = WaitForWarmup();
+                if (warmedUp)
                 {
                     SaveNewCurrentValue();
                 }
@@ -75,10 +76,12 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // The value is converted with CurrentDrawToMWatt but labelled mA.
                 HTLS.WriteReportResult("InitialCurrentDraw: " + RL.CurrentDrawToMWatt((uint)RL.LaserParams.InitialCurrentDraw).ToString("F2") + " mA");
+                if (!warmedUp)
+                    HTLS.WriteReportResult("LaserPowerStable: [Fail]");
 
                 HTLS.CloseSummaryCommentBlock();
 
-                Env.ScriptResult = HTLS.testPassed ? "Pass" : "Fail";
+                Env.ScriptResult = (HTLS.testPassed && warmedUp) ? "Pass" : "Fail";
 
             }
             catch (Exception ex)
