@@ -44,6 +44,7 @@ namespace Datum
 
             //Define template array.
             template = new int[numPixels, numPixels];
+            totalWeight = 0;
 
             //'b' is the radius of the circle that is the center
             //of the array.
