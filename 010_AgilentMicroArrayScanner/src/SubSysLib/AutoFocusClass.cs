@@ -467,7 +467,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         //
         public double PSDValue2Position( double Value)
         {
-            return ( -AFFocusParams.PSDIntercept + AFFocusParams.PSDSlope * Value );
+            return ( AFFocusParams.PSDIntercept + AFFocusParams.PSDSlope * Value );
         }
         /// <summary>
         /// Throws unless the stage has been initialized and the requested mode may follow the
