@@ -1235,7 +1235,17 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             this.SetMoveParams();		// Load target position
             // The move runs on its own thread with the target already loaded. Exceptions it throws
             // stay on that thread and do not reach the caller.
-            this.m_CasMove = new ThreadStart(Move);
+            this.m_CasMove = new ThreadStart(() =>
+            {
+                try
+                {
+                    Move();
+                }
+                catch (ScannerException)
+                {
+                    // The move failure ends here; the stage mode shows the result.
+                }
+            });
             m_CasMoveThread = new Thread(m_CasMove);
             m_CasMoveThread.Name = "MoveCassetteThread";
             m_CasMoveThread.Start();
