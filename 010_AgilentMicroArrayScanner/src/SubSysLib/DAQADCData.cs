@@ -62,9 +62,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     public override void WriteSummary( StreamWriter dtw )
     {
       base.WriteSummary( dtw );
-      // This header lists an IsSaturated column that WriteSummaryStats does not write, and its
+      // This header lists the columns that WriteSummaryStats writes, and its
       // values line has BinnedStdDev after StdDev.
-      dtw.WriteLine( "#,Channel,Mean,StdDev,Min,Percentile1,Median,Percentile99,Max,IsSaturated" );
+      dtw.WriteLine( "#,Channel,Mean,StdDev,BinnedStdDev,Min,Percentile1,Median,Percentile99,Max" );
       dtw.Write( "#,RedHigh," );
       RedHigh.WriteSummaryStats( dtw );
       dtw.Write( "#,RedLow," );
