@@ -246,6 +246,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     /// </summary>
     protected void UpdatePowerCheck(double Power)
     {
+      lock (m_StatLock)
+      {
       // check to see if the list has been build
       if (m_Measurements == null)
       {
@@ -259,6 +261,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
       if (m_Measurements.Count > m_ListSize)
       {
         m_Measurements.RemoveAt(0);
+      }
       }
     }
 
@@ -330,7 +333,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
     {
       StabilityState stable = StabilityState.Unknown;
 
-      if (m_Measurements.Count < m_ListSize)
+      if (m_Measurements == null || m_Measurements.Count < m_ListSize)
       {
         stable = StabilityState.NotEnoughData;
       }
