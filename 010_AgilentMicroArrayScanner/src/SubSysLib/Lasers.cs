@@ -339,7 +339,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 			// Both sides are truncated to whole multiples of 1e-9 before comparing. A target that
 			// exceeds the maximum by less than that step is accepted, for example 0.0200000000001
 			// against a maximum of 0.02. Zero is allowed; negative values are not.
-			if (targetPower < 0 || (int)(targetPower * 1e9) > (int)(AllowedPowerRangeMax * 1e9))
+			if (targetPower < 0 || Math.Truncate(targetPower * 1e9) > Math.Truncate(AllowedPowerRangeMax * 1e9))
 			{
 				// The limits in the error are the logged values times 1000, the same scaling used
 				// for the log entry below.
@@ -729,7 +729,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
 			// The comparison is done on values truncated to 1e-9 steps, so excesses smaller than
 			// one step pass. Zero is accepted and negatives are rejected.
-			if (targetPower < 0 || (int)(targetPower*1e9) > (int)(AllowedPowerRangeMax*1e9))
+			if (targetPower < 0 || Math.Truncate(targetPower*1e9) > Math.Truncate(AllowedPowerRangeMax*1e9))
 			{
 				throw new ScannerException((int)GeneralLaser.Errs.LaserPowerInvalid,
 					LaserName, targetPower*1e3, 0.0, AllowedPowerRangeMax*1e3);
