@@ -837,6 +837,16 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     initialXOffsetInPixels = Math.Round(ScanParams.TopLeft.X / ScanParams.ImagePixelSizeX / 2);
                 }
 
+                // The saturation values below use the gain ratio, so the default gain is set first.
+                if (ScanCalibParams.RedGainRatio == 0)
+                {
+                    ScanCalibParams.RedGainRatio = 12;
+                }
+                if (ScanCalibParams.GreenGainRatio == 0)
+                {
+                    ScanCalibParams.GreenGainRatio = 12;
+                }
+
                 // Prepare RedChannel TIFF Header
                 if (ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.Red ||
                         ScanParams.ChannelsToScan == ScanConfig.DyeChannelType.RedGreen)
@@ -959,16 +969,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 m_FirstLine = true;
 
                 #region Default PMT Gain
-                // The default gain of 12 is applied after the TIFF headers above are built. It is
-                // applied before the .cal file is written, so a recording stores 12.
-                if (ScanCalibParams.RedGainRatio == 0)
-                {
-                    ScanCalibParams.RedGainRatio = 12;
-                }
-                if (ScanCalibParams.GreenGainRatio == 0)
-                {
-                    ScanCalibParams.GreenGainRatio = 12;
-                }
+                // The default gain of 12 was applied before the TIFF headers above were built, so
+                // the .cal file written here also stores 12.
 
                 //Moved here, for the creation of proper Scan.cal
                 if (m_StoreDataToDisk)
