@@ -56,6 +56,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         public Int32 FinalOffset { get; protected set; }
         public Int32 LongestRunIndex { get; protected set; }
         public int IncDecCounter { get; set; }
+        private int m_RunCount;
         private int m_AcquisitionStatusRegister;
         public int AcquisitionStatusRegister
         {
@@ -210,6 +211,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     LongestRunIndex = i;
                 }
             }
+            m_RunCount = currRun;
             // Setting final offset value bases on fianl valid runs
             if (LongestRunIndex >= 0)
             {
@@ -261,9 +263,9 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 swResult.WriteLine("#,{0},{1:X8}", DelayParams[FinalIndex].Offset, DelayParams[FinalIndex].StatusRegister);
                 swResult.WriteLine("#");
                 swResult.WriteLine("#,RunBegin,RunEnd,RunLength");
-                // This loop is bounded by RunIndex rather than by the run count. Entries with a
+                // This loop is bounded by the run count of the last calibration. Entries with a
                 // length of zero are skipped.
-                for(int i=0; i < RunIndex; i++)
+                for(int i=0; i < m_RunCount; i++)
                 { 
                     if (RunLength[i] != 0)
                         swResult.WriteLine("#,{0},{1},{2}", this.RunBegin[i], RunEnd[i], RunLength[i]);
