@@ -637,12 +637,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             return;
         }
 
-        if (startRow == endRow && startRow > endRow)
+        if (startRow == endRow || startRow > endRow)
         {
             Console.WriteLine("startRow and endRow can not be same and endRow should be greater than startRow");
             return;
         }
-        if (startCol == endCol && startCol > endCol)
+        if (startCol == endCol || startCol > endCol)
         {
             Console.WriteLine("startCol and endCol can not be same and endCol should be greater than startCol");
             return;
@@ -658,6 +658,11 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             endRow = (uint)imageDoc.ImageHeader.ImageLength;
         if (endCol > imageDoc.ImageHeader.ImageWidth)
             endCol = (uint)imageDoc.ImageHeader.ImageWidth;
+        if (startRow >= endRow || startCol >= endCol)
+        {
+            imageDoc.Close();
+            return;
+        }
 
         uint[] Channel;
 
@@ -1068,6 +1073,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
                 missBars++;
               }
+              if (k >= xArray.Length)
+                break;
             }
           }
 
