@@ -197,8 +197,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             m_IsInitialized = true;
 
             // SetGeneralParams throws unless Mode is Uninitialized, so this mode change has to
-            // come first. Mode is only refreshed by a status update, so the check relies on that
-            // update having already arrived.
+            // come first. Mode is only refreshed by a status update; the one that acknowledges the
+            // mode command has already been applied when Uninitialize returns.
             Uninitialize();
 
             SetGeneralParams();
@@ -442,13 +442,17 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             
             bool retVal = true;
 
-            // Only the loader sensor is checked here; for any other sensor retVal stays true and
-            // the loop ends only when the timeout throws.
+            // Only the loader and slide sensors are checked here; for any other sensor retVal
+            // stays true and the loop ends only when the timeout throws.
             while (retVal)
             {
                 if (sensor == SlowStage.SlowStageSensors.SSSensorAtLoad)
                 {
                     retVal = (state != SlowStageSensorAtLoad);
+                }
+                else if (sensor == SlowStage.SlowStageSensors.SSSensorSlideLocation)
+                {
+                    retVal = (state != SlowStageSensorSlidePosition);
                 }
                 // The loop does not wait on the status event, so it polls SlowStageSensorAtLoad as
                 // fast as it can until the state matches or the timeout fires.
