@@ -59,7 +59,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     case ActivityResult.ResultCodes.Success:
                         break;
                     case ActivityResult.ResultCodes.UserAbort:
-                        break;
+                        CheckActivity(ADCInitResult);
+                        return;
                     default:
                         // reset sdram dcm 
                         Instr.SDRamDCM.CalibrateDCM();//uses default reset clock phase
