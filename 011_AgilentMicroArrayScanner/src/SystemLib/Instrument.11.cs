@@ -312,7 +312,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             {
                 return false;
             }
-            int statusAdrs = RevNumAddress;
+            int statusAdrs = revAdrs;
             UInt32 statusReg = MyStatus.GetUInt32Value(statusAdrs);
             UInt16 ErrWord = Status.GetUInt16Value(statusReg, ErrorWordEntry.Attr.HighBitPos, ErrorWordEntry.Attr.LowBitPos);
             System.Collections.BitArray bits = Status.GetBitFieldValue(statusReg, ErrorWordEntry.Attr.HighBitPos, ErrorWordEntry.Attr.LowBitPos);
