@@ -407,14 +407,18 @@ namespace Agilent.MicroArrayScanner.SystemLib
             res = BeginActivity(ss, rsList, 0);
             if (res != ActivityResult.ResultCodes.Success)
                 return res;
+            double dFE = 0.0;
+            double dResetPosition = 0.0;
+            bool bParamsChanged = false;
             try
             {
                 double dNewLowerLimit = SlowStage.Position((int)SlowStageLex.Positions.CassetteLoad);
-                double dFE = SlowStage.GeneralParams.FollowingErrorTolerance;
-                double dResetPosition = SlowStage.GeneralParams.LowMotionLimit;
+                dFE = SlowStage.GeneralParams.FollowingErrorTolerance;
+                dResetPosition = SlowStage.GeneralParams.LowMotionLimit;
                 // The tolerance is tightened to 5e-05 so the search stops on a small following
-                // error. The original tolerance is saved in dFE and put back only when the limit
-                // is found.
+                // error. The original tolerance is saved in dFE and put back when the limit
+                // is found, or in the finally block if the search fails first.
+                bParamsChanged = true;
                 SlowStage.GeneralParams.FollowingErrorTolerance = 5e-05;
                 // The low limit is lowered by 0.01 so the descending probe can pass the old limit.
                 // dResetPosition keeps the old value for the offset sum below.
@@ -436,8 +440,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
                     }
                     catch (ScannerException)
                     {
-                        // Exceptions with any other exec error are swallowed and the loop keeps
-                        // stepping down.
+                        // Exceptions with any other exec error are rethrown and reported as a
+                        // subsystem error.
                         if (SlowStage.DSPExecError == SlowStageLex.DSPExecErrorCodes.AverageCurrentLimitExceeded)
                         {
                             // set the new limit that is just outside a range within which fatal E026A03 
@@ -459,9 +463,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
                             SlowStage.GeneralParams.FollowingErrorTolerance = dFE;
                             SlowStage.Uninitialize();
                             SlowStage.SetGeneralParams();
+                            bParamsChanged = false;
                             SlowStage.Home();
                             SlowStage.Hold();
                             bMoving = false;
+                        }
+                        else
+                        {
+                            throw;
                         }
                     }
                 }
@@ -480,6 +489,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
             finally
             {
                 SlowStage.Uninitialize();
+                if (bParamsChanged)
+                {
+                    SlowStage.GeneralParams.FollowingErrorTolerance = dFE;
+                    SlowStage.GeneralParams.LowMotionLimit = dResetPosition;
+                    SlowStage.SetGeneralParams();
+                }
                 SlowStage.Home();
                 SlowStage.Hold();
                 EndActivity(ss, res, rsList);
