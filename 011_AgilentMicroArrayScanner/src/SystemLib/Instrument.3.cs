@@ -175,6 +175,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
             LexActRslt ret = LexActRslt.Success;
 
             ret = BeginActivity(ssLexVal);
+            if (ret != LexActRslt.Success)
+                return ret;
             // This holds the slot being updated, so a failure log names the slot that threw. If
             // the collection is empty it stays 0 and the result stays Success.
             int slotnum = 0;
@@ -394,12 +396,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             finally
             {
-                // The flags set by the checks override any result from the try block, including
-                // exception results. An error flag gives ActivityError, otherwise a warning flag
+                // The flags set by the checks override a Success result from the try block, but
+                // not exception results. An error flag gives ActivityError, otherwise a warning flag
                 // gives ActivityWarning.
-                if (bError)
+                if (bError && ret == LexActRslt.Success)
                 { ret = LexActRslt.ActivityError; }
-                else if (bWarning)
+                else if (bWarning && ret == LexActRslt.Success)
                 { ret = LexActRslt.ActivityWarning; }
 
                 // The new calibration is stored and marked valid on Success or ActivityWarning
