@@ -521,7 +521,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
             try
             {
                 // The simulator path only homes the axes and opens the door. It clears the loader
-                // only when every slot reads as full.
+                // only when at least one slot reads as empty.
                 if (IsSimulator)
                 {
                     Door.Home();
@@ -546,7 +546,7 @@ namespace Agilent.MicroArrayScanner.SystemLib
                             break;
                         }
                     }
-                    if (bSlidePresent)
+                    if (!bSlidePresent)
                     {
                         result = ClearLoader(WfMessages);
                     }
