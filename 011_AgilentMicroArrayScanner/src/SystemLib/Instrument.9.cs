@@ -115,9 +115,8 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			double maxAbsoluteError = 0;
 			for (int i = 0; i < m_TargetPosition.Count; i++)
 			{
-				// The signed difference is used, so only target-ahead-of-actual error counts. Lag
-				// in the other direction is never flagged.
-				maxAbsoluteError = Math.Max(maxAbsoluteError, (m_TargetPosition[i] - m_ActualPosition[i]));
+				// The absolute difference is used, so error in either direction counts.
+				maxAbsoluteError = Math.Max(maxAbsoluteError, Math.Abs(m_TargetPosition[i] - m_ActualPosition[i]));
 			}
 			Logger.Instance.Log((int)FindFocusLex.Info.StageLinearity, maxAbsoluteError * 1e6);
 			if (maxAbsoluteError > SAP.MaxPositionError)
@@ -447,11 +446,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
 			stopBIndex = index_for_extreem_spot + possibleExtremePointMagnitude;
 
 
-			// Only StopIndex <= StartIndex is checked here. A negative window start is not caught
-			// before the log and CopyTo calls.
+			// A window start before the second window, as when no crossing is found, is rejected
+			// together with StopIndex <= StartIndex.
 			SAP.StartIndex = startBIndex + SAP.FirstArraySize;
 			SAP.StopIndex = stopBIndex + SAP.FirstArraySize;
-			if ((SAP.StopIndex <= SAP.StartIndex))
+			if ((SAP.StopIndex <= SAP.StartIndex) || (startBIndex < 0))
 			{
 				throw new UnwindException((int)FindFocusLex.Errs.NoBackSurface);
 			}
