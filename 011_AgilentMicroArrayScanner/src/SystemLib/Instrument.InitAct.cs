@@ -287,10 +287,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
             }
             finally
             {
-                // These flags override whatever result the try or catch blocks set. The error flag
-                // is applied last, so it wins over the warning flag, and either flag can also
-                // replace SubSystemError or UnexpectedError from a caught exception.
-                if (reduceRedLaserPower) 
+                // The error flag overrides whatever result the try or catch blocks set; the warning
+                // flag applies only when no error was caught. The error flag is applied last, so it
+                // wins over the warning flag, and it can also replace SubSystemError or
+                // UnexpectedError from a caught exception.
+                if (reduceRedLaserPower && (eActResult == ActivityResult.ResultCodes.Success))
                     eActResult = ActivityResult.ResultCodes.ActivityWarning;
 
                 if (EPFailureRedLaser)
