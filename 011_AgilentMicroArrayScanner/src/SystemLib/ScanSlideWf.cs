@@ -159,12 +159,15 @@ namespace Agilent.MicroArrayScanner.SystemLib
 					CalWf = new CalibrateScanWf(Slot, ScannerMgr);
 					CalWf.Start(null);
 					// This calibration runs in series, unlike in LoadSlideWf; a failure returns
-					// with WfResult left as it was after BeginWorkflow.
+					// with WfResult set to WorkflowFailed.
 					CalWf.WaitForCompletion(60000);
 					for (int i = 0; i < CalWf.WfMessages.Count; i++)
 						WfMessages.Add(CalWf.WfMessages[i]);
 					if (CalWf.WfResult != Lex.Workflow.WorkflowResult.ResultCodes.Success)
-						return;                    
+					{
+						WfResult = Lex.Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
+						return;
+					}
 				}
 
 				// Make sure the Fast Stage mode is valid for scanning, and if it is,
