@@ -37,6 +37,11 @@ namespace Agilent.MicroArrayScanner.UILib
 		private double m_KISave;
 
 		/// <summary>
+		/// True while m_KILimitSave and m_KISave hold the original gains that are not yet restored
+		/// </summary>
+		private bool m_PIDSaved = false;
+
+		/// <summary>
 		/// Gets the current autofocus focus position as display text
 		/// </summary>
 		public string CurAFFocusPosInfo
@@ -293,10 +298,14 @@ namespace Agilent.MicroArrayScanner.UILib
 				}
 
 				//set PID KILimit to 0.1 and KI to -1e-6 to enable the AF service to run in constant model.
-				m_KILimitSave = ScannerMgr.Instrument.AutoFocus.PIDParams.KILimit;
-				// Keeps the current gains so that StopAFConstantMode can write them back later.
-				// This must run before the two assignments below overwrite them.
-				m_KISave = ScannerMgr.Instrument.AutoFocus.PIDParams.KI;
+				if (!m_PIDSaved)
+				{
+					m_KILimitSave = ScannerMgr.Instrument.AutoFocus.PIDParams.KILimit;
+					// Keeps the current gains so that StopAFConstantMode can write them back later.
+					// This must run before the two assignments below overwrite them.
+					m_KISave = ScannerMgr.Instrument.AutoFocus.PIDParams.KI;
+					m_PIDSaved = true;
+				}
 				ScannerMgr.Instrument.AutoFocus.PIDParams.KILimit = 100.0e-3;
 				ScannerMgr.Instrument.AutoFocus.PIDParams.KI = -1.0e-6;
 				// Pushes the changed KILimit and KI to the autofocus. It has to run before
@@ -348,6 +357,7 @@ namespace Agilent.MicroArrayScanner.UILib
 				ScannerMgr.Instrument.AutoFocus.PIDParams.KILimit = m_KILimitSave;
 				ScannerMgr.Instrument.AutoFocus.PIDParams.KI = m_KISave;
 				ScannerMgr.Instrument.AutoFocus.SetPIDParams();
+				m_PIDSaved = false;
 			}
 			catch
 			{
