@@ -639,6 +639,11 @@ namespace Agilent.MicroArrayScanner.UILib
          /// </summary>
          protected WorkflowResult.ResultCodes DoCalCassette()
         {
+            if (!m_CurrentStage.SetLock())
+            {
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
+            }
+
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
 
             try
@@ -688,6 +693,11 @@ namespace Agilent.MicroArrayScanner.UILib
          /// </summary>
          protected WorkflowResult.ResultCodes DoInitAutloader()
          {
+             if (!CurrentStage.SetLock())
+             {
+                 return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
+             }
+
              WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
              List<int> cassMvCounts = new List<int>();
             try
@@ -714,6 +724,11 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         protected WorkflowResult.ResultCodes DoLoadSlide()
         {
+            if (!CurrentStage.SetLock())
+            {
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
+            }
+
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
 
             try
@@ -764,6 +779,11 @@ namespace Agilent.MicroArrayScanner.UILib
         }
         protected WorkflowResult.ResultCodes DoEjectSlide()
         {
+            if (!CurrentStage.SetLock())
+            {
+                return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
+            }
+
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
 
             try
