@@ -165,12 +165,12 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 // Scanner errors and all other errors are handled the same way: the message is
                 // shown to the user and also logged.
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Alignment tool failed.\r\n\r\n" + se.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Alignment tool failed.\r\n\r\n{0}", se.Message));
                 Logger.Instance.LogException(se.Message);
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Alignment tool  failed.\r\n\r\n" + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Alignment tool  failed.\r\n\r\n{0}", ex.Message));
                 Logger.Instance.LogException(ex.Message);
             }
         }
@@ -185,12 +185,12 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (ScannerException se)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n" + se.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n{0}", se.Message));
                 Logger.Instance.LogException(se.Message);
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n" + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n{0}", ex.Message));
                 Logger.Instance.LogException(ex.Message);
             }
         }
