@@ -295,6 +295,8 @@ namespace Agilent.MicroArrayScanner.UILib
         bool OnStartScanClicked()
         {
             bool ret = false;
+            bool isPMTCalOverridden = false;
+            SlotStateType prevSlotState = Slot.CurState;
             try
             {
                 // The folder may have been typed in by hand, so it is created here if it does not
@@ -376,6 +378,7 @@ namespace Agilent.MicroArrayScanner.UILib
                 // run; OnDoScanFinished puts it back.
                 DefCAPDoPMTCallib = ScannerMgr.Instrument.CAP.DoPMTCal;
                 ScannerMgr.Instrument.CAP.DoPMTCal = !IsSkipPMTCalib;
+                isPMTCalOverridden = true;
                 // Default powers are in mW and SetPower takes W, so 13 mW is sent as 0.013.
                 // Predefined scans never force default power.
                 if (IsUseDefaultLP && !IsPredefinedScan)
@@ -409,7 +412,11 @@ namespace Agilent.MicroArrayScanner.UILib
                                 ((Lasers)ScannerMgr.Instrument.GreenLaser).ExternalPower * 1000, HiLimitLaserPowerGrn);
                         }
                         if (!this.ShowYesNoMessageBox(MsgBoxType.MsgBoxWarn, string.Format("{0} \r\n\r\nAre you sure you still want to continue?", s)))
+                        {
+                            ScannerMgr.Instrument.CAP.DoPMTCal = DefCAPDoPMTCallib;
+                            Slot.CurState = prevSlotState;
                             return false;
+                        }
                     }
                 }
 
@@ -418,6 +425,9 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
+                Slot.CurState = prevSlotState;
+                if (isPMTCalOverridden)
+                    ScannerMgr.Instrument.CAP.DoPMTCal = DefCAPDoPMTCallib;
                 ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Exception during DoScan execution: {0}", ex.Message));
             }
             
@@ -461,11 +471,12 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 bool isBypassMoveIn = IsSkipLoadEjectSlide;
                 bool isBypassMoveOut = IsSkipLoadEjectSlide;
-                if (Slot.CurScanType == ScanType.SCANTYPE_DATUMFINDING)
+                if (Slot.CurScanType == ScanType.SCANTYPE_DATUMFINDING && TotalScans == 2)
                 {
                     // A datum run is two scans of one slide: the first keeps the slide in (no
                     // move-out) and the second skips the move-in, so the slide is loaded once and
-                    // ejected once.
+                    // ejected once. A one-scan run whose protocol only names the datum type
+                    // loads and ejects as usual.
                     if (CurScanNumber == 1)
                         isBypassMoveOut = true;
                     else if (CurScanNumber == 2)
