@@ -77,6 +77,7 @@ namespace Agilent.MicroArrayScanner.UILib
             // The prompt TextBlock is bound one-way to PromptMsg and only refreshes on this
             // notification.
             this.OnPropertyChanged("PromptMsg");
+            this.OnPropertyChanged("HasAvailableSlot");
         }
 
         private void txBarcode_TextChanged(object sender, TextChangedEventArgs e)
