@@ -328,6 +328,7 @@ namespace Agilent.MicroArrayScanner.UILib
             catch (Exception exception)
             {
                 str2 = exception.Message;
+                base.ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Failed to read firmware file: {0}", str2));
             }
             // These notifications sit outside the try block, so the enabled state of the controls
             // is refreshed even when reading the file fails.
