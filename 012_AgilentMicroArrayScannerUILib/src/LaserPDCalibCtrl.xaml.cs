@@ -831,9 +831,10 @@ namespace Agilent.MicroArrayScanner.UILib
                 }
             }
 
-            // This runs even after a selection is started. Next depends only on whether a laser is
-            // chosen; the workflow finish handler enables it again later.
-            Step2Page.NextButtonEnabled = (CurLaser != null);
+            // This runs only when no laser is selected. Next depends only on whether a laser is
+            // chosen; after a selection the workflow finish handler enables it.
+            if (((ComboBox)sender).SelectedItem == null)
+                Step2Page.NextButtonEnabled = (CurLaser != null);
         }
 
         /// <summary>
