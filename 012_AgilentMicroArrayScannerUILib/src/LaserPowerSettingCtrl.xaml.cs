@@ -198,7 +198,14 @@ namespace Agilent.MicroArrayScanner.UILib
       string wfName = string.Format("Set{0}LaserPower", CurrentLaser.LaserName);
       try
       {
-        LPSettingWFRed = RunWfTask(wfName, DoSetLaserPowerWF, OnSetLaserPowerWFExit);
+        if (CurrentLaser.LaserName == "Red")
+        {
+          LPSettingWFRed = RunWfTask(wfName, DoSetLaserPowerWF, OnSetLaserPowerWFExit);
+        }
+        else
+        {
+          LPSettingWFGreen = RunWfTask(wfName, DoSetLaserPowerWF, OnSetLaserPowerWFExit);
+        }
       }
       catch (Exception xp)
       {
