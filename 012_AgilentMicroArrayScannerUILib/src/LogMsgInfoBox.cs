@@ -61,6 +61,7 @@ namespace Agilent.MicroArrayScanner.UILib
             // Clearing blocks drops all messages, so the header is added first and the first
             // message offset is recomputed from it.
             this.Document.Blocks.Clear();
+            m_MsgLengthQueue.Clear();
             AddColumnHeader();
         }
 
