@@ -138,10 +138,10 @@ namespace Agilent.MicroArrayScanner.UILib
             }
 
             // The working trajectory values are held multiplied by 1000 once ReadTrajectoryParams
-            // has run, so this compares values in different scales.
-            if (  m_Trajectory.MaxVelocity != m_MotionStage.TrajectoryParams.MaxVelocity
-               || m_Trajectory.MaxAcceleration != m_MotionStage.TrajectoryParams.MaxAcceleration
-               || m_Trajectory.MaxJerk != m_MotionStage.TrajectoryParams.MaxJerk)
+            // has run, so the stage values are scaled the same way before comparing.
+            if (  m_Trajectory.MaxVelocity != m_MotionStage.TrajectoryParams.MaxVelocity * 1000
+               || m_Trajectory.MaxAcceleration != m_MotionStage.TrajectoryParams.MaxAcceleration * 1000
+               || m_Trajectory.MaxJerk != m_MotionStage.TrajectoryParams.MaxJerk * 1000)
             {
                 return true;
             }
@@ -155,8 +155,8 @@ namespace Agilent.MicroArrayScanner.UILib
                 return false;
             }
 
-            if (  m_TrajectoryHome.MaxAcceleration != m_MotionStage.TrajectoryHomeParams.MaxAcceleration
-               || m_TrajectoryHome.MaxVelocity != m_MotionStage.TrajectoryHomeParams.MaxVelocity
+            if (  m_TrajectoryHome.MaxAcceleration != m_MotionStage.TrajectoryHomeParams.MaxAcceleration * 1000
+               || m_TrajectoryHome.MaxVelocity != m_MotionStage.TrajectoryHomeParams.MaxVelocity * 1000
                )
             {
                 return true;
@@ -179,11 +179,12 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         protected void ReadTrajectoryParams()
         {
-            // The PID fields are pointed at the stage's own objects, so edits through the bindings
-            // change the stage directly and the PID change checks then compare an object with
-            // itself.
-            m_PIDs = m_MotionStage.PIDParams;
-            m_HomePIDs = m_MotionStage.PIDHomeParams;
+            // The PID fields hold shallow copies of the stage's objects, so edits through the
+            // bindings stay local until an Update method is called. The boxes are bound again to
+            // the new copies.
+            m_PIDs = m_MotionStage.PIDParams.ShallowCopy();
+            m_HomePIDs = m_MotionStage.PIDHomeParams.ShallowCopy();
+            BindParamItems();
 
             // Trajectory values are shown scaled by 1000; a stage MaxVelocity of 2.5 appears as
             // 2500.
