@@ -196,6 +196,8 @@ namespace Agilent.MicroArrayScanner.UILib
 			}
 		}
 
+		private double m_InputPowerRed = 0.0;
+
 		protected bool m_IsPowerAutoReadingEnabled = false;
 		public bool IsPowerAutoReadingEnabled
 		{
@@ -691,8 +693,8 @@ namespace Agilent.MicroArrayScanner.UILib
 		}
 
 		/// <summary>
-		/// Red and green input boxes both write the shared InputPower, so the last power typed is
-		/// what later divisions use. An empty box silently resets it to 0, while unparsable text
+		/// Red and green input boxes both write the shared InputPower; the red power is also kept
+		/// separately for the red division. An empty box silently resets it to 0, while unparsable text
 		/// shows the parse error. Either way, Next is disabled.
 		/// </summary>
 		private void txInputPowerRed_TextChanged(object sender, TextChangedEventArgs e)
@@ -700,6 +702,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			try
 			{
 				InputPower = double.Parse(txInputPowerRed.Text);
+				m_InputPowerRed = InputPower;
 				Step2Page.NextButtonEnabled = (InputPower >= 8.0 && InputPower <= 12.0);
 			}
 			catch (System.Exception ex)
@@ -1117,7 +1120,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			if ((ScannerMgr.Instrument.RedChannel as AnalogChannelClass).LastCalibratedVoltage != NewCalibratedVoltRed ||
 				(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).LastGoodVoltage != NewCalibratedVoltRed ||
 				(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).ReferenceLightSignal != NewCalibLEDSignalRed ||
-				(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).ActualFUPerNanoWt != (uint)(NewCalibratedPMTSignalRed/InputPower) ||
+				(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).ActualFUPerNanoWt != (uint)(NewCalibratedPMTSignalRed/m_InputPowerRed) ||
 				(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).PMTMultiplierFactor != NewMultiplierFactorRed)
 				return true;
 
@@ -1146,10 +1149,9 @@ namespace Agilent.MicroArrayScanner.UILib
 			(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).LastCalibratedVoltage = NewCalibratedVoltRed;
 			(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).LastGoodVoltage = NewCalibratedVoltRed;
 			(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).ReferenceLightSignal = NewCalibLEDSignalRed;
-			// InputPower is the value typed for the green step, because both input boxes share one
-			// property. The red result is therefore divided by the green power. If InputPower is
+			// The red result is divided by the power typed for the red step. If that power is
 			// 0, the division yields infinity and the cast to uint is undefined.
-			double actualFUPerNanoWat = (NewCalibratedPMTSignalRed / InputPower);
+			double actualFUPerNanoWat = (NewCalibratedPMTSignalRed / m_InputPowerRed);
 			(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).ActualFUPerNanoWt = (uint)(actualFUPerNanoWat);
 			(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).PMTMultiplierFactor = NewMultiplierFactorRed;
 			(ScannerMgr.Instrument.RedChannel as AnalogChannelClass).UpdateServiceConfigParams(ScannerMgr.ConfigMgr.InstrumentConfig);
