@@ -50,15 +50,16 @@ namespace Agilent.MicroArrayScanner.UILib
         public void OpenProfile(string file)
         {
             RunProfile p = (RunProfile)dataGrid1.ItemsSource;
-            // The old profile is cleared before parsing; if deserialization throws, the grid is
-            // left showing an empty profile.
-            p.Clear();
+            // The old profile is cleared only after parsing succeeds; if deserialization throws,
+            // the grid keeps showing the current profile.
             // DTDs are prohibited and no resolver is set, so the file cannot pull in external
             // entities.
             using (XmlReader rd = new XmlTextReader(file) { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null })
             {
                 XmlSerializer xs = new XmlSerializer(p.GetType());
-                p = (RunProfile)xs.Deserialize(rd);
+                RunProfile loaded = (RunProfile)xs.Deserialize(rd);
+                p.Clear();
+                p = loaded;
                 dataGrid1.ItemsSource = p;
             }
         }
