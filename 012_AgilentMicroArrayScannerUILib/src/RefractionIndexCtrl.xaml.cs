@@ -767,6 +767,10 @@ namespace Agilent.MicroArrayScanner.UILib
                 {
                     m_ThicknessReal = Convert.ToDouble(txThicknessReal.Text);
                 }
+                else
+                {
+                    throw new Exception("The real thickness is not a valid number.");
+                }
 
                 m_ThicknessMeasured= Slot.GlassThickness;
 
