@@ -42,6 +42,10 @@ namespace Agilent.MicroArrayScanner.UILib
                 {
                     SelectedProtocol = ProtocolMgr.GetProtocol(ProtocolMgr.ProtocolNames.First<string>());
                 }
+                else
+                {
+                    SelectedProtocol = ProtocolMgr.GetProtocol(selectedProtocolName);
+                }
                 ProtocolPropertyGridCtrl = new ScanProtocolParamCtrl(this, SelectedProtocol, ScannerMgr);
             }
 
