@@ -715,8 +715,10 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         public void ResetScanRegion()
         {
-            // Only the name is restored; the region object itself is not recopied here.
+            // Both the region object and its name are restored from the snapshot.
+            m_ScanRegion.Copy(m_DefaultValueCopy.ScanRegion);
             ScanRegionName = m_DefaultValueCopy.ScanRegionName;
+            OnPropertyChanged("ScanRegion");
         }
 
         /// <summary>
