@@ -501,7 +501,7 @@ namespace Agilent.MicroArrayScanner.UILib
 			if(IsTestingIdle)
 			{
 				// An empty test set never starts a run.
-				if (CurrentTestSet.Count == 0)
+				if (CurrentTestSet == null || CurrentTestSet.Count == 0)
 					return;
 
 				ScannerMgr.IsInSelfTest = true;
