@@ -258,7 +258,12 @@ namespace Agilent.MicroArrayScanner.UILib
 
             if (dlg.ShowDialog() == WForms.DialogResult.OK)
             {
-                this.txtFEPath.Text = dlg.FileName;
+                string strFilenameWOExt = Path.GetFileNameWithoutExtension(dlg.FileName);
+                if (!cbUserGuideFiles.Items.Contains(strFilenameWOExt))
+                {
+                    cbUserGuideFiles.Items.Add(strFilenameWOExt);
+                }
+                cbUserGuideFiles.SelectedItem = strFilenameWOExt;
             }
         }
 
