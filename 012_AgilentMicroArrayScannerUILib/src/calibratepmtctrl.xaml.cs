@@ -646,6 +646,8 @@ namespace Agilent.MicroArrayScanner.UILib
                         ScannerMgr.Instrument.DAQ.SetPMTSwitchPos(DataAcquisition.DAQ.PMTSwitchPositions.PMTSwitchOn);
                     }
 
+                    IsPMTVoltCalibrated = false;
+                    OnPropertyChanged("IsPMTVoltCalibrated");
                     int tryCount = 0;
                     // At most six tries are made; if none lands within tolerance,
                     // IsPMTVoltCalibrated stays false and the failure status below is shown.
@@ -656,8 +658,12 @@ namespace Agilent.MicroArrayScanner.UILib
                         // The ratio of target to current signal drives the voltage step. For
                         // example, a target of 40000 counts and a reading of 20000 gives a ratio
                         // of 2.0, which CalculatePMTVoltage turns into a new voltage starting from
-                        // the last one applied. A signal of zero gives an infinite or NaN ratio
-                        // here.
+                        // the last one applied. A signal of zero or less ends the tries before a
+                        // ratio is taken.
+                        if (signal <= 0)
+                        {
+                            break;
+                        }
                         double ratio = System.Convert.ToDouble(this.TargetPMTSignalCts) / System.Convert.ToDouble(signal);
                         double calibVolt = CurPMTChannel.CalculatePMTVoltage(ratio, volt);
                         CurPMTChannel.SetPMTVoltage(calibVolt);
