@@ -298,11 +298,27 @@ namespace Agilent.MicroArrayScanner.LogLib
             // leading quote, as RenderForScanLogFile writes it, would not parse unless the caller
             // strips that quote first.
             TimeStamp = DateTime.ParseExact(split[0], Logger.LogDateTimeFormat, null);
-            Level = (LogMsg.LogLevel)Enum.Parse(typeof(LogMsg.LogLevel), split[1]);
+            Level = ParseLogLevel(split[1]);
             Content = split[2];
             // The localized text is not comma-replaced when written, so a comma in it splits into
             // extra fields and everything after the fourth field is lost here.
             LocalizedContent = split[3];
+        }
+
+        /// <summary>
+        /// Gets the log level for a string written by GetLogLevelString or for an enum member name.
+        /// </summary>
+        private LogMsg.LogLevel ParseLogLevel(string levelString)
+        {
+            foreach (LogMsg.LogLevel value in Enum.GetValues(typeof(LogMsg.LogLevel)))
+            {
+                if (GetLogLevelString(value) == levelString)
+                {
+                    return value;
+                }
+            }
+
+            return (LogMsg.LogLevel)Enum.Parse(typeof(LogMsg.LogLevel), levelString);
         }
 
         /// <summary>
