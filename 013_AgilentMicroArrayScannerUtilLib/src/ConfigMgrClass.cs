@@ -232,7 +232,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
                         try {
                             // If the upload fails, this tries to move the backup back into place
                             // and then rethrows the original failure.
-                            FtpUtils.RenameFileFTP(backupFirmwareFolder + fileName, scannerFileDir + fileName);
+                            FtpUtils.RenameFileFTP(scannerFileDir + backupFirmwareFolder + fileName, "../" + fileName);
                         } catch {
                         }
                         // The outer catch wraps this error again as a firmware upgrade error.
