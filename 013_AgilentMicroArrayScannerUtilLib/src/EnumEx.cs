@@ -305,7 +305,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
             string stringValue = value as string;
-            return base.ConvertFrom(value);
+            return base.ConvertFrom(context, culture, value);
         }
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
@@ -361,7 +361,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
             string stringValue = value as string;
-            return base.ConvertFrom(value);
+            return base.ConvertFrom(context, culture, value);
         }
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
@@ -389,7 +389,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
-            return base.ConvertFrom(value);
+            return base.ConvertFrom(context, culture, value);
         }
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
