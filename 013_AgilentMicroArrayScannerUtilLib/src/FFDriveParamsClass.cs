@@ -14,7 +14,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
         public double StartIndex
         {
             get { return m_StartIndex; }
-            set { m_StartIndex = value; OnPropertyChanged("FFStartIndex"); }
+            set { m_StartIndex = value; OnPropertyChanged("StartIndex"); }
         }
 
         private double m_FFDrive;
