@@ -438,13 +438,17 @@ namespace Agilent.MicroArrayScanner.UtilLib
 
                         //Split the line using space as the delimiter.
                         string[] splitString = line.Split(new char[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
+                        //Windows listings start with the date and have 4 parts: date, time, size or <DIR>, name.
+                        if (char.IsDigit(line[0]))
+                            splitString = line.Split(new char[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
                         //The name is in the last element position of the split array given 9 as the no. of parts.
                         //Compare the last element with targetName.
 
                         if(splitString[splitString.Length-1] == targetName)
                         {
                             //if first character of the 1st group is 'd', its a directory.
-                            isFolder = (line[0] == 'd') ? true: false;
+                            //In a Windows listing the 3rd group is <DIR> for a directory.
+                            isFolder = (line[0] == 'd' || (splitString.Length > 2 && splitString[2] == "<DIR>")) ? true: false;
                             return true;
                         }
                         line = listContents.ReadLine();
