@@ -36,6 +36,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
             {
                 indx = 0;
                 myType = "string";
+                IsArry = false;
                 myStringList = data;
                 Size = data.Count;
             }
@@ -43,6 +44,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
             {
                 indx = 0;
                 myType = "int";
+                IsArry = false;
                 myIntList = data;
                 Size = data.Count;
             }
@@ -50,6 +52,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
             {
                 indx = 0;
                 myType = "double";
+                IsArry = false;
                 myDoubleList = data;
                 Size = data.Count;
             }
@@ -436,14 +439,14 @@ namespace Agilent.MicroArrayScanner.UtilLib
                 p.StartInfo.WorkingDirectory = WorkingFolder;
                 p.StartInfo.FileName = WorkingFolder + "\\ImeChildSnQueryer.exe";
                 p.Start();
+                p.BeginErrorReadLine();
+                string ret = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
-                string ret = "";
                 // A negative exit code turns off the IME interface for the rest of the process,
                 // because IsImeInterfaceEnabled reads this same static flag. The output is still
                 // parsed below.
                 if (p.ExitCode < 0)
                     m_HasImeSupport = false;
-                ret = p.StandardOutput.ReadToEnd();
                 string[] delims1 = new string[] { "\r\n" };
                 // Blank lines are dropped. Each remaining line is expected to hold "PN SN ParentPN
                 // ParentSN" separated by single spaces.
@@ -562,6 +565,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
                 // IF the SN does not change, do not need update more.
                 if (m_HWTestDutPnSnInfoList[dutPn].SN == dutSn)
                     return;
+                m_HWTestDutPnSnInfoList[dutPn].SN = dutSn;
             }
 
             if (!IsImeInterfaceEnabled)
