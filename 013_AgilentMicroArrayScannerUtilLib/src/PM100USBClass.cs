@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace Agilent.MicroArrayScanner.UtilLib
 {
@@ -68,7 +69,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
             // Expects one numeric line per reading; fewer lines make Double.Parse throw on null.
             for (int i = 0; i < numReadings; i++)
             {
-                powerMicroW += Double.Parse(sr.ReadLine());
+                powerMicroW += Double.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
             }
 
             // For example, readings 10, 12 and 14 give 36 / 3 = 12 microwatts. A count of zero
