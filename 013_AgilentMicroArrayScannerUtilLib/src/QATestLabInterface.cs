@@ -57,14 +57,14 @@ namespace Agilent.MicroArrayScanner.UtilLib
                 // Polling DataAvailable avoids a blocking Read, so the timeout still applies.
                 if (m_NetworkStream.DataAvailable)
                 {
-                    char[] inputBuf = new char[128];
-                    // Returns at most 128 characters from one read; a longer command or one split
+                    byte[] inputBuf = new byte[128];
+                    // Returns at most 128 bytes from one read; a longer command or one split
                     // across packets arrives in pieces over several calls.
-                    int numRead = m_StreamReader.Read(inputBuf, 0, 128);
-                    String inputString = new String(inputBuf);
-                    // The buffer past numRead holds null characters, so the string is cut to the
-                    // count actually read.
-                    return inputString.Substring(0, numRead);
+                    int numRead = m_NetworkStream.Read(inputBuf, 0, 128);
+                    // Only the bytes actually read are decoded; the rest stays in the network
+                    // stream, where DataAvailable still reports it.
+                    String inputString = m_StreamReader.CurrentEncoding.GetString(inputBuf, 0, numRead);
+                    return inputString;
                 }
                 else
                 {
