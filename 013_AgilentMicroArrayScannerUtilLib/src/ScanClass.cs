@@ -769,7 +769,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
             // subscribers.
             ScanClass newScan = (ScanClass)this.MemberwiseClone();
 
-            newScan.ScanProtocol = (ScanProtocolClass)this.ScanProtocol.Clone();
+            newScan.m_ScanProtocol = (ScanProtocolClass)this.ScanProtocol.Clone();
 
             if (this.AgwBarcodeInfo != null)
                 newScan.AgwBarcodeInfo = (BarcodeInfo)this.AgwBarcodeInfo.Clone();
