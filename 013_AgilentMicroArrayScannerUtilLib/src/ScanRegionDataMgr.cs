@@ -147,7 +147,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
                   cachedRegion.ChipPackage = package;
                   // Flags only the file that holds this region, so SaveConfigFiles rewrites just
                   // that file.
-                  GetCfgData(region).IsModified = true;
+                  GetCfgData(cachedRegion).IsModified = true;
 
                   SaveConfigFiles();
             }
