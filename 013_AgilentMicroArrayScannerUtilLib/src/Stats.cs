@@ -758,7 +758,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
 
             // Move past any outlying data below minimum bin
             binNum = 0;
-            while (presortedData[datZero] < (minBin - (binWidth / 2)))
+            while (datZero < presortedData.Length && presortedData[datZero] < (minBin - (binWidth / 2)))
                 datZero++;
 
             // Build bins
@@ -916,6 +916,9 @@ namespace Agilent.MicroArrayScanner.UtilLib
             // end of the array.
             if (p >= 100.0)
                 return sortedData[sortedData.Length - 1];
+
+            if (sortedData.Length == 1)
+                return sortedData[0];
 
             // The percentile uses linear interpolation between sorted ranks; with 5 values and p =
             // 50, pj = 3.0, so the result is the third value.
