@@ -160,6 +160,24 @@ public class DataProcLibTests : IDisposable
     }
 
     [Fact]
+    public void TwoChannelScan_SameRowOfEachChannel_ReadsItsOwnChannel()
+    {
+        //as a one-row cross section reads the image: row 4 of the red page, then row 4 of the green page
+        const uint width = 60, length = 23, row = 4;
+        string path = WriteScan(Header(ScanConfig.TiffDynamicRangeType.Tiff16bits, 2, width, length), 0xFFFF, (ch, r, c) => Pixel(ch, r, c, 0xFFFF));
+
+        var doc = new ScanDocument(path);
+        uint[] line = new uint[width];
+        for (uint page = 0; page < 2; page++)
+        {
+            doc.GetScanline(page, row, ref line);
+            for (uint col = 0; col < width; col++)
+                Assert.Equal(Pixel(page, row, col, 0xFFFF), line[col]);
+        }
+        doc.Close();
+    }
+
+    [Fact]
     public void CompressedTransform_LzwRoundTrips()
     {
         const uint width = 3000, length = 12;
