@@ -221,7 +221,7 @@ namespace Agilent.MicroArrayScanner.Script
             HTLS.WriteSummaryResult(resultstring);
 
             //Summary Result Log: RMS;
-            Double RMS = Stats.StdDev(ABSList2Array(m_Error, StartIndex, StopIndex, false));
+            Double RMS = RootMeanSquare(ABSList2Array(m_Error, StartIndex, StopIndex, false));
             resultstring = string.Format("RMS_Error: {0:0.0} um  [<={1:0.0}] [{2}]", (RMS * 1E6), (spec * 1E6), (RMS < spec ? "Pass" : "Fail"));
             
             HTLS.WriteReportResult(resultstring);
@@ -242,7 +242,7 @@ namespace Agilent.MicroArrayScanner.Script
             xData.Add(List2Array(m_Error, 0, xData[0].Length, false));
 
             //Summary Result Log: RMS;
-            Double RMS = Stats.StdDev(ABSList2Array(m_Error, 0, xData[0].Length, false));
+            Double RMS = RootMeanSquare(ABSList2Array(m_Error, 0, xData[0].Length, false));
             resultstring = string.Format("RMS_Error: {0:0.0} um  [<={1:0.0}] [{2}]", (RMS * 1E6), (spec * 1E6), (RMS < spec ? "Pass" : "Fail"));
 
             HTLS.WriteReportResult(resultstring);
@@ -402,6 +402,16 @@ namespace Agilent.MicroArrayScanner.Script
                 if (scale && maxV > 0) ReturnValue[i - StartIndex] /= maxV;
             }
             return ReturnValue;
+        }
+        /// <summary>
+        /// Root mean square about zero, so a steady tracking offset counts in full.
+        /// </summary>
+        private double RootMeanSquare(double[] Value)
+        {
+            double SumSq = 0;
+            foreach (double v in Value)
+                SumSq += v * v;
+            return Math.Sqrt(SumSq / Value.Length);
         }
         public double[] ABSList2Array(List<double> Value, int StartIndex, int StopIndex, bool scale)
         {
