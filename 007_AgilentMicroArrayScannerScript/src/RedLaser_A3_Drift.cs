@@ -276,8 +276,8 @@ namespace Agilent.MicroArrayScanner.Script
         }
 
         /// <summary>
-        /// Each range takes end minus start items, so the sample at the end index is left out. An
-        /// interval with start equal to end yields an empty list.
+        /// Each range takes end minus start plus one items, so the sample at the end index is
+        /// included and an interval with start equal to end holds one value.
         /// </summary>
         public void PopulateRanges(List<int> start, List<int> end, List<double> src, List<List<double>> dst)
         {
@@ -286,7 +286,7 @@ namespace Agilent.MicroArrayScanner.Script
                 dst.Add(new List<double>());
                 // GetRange throws if a range runs past src, for example when a power column is
                 // shorter than the timestamp column.
-                dst[i].AddRange(src.GetRange(start[i], (end[i] - start[i])));
+                dst[i].AddRange(src.GetRange(start[i], (end[i] - start[i] + 1)));
             }
         }
 
