@@ -58,7 +58,8 @@ namespace Agilent.MicroArrayScanner.Script
 
                 // The config is saved only when the power became stable; otherwise the old values
                 // stay.
-                if (WaitForWarmup())
+                bool warmedUp = WaitForWarmup();
+                if (warmedUp)
                 {
                     SaveNewCurrentValue();
                 }
@@ -71,6 +72,8 @@ namespace Agilent.MicroArrayScanner.Script
                 // SaveNewCurrentValue has run.
                 HTLS.WriteReportResult(string.Format( "InitialCurrentDraw: {0:F2} mA",
                                        GL.CurrentDrawToMWatt( (uint)GL.LaserParams.InitialCurrentDraw )) );
+                if (!warmedUp)
+                    HTLS.WriteReportResult("LaserPowerStable: [Fail]");
                 HTLS.CloseSummaryCommentBlock();
 
                 Env.ScriptResult = HTLS.testPassed ? HWTestLibSupport.Pass : HWTestLibSupport.Fail;
