@@ -302,7 +302,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
       while (timeout.CheckTimeOut())
       {
         // Stats are taken only once the window is full, so a partly filled window never passes.
-        if (m_Measurements.Count >= m_ListSize)
+        if (m_Measurements != null && m_Measurements.Count >= m_ListSize)
         {
           if (IsVarianceStable())
           {
