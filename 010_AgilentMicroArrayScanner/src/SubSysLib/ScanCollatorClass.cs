@@ -787,12 +787,12 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             return;
         }
 
-        if (startRow == endRow && startRow > endRow)
+        if (startRow == endRow || startRow > endRow)
         {
             Console.WriteLine("startRow and endRow can not be same and endRow should be greater than startRow");
             return;
         }
-        if (startCol == endCol && startCol > endCol)
+        if (startCol == endCol || startCol > endCol)
         {
             Console.WriteLine("startCol and endCol can not be same and endCol should be greater than startCol");
             return;
@@ -809,6 +809,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             endRow = (uint)ImageDocForCrossSectionData.ImageHeader.ImageLength;
         if (endCol > ImageDocForCrossSectionData.ImageHeader.ImageWidth)
             endCol = (uint)ImageDocForCrossSectionData.ImageHeader.ImageWidth;
+        if (startRow >= endRow || startCol >= endCol)
+            return;
 
         uint[] Channel = new uint[ImageDocForCrossSectionData.ImageHeader.ImageWidth];
         // Sized before the channel loop; if nChannel matches no channel, all entries stay zero.
