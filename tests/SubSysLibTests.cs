@@ -195,6 +195,28 @@ public class SubSysLibTests : IClassFixture<SubSysFixture>
         Assert.Contains("RatioGG,11.5", File.ReadAllLines(file));
     }
 
+    [Fact]
+    public void LaserRefusesAPowerBeyondTheIntRangeOfNanowatts()
+    {
+        // 3000 mW typed for a laser whose maximum is 50 mW: 3 W in nanowatts does not fit an int
+        RedLaserClass red = (RedLaserClass)SubSystemFactory.Instance(SS.SSRedLaser);
+        MemoryConfig cfg = new MemoryConfig().Set(Laser.RedLaser.Power.MfgDeltaCurrent, 0.0);
+        foreach (Laser.RedLaser.FlashValues code in Enum.GetValues(typeof(Laser.RedLaser.FlashValues)))
+            cfg.Set(code, code == Laser.RedLaser.FlashValues.PowerDACFullScale ? 0.05 : code == Laser.RedLaser.FlashValues.PowerDACOffset ? 0.0 : 1.0);
+        red.Configure(cfg);
+        red.Init();
+        red.Enable();
+        try
+        {
+            ScannerException e = Assert.Throws<ScannerException>(() => red.SetPower(3.0));
+            Assert.Equal((int)Laser.GeneralLaser.Errs.LaserPowerInvalid, e.ByteCode);
+        }
+        finally
+        {
+            red.Standby();
+        }
+    }
+
     private const int Lines = 20, Pixels = 20;
 
     /// <summary>
