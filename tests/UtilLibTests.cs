@@ -124,6 +124,25 @@ public class UtilLibConfigTests
         Assert.False(Load(dir).HasProtocol("Standard_Green_10um"));
     }
 
+    [Fact]
+    public void ScanHandedToCollatingKeepsItsProtocolWhenTheSlotTakesTheNext()
+    {
+        string dir = UtilLibSetup.CopyToTemp(
+            Path.Combine(Globals.FactoryDefaultHostConfigDir, "ChipPackages.xml"),
+            Path.Combine(Globals.FactoryDefaultHostConfigDir, "ScanRegions.xml"),
+            Path.Combine(Globals.FactoryDefaultHostConfigDir, "ScanProtocols.xml"));
+        ScanProtocolDataMgr protocols = Load(dir);
+
+        SlotClass slot = new SlotClass(1);
+        slot.ScanProtocol = protocols.GetProtocol("Standard_Green_10um");
+        ScanClass collating = slot.GetCurrentScanForCollating();
+        // the slot is set up for its next scan while the copy is collated
+        slot.ScanProtocol = protocols.GetProtocol("Standard_RedGreen_5um");
+
+        Assert.Equal("Standard_Green_10um", collating.ScanProtocol.Name);
+        Assert.Equal("Standard_RedGreen_5um", slot.ScanProtocol.Name);
+    }
+
     private static ScanProtocolDataMgr Load(string dir)
     {
         ChipPackageDataMgr packages = new ChipPackageDataMgr();
