@@ -81,10 +81,11 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 {
                     return;
                 }
-                // A failed calibration returns without ejecting the loaded slide, and it leaves
-                // WfResult from the load check, which may be Success.
+                // A failed calibration returns without ejecting the loaded slide, with WfResult
+                // set to WorkflowFailed.
                 if (CalWf.WfResult != WorkflowResult.ResultCodes.Success)
                 {
+                    WfResult = WorkflowResult.ResultCodes.WorkflowFailed;
                     return;
                 }
                 //Focus scan.
