@@ -704,13 +704,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				// positions
 				System.Threading.Thread.Sleep(200);
 
-				// Tolerance failures override the result set by an exception, but only when they
-				// were recorded before the exception.
+				// A tolerance error recorded before an exception overrides its result; a tolerance
+				// warning applies only when no exception was caught.
 				if (isError)
 				{
 					overallResult = ActivityResult.ResultCodes.ActivityError;
 				}
-				else if(isWarn)
+				else if(isWarn && overallResult == ActivityResult.ResultCodes.Success)
 				{
 					overallResult = ActivityResult.ResultCodes.ActivityWarning;
 				}
