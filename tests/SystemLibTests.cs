@@ -258,6 +258,33 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
+    public void ScanSlideWorkflowFailsWhenTheRecalibrationOfASecondAttemptFails()
+    {
+        // the ADC offsets fail their check (no tolerance), so the calibration before a second
+        // attempt's scan fails and the scan slide workflow must not report success
+        CalibActivitiesParamsClass cap = ScannerMgr.Instrument.CAP;
+        bool doADCCal = cap.DoADCCal;
+        double tolerance = cap.OffsetRelToleranceError;
+        cap.DoADCCal = true;
+        cap.OffsetRelToleranceError = 0;
+        try
+        {
+            SlotClass slot = new SlotClass(1);
+            slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol("Standard_Green_10um");
+            slot.SecondAttempt = true;
+            ScanSlideWf wf = new ScanSlideWf(slot, ScannerMgr);
+            wf.Start(null);
+            Assert.True(wf.WaitForCompletion(120000));
+            Assert.Equal(WorkflowResult.ResultCodes.WorkflowFailed, wf.WfResult);
+        }
+        finally
+        {
+            cap.DoADCCal = doADCCal;
+            cap.OffsetRelToleranceError = tolerance;
+        }
+    }
+
+    [Fact]
     public void StateSnapshotCalibrationWarningsResetAndRecentErrors()
     {
         // the safety monitor reads the instrument's temperatures and fans against the limits of
