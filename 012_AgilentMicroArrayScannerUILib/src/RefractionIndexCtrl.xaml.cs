@@ -995,6 +995,11 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 m_ThicknessReal = Convert.ToDouble(txThicknessReal.Text);
             }
+            else
+            {
+                ShowMessageBox(MsgBoxType.MsgBoxErr, "The real thickness is not a valid number.");
+                return;
+            }
 
             // calibration
             if (m_ThicknessMeasured > 0)
