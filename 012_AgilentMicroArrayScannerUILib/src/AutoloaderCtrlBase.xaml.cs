@@ -207,7 +207,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Home failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Home failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
 
             return bRet;
@@ -272,7 +272,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Hold failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Hold failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
         }
 
@@ -313,7 +313,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("OpenLoop failed.." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("OpenLoop failed.." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
 
             return bRet;
@@ -359,7 +359,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Reset failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Reset failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
 
             return bRet;
@@ -404,7 +404,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Move absolute failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Move absolute failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
             return bRet;
         }
@@ -453,7 +453,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Move absolute failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Move absolute failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
 
             return bRet;
@@ -509,7 +509,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Move relative failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Move relative failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
 
             return bRet;
@@ -558,7 +558,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Move relative failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Move relative failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
 
             return bRet;
@@ -616,7 +616,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Load Slide failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Load Slide failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
         }
 
@@ -629,7 +629,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Load Slide failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Load Slide failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
         }
         
@@ -684,7 +684,7 @@ namespace Agilent.MicroArrayScanner.UILib
              }
              catch (Exception ex)
              {
-                 ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Initialize Autoloader failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                 ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Initialize Autoloader failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
              }
          }
          /// <summary>
@@ -774,7 +774,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception ex)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("eject Slide failed." + Environment.NewLine + Environment.NewLine + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("eject Slide failed." + Environment.NewLine + Environment.NewLine + "{0}", ex.Message));
             }
         }
         protected WorkflowResult.ResultCodes DoEjectSlide()
