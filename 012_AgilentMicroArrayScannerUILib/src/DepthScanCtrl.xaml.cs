@@ -371,10 +371,10 @@ namespace Agilent.MicroArrayScanner.UILib
                     OnPropertyChanged("ImageFilePath");
                 }
             } catch (ScannerException se) {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Browse image files failed.\r\n\r\n" + se.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Browse image files failed.\r\n\r\n{0}", se.Message));
                 Logger.Instance.LogException(se.Message);
             } catch (Exception ex) {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Browse image files failed.\r\n\r\n" + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Browse image files failed.\r\n\r\n{0}", ex.Message));
                 Logger.Instance.LogException(ex.Message);
             }
         }
@@ -414,11 +414,11 @@ namespace Agilent.MicroArrayScanner.UILib
                 }
             } catch (ScannerException se) {
 
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n" + se.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n{0}", se.Message));
                 Logger.Instance.LogException(se.Message);
             } catch (Exception ex) {
 
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n" + ex.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n{0}", ex.Message));
                 Logger.Instance.LogException(ex.Message);
             }
         }
