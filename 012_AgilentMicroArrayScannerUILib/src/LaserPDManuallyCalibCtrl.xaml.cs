@@ -1005,7 +1005,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception exp)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Save to flash failed.\r\n\r\n" + exp.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Save to flash failed.\r\n\r\n{0}", exp.Message));
                 Agilent.MicroArrayScanner.LogLib.Logger.Instance.LogException(exp.Message);
             }
         }
@@ -1272,12 +1272,12 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (ScannerException exp)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n" + exp.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n{0}", exp.Message));
                 Agilent.MicroArrayScanner.LogLib.Logger.Instance.LogException(exp.Message);
             }
             catch (Exception exp)
             {
-                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n" + exp.Message));
+                ShowMessageBox(MsgBoxType.MsgBoxErr, string.Format("Analysis failed.\r\n\r\n{0}", exp.Message));
                 Agilent.MicroArrayScanner.LogLib.Logger.Instance.LogException(exp.Message);
             }
         }
