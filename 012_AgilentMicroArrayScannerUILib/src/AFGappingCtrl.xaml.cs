@@ -545,11 +545,8 @@ namespace Agilent.MicroArrayScanner.UILib
 					ScannerMgr.Instrument.AutoFocus.Move(0.3e-3);
 					ScannerMgr.Instrument.AutoFocus.OpenLoop();
 					FindFocusProgress = "FindFocus failed.";
+					resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 				}
-
-				// Both branches return the same code. The outcome reaches the user through
-				// FindFocusProgress and m_CurAFFocusPos.
-				resCode = WorkflowResult.ResultCodes.WorkflowFailed;
 			}
 			catch
 			{
