@@ -295,13 +295,14 @@ namespace Agilent.MicroArrayScanner.UILib
         }
 
         /// <summary>
-        /// Runs as the workflow task. If the lock is refused, it returns without clearing Stage, so
-        /// every later stage click is ignored.
+        /// Runs as the workflow task. If the lock is refused, it clears Stage and returns, so the
+        /// screen can accept new commands.
         /// </summary>
         protected WorkflowResult.ResultCodes DoMoveToCurrentOpticalAxis()
         {
             if (!Stage.SetLock())
             {
+                Stage = null;
                 return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
