@@ -345,6 +345,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!Stage.SetLock())
             {
+                Stage = null;
                 return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -384,6 +385,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!Stage.SetLock())
             {
+                Stage = null;
                 return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -423,6 +425,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!Stage.SetLock())
             {
+                Stage = null;
                 return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
@@ -459,6 +462,7 @@ namespace Agilent.MicroArrayScanner.UILib
         {
             if (!Stage.SetLock())
             {
+                Stage = null;
                 return WorkflowResult.ResultCodes.WorkflowFailedToLockResources;
             }
             WorkflowResult.ResultCodes ret = WorkflowResult.ResultCodes.Success;
