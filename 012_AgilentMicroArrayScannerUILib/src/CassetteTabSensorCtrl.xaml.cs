@@ -515,15 +515,16 @@ namespace Agilent.MicroArrayScanner.UILib
                 { }
                 finally
                 {
-                    // These buttons are re-enabled only when the move succeeded, because this
-                    // block sits inside the success check.
-                    Step6Page.NextButtonEnabled = true;
-                    Step6Page.BackButtonEnabled = true;
-                    Step6Page.CancelButtonEnabled = true;
                     m_ss.ReleaseLock();
 
                 }
             }
+
+            // These buttons are re-enabled whatever the result, which undoes the lock placed on
+            // Step 6 navigation in btnSSToLoad_Click.
+            Step6Page.NextButtonEnabled = true;
+            Step6Page.BackButtonEnabled = true;
+            Step6Page.CancelButtonEnabled = true;
         }
 
         protected WorkflowResult.ResultCodes DoAdjustCassetteLimitWF()
