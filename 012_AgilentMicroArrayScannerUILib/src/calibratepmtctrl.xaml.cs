@@ -567,7 +567,7 @@ namespace Agilent.MicroArrayScanner.UILib
         /// </summary>
         protected WorkflowResult.ResultCodes DoPMTSetVolt()
         {
-            WorkflowResult.ResultCodes retVal = WorkflowResult.ResultCodes.WorkflowFailed;
+            WorkflowResult.ResultCodes retVal = WorkflowResult.ResultCodes.Success;
             try
             {
                 if (ScannerMgr.Instrument.IsConnected)
