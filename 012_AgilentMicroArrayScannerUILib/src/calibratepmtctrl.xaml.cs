@@ -694,6 +694,7 @@ namespace Agilent.MicroArrayScanner.UILib
                             IsPMTVoltCalibrated = true;
                             OnPropertyChanged("IsPMTVoltCalibrated");
                             CalibPMTStatusInfo = string.Format("{0} PMT calibration complete", CurPMTChannel.ChannelName);
+                            retVal = WorkflowResult.ResultCodes.Success;
                             break;
                         }
                     }
