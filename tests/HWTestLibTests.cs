@@ -319,6 +319,10 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
         Assert.True(RunSelfTest("AutoFocus", "A5_StepResp.cs", output).Env.ScriptResult == "Pass", output.ToString());
         string trace = Directory.GetFiles(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "AutoFocus"), "AF_StepResp_Trace.txt", SearchOption.AllDirectories).Single();
         Assert.InRange(File.ReadAllLines(trace).Length, 12500, 100000);
+        // the trace holds a second (12.5 kHz) before the step it commands and a second after
+        double[] commanded = File.ReadAllLines(trace).Select(l => double.Parse(l.Split('\t')[1], CultureInfo.InvariantCulture)).ToArray();
+        int edge = Enumerable.Range(1, commanded.Length - 1).First(i => commanded[i] > commanded[i - 1]);
+        Assert.True(edge >= 12000 && commanded.Length - edge >= 12000, string.Format("step at sample {0} of {1}", edge, commanded.Length));
     }
 
     [Fact]

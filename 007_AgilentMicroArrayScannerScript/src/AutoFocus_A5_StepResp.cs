@@ -159,13 +159,13 @@ namespace Agilent.MicroArrayScanner.Script
          AF.Hold();
          this.SetStepParams();
 
-         AF.SysID();
-         // This pause comes after the step starts and before the trace starts. The edge search in
-         // PlotStepResp needs the edge to fall inside the one-second trace window.
-         this.Env.Sleep(1000);
          //Start the Trace
          DSPTrace.Start();
-         // With the 12.5 kHz rate, one second gives about 12500 samples to search.
+         // This pause comes after the trace starts and before the step starts, so the trace holds
+         // the level before the edge that the edge search in PlotStepResp needs.
+         this.Env.Sleep(1000);
+         AF.SysID();
+         // With the 12.5 kHz rate, one second gives about 12500 samples after the step.
          Env.Sleep(1000);
 
          AF.Hold();
