@@ -289,11 +289,12 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
     }
 
     /// <summary>Start on one test of the SelfTest set, as DiagHWTestCtrl runs it: session, group summary, default script.</summary>
-    private ScriptEngine RunSelfTest(string group, string file, StringBuilder output)
+    private ScriptEngine RunSelfTest(string group, string file, StringBuilder output, ScriptYesNoDlg.DlgDelegate yesNo = null)
     {
         ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
         ScriptEngine engine = new ScriptEngine { ScannerMgr = scannerMgr };
         engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
+        engine.Env.InputYn.ShowYnDialog = yesNo;
         AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
         HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
         HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "HW Test", "SelfTest");
@@ -337,6 +338,14 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
             .Where(l => l.Contains(".ModeMove")).Select(l => double.Parse(l.Split('\t')[2], CultureInfo.InvariantCulture)).ToArray();
         Assert.True(moving.Length > 100 && moving.Max() > 0.079 && moving.Any(p => p > 0.051 && p < 0.079));
         Assert.Contains("Commanded/Actual Position Error: Max = 0.000 mm", File.ReadAllText(Directory.GetFiles(group, "LoaderMotionReport.html", SearchOption.AllDirectories).Single()));
+    }
+
+    [Fact]
+    public void HWTestTabRecordsALoaderTestCancelledAtItsStartPromptAsAborted()
+    {
+        // the operator answers No at the test's start prompt, so the test does not run
+        StringBuilder output = new StringBuilder();
+        Assert.True(RunSelfTest("AutoLoader", "F2_FindLoadCompletePosition.cs", output, (msg, yn) => false).Env.ScriptResult == "Aborted", output.ToString());
     }
 
     [Fact]

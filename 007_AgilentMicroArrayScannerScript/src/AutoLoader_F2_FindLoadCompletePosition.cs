@@ -67,8 +67,8 @@ namespace Agilent.MicroArrayScanner.Script
                 if (!Env.InputYn.ShowYnDialog("Please insert a slide holder into slot 1\r\nOnce ready, press YES to start the testing", true))
                 {
                     HTLS.WriteLine("User cancelled test!");
-                    // Returning here still runs the finally block, which reports Pass because
-                    // exception is false.
+                    // Returning here still runs the finally block, which reports the test as
+                    // aborted.
                     HWTestLibSupport.TestAborted = true;
                     return;
                 }
@@ -236,6 +236,10 @@ namespace Agilent.MicroArrayScanner.Script
                 {
                     Env.ScriptResult = "Fail";
                     HTLS.WriteReportResult("Find LoadComplete Position Test [Fail]");
+                }
+                else if (HWTestLibSupport.TestAborted)
+                {
+                    Env.ScriptResult = "Aborted";
                 }
                 else
                 {
