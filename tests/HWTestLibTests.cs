@@ -289,12 +289,13 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
     }
 
     /// <summary>Start on one test of the SelfTest set, as DiagHWTestCtrl runs it: session, group summary, default script.</summary>
-    private ScriptEngine RunSelfTest(string group, string file, StringBuilder output, ScriptYesNoDlg.DlgDelegate yesNo = null)
+    private ScriptEngine RunSelfTest(string group, string file, StringBuilder output, ScriptYesNoDlg.DlgDelegate yesNo = null, ScriptInputDlg.DlgDelegate input = null)
     {
         ScannerMgrClass scannerMgr = m_Fixture.ScannerMgr;
         ScriptEngine engine = new ScriptEngine { ScannerMgr = scannerMgr };
         engine.Env.Report.ConsoleWriter = s => { lock (output) output.Append(s); };
         engine.Env.InputYn.ShowYnDialog = yesNo;
+        engine.Env.Input.ShowDialog = input;
         AutoResetEvent ended = engine.SetupEndOfRunCallback(null);
         HWTestLibSupport support = new HWTestLibSupport(scannerMgr.Instrument.SerialNumber);
         HWTestLibSupport.UpdateSessionInfo(Globals.TestOutputDir, "HW Test", "SelfTest");
@@ -346,6 +347,8 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
         // the operator answers No at the test's start prompt, so the test does not run
         StringBuilder output = new StringBuilder();
         Assert.True(RunSelfTest("AutoLoader", "F2_FindLoadCompletePosition.cs", output, (msg, yn) => false).Env.ScriptResult == "Aborted", output.ToString());
+        // the load and eject test asks for its number of cycles first
+        Assert.True(RunSelfTest("AutoLoader", "G5_LoadAndEjectSlides.cs", output, (msg, yn) => false, msg => "1").Env.ScriptResult == "Aborted", output.ToString());
     }
 
     [Fact]

@@ -213,6 +213,10 @@ namespace Agilent.MicroArrayScanner.Script
                     Env.ScriptResult = "Fail";
                     HTLS.WriteReportResult("Load and Eject Slides Test [Fail]");
                 }
+                else if (HWTestLibSupport.TestAborted)
+                {
+                    Env.ScriptResult = "Aborted";
+                }
                 else
                 {
                     Env.ScriptResult = "Pass";
