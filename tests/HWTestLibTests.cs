@@ -349,6 +349,7 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
         Assert.True(RunSelfTest("AutoLoader", "F2_FindLoadCompletePosition.cs", output, (msg, yn) => false).Env.ScriptResult == "Aborted", output.ToString());
         // the load and eject test asks for its number of cycles first
         Assert.True(RunSelfTest("AutoLoader", "G5_LoadAndEjectSlides.cs", output, (msg, yn) => false, msg => "1").Env.ScriptResult == "Aborted", output.ToString());
+        Assert.True(RunSelfTest("AutoLoader", "G4_SlotSensorAndSlidePresence.cs", output, (msg, yn) => false).Env.ScriptResult == "Aborted", output.ToString());
     }
 
     [Fact]

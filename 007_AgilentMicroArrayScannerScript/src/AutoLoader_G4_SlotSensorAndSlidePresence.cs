@@ -59,6 +59,7 @@ namespace Agilent.MicroArrayScanner.Script
             {
                 HTLS.WriteLine("User cancelled test!");
                 HWTestLibSupport.TestAborted = true;
+                Env.ScriptResult = "Aborted";
                 return;
             }
 
