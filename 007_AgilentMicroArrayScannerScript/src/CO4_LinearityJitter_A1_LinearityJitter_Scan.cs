@@ -118,9 +118,9 @@ namespace Agilent.MicroArrayScanner.Script
 
 			// Wait for the collate slot workflow to signal us, or timeout.
 			Env.Report.WriteLine("Waiting for collate slot to finish...");
-			// The wait is 2,400,000 ms, which is 40 minutes. The return value is ignored, so a
-			// timeout still moves on to the submit step.
-			wfCollateScan.WaitForCompletion(2400000);
+			// The wait is 2,400,000 ms, which is 40 minutes. A timeout still moves on to the
+			// submit step, and fails the result below.
+			bool collated = wfCollateScan.WaitForCompletion(2400000);
 			Env.Report.WriteLine("Finished wait on colalte slot exit.");
 
 			// Transfer the scan to Agilent.
@@ -130,8 +130,8 @@ namespace Agilent.MicroArrayScanner.Script
 
 			// Wait for the submit scan workflow to signal us, or timeout.
 			Env.Report.WriteLine("Waiting for submit scan to finish...");
-			// The wait is 600,000 ms, which is 10 minutes, and here too a timeout is not checked.
-			wfSubmit.WaitForCompletion(600000);
+			// The wait is 600,000 ms, which is 10 minutes; a timeout fails the result below.
+			bool submitted = wfSubmit.WaitForCompletion(600000);
 			Env.Report.WriteLine("Finished wait on submit scan exit.");
 
 			Env.Report.WriteLine(CurrentScan.ImageFileName);
@@ -140,10 +140,12 @@ namespace Agilent.MicroArrayScanner.Script
 			LinearityJitterParams.TiffFile = CurrentScan.ImageFileName;
 			Env.Report.WriteLine(string.Format("LinearityJitter Image: {0}", CurrentScan.ImageFileName));
 
-			// The final result depends only on the scan workflow code. The callbacks may have set
-			// ScriptResult earlier, but that value is replaced here.
+			// The final result passes only when the scan, collate and submit workflows all finished
+			// with success. The callbacks may have set ScriptResult earlier, but that value is
+			// replaced here.
 			Env.ScriptResult = "Fail";
-			if(wfResult == WorkflowResult.ResultCodes.Success)
+			if(wfResult == WorkflowResult.ResultCodes.Success && collated && submitted
+				&& wfCollateScan.WfResult == WorkflowResult.ResultCodes.Success && wfSubmit.WfResult == WorkflowResult.ResultCodes.Success)
 				Env.ScriptResult = "Pass";
 			if(wfResult == WorkflowResult.ResultCodes.ScanSlotCancelled)
 				Env.ScriptResult = "Cancelled";
