@@ -111,7 +111,7 @@ namespace Agilent.MicroArrayScanner.Script
             locSlot.ScanState = ScanStateType.SCAN_COLLATED;
             Env.Report.WriteLine("Waiting for collate slot to finish...");
             // Waits up to 2400000 ms, which is 40 minutes, for the collate workflow.
-            wfCollateScan.WaitForCompletion(2400000);
+            bool collated = wfCollateScan.WaitForCompletion(2400000);
             Env.Report.WriteLine("Finished wait on colalte slot exit.");
 
             locSlot.ScanState = ScanStateType.SCAN_SUBMITTED;
@@ -122,7 +122,7 @@ namespace Agilent.MicroArrayScanner.Script
 
             // wait for the submit scan workflow completion
             Env.Report.WriteLine("Waiting for submit scan to finish...");
-            wfSubmit.WaitForCompletion(600000);
+            bool submitted = wfSubmit.WaitForCompletion(600000);
             Env.Report.WriteLine("Finished wait on submit scan exit.");
 
             Env.Report.WriteLine(locScan.ImageFileName);
@@ -133,9 +133,11 @@ namespace Agilent.MicroArrayScanner.Script
             Env.Report.WriteLine(string.Format("DepthScan Image: {0}",locScan.ImageFileName ));
 
             // The workflow exit callbacks have already set the script result by this point; this
-            // line overrides them with a result based only on the scan workflow.
+            // line overrides them with a result that passes only when the scan, collate and
+            // submit workflows all finished with success.
             Env.ScriptResult = "Fail";
-            if (wfResult == WorkflowResult.ResultCodes.Success)
+            if (wfResult == WorkflowResult.ResultCodes.Success && collated && submitted
+                && wfCollateScan.WfResult == WorkflowResult.ResultCodes.Success && wfSubmit.WfResult == WorkflowResult.ResultCodes.Success)
                 {
                 Env.ScriptResult = "Pass";
                 }
