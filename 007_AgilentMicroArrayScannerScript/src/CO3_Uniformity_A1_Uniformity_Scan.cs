@@ -122,7 +122,7 @@ namespace Agilent.MicroArrayScanner.Script
 			Env.Report.WriteLine("Waiting for collate slot to finish...");
 			// Waits up to 2400000 ms (40 minutes) for collation; the next lines run whether the
 			// wait ended by completion or by timeout.
-			wfCollateScan.WaitForCompletion(2400000 );
+			bool collated = wfCollateScan.WaitForCompletion(2400000 );
 			Env.Report.WriteLine("Finished wait on colalte slot exit.");
 			Slot.ScanState	= ScanStateType.SCAN_COLLATED;
 			//submit scan
@@ -130,7 +130,7 @@ namespace Agilent.MicroArrayScanner.Script
 			wfSubmit.Start(new ScannerWorkflow.WfExitCallback(OnSubmitScanExit));
 			Env.Report.WriteLine("Waiting for submit scan to finish...");
 			// Waits up to 600000 ms (10 minutes) for the submit workflow.
-			wfSubmit.WaitForCompletion(600000);
+			bool submitted = wfSubmit.WaitForCompletion(600000);
 			Env.Report.WriteLine("Finished wait on submit scan exit.");
 			Env.Report.WriteLine(MyScan.ImageFileName);
 			Slot.CurState	= SlotStateType.SLOT_COMPLETE;
@@ -140,10 +140,11 @@ namespace Agilent.MicroArrayScanner.Script
 			Env.Report.WriteLine(string.Format("DepthScan Image: {0}", MyScan.ImageFileName));
 
 			// Both exit callbacks also write ScriptResult, but the value set here is written after
-			// both waits and decides the script result: Pass only on a successful scan, Cancelled
-			// on cancel, otherwise Fail.
+			// both waits and decides the script result: Pass only on a successful scan, collate and
+			// submit, Cancelled on cancel, otherwise Fail.
 			Env.ScriptResult = "Fail";
-			if ( wfResult == Workflow.WorkflowResult.ResultCodes.Success )
+			if ( wfResult == Workflow.WorkflowResult.ResultCodes.Success && collated && submitted
+				&& wfCollateScan.WfResult == Workflow.WorkflowResult.ResultCodes.Success && wfSubmit.WfResult == Workflow.WorkflowResult.ResultCodes.Success )
 			{
 				Env.ScriptResult = "Pass";
 			}
