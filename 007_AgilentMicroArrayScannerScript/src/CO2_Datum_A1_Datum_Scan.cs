@@ -127,7 +127,7 @@ namespace Agilent.MicroArrayScanner.Script
 		Env.Report.WriteLine("Waiting for collate slot to finish...");
 		// Waits up to 40 minutes (40 * 60 * 1000 ms); the state is set to COLLATED after the wait
 		// whether or not the collate finished in time.
-		wfCollateScan.WaitForCompletion(40 * 60 * 1000);
+		bool collated = wfCollateScan.WaitForCompletion(40 * 60 * 1000);
 		Env.Report.WriteLine("Finished wait on colalte slot exit.");
 		slot.ScanState = ScanStateType.SCAN_COLLATED;
 		
@@ -136,11 +136,15 @@ namespace Agilent.MicroArrayScanner.Script
 		wfSubmit.Start (new ScannerWorkflow.WfExitCallback (OnSubmitScanExit));
 		Env.Report.WriteLine("Waiting for submit scan to finish...");
 		// Waits up to 10 minutes (10 * 60 * 1000 ms) for the submit workflow.
-		wfSubmit.WaitForCompletion(10 * 60 * 1000);
+		bool submitted = wfSubmit.WaitForCompletion(10 * 60 * 1000);
 		Env.Report.WriteLine("Finished wait on submit scan exit.");
 		Env.Report.WriteLine( currentScan.ImageFileName);
 
 		slot.CurState = SlotStateType.SLOT_COMPLETE;
+		// A scan whose collate or submit failed or timed out fails the run as a failed scan does.
+		if (wfResult == WorkflowResult.ResultCodes.Success && !(collated && submitted
+			&& wfCollateScan.WfResult == WorkflowResult.ResultCodes.Success && wfSubmit.WfResult == WorkflowResult.ResultCodes.Success))
+			wfResult = WorkflowResult.ResultCodes.WorkflowFailed;
 		return currentScan.ImageFileName;
 	}
 
