@@ -31,8 +31,8 @@ namespace QuaneniaSoftware.Windows.Controls.PropertyGrid {
 
 			// A disabled group rejects every accessor before any child is looked at; children that
 			// are null or disabled are skipped in both branches.
-			if (DataFilterGroupOperation.And == this.Operation) {
-				// The operation is 'and', so process all enabled filters
+			if (DataFilterGroupOperation.Or == this.Operation) {
+				// The operation is 'or', so process all enabled filters
 				foreach (IDataFilter dataFilter in this.DataFilters) {
 					if ((dataFilter != null) && dataFilter.IsEnabled) {
 						if (dataFilter.Filter(dataAccessor))
@@ -42,7 +42,7 @@ namespace QuaneniaSoftware.Windows.Controls.PropertyGrid {
 				return false;
 			}
 			else {
-				// The operation is 'or', so process all enabled filters
+				// The operation is 'and', so process all enabled filters
 				bool filterChildFound = false;
 				// Only enabled, non-null children count; with none of them present this branch
 				// returns false.
