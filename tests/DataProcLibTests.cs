@@ -239,4 +239,29 @@ public class DataProcLibTests : IDisposable
         }
         doc.Close();
     }
+
+    [Fact]
+    public void TransformWithoutPreview_FineResolution_WritesOnlyTheChannelPages()
+    {
+        //as the NDI collation writes a 2 micron image: no preview pages, so every page announced is written
+        const uint width = 60, length = 23;
+        string src = WriteScan(Header(ScanConfig.TiffDynamicRangeType.Tiff16bits, 2, width, length), 0xFFFF, (ch, r, c) => Pixel(ch, r, c, 0xFFFF));
+        string dst = Path.Combine(m_dir, "ndi.tif");
+
+        var input = new ScanDocument(src);
+        var xform = new TransformImage(ScanConfig.TransformType.TFNone, 1.0);
+        xform.InitializeScan(dst, input.ImageHeader, input.ImageHeader.Channels[0], input.ImageHeader.Channels[1], false);
+        xform.TransformWithImage(0, input, 0);
+        xform.TransformWithImage(1, input, 1);
+        xform.Close();
+        input.Close();
+
+        using (Tiff tif = Tiff.Open(dst, "r"))
+        {
+            Assert.Equal(2, tif.NumberOfDirectories());
+            AssertLibTiffPixels(tif, 0, 0, (int)width, (int)length, Compression.NONE);
+            AssertLibTiffPixels(tif, 1, 1, (int)width, (int)length, Compression.NONE);
+            Assert.True(tif.LastDirectory()); //the last page links to no further page
+        }
+    }
 }

@@ -364,7 +364,7 @@ namespace Agilent.MicroArrayScanner.DataProcLib
         {
             uint np = 1;
 
-            if ((multipage && (ResolutionX < 5)) || (ResolutionY < 5) || ScanTIFFType == TiffDict.TIFF_TYPE_W2)
+            if ((multipage && ((ResolutionX < 5) || (ResolutionY < 5))) || ScanTIFFType == TiffDict.TIFF_TYPE_W2)
             {
                 np = 2;
             }
