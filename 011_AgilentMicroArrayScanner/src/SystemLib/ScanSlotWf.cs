@@ -62,10 +62,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 BeginActivity(SS.SSLoadSlide);
                 ActivityResult.ResultCodes CaptureActyResult = Instr.LoadSlide(WfMessages, Slot, ScannerMgr.IsInDiagMode, dioBankLockTimeOut_ms);
 
-                // Waits at most 60 seconds and ignores the timeout. If calibration is still
-                // running, its WfResult is read while it may change, and its message list is
-                // copied while it may change.
-                CalWf.WaitForCompletion(60000);
+                // Waits at most 60 seconds; calibration still running then counts as a failed
+                // calibration, and its result and messages are not read.
+                if (!CalWf.WaitForCompletion(60000))
+                {
+                    WfResult = WorkflowResult.ResultCodes.WorkflowFailed;
+                    return;
+                }
 
 
                 // Calibration messages are appended after the load messages so callers get one
