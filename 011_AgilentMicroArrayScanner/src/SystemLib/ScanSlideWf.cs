@@ -158,9 +158,14 @@ namespace Agilent.MicroArrayScanner.SystemLib
 				{
 					CalWf = new CalibrateScanWf(Slot, ScannerMgr);
 					CalWf.Start(null);
-					// This calibration runs in series, unlike in LoadSlideWf; a failure returns
-					// with WfResult set to WorkflowFailed.
-					CalWf.WaitForCompletion(60000);
+					// This calibration runs in series, unlike in LoadSlideWf; a failure, or a
+					// calibration still running after 60 seconds, returns with WfResult set to
+					// WorkflowFailed.
+					if (!CalWf.WaitForCompletion(60000))
+					{
+						WfResult = Lex.Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
+						return;
+					}
 					for (int i = 0; i < CalWf.WfMessages.Count; i++)
 						WfMessages.Add(CalWf.WfMessages[i]);
 					if (CalWf.WfResult != Lex.Workflow.WorkflowResult.ResultCodes.Success)
