@@ -143,9 +143,13 @@ namespace Agilent.MicroArrayScanner.SystemLib
                 }
 
 				// Wait for calibration workflow and copy its messages to our own (if any leftover).
-				CalWf.WaitForCompletion(60000);
-				// The wait is capped at 60000 ms; the messages are copied whether or not
-				// calibration finished within that time.
+				// The wait is capped at 60000 ms; calibration still running then counts as failed
+				// and its messages are not copied.
+				if (!CalWf.WaitForCompletion(60000))
+				{
+					WfResult = Lex.Workflow.WorkflowResult.ResultCodes.WorkflowFailed;
+					return;
+				}
 				for (int i = 0; i < CalWf.WfMessages.Count; i++)
 					WfMessages.Add(CalWf.WfMessages[i]);
 
