@@ -369,7 +369,7 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
-    public void ScriptEngineRunsAScriptThatMovesAnAxisAndReportsCompileErrors()
+    public void ScriptEngineRunsAScriptThatMovesAnAxisAndReportsCompileErrorsAndAFailedRun()
     {
         ScriptEngine engine = new ScriptEngine { ScannerMgr = ScannerMgr };
         System.Text.StringBuilder report = new System.Text.StringBuilder();
@@ -388,6 +388,12 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
         Assert.True(engine.CompileResults.Errors.HasErrors);
         // the script window shows the compiler's "(line,col): error ..." lines
         Assert.Contains(engine.CompileResults.Output.Cast<string>(), line => line.Contains("): error ") && line.Contains("MoveNowhere"));
+
+        // a run after the failed compile ends as failed and still signals its end
+        engine.Run();
+        Assert.True(done.WaitOne(60000));
+        Assert.False(engine.ScriptTaskRunning);
+        Assert.StartsWith("Fail", engine.Env.ScriptResult);
     }
 
     [Fact]

@@ -350,7 +350,7 @@ namespace Agilent.MicroArrayScanner.Script
         public void Run()
         {
             // The thread runs the assembly from the last successful Compile. If that compile
-            // failed, RunScriptThread fails on the null m_CompiledAssembly.
+            // failed, or none ran, the run ends as failed and the end of run is still signalled.
             m_ScriptThread = new Thread(RunScriptThread);
             m_ScriptThread.Name = "Script";
             ScriptTaskRunning = true;
@@ -390,9 +390,6 @@ namespace Agilent.MicroArrayScanner.Script
         private void RunScriptThread()
         {
             var startTime = DateTime.Now;
-            // The script class is taken as the first type in the assembly. Scripts that declare
-            // several types depend on the order of GetTypes().
-            Type Type = CompileResults.CompiledAssembly.GetTypes()[0];
 
             Object obj;
             Object[] setupArgs = new object[2];
@@ -409,6 +406,11 @@ namespace Agilent.MicroArrayScanner.Script
                 Env.Report.WriteLine("*");
                 Env.Report.WriteLine("");
                 Env.ScriptResult = "Pass";
+
+                // The script class is taken as the first type in the assembly. Scripts that declare
+                // several types depend on the order of GetTypes(). After a failed compile, or
+                // before any, this throws and the run ends as failed below.
+                Type Type = CompileResults.CompiledAssembly.GetTypes()[0];
 
                 // CreateInstance is given the type's full name. That name is then resolved within
                 // the assembly held by m_CompiledAssembly, which must be the same assembly
