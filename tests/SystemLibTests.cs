@@ -258,6 +258,36 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
+    public void ScanSlotWorkflowFailsWhenFocusFailsAndTheSlideIsEjected()
+    {
+        // a region without autofocus positions (nor package defaults) fails the focus; the slide
+        // is ejected and the workflow must not report success
+        bool doFindFocus = ScannerMgr.Instrument.SAP.DoFindFocus;
+        ScannerMgr.Instrument.SAP.DoFindFocus = true;
+        SlotClass slot = new SlotClass(1);
+        slot.ScanProtocol = ScannerMgr.ScanProtocolMgr.GetProtocol("Standard_Green_10um");
+        ScanRegionClass region = slot.ScanProtocol.ScanRegion;
+        var afPositions = region.AFPositions;
+        var defaultPositions = region.ChipPackage.DefaultAFPositions;
+        try
+        {
+            region.AFPositions = new System.Collections.Generic.List<AFLocation>();
+            region.ChipPackage.DefaultAFPositions = new System.Collections.Generic.List<AFLocation>();
+            ScanSlotWf wf = new ScanSlotWf(slot, ScannerMgr);
+            wf.Start(null);
+            Assert.True(wf.WaitForCompletion(120000));
+            Assert.Equal(WorkflowResult.ResultCodes.ActivityFailed, wf.WfResult);
+            Assert.True(ScannerMgr.Instrument.Cassette.IsSlidePresent(0));
+        }
+        finally
+        {
+            region.AFPositions = afPositions;
+            region.ChipPackage.DefaultAFPositions = defaultPositions;
+            ScannerMgr.Instrument.SAP.DoFindFocus = doFindFocus;
+        }
+    }
+
+    [Fact]
     public void ScanSlideWorkflowFailsWhenTheRecalibrationOfASecondAttemptFails()
     {
         // the ADC offsets fail their check (no tolerance), so the calibration before a second

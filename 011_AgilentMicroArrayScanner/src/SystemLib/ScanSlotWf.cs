@@ -161,11 +161,12 @@ namespace Agilent.MicroArrayScanner.SystemLib
         /// <returns></returns>
         protected ActivityResult.ResultCodes EjectSlideActivity(SlotClass slot, uint lockTimeOut)
         {
-            // Used after a focus or scan failure to get the slide out. The eject result overwrites
-            // WfResult, so a successful eject reports the workflow as Success. Always returns
-            // Success.
+            // Used after a focus or scan failure to get the slide out. WfResult keeps that
+            // failure whatever the eject gives. Always returns Success.
+            WorkflowResult.ResultCodes failedResult = WfResult;
             BeginActivity(SS.SSEjectSlide);
             CheckActivity(Instr.EjectSlide(WfMessages, Slot, lockTimeOut));
+            WfResult = failedResult;
             return ActivityResult.ResultCodes.Success;
         }
 
