@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Agilent.MicroArrayScanner.CommLib;
 using Agilent.MicroArrayScanner.DataProcLib;
 using Agilent.MicroArrayScanner.LogLib;
@@ -17,6 +18,7 @@ using Trace = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.Trace;
 using Collator = Agilent.MicroArrayScanner.UtilLib.Lexicon.DataCollection.ScanCollator;
 using Instr = Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument;
 using Laser = Agilent.MicroArrayScanner.UtilLib.Lexicon.Laser;
+using JTag = Agilent.MicroArrayScanner.UtilLib.Lexicon.DSP.JTag;
 using Xunit;
 
 /// <summary>An instrument configuration held in memory: one main file, items added by code.</summary>
@@ -214,6 +216,27 @@ public class SubSysLibTests : IClassFixture<SubSysFixture>
         finally
         {
             red.Standby();
+        }
+    }
+
+    [Fact]
+    public void JTagTransferTimesOutWhenTheBoardNeverFinishesTheFile()
+    {
+        // a file without its closing command: after the last block the board keeps waiting for more
+        string file = Path.Combine(m_Fixture.OutputDir, "open.xsvf");
+        File.WriteAllBytes(file, new byte[] { 0x07, 0, 0x13, 0, 0x14, 0, 0x12, 0, 0x02, 8, 0xFE, 0x08, 0, 0, 0, 32, 0x12, 0, 0x13, 0 });
+        DSPInstrClass dsp = (DSPInstrClass)SubSystemFactory.Instance(SS.SSDSPInstr);
+        dsp.SetJTagXSVFile(file);
+        try
+        {
+            dsp.StartJTag(JTag.JTagDevice.DevDriver);
+            Task<Exception> send = Task.Run(() => Record.Exception(() => dsp.SendXSVFDataToDSP()));
+            Assert.True(send.Wait(20000));
+            Assert.Equal((int)JTag.Errs.JTagTransferDataTimeout, Assert.IsType<ScannerException>(send.Result).ByteCode);
+        }
+        finally
+        {
+            dsp.ExitJTag();
         }
     }
 

@@ -807,10 +807,17 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 }
 
                 // The board returns to Idle or Error once it has processed the last block. This
-                // wait has no counter of its own.
+                // wait has the same limit as the wait for each block, about 5 s.
+                timeOutCounter = 0;
                 while (this.JTagMode != JTagModes.ModeIdle && this.JTagMode != JTagModes.ModeError)
                 {
+                    if (timeOutCounter > CheckTimeout)
+                    {
+                        throw new ScannerException((int)Lexicon.DSP.JTag.Errs.JTagTransferDataTimeout,
+                            this.JTagXferErrCode);
+                    }
                     Thread.Sleep(CheckInterval);
+                    timeOutCounter++;
                 }
             }
             finally
