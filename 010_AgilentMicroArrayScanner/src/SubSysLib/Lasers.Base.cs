@@ -489,7 +489,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
 
     public override SS GetID()
     {
-      return GetID(); // place holder
+      return SS.SSGeneralLaser;
     }
 
     public override void Configure(Config cfg)
