@@ -240,6 +240,39 @@ public class SubSysLibTests : IClassFixture<SubSysFixture>
         }
     }
 
+    [Fact]
+    public void StatusMonitorLogsTheStatusNamedInTheLoggerPolicy()
+    {
+        // the log configuration names a status and a rate; the logger opens the monitor's file at
+        // start-up and the instrument's Configure hands the monitor the policy
+        StatusMonitorClass monitor = (StatusMonitorClass)SubSystemFactory.Instance(SS.SSStatusMonitor);
+        if (Logger.Instance.Policy == null)
+            Logger.Instance.Policy = new LogPolicy(false);
+        LogPolicy policy = Logger.Instance.Policy;
+        int rate = policy.StatusMonitorRate;
+        string name = ScannerLexicon.Instance[(int)Door.Mode.Mode].FQName, file = Path.Combine(m_Fixture.OutputDir, "policy.csv");
+        policy.StatusMonitorFQNames.Add(name);
+        policy.StatusMonitorRate = 1;
+        try
+        {
+            Logger.Instance.OpenSMLogFile(file);
+            monitor.Configure(new MemoryConfig());
+            System.Threading.Thread.Sleep(500);
+            monitor.CloseLogFile();
+        }
+        finally
+        {
+            policy.StatusMonitorFQNames.Remove(name);
+            policy.StatusMonitorRate = rate;
+            monitor.Configure(new MemoryConfig());
+        }
+
+        string[] rows = File.ReadAllLines(file);
+        Assert.Equal("TimeStamp," + name, rows[0]);
+        Assert.True(rows.Length > 2);
+        Assert.Equal(2, rows[1].Split(',').Length);
+    }
+
     private const int Lines = 20, Pixels = 20;
 
     /// <summary>

@@ -31,9 +31,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
         Stopwatch m_SW = new Stopwatch();
         
         /// <summary>
-        /// Only validates the policy names; unlike the other overload it adds no entries and no
-        /// header columns, so after this call LexiconEntries stays empty and GetStatusUpdate writes
-        /// no rows.
+        /// Takes the entries from the logger policy's names, in their order, as header columns and
+        /// sampled entries. Rows go to the status monitor file the logger already has open.
         /// </summary>
         public override void Configure(Config cfg)
         {
@@ -49,10 +48,13 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             {
                 // Every monitored name must be a status item; one that is not aborts Configure
                 // before the buffer, rate or stopwatch are touched.
-                if (m_Lex[FQName].Attr.Status == false)
+                LexiconEntry lEntry = m_Lex[FQName];
+                if (lEntry.Attr.Status == false)
                 {
                     throw new ScannerException(202375426, FQName);
                 }
+                LexiconEntries.Add(lEntry);
+                rez.Append(lEntry.FQName + ",");
             }
 
             // Rows still buffered from an earlier configuration are dropped, not flushed.
