@@ -273,6 +273,17 @@ public class SubSysLibTests : IClassFixture<SubSysFixture>
         Assert.Equal(2, rows[1].Split(',').Length);
     }
 
+    [Fact]
+    public void FailedCalibrationAcquisitionReleasesTheCalibrationReceiver()
+    {
+        // the mode change is refused (the DAQ is shut down) after the receiver was armed with the buffer
+        DAQClass daq = (DAQClass)SubSystemFactory.Instance(SS.SSDAQ);
+        daq.ShutDown();
+        ScannerException e = Assert.Throws<ScannerException>(() => daq.AcquireCalibration(new DAQDataClass()));
+        Assert.Equal((int)DAQ.Errs.ModeChangeWhenNotConfigured, e.ByteCode);
+        Assert.Null(AtomHandler.Instance.CalibDataAtom.Buffer);
+    }
+
     private const int Lines = 20, Pixels = 20;
 
     /// <summary>

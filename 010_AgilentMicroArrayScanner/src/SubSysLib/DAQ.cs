@@ -335,26 +335,31 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             // the board enters Calibration mode is caught. The wait handle comes back unsignalled
             // and is signalled when the buffer has been filled.
             ManualResetEvent mEvent = m_CalibAtomHandler.CalibDataAtom.SetupForReceiving(data.CalibBuffer);
-            this.ChangeMode(DAQ.Modes.ModeCalibration);
-            // ScannerTimeOut.Instance.CalData is in seconds and is converted to milliseconds. For
-            // example, 2.5 s gives a wait of 2500 ms. If the wait times out, ScannerException is
-            // thrown and the clean-up lines below are not reached.
-            if (mEvent.WaitOne((int)(ScannerTimeOut.Instance.CalData * 1000.0), true))
+            try
             {
-                mEvent.Reset();
-                data.ProcessPayload();
-                data.ComputeStats();
+                this.ChangeMode(DAQ.Modes.ModeCalibration);
+                // ScannerTimeOut.Instance.CalData is in seconds and is converted to milliseconds.
+                // For example, 2.5 s gives a wait of 2500 ms. If the wait times out,
+                // ScannerException is thrown; the clean-up below runs on that exit too.
+                if (mEvent.WaitOne((int)(ScannerTimeOut.Instance.CalData * 1000.0), true))
+                {
+                    mEvent.Reset();
+                    data.ProcessPayload();
+                    data.ComputeStats();
+                }
+                else
+                {
+                    throw new ScannerException((int)DAQ.Errs.CalibrationDataTimedOut);
+                }
             }
-            else
+            finally
             {
-                throw new ScannerException((int)DAQ.Errs.CalibrationDataTimedOut);
+                mEvent = null;
+                // Releasing the atom and the buffers on every exit leaves the handler ready for
+                // the next acquisition.
+                m_CalibAtomHandler.CalibDataAtom.CleanUp();
+                data.ClearBuffers();
             }
-
-            mEvent = null;
-            // Releasing the atom and the buffers after processing leaves the handler ready for the
-            // next acquisition.
-            m_CalibAtomHandler.CalibDataAtom.CleanUp();
-            data.ClearBuffers();
         }
 
         #region AVP
