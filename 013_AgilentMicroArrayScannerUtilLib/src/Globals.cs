@@ -30,7 +30,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
                 // make sure the Agilent top-level folder is there
                 DirectorySecurity secInfo;
                 FileSystemAccessRule access;
-                SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                SecurityIdentifier users = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
 
                 if (!Directory.Exists(CommonApplicationDataDir))
                 {
@@ -38,7 +38,8 @@ namespace Agilent.MicroArrayScanner.UtilLib
                 }
 
                 // build the app's top-level folder if it doesnt yet exist
-                // make sure to grant FULL CONTROL; DATA collection does not work if set to only READ ACCESS
+                // make sure the users can MODIFY (read, write, delete) but not take full control;
+                //  DATA collection does not work if set to only READ ACCESS
                 CommonApplicationDataDir += "\\MicroArrayScanner";
 
                 
@@ -51,8 +52,8 @@ namespace Agilent.MicroArrayScanner.UtilLib
                     {
                         secInfo = dirInfo.GetAccessControl();
                         access = new FileSystemAccessRule(
-                            everyone,
-                            FileSystemRights.FullControl,
+                            users,
+                            FileSystemRights.Modify,
                             InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                             PropagationFlags.None,
                             AccessControlType.Allow);
