@@ -94,6 +94,25 @@ public class UtilLibConfigTests
     }
 
     [Fact]
+    public void SettingsUpdateKeepsPreservedValuesOfAFileInAnotherOrder()
+    {
+        string src = Path.Combine(Globals.FactoryDefaultInstrumentConfigDir, "Identity.xml");
+        string dst = Path.Combine(UtilLibSetup.CopyToTemp(), "Identity.xml");
+        // the kept file lists its items in another order and lacks one the new file brings
+        string item = "  <ConfigItem Class=\"Instrument\" SubSys=\"Instrument\" ParamClass=\"Identification\" ParamName=\"{0}\" ParamType=\"String\" ParamValue=\"{1}\" />\n";
+        File.WriteAllText(dst, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ConfigurationData xmlns=\"urn:Agilent-MicroArrayScanner-HostConfig-Schema\">\n"
+            + string.Format(item, "ScannerMake", "MakeX") + string.Format(item, "SerialNumber", "SN123") + "</ConfigurationData>\n");
+
+        ConfigMgrClass.Instance.UpdateConfigSettings(src, dst);
+
+        Config merged = new Config();
+        merged.Load(dst, null);
+        Assert.Equal("SN123", merged.GetString((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Identification.SerialNumber));
+        Assert.Equal("MakeX", merged.GetString((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Identification.ScannerMake));
+        Assert.Equal("G4900", merged.GetString((int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Instrument.Instrument.Identification.ScannerModel));
+    }
+
+    [Fact]
     public void ScanConfigurationLoadsChangesAndSaves()
     {
         string dir = UtilLibSetup.CopyToTemp(

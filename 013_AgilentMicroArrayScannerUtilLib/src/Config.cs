@@ -40,13 +40,12 @@ namespace Agilent.MicroArrayScanner.UtilLib
             // references sub files throws CommonConfigUpdateNotSupported.
             if (m_ConfigFiles.Count == 1)
             {
-                // Items are paired by index, not by name, so both configs must list the same items
-                // in the same order. If cfg holds fewer items than this config, indexing cfg fails
-                // with an out-of-range error.
+                // Items are paired by name, not by index, so cfg may list its items in another
+                // order or hold fewer of them.
                 int numConfigItems = MainConfigFile.ConfigData.Count;
                 for (int i = 0; i < numConfigItems; ++i)
                 {
-                    string fullName = cfg.MainConfigFile.ConfigData[i].FQName();
+                    string fullName = MainConfigFile.ConfigData[i].FQName();
                     // The main data is marked modified for every pass, even when no value is
                     // copied, so the next Save always rewrites the main file.
                     MainConfigFile.ConfigData.IsModified = true;
@@ -62,7 +61,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
                             (le.Attr != null) && 
                             (le.Attr.Preserve == true))
                         {
-                            MainConfigFile.ConfigData[i].ParamValue = cfg.MainConfigFile.ConfigData[i].ParamValue;
+                            MainConfigFile.ConfigData[i].ParamValue = cfg.MainConfigFile.ConfigData.GetItem(le.ByteCode).ParamValue;
                         }
                     }
                     // The file path is taken from cfg, so a later Save writes to cfg's location
