@@ -190,6 +190,9 @@ public class UtilLibServiceTests
         LexiconEntry door = lex[(int)Agilent.MicroArrayScanner.UtilLib.Lexicon.AutoLoader.Door.Modes.ModeHome];
         Assert.Equal("AutoLoader.Door.Modes.ModeHome", door.FQName);
         Assert.Equal("Door", door.SubSystemName);
+        // the two type bits give Float alone and String together
+        Assert.Equal(LexiconEntry.ParamTypes.Float, lex[(int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Motor.FastStage.PIDParams.DACLimit].ParamType);
+        Assert.Equal(LexiconEntry.ParamTypes.String, lex[(int)Agilent.MicroArrayScanner.UtilLib.Lexicon.Host.AppConfig.Addresses.FTPAddress].ParamType);
         // the WPF library gives its lexicon enums although not all its types load here
         Assert.Equal("Activity.CalibLaserPDWiz.Errs.FailedToCalAllLPScalingFactors", lex[167904001].FQName);
 

@@ -48,8 +48,7 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon
         public const int FloatMask    = 0x40;
         public const int BitFieldMask = 0x80;
         /// <summary>
-        /// The constructor tests Float before String, so a code with both bits set, such as
-        /// 0x100C0, is typed Float and never String.
+        /// A code with both bits set, such as 0x100C0, is typed String.
         /// </summary>
         public const int StringMask   = 0xC0;
         #endregion
@@ -220,15 +219,15 @@ namespace Agilent.MicroArrayScanner.UtilLib.Lexicon
                                 }
 
 
-                                if ((item.ByteCode & FloatMask) != 0)
+                                if ((item.ByteCode & TypeMaskBits) == FloatMask)
                                 {
                                     item.ParamType = LexiconEntry.ParamTypes.Float;
                                 }
-                                else if ((item.ByteCode & BitFieldMask) != 0)
+                                else if ((item.ByteCode & TypeMaskBits) == BitFieldMask)
                                 {
                                     item.ParamType = LexiconEntry.ParamTypes.BitField;
                                 }
-                                else if ((item.ByteCode & StringMask) != 0)
+                                else if ((item.ByteCode & TypeMaskBits) == StringMask)
                                 {
                                     item.ParamType = LexiconEntry.ParamTypes.String;
                                 }
