@@ -218,6 +218,12 @@ public class UtilLibServiceTests
         string exceptionLog = Directory.GetFiles(Globals.LogDir, "ExceptionLog*.txt")
             .Select(f => WaitForText(f, marker)).FirstOrDefault(t => t.Contains(marker));
         Assert.NotNull(exceptionLog);
+
+        // one built from a code alone dumps its stack to the exception log as well
+        string alone = "Alone" + Guid.NewGuid().ToString("N");
+        new ScannerException(LogMsgId.CommonConfigTypeErr, alone, "x", "integer");
+        Assert.Contains(alone, Directory.GetFiles(Globals.LogDir, "ExceptionLog*.txt")
+            .Select(f => WaitForText(f, alone)).FirstOrDefault(t => t.Contains(alone)) ?? string.Empty);
     }
 
     private static string WaitForText(string file, string text)

@@ -82,9 +82,9 @@ namespace Agilent.MicroArrayScanner.UtilLib
             private void CreateMessage(int byteCode, params object[] stringParams)
             {
                   ByteCode = byteCode;
-                  // GetBaseException is the innermost exception, or this instance when there is
-                  // none. It is passed on for the exception log.
-                  m_Message = Log(byteCode, this.GetBaseException(), stringParams);
+                  // The innermost inner exception, or null when there is none, is passed on for
+                  // the exception log.
+                  m_Message = Log(byteCode, this.InnerException == null ? null : this.GetBaseException(), stringParams);
             }
 
             /// <summary>
@@ -143,8 +143,7 @@ namespace Agilent.MicroArrayScanner.UtilLib
                         sb.AppendLine(ex.ToString());
                   }
 
-                  // When ex is this exception, this check is always true, so the dump is always
-                  // written on construction.
+                  // Without an inner exception ex is null, so the dump is written on construction.
                   if (ex == null || ex is ScannerException == false)
                   {
                         Logger.Instance.LogException(sb.ToString());
