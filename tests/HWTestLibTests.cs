@@ -342,7 +342,7 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
-    public void HWTestTabRecordsALoaderTestCancelledAtItsStartPromptAsAborted()
+    public void HWTestTabRecordsATestCancelledAtItsStartPromptAsAborted()
     {
         // the operator answers No at the test's start prompt, so the test does not run
         StringBuilder output = new StringBuilder();
@@ -350,6 +350,7 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
         // the load and eject test asks for its number of cycles first
         Assert.True(RunSelfTest("AutoLoader", "G5_LoadAndEjectSlides.cs", output, (msg, yn) => false, msg => "1").Env.ScriptResult == "Aborted", output.ToString());
         Assert.True(RunSelfTest("AutoLoader", "G4_SlotSensorAndSlidePresence.cs", output, (msg, yn) => false).Env.ScriptResult == "Aborted", output.ToString());
+        Assert.True(RunSelfTest("PMTBoard", "D2_RefLightIntensityMeasuring.cs", output, (msg, yn) => false, msg => "10").Env.ScriptResult == "Aborted", output.ToString());
     }
 
     [Fact]

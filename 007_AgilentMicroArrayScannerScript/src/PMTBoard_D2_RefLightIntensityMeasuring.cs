@@ -292,13 +292,13 @@ namespace Agilent.MicroArrayScanner.Script
         msg += string.Format("\r\n\r\n   The test will take about {0}", msgTimeStr);
         msg += string.Format("\r\n\r\nAre you sure you want to continue?");
 
-        // Declining returns with ScriptResult unset.
-        if (!Env.InputYn.ShowYnDialog(msg, true)) return;   
+        // Declining returns with the test recorded as aborted.
+        if (!Env.InputYn.ShowYnDialog(msg, true)) { Env.ScriptResult = "Aborted"; return; }
         #endregion
 
         #region measuring PMT Red and Green output
         List<int> refLightVolts = new List<int>();
-        // Env.StopEvent lets the operator cancel. A stopped run returns without a result, and any
+        // Env.StopEvent lets the operator cancel. A stopped run returns recorded as aborted, and any
         // other non-success code is thrown as a ScannerException.
         ActivityResult.ResultCodes res = ScannerMgr.Instrument.CalibPMTRefLightIntensitySetPt(refLightVolts, calibParams, Env.StopEvent);
         if (res == ActivityResult.ResultCodes.Success)
@@ -317,7 +317,7 @@ namespace Agilent.MicroArrayScanner.Script
           }
           else Env.ScriptResult = "Fail";
         }
-        else if (res == ActivityResult.ResultCodes.UserAbort) return;
+        else if (res == ActivityResult.ResultCodes.UserAbort) { Env.ScriptResult = "Aborted"; return; }
         else throw new ScannerException("Calibrate PMT RefLight Intensity SetPt Failure: " + res.ToString());
         #endregion
       }
