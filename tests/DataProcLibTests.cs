@@ -186,12 +186,7 @@ public class DataProcLibTests : IDisposable
 
         var input = new ScanDocument(src);
         input.ImageHeader.CompressTiff = true;
-        var xform = new TransformImage(ScanConfig.TransformType.TFNone, 1.0);
-        xform.InitializeScan(dst, input.ImageHeader, input.ImageHeader.Channels[0], input.ImageHeader.Channels[1], false);
-        xform.TransformWithImage(0, input, 0);
-        xform.TransformWithImage(1, input, 1);
-        xform.Close();
-        input.Close();
+        TransformBothChannels(new TransformImage(ScanConfig.TransformType.TFNone, 1.0), input, dst);
 
         var doc = new ScanDocument(dst);
         Assert.True(doc.ImageHeader.CompressTiff);
@@ -216,12 +211,7 @@ public class DataProcLibTests : IDisposable
 
         var input = new ScanDocument(src);
         //a small cache: the rotated image is written in two passes
-        var xform = new TransformImage(ScanConfig.TransformType.TFRotateL, 0.01);
-        xform.InitializeScan(dst, input.ImageHeader, input.ImageHeader.Channels[0], input.ImageHeader.Channels[1], false);
-        xform.TransformWithImage(0, input, 0);
-        xform.TransformWithImage(1, input, 1);
-        xform.Close();
-        input.Close();
+        TransformBothChannels(new TransformImage(ScanConfig.TransformType.TFRotateL, 0.01), input, dst);
 
         //RotateL ((0,-1), (1,0)) on (x = row, y = column): new row = -column, new column = row
         var doc = new ScanDocument(dst);
@@ -249,12 +239,7 @@ public class DataProcLibTests : IDisposable
         string dst = Path.Combine(m_dir, "ndi.tif");
 
         var input = new ScanDocument(src);
-        var xform = new TransformImage(ScanConfig.TransformType.TFNone, 1.0);
-        xform.InitializeScan(dst, input.ImageHeader, input.ImageHeader.Channels[0], input.ImageHeader.Channels[1], false);
-        xform.TransformWithImage(0, input, 0);
-        xform.TransformWithImage(1, input, 1);
-        xform.Close();
-        input.Close();
+        TransformBothChannels(new TransformImage(ScanConfig.TransformType.TFNone, 1.0), input, dst);
 
         using (Tiff tif = Tiff.Open(dst, "r"))
         {
@@ -263,5 +248,15 @@ public class DataProcLibTests : IDisposable
             AssertLibTiffPixels(tif, 1, 1, (int)width, (int)length, Compression.NONE);
             Assert.True(tif.LastDirectory()); //the last page links to no further page
         }
+    }
+
+    /// <summary>Both channels of the input written through the transform into dst, without preview pages.</summary>
+    private static void TransformBothChannels(TransformImage xform, ScanDocument input, string dst)
+    {
+        xform.InitializeScan(dst, input.ImageHeader, input.ImageHeader.Channels[0], input.ImageHeader.Channels[1], false);
+        xform.TransformWithImage(0, input, 0);
+        xform.TransformWithImage(1, input, 1);
+        xform.Close();
+        input.Close();
     }
 }
