@@ -18,8 +18,8 @@ namespace Agilent.MicroArrayScanner.UILib
         private int Direction { get; set; }
         /// <summary>
         /// Holds the stage claimed by the current command. It is non-null from the click until the
-        /// Do method's finally clears it. Every click handler returns early while it is set, so
-        /// only one stage command runs at a time.
+        /// Do method clears it, or the task fails to start. Every click handler returns early while
+        /// it is set, so only one stage command runs at a time.
         /// </summary>
         public SSLocal.MotionStage Stage { get; protected set; }
 
@@ -288,6 +288,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception e)
             {
+                Stage = null;
                 ShowMessageBox(MsgBoxType.MsgBoxErr, String.Format("Move tocurrent optical axis failed.\r\n\r\n{0}", e.Message));
             }
 
@@ -337,6 +338,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception e)
             {
+                Stage = null;
                 ShowMessageBox(MsgBoxType.MsgBoxErr, String.Format("Move relative failed.\r\n\r\n{0}", e.Message));
             }
         }
@@ -377,6 +379,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception e)
             {
+                Stage = null;
                 ShowMessageBox(MsgBoxType.MsgBoxErr, String.Format("Home failed.\r\n\r\n{0}", e.Message));
             }
         }
@@ -417,6 +420,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception e)
             {
+                Stage = null;
                 ShowMessageBox(MsgBoxType.MsgBoxErr, String.Format("Hold failed.\r\n\r\n{0}", e.Message));
             }
         }
@@ -454,6 +458,7 @@ namespace Agilent.MicroArrayScanner.UILib
             }
             catch (Exception e)
             {
+                Stage = null;
                 ShowMessageBox(MsgBoxType.MsgBoxErr, String.Format("OpenLoop failed.\r\n\r\n{0}", e.Message));
             }
         }
