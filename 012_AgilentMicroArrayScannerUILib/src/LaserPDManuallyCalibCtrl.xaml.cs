@@ -641,13 +641,18 @@ namespace Agilent.MicroArrayScanner.UILib
             {
                 // calculate the new set
                 double pwrScale = 0.0;
+                NewPowerDACFullScale = CurPowerDACFullScale;
+                NewPowerDACOffset = CurPowerDACOffset;
+                NewExternalPowerADCFullScale = CurExternalPowerADCFullScale;
+                NewExternalPowerADCOffset = CurExternalPowerADCOffset;
+                NewInternalPowerADCFullScale = CurInternalPowerADCFullScale;
+                NewInternalPowerADCOffset = CurInternalPowerADCOffset;
 
                 // First DAC setting (power control)
                 double valHi;
                 double valLo;
                 // Both guards keep the denominators below from being zero. If either fails, the
-                // new DAC values are left as they were, which is zero until a pass succeeds, so
-                // Apply would then write zeros.
+                // new DAC values keep the current ones set above, so Apply leaves them unchanged.
                 if ((TargetPowerHi != TargetPowerLo) &&
                     (TargetPowerHi != CurPowerDACOffset))
                 {
