@@ -460,10 +460,10 @@ namespace Agilent.MicroArrayScanner.UILib
 
                 double lowLimitPos = m_ss.GeneralParams.LowMotionLimit;
                 double currentPos = m_ss.CurrentPosition;
-                double diffPosition = lowLimitPos - currentPos;
+                double diffPosition = currentPos - lowLimitPos;
                 // The Datum position is shifted by the same amount the low limit moves. For
                 // example, with an old low limit of 1.000, a current position of 1.250 and Datum
-                // at 5.000, the difference is -0.250, so Datum becomes 4.750.
+                // at 5.000, the difference is 0.250, so Datum becomes 5.250.
                 double tipLedPos = m_ss.Position((int)SlowStagePositions.Datum) + diffPosition;
 
                 // The new low motion limit is placed 0.0001 above the current position. The Load
