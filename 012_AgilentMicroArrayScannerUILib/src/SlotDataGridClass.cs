@@ -1268,7 +1268,7 @@ namespace Agilent.MicroArrayScanner.UILib
                             // combo.
                             DataGridRow row = base.ItemContainerGenerator.ContainerFromIndex(slot.SlotNum - 1) as DataGridRow;
 
-                            ComboBox protocolCombo = base.Columns[2].GetCellContent(row) as ComboBox;
+                            ComboBox protocolCombo = (row != null) ? base.Columns[2].GetCellContent(row) as ComboBox : null;
                             if (protocolCombo != null)
                             {
                                 if (protocolCombo.ItemsSource is ArrayList)
