@@ -1033,9 +1033,9 @@ namespace Agilent.MicroArrayScanner.UILib
                                 return;
                             }
 
-                            // Unlike the drop-down path, here only AddToQueue is checked. Move
-                            // actions skip the file-name and disk-space checks.
-                            if (action == ScanQueueAction.EnQueue)
+                            // As in the drop-down path, every action except removal checks file
+                            // names and disk space for the slots that are ready to queue.
+                            if (action != ScanQueueAction.DeQueue)
                             {
                                 ArrayList targetSlotList = new ArrayList();
                                 foreach (SlotClass slot in SelectedSlots)
