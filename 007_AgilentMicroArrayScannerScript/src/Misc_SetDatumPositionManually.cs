@@ -189,8 +189,13 @@ namespace Agilent.MicroArrayScanner.Script
                string s = String.Format("Exception Occurred: {0}", ex.Message);
                Env.Report.WriteLine(s);
                Env.ScriptResult = "Fail";
+               HTLS.ExceptionOccurred = true;
                throw;
            } 
+           finally
+           {
+               HTLS.CloseReport();
+           }
         }        
 
   
