@@ -206,6 +206,7 @@ namespace Agilent.MicroArrayScanner.Script
                     bool bPass = ValidateCalibPos(SlotsLoadPosCalib);
                     HTLS.WriteReportResult(String.Format("Overall: Slot Load Position Calibration Test [{0}]", bPass ? "Pass" : "Fail"));
                     HTLS.WriteSummaryResult(String.Format("Overall: Slot Load Position Calibration Test [{0}]", bPass ? "Pass" : "Fail"));
+                    Env.ScriptResult = bPass ? "Pass" : "Fail";
                 }
 
 
@@ -213,9 +214,11 @@ namespace Agilent.MicroArrayScanner.Script
             }
             catch (Exception x)
             {
-                // Errors are only reported, never rethrown, so a failure here leaves no pass/fail
-                // result in the HTLS report.
+                // Errors are reported, not rethrown; the run is recorded as failed, and so is the
+                // HTLS report when it closes.
                 this.Env.Report.WriteLine(String.Format("- Script execution error: '{0}'", x.Message));
+                Env.ScriptResult = "Fail";
+                HTLS.ExceptionOccurred = true;
             }
             finally
             {
