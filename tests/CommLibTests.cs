@@ -174,6 +174,10 @@ public class CommLibTests
                 peer.SendAtom(AtomType.ByteData, 0, 3, 4);
                 Assert.True(ready.WaitOne(3000));
                 Assert.Equal(new[] { 1, 2, 3, 4 }, Enumerable.Range(0, 4).Select(i => BitConverter.ToInt32(buffer, 4 * i)));
+
+                // With no further status, a wait for status ticks ends at the connection time-out.
+                Task wait = Task.Run(() => new HWTimeOut(2).WaitOnTicks());
+                Assert.Throws<AggregateException>(() => wait.Wait(15000));
             }
             finally
             {

@@ -300,10 +300,14 @@ namespace Agilent.MicroArrayScanner.CommLib
         }
         public void WaitOnTicks()
         {
-            // Polls every 10 ms with no upper bound; if status stops arriving, this loop never
-            // exits.
+            // Polls every 10 ms; if status stops arriving, the wait ends as CheckTimeOut does,
+            // with a connection time-out.
             while (HWStatus.Instance.NumAtomsReceived < m_waitAtomCt)
             {
+                if (!HWStatus.Instance.IsAlive)
+                {
+                    throw new ScannerException((int)Errors.ConnectionTimedOut);
+                }
                 System.Threading.Thread.Sleep(10);
             }
         }
