@@ -354,6 +354,17 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
     }
 
     [Fact]
+    public void HWTestTabRecordsAFailedTestAsFailInItsResultAndClosedReport()
+    {
+        // E1's slot load positions from the stand-in's trace fail its validation, as its report says
+        StringBuilder output = new StringBuilder();
+        Assert.True(RunSelfTest("AutoLoader", "E1_CassetteTabSensorPosMapping.cs", output).Env.ScriptResult == "Fail", output.ToString());
+        // a datum entry of 0 is rejected; the report is closed with its verdict
+        Assert.True(RunSelfTest("Misc", "SetDatumPositionManually.cs", output, null, msg => "0").Env.ScriptResult == "Fail", output.ToString());
+        Assert.Contains("Overall: Test [", File.ReadAllText(Path.Combine(HWTestLibSupport.HWSessionTestDir.Replace('\\', '/'), "Misc", "SetDatumPositionManuallyReport.html")));
+    }
+
+    [Fact]
     public void StatusMonitorWritesTheRowsOfAShortRunWhenClosed()
     {
         // the laser warm-up test logs a few seconds of laser status and reads the file back
