@@ -377,5 +377,15 @@ public class HWTestLibRunTests : IClassFixture<ScannerFixture>
         string[] rows = File.ReadAllLines(file);
         Assert.Equal("TimeStamp," + Agilent.MicroArrayScanner.UtilLib.Lexicon.ScannerLexicon.Instance[0x04030442].FQName, rows[0]);
         Assert.True(rows.Length > 2);
+
+        // a path with a folder keyword, under a decimal comma culture: the rows keep their columns
+        // and the plot reads the file written
+        CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        try { monitor.Configure(new List<int> { 0x04030442 }, "(SMDataDir)\\monitor.csv", 1); Thread.Sleep(500); monitor.CloseLogFile(); }
+        finally { CultureInfo.DefaultThreadCurrentCulture = culture; }
+        Assert.All(File.ReadAllLines(Path.Combine(Globals.SMDataDir, "monitor.csv")).Skip(1), row => Assert.Equal(2, row.Split(',').Length));
+        monitor.PlotSMLog(new int[] { 2 }, new double[] { 1000.0 }, "Power", false, false);
+        Assert.True(File.Exists(Path.Combine(Globals.SMDataDir, "monitor.csv.emf")));
     }
 }

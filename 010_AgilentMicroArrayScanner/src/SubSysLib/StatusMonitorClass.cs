@@ -102,8 +102,8 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             Logger.Instance.Policy.StatusMonitorRate = Rate;
             Logger.Instance.OpenSMLogFile(Globals.Expand(filePath));
 
-            // The unexpanded path is kept; PlotSMLog opens this string directly.
-            m_LastLogFile = filePath;
+            // The expanded path is kept, so PlotSMLog opens the file written.
+            m_LastLogFile = Globals.Expand(filePath);
 
             // Timestamps in each row are seconds since this restart.
             m_SW.Reset();
@@ -206,7 +206,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 // The y value is the column times its scale; e.g. column 3 with scale 1000 plots
                 // column 3 values multiplied by 1000.
                 std_input.Write("  '{0}' using (column(1)):(column({1})*{2}) title '{3}' with lines",
-                    QuoteForGnuplot(m_LastLogFile), plotCols[i], plotColScales[i], QuoteForGnuplot(columnLabels[plotCols[i]-1]));
+                    QuoteForGnuplot(m_LastLogFile), plotCols[i], plotColScales[i].ToString(System.Globalization.CultureInfo.InvariantCulture), QuoteForGnuplot(columnLabels[plotCols[i]-1]));
                 
                 if (i < plotCols.Length - 1)
                 {
@@ -270,7 +270,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
             if (LexiconEntries.Count == 0 | Rate == 0) return;
             //TimeStamp,
 
-            StringBuilder strLine = new StringBuilder((m_SW.ElapsedMilliseconds / 1000.0).ToString() + ",");
+            StringBuilder strLine = new StringBuilder((m_SW.ElapsedMilliseconds / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",");
             foreach (LexiconEntry logField in LexiconEntries)
             {
                 string sLine = "";
@@ -299,7 +299,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                 }
                 else if ((logField.ByteCode & 0xC0) == 0x40)
                 {
-                    sLine = m_MyStatus.GetFloatValue(logField.ByteCode).ToString();
+                    sLine = m_MyStatus.GetFloatValue(logField.ByteCode).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else if ((logField.ByteCode & 0xC0) == 0x80) //UInt32Value Packing types
                 {
@@ -321,7 +321,7 @@ namespace Agilent.MicroArrayScanner.SubSysLib
                     {
                         // The value is (raw - DisplayOffset) * DisplayScale; e.g. raw 300, offset
                         // 100, scale 0.5 gives 100.
-                        sLine = ((Status.GetUInt16Value(packedVal, logField.Attr.HighBitPos, logField.Attr.LowBitPos) - logField.Attr.DisplayOffset) * logField.Attr.DisplayScale).ToString();
+                        sLine = ((Status.GetUInt16Value(packedVal, logField.Attr.HighBitPos, logField.Attr.LowBitPos) - logField.Attr.DisplayOffset) * logField.Attr.DisplayScale).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (logField.Attr.Packing == LexiconAttribute.PackingType.Bit)
                     {
