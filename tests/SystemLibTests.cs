@@ -424,6 +424,17 @@ public class SystemLibTests : IClassFixture<ScannerFixture>
         Assert.True(done.WaitOne(60000));
         Assert.False(engine.ScriptTaskRunning);
         Assert.StartsWith("Fail", engine.Env.ScriptResult);
+
+        // a list whose text ends with a newline compiles its files; a list run of a script without
+        // Run (the advanced list's own text) ends as failed and still signals its end
+        string listed = Path.Combine(Globals.TestOutputDir, "listed.cs");
+        File.WriteAllText(listed, "Print(\"listed\");");
+        engine.Compile("//list\r\n" + listed + "\r\n");
+        Assert.False(engine.CompileResults.Errors.HasErrors);
+        engine.RunMulti(new System.Collections.Generic.List<string> { "//advancedlist\r\nA1.cs\r\n" });
+        Assert.True(done.WaitOne(60000));
+        Assert.False(engine.ScriptTaskRunning);
+        Assert.StartsWith("Fail", engine.Env.ScriptResult);
     }
 
     [Fact]

@@ -269,14 +269,14 @@ namespace Agilent.MicroArrayScanner.Script
         private string ConcatBasicScripts(string[] scriptFileNames)
         {
             string combinedScript = "";
-            // Index 0 is the marker line, so reading starts at 1. A blank trailing line, such as
-            // the one left by a final newline, is passed to File.ReadAllText as an empty path,
-            // which throws.
+            // Index 0 is the marker line, so reading starts at 1. A blank line, such as the one
+            // left by a final newline, names no file and is skipped.
             for (int i = 1; i < scriptFileNames.Length; i++)
             {
                 // Splitting on '\n' leaves a '\r' on CRLF text, and that must be removed before
                 // the string is used as a path.
                 string fileName = scriptFileNames[i].Replace("\r", "");
+                if (String.IsNullOrWhiteSpace(fileName)) continue;
                 combinedScript += File.ReadAllText(fileName);
                 combinedScript += "\n";
             }
@@ -376,13 +376,22 @@ namespace Agilent.MicroArrayScanner.Script
 
         /// <summary>
         /// Each script is compiled on the script thread and then run in turn. A compile error is
-        /// not checked here, so the run that follows depends on the results of that failed compile.
+        /// not checked here: the run that follows a failed compile, or one that throws (no Run or
+        /// Setup, an unreadable list file), ends as failed and still signals its end.
         /// </summary>
         private void RunScriptThreadMulti()
         {
             foreach (String scriptText in m_ScriptTexts)
             {
-                Compile(scriptText);
+                try
+                {
+                    Compile(scriptText);
+                }
+                catch (Exception exc)
+                {
+                    CompileResults = null;
+                    Env.Report.WriteLine(exc.Message);
+                }
                 RunScriptThread();                
             }
         }
